@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or behaviour.
+/// </summary>
+public class AnimClipReferenceFinder : MonoBehaviour
+{
+
+}

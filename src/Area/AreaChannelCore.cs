@@ -1,0 +1,7 @@
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace Area{
+    public class AreaChannelCore{
+    }
+}

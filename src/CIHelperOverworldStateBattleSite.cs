@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the progress bar of a battle site state marker.
+/// </summary>
+public class CIHelperOverworldStateBattleSite : MonoBehaviour
+{
+    public CIBar bar;
+}

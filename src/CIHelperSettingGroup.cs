@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// One settings group header row.
+/// </summary>
+public class CIHelperSettingGroup : MonoBehaviour
+{
+    public CIScrollViewElementSimple scrollElement;
+    public UILabel labelMain;
+    public UISprite spriteSelector;
+}

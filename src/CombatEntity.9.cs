@@ -1,0 +1,689 @@
+using Entitas;
+using PhantomBrigade.Action.Components;
+using PhantomBrigade.Combat.Components;
+using PhantomBrigade.Combat.View;
+using PhantomBrigade.Components;
+using System.Collections.Generic;
+using UnityEngine;
+
+public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity, IAssetLinkEntity, IContextLinkPersistentEntity, IDestroyedEntity, IDurationEntity, IFacingEntity, IHiddenEntity, IIdEntity, IPositionEntity, IRotationEntity, IScaleEntity, IStartTimeEntity, ITransformLinkEntity, IUnitTagEntity {
+	public void ReplaceSimulationTargetTime(float newF) {
+		var index = 207;
+		// CreateComponent can return a recycled instance from the pool for this index. Every field
+		// must therefore be written before the component is attached, or values from an earlier
+		// owner will stay on it.
+		var component = (SimulationTargetTime)CreateComponent(index, typeof(SimulationTargetTime));
+		component.f = newF;
+		// Replace attaches the component when it is absent and swaps it when present, so it is the
+		// call to use when presence is unknown. The previous instance goes back to the pool, so
+		// code must not keep references to it.
+		ReplaceComponent(index, component);
+	}
+	public void RemoveSimulationTargetTime() {
+		RemoveComponent(207);
+	}
+
+	/// <summary>
+	/// The index must match this component's position in the context's component list. Getting a
+	/// component the entity lacks throws, so check hasSimulationTargetTimeScale first.
+	/// </summary>
+	public SimulationTargetTimeScale simulationTargetTimeScale { get { return (SimulationTargetTimeScale)GetComponent(208); } }
+	public bool hasSimulationTargetTimeScale { get { return HasComponent(208); } }
+
+	public void AddSimulationTargetTimeScale(float newF) {
+		var index = 208;
+		var component = (SimulationTargetTimeScale)CreateComponent(index, typeof(SimulationTargetTimeScale));
+		component.f = newF;
+		// Add throws if the entity already has this component. Use
+		// ReplaceSimulationTargetTimeScale when the component may already be present.
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSimulationTargetTimeScale(float newF) {
+		var index = 208;
+		var component = (SimulationTargetTimeScale)CreateComponent(index, typeof(SimulationTargetTimeScale));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSimulationTargetTimeScale() {
+		// Remove throws if the component is absent. After removal the instance is returned to the
+		// pool.
+		RemoveComponent(208);
+	}
+
+	public SimulationTime simulationTime { get { return (SimulationTime)GetComponent(209); } }
+	public bool hasSimulationTime { get { return HasComponent(209); } }
+
+	public void AddSimulationTime(float newF) {
+		var index = 209;
+		var component = (SimulationTime)CreateComponent(index, typeof(SimulationTime));
+		component.f = newF;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSimulationTime(float newF) {
+		var index = 209;
+		var component = (SimulationTime)CreateComponent(index, typeof(SimulationTime));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSimulationTime() {
+		RemoveComponent(209);
+	}
+
+	public SimulationTimeScale simulationTimeScale { get { return (SimulationTimeScale)GetComponent(210); } }
+	public bool hasSimulationTimeScale { get { return HasComponent(210); } }
+
+	public void AddSimulationTimeScale(float newF) {
+		var index = 210;
+		var component = (SimulationTimeScale)CreateComponent(index, typeof(SimulationTimeScale));
+		component.f = newF;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSimulationTimeScale(float newF) {
+		var index = 210;
+		var component = (SimulationTimeScale)CreateComponent(index, typeof(SimulationTimeScale));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSimulationTimeScale() {
+		RemoveComponent(210);
+	}
+
+	public SourceEntity sourceEntity { get { return (SourceEntity)GetComponent(211); } }
+	public bool hasSourceEntity { get { return HasComponent(211); } }
+
+	public void AddSourceEntity(int newCombatID) {
+		var index = 211;
+		var component = (SourceEntity)CreateComponent(index, typeof(SourceEntity));
+		component.combatID = newCombatID;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSourceEntity(int newCombatID) {
+		var index = 211;
+		var component = (SourceEntity)CreateComponent(index, typeof(SourceEntity));
+		component.combatID = newCombatID;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSourceEntity() {
+		RemoveComponent(211);
+	}
+
+	public SpawnLookupPerGroup spawnLookupPerGroup { get { return (SpawnLookupPerGroup)GetComponent(212); } }
+	public bool hasSpawnLookupPerGroup { get { return HasComponent(212); } }
+
+	/// <summary>
+	/// The dictionary is stored by reference, not copied. Changing it later changes the component
+	/// in place and raises no replace event, so watchers will not see the change.
+	/// </summary>
+	public void AddSpawnLookupPerGroup(Dictionary<string, HashSet<int>> newIndexesUsedPerGroup) {
+		var index = 212;
+		var component = (SpawnLookupPerGroup)CreateComponent(index, typeof(SpawnLookupPerGroup));
+		component.indexesUsedPerGroup = newIndexesUsedPerGroup;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSpawnLookupPerGroup(Dictionary<string, HashSet<int>> newIndexesUsedPerGroup) {
+		var index = 212;
+		var component = (SpawnLookupPerGroup)CreateComponent(index, typeof(SpawnLookupPerGroup));
+		component.indexesUsedPerGroup = newIndexesUsedPerGroup;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSpawnLookupPerGroup() {
+		RemoveComponent(212);
+	}
+
+	public SpawnPoint spawnPoint { get { return (SpawnPoint)GetComponent(213); } }
+	public bool hasSpawnPoint { get { return HasComponent(213); } }
+
+	/// <summary>
+	/// An empty or null key is stored unchanged. No check is made here, so any key rules must be
+	/// enforced by the caller.
+	/// </summary>
+	public void AddSpawnPoint(string newKey) {
+		var index = 213;
+		var component = (SpawnPoint)CreateComponent(index, typeof(SpawnPoint));
+		component.key = newKey;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSpawnPoint(string newKey) {
+		var index = 213;
+		var component = (SpawnPoint)CreateComponent(index, typeof(SpawnPoint));
+		component.key = newKey;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSpawnPoint() {
+		RemoveComponent(213);
+	}
+
+	public SpawnRequest spawnRequest { get { return (SpawnRequest)GetComponent(214); } }
+	public bool hasSpawnRequest { get { return HasComponent(214); } }
+
+	public void AddSpawnRequest(string newPointID) {
+		var index = 214;
+		var component = (SpawnRequest)CreateComponent(index, typeof(SpawnRequest));
+		component.pointID = newPointID;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceSpawnRequest(string newPointID) {
+		var index = 214;
+		var component = (SpawnRequest)CreateComponent(index, typeof(SpawnRequest));
+		component.pointID = newPointID;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveSpawnRequest() {
+		RemoveComponent(214);
+	}
+
+	public StaggerDebuff staggerDebuff { get { return (StaggerDebuff)GetComponent(215); } }
+	public bool hasStaggerDebuff { get { return HasComponent(215); } }
+
+	public void AddStaggerDebuff(float newAmount) {
+		var index = 215;
+		var component = (StaggerDebuff)CreateComponent(index, typeof(StaggerDebuff));
+		component.amount = newAmount;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceStaggerDebuff(float newAmount) {
+		var index = 215;
+		var component = (StaggerDebuff)CreateComponent(index, typeof(StaggerDebuff));
+		component.amount = newAmount;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveStaggerDebuff() {
+		RemoveComponent(215);
+	}
+
+	/// <summary>
+	/// Start time uses a much lower index than its neighbours because it is shared through
+	/// IStartTimeEntity. The index must stay equal to the one used by that interface.
+	/// </summary>
+	public StartTime startTime { get { return (StartTime)GetComponent(8); } }
+	public bool hasStartTime { get { return HasComponent(8); } }
+
+	public void AddStartTime(float newF) {
+		var index = 8;
+		var component = (StartTime)CreateComponent(index, typeof(StartTime));
+		component.f = newF;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceStartTime(float newF) {
+		var index = 8;
+		var component = (StartTime)CreateComponent(index, typeof(StartTime));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveStartTime() {
+		RemoveComponent(8);
+	}
+
+	public StateVisual stateVisual { get { return (StateVisual)GetComponent(216); } }
+	public bool hasStateVisual { get { return HasComponent(216); } }
+
+	public void AddStateVisual(string newKey) {
+		var index = 216;
+		var component = (StateVisual)CreateComponent(index, typeof(StateVisual));
+		component.key = newKey;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceStateVisual(string newKey) {
+		var index = 216;
+		var component = (StateVisual)CreateComponent(index, typeof(StateVisual));
+		component.key = newKey;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveStateVisual() {
+		RemoveComponent(216);
+	}
+
+	public bool hasTakenEnvironmentalCrashDamage {
+		get { return HasComponent(217); }
+		set {
+			// The setter only acts when the flag actually changes, so assigning true to an entity
+			// that already has it, or false to one that lacks it, does nothing and raises no add
+			// or remove event.
+			if (value != hasTakenEnvironmentalCrashDamage) {
+				var index = 217;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					// A pooled instance is reused when one exists; otherwise the shared flag
+					// instance is added. Flag components carry no data, so one instance can serve
+					// every entity.
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: takenEnvironmentalCrashDamageComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public bool hasTakenUnitCrashDamage {
+		get { return HasComponent(218); }
+		set {
+			// The same rule applies here: an unchanged value is ignored, so this flag can be set
+			// every frame without repeated add or remove notifications.
+			if (value != hasTakenUnitCrashDamage) {
+				var index = 218;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: takenUnitCrashDamageComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public TankAnimationViewComponent tankAnimationView { get { return (TankAnimationViewComponent)GetComponent(219); } }
+	public bool hasTankAnimationView { get { return HasComponent(219); } }
+
+	/// <summary>
+	/// Only the view reference is stored. When the component is removed or replaced, the view
+	/// object itself stays in the scene unless other code destroys it.
+	/// </summary>
+	public void AddTankAnimationView(CombatTankAnimationView newView) {
+		var index = 219;
+		var component = (TankAnimationViewComponent)CreateComponent(index, typeof(TankAnimationViewComponent));
+		component.view = newView;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTankAnimationView(CombatTankAnimationView newView) {
+		var index = 219;
+		var component = (TankAnimationViewComponent)CreateComponent(index, typeof(TankAnimationViewComponent));
+		component.view = newView;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTankAnimationView() {
+		RemoveComponent(219);
+	}
+
+	public TargetFacing targetFacing { get { return (TargetFacing)GetComponent(220); } }
+	public bool hasTargetFacing { get { return HasComponent(220); } }
+
+	/// <summary>
+	/// The facing vector is stored unnormalised. A zero vector is accepted as is.
+	/// </summary>
+	public void AddTargetFacing(Vector3 newV) {
+		var index = 220;
+		var component = (TargetFacing)CreateComponent(index, typeof(TargetFacing));
+		component.v = newV;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTargetFacing(Vector3 newV) {
+		var index = 220;
+		var component = (TargetFacing)CreateComponent(index, typeof(TargetFacing));
+		component.v = newV;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTargetFacing() {
+		RemoveComponent(220);
+	}
+
+	public TimeOfDay timeOfDay { get { return (TimeOfDay)GetComponent(221); } }
+	public bool hasTimeOfDay { get { return HasComponent(221); } }
+
+	public void AddTimeOfDay(float newF) {
+		var index = 221;
+		var component = (TimeOfDay)CreateComponent(index, typeof(TimeOfDay));
+		component.f = newF;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTimeOfDay(float newF) {
+		var index = 221;
+		var component = (TimeOfDay)CreateComponent(index, typeof(TimeOfDay));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTimeOfDay() {
+		RemoveComponent(221);
+	}
+
+	public TimeToLive timeToLive { get { return (TimeToLive)GetComponent(222); } }
+	public bool hasTimeToLive { get { return HasComponent(222); } }
+
+	public void AddTimeToLive(float newF) {
+		var index = 222;
+		var component = (TimeToLive)CreateComponent(index, typeof(TimeToLive));
+		component.f = newF;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTimeToLive(float newF) {
+		var index = 222;
+		var component = (TimeToLive)CreateComponent(index, typeof(TimeToLive));
+		component.f = newF;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTimeToLive() {
+		RemoveComponent(222);
+	}
+
+	public TotalEnemiesDestroyedThisTurn totalEnemiesDestroyedThisTurn { get { return (TotalEnemiesDestroyedThisTurn)GetComponent(223); } }
+	public bool hasTotalEnemiesDestroyedThisTurn { get { return HasComponent(223); } }
+
+	/// <summary>
+	/// The count is written as given. Incrementing it needs a read through
+	/// totalEnemiesDestroyedThisTurn followed by a Replace call, because that raises the change
+	/// event.
+	/// </summary>
+	public void AddTotalEnemiesDestroyedThisTurn(int newI) {
+		var index = 223;
+		var component = (TotalEnemiesDestroyedThisTurn)CreateComponent(index, typeof(TotalEnemiesDestroyedThisTurn));
+		component.i = newI;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTotalEnemiesDestroyedThisTurn(int newI) {
+		var index = 223;
+		var component = (TotalEnemiesDestroyedThisTurn)CreateComponent(index, typeof(TotalEnemiesDestroyedThisTurn));
+		component.i = newI;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTotalEnemiesDestroyedThisTurn() {
+		RemoveComponent(223);
+	}
+
+	public bool TrackedPosition {
+		get { return HasComponent(224); }
+		set {
+			// Setting this flag to true twice adds the component only once. Setting it to false on
+			// an entity without it is also a no-op.
+			if (value != TrackedPosition) {
+				var index = 224;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: trackedPositionComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public bool TrackedRotation {
+		get { return HasComponent(225); }
+		set {
+			if (value != TrackedRotation) {
+				var index = 225;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: trackedRotationComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public TrackedTransform trackedTransform { get { return (TrackedTransform)GetComponent(226); } }
+	public bool hasTrackedTransform { get { return HasComponent(226); } }
+
+	/// <summary>
+	/// The Transform is held as a plain reference. If its GameObject is destroyed, the stored field
+	/// compares equal to null under Unity's rules.
+	/// </summary>
+	public void AddTrackedTransform(Transform newT) {
+		var index = 226;
+		var component = (TrackedTransform)CreateComponent(index, typeof(TrackedTransform));
+		component.t = newT;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTrackedTransform(Transform newT) {
+		var index = 226;
+		var component = (TrackedTransform)CreateComponent(index, typeof(TrackedTransform));
+		component.t = newT;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTrackedTransform() {
+		RemoveComponent(226);
+	}
+
+	/// <summary>
+	/// This index sits outside the 200s range because transform linking comes through
+	/// ITransformLinkEntity. It must match that interface's index.
+	/// </summary>
+	public TransformLink transformLink { get { return (TransformLink)GetComponent(282); } }
+	public bool hasTransformLink { get { return HasComponent(282); } }
+
+	public void AddTransformLink(Transform newT) {
+		var index = 282;
+		var component = (TransformLink)CreateComponent(index, typeof(TransformLink));
+		component.t = newT;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTransformLink(Transform newT) {
+		var index = 282;
+		var component = (TransformLink)CreateComponent(index, typeof(TransformLink));
+		component.t = newT;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTransformLink() {
+		RemoveComponent(282);
+	}
+
+	public bool TriggerEnter {
+		get { return HasComponent(227); }
+		set {
+			// The trigger flags follow the same pattern. A system that sets the flag to false must
+			// expect no event if the flag was already absent.
+			if (value != TriggerEnter) {
+				var index = 227;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: triggerEnterComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public TriggerEventKey triggerEventKey { get { return (TriggerEventKey)GetComponent(228); } }
+	public bool hasTriggerEventKey { get { return HasComponent(228); } }
+
+	public void AddTriggerEventKey(string newS) {
+		var index = 228;
+		var component = (TriggerEventKey)CreateComponent(index, typeof(TriggerEventKey));
+		component.s = newS;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTriggerEventKey(string newS) {
+		var index = 228;
+		var component = (TriggerEventKey)CreateComponent(index, typeof(TriggerEventKey));
+		component.s = newS;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTriggerEventKey() {
+		RemoveComponent(228);
+	}
+
+	public bool TriggerExit {
+		get { return HasComponent(229); }
+		set {
+			if (value != TriggerExit) {
+				var index = 229;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: triggerExitComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	public TriggerOtherCollision triggerOtherCollision { get { return (TriggerOtherCollision)GetComponent(231); } }
+	public bool hasTriggerOtherCollision { get { return HasComponent(231); } }
+
+	/// <summary>
+	/// The Collision is stored as given. Anything that needs its contact data should read it while
+	/// the component is attached rather than keeping it longer.
+	/// </summary>
+	public void AddTriggerOtherCollision(Collision newC) {
+		var index = 231;
+		var component = (TriggerOtherCollision)CreateComponent(index, typeof(TriggerOtherCollision));
+		component.c = newC;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTriggerOtherCollision(Collision newC) {
+		var index = 231;
+		var component = (TriggerOtherCollision)CreateComponent(index, typeof(TriggerOtherCollision));
+		component.c = newC;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTriggerOtherCollision() {
+		RemoveComponent(231);
+	}
+
+	/// <summary>
+	/// Index 230 comes before 231 here even though this block is written after the collision block.
+	/// Ordering in the file does not matter; only the index values must be unique and correct.
+	/// </summary>
+	public TriggerOther triggerOther { get { return (TriggerOther)GetComponent(230); } }
+	public bool hasTriggerOther { get { return HasComponent(230); } }
+
+	public void AddTriggerOther(Collider newC) {
+		var index = 230;
+		var component = (TriggerOther)CreateComponent(index, typeof(TriggerOther));
+		component.c = newC;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTriggerOther(Collider newC) {
+		var index = 230;
+		var component = (TriggerOther)CreateComponent(index, typeof(TriggerOther));
+		component.c = newC;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTriggerOther() {
+		RemoveComponent(230);
+	}
+
+	public TriggerSource triggerSource { get { return (TriggerSource)GetComponent(232); } }
+	public bool hasTriggerSource { get { return HasComponent(232); } }
+
+	public void AddTriggerSource(Collider newC) {
+		var index = 232;
+		var component = (TriggerSource)CreateComponent(index, typeof(TriggerSource));
+		component.c = newC;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTriggerSource(Collider newC) {
+		var index = 232;
+		var component = (TriggerSource)CreateComponent(index, typeof(TriggerSource));
+		component.c = newC;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTriggerSource() {
+		RemoveComponent(232);
+	}
+
+	public bool TriggerStay {
+		get { return HasComponent(233); }
+		set {
+			if (value != TriggerStay) {
+				var index = 233;
+				if (value) {
+					var componentPool = GetComponentPool(index);
+					var component = componentPool.Count > 0
+							? componentPool.Pop()
+							: triggerStayComponent;
+
+					AddComponent(index, component);
+				} else {
+					RemoveComponent(index);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// As with every getter here, reading turnLength on an entity without it throws. Guard the read
+	/// with hasTurnLength.
+	/// </summary>
+	public TurnLength turnLength { get { return (TurnLength)GetComponent(234); } }
+	public bool hasTurnLength { get { return HasComponent(234); } }
+
+	/// <summary>
+	/// The turn length is an int, so any fractional part must be resolved before this call.
+	/// </summary>
+	public void AddTurnLength(int newI) {
+		var index = 234;
+		var component = (TurnLength)CreateComponent(index, typeof(TurnLength));
+		component.i = newI;
+		AddComponent(index, component);
+	}
+
+	public void ReplaceTurnLength(int newI) {
+		var index = 234;
+		var component = (TurnLength)CreateComponent(index, typeof(TurnLength));
+		component.i = newI;
+		ReplaceComponent(index, component);
+	}
+
+	public void RemoveTurnLength() {
+		RemoveComponent(234);
+	}
+
+	public UnitAnimationOverrideFixedPitch unitAnimationOverrideFixedPitch { get { return (UnitAnimationOverrideFixedPitch)GetComponent(235); } }
+}

@@ -1,0 +1,12 @@
+//This class is generated
+using System.Collections.Generic;
+using Entitas.CodeGeneration.Attributes;
+
+[DontGenerate(false)]
+public sealed class CombatAnyAssetListenerComponent : Entitas.IComponent {
+
+    /// <summary>
+    /// Event systems copy this list before calling it, so a listener may unsubscribe mid-callback.
+    /// </summary>
+    public List<ICombatAnyAssetListener> value;
+}

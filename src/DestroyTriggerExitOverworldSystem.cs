@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using Entitas;
+
+/// <summary>
+/// Destroys each TriggerExit entity at cleanup, so an exit event is seen only in the frame it was
+/// raised.
+/// </summary>
+public sealed class DestroyTriggerExitOverworldSystem : ICleanupSystem {
+
+    readonly IGroup<OverworldEntity> _group;
+    /// <summary>
+    /// Reused so the per-frame snapshot does not allocate.
+    /// </summary>
+    readonly List<OverworldEntity> _buffer = new List<OverworldEntity>();
+
+    public DestroyTriggerExitOverworldSystem(Contexts contexts) {
+        _group = contexts.overworld.GetGroup(OverworldMatcher.TriggerExit);
+    }
+
+    public void Cleanup() {
+        // Iterates the copy, because Destroy removes entities from the group. The entire entity is
+        // destroyed.
+        foreach (var e in _group.GetEntities(_buffer)) {
+            e.Destroy();
+        }
+    }
+}

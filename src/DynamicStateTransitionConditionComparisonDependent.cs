@@ -1,0 +1,48 @@
+using UnityEngine;
+
+public class DynamicStateTransitionConditionComparisonDependent : StateMachineBehaviour
+{
+	public string debugStateMachineBehaviour = "debugStateMachineBehaviour";
+
+	public string stateName;
+
+	public float transitionDuration;
+
+	public string conditionParam = "debugStateMachineBehaviour";
+
+	public bool conditionValue = true;
+
+	private bool initialTransition = true;
+
+	private float transitionOffset;
+
+	private bool condition;
+
+	public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+	{
+		initialTransition = true;
+	}
+
+	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+	{
+		bool @bool = animator.GetBool(debugStateMachineBehaviour);
+		condition = animator.GetBool(conditionParam);
+		transitionOffset = stateInfo.normalizedTime;
+		string arg = animator.GetLayerName(layerIndex) + "." + stateName;
+		// The cross-fade fires only once per entry, even if the condition stays met.
+		if (condition == conditionValue && initialTransition)
+		{
+			initialTransition = false;
+			animator.CrossFade(stateName, transitionDuration, layerIndex, transitionOffset);
+			if (@bool)
+			{
+				Debug.Log($"\nstateEarlyExitTrigger: {arg}: {transitionOffset} is greatar than {transitionOffset} transition offset");
+			}
+		}
+	}
+
+	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+	{
+		condition = false;
+	}
+}

@@ -1,0 +1,6 @@
+public interface IAnyShowProjectionsListener {
+    /// <summary>
+    /// Raised when any input entity gains the show-projections flag component.
+    /// </summary>
+    void OnAnyShowProjections(InputEntity entity);
+}

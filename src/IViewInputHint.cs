@@ -1,0 +1,7 @@
+public interface IViewInputHint
+{
+    /// <summary>
+    /// Implementers redraw their input hints whenever this is called on them.
+    /// </summary>
+    void RefreshInputHint();
+}

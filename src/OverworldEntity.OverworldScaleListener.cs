@@ -1,0 +1,12 @@
+//This class is generated
+using System.Collections.Generic;
+using Entitas.CodeGeneration.Attributes;
+
+[DontGenerate(false)]
+public sealed class OverworldScaleListenerComponent : Entitas.IComponent {
+
+    /// <summary>
+    /// Several listeners may share this list, and it is copied before any of them are called.
+    /// </summary>
+    public List<IOverworldScaleListener> value;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace PhantomBrigade.AI.BT.Samples {
+    public class EditorSampleBehaviourSave : MonoBehaviour {
+    }
+}

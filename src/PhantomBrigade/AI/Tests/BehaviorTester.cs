@@ -1,0 +1,11 @@
+using UnityEngine;
+using PhantomBrigade.AI;
+
+namespace PhantomBrigade.AI.Tests
+{
+    /// <summary>
+    /// MonoBehaviour with no members.
+    /// </summary>
+    public class BehaviorTester : MonoBehaviour {
+    }
+}

@@ -1,0 +1,16 @@
+using Entitas;
+using Entitas.CodeGeneration.Attributes;
+using UnityEngine;
+
+namespace PhantomBrigade.Combat.Components
+{
+    /// <summary>
+    /// Removed at cleanup, so the impulse is held for a single frame.
+    /// </summary>
+    [Cleanup(CleanupMode.RemoveComponent)]
+	[Combat]
+	public sealed class CollisionImpulse : IComponent
+    {
+        public Vector3 v;
+    }
+}

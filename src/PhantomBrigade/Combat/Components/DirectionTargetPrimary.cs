@@ -1,0 +1,15 @@
+using Entitas;
+using UnityEngine;
+
+namespace PhantomBrigade.Combat.Components
+{
+	/// <summary>
+	/// Holds a direction and a countdown, held apart from the secondary target.
+	/// </summary>
+	[Combat]
+    public sealed class DirectionTargetPrimary : IComponent
+    {
+	    public Vector3 v;
+		public float countdown;
+    }
+}

@@ -1,0 +1,13 @@
+using Entitas;
+
+namespace PhantomBrigade.Combat.Components
+{
+	/// <summary>
+	/// Single float per entity; no range is enforced here.
+	/// </summary>
+	[Combat]
+    public sealed class ProjectileGuidanceProgress : IComponent
+    {
+    	public float f;
+    }
+}

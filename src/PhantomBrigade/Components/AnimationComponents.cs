@@ -1,0 +1,6 @@
+using PhantomBrigade.Functions;
+using Unity.Entities;
+
+namespace PhantomBrigade.Components
+{
+}

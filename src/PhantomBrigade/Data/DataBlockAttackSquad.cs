@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using PhantomBrigade.AI;
+using PhantomBrigade.AIOverworld;
+using PhantomBrigade.AIOverworld.Utilities;
+using Entitas;
+using PhantomBrigade.Overworld.Utility;
+using PhantomBrigade.Functions;
+using UnityEngine;
+using YamlDotNet.Serialization;
+
+namespace PhantomBrigade.Data {
+	/// <summary>
+	/// Tag rules for an attack squad's origin, its destination and the squad itself.
+	/// </summary>
+	[Serializable]
+	public class DataBlockAttackSquad : DataContainer {
+		/// <summary>
+		/// All three collections start empty, not null, when omitted from config.
+		/// </summary>
+		public List<DataBlockOverworldSpawningSubcheckTag> originLocationTags = new List<DataBlockOverworldSpawningSubcheckTag>();
+		public List<DataBlockOverworldSpawningSubcheckTag> destinationLocationTags = new List<DataBlockOverworldSpawningSubcheckTag>();
+		public Dictionary<string, bool> attackSquadTags = new Dictionary<string, bool>();
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace PhantomBrigade.Data
+{
+    public class DataBlockOverworldEventCheckAction
+    {
+        public EntityCheckMethod actionMethod;
+        public List<DataBlockOverworldEventSubcheckAction> actions;
+    }
+}

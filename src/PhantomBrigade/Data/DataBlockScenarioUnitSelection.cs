@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Data
+{
+    public class DataBlockScenarioUnitSelection
+    {
+        /// <summary>
+        /// The unit is looked up by its internal name.
+        /// </summary>
+        public string nameInternal;
+    }
+}

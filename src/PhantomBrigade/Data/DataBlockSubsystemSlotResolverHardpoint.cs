@@ -1,0 +1,7 @@
+namespace PhantomBrigade.Data {
+	/// <summary>
+	/// Adds no fields, so it carries nothing beyond its type.
+	/// </summary>
+	public class DataBlockSubsystemSlotResolverHardpoint : DataBlockSubsystemSlotResolver {
+	}
+}

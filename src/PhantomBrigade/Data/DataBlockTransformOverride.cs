@@ -1,0 +1,12 @@
+using Phase;
+using UnityEngine;
+
+namespace PhantomBrigade.Data
+{
+    public class DataBlockTransformOverride
+    {
+        public bool root = false;
+        public Vector3 position;
+        public Vector3 rotation;
+    }
+}

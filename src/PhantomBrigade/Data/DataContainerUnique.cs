@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+namespace PhantomBrigade.Data
+{
+    [Serializable]
+    public class DataContainerUnique
+    {
+        /// <summary>
+        /// These do nothing by default. Subclasses override them to convert fields the serializer
+        /// can't write, around save and load.
+        /// </summary>
+        public virtual void OnBeforeSerialization()
+        {
+
+        }
+
+        public virtual void OnAfterDeserialization()
+        {
+
+        }
+    }
+
+    [Serializable]
+    public class DataContainerAITargetingProfile : DataContainer
+    {
+        public int priority = 0;
+        /// <summary>
+        /// Holds one weight per targeting stat. Stats with no entry have no value here at all.
+        /// </summary>
+        public Dictionary<AI.CombatAITargetingUtils.StatType, float> values = new Dictionary<AI.CombatAITargetingUtils.StatType, float>();
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.Scripting;
+using System.Xml.Serialization;
+using Sirenix.OdinInspector;
+using Rewired;
+using PhantomBrigade.Data;
+using PhantomBrigade.Combat.Systems;
+using PBSerialization;
+
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// Each device field starts at zero until it is assigned.
+    /// </summary>
+    public class InputMap
+    {
+        public int keyboard = 0;
+        public int mouse = 0;
+        public int gamepad = 0;
+    }
+}

@@ -1,0 +1,13 @@
+    using Entitas;
+
+    namespace PhantomBrigade.Game
+    {
+        /// <summary>
+        /// A single float in the equipment context; nothing here bounds it.
+        /// </summary>
+        [Equipment]
+        public sealed class DestructionProgress : IComponent
+        {
+            public float f;
+        }
+    }

@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Linking
+{
+    /// <summary>
+    /// Notified with whether the player has recognized the entity.
+    /// </summary>
+    public interface IOverworldPlayerRecognizedLink
+    {
+        void OnPlayerRecognized(bool recognized);
+    }
+}

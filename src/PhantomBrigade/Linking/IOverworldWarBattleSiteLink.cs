@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Linking
+{
+    /// <summary>
+    /// Reports battle site state together with its progress.
+    /// </summary>
+    public interface IOverworldWarBattleSiteLink
+    {
+        void OnWarBattleSiteChange(bool isWarBattleSite, float progress);
+    }
+}

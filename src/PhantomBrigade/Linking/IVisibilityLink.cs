@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Linking
+{
+    /// <summary>
+    /// Notified when the entity becomes visible or hidden.
+    /// </summary>
+    public interface IVisibilityLink
+    {
+        void OnVisibility(bool visible);
+    }
+}
