@@ -1,0 +1,102 @@
+// Stand-in for the engine's Application: always playing; its folders are on this machine under the folder named by the
+// GAME_DATA_DIR environment variable (default: ~/.local/share/game-data); Quit stops the stand-in's player loop.
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
+    public enum ApplicationInstallMode { Unknown = 0, Store = 1, DeveloperBuild = 2, Adhoc = 3, Enterprise = 4, Editor = 5 }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+        public static event Action lowMemory;
+
+        internal static void OnLog(string condition, string stackTrace, LogType type)
+        {
+            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+            logMessageReceived?.Invoke(condition, stackTrace, type);
+        }
+
+        static string s_Root;
+        static string Root
+        {
+            get
+            {
+                if (s_Root != null) return s_Root;
+                string root = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+                if (string.IsNullOrEmpty(root))
+                    root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "game-data");
+                s_Root = Path.GetFullPath(root);
+                return s_Root;
+            }
+        }
+        static string Folder(params string[] parts)
+        {
+            string path = Path.Combine(Root, Path.Combine(parts));
+            Directory.CreateDirectory(path);
+            return path.Replace('\\', '/');
+        }
+
+        public static string dataPath => Folder("Data");
+        public static string streamingAssetsPath => Folder("Data", "StreamingAssets");
+        public static string persistentDataPath => Folder("Persistent");
+        public static string temporaryCachePath => Folder("Cache");
+        public static string consoleLogPath => Path.Combine(Folder("Logs"), "Player.log").Replace('\\', '/');
+
+        public static bool isPlaying => true;
+        public static bool isEditor => false;
+        public static bool isBatchMode => true;
+        public static bool isFocused => true;
+        public static bool isMobilePlatform => false;
+        public static bool isConsolePlatform => false;
+        public static bool runInBackground { get; set; } = true;
+        public static int targetFrameRate { get; set; } = -1;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
+        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+
+        public static RuntimePlatform platform =>
+            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
+            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+
+        static Assembly Entry => Assembly.GetEntryAssembly() ?? typeof(Application).Assembly;
+        public static string productName => Entry.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? Entry.GetName().Name;
+        public static string companyName => Entry.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company ?? "";
+        public static string version => Entry.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? Entry.GetName().Version?.ToString() ?? "";
+        public static string identifier => companyName.Length > 0 ? $"{companyName}.{productName}" : productName;
+        public static string unityVersion => "";
+        public static string buildGUID => "";
+        public static bool genuine => true;
+        public static bool genuineCheckAvailable => false;
+
+        public static void Quit() => Quit(0);
+        public static void Quit(int exitCode)
+        {
+            if (wantsToQuit != null)
+                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
+                    if (!f()) return;
+            PlayerLoopRunner.exitCode = exitCode;
+            if (PlayerLoopRunner.quitRequested) return;
+            PlayerLoopRunner.quitRequested = true;
+            PlayerLoopRunner.SendQuit();
+            quitting?.Invoke();
+            PlayerPrefs.Save();
+        }
+
+        // There is no browser here: the request is logged.
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
+        public static bool CanStreamedLevelBeLoaded(string levelName) => false;
+    }
+
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+}
