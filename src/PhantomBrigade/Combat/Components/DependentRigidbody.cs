@@ -3,7 +3,6 @@ using UnityEngine;
 using Entitas.CodeGeneration.Attributes;
 using PhantomBrigade.Combat.Systems;
 using UnityEngine.Jobs;
-using Faction = PhantomBrigade.Combat.Systems.Faction;
 
 namespace PhantomBrigade.Combat.Components
 {

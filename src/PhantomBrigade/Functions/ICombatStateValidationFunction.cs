@@ -1,0 +1,12 @@
+using Content.Code.Utility;
+
+namespace PhantomBrigade.Functions
+{
+    /// <summary>
+    /// A function a scenario state holds, evaluated when the state is allowed to evaluate and its context matches.
+    /// </summary>
+    [TypeHinted]
+    public interface ICombatStateValidationFunction
+    {
+    }
+}

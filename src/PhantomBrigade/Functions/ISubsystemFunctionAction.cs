@@ -1,0 +1,12 @@
+using Content.Code.Utility;
+
+namespace PhantomBrigade.Functions
+{
+    /// <summary>
+    /// A subsystem function tied to an action of the part the subsystem sits in.
+    /// </summary>
+    [TypeHinted]
+    public interface ISubsystemFunctionAction
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Content.Code.Utility;
+
+namespace PhantomBrigade.Functions
+{
+    /// <summary>
+    /// A subsystem function run on the general part events of its unit.
+    /// </summary>
+    [TypeHinted]
+    public interface ISubsystemFunctionGeneral
+    {
+    }
+}

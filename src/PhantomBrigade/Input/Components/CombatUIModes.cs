@@ -1,0 +1,22 @@
+namespace PhantomBrigade.Input.Components
+{
+    /// <summary>
+    /// What the combat UI is doing, held by the unique CombatUIMode component of the input context.
+    /// </summary>
+    public enum CombatUIModes
+    {
+        None,
+        Undefined,
+        Unit_Selection,
+        Path_Drawing,
+        Wait_Drawing,
+        Time_Placement,
+        Targeting_Locations,
+        Targeting_Units,
+        Marker_Targeting_Unit,
+        AI_Planning,
+        Simulating,
+        Replay,
+        End
+    }
+}
