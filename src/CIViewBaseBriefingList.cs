@@ -3,7 +3,6 @@ using PhantomBrigade;
 using UnityEngine;
 using PhantomBrigade.Game;
 using PhantomBrigade.Data;
-using L = PhantomBrigade.Languages;
 using UnityUtilities;
 
 /// <summary>

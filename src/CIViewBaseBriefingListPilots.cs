@@ -2,7 +2,6 @@ using PhantomBrigade;
 using UnityEngine;
 using PhantomBrigade.Game;
 using PhantomBrigade.Data;
-using L = PhantomBrigade.Languages;
 
 /// <summary>
 /// Pilot list: shows living, undestroyed pilots with health as a percentage.

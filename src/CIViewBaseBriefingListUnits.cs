@@ -2,7 +2,6 @@ using PhantomBrigade;
 using UnityEngine;
 using PhantomBrigade.Game;
 using PhantomBrigade.Data;
-using L = PhantomBrigade.Languages;
 
 /// <summary>
 /// Unit list: shows units that are neither destroyed nor wrecked, with their equipment state.

@@ -4,7 +4,6 @@ using UnityEngine;
 using Entitas;
 using PhantomBrigade.Overworld.Components;
 using PhantomBrigade.Data;
-using static PhantomBrigade.GlobalRandom;
 using static UtilityMath;
 
 namespace PhantomBrigade.Overworld.Systems
