@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// Holds the engine curve that a data block evaluates; its YAML form is AnimationCurveSerialized.
+    /// </summary>
+    public class AnimationCurveContainer
+    {
+        public AnimationCurve curve;
+
+        public AnimationCurveContainer()
+        {
+            curve = new AnimationCurve();
+        }
+
+        public AnimationCurveContainer(AnimationCurve curve)
+        {
+            this.curve = curve;
+        }
+    }
+}
