@@ -1,5 +1,4 @@
 using UnityEngine;
-using Entitas.Unity;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Overworld.Components;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Entitas.Unity;
 
 using Random = UnityEngine.Random;
 
