@@ -170,13 +170,8 @@ namespace Entitas
             }
         }
 
-        public IComponent GetComponent(int index)
-        {
-            var component = _components[index];
-            if (component == null)
-                throw new EntitasException("Cannot get component '" + NameOf(index) + "' from " + this + "!", "The entity does not have it; check with Has first.");
-            return component;
-        }
+        /// <summary>The component in the slot, null when absent: the generated getters leave the check to their callers.</summary>
+        public IComponent GetComponent(int index) => _components[index];
 
         public IComponent[] GetComponents()
         {
