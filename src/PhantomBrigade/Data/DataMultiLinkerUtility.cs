@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// The hooks the linkers register per container type: what runs after a library is read, how
+    /// its text is resolved, and what wraps the export of its text into the text library.
+    /// </summary>
+    public static class DataMultiLinkerUtility
+    {
+        private static Type[] typesInAssembly;
+        private static readonly Dictionary<Type, Action> callbacksOnAfterDeserialization = new Dictionary<Type, Action>();
+        private static readonly Dictionary<Type, Action> callbacksOnTextResolution = new Dictionary<Type, Action>();
+        private static readonly Dictionary<Type, KeyValuePair<Action, Action>> callbacksOnTextExport = new Dictionary<Type, KeyValuePair<Action, Action>>();
+
+        /// <summary>
+        /// The text of the type lives in one sector: it becomes the type's only sector key, and the
+        /// export of its text marks and then prunes that sector.
+        /// </summary>
+        public static void RegisterStandardTextHandling(Type dataType, ref List<string> textSectorKeys, string sectorKey)
+        {
+            textSectorKeys = new List<string> { sectorKey };
+            RegisterOnTextExport(dataType,
+                () => TextLibraryHelper.OnBeforeTextExport(dataType, sectorKey),
+                () => TextLibraryHelper.OnAfterTextExport(dataType, sectorKey));
+        }
+
+        public static void RegisterOnTextExport(Type dataType, Action onBeforeExport, Action onAfterExport)
+        {
+            if (dataType == null)
+                return;
+            callbacksOnTextExport[dataType] = new KeyValuePair<Action, Action>(onBeforeExport, onAfterExport);
+        }
+
+        public static void RegisterOnAfterDeserialization(Type dataType, Action callback)
+        {
+            if (dataType == null || callback == null)
+                return;
+            callbacksOnAfterDeserialization[dataType] = callback;
+        }
+
+        public static void RegisterTextResolution(Type dataType, Action callback)
+        {
+            if (dataType == null || callback == null)
+                return;
+            callbacksOnTextResolution[dataType] = callback;
+        }
+
+        public static void OnAfterDeserialization(Type dataType)
+        {
+            if (dataType != null && callbacksOnAfterDeserialization.TryGetValue(dataType, out var callback))
+                callback.Invoke();
+        }
+
+        /// <summary>
+        /// Resolves the text of every loaded library with text again, e.g. after the language changed.
+        /// </summary>
+        public static void ResolveTextInLoadedData()
+        {
+            foreach (var callback in callbacksOnTextResolution.Values.ToList())
+                callback.Invoke();
+        }
+
+        /// <summary>
+        /// The class deriving directly from the given generic linker with the given container type,
+        /// e.g. DataMultiLinkerCreditsGroup for DataMultiLinker&lt;DataContainerCreditsGroup&gt;.
+        /// </summary>
+        public static Type FindLinkerType(Type genericLinker, Type dataType)
+        {
+            Type closed = genericLinker.MakeGenericType(dataType);
+            if (typesInAssembly == null)
+                typesInAssembly = typeof(DataMultiLinkerUtility).Assembly.GetTypes();
+            foreach (var type in typesInAssembly)
+            {
+                if (!type.IsAbstract && type.BaseType == closed)
+                    return type;
+            }
+            return null;
+        }
+    }
+}
