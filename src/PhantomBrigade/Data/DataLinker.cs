@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 
 namespace PhantomBrigade.Data
@@ -6,9 +7,10 @@ namespace PhantomBrigade.Data
     /// <summary>
     /// One settings container of type T, read from one YAML file (see Paths.GetLinkerPath) on
     /// first use and kept in data for every caller; LoadData reads it again. A missing or broken
-    /// file leaves the defaults the container declares.
+    /// file leaves the defaults the container declares. The container's load and save hooks run
+    /// around reading and writing (a keyed container gets the file name as its key).
     /// </summary>
-    public class DataLinker<T> : MonoBehaviour where T : DataContainerUnique, new()
+    public class DataLinker<T> : MonoBehaviour where T : class, new()
     {
         public static readonly Type dataType = typeof(T);
 
@@ -38,7 +40,10 @@ namespace PhantomBrigade.Data
             }
 
             dataInternal = loaded;
-            dataInternal.OnAfterDeserialization();
+            if (dataInternal is DataContainerUnique unique)
+                unique.OnAfterDeserialization();
+            else if (dataInternal is DataContainer container)
+                container.OnAfterDeserialization(Path.GetFileNameWithoutExtension(filename));
         }
 
         public static void SaveData()
@@ -50,7 +55,10 @@ namespace PhantomBrigade.Data
             }
 
             Paths.GetLinkerPath(dataType, out string folder, out string filename);
-            dataInternal.OnBeforeSerialization();
+            if (dataInternal is DataContainerUnique unique)
+                unique.OnBeforeSerialization();
+            else if (dataInternal is DataContainer container)
+                container.OnBeforeSerialization();
             UtilitiesYAML.SaveDataToFile(folder, filename, dataInternal, true);
         }
     }

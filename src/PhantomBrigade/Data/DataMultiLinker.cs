@@ -28,7 +28,7 @@ namespace PhantomBrigade.Data
         private static SortedDictionary<string, T> dataInternal = new SortedDictionary<string, T>();
         private static SortedDictionary<string, string> keyUpgrades = new SortedDictionary<string, string>();
         private static bool loadedOnce = false;
-        private static DataMultiLinker<T> linker;
+        private static List<DataMultiLinker<T>> linkers;
         private static readonly List<T> dataListTemp = new List<T>();
 
         public static SortedDictionary<string, T> data
@@ -90,19 +90,17 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Creates the linker component declared for T once, as loading the scene holding the data
-        /// linkers would; its constructor registers the hooks of the type.
+        /// Creates the linker components declared for T once, as loading the scene holding the data
+        /// linkers would; their constructors register the hooks of the type.
         /// </summary>
         private static void EnsureLinker()
         {
-            if (linker != null)
+            if (linkers != null)
                 return;
 
-            Type typeLinker = DataMultiLinkerUtility.FindLinkerType(typeof(DataMultiLinker<>), dataType);
-            if (typeLinker == null)
-                return;
-
-            linker = (DataMultiLinker<T>)Activator.CreateInstance(typeLinker);
+            linkers = new List<DataMultiLinker<T>>();
+            foreach (var typeLinker in DataMultiLinkerUtility.FindLinkerTypes(typeof(DataMultiLinker<>), dataType))
+                linkers.Add((DataMultiLinker<T>)Activator.CreateInstance(typeLinker));
         }
 
         /// <summary>

@@ -64,20 +64,15 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// The class deriving directly from the given generic linker with the given container type,
+        /// The classes deriving directly from the given generic linker with the given container type,
         /// e.g. DataMultiLinkerCreditsGroup for DataMultiLinker&lt;DataContainerCreditsGroup&gt;.
         /// </summary>
-        public static Type FindLinkerType(Type genericLinker, Type dataType)
+        public static List<Type> FindLinkerTypes(Type genericLinker, Type dataType)
         {
             Type closed = genericLinker.MakeGenericType(dataType);
             if (typesInAssembly == null)
                 typesInAssembly = typeof(DataMultiLinkerUtility).Assembly.GetTypes();
-            foreach (var type in typesInAssembly)
-            {
-                if (!type.IsAbstract && type.BaseType == closed)
-                    return type;
-            }
-            return null;
+            return typesInAssembly.Where(type => !type.IsAbstract && type.BaseType == closed).ToList();
         }
     }
 }
