@@ -27,6 +27,7 @@ namespace PhantomBrigade.Data
         private static DataContainerTextLocalization localization;
         private static SortedDictionary<string, DataContainerTextSectorLocalization> sectorsLocalization = new SortedDictionary<string, DataContainerTextSectorLocalization>();
         private static readonly List<CILabel> labels = new List<CILabel>();
+        private static readonly HashSet<string> textsMissing = new HashSet<string>();
 
         /// <summary>
         /// Lists the languages: the library's own, then every localization folder holding a core file.
@@ -145,29 +146,31 @@ namespace PhantomBrigade.Data
 
         /// <summary>
         /// The display text of an entry: localized when the localization has it, else from the
-        /// library; empty when neither has it, with a warning when logMissing is set.
+        /// library; empty when neither has it (reported once per entry). With replaceTagsInText,
+        /// the input tags in it show the current bindings (see TextLibraryHelper.ReplaceTags).
         /// </summary>
-        public static string GetText(string sectorKey, string textKey, bool logMissing = false)
+        public static string GetText(string sectorKey, string textKey, bool replaceTagsInText = true)
         {
             EnsureLibrary();
             if (string.IsNullOrEmpty(sectorKey) || string.IsNullOrEmpty(textKey))
+                return string.Empty;
+
+            string text = null;
+            if (localization != null && sectorsLocalization.TryGetValue(sectorKey, out var sectorLocalized) && sectorLocalized.entries != null &&
+                sectorLocalized.entries.TryGetValue(textKey, out var entryLocalized) && entryLocalized != null && !string.IsNullOrEmpty(entryLocalized.textProcessed))
+                text = entryLocalized.textProcessed;
+            else if (sectorsLibrary.TryGetValue(sectorKey, out var sector) && sector.entries != null &&
+                sector.entries.TryGetValue(textKey, out var entry) && entry != null)
+                text = entry.textProcessed;
+
+            if (text == null)
             {
-                if (logMissing)
-                    Debug.LogWarning($"Can't get text: null or empty sector ({sectorKey}) or key ({textKey})");
+                if (textsMissing.Add(sectorKey + "/" + textKey))
+                    Debug.LogWarning($"Can't find text {sectorKey}/{textKey}");
                 return string.Empty;
             }
 
-            if (localization != null && sectorsLocalization.TryGetValue(sectorKey, out var sectorLocalized) && sectorLocalized.entries != null &&
-                sectorLocalized.entries.TryGetValue(textKey, out var entryLocalized) && entryLocalized != null && !string.IsNullOrEmpty(entryLocalized.textProcessed))
-                return entryLocalized.textProcessed;
-
-            if (sectorsLibrary.TryGetValue(sectorKey, out var sector) && sector.entries != null &&
-                sector.entries.TryGetValue(textKey, out var entry) && entry != null)
-                return entry.textProcessed ?? string.Empty;
-
-            if (logMissing)
-                Debug.LogWarning($"Can't find text {sectorKey}/{textKey}");
-            return string.Empty;
+            return replaceTagsInText ? TextLibraryHelper.ReplaceTags(text) : text;
         }
 
         /// <summary>
@@ -188,7 +191,7 @@ namespace PhantomBrigade.Data
 
                 var result = new List<string>(collection.entries.Count);
                 foreach (var textKey in collection.entries)
-                    result.Add(GetText(kvp.Key, textKey));
+                    result.Add(GetText(kvp.Key, textKey, false));
                 return result;
             }
             return null;

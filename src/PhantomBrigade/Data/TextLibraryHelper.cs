@@ -7,13 +7,17 @@ namespace PhantomBrigade.Data
 {
     /// <summary>
     /// Text processing shared by the text library and the views: line break markers, input
-    /// bindings in hints, and the marking and pruning of a sector around an export of text from
+    /// bindings in text and hints, and the marking and pruning of a sector around an export of text from
     /// the data into the library.
     /// </summary>
     public static class TextLibraryHelper
     {
         /// <summary> The marker of a line break in stored text: a backslash and an "n". </summary>
         private const string newlineMarker = "\\n";
+
+        /// <summary> The tag of an input binding in text: "[input=action_key]". </summary>
+        private const string tagInputStart = "[input=";
+        private const char tagInputEnd = ']';
 
         private static readonly StringBuilder sb = new StringBuilder();
 
@@ -41,6 +45,34 @@ namespace PhantomBrigade.Data
             string result = text.Replace("\r", string.Empty).Trim('\n');
             removedNewlineCount = lengthOriginal - result.Length;
             return result;
+        }
+
+        /// <summary>
+        /// Replaces every input tag ("[input=action_key]") with the current binding of the action.
+        /// </summary>
+        public static string ReplaceTags(string text)
+        {
+            if (string.IsNullOrEmpty(text) || !text.Contains(tagInputStart))
+                return text;
+
+            sb.Clear();
+            int index = 0;
+            while (index < text.Length)
+            {
+                int start = text.IndexOf(tagInputStart, index, StringComparison.Ordinal);
+                int end = start >= 0 ? text.IndexOf(tagInputEnd, start + tagInputStart.Length) : -1;
+                if (start < 0 || end < 0)
+                {
+                    sb.Append(text, index, text.Length - index);
+                    break;
+                }
+
+                sb.Append(text, index, start - index);
+                string actionKey = text.Substring(start + tagInputStart.Length, end - start - tagInputStart.Length);
+                sb.Append(SettingUtility.GetValueTextForInputAction(actionKey));
+                index = end + 1;
+            }
+            return sb.ToString();
         }
 
         /// <summary>

@@ -5,9 +5,9 @@ namespace PhantomBrigade.Data
     /// </summary>
     public static class Txt
     {
-        public static string Get(string sectorKey, string textKey, bool logMissing = false)
+        public static string Get(string sectorKey, string textKey, bool replaceTagsInText = true)
         {
-            return DataManagerText.GetText(sectorKey, textKey, logMissing);
+            return DataManagerText.GetText(sectorKey, textKey, replaceTagsInText);
         }
     }
 }
