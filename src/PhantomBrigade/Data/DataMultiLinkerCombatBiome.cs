@@ -9,6 +9,14 @@ namespace PhantomBrigade.Data
 
     public class DataMultiLinkerCombatBiome : DataMultiLinker <DataContainerCombatBiome>
     {
+        /// <summary>
+        /// Reading the collections this linker derives loads the library first, which fills them.
+        /// </summary>
+        static DataMultiLinkerCombatBiome()
+        {
+            LoadDataChecked();
+        }
+
         public DataMultiLinkerCombatBiome()
         {
             DataMultiLinkerUtility.RegisterOnAfterDeserialization(dataType, OnAfterDeserialization);

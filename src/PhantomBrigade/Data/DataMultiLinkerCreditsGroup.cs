@@ -10,6 +10,14 @@ namespace PhantomBrigade.Data
     [ExecuteInEditMode]
     public class DataMultiLinkerCreditsGroup : DataMultiLinker<DataContainerCreditsGroup>
     {
+        /// <summary>
+        /// Reading the collections this linker derives loads the library first, which fills them.
+        /// </summary>
+        static DataMultiLinkerCreditsGroup()
+        {
+            LoadDataChecked();
+        }
+
         public DataMultiLinkerCreditsGroup ()
         {
             DataMultiLinkerUtility.RegisterStandardTextHandling (dataType, ref textSectorKeys, "ui_credits");

@@ -9,6 +9,14 @@ namespace PhantomBrigade.Data
     [ExecuteInEditMode]
     public class DataMultiLinkerDifficultySetting : DataMultiLinker<DataContainerDifficultySetting>
     {
+        /// <summary>
+        /// Reading the collections this linker derives loads the library first, which fills them.
+        /// </summary>
+        static DataMultiLinkerDifficultySetting()
+        {
+            LoadDataChecked();
+        }
+
         public DataMultiLinkerDifficultySetting ()
         {
             DataMultiLinkerUtility.RegisterStandardTextHandling (dataType, ref textSectorKeys, "ui_difficulty_settings");

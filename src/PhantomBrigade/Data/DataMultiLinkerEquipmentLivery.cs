@@ -15,6 +15,21 @@ namespace PhantomBrigade.Data
             public float multiplier;
         }
 
+        /// <summary>
+
+        /// Reading the collections this linker derives loads the library first, which fills them.
+
+        /// </summary>
+
+        static DataMultiLinkerEquipmentLivery()
+
+        {
+
+            LoadDataChecked();
+
+        }
+
+
         public DataMultiLinkerEquipmentLivery ()
         {
             DataMultiLinkerUtility.RegisterOnAfterDeserialization (dataType, OnAfterDeserialization);
