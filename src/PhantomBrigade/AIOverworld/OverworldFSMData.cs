@@ -1,4 +1,4 @@
-using Content.Code.CombatOverhaul.Production.Features.AI.Overworld.FSM;
+using OverworldFSMCommands = Content.Code.CombatOverhaul.Production.Features.AI.Overworld.FSM.OverworldFSMCommands;
 using PhantomBrigade.AI;
 using PhantomBrigade.Data;
 using PhantomBrigade.Overworld.Components;
