@@ -10,7 +10,8 @@ namespace Area
         JumpDown,
         JumpOverDrop,
         JumpOverClimb,
-        Diagonal
+        Diagonal,
+        Orthogonal
     }
 
     /// <summary>

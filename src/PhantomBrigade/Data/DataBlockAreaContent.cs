@@ -14,9 +14,9 @@ namespace PhantomBrigade.Data
         [YamlIgnore]
         public string memoryLoaded;
         [YamlIgnore]
-        public PhantomBrigade.Area.AreaDataCore core;
+        public Area.AreaDataCore core;
         [YamlIgnore]
-        public Dictionary<string, PhantomBrigade.Area.ILevelDataChannel> channels;
+        public Dictionary<string, Area.ILevelDataChannel> channels;
 
         [UnityEngine.HideInInspector]
         [YamlIgnore]

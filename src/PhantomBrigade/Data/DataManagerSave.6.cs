@@ -1153,7 +1153,7 @@ namespace PhantomBrigade.Data
 
                 var areaIntegritySystem = CombatSceneHelper.ins.areaManager;
                 dCombat.areaIntegrity = new List<DataBlockAreaIntegrity>();
-                PhantomBrigade.Area.AreaUtility.SaveIntegrityToList(areaIntegritySystem, dCombat.areaIntegrity);
+                Area.AreaUtility.SaveIntegrityToList(areaIntegritySystem, dCombat.areaIntegrity);
 
                 // The camera is read again for the combat block. It is the same call as above, so
                 // both blocks hold the same values.

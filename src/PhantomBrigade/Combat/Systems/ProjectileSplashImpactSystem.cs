@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Entitas;
 using UnityEngine;
-using PhantomBrigade.Area;
 using PhantomBrigade.Data;
 
 namespace PhantomBrigade.Combat.Systems
