@@ -10,8 +10,7 @@ namespace Area
         JumpDown,
         JumpOverDrop,
         JumpOverClimb,
-        Diagonal,
-        Orthogonal
+        Diagonal
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ namespace PhantomBrigade.AI
                                 // A restricted table only follows Orthogonal and Diagonal links,
                                 // so its costs differ from an unrestricted table for the same
                                 // origin.
-                                bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Orthogonal || link.type == AreaNavLinkType.Diagonal;
+                                bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
                                 if (walkable)
                                 {
                                     uint hyp = current.m_cost + AreaNavUtility.GetNodeCost(link.type);		// Calculate it into a new hypothetical cost
@@ -173,7 +173,7 @@ namespace PhantomBrigade.AI
                     uint        nextCost = (uint)int.MaxValue;
                     foreach (AreaNavLink link in links)
                     {
-                        bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Orthogonal || link.type == AreaNavLinkType.Diagonal;
+                        bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
                         if (walkable)
                         {
                             if (p_retreat == false && m_costs[link.destinationIndex] < nextCost || 
@@ -260,7 +260,7 @@ namespace PhantomBrigade.AI
                 
                 foreach (AreaNavLink link in links)
                 {
-                    bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Orthogonal || link.type == AreaNavLinkType.Diagonal;
+                    bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
                     if (walkable)
                     {
                         uint hyp = current.m_cost + AreaNavUtility.GetNodeCost(link.type);          // Calculate it into a new hypothetical cost
@@ -400,7 +400,7 @@ namespace PhantomBrigade.AI
                 Vector3 currentPosition = current.m_index == p_startIndex ? p_startPos : m_nodes[current.m_index].GetPosition();
                 foreach (AreaNavLink link in links)
                 {
-                    bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Orthogonal || link.type == AreaNavLinkType.Diagonal;
+                    bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
                     if (walkable)
                     {
                         uint costLink = AreaNavUtility.GetNodeCost(link.type);
@@ -606,7 +606,7 @@ namespace PhantomBrigade.AI
                 if (link != null)
                 {
                     // If the destination is movement restricted - only use orthogonal and diagonal links
-                    if (p_movementRestricted == true && link.type != AreaNavLinkType.Orthogonal && link.type != AreaNavLinkType.Diagonal)
+                    if (p_movementRestricted == true && link.type != AreaNavLinkType.Horizontal && link.type != AreaNavLinkType.Diagonal)
                         walkable = false;
                     
                     if (walkable)
