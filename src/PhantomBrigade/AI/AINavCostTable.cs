@@ -87,7 +87,7 @@ namespace PhantomBrigade.AI
                         {
                             foreach (AreaNavLink link in links)
                             {
-                                // A restricted table only follows Orthogonal and Diagonal links,
+                                // A restricted table only follows Horizontal and Diagonal links,
                                 // so its costs differ from an unrestricted table for the same
                                 // origin.
                                 bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
