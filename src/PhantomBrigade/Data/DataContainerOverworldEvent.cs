@@ -687,3 +687,10 @@ namespace PhantomBrigade.Data
         public bool not;
     }
 }
+
+namespace PhantomBrigade.Data
+{
+    public class DataContainerOverworldEvent : DataContainer
+    {
+    }
+}

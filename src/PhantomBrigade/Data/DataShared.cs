@@ -16,6 +16,10 @@ namespace PhantomBrigade.Data
     public enum InputActionType
     {
         ButtonPositive,
+        /// <summary>
+        /// Another name for ButtonPositive: a plain button drives the action's positive pole.
+        /// </summary>
+        Button = ButtonPositive,
         ButtonNegative,
         Axis,
     }
