@@ -1,6 +1,16 @@
+using UnityEngine;
+using YamlDotNet.Serialization;
+
 namespace PhantomBrigade.Data
 {
+    /// <summary>
+    /// A long text that is resolved from the text library at load and never written to YAML; the
+    /// block itself only marks in the data that the text is there.
+    /// </summary>
     public class DataBlockStringNonSerializedLong
     {
+        [YamlIgnore]
+        [TextArea (1, 10)]
+        public string s;
     }
 }

@@ -1,6 +1,130 @@
+using System.Collections.Generic;
+using UnityEngine;
+using YamlDotNet.Serialization;
+
 namespace PhantomBrigade.Data
 {
-    public class DataContainerSubsystem : DataContainer
+    /// <summary>
+    /// A subsystem blueprint. A blueprint may name a parent: every block it leaves out is taken from
+    /// the parent, tags and stats are merged over the parent's, and the results are kept in the
+    /// processed fields (see DataMultiLinkerSubsystem.ProcessRelated).
+    /// </summary>
+    public class DataContainerSubsystem : DataContainerWithText
     {
+        public string parent;
+        public bool hidden;
+        public int rating = 1;
+        public HashSet<string> groupFilterKeys;
+
+        public DataBlockStringNonSerialized textName;
+        public DataBlockStringNonSerializedLong textDesc;
+
+        public HashSet<string> tags;
+        public HashSet<string> hardpoints;
+        public SortedDictionary<string, DataBlockSubsystemStat> stats;
+        public DataBlockPartCustom custom;
+        public List<string> visuals;
+        public Dictionary<string, DataBlockSubsystemAttachment> attachments;
+        public DataBlockSubsystemActivation_V2 activation;
+        public DataBlockSubsystemProjectile_V2 projectile;
+        public DataBlockSubsystemBeam beam;
+        public DataBlockSubsystemFunctions functions;
+
+        [YamlIgnore] public DataBlockStringNonSerialized textNameProcessed;
+        [YamlIgnore] public DataBlockStringNonSerializedLong textDescProcessed;
+        [YamlIgnore] public HashSet<string> tagsProcessed;
+        [YamlIgnore] public HashSet<string> hardpointsProcessed;
+        [YamlIgnore] public SortedDictionary<string, DataBlockSubsystemStat> statsProcessed;
+        [YamlIgnore] public DataBlockPartCustom customProcessed;
+        [YamlIgnore] public List<string> visualsProcessed;
+        [YamlIgnore] public Dictionary<string, DataBlockSubsystemAttachment> attachmentsProcessed;
+        [YamlIgnore] public DataBlockSubsystemActivation_V2 activationProcessed;
+        [YamlIgnore] public DataBlockSubsystemProjectile_V2 projectileProcessed;
+        [YamlIgnore] public DataBlockSubsystemBeam beamProcessed;
+        [YamlIgnore] public DataBlockSubsystemFunctions functionsProcessed;
+
+        /// <summary>
+        /// Fills the processed fields from this blueprint over the processed parent (null for none).
+        /// </summary>
+        public void ProcessFromParent (DataContainerSubsystem parentProcessed)
+        {
+            var p = parentProcessed;
+            textNameProcessed = textName ?? p?.textNameProcessed;
+            textDescProcessed = textDesc ?? p?.textDescProcessed;
+
+            tagsProcessed = new HashSet<string> ();
+            if (p?.tagsProcessed != null)
+                tagsProcessed.UnionWith (p.tagsProcessed);
+            if (tags != null)
+                tagsProcessed.UnionWith (tags);
+
+            hardpointsProcessed = hardpoints != null ? new HashSet<string> (hardpoints) : p?.hardpointsProcessed != null ? new HashSet<string> (p.hardpointsProcessed) : new HashSet<string> ();
+
+            statsProcessed = new SortedDictionary<string, DataBlockSubsystemStat> ();
+            if (p?.statsProcessed != null)
+            {
+                foreach (var kvp in p.statsProcessed)
+                    statsProcessed[kvp.Key] = kvp.Value;
+            }
+            if (stats != null)
+            {
+                foreach (var kvp in stats)
+                    statsProcessed[kvp.Key] = kvp.Value;
+            }
+
+            customProcessed = custom ?? p?.customProcessed;
+            visualsProcessed = visuals != null ? new List<string> (visuals) : p?.visualsProcessed != null ? new List<string> (p.visualsProcessed) : new List<string> ();
+            attachmentsProcessed = attachments != null ? new Dictionary<string, DataBlockSubsystemAttachment> (attachments) :
+                p?.attachmentsProcessed != null ? new Dictionary<string, DataBlockSubsystemAttachment> (p.attachmentsProcessed) : new Dictionary<string, DataBlockSubsystemAttachment> ();
+            activationProcessed = activation ?? p?.activationProcessed;
+            projectileProcessed = projectile ?? p?.projectileProcessed;
+            beamProcessed = beam ?? p?.beamProcessed;
+            functionsProcessed = functions ?? p?.functionsProcessed;
+        }
+
+        public bool IsFlagPresent (string flag)
+        {
+            return customProcessed != null && customProcessed.IsFlagPresent (flag);
+        }
+
+        public bool TryGetInt (string valueKey, out int result, int fallback = 0)
+        {
+            if (customProcessed != null && customProcessed.TryGetInt (valueKey, out result))
+                return true;
+            result = fallback;
+            return false;
+        }
+
+        public bool TryGetFloat (string valueKey, out float result, float fallback = 0f)
+        {
+            if (customProcessed != null && customProcessed.TryGetFloat (valueKey, out result))
+                return true;
+            result = fallback;
+            return false;
+        }
+
+        public bool TryGetVector (string valueKey, out Vector3 result, Vector3 fallback = default)
+        {
+            if (customProcessed != null && customProcessed.TryGetVector (valueKey, out result))
+                return true;
+            result = fallback;
+            return false;
+        }
+
+        public bool TryGetString (string valueKey, out string result, string fallback = null)
+        {
+            if (customProcessed != null && customProcessed.TryGetString (valueKey, out result))
+                return true;
+            result = fallback;
+            return false;
+        }
+
+        public override void ResolveText ()
+        {
+            if (textName != null)
+                textName.s = DataManagerText.GetText ("equipment_subsystems", key + "__name", false);
+            if (textDesc != null)
+                textDesc.s = DataManagerText.GetText ("equipment_subsystems", key + "__text", false);
+        }
     }
 }

@@ -1,6 +1,62 @@
+using UnityEngine;
+using YamlDotNet.Serialization;
+
 namespace PhantomBrigade.Data
 {
-    public class DataContainerUnitStat : DataContainer
+    /// <summary>
+    /// A unit stat: the limits its value is held to in a part and in a unit (fixed, or read from
+    /// other stats), how subsystem values combine into it, and how the interface shows it.
+    /// </summary>
+    public class DataContainerUnitStat : DataContainerWithText
     {
+        public bool derived;
+        public bool averageSubsystemMultipliers;
+        public DataBlockFloat scale;
+        public DataBlockFloat increasePerLevel;
+
+        public DataBlockFloat minInPart;
+        public DataBlockFloat maxInPart;
+        public DataBlockFloat minInUnit;
+        public DataBlockFloat maxInUnit;
+        public string minFromStat;
+        public string maxFromStat;
+
+        public DataBlockUnitStatFlags flags;
+        public DataBlockUnitStatusLink statusLink;
+
+        public bool showInList;
+        public bool exposedPerPart;
+        public bool exposedPerSubsystem;
+        public bool exposedPerUnit;
+
+        public int uiPriority;
+        public bool rounded;
+        public bool uiPercentage;
+        public bool uiComparisonInverted;
+        public float uiMultiplier = 1f;
+        public float uiLimit;
+        public Color uiColor = new Color (1f, 1f, 1f, 1f);
+
+        [DataEditor.SpriteName (true, 32f)]
+        public string uiIcon;
+
+        /// <summary>
+        /// A stat with an output icon is listed among the outputs of a part.
+        /// </summary>
+        [DataEditor.SpriteName (true, 32f)]
+        public string uiIconOutput;
+        public Color uiColorOutput = new Color (1f, 1f, 1f, 1f);
+
+        [YamlIgnore]
+        public string textName;
+
+        [YamlIgnore]
+        public string textDesc;
+
+        public override void ResolveText ()
+        {
+            textName = DataManagerText.GetText ("unit_stats", key + "__header", false);
+            textDesc = DataManagerText.GetText ("unit_stats", key + "__text", false);
+        }
     }
 }
