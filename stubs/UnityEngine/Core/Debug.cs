@@ -108,6 +108,7 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) Emit(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Emit(LogType.Assert, message, null); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Emit(LogType.Assert, message, context); }
+        public static void LogAssertion(object message) => Emit(LogType.Assert, message, null);
         public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, null, format, args); }
 
         public static void Break() { }

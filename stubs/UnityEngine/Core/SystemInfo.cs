@@ -1,0 +1,61 @@
+// Stand-in for the engine's SystemInfo: read from this machine through the .NET runtime; there is no graphics device.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+    public enum OperatingSystemFamily { Other = 0, MacOSX = 1, Windows = 2, Linux = 3 }
+
+    public static class SystemInfo
+    {
+        public const string unsupportedIdentifier = "n/a";
+
+        public static string operatingSystem => RuntimeInformation.OSDescription;
+        public static OperatingSystemFamily operatingSystemFamily =>
+            OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX :
+            OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
+        public static DeviceType deviceType => DeviceType.Desktop;
+        public static string deviceName => Environment.MachineName;
+        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
+        public static int processorCount => Environment.ProcessorCount;
+        public static int processorFrequency => 0;
+        public static string processorType
+        {
+            get
+            {
+                try
+                {
+                    if (File.Exists("/proc/cpuinfo"))
+                        foreach (var line in File.ReadLines("/proc/cpuinfo"))
+                            if (line.StartsWith("model name")) return line.Substring(line.IndexOf(':') + 1).Trim();
+                }
+                catch (IOException) { }
+                return RuntimeInformation.ProcessArchitecture.ToString();
+            }
+        }
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+
+        // Stable for this machine and user.
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+                return Convert.ToHexString(hash).ToLowerInvariant();
+            }
+        }
+
+        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceVendor => "";
+        public static string graphicsDeviceVersion => "NULL 1.0 [1.0]";
+        public static int graphicsMemorySize => 0;
+        public static int graphicsShaderLevel => 0;
+        public static bool supportsComputeShaders => false;
+        public static bool supportsInstancing => false;
+        public static int maxTextureSize => 16384;
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the engine's Profiler: samples mark nothing; memory figures come from the .NET runtime.
+namespace UnityEngine.Profiling
+{
+    public static class Profiler
+    {
+        public static bool enabled { get; set; }
+        public static void BeginSample(string name) { }
+        public static void BeginSample(string name, Object targetObject) { }
+        public static void EndSample() { }
+        public static long GetTotalAllocatedMemoryLong() => System.GC.GetTotalMemory(false);
+        public static long GetMonoUsedSizeLong() => System.GC.GetTotalMemory(false);
+        public static long GetMonoHeapSizeLong() => System.GC.GetGCMemoryInfo().HeapSizeBytes;
+    }
+
+    public class Sampler
+    {
+        public string name { get; protected set; }
+    }
+
+    public sealed class CustomSampler : Sampler
+    {
+        public static CustomSampler Create(string name, bool collectGpuData = false) => new CustomSampler { name = name };
+        public void Begin() { }
+        public void Begin(Object targetObject) { }
+        public void End() { }
+    }
+}
