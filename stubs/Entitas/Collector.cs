@@ -36,6 +36,10 @@ namespace Entitas
 
     public static class ContextExtension
     {
+        /// <summary>The entities of the matcher's group, as the group's shared array.</summary>
+        public static TEntity[] GetEntities<TEntity>(this IContext<TEntity> context, IMatcher<TEntity> matcher) where TEntity : class, IEntity
+            => context.GetGroup(matcher).GetEntities();
+
         /// <summary>A collector of the entities that enter the matcher's group.</summary>
         public static ICollector<TEntity> CreateCollector<TEntity>(this IContext<TEntity> context, IMatcher<TEntity> matcher) where TEntity : class, IEntity
             => context.CreateCollector(matcher.Added());
