@@ -170,8 +170,14 @@ namespace Entitas
             }
         }
 
-        /// <summary>The component in the slot, null when absent: the generated getters leave the check to their callers.</summary>
-        public IComponent GetComponent(int index) => _components[index];
+        /// <summary>Asking for a component the entity lacks is an error: callers check with Has first.</summary>
+        public IComponent GetComponent(int index)
+        {
+            var component = _components[index];
+            if (component == null)
+                throw new EntitasException("Cannot get component '" + NameOf(index) + "' from " + this + "!", "The entity does not have it; check with Has first.");
+            return component;
+        }
 
         public IComponent[] GetComponents()
         {
