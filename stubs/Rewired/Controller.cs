@@ -1,0 +1,107 @@
+// Stand-in for the input library's controller devices: a device lists its elements by id; none is ever attached here.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rewired
+{
+    public enum ControllerElementType
+    {
+        Axis,
+        Button,
+    }
+
+    public enum AxisRange
+    {
+        Full,
+        Positive,
+        Negative,
+    }
+
+    public enum Pole
+    {
+        Positive,
+        Negative,
+    }
+
+    public enum AxisType
+    {
+        None,
+        Normal,
+        Split,
+    }
+
+    /// <summary>Keys of the keyboard device; with no keyboard attached none is ever read.</summary>
+    public enum KeyboardKeyCode
+    {
+        None,
+    }
+
+    /// <summary>Names one element of a device (a key, a button, a stick axis).</summary>
+    public class ControllerElementIdentifier
+    {
+        public readonly int id;
+        public readonly string name;
+
+        public ControllerElementIdentifier(int id, string name)
+        {
+            this.id = id;
+            this.name = name;
+        }
+
+        /// <summary>The element's name as shown for the given kind and range; elements here have one name.</summary>
+        public string GetDisplayName(ControllerElementType elementType, AxisRange axisRange) => name;
+    }
+
+    public class Controller
+    {
+        public readonly int id;
+        public readonly ControllerType type;
+        public readonly List<Element> elements = new List<Element>();
+
+        public Controller(int id, ControllerType type)
+        {
+            this.id = id;
+            this.type = type;
+        }
+
+        public ControllerElementIdentifier GetElementIdentifierById(int elementIdentifierId)
+        {
+            return GetElementById(elementIdentifierId)?.elementIdentifier;
+        }
+
+        public Element GetElementById(int elementIdentifierId)
+        {
+            return elements.FirstOrDefault(x => x.elementIdentifier.id == elementIdentifierId);
+        }
+
+        public class Element
+        {
+            public readonly ControllerElementType type;
+            public readonly ControllerElementIdentifier elementIdentifier;
+
+            public Element(ControllerElementType type, ControllerElementIdentifier elementIdentifier)
+            {
+                this.type = type;
+                this.elementIdentifier = elementIdentifier;
+            }
+        }
+    }
+
+    public class Keyboard : Controller
+    {
+        public Keyboard() : base(0, ControllerType.Keyboard)
+        {
+        }
+
+        /// <summary>The key of the element with that id; the device lists no keys.</summary>
+        public KeyboardKeyCode GetKeyCodeById(int elementIdentifierId) => KeyboardKeyCode.None;
+    }
+
+    /// <summary>One element found pressed while polling a device.</summary>
+    public struct ControllerPollingInfo
+    {
+        public ControllerElementType elementType;
+        public int elementIdentifierId;
+        public string elementIdentifierName;
+    }
+}

@@ -1,0 +1,112 @@
+// Stand-in for the input library's entry point: players exist with no input devices attached, so no controller is found and no button or axis is ever active.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Rewired
+{
+    public enum ControllerType
+    {
+        Keyboard,
+        Mouse,
+        Joystick,
+        Custom,
+    }
+
+    public static class ReInput
+    {
+        /// <summary>The library needs no device to be ready; its players are there from the start.</summary>
+        public static bool isReady => true;
+
+        public static readonly PlayerHelper players = new PlayerHelper();
+        public static readonly ControllerHelper controllers = new ControllerHelper();
+        public static readonly MappingHelper mapping = new MappingHelper();
+
+        /// <summary>Raised when a device connects; none ever does here.</summary>
+        public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
+        public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
+
+        public sealed class PlayerHelper
+        {
+            private readonly Dictionary<int, Player> playersById = new Dictionary<int, Player>();
+
+            public IList<Player> Players => playersById.Values.ToList();
+
+            public Player GetPlayer(int playerId)
+            {
+                if (playerId < 0)
+                    return null;
+                if (!playersById.TryGetValue(playerId, out Player player))
+                    playersById[playerId] = player = new Player(playerId);
+                return player;
+            }
+        }
+
+        public sealed class ControllerHelper
+        {
+            /// <summary>The keyboard device; none is attached.</summary>
+            public Keyboard Keyboard => null;
+
+            /// <summary>The attached device of that type and id: there are none.</summary>
+            public Controller GetController(ControllerType controllerType, int controllerId) => null;
+        }
+
+        public sealed class MappingHelper
+        {
+            /// <summary>The actions defined for the input setup; none is defined without a setup.</summary>
+            public readonly List<InputAction> actions = new List<InputAction>();
+
+            public InputAction GetAction(int actionId)
+            {
+                return actions.FirstOrDefault(x => x.id == actionId);
+            }
+
+            /// <summary>The map with that id among the players' maps, or null.</summary>
+            public ControllerMap GetControllerMap(int mapId)
+            {
+                foreach (Player player in players.Players)
+                {
+                    ControllerMap map = player.controllers.maps.GetAllMaps().FirstOrDefault(x => x.id == mapId);
+                    if (map != null)
+                        return map;
+                }
+                return null;
+            }
+        }
+    }
+
+    /// <summary>An action of the input setup, which maps bind device elements to.</summary>
+    public class InputAction
+    {
+        public readonly int id;
+        public readonly string name;
+
+        public InputAction(int id, string name)
+        {
+            this.id = id;
+            this.name = name;
+        }
+    }
+
+    public class ControllerStatusChangedEventArgs : EventArgs
+    {
+        public readonly string controllerName;
+        public readonly int controllerId;
+        public readonly ControllerType controllerType;
+
+        public ControllerStatusChangedEventArgs(string controllerName, int controllerId, ControllerType controllerType)
+        {
+            this.controllerName = controllerName;
+            this.controllerId = controllerId;
+            this.controllerType = controllerType;
+        }
+    }
+
+    public interface IControllerTemplate
+    {
+    }
+
+    public interface IControllerTemplateAxis
+    {
+    }
+}
