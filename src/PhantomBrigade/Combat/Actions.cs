@@ -12,7 +12,6 @@ using PhantomBrigade.Combat.Utilities;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.View;
 
-using static PhantomBrigade.Data.UtilitiesOdin;
 using static PhantomBrigade.Combat.Systems.CIViewStatus;
 using UnityEngine.Video;
 

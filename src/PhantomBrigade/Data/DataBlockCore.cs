@@ -1,4 +1,4 @@
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 using Entitas;
 using Entitas.CodeGeneration.Attributes;
 using Rewired;

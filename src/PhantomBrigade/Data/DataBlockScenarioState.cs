@@ -8,7 +8,7 @@ using PhantomBrigade.Overworld.Components;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using YamlDotNet.Serialization;
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 
 namespace PhantomBrigade.Data
 {

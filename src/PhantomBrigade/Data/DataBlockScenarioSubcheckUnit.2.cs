@@ -8,7 +8,6 @@ using UnityEngine;
 using Sirenix.OdinInspector;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Game;
-using DataEditor;
 
 namespace PhantomBrigade.Data
 {

@@ -3,7 +3,7 @@ using PhantomBrigade.Functions;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using YamlDotNet.Serialization;
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 
 namespace PhantomBrigade.Data
 {

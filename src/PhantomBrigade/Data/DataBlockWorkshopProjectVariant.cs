@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 using UnityEngine;
 using YamlDotNet.Serialization;
 

@@ -1,4 +1,3 @@
-using PhantomBrigade.Area;
 using UnityEngine;
 
 namespace PhantomBrigade.Data
@@ -19,7 +18,7 @@ namespace PhantomBrigade.Data
         /// <summary>
         /// The level data of the selected area; null when no area is selected or its content is not loaded.
         /// </summary>
-        public static AreaDataCore GetCurrentLevelDataCore()
+        public static PhantomBrigade.Area.AreaDataCore GetCurrentLevelDataCore()
         {
             if (selectedArea == null || selectedArea.content == null)
                 return null;

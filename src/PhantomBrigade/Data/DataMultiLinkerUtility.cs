@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+
 namespace PhantomBrigade.Data
 {
     /// <summary>
@@ -11,9 +12,9 @@ namespace PhantomBrigade.Data
     public static class DataMultiLinkerUtility
     {
         private static Type[] typesInAssembly;
-        private static readonly Dictionary<Type, Action> callbacksOnAfterDeserialization = new Dictionary<Type, Action>();
-        private static readonly Dictionary<Type, Action> callbacksOnTextResolution = new Dictionary<Type, Action>();
-        private static readonly Dictionary<Type, KeyValuePair<Action, Action>> callbacksOnTextExport = new Dictionary<Type, KeyValuePair<Action, Action>>();
+        private static readonly Dictionary<Type, System.Action> callbacksOnAfterDeserialization = new Dictionary<Type, System.Action>();
+        private static readonly Dictionary<Type, System.Action> callbacksOnTextResolution = new Dictionary<Type, System.Action>();
+        private static readonly Dictionary<Type, KeyValuePair<System.Action, System.Action>> callbacksOnTextExport = new Dictionary<Type, KeyValuePair<System.Action, System.Action>>();
 
         /// <summary>
         /// The text of the type lives in one sector: it becomes the type's only sector key, and the
@@ -27,21 +28,21 @@ namespace PhantomBrigade.Data
                 () => TextLibraryHelper.OnAfterTextExport(dataType, sectorKey));
         }
 
-        public static void RegisterOnTextExport(Type dataType, Action onBeforeExport, Action onAfterExport)
+        public static void RegisterOnTextExport(Type dataType, System.Action onBeforeExport, System.Action onAfterExport)
         {
             if (dataType == null)
                 return;
-            callbacksOnTextExport[dataType] = new KeyValuePair<Action, Action>(onBeforeExport, onAfterExport);
+            callbacksOnTextExport[dataType] = new KeyValuePair<System.Action, System.Action>(onBeforeExport, onAfterExport);
         }
 
-        public static void RegisterOnAfterDeserialization(Type dataType, Action callback)
+        public static void RegisterOnAfterDeserialization(Type dataType, System.Action callback)
         {
             if (dataType == null || callback == null)
                 return;
             callbacksOnAfterDeserialization[dataType] = callback;
         }
 
-        public static void RegisterTextResolution(Type dataType, Action callback)
+        public static void RegisterTextResolution(Type dataType, System.Action callback)
         {
             if (dataType == null || callback == null)
                 return;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Entitas.CodeGeneration.Attributes;
 using UnityEngine;
 using PhantomBrigade.Functions;
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 using Unity;
 #if UNITY_EDITOR
 using Entitas.VisualDebugging.Unity;

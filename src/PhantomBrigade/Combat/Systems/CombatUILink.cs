@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using static PhantomBrigade.Data.UtilityGeneration;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
