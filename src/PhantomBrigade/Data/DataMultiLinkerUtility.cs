@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-
 namespace PhantomBrigade.Data
 {
     /// <summary>
@@ -17,15 +16,11 @@ namespace PhantomBrigade.Data
         private static readonly Dictionary<Type, KeyValuePair<System.Action, System.Action>> callbacksOnTextExport = new Dictionary<Type, KeyValuePair<System.Action, System.Action>>();
 
         /// <summary>
-        /// The text of the type lives in one sector: it becomes the type's only sector key, and the
-        /// export of its text marks and then prunes that sector.
+        /// The text of the type lives in one sector: it becomes the type's only sector key.
         /// </summary>
         public static void RegisterStandardTextHandling(Type dataType, ref List<string> textSectorKeys, string sectorKey)
         {
             textSectorKeys = new List<string> { sectorKey };
-            RegisterOnTextExport(dataType,
-                () => TextLibraryHelper.OnBeforeTextExport(dataType, sectorKey),
-                () => TextLibraryHelper.OnAfterTextExport(dataType, sectorKey));
         }
 
         public static void RegisterOnTextExport(Type dataType, System.Action onBeforeExport, System.Action onAfterExport)
