@@ -22,7 +22,7 @@ namespace PhantomBrigade.Data
         public string maxFromStat;
 
         public DataBlockUnitStatFlags flags;
-        public DataBlockUnitStatusLink statusLink;
+        public DataBlockUnitStatStatusRelationship statusLink;
 
         public bool showInList;
         public bool exposedPerPart;
