@@ -3,14 +3,10 @@ using UnityEngine;
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// The library of combat actions; their text lives in the "combat_actions" sector.
+    /// Linker for DataContainerAction entries; it adds nothing to the base linker.
     /// </summary>
     [ExecuteInEditMode]
     public class DataMultiLinkerAction : DataMultiLinker<DataContainerAction>
     {
-        public DataMultiLinkerAction ()
-        {
-            DataMultiLinkerUtility.RegisterStandardTextHandling (dataType, ref textSectorKeys, "combat_actions");
-        }
     }
 }

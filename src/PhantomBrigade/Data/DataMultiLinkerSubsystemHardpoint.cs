@@ -3,14 +3,10 @@ using UnityEngine;
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// The library of subsystem hardpoints; their text lives in the "equipment_hardpoints" sector.
+    /// Linker for DataContainerSubsystemHardpoint entries; it adds nothing to the base linker.
     /// </summary>
     [ExecuteInEditMode]
     public class DataMultiLinkerSubsystemHardpoint : DataMultiLinker<DataContainerSubsystemHardpoint>
     {
-        public DataMultiLinkerSubsystemHardpoint ()
-        {
-            DataMultiLinkerUtility.RegisterStandardTextHandling (dataType, ref textSectorKeys, "equipment_hardpoints");
-        }
     }
 }

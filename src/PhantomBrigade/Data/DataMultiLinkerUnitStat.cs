@@ -1,9 +1,12 @@
+using UnityEngine;
+
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// The unit stat library under its singular name; everything comes from DataMultiLinkerUnitStats.
+    /// Linker for DataContainerUnitStat entries; DataMultiLinkerUnitStats holds the sorted views of the same entries.
     /// </summary>
-    public class DataMultiLinkerUnitStat : DataMultiLinkerUnitStats
+    [ExecuteInEditMode]
+    public class DataMultiLinkerUnitStat : DataMultiLinker<DataContainerUnitStat>
     {
     }
 }

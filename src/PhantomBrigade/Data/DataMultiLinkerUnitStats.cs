@@ -4,38 +4,52 @@ using UnityEngine;
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// The library of unit stats, with the stats sorted for display and the keys of the stats
-    /// shown as part outputs, rebuilt after every load. Text lives in the "unit_stats" sector.
+    /// Sorted views of the unit stats (the entries of DataMultiLinkerUnitStat).
     /// </summary>
     [ExecuteInEditMode]
     public class DataMultiLinkerUnitStats : DataMultiLinker<DataContainerUnitStat>
     {
-        public static List<DataContainerUnitStat> dataSorted = new List<DataContainerUnitStat> ();
-        public static List<string> keysMarkedAsOutputs = new List<string> ();
-
-        public DataMultiLinkerUnitStats ()
+        /// <summary>
+        /// Reading the lists below loads the library first, which fills them.
+        /// </summary>
+        static DataMultiLinkerUnitStats()
         {
-            DataMultiLinkerUtility.RegisterStandardTextHandling (dataType, ref textSectorKeys, "unit_stats");
-            DataMultiLinkerUtility.RegisterOnAfterDeserialization (dataType, OnAfterDeserialization);
+            LoadDataChecked();
         }
 
-        public static void OnAfterDeserialization ()
+        public DataMultiLinkerUnitStats()
         {
-            dataSorted.Clear ();
-            keysMarkedAsOutputs.Clear ();
+            DataMultiLinkerUtility.RegisterOnAfterDeserialization(dataType, OnAfterDeserialization);
+        }
+
+        /// <summary> The stats by ascending priority, then key; rebuilt after every load. </summary>
+        public static List<DataContainerUnitStat> dataSorted = new List<DataContainerUnitStat>();
+
+        /// <summary> Keys of the stats a part shows as its outputs, in the order of dataSorted. </summary>
+        public static List<string> keysMarkedAsOutputs = new List<string>();
+
+        public static void OnAfterDeserialization()
+        {
+            dataSorted.Clear();
+            keysMarkedAsOutputs.Clear();
 
             foreach (var kvp in data)
             {
-                var stat = kvp.Value;
-                if (stat == null)
-                    continue;
-
-                dataSorted.Add (stat);
-                if (!string.IsNullOrEmpty (stat.uiIconOutput))
-                    keysMarkedAsOutputs.Add (kvp.Key);
+                if (kvp.Value != null)
+                    dataSorted.Add(kvp.Value);
             }
 
-            dataSorted.Sort ((x, y) => x.uiPriority.CompareTo (y.uiPriority));
+            dataSorted.Sort((x, y) =>
+            {
+                int comparison = x.priority.CompareTo(y.priority);
+                return comparison != 0 ? comparison : string.CompareOrdinal(x.key, y.key);
+            });
+
+            foreach (var stat in dataSorted)
+            {
+                if (stat.output)
+                    keysMarkedAsOutputs.Add(stat.key);
+            }
         }
     }
 }
