@@ -1,5 +1,4 @@
-// Stand-in for the engine's Application: always playing; its folders are on this machine under the folder named by the
-// GAME_DATA_DIR environment variable (default: ~/.local/share/game-data); Quit stops the stand-in's player loop.
+// Stand-in for the engine's Application: always playing; folders under $GAME_DATA_DIR (default ~/.local/share/game-data); Quit stops the loop.
 using System;
 using System.IO;
 using System.Reflection;

@@ -1,5 +1,4 @@
-// Stand-in for the engine's script and inspector attributes: they keep their arguments; the stand-in reads
-// RequireComponent, DefaultExecutionOrder and RuntimeInitializeOnLoadMethod.
+// Stand-in for the engine's script and inspector attributes: they keep their arguments; RequireComponent and DefaultExecutionOrder are honoured.
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
-// Stand-in for the engine's Debug and its logger: writes to the console, honours unityLogger.logEnabled, tells
-// Application's log listeners; debug drawing does nothing.
+// Stand-in for the engine's Debug and logger: writes to the console, honours unityLogger.logEnabled; debug drawing does nothing.
 using System;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
-// Stand-in for the engine's input, screen, cursor and display: no device is attached, so input reports no activity;
-// screen settings keep what is set.
+// Stand-in for the engine's input, screen, cursor, display and gizmos: no device, so no input activity; settings keep what is set.
 using System;
 
 namespace UnityEngine

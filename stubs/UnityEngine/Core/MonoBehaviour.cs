@@ -1,5 +1,4 @@
-// Stand-in for the engine's MonoBehaviour: receives Awake, OnEnable, Start, the updates, OnDisable and OnDestroy from the
-// stand-in's player loop; runs coroutines and Invoke calls.
+// Stand-in for the engine's MonoBehaviour and ScriptableObject: messages sent by the stand-in's player loop, coroutines run by it.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -11,8 +10,6 @@ namespace UnityEngine
         internal bool m_Awoken, m_Started, m_Running;
         internal int m_ExecutionOrder;
         internal Action m_Update, m_LateUpdate, m_FixedUpdate;
-
-        public bool useGUILayout { get; set; } = true;
 
         // Resolves the update messages once (the player loop calls them every frame).
         internal void BindUpdates()
@@ -63,7 +60,6 @@ namespace UnityEngine
             if (m_Running) { m_Running = false; Message("OnDisable"); }
             if (m_Awoken) Message("OnDestroy");
             StopAllCoroutines();
-            CancelInvoke();
             PlayerLoopRunner.Unregister(this);
         }
 
@@ -76,33 +72,9 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!", this);
                 return null;
             }
-            return PlayerLoopRunner.Start(this, routine, null);
+            return PlayerLoopRunner.Start(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var ms = Messages.Find(GetType(), methodName);
-            MethodInfo m = value != null && ms[1] != null ? ms[1] : ms[0] ?? ms[1];
-            if (m == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!", this); return null; }
-            if (!(Messages.Invoke(this, m, m.GetParameters().Length == 1 ? new[] { value } : null) is IEnumerator routine)) return null;
-            Coroutine c = StartCoroutine(routine);
-            if (c != null) c.m_MethodName = methodName;
-            return c;
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) PlayerLoopRunner.Stop(this, routine, null, null); }
-        public void StopCoroutine(IEnumerator routine) { if (routine != null) PlayerLoopRunner.Stop(this, null, routine, null); }
-        public void StopCoroutine(string methodName) => PlayerLoopRunner.Stop(this, null, null, methodName);
-        public void StopAllCoroutines() => PlayerLoopRunner.StopAll(this);
-
-        // ---- Invoke ----
-        public void Invoke(string methodName, float time) => PlayerLoopRunner.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoopRunner.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => PlayerLoopRunner.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => PlayerLoopRunner.CancelInvoke(this, methodName);
-        public bool IsInvoking() => PlayerLoopRunner.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => PlayerLoopRunner.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
+        internal void StopAllCoroutines() => PlayerLoopRunner.StopAll(this);
     }
 
     public partial class ScriptableObject : Object

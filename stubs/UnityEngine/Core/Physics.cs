@@ -1,5 +1,4 @@
-// Stand-in for the engine's physics (Physics queries, colliders, Rigidbody, hits, collisions): there is no physics
-// world, so every query finds nothing; components keep what is set and colliders answer their own geometry.
+// Stand-in for the engine's physics: no physics world, so queries find nothing; colliders and bodies keep what is set.
 using System;
 
 namespace UnityEngine

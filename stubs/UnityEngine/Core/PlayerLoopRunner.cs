@@ -1,5 +1,4 @@
-// Stand-in for the engine's player loop: its host calls Step once a frame; it advances Time, sends Start, FixedUpdate,
-// Update and LateUpdate, steps coroutines and Invoke calls, and runs the frame's destroys at its end.
+// Stand-in for the engine's player loop: the host calls Step once a frame; it advances Time, sends the messages, steps coroutines, runs destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,13 +11,11 @@ namespace UnityEngine
         enum Phase { Fixed, Update, EndOfFrame }
 
         sealed class Pending { public Object target; public float time; }
-        sealed class Invocation { public MonoBehaviour owner; public string method; public float due, rate; }
 
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static MonoBehaviour[] s_Snapshot = Array.Empty<MonoBehaviour>();
         static bool s_Dirty;
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static readonly List<Invocation> s_Invokes = new List<Invocation>();
         static readonly List<Pending> s_Destroys = new List<Pending>();
         static readonly Stopwatch s_FrameClock = new Stopwatch();
 
@@ -51,7 +48,6 @@ namespace UnityEngine
             }
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_Update);
-            RunInvokes();
             StepCoroutines(Phase.Update);
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_LateUpdate);
@@ -102,6 +98,24 @@ namespace UnityEngine
         }
         internal static void Unregister(MonoBehaviour mb) { s_Dirty = true; }
 
+        // Calls the static methods of the assembly marked [RuntimeInitializeOnLoadMethod] with this load type, as the
+        // engine does at start-up (SubsystemRegistration, AfterAssembliesLoaded, BeforeSplashScreen, BeforeSceneLoad,
+        // then AfterSceneLoad once the first scene is in).
+        public static void RunInitializeOnLoadMethods(System.Reflection.Assembly assembly, RuntimeInitializeLoadType loadType)
+        {
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (System.Reflection.ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            foreach (var t in types)
+                foreach (var m in t.GetMethods(flags))
+                {
+                    var a = (RuntimeInitializeOnLoadMethodAttribute)Attribute.GetCustomAttribute(m, typeof(RuntimeInitializeOnLoadMethodAttribute));
+                    if (a == null || a.loadType != loadType || m.GetParameters().Length != 0 || m.ContainsGenericParameters) continue;
+                    Messages.Invoke(null, m, null);
+                }
+        }
+
         // Called by Application.Quit: behaviours hear OnApplicationQuit.
         internal static void SendQuit()
         {
@@ -127,45 +141,16 @@ namespace UnityEngine
             }
         }
 
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float rate)
-        {
-            s_Invokes.Add(new Invocation { owner = owner, method = method, due = Time.time + Math.Max(0f, time), rate = rate });
-        }
-        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Invokes.Exists(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        static void RunInvokes()
-        {
-            if (s_Invokes.Count == 0) return;
-            foreach (var inv in s_Invokes.ToArray())
-            {
-                if (!s_Invokes.Contains(inv)) continue;
-                if (!Object.IsAlive(inv.owner)) { s_Invokes.Remove(inv); continue; }
-                if (inv.due > Time.time || !inv.owner.gameObject.activeInHierarchy) continue;
-                if (inv.rate > 0f) inv.due += inv.rate; else s_Invokes.Remove(inv);
-                if (!Messages.Send(inv.owner, inv.method, null))
-                    Debug.LogError($"Trying to Invoke method: {inv.owner.GetType().Name}.{inv.method} couldn't be called.");
-            }
-        }
-
         // ---- coroutines ----
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
+            var c = new Coroutine { m_Owner = owner };
             c.m_Stack.Push(routine);
             s_Coroutines.Add(c);
             Advance(c);
             return c;
         }
 
-        internal static void Stop(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine, string methodName)
-        {
-            foreach (var c in s_Coroutines.ToArray())
-                if (ReferenceEquals(c.m_Owner, owner) && (ReferenceEquals(c, coroutine) || (routine != null && ReferenceEquals(c.m_Routine, routine)) || (methodName != null && c.m_MethodName == methodName)))
-                    Finish(c);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var c in s_Coroutines.ToArray()) if (ReferenceEquals(c.m_Owner, owner)) Finish(c);

@@ -1,5 +1,4 @@
-// Stand-in for the engine's low-level player loop description: systems are kept as set; the stand-in's own loop
-// (UnityEngine.PlayerLoopRunner) is what runs frames.
+// Stand-in for the engine's low-level player loop description: kept as set; UnityEngine.PlayerLoopRunner runs the frames.
 using System;
 
 namespace UnityEngine.LowLevel

@@ -1,5 +1,4 @@
-// Stand-in for the engine's scene management: scenes are names; loading one records it, (in Single mode) destroys the
-// objects of the scenes it replaces, and tells sceneLoaded listeners.
+// Stand-in for the engine's scene management: a scene load records the scene, clears replaced scenes' objects (Single mode) and tells sceneLoaded.
 using System;
 using System.Collections.Generic;
 
