@@ -62,7 +62,15 @@ public class AstarPath : MonoBehaviour
             if (!path.error)
                 path.Calculate(this);
             LogPathResult(path);
-            path.ReturnPath();
+            // A failing callback must not keep the other paths from coming back.
+            try
+            {
+                path.ReturnPath();
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
     }
 
