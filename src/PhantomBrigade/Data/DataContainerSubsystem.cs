@@ -7,10 +7,52 @@ namespace PhantomBrigade.Data
     /// <summary>
     /// A subsystem blueprint. A blueprint may name a parent: every block it leaves out is taken from
     /// the parent, tags and stats are merged over the parent's, and the results are kept in the
-    /// processed fields (see DataMultiLinkerSubsystem.ProcessRelated).
+    /// processed fields once the library is loaded.
     /// </summary>
     public class DataContainerSubsystem : DataContainerWithText
     {
+        /// <summary>
+        /// The first blueprint read registers the processing of the whole library, which runs
+        /// after every load of it.
+        /// </summary>
+        static DataContainerSubsystem ()
+        {
+            DataMultiLinkerUtility.RegisterOnAfterDeserialization (typeof (DataContainerSubsystem), ProcessLibrary);
+        }
+
+        private static void ProcessLibrary ()
+        {
+            var processed = new HashSet<string> ();
+            foreach (var kvp in DataMultiLinker<DataContainerSubsystem>.data)
+                ProcessRecursive (kvp.Value, processed, new HashSet<string> ());
+        }
+
+        private static void ProcessRecursive (DataContainerSubsystem entry, HashSet<string> processed, HashSet<string> chain)
+        {
+            if (entry == null || processed.Contains (entry.key))
+                return;
+
+            // A parent chain that loops back is cut where it closes.
+            chain.Add (entry.key);
+            DataContainerSubsystem parentEntry = null;
+            if (!string.IsNullOrEmpty (entry.parent))
+            {
+                parentEntry = DataMultiLinker<DataContainerSubsystem>.GetEntry (entry.parent, false);
+                if (parentEntry == null)
+                    Debug.LogWarning ($"Subsystem {entry.key} names a missing parent {entry.parent}");
+                else if (chain.Contains (parentEntry.key))
+                {
+                    Debug.LogWarning ($"Subsystem {entry.key} has a parent loop through {entry.parent}");
+                    parentEntry = null;
+                }
+                else
+                    ProcessRecursive (parentEntry, processed, chain);
+            }
+
+            entry.ProcessFromParent (parentEntry);
+            processed.Add (entry.key);
+        }
+
         public string parent;
         public bool hidden;
         public int rating = 1;

@@ -30,6 +30,18 @@ namespace PhantomBrigade.Data
         public bool exposedPerUnit;
 
         public int uiPriority;
+
+        /// <summary>
+        /// The display order, as the sorted views of the stat library read it.
+        /// </summary>
+        [YamlIgnore]
+        public int priority => uiPriority;
+
+        /// <summary>
+        /// A stat with an output icon is listed among the outputs of a part.
+        /// </summary>
+        [YamlIgnore]
+        public bool output => !string.IsNullOrEmpty (uiIconOutput);
         public bool rounded;
         public bool uiPercentage;
         public bool uiComparisonInverted;
@@ -40,9 +52,6 @@ namespace PhantomBrigade.Data
         [DataEditor.SpriteName (true, 32f)]
         public string uiIcon;
 
-        /// <summary>
-        /// A stat with an output icon is listed among the outputs of a part.
-        /// </summary>
         [DataEditor.SpriteName (true, 32f)]
         public string uiIconOutput;
         public Color uiColorOutput = new Color (1f, 1f, 1f, 1f);
