@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Audio: the audio mixer asset, which mixes nothing here.
+namespace UnityEngine.Audio
+{
+    public class AudioMixer : Object { }
+}
