@@ -77,9 +77,9 @@ public class UIWidget : UIRect
             if (mPivot == value)
                 return;
             // The rectangle stays where it is on screen: the origin moves to the new pivot.
-            Vector3 before = transform.localPosition + Offset(mPivot);
+            Vector3 bottomLeft = transform.localPosition - Offset(mPivot);
             mPivot = value;
-            transform.localPosition = before - Offset(mPivot);
+            transform.localPosition = bottomLeft + Offset(mPivot);
             mChanged = true;
         }
     }
