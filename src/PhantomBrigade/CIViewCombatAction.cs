@@ -175,7 +175,7 @@ namespace PhantomBrigade
         /// This method is idempotent. It closes the context menu as well, so no menu is left open
         /// after the view exits.
         /// </summary>
-        public override void TryExit(Action callbackOnComplete = null)
+        public override void TryExit(System.Action callbackOnComplete = null)
         {
             if (!entered)
             {

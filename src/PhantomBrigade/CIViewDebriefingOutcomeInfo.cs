@@ -71,7 +71,7 @@ namespace PhantomBrigade
             base.TryEntry();
         }
 
-        public override void TryExit(Action callbackOnComplete = null)
+        public override void TryExit(System.Action callbackOnComplete = null)
         {
             if (!entered)
                 return;

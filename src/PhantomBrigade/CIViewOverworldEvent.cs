@@ -223,7 +223,7 @@ namespace PhantomBrigade
         /// Exit is guarded the same way, so repeated exit paths do not leave the input context
         /// twice.
         /// </summary>
-        public override void TryExit(Action callbackOnComplete = null)
+        public override void TryExit(System.Action callbackOnComplete = null)
         {
             if (!entered)
             {

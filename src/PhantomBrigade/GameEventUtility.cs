@@ -11,7 +11,7 @@ namespace PhantomBrigade
     public static class GameEventUtility
     {
         public static bool log = false;
-        private static Dictionary<GameEventGeneral, List<Action>> subscriptionsGeneral = new Dictionary<GameEventGeneral, List<Action>>();
+        private static Dictionary<GameEventGeneral, List<System.Action>> subscriptionsGeneral = new Dictionary<GameEventGeneral, List<System.Action>>();
         private static Dictionary<GameEventObject, List<Action<object>>> subscriptionsObject = new Dictionary<GameEventObject, List<Action<object>>>();
 
         public static void ClearActions()
@@ -23,14 +23,14 @@ namespace PhantomBrigade
         /// <summary>
         /// Null actions are ignored. A list is created the first time an event type is subscribed.
         /// </summary>
-        public static void SubscribeToEventGeneral(GameEventGeneral eventType, Action action)
+        public static void SubscribeToEventGeneral(GameEventGeneral eventType, System.Action action)
         {
             if (action == null)
                 return;
             
             if (!subscriptionsGeneral.ContainsKey(eventType))
             {
-                subscriptionsGeneral.Add(eventType, new List<Action>());
+                subscriptionsGeneral.Add(eventType, new List<System.Action>());
             }
             subscriptionsGeneral[eventType].Add(action);
             if (log) Debug.Log($"Game events | New subscription to {nameof(GameEventGeneral)}.{eventType}");

@@ -202,7 +202,7 @@ namespace PhantomBrigade.Data
             public Func<OverworldEntity, bool> unlockFunction;
             public Func<OverworldEntity, int> countFunction;
             public Func<OverworldEntity, string> descriptionFunction;
-            public Action costAction;
+            public System.Action costAction;
         }
 
         #endregion

@@ -33,7 +33,7 @@ namespace PhantomBrigade.Combat.Systems
 		{
 			if (TOD_Sky.Instance != null)
 			{
-				Co.Delay(0.5f, new Action(() =>
+				Co.Delay(0.5f, new System.Action(() =>
 				{
 					TOD_Sky.Instance.UpdateAmbient();
 				}));
