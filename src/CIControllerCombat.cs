@@ -8,7 +8,6 @@ using Rewired.Integration.UnityUI;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tools;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using Rewired.UI;

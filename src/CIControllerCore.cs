@@ -8,7 +8,6 @@ using SimpleSplines;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tasks;
 using PhantomBrigade.Data;
 
 /// <summary>

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using System.Linq;
 using Sirenix.OdinInspector;
 using PhantomBrigade;
-using PhantomBrigade.Systems;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Data;
 

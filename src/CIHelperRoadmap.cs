@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Text;
-using PhantomBrigade.Data.Classes;
 using PhantomBrigade.Data;
 using PhantomBrigade.Data.UI;
 

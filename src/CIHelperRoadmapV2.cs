@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
-using PhantomBrigade.Data.Classes;
-using PhantomBrigade.Data.Components;
-using PhantomBrigade.Data.Systems;
 using PhantomBrigade.Data;
-using PhantomBrigade.Reporting;
 using PhantomBrigade.Data.UI;
 
 /// <summary>

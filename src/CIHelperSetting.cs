@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using PhantomBrigade.Audio;
 
 /// <summary>
 /// One settings row. Only one of the toggle, slider or level holders is meant to be shown for a

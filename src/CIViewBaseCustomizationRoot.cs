@@ -6,7 +6,6 @@ using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Mods;
 using PhantomBrigade.Overworld;
-using PhantomBrigade.Review;
 using PhantomBrigade.Overworld.Systems;
 using Unity.Entities;
 

@@ -12,11 +12,9 @@ using PhantomBrigade.Functions;
 using UnityEngine;
 using Entitas;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Data.Components;
 using PhantomBrigade.Game;
 using PhantomBrigade.Game.Components;
 using PhantomBrigade.Input;
-using PhantomBrigade.Utility;
 
 using Debug = UnityEngine.Debug;
 using Object = System.Object;

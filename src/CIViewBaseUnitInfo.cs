@@ -11,11 +11,9 @@ using QFSW.QC;
 using UnityEngine;
 using Entitas;
 using Sirenix.OdinInspector;
-using PhantomBrigade.Data.Components;
 using PhantomBrigade.Game;
 using PhantomBrigade.Game.Components;
 using PhantomBrigade.Input;
-using PhantomBrigade.Utility;
 using Object = System.Object;
 
 public class CIViewBaseUnitInfo : CIView

@@ -14,7 +14,6 @@ using Random = System.Random;
 
 using UnityUtilities;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Components;
 
 public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
 {

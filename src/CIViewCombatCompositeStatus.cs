@@ -10,7 +10,6 @@ using PhantomBrigade.Game;
 using PhantomBrigade.Input;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input.Components;
-using PhantomBrigade.Functions.UI;
 using UnityEngine.SocialPlatforms;
 
 /// <summary>

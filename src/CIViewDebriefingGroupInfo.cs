@@ -8,7 +8,6 @@ using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using UnityEngine;
 using UnityExtensions;
-using PhantomBrigade.Overworld.Systems.UI;
 
 /// <summary>
 /// Shows details of one salvage group after a battle. Changing the group fades and slides the old

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Utilities;
 
 /// <summary>
 /// Inventory screen that drives the shared customization Info, Selector and Nav panels for the

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PhantomBrigade;
-using PhantomBrigade.Audio;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Data.UI;

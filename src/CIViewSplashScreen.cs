@@ -4,8 +4,6 @@ using UnityEngine;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Mods;
-using PhantomBrigade.Achievements;
-using PhantomBrigade.Framework;
 using PhantomBrigade.Game;
 using Rewired;
 using Pathfinding;

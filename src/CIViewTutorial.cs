@@ -7,7 +7,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.AI.Components;
 using PhantomBrigade.AI.Systems;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Systems.Hints;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;

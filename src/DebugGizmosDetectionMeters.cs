@@ -1,7 +1,6 @@
 using UnityEngine;
 using PhantomBrigade;
 using PhantomBrigade.Data;
-using PhantomBrigade.Data.Classes;
 using Shapes;
 using Entitas;
 

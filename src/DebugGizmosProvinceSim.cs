@@ -2,8 +2,6 @@ using UnityEngine;
 using Shapes;
 using PhantomBrigade;
 using PhantomBrigade.Data;
-using PhantomBrigade.Data.Classes;
-using PhantomBrigade.ProcGen;
 using Entitas;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
-using PhantomBrigade.Drawing;
 using Sirenix.OdinInspector;
 using Cinemachine;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Linq;
 using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
-using PhantomBrigade.Drawing;
 using Sirenix.OdinInspector;
 using Cinemachine;
 using UnityEngine;

@@ -8,7 +8,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Game;
 using PhantomBrigade.Game.Systems;
-using PhantomBrigade.Game.UI;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using PhantomBrigade.Mods;

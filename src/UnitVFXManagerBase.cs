@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
 using PhantomBrigade.Game;
-using PhantomBrigade.Viewports;
 using Sirenix.OdinInspector;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using PhantomBrigade.Data;
-using PhantomBrigade.Visual;
 using RootMotion.FinalIK;
 
 [Serializable]

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using Random = UnityEngine.Random;
 using PhantomBrigade.Action.Components;
-using PhantomBrigade.ReferenceEquipment.Components;
 
 namespace PhantomBrigade
 {

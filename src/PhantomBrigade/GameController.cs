@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.AI.Systems;
-using PhantomBrigade.AIOverworld.Systems;
 using PhantomBrigade.BaseCrawler.Systems;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
@@ -11,7 +10,6 @@ using PhantomBrigade.Debugging;
 using PhantomBrigade.Game.Systems;
 using PhantomBrigade.Mods;
 using PhantomBrigade.Overworld.Systems;
-using PhantomBrigade.Utilities.Methods;
 using UnityEngine;
 
 namespace PhantomBrigade

@@ -4,7 +4,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Debugging;
 using PhantomBrigade.Mods;
 using PhantomBrigade.Overworld.Systems;
-using PhantomBrigade.Utilities.Methods;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Scripting;

@@ -3,7 +3,6 @@ using System.Linq;
 using Entitas;
 using PhantomBrigade.AI;
 using PhantomBrigade.Data;
-using PhantomBrigade.Utilities.Methods;
 using UnityEngine;
 
 namespace PhantomBrigade

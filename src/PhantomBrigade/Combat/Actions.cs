@@ -8,11 +8,9 @@ using UnityEngine.Assertions;
 using UnityEngine.Profiling;
 
 using PhantomBrigade.Data;
-using PhantomBrigade.Combat.Utilities;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.View;
 
-using static PhantomBrigade.Combat.Systems.CIViewStatus;
 using UnityEngine.Video;
 
 namespace PhantomBrigade.Combat

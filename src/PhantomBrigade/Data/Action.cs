@@ -1,6 +1,5 @@
 using Entitas.CodeGeneration.Attributes;
 using PhantomBrigade.AI.Components;
-using PhantomBrigade.AI.ComponentsLegacy;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input.Components;
 using System;

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using PhantomBrigade.Environment;
-using PhantomBrigade.Environment.Data;
 using UnityEngine;
 using YamlDotNet.Serialization;
 

@@ -1,4 +1,3 @@
-using PhantomBrigade.Environment.Data;
 
 namespace PhantomBrigade.Data
 {

@@ -1,5 +1,4 @@
 using System;
-using PhantomBrigade.Functions.Types;
 
 namespace PhantomBrigade.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Types;
 using PhantomBrigade.Game;
 using PhantomBrigade.Overworld.Components;
 using UnityEngine;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Types;
 using PhantomBrigade.Overworld.Components;
 using UnityEngine;
 using Sirenix.OdinInspector;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Types;
 using PhantomBrigade.Overworld;
 using UnityEngine;
 using Sirenix.OdinInspector;

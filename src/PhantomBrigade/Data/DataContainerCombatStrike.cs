@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PhantomBrigade.Data.Types;
 using UnityEngine;
 using YamlDotNet.Core;
 using YamlDotNet.Core.Events;

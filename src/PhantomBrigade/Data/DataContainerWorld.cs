@@ -1,5 +1,3 @@
-using PhantomBrigade.Environment.Systems;
-using PhantomBrigade.Environment;
 using Debug = UnityEngine.Debug;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using Combat.Components;
 using Entitas;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tweens;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input.Components;

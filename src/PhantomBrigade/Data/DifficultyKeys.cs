@@ -1,4 +1,3 @@
-using PhantomBrigade.Data.Settings;
 using UnityEngine;
 using PhantomBrigade.Data;
 using Debug = UnityEngine.Debug;

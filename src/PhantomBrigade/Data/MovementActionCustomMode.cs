@@ -1,7 +1,5 @@
 using UnityEngine;
-using PhantomBrigade.Combat.Configs;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Views;
 
 namespace PhantomBrigade.Data
 {

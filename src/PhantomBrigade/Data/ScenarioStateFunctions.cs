@@ -1,6 +1,5 @@
 using System.Linq;
 
-using PhantomBrigade.Sites;
 using UnityEngine;
 
 namespace PhantomBrigade.Data

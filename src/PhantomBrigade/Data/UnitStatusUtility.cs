@@ -4,7 +4,6 @@ using PhantomBrigade.AI;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.View;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Components;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Overworld.View;
-using PhantomBrigade.Overworld.Utilities;
 
 namespace PhantomBrigade.Overworld
 {

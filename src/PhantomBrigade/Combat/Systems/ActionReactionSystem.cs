@@ -9,19 +9,12 @@ using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.Action.Components;
 using PhantomBrigade.AI;
-using PhantomBrigade.ASM;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Audio;
 using PhantomBrigade.Overworld;
-using PhantomBrigade.Overworld.Events;
 using PhantomBrigade.Overworld.Systems;
-using PhantomBrigade.Reactive;
-using PhantomBrigade.Visuals;
-using PhantomBrigade.Visuals.AnimatorObjects;
-using PhantomBrigade.Visuals.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Area;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Utilities;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using RootMotion.FinalIK;

@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using Entitas;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Data;
-using PhantomBrigade.Combat.UI;
 using PhantomBrigade.Combat.View;
-using PhantomBrigade.Data.UI.ComponentSetup;
 using UnityEngine;
 
 namespace PhantomBrigade.Combat.Systems

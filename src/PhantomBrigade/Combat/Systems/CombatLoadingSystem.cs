@@ -3,7 +3,6 @@ using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
-using PhantomBrigade.Unity.Presentation;
 using PhantomBrigade.Data;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;

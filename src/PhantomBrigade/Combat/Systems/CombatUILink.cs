@@ -7,10 +7,7 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Abilities;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Processors;
-using PhantomBrigade.Functions.Abilities;
 using PhantomBrigade.Input.Components;
 
 namespace PhantomBrigade.Combat.Systems

@@ -5,7 +5,6 @@ using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Constants;
 using PhantomBrigade.Combat.Components;
 
 namespace PhantomBrigade.Combat.Systems

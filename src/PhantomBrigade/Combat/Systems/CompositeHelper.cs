@@ -1,9 +1,7 @@
 using System.Linq;
 using Entitas;
 using UnityEngine;
-using PhantomBrigade.Trackers;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tools;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -10,12 +10,8 @@ using Entitas.CodeGeneration.Attributes;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
-using PhantomBrigade.Combat.Systems.Utilities;
-using PhantomBrigade.Combat.ReadOnly;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Utilities;
-using PhantomBrigade.Visuals.ForceFields;
 using Pathfinding;
 using QFSW.QC;
 

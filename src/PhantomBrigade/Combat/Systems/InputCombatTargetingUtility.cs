@@ -1,4 +1,3 @@
-using PhantomBrigade.Combat.Tools;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input;
@@ -10,7 +9,6 @@ using Entitas;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Game;
 using UnityEngine.AI;
-using PhantomBrigade.Visuals;
 
 namespace PhantomBrigade.Combat.Systems
 {

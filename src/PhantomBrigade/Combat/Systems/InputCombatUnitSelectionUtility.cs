@@ -1,4 +1,3 @@
-using PhantomBrigade.Combat.Tools;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Linking;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PhantomBrigade.Data;
 using PhantomBrigade.Input.Components;
-using PhantomBrigade.Input.Utilities;
 using UnityEngine;
 
 using Entitas;

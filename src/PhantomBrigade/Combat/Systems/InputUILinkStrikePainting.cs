@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PhantomBrigade.Data;
-using PhantomBrigade.Input.Utilities;
 using UnityEngine;
 using Entitas;
 

@@ -6,7 +6,6 @@ using PhantomBrigade.Combat.View;
 using PhantomBrigade.Action;
 using PhantomBrigade.Action.Components;
 using PhantomBrigade.Combat;
-using PhantomBrigade.Combat.Services;
 using Area;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Constants;
 using PhantomBrigade.Combat.Components;
 
 namespace PhantomBrigade.Combat.Systems

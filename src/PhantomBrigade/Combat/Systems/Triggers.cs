@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PhantomBrigade.Combat.Utilities;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Utilities;
 using UnityEngine;
 
 namespace PhantomBrigade.Game.Systems

@@ -2,7 +2,6 @@ using Entitas;
 using Entitas.CodeGeneration.Attributes;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
-using PhantomBrigade.Combat.Utilities;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using UnityEngine;

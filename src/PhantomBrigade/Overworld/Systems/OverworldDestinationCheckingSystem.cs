@@ -1,14 +1,9 @@
 using Entitas;
 using System.Collections.Generic;
-using PhantomBrigade.Tools;
 using PhantomBrigade.Data;
-using PhantomBrigade.Accounts;
-using PhantomBrigade.Combat.Systems.Constraints;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Game;
-using PhantomBrigade.Overworld.Systems.AI;
 using UnityEngine;
-using PhantomBrigade.Functions.Universal;
 
 namespace PhantomBrigade.Overworld.Systems
 {

@@ -1,6 +1,5 @@
 using Entitas;
 using PhantomBrigade.Data;
-using PhantomBrigade.Functions.Universal;
 using PhantomBrigade.Overworld.Components;
 using System.Collections.Generic;
 using UnityEngine;

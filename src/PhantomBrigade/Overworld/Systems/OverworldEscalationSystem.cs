@@ -4,10 +4,8 @@ using UnityEngine;
 using PhantomBrigade.Overworld.Components;
 using PhantomBrigade.Game;
 using PhantomBrigade.Data;
-using PhantomBrigade.Functions.Universal;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Overworld.Systems.AI;
 
 namespace PhantomBrigade.Overworld.Systems
 {

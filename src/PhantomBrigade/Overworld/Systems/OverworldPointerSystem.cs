@@ -1,7 +1,6 @@
 using PhantomBrigade.Data;
 using PhantomBrigade.Game;
 using PhantomBrigade.Overworld.View;
-using PhantomBrigade.Overworld.Utilities;
 using UnityEngine;
 using Entitas;
 

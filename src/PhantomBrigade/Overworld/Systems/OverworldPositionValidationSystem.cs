@@ -1,6 +1,5 @@
 using Entitas;
 using PhantomBrigade.Data;
-using PhantomBrigade.Utility;
 using UnityEngine;
 
 namespace PhantomBrigade.Overworld.Systems

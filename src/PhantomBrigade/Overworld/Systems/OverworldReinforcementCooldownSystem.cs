@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Entitas;
 using PhantomBrigade.Data;
-using PhantomBrigade.ProcGen;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Overworld.Components;

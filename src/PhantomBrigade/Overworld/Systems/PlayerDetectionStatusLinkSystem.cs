@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Entitas;
 using PhantomBrigade.Overworld.Components;
-using PhantomBrigade.Overworld.Utility;
 
 namespace PhantomBrigade.Overworld.Systems
 {

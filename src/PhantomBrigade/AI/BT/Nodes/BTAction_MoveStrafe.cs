@@ -1,7 +1,6 @@
 using System;
 using PhantomBrigade.AI.Components;
 using System.Collections.Generic;
-using PhantomBrigade.AI.BT.Services;
 using Area;
 
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PhantomBrigade.AI.Components;
-using PhantomBrigade.AI.BT.Services;
 using Area;
 
 using UnityEngine;
