@@ -10,7 +10,6 @@ using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Mods;
 using PhantomBrigade.Overworld;
-using PBSerialization;
 using PhantomBrigade.AIOverworld;
 
 public class CIViewBaseScenarioInfo : CIView

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using PhantomBrigade.Game.Systems;
 using UnityEngine;
-using CIE.RuntimeContent;
 
 /// <summary>
 /// Shows one subtitle line, either at once and centered or typed out left-aligned over the given

@@ -1,6 +1,5 @@
 using UnityEngine;
 using PhantomBrigade.Game.Systems;
-using CIE.RuntimeContent;
 
 /// <summary>
 /// Static entry for the top subtitle line; calls are dropped while no instance exists or outside

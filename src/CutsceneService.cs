@@ -1,4 +1,3 @@
-using CI.QuickSave;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;

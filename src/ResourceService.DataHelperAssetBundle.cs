@@ -1,4 +1,3 @@
-using CI.QuickSave;
 using PhantomBrigade.Data;
 using System.IO.Compression;
 using UnityEngine;

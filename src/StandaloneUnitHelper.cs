@@ -8,7 +8,6 @@ using Cinemachine;
 using UnityEngine;
 using PhantomBrigade.Functions;
 using PhantomBrigade;
-using CI.QuickSave;
 using UnityEngine.Video;
 
 [ExecuteInEditMode]

@@ -5,7 +5,6 @@ using Sirenix.OdinInspector;
 using Rewired;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat.Systems;
-using PBSerialization;
 
 namespace PhantomBrigade.Data
 {
