@@ -6,7 +6,6 @@ namespace UnityEngine.Analytics
     public static class Analytics
     {
         public static bool enabled { get; set; }
-        public static bool initializeOnStartup { get; set; }
         public static AnalyticsResult FlushEvents()
         {
             Debug.Log("Analytics: flush requested; the service is not initialised, nothing to send.");

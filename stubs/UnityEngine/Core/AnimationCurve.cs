@@ -48,27 +48,6 @@ namespace UnityEngine
         public int length => m_Keys.Length;
         public Keyframe this[int index] => m_Keys[index];
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return -1;
-            var list = new List<Keyframe>(m_Keys) { key };
-            list.Sort((a, b) => a.time.CompareTo(b.time));
-            m_Keys = list.ToArray();
-            return list.IndexOf(key);
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-        public void RemoveKey(int index)
-        {
-            var list = new List<Keyframe>(m_Keys);
-            list.RemoveAt(index);
-            m_Keys = list.ToArray();
-        }
-        public void ClearKeys() { m_Keys = new Keyframe[0]; }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -190,7 +169,6 @@ namespace UnityEngine
             get => (GradientAlphaKey[])m_AlphaKeys.Clone();
             set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time)); }
         }
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {

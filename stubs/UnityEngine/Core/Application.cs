@@ -15,9 +15,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
-        public static event Action lowMemory;
 
         internal static void OnLog(string condition, string stackTrace, LogType type)
         {
@@ -53,16 +50,7 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
-        public static bool isFocused => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
-        public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static NetworkReachability internetReachability => NetworkReachability.NotReachable;
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static RuntimePlatform platform =>
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
@@ -73,17 +61,10 @@ namespace UnityEngine
         public static string companyName => Entry.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company ?? "";
         public static string version => Entry.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? Entry.GetName().Version?.ToString() ?? "";
         public static string identifier => companyName.Length > 0 ? $"{companyName}.{productName}" : productName;
-        public static string unityVersion => "";
-        public static string buildGUID => "";
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
-            if (wantsToQuit != null)
-                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
-                    if (!f()) return;
             PlayerLoopRunner.exitCode = exitCode;
             if (PlayerLoopRunner.quitRequested) return;
             PlayerLoopRunner.quitRequested = true;
@@ -94,7 +75,6 @@ namespace UnityEngine
 
         // There is no browser here: the request is logged.
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        public static bool CanStreamedLevelBeLoaded(string levelName) => false;
     }
 
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }

@@ -81,7 +81,6 @@ namespace UnityEngine
         static readonly ILogger s_Logger = new Logger(new ConsoleLogHandler());
         public static ILogger unityLogger => s_Logger;
         public static bool isDebugBuild => false;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Emit(LogType type, object message, Object context)
         {
@@ -108,11 +107,8 @@ namespace UnityEngine
         public static void Assert(bool condition, object message) { if (!condition) Emit(LogType.Assert, message, null); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Emit(LogType.Assert, message, context); }
         public static void LogAssertion(object message) => Emit(LogType.Assert, message, null);
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, null, format, args); }
 
         public static void Break() { }
-        public static void DebugBreak() { }
-        public static void ClearDeveloperConsole() { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }

@@ -49,7 +49,6 @@ namespace UnityEngine
             return n;
         }
         public static void SetLayerName(int layer, string name) { names[layer] = name ?? ""; }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName ?? "") is int i && layerName != "" ? i : -1;
         public static int GetMask(params string[] layerNames)
         {

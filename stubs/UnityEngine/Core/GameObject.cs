@@ -263,8 +263,7 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
+        public static GameObject FindWithTag(string tag)
         {
             foreach (var go in s_All.ToArray()) if (IsAlive(go) && go.activeInHierarchy && go.m_Tag == tag) return go;
             return null;

@@ -26,11 +26,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
     }
@@ -44,22 +41,12 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
-        public static bool anyKey => false;
-        public static bool anyKeyDown => false;
-        public static string inputString => "";
         public static Vector3 mousePosition => Vector3.zero;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => false;
-        public static int touchCount => 0;
         public static Touch[] touches => Array.Empty<Touch>();
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
     }
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
@@ -73,17 +60,6 @@ namespace UnityEngine
     public sealed class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
-
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
     // The window the host would show: its size is what SetResolution last asked for (1920 x 1080 until then).
@@ -92,33 +68,19 @@ namespace UnityEngine
         static int s_Width = 1920, s_Height = 1080;
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static Resolution currentResolution => new Resolution { width = s_Width, height = s_Height, refreshRate = 60 };
-        public static Resolution[] resolutions => new[] { currentResolution };
-        public static Rect safeArea => new Rect(0f, 0f, s_Width, s_Height);
-        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+        public static int sleepTimeout { get; set; } = -2;
+        public static void SetResolution(int width, int height, bool fullscreen)
         {
             s_Width = Math.Max(1, width);
             s_Height = Math.Max(1, height);
-            fullScreenMode = fullscreenMode;
-            fullScreen = fullscreenMode != FullScreenMode.Windowed;
         }
     }
 
     public class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays { get; } = { main };
-        public int systemWidth => Screen.currentResolution.width;
-        public int systemHeight => Screen.currentResolution.height;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
-        public bool active => true;
-        public void Activate() { }
+        public int systemWidth => Screen.width;
+        public int systemHeight => Screen.height;
     }
 
     // Debug shapes for the editor's scene view: nothing is drawn here.
@@ -130,10 +92,7 @@ namespace UnityEngine
         public static void DrawRay(Vector3 from, Vector3 direction) { }
         public static void DrawRay(Ray r) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 }

@@ -12,17 +12,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
 
         public static string operatingSystem => RuntimeInformation.OSDescription;
-        public static OperatingSystemFamily operatingSystemFamily =>
-            OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX :
-            OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
-        public static DeviceType deviceType => DeviceType.Desktop;
-        public static string deviceName => Environment.MachineName;
-        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
-        public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 0;
         public static string processorType
         {
             get
@@ -50,12 +41,7 @@ namespace UnityEngine
         }
 
         public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVendor => "";
         public static string graphicsDeviceVersion => "NULL 1.0 [1.0]";
         public static int graphicsMemorySize => 0;
-        public static int graphicsShaderLevel => 0;
-        public static bool supportsComputeShaders => false;
-        public static bool supportsInstancing => false;
-        public static int maxTextureSize => 16384;
     }
 }

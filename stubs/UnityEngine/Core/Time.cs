@@ -11,28 +11,18 @@ namespace UnityEngine
         static float s_TimeScale = 1f;
         static float s_FixedDeltaTime = 0.02f;
         static float s_DeltaTime, s_UnscaledDeltaTime, s_SmoothDeltaTime;
-        static double s_Time, s_UnscaledTime, s_FixedTime, s_FixedUnscaledTime;
+        static double s_Time, s_UnscaledTime, s_FixedTime;
 
         public static float time => (float)(s_InFixedStep ? s_FixedTime : s_Time);
-        public static double timeAsDouble => s_InFixedStep ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => (float)s_UnscaledTime;
         public static double unscaledTimeAsDouble => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float fixedTime => (float)s_FixedTime;
-        public static double fixedTimeAsDouble => s_FixedTime;
-        public static float fixedUnscaledTime => (float)s_FixedUnscaledTime;
-        public static float fixedUnscaledDeltaTime => s_TimeScale > 0f ? s_FixedDeltaTime / s_TimeScale : s_FixedDeltaTime;
         public static float smoothDeltaTime => s_SmoothDeltaTime;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoadTime);
-        internal static double s_LevelLoadTime;
-        public static bool inFixedTimeStep => s_InFixedStep;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
         public static double realtimeSinceStartupAsDouble => s_Clock.Elapsed.TotalSeconds;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static int captureFramerate { get; set; }
         public static float captureDeltaTime
         {
@@ -67,7 +57,6 @@ namespace UnityEngine
         {
             if (s_FixedTime + s_FixedDeltaTime > s_Time + 0.000001) return false;
             s_FixedTime += s_FixedDeltaTime;
-            s_FixedUnscaledTime += fixedUnscaledDeltaTime;
             s_FixedStepCount++;
             return true;
         }

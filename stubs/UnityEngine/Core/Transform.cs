@@ -15,11 +15,10 @@ namespace UnityEngine
 
         protected internal Transform() { }
 
-        public bool hasChanged { get; set; }
 
-        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value.normalized; hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value.normalized; } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; } }
         public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
@@ -50,9 +49,6 @@ namespace UnityEngine
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
-        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation) { localPosition = m_LocalPosition; localRotation = m_LocalRotation; }
 
         // ---- space conversions (exact through the chain of parents) ----
         public Vector3 TransformPoint(Vector3 p)
@@ -71,11 +67,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 inParent = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-            return m_Parent is null ? inParent : m_Parent.TransformVector(inParent);
-        }
         public Vector3 InverseTransformVector(Vector3 v)
         {
             Vector3 inParent = m_Parent is null ? v : m_Parent.InverseTransformVector(v);
@@ -131,25 +122,6 @@ namespace UnityEngine
         public Transform root { get { Transform t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
-        public int GetSiblingIndex() => m_Parent is null ? GameObject.s_All.FindAll(g => g.m_Transform.m_Parent is null).IndexOf(m_GameObject) : m_Parent.m_Children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent is null) return;
-            var list = m_Parent.m_Children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent) if (t == parent) return true;
-            return false;
-        }
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
-        }
         public Transform Find(string n)
         {
             if (n == null) return null;
@@ -167,10 +139,16 @@ namespace UnityEngine
         }
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
+        bool IsAncestorOf(Transform t)
+        {
+            for (; t != null; t = t.m_Parent) if (t == this) return true;
+            return false;
+        }
+
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == this || (p is not null && p.IsChildOf(this))) { Debug.LogError("Cannot make a transform its own ancestor."); return; }
+            if (p == this || (p is not null && IsAncestorOf(p))) { Debug.LogError("Cannot make a transform its own ancestor."); return; }
             if (p is not null && !IsAlive(p)) p = null;
             bool wasActive = m_GameObject.activeInHierarchy;
             if (worldPositionStays)
@@ -193,7 +171,6 @@ namespace UnityEngine
             m_Parent?.m_Children.Remove(this);
             m_Parent = p;
             p?.m_Children.Add(this);
-            hasChanged = true;
         }
 
         internal virtual void CopyPoseFrom(Transform src)
@@ -272,29 +249,7 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = parent is RectTransform pr ? pr.rect.size : Vector2.zero;
-            Vector2 sd = sizeDelta;
-            int i = (int)axis;
-            sd[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
-            sizeDelta = sd;
-        }
 
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-        }
-        public void ForceUpdateRectTransforms() { }
 
         internal override void CopyPoseFrom(Transform src)
         {

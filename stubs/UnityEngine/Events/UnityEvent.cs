@@ -15,8 +15,6 @@ namespace UnityEngine.Events
         [NonSerialized] internal readonly List<Delegate> m_Calls = new List<Delegate>();
         internal void Add(Delegate d) { if (d != null) m_Calls.Add(d); }
         internal void Remove(Delegate d) { int i = m_Calls.LastIndexOf(d); if (i >= 0) m_Calls.RemoveAt(i); }
-        public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]

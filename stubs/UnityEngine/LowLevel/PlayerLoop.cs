@@ -7,17 +7,11 @@ namespace UnityEngine.LowLevel
     {
         public Type type;
         public PlayerLoopSystem[] subSystemList;
-        public UpdateFunction updateDelegate;
-        public IntPtr updateFunction;
-        public IntPtr loopConditionFunction;
-        public delegate void UpdateFunction();
-        public override string ToString() => type?.Name;
     }
 
     public static class PlayerLoop
     {
-        static PlayerLoopSystem s_Current = GetDefaultPlayerLoop();
-        public static PlayerLoopSystem GetDefaultPlayerLoop() => new PlayerLoopSystem { subSystemList = Array.Empty<PlayerLoopSystem>() };
+        static PlayerLoopSystem s_Current;
         public static PlayerLoopSystem GetCurrentPlayerLoop() => s_Current;
         public static void SetPlayerLoop(PlayerLoopSystem loop) { s_Current = loop; }
     }

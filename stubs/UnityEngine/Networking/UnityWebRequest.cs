@@ -20,7 +20,6 @@ namespace UnityEngine.Networking
         {
             sectionName = name; sectionData = Encoding.UTF8.GetBytes(data ?? ""); this.contentType = contentType;
         }
-        public MultipartFormDataSection(string name, byte[] data) { sectionName = name; sectionData = data; }
         public string sectionName { get; }
         public byte[] sectionData { get; }
         public string fileName => null;
@@ -33,58 +32,39 @@ namespace UnityEngine.Networking
         {
             sectionName = name; sectionData = data; this.fileName = fileName; this.contentType = contentType;
         }
-        public MultipartFormFileSection(string name, string data, Encoding dataEncoding, string fileName)
-            : this(name, (dataEncoding ?? Encoding.UTF8).GetBytes(data ?? ""), fileName, "text/plain") { }
         public string sectionName { get; }
         public byte[] sectionData { get; }
         public string fileName { get; }
         public string contentType { get; }
     }
 
-    public class DownloadHandler : IDisposable
-    {
-        public byte[] data => Array.Empty<byte>();
-        public string text => "";
-        public bool isDone => true;
-        public void Dispose() { }
-    }
-
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
         public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
+        public string method { get; set; } = "GET";
         public int timeout { get; set; }
-        public bool chunkedTransfer { get; set; }
-        public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode => 0;
         public bool isDone { get; private set; }
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
-        public float uploadProgress => isDone ? 1f : 0f;
-        public float downloadProgress => isDone ? 1f : 0f;
         internal List<IMultipartFormSection> m_Form;
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET);
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
         public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections) =>
-            new UnityWebRequest(uri, kHttpVerbPOST) { m_Form = multipartFormSections };
+            new UnityWebRequest(uri, "POST") { m_Form = multipartFormSections };
 
-        public void SetRequestHeader(string name, string value) { }
 
         // This machine makes no connections: the request fails at once.
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -92,12 +72,12 @@ namespace UnityEngine.Networking
             result = Result.ConnectionError;
             error = "Cannot connect to destination host";
             isDone = true;
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             op.Complete();
             return op;
         }
         public void Abort() { }
-        public void Dispose() { downloadHandler?.Dispose(); }
+        public void Dispose() { }
         public override string ToString() => $"{method} {url}";
     }
 }
@@ -109,6 +89,5 @@ namespace UnityEngine.Networking.PlayerConnection
     {
         static PlayerConnection s_Instance;
         public static PlayerConnection instance => s_Instance ??= CreateInstance<PlayerConnection>();
-        public bool isConnected => false;
     }
 }

@@ -7,9 +7,6 @@ namespace UnityEngine.Profiling
         public static void BeginSample(string name) { }
         public static void BeginSample(string name, Object targetObject) { }
         public static void EndSample() { }
-        public static long GetTotalAllocatedMemoryLong() => System.GC.GetTotalMemory(false);
-        public static long GetMonoUsedSizeLong() => System.GC.GetTotalMemory(false);
-        public static long GetMonoHeapSizeLong() => System.GC.GetGCMemoryInfo().HeapSizeBytes;
     }
 
     public class Sampler
@@ -20,8 +17,6 @@ namespace UnityEngine.Profiling
     public sealed class CustomSampler : Sampler
     {
         public static CustomSampler Create(string name, bool collectGpuData = false) => new CustomSampler { name = name };
-        public void Begin() { }
-        public void Begin(Object targetObject) { }
         public void End() { }
     }
 }

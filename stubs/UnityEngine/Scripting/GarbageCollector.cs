@@ -4,9 +4,6 @@ namespace UnityEngine.Scripting
     public static class GarbageCollector
     {
         public enum Mode { Disabled = 0, Enabled = 1, Manual = 2 }
-        public static Mode GCMode { get; set; } = Mode.Enabled;
         public static bool isIncremental => false;
-        public static ulong incrementalTimeSliceNanoseconds { get; set; } = 3000000;
-        public static bool CollectIncremental(ulong nanoseconds = 0) { System.GC.Collect(); return false; }
     }
 }
