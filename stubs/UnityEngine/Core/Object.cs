@@ -230,7 +230,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
         }
@@ -266,7 +266,7 @@ namespace UnityEngine
                 }
                 return list;
             }
-            if (!t.IsSerializable && !t.IsDefined(typeof(SerializableAttribute), false)) return Skip;
+            if (!t.IsDefined(typeof(SerializableAttribute), false)) return Skip;
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsGenericType && !t.IsConstructedGenericType) return Skip;
             if (t.Assembly == typeof(object).Assembly) return Skip;
             object dst = CreateInstance(t);
