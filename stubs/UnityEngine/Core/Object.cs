@@ -47,7 +47,6 @@ namespace UnityEngine
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
             obj.DestroyNow();
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
 
         // Runs the object's end: messages, detaching, and marks it dead.
         internal virtual void DestroyNow() { m_Destroyed = true; }
@@ -61,8 +60,6 @@ namespace UnityEngine
         // ---- Find ----
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static T FindFirstObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindAnyObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -233,7 +230,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             return f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true);
         }
@@ -269,7 +266,7 @@ namespace UnityEngine
                 }
                 return list;
             }
-            if (!t.IsSerializable && !t.IsDefined(typeof(SerializableAttribute), false)) return Skip;
+            if (!t.IsDefined(typeof(SerializableAttribute), false)) return Skip;
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsGenericType && !t.IsConstructedGenericType) return Skip;
             if (t.Assembly == typeof(object).Assembly) return Skip;
             object dst = CreateInstance(t);
