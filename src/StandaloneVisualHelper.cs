@@ -4,13 +4,11 @@ using System.Linq;
 using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
-using PhantomBrigade.Drawing;
 using Sirenix.OdinInspector;
 using Cinemachine;
 using UnityEngine;
 using PhantomBrigade.Functions;
 using PhantomBrigade;
-using CI.QuickSave;
 using UnityEngine.Video;
 
 [ExecuteInEditMode]
