@@ -61,6 +61,7 @@ namespace Shapes
     {
         public Vector3 point;
         public Color color;
+        public float thickness;
     }
 
     public class Polyline : ShapeRenderer
@@ -72,18 +73,26 @@ namespace Shapes
 
         public int Count => points.Count;
 
+        public PolylinePoint this[int index] => points[index];
+
+        public void SetPoints(IEnumerable<PolylinePoint> newPoints)
+        {
+            points.Clear();
+            points.AddRange(newPoints);
+        }
+
         public void SetPoints(IEnumerable<Vector3> newPoints)
         {
             points.Clear();
             foreach (Vector3 p in newPoints)
-                points.Add(new PolylinePoint { point = p, color = Color.white });
+                points.Add(new PolylinePoint { point = p, color = Color.white, thickness = 1f });
         }
 
         public void SetPoints(IReadOnlyList<Vector3> newPoints, IReadOnlyList<Color> colors)
         {
             points.Clear();
             for (int i = 0; i < newPoints.Count; i++)
-                points.Add(new PolylinePoint { point = newPoints[i], color = i < colors.Count ? colors[i] : Color.white });
+                points.Add(new PolylinePoint { point = newPoints[i], color = i < colors.Count ? colors[i] : Color.white, thickness = 1f });
         }
 
         public void SetPointPosition(int index, Vector3 position)

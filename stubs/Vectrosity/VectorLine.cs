@@ -27,6 +27,12 @@ namespace Vectrosity
             rectTransform = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
         }
 
+        public string name
+        {
+            get => rectTransform.name;
+            set => rectTransform.name = value;
+        }
+
         public int layer
         {
             get => rectTransform.gameObject.layer;
