@@ -4,7 +4,6 @@ using Rewired;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using Cinemachine;
-using SimpleSplines;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;

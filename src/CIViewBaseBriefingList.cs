@@ -3,7 +3,6 @@ using PhantomBrigade;
 using UnityEngine;
 using PhantomBrigade.Game;
 using PhantomBrigade.Data;
-using UnityUtilities;
 
 /// <summary>
 /// Base for the briefing side lists: pools one selector per usable child of the player base and can

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Types;
-using FTRuntime;
 using System.Linq;
 using System.Text;
 using UnityEngine.Rendering.PostProcessing;

@@ -12,7 +12,6 @@ using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Overworld.Components;
 using Random = System.Random;
 
-using UnityUtilities;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Functions.Components;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UnityExtensions;
 using PhantomBrigade.Data;
 using System;
 using System.Linq;

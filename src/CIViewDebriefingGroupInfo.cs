@@ -7,7 +7,6 @@ using PhantomBrigade.Data.UI;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using UnityEngine;
-using UnityExtensions;
 using PhantomBrigade.Overworld.Systems.UI;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Entitas;
 using UnityEngine;
 using UnityEngine.UI;
 using Rewired;
-using FMODUnity;
 using PhantomBrigade;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Data;

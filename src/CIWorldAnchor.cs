@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using Sirenix.Utilities;
 using Sirenix.OdinInspector;
 
 [ExecuteInEditMode]

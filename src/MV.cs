@@ -6,7 +6,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Data.UI;
 using PhantomBrigade.Overworld;
 using UnityEngine;
-using UnityUtilities;
 
 public class CIViewOverworldHotbar : CIView {
 	public static CIViewOverworldHotbar ins;

@@ -4,7 +4,6 @@ using UnityEngine.Rendering;
 using Rewired;
 using PhantomBrigade;
 using PhantomBrigade.Data;
-using FoW;
 using Tayx.Graphy.Utils.NumString;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using UnityUtilities;
 
 #pragma warning disable 0649
 

@@ -1,7 +1,6 @@
 #pragma warning disable 0649
 
 using UnityEngine;
-using UnityUtilities;
 
 /// <summary>
 /// Marker found by PoseManager.UpdateJoints to list the joints that poses store.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Ara;
-using FCSolutions.Projector;
 using PhantomBrigade;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
 using PhantomBrigade.Drawing;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
 using PhantomBrigade.Drawing;

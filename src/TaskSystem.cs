@@ -1,4 +1,3 @@
-using HighlightingSystem;
 using PhantomBrigade.Data;
 using PhantomBrigade.Game;
 using System.Collections.Generic;

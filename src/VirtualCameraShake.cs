@@ -1,5 +1,4 @@
 using UnityEngine;
-using Cinemachine.Utility;
 using Cinemachine;
 /**
  * A behaviour that can be attached to a CinemachineVirtualCamera to have its noise components automatically added and removed as if they were automatically calculated.

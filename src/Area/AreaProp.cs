@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using PiRhoSoft.Utilities;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Sirenix.OdinInspector;
-using RenderHeads;
 using Unity.Mathematics;
 
 #if UNITY_EDITOR

@@ -1,6 +1,5 @@
 using PhantomBrigade.Data;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using System;
 using UnityEngine;
 #if UNITY_EDITOR

@@ -1,6 +1,5 @@
 using PhantomBrigade.Combat;
 using PhantomBrigade.Data;
-using SimpleSplines;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -20,7 +20,6 @@ using PhantomBrigade.Input.Components;
 using Projection.Animation;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using RotaryHeart.Lib.SerializableDictionary;
 using UnityObject = UnityEngine.Object;
 
 namespace PhantomBrigade.Combat.Systems {

@@ -8,9 +8,7 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine;
-using UnityUtilities;
 
 namespace PhantomBrigade.Combat.Systems
 {

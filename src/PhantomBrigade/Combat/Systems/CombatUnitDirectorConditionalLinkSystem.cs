@@ -4,7 +4,6 @@ using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using UnityEngine;
-using UnityUtilities;
 
 namespace PhantomBrigade.Combat.Systems
 {

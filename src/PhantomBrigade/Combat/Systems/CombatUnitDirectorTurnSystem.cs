@@ -5,7 +5,6 @@ using PhantomBrigade.Combat.View;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using UnityEngine;
-using UnityUtilities;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using YamlDotNet.Serialization;
 
 namespace PhantomBrigade.Data.UI

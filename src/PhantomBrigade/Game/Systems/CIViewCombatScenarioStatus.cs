@@ -1,4 +1,3 @@
-using LeTai.Asset.TranslucentImage;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Data.UI;
