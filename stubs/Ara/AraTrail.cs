@@ -32,7 +32,7 @@ namespace Ara
         public bool perlinNoise;
         public bool replayRecording;
         public int replayID;
-        public Material[] materials = new Material[0];
+        public Material[] materials = new Material[1];
 
         private Mesh trailMesh;
 
