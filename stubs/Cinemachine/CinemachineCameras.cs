@@ -19,7 +19,7 @@ namespace Cinemachine
 
     public struct CinemachineBlendDefinition
     {
-        public enum Style { Cut, EaseInOut }
+        public enum Style { Cut }
 
         public Style m_Style;
     }

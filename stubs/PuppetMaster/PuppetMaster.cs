@@ -5,9 +5,9 @@ namespace RootMotion.Dynamics
 {
     public class PuppetMaster : MonoBehaviour
     {
-        public enum Mode { Active, Kinematic, Disabled }
+        public enum Mode { Active, Kinematic }
 
-        public enum State { Alive, Dead, Frozen }
+        public enum State { Alive, Dead }
 
         [System.Serializable]
         public struct StateSettings
@@ -25,14 +25,9 @@ namespace RootMotion.Dynamics
         public void DisableMuscleRecursive(ConfigurableJoint joint) { }
     }
 
-    public abstract class BehaviourBase : MonoBehaviour
+    public class BehaviourPuppet : MonoBehaviour
     {
-        public virtual void OnReactivate() { }
-    }
-
-    public class BehaviourPuppet : BehaviourBase
-    {
-        public enum State { Puppet, Unpinned, GetUp }
+        public enum State { Puppet }
 
         public enum GetUpState { Standing, GettingUp, Unresponsive }
 
@@ -42,7 +37,8 @@ namespace RootMotion.Dynamics
         public GetUpState getUpState;
         public CrashState crashState;
 
-        public override void OnReactivate()
+        // Back to the puppet state, as when the behaviour is switched on again.
+        public void OnReactivate()
         {
             state = State.Puppet;
         }

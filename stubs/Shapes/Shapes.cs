@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Shapes
 {
-    public enum ShapesBlendMode { Opaque, Transparent, Additive, Multiplicative }
+    public enum ShapesBlendMode { Transparent, Additive }
 
     public class ShapeRenderer : MonoBehaviour
     {

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public enum WwiseObjectType
 {
-    None,
     AcousticTexture,
     AuxBus,
     Event,
@@ -42,7 +41,7 @@ namespace AK.Wwise
 
         public abstract WwiseObjectType WwiseObjectType { get; }
 
-        public uint Id => ObjectReference != null ? ObjectReference.Id : AkSoundEngine.AK_INVALID_PLAYING_ID;
+        public uint Id => ObjectReference != null ? ObjectReference.Id : 0u;
 
         public virtual bool IsValid() => ObjectReference != null;
 
@@ -63,7 +62,7 @@ namespace AK.Wwise
             get
             {
                 var group = (ObjectReference as WwiseGroupValueObjectReference)?.GroupObjectReference;
-                return group != null ? group.Id : AkSoundEngine.AK_INVALID_PLAYING_ID;
+                return group != null ? group.Id : 0u;
             }
         }
 

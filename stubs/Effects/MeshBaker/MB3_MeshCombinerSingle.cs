@@ -6,13 +6,13 @@ namespace DigitalOpus.MB.Core
 {
     public enum MB_RenderType { meshRenderer, skinnedMeshRenderer }
 
-    public enum MB2_LogLevel { none, error, warn, info, debug, trace }
+    public enum MB2_LogLevel { none }
 
     public class MB3_MeshCombinerSingle
     {
         public bool doNorm, doTan, doCol, doUV, doUV1, doUV3, doUV4;
         public MB_RenderType renderType;
-        public MB2_LogLevel LOG_LEVEL = MB2_LogLevel.info;
+        public MB2_LogLevel LOG_LEVEL;
         public GameObject resultSceneObject;
 
         private readonly List<GameObject> objectsInCombined = new List<GameObject>();
