@@ -7,7 +7,6 @@ using Cinemachine;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tasks;
 using PhantomBrigade.Data;
 
 /// <summary>

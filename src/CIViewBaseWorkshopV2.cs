@@ -13,7 +13,6 @@ using PhantomBrigade.Overworld.Components;
 using Random = System.Random;
 
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Components;
 
 public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
 {
