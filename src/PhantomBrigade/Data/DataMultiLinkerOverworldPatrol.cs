@@ -3,10 +3,10 @@ using UnityEngine;
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// Linker for DataContainerOverworldPatrol entries (the patrol profiles); it adds nothing to the base linker.
+    /// Linker for the patrol profiles (DataBlockOverworldPatrol entries); it adds nothing to the base linker.
     /// </summary>
     [ExecuteInEditMode]
-    public class DataMultiLinkerOverworldPatrol : DataMultiLinker<DataContainerOverworldPatrol>
+    public class DataMultiLinkerOverworldPatrol : DataMultiLinker<DataBlockOverworldPatrol>
     {
     }
 }

@@ -22,17 +22,21 @@ namespace PhantomBrigade.Data
         public const string extension = ".yaml";
 
         private const string prefixContainer = "DataContainer";
+        private const string prefixBlock = "DataBlock";
         private const string prefixSettings = "Settings";
 
         /// <summary>
         /// The file name of a container type without its prefix, in lower case words joined by
-        /// underscores: DataContainerUnitPreset gives "unit_preset".
+        /// underscores: DataContainerUnitPreset gives "unit_preset", DataBlockOverworldPatrol
+        /// "overworld_patrol".
         /// </summary>
         public static string GetDataName(Type type)
         {
             string name = type.Name;
             if (name.StartsWith(prefixContainer, StringComparison.Ordinal) && name.Length > prefixContainer.Length)
                 name = name.Substring(prefixContainer.Length);
+            else if (name.StartsWith(prefixBlock, StringComparison.Ordinal) && name.Length > prefixBlock.Length)
+                name = name.Substring(prefixBlock.Length);
             return ToSnakeCase(name);
         }
 

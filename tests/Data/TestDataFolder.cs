@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace Tests.Data
+{
+    /// <summary>
+    /// Points the engine stand-in's folders (Application.dataPath and the rest) at a fresh folder
+    /// for this test run, before any test reads them, so tests never touch the user's game data;
+    /// the folder is removed when the run ends.
+    /// </summary>
+    internal static class TestDataFolder
+    {
+        public static string root;
+
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            root = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", root);
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
+            {
+                try { Directory.Delete(root, true); }
+                catch (IOException) { }
+            };
+        }
+    }
+}
