@@ -1,5 +1,4 @@
-// Stand-in for the engine's Debug and its logger: writes to the console, honours unityLogger.logEnabled, tells
-// Application's log listeners; debug drawing does nothing.
+// Stand-in for the engine's Debug and logger: writes to the console, honours unityLogger.logEnabled; debug drawing does nothing.
 using System;
 
 namespace UnityEngine
@@ -108,6 +107,7 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) Emit(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Emit(LogType.Assert, message, null); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Emit(LogType.Assert, message, context); }
+        public static void LogAssertion(object message) => Emit(LogType.Assert, message, null);
         public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) s_Logger.LogFormat(LogType.Assert, null, format, args); }
 
         public static void Break() { }
