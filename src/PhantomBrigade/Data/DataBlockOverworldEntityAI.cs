@@ -1,0 +1,9 @@
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// The AI that drives an overworld entity.
+    /// </summary>
+    public class DataBlockOverworldEntityAI
+    {
+    }
+}

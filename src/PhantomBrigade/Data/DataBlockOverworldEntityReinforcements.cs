@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// How an overworld entity sends reinforcements.
+    /// </summary>
+    public class DataBlockOverworldEntityReinforcements
+    {
+        public float threatMultiplier = 1f;
+    }
+}

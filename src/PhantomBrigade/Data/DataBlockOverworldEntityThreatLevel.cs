@@ -1,0 +1,10 @@
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// How threatening an overworld entity is.
+    /// </summary>
+    public class DataBlockOverworldEntityThreatLevel
+    {
+        public float baseThreatLevel;
+    }
+}
