@@ -16,6 +16,15 @@ namespace PhantomBrigade.Data
         /// float.
         /// </summary>
         public Faction faction;
+
+        /// <summary>
+        /// The sides a change can go to, under the name the war score code compares with.
+        /// </summary>
+        public static class TargetFaction
+        {
+            public const Faction Player = Faction.Player;
+            public const Faction Enemy = Faction.Enemy;
+        }
         public float offset;
     }
 }

@@ -690,7 +690,234 @@ namespace PhantomBrigade.Data
 
 namespace PhantomBrigade.Data
 {
-    public class DataContainerOverworldEvent : DataContainer
+    /// <summary>
+    /// An overworld event: when it comes up (hidden and forced events only by name; otherwise by
+    /// evaluation group, chance and priority), its actors, its steps and local options, and what
+    /// its completion is tracked on. After loading, every actor, step, option and option link
+    /// knows its key and the event that holds it.
+    /// </summary>
+    public class DataContainerOverworldEvent : DataContainerWithText
     {
+        public bool hidden;
+        public bool forced;
+        public int priority;
+        public float chance = 1f;
+
+        /// <summary>
+        /// "OnContact", "OnPostCombat" or "OnLiberation"; anything else is evaluated at an
+        /// interval of the given length.
+        /// </summary>
+        public string evaluationGroup;
+        public OverworldEventEvaluationInterval evaluationInterval = OverworldEventEvaluationInterval.Medium;
+
+        public bool trackCompletionOnSelf;
+        public bool trackCompletionOnTarget;
+        public bool refreshEventsOnExit;
+        public bool restartTimeOnExit;
+
+        public SortedDictionary<string, DataBlockOverworldEventActorWorld> actorsSites;
+        public SortedDictionary<string, DataBlockOverworldEventActorUnit> actorsUnits;
+        public SortedDictionary<string, DataBlockOverworldEventActorPilot> actorsPilots;
+
+        public string stepOnStart;
+        public SortedDictionary<string, DataBlockOverworldEventStep> steps;
+        public SortedDictionary<string, DataContainerOverworldEventOption> options;
+
+        public DataBlockOverworldEventActions actions;
+
+        public override void OnAfterDeserialization (string key)
+        {
+            base.OnAfterDeserialization (key);
+
+            if (actorsSites != null)
+            {
+                foreach (var kvp in actorsSites)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.key = kvp.Key;
+                    kvp.Value.parent = this;
+                }
+            }
+
+            if (actorsUnits != null)
+            {
+                foreach (var kvp in actorsUnits)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.key = kvp.Key;
+                    kvp.Value.parent = this;
+                }
+            }
+
+            if (actorsPilots != null)
+            {
+                foreach (var kvp in actorsPilots)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.key = kvp.Key;
+                    kvp.Value.parent = this;
+                }
+            }
+
+            if (options != null)
+            {
+                foreach (var kvp in options)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.parent = this;
+                    kvp.Value.OnAfterDeserialization (kvp.Key);
+                }
+            }
+
+            if (steps != null)
+            {
+                foreach (var kvp in steps)
+                {
+                    var step = kvp.Value;
+                    if (step == null)
+                        continue;
+
+                    step.key = kvp.Key;
+                    SplitTextVariants (ref step.textVariants, ref step.textVariantsGenerated);
+
+                    if (step.options == null)
+                        continue;
+
+                    foreach (var link in step.options)
+                    {
+                        if (link == null)
+                            continue;
+                        link.parentEvent = this;
+                        link.parentStep = step;
+                    }
+                }
+            }
+        }
+
+        public override void OnBeforeSerialization ()
+        {
+            base.OnBeforeSerialization ();
+
+            if (steps != null)
+            {
+                foreach (var kvp in steps)
+                {
+                    if (kvp.Value != null)
+                        JoinTextVariants (ref kvp.Value.textVariants, kvp.Value.textVariantsGenerated);
+                }
+            }
+
+            if (options != null)
+            {
+                foreach (var kvp in options)
+                    kvp.Value?.OnBeforeSerialization ();
+            }
+        }
+
+        public override void ResolveText ()
+        {
+            if (steps != null)
+            {
+                foreach (var kvp in steps)
+                {
+                    var step = kvp.Value;
+                    if (step == null)
+                        continue;
+                    string textKey = key + "__step_" + kvp.Key;
+                    step.textName = DataManagerText.GetText ("overworld_events", textKey + "__header", false);
+                    step.textDesc = DataManagerText.GetText ("overworld_events", textKey + "__text", false);
+                    ResolveVariantText (step.textVariants, textKey);
+                    ResolveVariantText (step.textVariantsGenerated, textKey);
+                }
+            }
+
+            if (options != null)
+            {
+                foreach (var kvp in options)
+                    kvp.Value?.ResolveText ();
+            }
+        }
+
+        /// <summary>
+        /// Checks whether the event could start now, for the selected entity when one other than
+        /// the player base is selected, and logs the result; with enterIfPossible it is then
+        /// entered. Without checkUsed its requirements are skipped.
+        /// </summary>
+        public void Test (bool checkUsed, bool enterIfPossible)
+        {
+            var overworld = Contexts.sharedInstance.overworld;
+            OverworldEntity entityTarget = null;
+            if (overworld.hasSelectedEntity)
+            {
+                var entitySelected = IDUtility.GetOverworldEntity (overworld.selectedEntity.id);
+                if (entitySelected != null && entitySelected != IDUtility.playerBaseOverworld)
+                    entityTarget = entitySelected;
+            }
+
+            if (checkUsed)
+            {
+                bool possible = OverworldEventUtility.IsEventEnterable (this, entityTarget, false, true, false);
+                Debug.Log ($"Event {key} {(possible ? "can" : "can not")} be entered{(entityTarget != null ? " with target " + entityTarget.ToLog () : string.Empty)}");
+                if (!possible)
+                    return;
+            }
+
+            if (enterIfPossible)
+                OverworldEventUtility.TryEnterEvent (key, entityTarget, true, true);
+        }
+
+        /// <summary>
+        /// Moves the variants marked generated out of the hand-written ones.
+        /// </summary>
+        public static void SplitTextVariants (ref SortedDictionary<string, DataBlockEventTextVariant> variants, ref SortedDictionary<string, DataBlockEventTextVariant> variantsGenerated)
+        {
+            variantsGenerated = null;
+            if (variants == null)
+                return;
+
+            foreach (var kvp in variants)
+            {
+                if (kvp.Value == null || !kvp.Value.generated)
+                    continue;
+                if (variantsGenerated == null)
+                    variantsGenerated = new SortedDictionary<string, DataBlockEventTextVariant> ();
+                variantsGenerated[kvp.Key] = kvp.Value;
+            }
+
+            if (variantsGenerated == null)
+                return;
+            foreach (var variantKey in variantsGenerated.Keys)
+                variants.Remove (variantKey);
+        }
+
+        /// <summary>
+        /// Puts the generated variants back among the hand-written ones, as they are written.
+        /// </summary>
+        public static void JoinTextVariants (ref SortedDictionary<string, DataBlockEventTextVariant> variants, SortedDictionary<string, DataBlockEventTextVariant> variantsGenerated)
+        {
+            if (variantsGenerated == null || variantsGenerated.Count == 0)
+                return;
+            if (variants == null)
+                variants = new SortedDictionary<string, DataBlockEventTextVariant> ();
+            foreach (var kvp in variantsGenerated)
+                variants[kvp.Key] = kvp.Value;
+        }
+
+        public static void ResolveVariantText (SortedDictionary<string, DataBlockEventTextVariant> variants, string textKey)
+        {
+            if (variants == null)
+                return;
+            foreach (var kvp in variants)
+            {
+                if (kvp.Value == null)
+                    continue;
+                kvp.Value.textHeader = DataManagerText.GetText ("overworld_events", textKey + "__variant_" + kvp.Key + "__header", false);
+                kvp.Value.textContent = DataManagerText.GetText ("overworld_events", textKey + "__variant_" + kvp.Key + "__text", false);
+            }
+        }
     }
 }

@@ -1,6 +1,25 @@
+using YamlDotNet.Serialization;
+
 namespace PhantomBrigade.Data
 {
-    public class DataContainerOverworldFactionBranch : DataContainer
+    /// <summary>
+    /// A branch of a faction's forces, shown by name and description; training branches reward
+    /// less equipment.
+    /// </summary>
+    public class DataContainerOverworldFactionBranch : DataContainerWithText
     {
+        public bool training;
+
+        [YamlIgnore]
+        public string textName;
+
+        [YamlIgnore]
+        public string textDesc;
+
+        public override void ResolveText ()
+        {
+            textName = DataManagerText.GetText ("overworld_faction_branches", key + "__header", false);
+            textDesc = DataManagerText.GetText ("overworld_faction_branches", key + "__text", false);
+        }
     }
 }
