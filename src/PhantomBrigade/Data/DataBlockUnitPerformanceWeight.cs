@@ -1,0 +1,12 @@
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// What a weight class does to a unit in combat: how much stability it gains and how strongly
+    /// concussion affects it.
+    /// </summary>
+    public class DataBlockUnitPerformanceWeight
+    {
+        public float stabilityBonus;
+        public float concussionMultiplier = 1f;
+    }
+}
