@@ -21,6 +21,11 @@ namespace PhantomBrigade.Data
         public float duration = 1f;
 
         /// <summary>
+        /// A unit stat that gives the duration instead, when set.
+        /// </summary>
+        public string durationUnitStat;
+
+        /// <summary>
         /// heatChange is added once (DataConstant) or per second (DataConstantRate), as heatType says.
         /// </summary>
         public HeatType heatType;

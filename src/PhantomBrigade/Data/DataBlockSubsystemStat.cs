@@ -23,5 +23,6 @@ namespace PhantomBrigade.Data
         /// The socket of the part the stat applies to, when it doesn't apply to its own part.
         /// </summary>
         public string targetSocket;
+        public string targetHardpoint;
     }
 }

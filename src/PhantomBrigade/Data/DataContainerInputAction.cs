@@ -9,6 +9,14 @@ namespace PhantomBrigade.Data
     public class DataContainerInputAction : DataContainerWithText
     {
         public int actionID;
+        public int priority;
+
+        /// <summary>
+        /// Hidden actions are not listed in the input options; each device list can hide it too.
+        /// </summary>
+        public bool visible = true;
+        public bool visibleForMKB = true;
+        public bool visibleForGamepad = true;
         public InputActionType type;
 
         /// <summary>
@@ -33,9 +41,13 @@ namespace PhantomBrigade.Data
         [YamlIgnore]
         public string textName;
 
+        [YamlIgnore]
+        public string textDesc;
+
         public override void ResolveText ()
         {
             textName = DataManagerText.GetText ("ui_input_actions", key + "__header", false);
+            textDesc = DataManagerText.GetText ("ui_input_actions", key + "__text", false);
         }
     }
 }

@@ -109,6 +109,9 @@ namespace PhantomBrigade.Data
                 foreach (var kvp in combatActions)
                     kvp.Value.OnAfterDeserialization(kvp.Key);
             }
+
+            if (combat != null)
+                combat.combatActions = combatActions;
         }
     }
 

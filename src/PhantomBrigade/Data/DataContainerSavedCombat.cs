@@ -68,5 +68,12 @@ namespace PhantomBrigade.Data
         /// collide.
         /// </summary>
         public System.Collections.Generic.HashSet<string> unitTagsDisplayed;
+
+        /// <summary>
+        /// The combat actions of the save, which the save keeps beside the combat state; linked
+        /// here by the save after loading.
+        /// </summary>
+        [YamlDotNet.Serialization.YamlIgnore]
+        public SortedDictionary<string, DataContainerSavedAction> combatActions;
     }
 }

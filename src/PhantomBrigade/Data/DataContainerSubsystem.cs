@@ -69,7 +69,7 @@ namespace PhantomBrigade.Data
         public Dictionary<string, DataBlockSubsystemAttachment> attachments;
         public DataBlockSubsystemActivation_V2 activation;
         public DataBlockSubsystemProjectile_V2 projectile;
-        public DataBlockSubsystemBeam beam;
+        public DataBlockSubsystemBeam_V2 beam;
         public DataBlockSubsystemFunctions functions;
 
         [YamlIgnore] public DataBlockStringNonSerialized textNameProcessed;
@@ -82,7 +82,7 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public Dictionary<string, DataBlockSubsystemAttachment> attachmentsProcessed;
         [YamlIgnore] public DataBlockSubsystemActivation_V2 activationProcessed;
         [YamlIgnore] public DataBlockSubsystemProjectile_V2 projectileProcessed;
-        [YamlIgnore] public DataBlockSubsystemBeam beamProcessed;
+        [YamlIgnore] public DataBlockSubsystemBeam_V2 beamProcessed;
         [YamlIgnore] public DataBlockSubsystemFunctions functionsProcessed;
 
         /// <summary>

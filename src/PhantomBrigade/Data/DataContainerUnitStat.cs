@@ -43,6 +43,11 @@ namespace PhantomBrigade.Data
         [YamlIgnore]
         public bool output => !string.IsNullOrEmpty (uiIconOutput);
         public bool rounded;
+
+        /// <summary>
+        /// A separator line is drawn above the stat in stat lists.
+        /// </summary>
+        public bool uiSeparator;
         public bool uiPercentage;
         public bool uiComparisonInverted;
         public float uiMultiplier = 1f;
