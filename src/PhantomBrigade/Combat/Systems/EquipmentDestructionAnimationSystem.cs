@@ -9,7 +9,6 @@ using Entitas.CodeGeneration.Attributes;
 using PhantomBrigade;
 using PhantomBrigade.AI;
 using PhantomBrigade.AI.Components;
-using PhantomBrigade.GameStates;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;

@@ -17,7 +17,6 @@ using QFSW.QC;
 using RootMotion.FinalIK;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Functions.Equipment;
-using PhantomBrigade.GameStates;
 using PhantomBrigade.Overworld;
 
 namespace PhantomBrigade.Combat.Systems
