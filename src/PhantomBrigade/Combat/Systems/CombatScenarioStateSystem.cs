@@ -363,7 +363,7 @@ namespace PhantomBrigade.Combat.Systems
 
                     // The state is evaluated only if enabled and its context is Any or shares a
                     // flag with the refresh context.
-                    bool evaluatedInContext = state.evaluated && ((state.evaluationContext == ScenarioStateEvaluationContext.Any) || ((state.evaluationContext & (ScenarioStateEvaluationContext)refreshContext) != 0));
+                    bool evaluatedInContext = state.evaluated && ((state.evaluationContext == ScenarioStateRefreshContext.Any) || ((state.evaluationContext & (ScenarioStateRefreshContext)refreshContext) != 0));
                     if (!evaluatedInContext)
                         continue;
 
