@@ -15,7 +15,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// state.
     /// </summary>
     public void ReplacePositionFilterVelocity(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.PositionFilterVelocity;
+        var index = CombatComponentsLookup.PositionFilterVelocity;
         // CreateComponent hands back a pooled instance when available, which may still carry stale
         // field values. Every field must be assigned before the component is attached.
         var component = (PhantomBrigade.Combat.Components.PositionFilterVelocity)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PositionFilterVelocity));
@@ -30,29 +30,29 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// presence is uncertain.
     /// </summary>
     public void RemovePositionFilterVelocity() {
-        RemoveComponent(CombatComponentIds.PositionFilterVelocity);
+        RemoveComponent(CombatComponentsLookup.PositionFilterVelocity);
     }
 
     /// <summary>
     /// Reading this getter on an entity without the component throws in Entitas. Guard the read
     /// with hasPositionTarget.
     /// </summary>
-    public PhantomBrigade.Combat.Components.PositionTarget positionTarget { get { return (PhantomBrigade.Combat.Components.PositionTarget)GetComponent(CombatComponentIds.PositionTarget); } }
-    public bool hasPositionTarget { get { return HasComponent(CombatComponentIds.PositionTarget); } }
+    public PhantomBrigade.Combat.Components.PositionTarget positionTarget { get { return (PhantomBrigade.Combat.Components.PositionTarget)GetComponent(CombatComponentsLookup.PositionTarget); } }
+    public bool hasPositionTarget { get { return HasComponent(CombatComponentsLookup.PositionTarget); } }
 
     /// <summary>
     /// Add throws when the entity already has this component. Use ReplacePositionTarget to
     /// overwrite an existing value.
     /// </summary>
     public void AddPositionTarget(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.PositionTarget;
+        var index = CombatComponentsLookup.PositionTarget;
         var component = (PhantomBrigade.Combat.Components.PositionTarget)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PositionTarget));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplacePositionTarget(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.PositionTarget;
+        var index = CombatComponentsLookup.PositionTarget;
         var component = (PhantomBrigade.Combat.Components.PositionTarget)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PositionTarget));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -62,7 +62,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when PositionTarget is absent.
     /// </summary>
     public void RemovePositionTarget() {
-        RemoveComponent(CombatComponentIds.PositionTarget);
+        RemoveComponent(CombatComponentsLookup.PositionTarget);
     }
 
     /// <summary>
@@ -70,10 +70,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// the flag, or false on one without it, changes nothing and raises no component events.
     /// </summary>
     public bool isPredictionBootable {
-        get { return HasComponent(CombatComponentIds.PredictionBootable); }
+        get { return HasComponent(CombatComponentsLookup.PredictionBootable); }
         set {
             if (value != isPredictionBootable) {
-                var index = CombatComponentIds.PredictionBootable;
+                var index = CombatComponentsLookup.PredictionBootable;
                 if (value) {
                     // The pool is popped before falling back to the shared instance, so no new
                     // allocation is made on this path.
@@ -95,10 +95,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Remove from ever hitting a duplicate or missing component.
     /// </summary>
     public bool isPredictionEnabled {
-        get { return HasComponent(CombatComponentIds.PredictionEnabled); }
+        get { return HasComponent(CombatComponentsLookup.PredictionEnabled); }
         set {
             if (value != isPredictionEnabled) {
-                var index = CombatComponentIds.PredictionEnabled;
+                var index = CombatComponentsLookup.PredictionEnabled;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -116,22 +116,22 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// <summary>
     /// Throws when absent. Check hasPredictionTime before reading f.
     /// </summary>
-    public PhantomBrigade.Combat.Components.PredictionTime predictionTime { get { return (PhantomBrigade.Combat.Components.PredictionTime)GetComponent(CombatComponentIds.PredictionTime); } }
-    public bool hasPredictionTime { get { return HasComponent(CombatComponentIds.PredictionTime); } }
+    public PhantomBrigade.Combat.Components.PredictionTime predictionTime { get { return (PhantomBrigade.Combat.Components.PredictionTime)GetComponent(CombatComponentsLookup.PredictionTime); } }
+    public bool hasPredictionTime { get { return HasComponent(CombatComponentsLookup.PredictionTime); } }
 
     /// <summary>
     /// Add is only valid on an entity that does not yet carry PredictionTime. A second Add throws
     /// instead of overwriting.
     /// </summary>
     public void AddPredictionTime(float newF) {
-        var index = CombatComponentIds.PredictionTime;
+        var index = CombatComponentsLookup.PredictionTime;
         var component = (PhantomBrigade.Combat.Components.PredictionTime)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTime));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplacePredictionTime(float newF) {
-        var index = CombatComponentIds.PredictionTime;
+        var index = CombatComponentsLookup.PredictionTime;
         var component = (PhantomBrigade.Combat.Components.PredictionTime)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTime));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -141,74 +141,74 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when PredictionTime is absent.
     /// </summary>
     public void RemovePredictionTime() {
-        RemoveComponent(CombatComponentIds.PredictionTime);
+        RemoveComponent(CombatComponentsLookup.PredictionTime);
     }
 
-    public PhantomBrigade.Combat.Components.PredictionTimeHorizon predictionTimeHorizon { get { return (PhantomBrigade.Combat.Components.PredictionTimeHorizon)GetComponent(CombatComponentIds.PredictionTimeHorizon); } }
-    public bool hasPredictionTimeHorizon { get { return HasComponent(CombatComponentIds.PredictionTimeHorizon); } }
+    public PhantomBrigade.Combat.Components.PredictionTimeHorizon predictionTimeHorizon { get { return (PhantomBrigade.Combat.Components.PredictionTimeHorizon)GetComponent(CombatComponentsLookup.PredictionTimeHorizon); } }
+    public bool hasPredictionTimeHorizon { get { return HasComponent(CombatComponentsLookup.PredictionTimeHorizon); } }
 
     /// <summary>
     /// Adds PredictionTimeHorizon. This fails if the component is already present, so repeated
     /// setup should go through Replace.
     /// </summary>
     public void AddPredictionTimeHorizon(float newF) {
-        var index = CombatComponentIds.PredictionTimeHorizon;
+        var index = CombatComponentsLookup.PredictionTimeHorizon;
         var component = (PhantomBrigade.Combat.Components.PredictionTimeHorizon)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTimeHorizon));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplacePredictionTimeHorizon(float newF) {
-        var index = CombatComponentIds.PredictionTimeHorizon;
+        var index = CombatComponentsLookup.PredictionTimeHorizon;
         var component = (PhantomBrigade.Combat.Components.PredictionTimeHorizon)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTimeHorizon));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemovePredictionTimeHorizon() {
-        RemoveComponent(CombatComponentIds.PredictionTimeHorizon);
+        RemoveComponent(CombatComponentsLookup.PredictionTimeHorizon);
     }
 
-    public PhantomBrigade.Combat.Components.PredictionTimeTarget predictionTimeTarget { get { return (PhantomBrigade.Combat.Components.PredictionTimeTarget)GetComponent(CombatComponentIds.PredictionTimeTarget); } }
-    public bool hasPredictionTimeTarget { get { return HasComponent(CombatComponentIds.PredictionTimeTarget); } }
+    public PhantomBrigade.Combat.Components.PredictionTimeTarget predictionTimeTarget { get { return (PhantomBrigade.Combat.Components.PredictionTimeTarget)GetComponent(CombatComponentsLookup.PredictionTimeTarget); } }
+    public bool hasPredictionTimeTarget { get { return HasComponent(CombatComponentsLookup.PredictionTimeTarget); } }
 
     /// <summary>
     /// Adds PredictionTimeTarget. This throws on a duplicate, like every Add in this class.
     /// </summary>
     public void AddPredictionTimeTarget(float newF) {
-        var index = CombatComponentIds.PredictionTimeTarget;
+        var index = CombatComponentsLookup.PredictionTimeTarget;
         var component = (PhantomBrigade.Combat.Components.PredictionTimeTarget)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTimeTarget));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplacePredictionTimeTarget(float newF) {
-        var index = CombatComponentIds.PredictionTimeTarget;
+        var index = CombatComponentsLookup.PredictionTimeTarget;
         var component = (PhantomBrigade.Combat.Components.PredictionTimeTarget)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PredictionTimeTarget));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemovePredictionTimeTarget() {
-        RemoveComponent(CombatComponentIds.PredictionTimeTarget);
+        RemoveComponent(CombatComponentsLookup.PredictionTimeTarget);
     }
 
     /// <summary>
     /// This component type lives in a different namespace from the others here, but it shares the
     /// same entity index table and follows the same access rules.
     /// </summary>
-    public PhantomBrigade.Components.PreviousPositionComponent previousPosition { get { return (PhantomBrigade.Components.PreviousPositionComponent)GetComponent(CombatComponentIds.PreviousPosition); } }
-    public bool hasPreviousPosition { get { return HasComponent(CombatComponentIds.PreviousPosition); } }
+    public PhantomBrigade.Components.PreviousPositionComponent previousPosition { get { return (PhantomBrigade.Components.PreviousPositionComponent)GetComponent(CombatComponentsLookup.PreviousPosition); } }
+    public bool hasPreviousPosition { get { return HasComponent(CombatComponentsLookup.PreviousPosition); } }
 
     public void AddPreviousPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.PreviousPosition;
+        var index = CombatComponentsLookup.PreviousPosition;
         var component = (PhantomBrigade.Components.PreviousPositionComponent)CreateComponent(index, typeof(PhantomBrigade.Components.PreviousPositionComponent));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplacePreviousPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.PreviousPosition;
+        var index = CombatComponentsLookup.PreviousPosition;
         var component = (PhantomBrigade.Components.PreviousPositionComponent)CreateComponent(index, typeof(PhantomBrigade.Components.PreviousPositionComponent));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -218,88 +218,88 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when PreviousPosition is absent.
     /// </summary>
     public void RemovePreviousPosition() {
-        RemoveComponent(CombatComponentIds.PreviousPosition);
+        RemoveComponent(CombatComponentsLookup.PreviousPosition);
     }
 
-    public PhantomBrigade.Combat.Components.PreviousRotation previousRotation { get { return (PhantomBrigade.Combat.Components.PreviousRotation)GetComponent(CombatComponentIds.PreviousRotation); } }
-    public bool hasPreviousRotation { get { return HasComponent(CombatComponentIds.PreviousRotation); } }
+    public PhantomBrigade.Combat.Components.PreviousRotation previousRotation { get { return (PhantomBrigade.Combat.Components.PreviousRotation)GetComponent(CombatComponentsLookup.PreviousRotation); } }
+    public bool hasPreviousRotation { get { return HasComponent(CombatComponentsLookup.PreviousRotation); } }
 
     /// <summary>
     /// Adds PreviousRotation. The quaternion is stored as passed, and nothing here normalizes it.
     /// </summary>
     public void AddPreviousRotation(UnityEngine.Quaternion newQ) {
-        var index = CombatComponentIds.PreviousRotation;
+        var index = CombatComponentsLookup.PreviousRotation;
         var component = (PhantomBrigade.Combat.Components.PreviousRotation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PreviousRotation));
         component.q = newQ;
         AddComponent(index, component);
     }
 
     public void ReplacePreviousRotation(UnityEngine.Quaternion newQ) {
-        var index = CombatComponentIds.PreviousRotation;
+        var index = CombatComponentsLookup.PreviousRotation;
         var component = (PhantomBrigade.Combat.Components.PreviousRotation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.PreviousRotation));
         component.q = newQ;
         ReplaceComponent(index, component);
     }
 
     public void RemovePreviousRotation() {
-        RemoveComponent(CombatComponentIds.PreviousRotation);
+        RemoveComponent(CombatComponentsLookup.PreviousRotation);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectedPosition projectedPosition { get { return (PhantomBrigade.Combat.Components.ProjectedPosition)GetComponent(CombatComponentIds.ProjectedPosition); } }
-    public bool hasProjectedPosition { get { return HasComponent(CombatComponentIds.ProjectedPosition); } }
+    public PhantomBrigade.Combat.Components.ProjectedPosition projectedPosition { get { return (PhantomBrigade.Combat.Components.ProjectedPosition)GetComponent(CombatComponentsLookup.ProjectedPosition); } }
+    public bool hasProjectedPosition { get { return HasComponent(CombatComponentsLookup.ProjectedPosition); } }
 
     public void AddProjectedPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectedPosition;
+        var index = CombatComponentsLookup.ProjectedPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectedPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectedPosition));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectedPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectedPosition;
+        var index = CombatComponentsLookup.ProjectedPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectedPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectedPosition));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectedPosition() {
-        RemoveComponent(CombatComponentIds.ProjectedPosition);
+        RemoveComponent(CombatComponentsLookup.ProjectedPosition);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectedRotation projectedRotation { get { return (PhantomBrigade.Combat.Components.ProjectedRotation)GetComponent(CombatComponentIds.ProjectedRotation); } }
-    public bool hasProjectedRotation { get { return HasComponent(CombatComponentIds.ProjectedRotation); } }
+    public PhantomBrigade.Combat.Components.ProjectedRotation projectedRotation { get { return (PhantomBrigade.Combat.Components.ProjectedRotation)GetComponent(CombatComponentsLookup.ProjectedRotation); } }
+    public bool hasProjectedRotation { get { return HasComponent(CombatComponentsLookup.ProjectedRotation); } }
 
     /// <summary>
     /// Adds ProjectedRotation. The quaternion is stored unchanged, so callers supply a normalized
     /// value if later code needs one.
     /// </summary>
     public void AddProjectedRotation(UnityEngine.Quaternion newQ) {
-        var index = CombatComponentIds.ProjectedRotation;
+        var index = CombatComponentsLookup.ProjectedRotation;
         var component = (PhantomBrigade.Combat.Components.ProjectedRotation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectedRotation));
         component.q = newQ;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectedRotation(UnityEngine.Quaternion newQ) {
-        var index = CombatComponentIds.ProjectedRotation;
+        var index = CombatComponentsLookup.ProjectedRotation;
         var component = (PhantomBrigade.Combat.Components.ProjectedRotation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectedRotation));
         component.q = newQ;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectedRotation() {
-        RemoveComponent(CombatComponentIds.ProjectedRotation);
+        RemoveComponent(CombatComponentsLookup.ProjectedRotation);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileCollision projectileCollision { get { return (PhantomBrigade.Combat.Components.ProjectileCollision)GetComponent(CombatComponentIds.ProjectileCollision); } }
-    public bool hasProjectileCollision { get { return HasComponent(CombatComponentIds.ProjectileCollision); } }
+    public PhantomBrigade.Combat.Components.ProjectileCollision projectileCollision { get { return (PhantomBrigade.Combat.Components.ProjectileCollision)GetComponent(CombatComponentsLookup.ProjectileCollision); } }
+    public bool hasProjectileCollision { get { return HasComponent(CombatComponentsLookup.ProjectileCollision); } }
 
     /// <summary>
     /// Both fields are set before attaching, so no system can observe the component with a leftover
     /// layerMask or radius from a pooled instance.
     /// </summary>
     public void AddProjectileCollision(int newLayerMask, float newRadius) {
-        var index = CombatComponentIds.ProjectileCollision;
+        var index = CombatComponentsLookup.ProjectileCollision;
         var component = (PhantomBrigade.Combat.Components.ProjectileCollision)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileCollision));
         component.layerMask = newLayerMask;
         component.radius = newRadius;
@@ -311,7 +311,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// layerMask back in.
     /// </summary>
     public void ReplaceProjectileCollision(int newLayerMask, float newRadius) {
-        var index = CombatComponentIds.ProjectileCollision;
+        var index = CombatComponentsLookup.ProjectileCollision;
         var component = (PhantomBrigade.Combat.Components.ProjectileCollision)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileCollision));
         component.layerMask = newLayerMask;
         component.radius = newRadius;
@@ -322,53 +322,53 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when ProjectileCollision is absent.
     /// </summary>
     public void RemoveProjectileCollision() {
-        RemoveComponent(CombatComponentIds.ProjectileCollision);
+        RemoveComponent(CombatComponentsLookup.ProjectileCollision);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileDestructionPosition projectileDestructionPosition { get { return (PhantomBrigade.Combat.Components.ProjectileDestructionPosition)GetComponent(CombatComponentIds.ProjectileDestructionPosition); } }
-    public bool hasProjectileDestructionPosition { get { return HasComponent(CombatComponentIds.ProjectileDestructionPosition); } }
+    public PhantomBrigade.Combat.Components.ProjectileDestructionPosition projectileDestructionPosition { get { return (PhantomBrigade.Combat.Components.ProjectileDestructionPosition)GetComponent(CombatComponentsLookup.ProjectileDestructionPosition); } }
+    public bool hasProjectileDestructionPosition { get { return HasComponent(CombatComponentsLookup.ProjectileDestructionPosition); } }
 
     public void AddProjectileDestructionPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectileDestructionPosition;
+        var index = CombatComponentsLookup.ProjectileDestructionPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectileDestructionPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileDestructionPosition));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileDestructionPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectileDestructionPosition;
+        var index = CombatComponentsLookup.ProjectileDestructionPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectileDestructionPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileDestructionPosition));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileDestructionPosition() {
-        RemoveComponent(CombatComponentIds.ProjectileDestructionPosition);
+        RemoveComponent(CombatComponentsLookup.ProjectileDestructionPosition);
     }
 
     /// <summary>
     /// Reading throws if the entity has no ProjectileDestructionProgress, so guard with
     /// hasProjectileDestructionProgress.
     /// </summary>
-    public PhantomBrigade.Combat.Components.ProjectileDestructionProgress projectileDestructionProgress { get { return (PhantomBrigade.Combat.Components.ProjectileDestructionProgress)GetComponent(CombatComponentIds.ProjectileDestructionProgress); } }
-    public bool hasProjectileDestructionProgress { get { return HasComponent(CombatComponentIds.ProjectileDestructionProgress); } }
+    public PhantomBrigade.Combat.Components.ProjectileDestructionProgress projectileDestructionProgress { get { return (PhantomBrigade.Combat.Components.ProjectileDestructionProgress)GetComponent(CombatComponentsLookup.ProjectileDestructionProgress); } }
+    public bool hasProjectileDestructionProgress { get { return HasComponent(CombatComponentsLookup.ProjectileDestructionProgress); } }
 
     public void AddProjectileDestructionProgress(float newF) {
-        var index = CombatComponentIds.ProjectileDestructionProgress;
+        var index = CombatComponentsLookup.ProjectileDestructionProgress;
         var component = (PhantomBrigade.Combat.Components.ProjectileDestructionProgress)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileDestructionProgress));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileDestructionProgress(float newF) {
-        var index = CombatComponentIds.ProjectileDestructionProgress;
+        var index = CombatComponentsLookup.ProjectileDestructionProgress;
         var component = (PhantomBrigade.Combat.Components.ProjectileDestructionProgress)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileDestructionProgress));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileDestructionProgress() {
-        RemoveComponent(CombatComponentIds.ProjectileDestructionProgress);
+        RemoveComponent(CombatComponentsLookup.ProjectileDestructionProgress);
     }
 
     /// <summary>
@@ -376,10 +376,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// watching this component see no event.
     /// </summary>
     public bool isProjectileFalloffAnimated {
-        get { return HasComponent(CombatComponentIds.ProjectileFalloffAnimated); }
+        get { return HasComponent(CombatComponentsLookup.ProjectileFalloffAnimated); }
         set {
             if (value != isProjectileFalloffAnimated) {
-                var index = CombatComponentIds.ProjectileFalloffAnimated;
+                var index = CombatComponentsLookup.ProjectileFalloffAnimated;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -394,15 +394,15 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
         }
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidancePID projectileGuidancePID { get { return (PhantomBrigade.Combat.Components.ProjectileGuidancePID)GetComponent(CombatComponentIds.ProjectileGuidancePID); } }
-    public bool hasProjectileGuidancePID { get { return HasComponent(CombatComponentIds.ProjectileGuidancePID); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidancePID projectileGuidancePID { get { return (PhantomBrigade.Combat.Components.ProjectileGuidancePID)GetComponent(CombatComponentsLookup.ProjectileGuidancePID); } }
+    public bool hasProjectileGuidancePID { get { return HasComponent(CombatComponentsLookup.ProjectileGuidancePID); } }
 
     /// <summary>
     /// Only the references are stored. The same SimplePID objects remain shared with the caller, so
     /// mutating them later changes this component's state too.
     /// </summary>
     public void AddProjectileGuidancePID(SimplePID newSteeringPID, SimplePID newPitchPID) {
-        var index = CombatComponentIds.ProjectileGuidancePID;
+        var index = CombatComponentsLookup.ProjectileGuidancePID;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidancePID)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidancePID));
         component.steeringPID = newSteeringPID;
         component.pitchPID = newPitchPID;
@@ -414,7 +414,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// accumulated controller state they hold.
     /// </summary>
     public void ReplaceProjectileGuidancePID(SimplePID newSteeringPID, SimplePID newPitchPID) {
-        var index = CombatComponentIds.ProjectileGuidancePID;
+        var index = CombatComponentsLookup.ProjectileGuidancePID;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidancePID)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidancePID));
         component.steeringPID = newSteeringPID;
         component.pitchPID = newPitchPID;
@@ -425,38 +425,38 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when ProjectileGuidancePID is absent.
     /// </summary>
     public void RemoveProjectileGuidancePID() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidancePID);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidancePID);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidanceProgress projectileGuidanceProgress { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceProgress)GetComponent(CombatComponentIds.ProjectileGuidanceProgress); } }
-    public bool hasProjectileGuidanceProgress { get { return HasComponent(CombatComponentIds.ProjectileGuidanceProgress); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidanceProgress projectileGuidanceProgress { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceProgress)GetComponent(CombatComponentsLookup.ProjectileGuidanceProgress); } }
+    public bool hasProjectileGuidanceProgress { get { return HasComponent(CombatComponentsLookup.ProjectileGuidanceProgress); } }
 
     public void AddProjectileGuidanceProgress(float newF) {
-        var index = CombatComponentIds.ProjectileGuidanceProgress;
+        var index = CombatComponentsLookup.ProjectileGuidanceProgress;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceProgress)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceProgress));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileGuidanceProgress(float newF) {
-        var index = CombatComponentIds.ProjectileGuidanceProgress;
+        var index = CombatComponentsLookup.ProjectileGuidanceProgress;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceProgress)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceProgress));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileGuidanceProgress() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidanceProgress);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidanceProgress);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended projectileGuidanceSuspended { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended)GetComponent(CombatComponentIds.ProjectileGuidanceSuspended); } }
-    public bool hasProjectileGuidanceSuspended { get { return HasComponent(CombatComponentIds.ProjectileGuidanceSuspended); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended projectileGuidanceSuspended { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended)GetComponent(CombatComponentsLookup.ProjectileGuidanceSuspended); } }
+    public bool hasProjectileGuidanceSuspended { get { return HasComponent(CombatComponentsLookup.ProjectileGuidanceSuspended); } }
 
     /// <summary>
     /// All three fields are written together. A partially updated suspension is never attached.
     /// </summary>
     public void AddProjectileGuidanceSuspended(float newTimeStart, float newDuration, UnityEngine.Vector3 newDirection) {
-        var index = CombatComponentIds.ProjectileGuidanceSuspended;
+        var index = CombatComponentsLookup.ProjectileGuidanceSuspended;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended));
         component.timeStart = newTimeStart;
         component.duration = newDuration;
@@ -469,7 +469,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// the current timeStart and direction back in.
     /// </summary>
     public void ReplaceProjectileGuidanceSuspended(float newTimeStart, float newDuration, UnityEngine.Vector3 newDirection) {
-        var index = CombatComponentIds.ProjectileGuidanceSuspended;
+        var index = CombatComponentsLookup.ProjectileGuidanceSuspended;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceSuspended));
         component.timeStart = newTimeStart;
         component.duration = newDuration;
@@ -478,85 +478,85 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileGuidanceSuspended() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidanceSuspended);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidanceSuspended);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend projectileGuidanceTargetBlend { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend)GetComponent(CombatComponentIds.ProjectileGuidanceTargetBlend); } }
-    public bool hasProjectileGuidanceTargetBlend { get { return HasComponent(CombatComponentIds.ProjectileGuidanceTargetBlend); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend projectileGuidanceTargetBlend { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend)GetComponent(CombatComponentsLookup.ProjectileGuidanceTargetBlend); } }
+    public bool hasProjectileGuidanceTargetBlend { get { return HasComponent(CombatComponentsLookup.ProjectileGuidanceTargetBlend); } }
 
     public void AddProjectileGuidanceTargetBlend(float newF) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetBlend;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetBlend;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileGuidanceTargetBlend(float newF) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetBlend;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetBlend;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetBlend));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileGuidanceTargetBlend() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidanceTargetBlend);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidanceTargetBlend);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset projectileGuidanceTargetOffset { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset)GetComponent(CombatComponentIds.ProjectileGuidanceTargetOffset); } }
-    public bool hasProjectileGuidanceTargetOffset { get { return HasComponent(CombatComponentIds.ProjectileGuidanceTargetOffset); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset projectileGuidanceTargetOffset { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset)GetComponent(CombatComponentsLookup.ProjectileGuidanceTargetOffset); } }
+    public bool hasProjectileGuidanceTargetOffset { get { return HasComponent(CombatComponentsLookup.ProjectileGuidanceTargetOffset); } }
 
     /// <summary>
     /// The offset is a two-component vector, unlike the three-component positions elsewhere in this
     /// class.
     /// </summary>
     public void AddProjectileGuidanceTargetOffset(UnityEngine.Vector2 newV) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetOffset;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetOffset;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileGuidanceTargetOffset(UnityEngine.Vector2 newV) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetOffset;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetOffset;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetOffset));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileGuidanceTargetOffset() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidanceTargetOffset);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidanceTargetOffset);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition projectileGuidanceTargetPosition { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition)GetComponent(CombatComponentIds.ProjectileGuidanceTargetPosition); } }
-    public bool hasProjectileGuidanceTargetPosition { get { return HasComponent(CombatComponentIds.ProjectileGuidanceTargetPosition); } }
+    public PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition projectileGuidanceTargetPosition { get { return (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition)GetComponent(CombatComponentsLookup.ProjectileGuidanceTargetPosition); } }
+    public bool hasProjectileGuidanceTargetPosition { get { return HasComponent(CombatComponentsLookup.ProjectileGuidanceTargetPosition); } }
 
     public void AddProjectileGuidanceTargetPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetPosition;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceProjectileGuidanceTargetPosition(UnityEngine.Vector3 newV) {
-        var index = CombatComponentIds.ProjectileGuidanceTargetPosition;
+        var index = CombatComponentsLookup.ProjectileGuidanceTargetPosition;
         var component = (PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileGuidanceTargetPosition));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProjectileGuidanceTargetPosition() {
-        RemoveComponent(CombatComponentIds.ProjectileGuidanceTargetPosition);
+        RemoveComponent(CombatComponentsLookup.ProjectileGuidanceTargetPosition);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectileIndex projectileIndex { get { return (PhantomBrigade.Combat.Components.ProjectileIndex)GetComponent(CombatComponentIds.ProjectileIndex); } }
-    public bool hasProjectileIndex { get { return HasComponent(CombatComponentIds.ProjectileIndex); } }
+    public PhantomBrigade.Combat.Components.ProjectileIndex projectileIndex { get { return (PhantomBrigade.Combat.Components.ProjectileIndex)GetComponent(CombatComponentsLookup.ProjectileIndex); } }
+    public bool hasProjectileIndex { get { return HasComponent(CombatComponentsLookup.ProjectileIndex); } }
 
     /// <summary>
     /// The index and generation pair is stored together. Replacing only one requires passing the
     /// other's current value.
     /// </summary>
     public void AddProjectileIndex(int newIndex, int newGeneration) {
-        var index = CombatComponentIds.ProjectileIndex;
+        var index = CombatComponentsLookup.ProjectileIndex;
         var component = (PhantomBrigade.Combat.Components.ProjectileIndex)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileIndex));
         component.index = newIndex;
         component.generation = newGeneration;
@@ -567,7 +567,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Replacing both values at once keeps the pair consistent for any reader that compares them.
     /// </summary>
     public void ReplaceProjectileIndex(int newIndex, int newGeneration) {
-        var index = CombatComponentIds.ProjectileIndex;
+        var index = CombatComponentsLookup.ProjectileIndex;
         var component = (PhantomBrigade.Combat.Components.ProjectileIndex)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileIndex));
         component.index = newIndex;
         component.generation = newGeneration;
@@ -575,18 +575,18 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileIndex() {
-        RemoveComponent(CombatComponentIds.ProjectileIndex);
+        RemoveComponent(CombatComponentsLookup.ProjectileIndex);
     }
 
-    public PhantomBrigade.Combat.Components.ProjectilePenetrationInfo projectilePenetrationInfo { get { return (PhantomBrigade.Combat.Components.ProjectilePenetrationInfo)GetComponent(CombatComponentIds.ProjectilePenetrationInfo); } }
-    public bool hasProjectilePenetrationInfo { get { return HasComponent(CombatComponentIds.ProjectilePenetrationInfo); } }
+    public PhantomBrigade.Combat.Components.ProjectilePenetrationInfo projectilePenetrationInfo { get { return (PhantomBrigade.Combat.Components.ProjectilePenetrationInfo)GetComponent(CombatComponentsLookup.ProjectilePenetrationInfo); } }
+    public bool hasProjectilePenetrationInfo { get { return HasComponent(CombatComponentsLookup.ProjectilePenetrationInfo); } }
 
     /// <summary>
     /// All eight fields are assigned before AddComponent, because a pooled instance could otherwise
     /// keep counters such as unitsHit from an earlier projectile.
     /// </summary>
     public void AddProjectilePenetrationInfo(int newMaxPenetrationCharges, int newUnitCost, int newGeomCost, float newDamageScalingMultipler, int newUnitsHit, float newGeomPenetrationDist, float newInsideDistance, int newLastUnitHitId) {
-        var index = CombatComponentIds.ProjectilePenetrationInfo;
+        var index = CombatComponentsLookup.ProjectilePenetrationInfo;
         var component = (PhantomBrigade.Combat.Components.ProjectilePenetrationInfo)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectilePenetrationInfo));
         component.maxPenetrationCharges = newMaxPenetrationCharges;
         component.unitCost = newUnitCost;
@@ -604,7 +604,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// passing the other seven current values.
     /// </summary>
     public void ReplaceProjectilePenetrationInfo(int newMaxPenetrationCharges, int newUnitCost, int newGeomCost, float newDamageScalingMultipler, int newUnitsHit, float newGeomPenetrationDist, float newInsideDistance, int newLastUnitHitId) {
-        var index = CombatComponentIds.ProjectilePenetrationInfo;
+        var index = CombatComponentsLookup.ProjectilePenetrationInfo;
         var component = (PhantomBrigade.Combat.Components.ProjectilePenetrationInfo)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectilePenetrationInfo));
         component.maxPenetrationCharges = newMaxPenetrationCharges;
         component.unitCost = newUnitCost;
@@ -622,7 +622,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when ProjectilePenetrationInfo is absent.
     /// </summary>
     public void RemoveProjectilePenetrationInfo() {
-        RemoveComponent(CombatComponentIds.ProjectilePenetrationInfo);
+        RemoveComponent(CombatComponentsLookup.ProjectilePenetrationInfo);
     }
 
     /// <summary>
@@ -632,10 +632,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// value twice is therefore a no-op.
     /// </summary>
     public bool isProjectilePrimed {
-        get { return HasComponent(CombatComponentIds.ProjectilePrimed); }
+        get { return HasComponent(CombatComponentsLookup.ProjectilePrimed); }
         set {
             if (value != isProjectilePrimed) {
-                var index = CombatComponentIds.ProjectilePrimed;
+                var index = CombatComponentsLookup.ProjectilePrimed;
                 if (value) {
                     // A pooled instance is reused when one exists. Otherwise the single shared
                     // flag instance is attached. That sharing is only sound because the flag holds
@@ -657,10 +657,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag property with the same guard and shared-instance fallback as the other flags.
     /// </summary>
     public bool isProjectilePrimingAnimated {
-        get { return HasComponent(CombatComponentIds.ProjectilePrimingAnimated); }
+        get { return HasComponent(CombatComponentsLookup.ProjectilePrimingAnimated); }
         set {
             if (value != isProjectilePrimingAnimated) {
-                var index = CombatComponentIds.ProjectilePrimingAnimated;
+                var index = CombatComponentsLookup.ProjectilePrimingAnimated;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -679,10 +679,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag property. Only an actual change of state reaches AddComponent or RemoveComponent.
     /// </summary>
     public bool isProjectileProximityFuse {
-        get { return HasComponent(CombatComponentIds.ProjectileProximityFuse); }
+        get { return HasComponent(CombatComponentsLookup.ProjectileProximityFuse); }
         set {
             if (value != isProjectileProximityFuse) {
-                var index = CombatComponentIds.ProjectileProximityFuse;
+                var index = CombatComponentsLookup.ProjectileProximityFuse;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -701,14 +701,14 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Throws when absent. Check hasProjectileRigidbodyDriverInput before reading yaw, pitch or
     /// throttle.
     /// </summary>
-    public PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput projectileRigidbodyDriverInput { get { return (PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput)GetComponent(CombatComponentIds.ProjectileRigidbodyDriverInput); } }
-    public bool hasProjectileRigidbodyDriverInput { get { return HasComponent(CombatComponentIds.ProjectileRigidbodyDriverInput); } }
+    public PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput projectileRigidbodyDriverInput { get { return (PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput)GetComponent(CombatComponentsLookup.ProjectileRigidbodyDriverInput); } }
+    public bool hasProjectileRigidbodyDriverInput { get { return HasComponent(CombatComponentsLookup.ProjectileRigidbodyDriverInput); } }
 
     /// <summary>
     /// Yaw, pitch and throttle are stored as given, with no clamping done here.
     /// </summary>
     public void AddProjectileRigidbodyDriverInput(float newYaw, float newPitch, float newThrottle) {
-        var index = CombatComponentIds.ProjectileRigidbodyDriverInput;
+        var index = CombatComponentsLookup.ProjectileRigidbodyDriverInput;
         var component = (PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.ProjectileRigidbodyDriverInput));
         component.yaw = newYaw;
         component.pitch = newPitch;
