@@ -16,52 +16,12 @@ public static class ContextsExtensions {
         return ((Entitas.EntityIndex<AIEntity, int>)context.GetEntityIndex(Contexts.ContextLinkCombat)).GetEntities(id);
     }
 
-    public static System.Collections.Generic.HashSet<PersistentEntity> GetEntitiesWithContextLinkOverworld(this PersistentContext context, int id) {
-        return ((Entitas.EntityIndex<PersistentEntity, int>)context.GetEntityIndex(Contexts.ContextLinkOverworld)).GetEntities(id);
-    }
-
-    public static System.Collections.Generic.HashSet<CombatEntity> GetEntitiesWithContextLinkPersistent(this CombatContext context, int id) {
-        return ((Entitas.EntityIndex<CombatEntity, int>)context.GetEntityIndex(Contexts.ContextLinkPersistent)).GetEntities(id);
-    }
-
-    public static System.Collections.Generic.HashSet<OverworldEntity> GetEntitiesWithContextLinkPersistent(this OverworldContext context, int id) {
-        return ((Entitas.EntityIndex<OverworldEntity, int>)context.GetEntityIndex(Contexts.ContextLinkPersistent)).GetEntities(id);
-    }
-
-    public static System.Collections.Generic.HashSet<AIEntity> GetEntitiesWithContextLinkPersistent(this AIContext context, int id) {
-        return ((Entitas.EntityIndex<AIEntity, int>)context.GetEntityIndex(Contexts.ContextLinkPersistent)).GetEntities(id);
-    }
-
-    public static System.Collections.Generic.HashSet<ActionEntity> GetEntitiesWithDataKeyAction(this ActionContext context, string s) {
-        return ((Entitas.EntityIndex<ActionEntity, string>)context.GetEntityIndex(Contexts.DataKeyAction)).GetEntities(s);
-    }
-
     public static System.Collections.Generic.HashSet<OverworldActionEntity> GetEntitiesWithDataKeyOverworldAction(this OverworldActionContext context, string s) {
         return ((Entitas.EntityIndex<OverworldActionEntity, string>)context.GetEntityIndex(Contexts.DataKeyOverworldAction)).GetEntities(s);
     }
 
     public static System.Collections.Generic.HashSet<OverworldEntity> GetEntitiesWithDataKeyOverworldProvince(this OverworldContext context, string s) {
         return ((Entitas.EntityIndex<OverworldEntity, string>)context.GetEntityIndex(Contexts.DataKeyOverworldProvince)).GetEntities(s);
-    }
-
-    public static System.Collections.Generic.HashSet<EquipmentEntity> GetEntitiesWithDataKeyPartPreset(this EquipmentContext context, string s) {
-        return ((Entitas.EntityIndex<EquipmentEntity, string>)context.GetEntityIndex(Contexts.DataKeyPartPreset)).GetEntities(s);
-    }
-
-    public static System.Collections.Generic.HashSet<EquipmentEntity> GetEntitiesWithDataKeySubsystem(this EquipmentContext context, string s) {
-        return ((Entitas.EntityIndex<EquipmentEntity, string>)context.GetEntityIndex(Contexts.DataKeySubsystem)).GetEntities(s);
-    }
-
-    public static System.Collections.Generic.HashSet<PersistentEntity> GetEntitiesWithDataKeyUnitBlueprint(this PersistentContext context, string s) {
-        return ((Entitas.EntityIndex<PersistentEntity, string>)context.GetEntityIndex(Contexts.DataKeyUnitBlueprint)).GetEntities(s);
-    }
-
-    public static System.Collections.Generic.HashSet<PersistentEntity> GetEntitiesWithDataKeyUnitClass(this PersistentContext context, string s) {
-        return ((Entitas.EntityIndex<PersistentEntity, string>)context.GetEntityIndex(Contexts.DataKeyUnitClass)).GetEntities(s);
-    }
-
-    public static System.Collections.Generic.HashSet<PersistentEntity> GetEntitiesWithEntityLinkOverworldParent(this PersistentContext context, int overworldID) {
-        return ((Entitas.EntityIndex<PersistentEntity, int>)context.GetEntityIndex(Contexts.EntityLinkOverworldParent)).GetEntities(overworldID);
     }
 
     public static System.Collections.Generic.HashSet<PersistentEntity> GetEntitiesWithEntityLinkPersistentParent(this PersistentContext context, int persistentID) {
@@ -124,24 +84,12 @@ public static class ContextsExtensions {
         return ((Entitas.EntityIndex<OverworldActionEntity, int>)context.GetEntityIndex(Contexts.OverworldOwner)).GetEntities(overworldID);
     }
 
-    public static System.Collections.Generic.HashSet<OverworldEntity> GetEntitiesWithParent(this OverworldContext context, int overworldID) {
-        return ((Entitas.EntityIndex<OverworldEntity, int>)context.GetEntityIndex(Contexts.Parent)).GetEntities(overworldID);
-    }
-
-    public static System.Collections.Generic.HashSet<CombatEntity> GetEntitiesWithParentAction(this CombatContext context, int actionID) {
-        return ((Entitas.EntityIndex<CombatEntity, int>)context.GetEntityIndex(Contexts.ParentAction)).GetEntities(actionID);
-    }
-
     public static System.Collections.Generic.HashSet<EquipmentEntity> GetEntitiesWithPartParentInventory(this EquipmentContext context, int persistentID) {
         return ((Entitas.EntityIndex<EquipmentEntity, int>)context.GetEntityIndex(Contexts.PartParentInventory)).GetEntities(persistentID);
     }
 
     public static System.Collections.Generic.HashSet<EquipmentEntity> GetEntitiesWithPartParentUnit(this EquipmentContext context, int persistentID) {
         return ((Entitas.EntityIndex<EquipmentEntity, int>)context.GetEntityIndex(Contexts.PartParentUnit)).GetEntities(persistentID);
-    }
-
-    public static System.Collections.Generic.HashSet<OverworldActionEntity> GetEntitiesWithPersistentTarget(this OverworldActionContext context, int persistentID) {
-        return ((Entitas.EntityIndex<OverworldActionEntity, int>)context.GetEntityIndex(Contexts.PersistentTarget)).GetEntities(persistentID);
     }
 
     public static System.Collections.Generic.HashSet<OverworldEntity> GetEntitiesWithProvinceResidentStatic(this OverworldContext context, string provinceNameInternal) {
@@ -170,13 +118,5 @@ public static class ContextsExtensions {
 
     public static System.Collections.Generic.HashSet<CombatEntity> GetEntitiesWithUnitCompositeChild(this CombatContext context, int combatID) {
         return ((Entitas.EntityIndex<CombatEntity, int>)context.GetEntityIndex(Contexts.UnitCompositeChild)).GetEntities(combatID);
-    }
-
-    public static System.Collections.Generic.HashSet<CombatEntity> GetEntitiesWithUnitCompositeDamageSender(this CombatContext context, int combatIDReceiver) {
-        return ((Entitas.EntityIndex<CombatEntity, int>)context.GetEntityIndex(Contexts.UnitCompositeDamageSender)).GetEntities(combatIDReceiver);
-    }
-
-    public static System.Collections.Generic.HashSet<CombatEntity> GetEntitiesWithUnitCompositeLink(this CombatContext context, string compositeInstanceKey) {
-        return ((Entitas.EntityIndex<CombatEntity, string>)context.GetEntityIndex(Contexts.UnitCompositeLink)).GetEntities(compositeInstanceKey);
     }
 }
