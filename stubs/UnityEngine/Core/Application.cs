@@ -5,9 +5,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ApplicationInstallMode { Unknown = 0, Store = 1, DeveloperBuild = 2, Adhoc = 3, Enterprise = 4, Editor = 5 }
-
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -16,6 +13,7 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
 
+        internal static bool HasLogListeners => logMessageReceived != null || logMessageReceivedThreaded != null;
         internal static void OnLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
@@ -52,15 +50,10 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
 
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer :
-            OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-
         static Assembly Entry => Assembly.GetEntryAssembly() ?? typeof(Application).Assembly;
         public static string productName => Entry.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? Entry.GetName().Name;
         public static string companyName => Entry.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company ?? "";
         public static string version => Entry.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? Entry.GetName().Version?.ToString() ?? "";
-        public static string identifier => companyName.Length > 0 ? $"{companyName}.{productName}" : productName;
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -76,6 +69,4 @@ namespace UnityEngine
         // There is no browser here: the request is logged.
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
     }
-
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 }
