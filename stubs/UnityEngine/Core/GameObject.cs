@@ -8,8 +8,14 @@ namespace UnityEngine
 {
     public sealed partial class GameObject : Object
     {
-        // Every live GameObject, in creation order (the scene's objects).
-        internal static readonly List<GameObject> s_All = new List<GameObject>();
+        // Every live GameObject (the scene's objects).
+        internal static readonly HashSet<GameObject> s_All = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
+        internal static GameObject[] AllSnapshot()
+        {
+            var a = new GameObject[s_All.Count];
+            s_All.CopyTo(a);
+            return a;
+        }
 
         internal readonly List<Component> m_Components = new List<Component>();
         internal Transform m_Transform;
@@ -253,7 +259,7 @@ namespace UnityEngine
             string rel = name.TrimStart('/');
             int slash = rel.IndexOf('/');
             string first = slash < 0 ? rel : rel.Substring(0, slash);
-            foreach (var go in s_All.ToArray())
+            foreach (var go in AllSnapshot())
             {
                 if (!IsAlive(go) || !go.activeInHierarchy || go.name != first) continue;
                 if (name.StartsWith("/") && go.m_Transform.parent != null) continue;
@@ -265,13 +271,13 @@ namespace UnityEngine
         }
         public static GameObject FindWithTag(string tag)
         {
-            foreach (var go in s_All.ToArray()) if (IsAlive(go) && go.activeInHierarchy && go.m_Tag == tag) return go;
+            foreach (var go in AllSnapshot()) if (IsAlive(go) && go.activeInHierarchy && go.m_Tag == tag) return go;
             return null;
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var l = new List<GameObject>();
-            foreach (var go in s_All.ToArray()) if (IsAlive(go) && go.activeInHierarchy && go.m_Tag == tag) l.Add(go);
+            foreach (var go in AllSnapshot()) if (IsAlive(go) && go.activeInHierarchy && go.m_Tag == tag) l.Add(go);
             return l.ToArray();
         }
 

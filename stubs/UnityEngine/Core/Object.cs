@@ -78,7 +78,7 @@ namespace UnityEngine
 
         static IEnumerable<Object> Enumerate(Type type, bool includeInactive)
         {
-            foreach (var go in GameObject.s_All.ToArray())
+            foreach (var go in GameObject.AllSnapshot())
             {
                 if (!IsAlive(go) || (!includeInactive && !go.activeInHierarchy)) continue;
                 if (type.IsInstanceOfType(go)) yield return go;

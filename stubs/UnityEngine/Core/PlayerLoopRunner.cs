@@ -16,7 +16,7 @@ namespace UnityEngine
         static MonoBehaviour[] s_Snapshot = Array.Empty<MonoBehaviour>();
         static bool s_Dirty;
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static readonly List<Pending> s_Destroys = new List<Pending>();
+        static readonly Dictionary<Object, Pending> s_Destroys = new Dictionary<Object, Pending>(ReferenceEqualityComparer.Instance);
         static readonly Stopwatch s_FrameClock = new Stopwatch();
 
         // Set by Application.Quit; the host stops calling Step.
@@ -125,16 +125,18 @@ namespace UnityEngine
         // ---- destroy ----
         internal static void QueueDestroy(Object target, float delay)
         {
-            foreach (var p in s_Destroys) if (ReferenceEquals(p.target, target)) { p.time = Math.Min(p.time, Time.time + delay); return; }
-            s_Destroys.Add(new Pending { target = target, time = Time.time + Math.Max(0f, delay) });
+            float due = Time.time + Math.Max(0f, delay);
+            if (s_Destroys.TryGetValue(target, out var p)) p.time = Math.Min(p.time, due);
+            else s_Destroys[target] = new Pending { target = target, time = due };
         }
         static void RunDestroys()
         {
             if (s_Destroys.Count == 0) return;
-            var due = s_Destroys.FindAll(p => p.time <= Time.time);
-            s_Destroys.RemoveAll(p => p.time <= Time.time);
+            var due = new List<Pending>();
+            foreach (var p in s_Destroys.Values) if (p.time <= Time.time) due.Add(p);
             foreach (var p in due)
             {
+                s_Destroys.Remove(p.target);
                 if (!Object.IsAlive(p.target)) continue;
                 try { p.target.DestroyNow(); }
                 catch (Exception e) { Debug.LogException(e); }

@@ -52,7 +52,7 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var go in GameObject.s_All.ToArray())
+                foreach (var go in GameObject.AllSnapshot())
                     if (go && go.transform.parent is null && s_Loaded.ContainsKey(go.m_Scene.m_Handle)) Object.DestroyImmediate(go);
                 s_Loaded.Clear();
             }
