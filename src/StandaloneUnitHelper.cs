@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
-using PhantomBrigade.Drawing;
 using Sirenix.OdinInspector;
 using Cinemachine;
 using UnityEngine;
 using PhantomBrigade.Functions;
 using PhantomBrigade;
-using CI.QuickSave;
 using UnityEngine.Video;
 
 [ExecuteInEditMode]
