@@ -1,4 +1,4 @@
-// Stand-in for the engine's MonoBehaviour and ScriptableObject: messages sent by the stand-in's player loop, coroutines run by it.
+// Stand-in for the engine's MonoBehaviour and ScriptableObject: messages sent by the stand-in's player loop, coroutines and Invoke run by it.
 using System;
 using System.Collections;
 using System.Reflection;
@@ -60,6 +60,7 @@ namespace UnityEngine
             if (m_Running) { m_Running = false; Message("OnDisable"); }
             if (m_Awoken) Message("OnDestroy");
             StopAllCoroutines();
+            PlayerLoopRunner.CancelInvokes(this);
             PlayerLoopRunner.Unregister(this);
         }
 
@@ -75,6 +76,9 @@ namespace UnityEngine
             return PlayerLoopRunner.Start(this, routine);
         }
         internal void StopAllCoroutines() => PlayerLoopRunner.StopAll(this);
+
+        // Calls the named method (no parameters) after time seconds of game time.
+        public void Invoke(string methodName, float time) => PlayerLoopRunner.AddInvoke(this, methodName, time);
     }
 
     public partial class ScriptableObject : Object

@@ -1,4 +1,4 @@
-// Stand-in for the engine's player loop: the host calls Step once a frame; it advances Time, sends the messages, steps coroutines, runs destroys.
+// Stand-in for the engine's player loop: the host calls Step once a frame; it advances Time, sends the messages, steps coroutines and Invoke calls, runs destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,11 +11,13 @@ namespace UnityEngine
         enum Phase { Fixed, Update, EndOfFrame }
 
         sealed class Pending { public Object target; public float time; }
+        sealed class Invocation { public MonoBehaviour owner; public string method; public float due; }
 
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static MonoBehaviour[] s_Snapshot = Array.Empty<MonoBehaviour>();
         static bool s_Dirty;
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+        static readonly List<Invocation> s_Invokes = new List<Invocation>();
         static readonly Dictionary<Object, Pending> s_Destroys = new Dictionary<Object, Pending>(ReferenceEqualityComparer.Instance);
         static readonly Stopwatch s_FrameClock = new Stopwatch();
 
@@ -48,6 +50,7 @@ namespace UnityEngine
             }
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_Update);
+            RunInvokes();
             StepCoroutines(Phase.Update);
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_LateUpdate);
@@ -140,6 +143,22 @@ namespace UnityEngine
                 if (!Object.IsAlive(p.target)) continue;
                 try { p.target.DestroyNow(); }
                 catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        // ---- Invoke ----
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time) =>
+            s_Invokes.Add(new Invocation { owner = owner, method = method, due = Time.time + Math.Max(0f, time) });
+        internal static void CancelInvokes(MonoBehaviour owner) => s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, owner));
+        static void RunInvokes()
+        {
+            if (s_Invokes.Count == 0) return;
+            foreach (var inv in s_Invokes.ToArray())
+            {
+                if (inv.due > Time.time || !inv.owner.gameObject.activeInHierarchy) continue;
+                s_Invokes.Remove(inv);
+                if (!Messages.Send(inv.owner, inv.method, null))
+                    Debug.LogError($"Trying to Invoke method: {inv.owner.GetType().Name}.{inv.method} couldn't be called.");
             }
         }
 

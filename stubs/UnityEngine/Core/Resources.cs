@@ -1,5 +1,4 @@
 // Stand-in for the engine's Resources and TextAsset: the game's packed assets are not here, so loads find nothing.
-using System;
 using System.Text;
 
 namespace UnityEngine
@@ -14,15 +13,8 @@ namespace UnityEngine
         public override string ToString() => text;
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset => null;
-    }
-
     public static class Resources
     {
-        public static Object Load(string path) => null;
-        public static Object Load(string path, Type systemTypeInstance) => null;
         public static T Load<T>(string path) where T : Object => null;
     }
 }

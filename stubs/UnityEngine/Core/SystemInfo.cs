@@ -7,12 +7,8 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-    public enum OperatingSystemFamily { Other = 0, MacOSX = 1, Windows = 2, Linux = 3 }
-
     public static class SystemInfo
     {
-
         public static string operatingSystem => RuntimeInformation.OSDescription;
         public static string processorType
         {
@@ -43,5 +39,6 @@ namespace UnityEngine
         public static string graphicsDeviceName => "Null Device";
         public static string graphicsDeviceVersion => "NULL 1.0 [1.0]";
         public static int graphicsMemorySize => 0;
+        public static bool SupportsTextureFormat(TextureFormat format) => false;
     }
 }
