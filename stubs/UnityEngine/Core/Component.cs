@@ -32,7 +32,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type t) => m_GameObject.GetComponentInParent(t, false);
 
-
         // Called when the owner's activeInHierarchy changes (Behaviours send their messages).
         internal virtual void OnActivationChanged(bool active) { }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
 
         protected internal Transform() { }
 
-
         public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; } }
         public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value.normalized; } }
         public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; } }
@@ -248,8 +247,6 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(offset, pivot);
             }
         }
-
-
 
         internal override void CopyPoseFrom(Transform src)
         {

@@ -46,7 +46,6 @@ namespace UnityEngine.Networking
     {
         public enum Result { InProgress = 0, Success = 1, ConnectionError = 2, ProtocolError = 3, DataProcessingError = 4 }
 
-
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -64,7 +63,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
         public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections) =>
             new UnityWebRequest(uri, "POST") { m_Form = multipartFormSections };
-
 
         // This machine makes no connections: the request fails at once.
         public UnityWebRequestAsyncOperation SendWebRequest()
