@@ -13,16 +13,10 @@ using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
-using SimpleSplines;
-using UnityExtensions;
-using Vexe.Runtime.Extensions;
 using QFSW.QC;
 using RootMotion.FinalIK;
-using ShapesRuntime;
-using HighlightingSystem;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Functions.Equipment;
-using PhantomBrigade.GameStates;
 using PhantomBrigade.Overworld;
 
 namespace PhantomBrigade.Combat.Systems
