@@ -1,6 +1,5 @@
 // Stand-in for the engine's Assertions: a failed check throws AssertionException.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Assertions
 {
@@ -17,6 +16,5 @@ namespace UnityEngine.Assertions
             throw new AssertionException(message, userMessage);
         }
         public static void IsTrue(bool condition, string message = null) { if (!condition) Fail("Value was False", message); }
-        static bool IsNullValue(object value) => value is Object o ? o == null : value == null;
     }
 }

@@ -31,6 +31,7 @@ namespace UnityEngine.SceneManagement
         static Scene s_Active, s_DontDestroyOnLoad;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static string NameOf(int handle) => s_Names.TryGetValue(handle, out var n) ? n : null;
 
@@ -57,8 +58,13 @@ namespace UnityEngine.SceneManagement
                 s_Loaded.Clear();
             }
             Scene scene = NewScene(sceneName, true);
-            if (mode == LoadSceneMode.Single || s_Active.m_Handle == 0) s_Active = scene;
             sceneLoaded?.Invoke(scene, mode);
+            if (mode == LoadSceneMode.Single || s_Active.m_Handle == 0)
+            {
+                Scene old = s_Active;
+                s_Active = scene;
+                activeSceneChanged?.Invoke(old, scene);
+            }
         }
     }
 }
