@@ -1,4 +1,4 @@
-// Stand-in for the engine's Shader, Material and MaterialPropertyBlock: keep colours, floats, vectors, textures and keywords by property; render nothing.
+// Stand-in for the engine's Shader, Material and MaterialPropertyBlock: keep colours, floats, vectors, matrices and textures by property; render nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -36,47 +36,40 @@ namespace UnityEngine
         public static void SetGlobalFloat(int id, float value) => globals.floats[id] = value;
         public static void SetGlobalVector(string name, Vector4 value) => globals.vectors[PropertyToID(name)] = value;
         public static void SetGlobalVector(int id, Vector4 value) => globals.vectors[id] = value;
-        public static void SetGlobalColor(string name, Color value) => globals.colors[PropertyToID(name)] = value;
-        public static void SetGlobalColor(int id, Color value) => globals.colors[id] = value;
-        public static void SetGlobalTexture(string name, Texture value) => globals.textures[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(int id, Texture value) => globals.textures[id] = value;
+        public static void SetGlobalColor(string name, Color value) => globals.vectors[PropertyToID(name)] = value;
+        public static void SetGlobalColor(int id, Color value) => globals.vectors[id] = value;
     }
 
-    /// <summary>Property values kept by number: what a material or a property block holds.</summary>
+    /// <summary>
+    /// Property values kept by number: what a material or a property block holds. A colour and a
+    /// vector share one slot, as they do in a shader, so colours are kept as vectors.
+    /// </summary>
     internal sealed class PropertyValues
     {
         public readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        public readonly Dictionary<int, int> ints = new Dictionary<int, int>();
         public readonly Dictionary<int, Vector4> vectors = new Dictionary<int, Vector4>();
-        public readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         public readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
         public readonly Dictionary<int, Matrix4x4> matrices = new Dictionary<int, Matrix4x4>();
         public readonly Dictionary<int, Vector4[]> vectorArrays = new Dictionary<int, Vector4[]>();
 
-        public bool Has(int id) => floats.ContainsKey(id) || ints.ContainsKey(id) || vectors.ContainsKey(id) || colors.ContainsKey(id)
-            || textures.ContainsKey(id) || matrices.ContainsKey(id) || vectorArrays.ContainsKey(id);
+        public bool Has(int id) => floats.ContainsKey(id) || vectors.ContainsKey(id) || textures.ContainsKey(id) || matrices.ContainsKey(id) || vectorArrays.ContainsKey(id);
 
         public void Clear()
         {
-            floats.Clear(); ints.Clear(); vectors.Clear(); colors.Clear(); textures.Clear(); matrices.Clear(); vectorArrays.Clear();
+            floats.Clear(); vectors.Clear(); textures.Clear(); matrices.Clear(); vectorArrays.Clear();
         }
 
         public void CopyFrom(PropertyValues other)
         {
             foreach (var kv in other.floats) floats[kv.Key] = kv.Value;
-            foreach (var kv in other.ints) ints[kv.Key] = kv.Value;
             foreach (var kv in other.vectors) vectors[kv.Key] = kv.Value;
-            foreach (var kv in other.colors) colors[kv.Key] = kv.Value;
             foreach (var kv in other.textures) textures[kv.Key] = kv.Value;
             foreach (var kv in other.matrices) matrices[kv.Key] = kv.Value;
             foreach (var kv in other.vectorArrays) vectorArrays[kv.Key] = (Vector4[])kv.Value.Clone();
         }
 
-        // A colour and a vector share one slot in a shader, so each reads the other's value.
-        public Color GetColor(int id) => colors.TryGetValue(id, out var c) ? c : vectors.TryGetValue(id, out var v) ? (Color)v : default;
-        public Vector4 GetVector(int id) => vectors.TryGetValue(id, out var v) ? v : colors.TryGetValue(id, out var c) ? (Vector4)c : default;
-        public float GetFloat(int id) => floats.TryGetValue(id, out var f) ? f : ints.TryGetValue(id, out var i) ? i : 0f;
-        public int GetInt(int id) => ints.TryGetValue(id, out var i) ? i : floats.TryGetValue(id, out var f) ? (int)f : 0;
+        public float GetFloat(int id) => floats.TryGetValue(id, out var f) ? f : 0f;
+        public Vector4 GetVector(int id) => vectors.TryGetValue(id, out var v) ? v : default;
         public Texture GetTexture(int id) => textures.TryGetValue(id, out var t) ? t : null;
     }
 
@@ -106,10 +99,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => values.floats[Shader.PropertyToID(name)] = value;
         public void SetFloat(int id, float value) => values.floats[id] = value;
-        public void SetInt(string name, int value) => values.ints[Shader.PropertyToID(name)] = value;
-        public void SetInt(int id, int value) => values.ints[id] = value;
-        public void SetColor(string name, Color value) => values.colors[Shader.PropertyToID(name)] = value;
-        public void SetColor(int id, Color value) => values.colors[id] = value;
+        public void SetColor(string name, Color value) => values.vectors[Shader.PropertyToID(name)] = value;
+        public void SetColor(int id, Color value) => values.vectors[id] = value;
         public void SetVector(string name, Vector4 value) => values.vectors[Shader.PropertyToID(name)] = value;
         public void SetVector(int id, Vector4 value) => values.vectors[id] = value;
         public void SetTexture(string name, Texture value) => values.textures[Shader.PropertyToID(name)] = value;
@@ -119,10 +110,8 @@ namespace UnityEngine
 
         public float GetFloat(string name) => values.GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int id) => values.GetFloat(id);
-        public int GetInt(string name) => values.GetInt(Shader.PropertyToID(name));
-        public int GetInt(int id) => values.GetInt(id);
-        public Color GetColor(string name) => values.GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int id) => values.GetColor(id);
+        public Color GetColor(string name) => values.GetVector(Shader.PropertyToID(name));
+        public Color GetColor(int id) => values.GetVector(id);
         public Vector4 GetVector(string name) => values.GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int id) => values.GetVector(id);
         public Texture GetTexture(string name) => values.GetTexture(Shader.PropertyToID(name));
@@ -137,10 +126,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => values.floats[Shader.PropertyToID(name)] = value;
         public void SetFloat(int id, float value) => values.floats[id] = value;
-        public void SetInt(string name, int value) => values.ints[Shader.PropertyToID(name)] = value;
-        public void SetInt(int id, int value) => values.ints[id] = value;
-        public void SetColor(string name, Color value) => values.colors[Shader.PropertyToID(name)] = value;
-        public void SetColor(int id, Color value) => values.colors[id] = value;
+        public void SetColor(string name, Color value) => values.vectors[Shader.PropertyToID(name)] = value;
+        public void SetColor(int id, Color value) => values.vectors[id] = value;
         public void SetVector(string name, Vector4 value) => values.vectors[Shader.PropertyToID(name)] = value;
         public void SetVector(int id, Vector4 value) => values.vectors[id] = value;
         public void SetTexture(string name, Texture value) => values.textures[Shader.PropertyToID(name)] = value;
@@ -153,8 +140,8 @@ namespace UnityEngine
 
         public float GetFloat(string name) => values.GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int id) => values.GetFloat(id);
-        public Color GetColor(string name) => values.GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int id) => values.GetColor(id);
+        public Color GetColor(string name) => values.GetVector(Shader.PropertyToID(name));
+        public Color GetColor(int id) => values.GetVector(id);
         public Vector4 GetVector(string name) => values.GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int id) => values.GetVector(id);
         public Texture GetTexture(string name) => values.GetTexture(Shader.PropertyToID(name));

@@ -194,12 +194,7 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12, MeshRenderer = 13, SkinnedMeshRenderer = 14 }
 
-    public struct ParticleCollisionEvent
-    {
-        public Vector3 intersection { get; }
-        public Vector3 normal { get; }
-        public Vector3 velocity { get; }
-    }
+    public struct ParticleCollisionEvent { }
 
     public class ParticleSystemForceField : Behaviour
     {
