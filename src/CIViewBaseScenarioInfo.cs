@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Types;
-using FTRuntime;
 using System.Linq;
 using System.Text;
 using UnityEngine.Rendering.PostProcessing;
@@ -10,7 +9,6 @@ using PhantomBrigade;
 using PhantomBrigade.Data;
 using PhantomBrigade.Mods;
 using PhantomBrigade.Overworld;
-using PBSerialization;
 using PhantomBrigade.AIOverworld;
 
 public class CIViewBaseScenarioInfo : CIView

@@ -3,14 +3,11 @@ using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
-using PhantomBrigade.Unity.Presentation;
 using PhantomBrigade.Data;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine;
-using UnityUtilities;
 
 namespace PhantomBrigade.Combat.Systems
 {
