@@ -34,7 +34,15 @@ namespace Unity.Entities
 
     public sealed class World
     {
-        public static World DefaultGameObjectInjectionWorld { get; set; }
+        private static World defaultWorld;
+
+        /// <summary>The engine makes this world when the player starts; here it is made on first use.</summary>
+        public static World DefaultGameObjectInjectionWorld
+        {
+            get => defaultWorld ??= new World("Default World");
+            set => defaultWorld = value;
+        }
+
         public string Name { get; }
         public EntityManager EntityManager { get; }
         public World(string name) { Name = name; EntityManager = new EntityManager(); }
