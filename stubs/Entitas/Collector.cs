@@ -123,7 +123,5 @@ namespace Entitas
             if (_collectedEntities.Add(entity))
                 entity.Retain(this);
         }
-
-        public override string ToString() => "Collector(" + string.Join(", ", System.Linq.Enumerable.Select(_groups, g => g.ToString())) + ")";
     }
 }

@@ -26,23 +26,18 @@ namespace Entitas
         event ContextEntityChanged OnEntityWillBeDestroyed;
         event ContextEntityChanged OnEntityDestroyed;
 
-        int totalComponents { get; }
-        Stack<IComponent>[] componentPools { get; }
         ContextInfo contextInfo { get; }
         int count { get; }
 
         void DestroyAllEntities();
         void AddEntityIndex(IEntityIndex entityIndex);
         IEntityIndex GetEntityIndex(string name);
-        void ResetCreationIndex();
-        void ClearComponentPools();
         void Reset();
     }
 
     public interface IContext<TEntity> : IContext where TEntity : class, IEntity
     {
         TEntity CreateEntity();
-        bool HasEntity(TEntity entity);
         TEntity[] GetEntities();
         IGroup<TEntity> GetGroup(IMatcher<TEntity> matcher);
     }
@@ -97,12 +92,8 @@ namespace Entitas
             _cachedDestroyEntity = OnDestroyEntity;
         }
 
-        public int totalComponents => _totalComponents;
-        public Stack<IComponent>[] componentPools => _componentPools;
         public ContextInfo contextInfo => _contextInfo;
         public int count => _entities.Count;
-        public int reusableEntitiesCount => _reusableEntities.Count;
-        public int retainedEntitiesCount => _retainedEntities.Count;
 
         /// <summary>Takes a destroyed and released entity back when there is one, else builds a new one.</summary>
         public TEntity CreateEntity()
@@ -139,8 +130,6 @@ namespace Entitas
             _entities.Clear();
             _entitiesCache = null;
         }
-
-        public bool HasEntity(TEntity entity) => _entities.Contains(entity);
 
         public TEntity[] GetEntities()
         {
@@ -182,22 +171,11 @@ namespace Entitas
             return entityIndex;
         }
 
-        public void ResetCreationIndex()
-        {
-            _creationIndex = _startCreationIndex;
-        }
-
-        public void ClearComponentPools()
-        {
-            foreach (var pool in _componentPools)
-                pool?.Clear();
-        }
-
         /// <summary>Destroys every entity and starts the creation index over; groups and indexes stay.</summary>
         public void Reset()
         {
             DestroyAllEntities();
-            ResetCreationIndex();
+            _creationIndex = _startCreationIndex;
         }
 
         void UpdateGroupsComponentAddedOrRemoved(IEntity entity, int index, IComponent component)

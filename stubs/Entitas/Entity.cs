@@ -53,7 +53,6 @@ namespace Entitas
         event EntityEvent OnEntityReleased;
         event EntityEvent OnDestroyEntity;
 
-        int totalComponents { get; }
         int creationIndex { get; }
         bool isEnabled { get; }
         ContextInfo contextInfo { get; }
@@ -65,15 +64,11 @@ namespace Entitas
         void RemoveComponent(int index);
         void ReplaceComponent(int index, IComponent component);
         IComponent GetComponent(int index);
-        IComponent[] GetComponents();
-        int[] GetComponentIndices();
         bool HasComponent(int index);
         bool HasComponents(int[] indices);
         bool HasAnyComponent(int[] indices);
-        void RemoveAllComponents();
         Stack<IComponent> GetComponentPool(int index);
         IComponent CreateComponent(int index, Type type);
-        T CreateComponent<T>(int index) where T : new();
         void Retain(object owner);
         void Release(object owner);
         void Destroy();
@@ -91,23 +86,18 @@ namespace Entitas
 
         int _creationIndex;
         bool _isEnabled;
-        int _totalComponents;
         IComponent[] _components;
         Stack<IComponent>[] _componentPools;
         ContextInfo _contextInfo;
         IAERC _aerc;
 
-        public int totalComponents => _totalComponents;
         public int creationIndex => _creationIndex;
         public bool isEnabled => _isEnabled;
         public ContextInfo contextInfo => _contextInfo;
-        public Stack<IComponent>[] componentPools => _componentPools;
-        public IAERC aerc => _aerc;
         public int retainCount => _aerc.retainCount;
 
         public void Initialize(int creationIndex, int totalComponents, Stack<IComponent>[] componentPools, ContextInfo contextInfo = null, IAERC aerc = null)
         {
-            _totalComponents = totalComponents;
             _components = new IComponent[totalComponents];
             _componentPools = componentPools;
             _contextInfo = contextInfo;
@@ -179,24 +169,6 @@ namespace Entitas
             return component;
         }
 
-        public IComponent[] GetComponents()
-        {
-            var list = new List<IComponent>();
-            foreach (var component in _components)
-                if (component != null)
-                    list.Add(component);
-            return list.ToArray();
-        }
-
-        public int[] GetComponentIndices()
-        {
-            var list = new List<int>();
-            for (int i = 0; i < _components.Length; i++)
-                if (_components[i] != null)
-                    list.Add(i);
-            return list.ToArray();
-        }
-
         public bool HasComponent(int index) => _components[index] != null;
 
         public bool HasComponents(int[] indices)
@@ -215,7 +187,7 @@ namespace Entitas
             return false;
         }
 
-        public void RemoveAllComponents()
+        void RemoveAllComponents()
         {
             for (int i = 0; i < _components.Length; i++)
                 if (_components[i] != null)
@@ -232,12 +204,6 @@ namespace Entitas
         {
             var pool = GetComponentPool(index);
             return pool.Count > 0 ? pool.Pop() : (IComponent)Activator.CreateInstance(type);
-        }
-
-        public T CreateComponent<T>(int index) where T : new()
-        {
-            var pool = GetComponentPool(index);
-            return pool.Count > 0 ? (T)pool.Pop() : new T();
         }
 
         public void Retain(object owner) => _aerc.Retain(owner);

@@ -5,13 +5,11 @@ using System.Collections.Generic;
 namespace Entitas
 {
     public delegate void GroupChanged<TEntity>(IGroup<TEntity> group, TEntity entity, int index, IComponent component) where TEntity : class, IEntity;
-    public delegate void GroupUpdated<TEntity>(IGroup<TEntity> group, TEntity entity, int index, IComponent previousComponent, IComponent newComponent) where TEntity : class, IEntity;
 
     public interface IGroup<TEntity> : IEnumerable<TEntity> where TEntity : class, IEntity
     {
         event GroupChanged<TEntity> OnEntityAdded;
         event GroupChanged<TEntity> OnEntityRemoved;
-        event GroupUpdated<TEntity> OnEntityUpdated;
 
         int count { get; }
         IMatcher<TEntity> matcher { get; }
@@ -19,7 +17,6 @@ namespace Entitas
         void HandleEntitySilently(TEntity entity);
         GroupChanged<TEntity> HandleEntity(TEntity entity);
         void UpdateEntity(TEntity entity, int index, IComponent previousComponent, IComponent newComponent);
-        bool ContainsEntity(TEntity entity);
         TEntity[] GetEntities();
         List<TEntity> GetEntities(List<TEntity> buffer);
         TEntity GetSingleEntity();
@@ -29,7 +26,6 @@ namespace Entitas
     {
         public event GroupChanged<TEntity> OnEntityAdded;
         public event GroupChanged<TEntity> OnEntityRemoved;
-        public event GroupUpdated<TEntity> OnEntityUpdated;
 
         readonly IMatcher<TEntity> _matcher;
         readonly HashSet<TEntity> _entities = new HashSet<TEntity>();
@@ -68,7 +64,6 @@ namespace Entitas
                 return;
             OnEntityRemoved?.Invoke(this, entity, index, previousComponent);
             OnEntityAdded?.Invoke(this, entity, index, newComponent);
-            OnEntityUpdated?.Invoke(this, entity, index, previousComponent, newComponent);
         }
 
         bool Add(TEntity entity)
@@ -88,8 +83,6 @@ namespace Entitas
             _singleEntityCache = null;
             return true;
         }
-
-        public bool ContainsEntity(TEntity entity) => _entities.Contains(entity);
 
         /// <summary>The array is shared until the group changes; callers may destroy entities while walking it.</summary>
         public TEntity[] GetEntities()

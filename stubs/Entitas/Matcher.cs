@@ -38,10 +38,6 @@ namespace Entitas
         /// <summary>Names used when the matcher is printed; set by the generated matchers.</summary>
         public string[] componentNames { get; set; }
 
-        public int[] allOfIndices => _allOfIndices;
-        public int[] anyOfIndices => _anyOfIndices;
-        public int[] noneOfIndices => _noneOfIndices;
-
         public int[] indices => _indices ?? (_indices = Merge(_allOfIndices, _anyOfIndices, _noneOfIndices));
 
         Matcher()

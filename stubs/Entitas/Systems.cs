@@ -51,7 +51,6 @@ namespace Entitas
     {
         void Activate();
         void Deactivate();
-        void Clear();
     }
 
     /// <summary>Runs each phase on the added systems that take part in it, in the order they were added; nested Systems pass every phase on.</summary>
@@ -139,15 +138,6 @@ namespace Entitas
                 if (system is Systems nested) nested.DeactivateReactiveSystems();
             }
         }
-
-        public void ClearReactiveSystems()
-        {
-            foreach (var system in _systems)
-            {
-                if (system is IReactiveSystem reactive) reactive.Clear();
-                if (system is Systems nested) nested.ClearReactiveSystems();
-            }
-        }
     }
 
     /// <summary>Executes only when its collector gathered entities, and only on those that pass Filter.</summary>
@@ -155,7 +145,6 @@ namespace Entitas
     {
         readonly ICollector<TEntity> _collector;
         readonly List<TEntity> _buffer = new List<TEntity>();
-        string _toStringCache;
 
         protected ReactiveSystem(IContext<TEntity> context)
         {
@@ -176,8 +165,6 @@ namespace Entitas
         public void Activate() => _collector.Activate();
 
         public void Deactivate() => _collector.Deactivate();
-
-        public void Clear() => _collector.ClearCollectedEntities();
 
         public void Execute()
         {
@@ -206,7 +193,5 @@ namespace Entitas
                 _buffer.Clear();
             }
         }
-
-        public override string ToString() => _toStringCache ?? (_toStringCache = "ReactiveSystem(" + GetType().Name + ")");
     }
 }
