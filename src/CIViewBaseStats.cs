@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Overworld;
-using QFSW.QC.Utilities;
 using PhantomBrigade.Data;
 using UnityEngine.Profiling;
 using System;

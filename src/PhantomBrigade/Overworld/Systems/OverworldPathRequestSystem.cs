@@ -56,7 +56,7 @@ namespace PhantomBrigade.Overworld.Systems
             }
         }
 
-        private void OnPathComplete(Path path, int idOverworld)
+        private void OnPathComplete(Pathfinding.Path path, int idOverworld)
         {
             var e = IDUtility.GetOverworldEntity(idOverworld);
             if (e == null)
