@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using YamlDotNet.Core;
 using YamlDotNet.Serialization;
+using YamlDotNet.Serialization.EventEmitters;
 using YamlDotNet.Serialization.NamingConventions;
 
 namespace PhantomBrigade.Data
@@ -67,6 +68,7 @@ namespace PhantomBrigade.Data
             var builderSerializer = new SerializerBuilder()
                 .WithNamingConvention(NullNamingConvention.Instance)
                 .WithTypeInspector(inner => new YamlForceTypeInspector(inner))
+                .WithEventEmitter(next => new TagOnlyWhenPolymorphicEmitter(next), where => where.After<TypeAssigningEventEmitter>())
                 .DisableAliases();
 
             foreach (var kvp in tagMappings)
@@ -77,6 +79,24 @@ namespace PhantomBrigade.Data
 
             deserializer = builderDeserializer.Build();
             serializer = builderSerializer.Build();
+        }
+
+        /// <summary>
+        /// Drops the type tag of a mapping whose type is the one its member declares, so only
+        /// values of a derived type carry their tag.
+        /// </summary>
+        private class TagOnlyWhenPolymorphicEmitter : ChainedEventEmitter
+        {
+            public TagOnlyWhenPolymorphicEmitter(IEventEmitter next) : base(next)
+            {
+            }
+
+            public override void Emit(MappingStartEventInfo eventInfo, IEmitter emitter)
+            {
+                if (eventInfo.Source.Type == eventInfo.Source.StaticType)
+                    eventInfo.Tag = TagName.Empty;
+                base.Emit(eventInfo, emitter);
+            }
         }
 
         private static IDeserializer GetDeserializer()
