@@ -12,9 +12,7 @@ using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Overworld.Components;
 using Random = System.Random;
 
-using UnityUtilities;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Components;
 
 public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
 {
