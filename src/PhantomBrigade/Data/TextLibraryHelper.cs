@@ -10,7 +10,7 @@ namespace PhantomBrigade.Data
     /// bindings in text and hints, and the marking and pruning of a sector around an export of text from
     /// the data into the library.
     /// </summary>
-    public static class TextLibraryHelper
+    public static partial class TextLibraryHelper
     {
         /// <summary> The marker of a line break in stored text: a backslash and an "n". </summary>
         private const string newlineMarker = "\\n";
@@ -69,7 +69,7 @@ namespace PhantomBrigade.Data
 
                 sb.Append(text, index, start - index);
                 string actionKey = text.Substring(start + tagInputStart.Length, end - start - tagInputStart.Length);
-                sb.Append(SettingUtility.GetValueTextForInputAction(actionKey));
+                sb.Append(GetInputActionText(actionKey, true));
                 index = end + 1;
             }
             return sb.ToString();
@@ -87,9 +87,22 @@ namespace PhantomBrigade.Data
             sb.Clear();
             sb.Append(text);
             for (int i = 0; i < inputActionKeys.Count; i++)
-                sb.Replace("{" + i + "}", SettingUtility.GetValueTextForInputAction(inputActionKeys[i], spriteWrap));
+                sb.Replace("{" + i + "}", GetInputActionText(inputActionKeys[i], spriteWrap));
             return sb.ToString();
         }
+
+        /// <summary>
+        /// The current binding of an input action as display text; the action key itself while the
+        /// input settings are not part of the build (see ResolveInputActionText).
+        /// </summary>
+        private static string GetInputActionText(string actionKey, bool spriteWrap)
+        {
+            string result = actionKey;
+            ResolveInputActionText(actionKey, spriteWrap, ref result);
+            return result;
+        }
+
+        static partial void ResolveInputActionText(string actionKey, bool spriteWrap, ref string result);
 
         /// <summary>
         /// Before the text of a type is exported into a sector, its entries (those starting with the
