@@ -18,7 +18,7 @@ namespace PhantomBrigade.Data
         /// <summary>
         /// The level data of the selected area; null when no area is selected or its content is not loaded.
         /// </summary>
-        public static PhantomBrigade.Area.AreaDataCore GetCurrentLevelDataCore()
+        public static Area.AreaDataCore GetCurrentLevelDataCore()
         {
             if (selectedArea == null || selectedArea.content == null)
                 return null;
