@@ -81,7 +81,7 @@ namespace PhantomBrigade.Data
 
             library.core.OnBeforeSerialization();
             UtilitiesYAML.SaveDataToFile(Paths.textLibrary, Paths.textCore, library.core, true);
-            UtilitiesYAML.SaveDecomposedDictionary(Paths.textLibrary + "/" + Paths.textSectors, sectorsLibrary, true, true, false);
+            UtilitiesYAML.SaveDecomposedDictionary(Paths.textLibrary + "/" + Paths.textSectors, sectorsLibrary, true, false, true);
         }
 
         private static void EnsureLibrary()

@@ -77,6 +77,7 @@ namespace PhantomBrigade.Data
         public static void SaveData()
         {
             UtilitiesYAML.SaveDecomposedDictionary(Paths.GetMultiLinkerFolder(dataType), data, true, true, true);
+            Debug.Log($"Saved {dataInternal.Count} {dataType.Name} entries to {Paths.GetMultiLinkerFolder(dataType)}");
             unsavedChangesPossible = false;
         }
 

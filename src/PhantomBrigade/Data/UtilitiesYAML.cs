@@ -229,9 +229,10 @@ namespace PhantomBrigade.Data
 
         /// <summary>
         /// Writes one file per entry, named by its key, after OnBeforeSerialization. With
-        /// removeUnlisted, .yaml files in the folder whose key is not in the dictionary are deleted.
+        /// searchSubfolders an entry already stored in a nested folder is written back there; with
+        /// removeUnlisted the .yaml files whose key is not in the dictionary are deleted.
         /// </summary>
-        public static void SaveDecomposedDictionary<T>(string folderPath, IDictionary<string, T> dictionary, bool appendApplicationPath = true, bool removeUnlisted = false, bool log = false)
+        public static void SaveDecomposedDictionary<T>(string folderPath, IDictionary<string, T> dictionary, bool appendApplicationPath = true, bool searchSubfolders = false, bool removeUnlisted = false)
             where T : DataContainer
         {
             string path = GetFullPath(folderPath, appendApplicationPath);
@@ -239,13 +240,14 @@ namespace PhantomBrigade.Data
                 return;
 
             Directory.CreateDirectory(path);
-            if (removeUnlisted)
+            var filesExisting = new Dictionary<string, string>();
+            foreach (var file in Directory.GetFiles(path, "*" + Paths.extension, searchSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
             {
-                foreach (var file in Directory.GetFiles(path, "*" + Paths.extension))
-                {
-                    if (!dictionary.ContainsKey(Path.GetFileNameWithoutExtension(file)))
-                        File.Delete(file);
-                }
+                string key = Path.GetFileNameWithoutExtension(file);
+                if (removeUnlisted && !dictionary.ContainsKey(key))
+                    File.Delete(file);
+                else if (!filesExisting.ContainsKey(key))
+                    filesExisting.Add(key, file);
             }
 
             foreach (var kvp in dictionary)
@@ -253,11 +255,10 @@ namespace PhantomBrigade.Data
                 if (kvp.Value == null)
                     continue;
                 kvp.Value.OnBeforeSerialization();
-                SaveDataToFile(CombineFolderAndFile(path, kvp.Key + Paths.extension), kvp.Value, false);
+                if (!filesExisting.TryGetValue(kvp.Key, out string file))
+                    file = CombineFolderAndFile(path, kvp.Key + Paths.extension);
+                SaveDataToFile(file, kvp.Value, false);
             }
-
-            if (log)
-                Debug.Log($"Saved {dictionary.Count} {typeof(T).Name} entries to {path}");
         }
 
         /// <summary>
