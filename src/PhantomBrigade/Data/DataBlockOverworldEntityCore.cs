@@ -26,8 +26,5 @@ namespace PhantomBrigade.Data
         public bool factionChangesWithProvince;
         public bool refreshEventsOnEntry;
         public bool refreshEventsOnExit;
-
-        public float speedRotationPrimary = 90f;
-        public float speedRotationSecondary = 90f;
     }
 }
