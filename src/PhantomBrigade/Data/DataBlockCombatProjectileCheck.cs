@@ -1,5 +1,8 @@
 namespace PhantomBrigade.Data
 {
+    /// <summary>
+    /// Which projectiles an overlap test looks at.
+    /// </summary>
     public class DataBlockCombatProjectileCheck
     {
     }

@@ -1,6 +1,0 @@
-namespace PhantomBrigade.Data
-{
-    public class DataBlockAudioEvent
-    {
-    }
-}
