@@ -4,11 +4,9 @@ using Rewired;
 using UnityEngine.Audio;
 using UnityEngine.Events;
 using Cinemachine;
-using SimpleSplines;
 using PhantomBrigade;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Tasks;
 using PhantomBrigade.Data;
 
 /// <summary>

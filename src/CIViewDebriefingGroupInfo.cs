@@ -7,8 +7,6 @@ using PhantomBrigade.Data.UI;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using UnityEngine;
-using UnityExtensions;
-using PhantomBrigade.Overworld.Systems.UI;
 
 /// <summary>
 /// Shows details of one salvage group after a battle. Changing the group fades and slides the old

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MonoLib;
 using QFSW.QC;
 using PhantomBrigade.Data;
-using PhantomBrigade.Drawing;
 using Sirenix.OdinInspector;
 using Cinemachine;
 using UnityEngine;
 using PhantomBrigade.Functions;
 using PhantomBrigade;
-using CI.QuickSave;
 using UnityEngine.Video;
 
 [ExecuteInEditMode]

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Types;
 using PhantomBrigade.Game;
 using PhantomBrigade.Overworld.Components;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using YamlDotNet.Serialization;
-using DataEditor;
+using PhantomBrigade.Data.DataEditor;
 
 namespace PhantomBrigade.Data
 {

@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Types;
 using PhantomBrigade.Overworld;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Game;
-using DataEditor;
 
 namespace PhantomBrigade.Data
 {

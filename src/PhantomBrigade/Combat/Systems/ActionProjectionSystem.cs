@@ -7,20 +7,15 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Data.UI;
 using PhantomBrigade.Game.Systems;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Utilities;
 using PhantomBrigade.Linking;
-using PhantomBrigade.Utilities;
 using UnityEngine.Jobs;
 using System;
 using System.Collections.Generic;
 using PhantomBrigade;
-using PhantomBrigade.Combat.View.Behaviors;
-using PhantomBrigade.Combat.View.VisualResponse;
 using PhantomBrigade.Input.Components;
 using Projection.Animation;
 using Sirenix.OdinInspector;
 using UnityEngine;
-using RotaryHeart.Lib.SerializableDictionary;
 using UnityObject = UnityEngine.Object;
 
 namespace PhantomBrigade.Combat.Systems {

@@ -3,15 +3,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using static PhantomBrigade.Data.UtilityGeneration;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
-using PhantomBrigade.Combat.Abilities;
 using PhantomBrigade.Functions;
-using PhantomBrigade.Functions.Processors;
-using PhantomBrigade.Functions.Abilities;
 using PhantomBrigade.Input.Components;
 
 namespace PhantomBrigade.Combat.Systems
