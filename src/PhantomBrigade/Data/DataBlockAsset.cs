@@ -1,7 +1,6 @@
 using UnityEngine;
 using YamlDotNet.Serialization;
 using PhantomBrigade.Data;
-using Phase;
 
 namespace PhantomBrigade.Data
 {

@@ -1,4 +1,3 @@
-using Phase;
 using UnityEngine;
 using YamlDotNet.Serialization;
 

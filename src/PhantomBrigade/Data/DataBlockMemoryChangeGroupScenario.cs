@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Phase;
 using UnityEngine;
 
 namespace PhantomBrigade.Data

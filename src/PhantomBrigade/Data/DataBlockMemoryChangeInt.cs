@@ -1,5 +1,4 @@
 using System;
-using Phase;
 using UnityEngine;
 
 namespace PhantomBrigade.Data

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Phase;
 using UnityEngine;
 using YamlDotNet.Serialization;
 

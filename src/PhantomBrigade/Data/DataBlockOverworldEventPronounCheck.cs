@@ -1,5 +1,4 @@
 using System;
-using Phase;
 using PhantomBrigade.Overworld;
 using UnityEngine;
 using YamlDotNet.Serialization;

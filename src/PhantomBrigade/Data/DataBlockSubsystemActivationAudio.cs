@@ -1,4 +1,3 @@
-using Phase;
 using UnityEngine;
 
 namespace PhantomBrigade.Data

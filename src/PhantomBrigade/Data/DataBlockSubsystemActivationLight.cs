@@ -1,4 +1,3 @@
-using Phase;
 using Rewired;
 using UnityEngine;
 
