@@ -43,7 +43,9 @@ namespace PhantomBrigade.Data
 
         public List<ICombatActionExecutionFunction> functionsOnCreation;
         public List<ICombatActionValidationFunction> functionsOnValidation;
+        public List<ICombatActionExecutionFunction> functionsOnStart;
         public List<ICombatActionExecutionFunction> functionsOnUpdate;
+        public List<ICombatActionExecutionFunction> functionsOnEnd;
         public List<ICombatActionExecutionFunction> functionsOnModification;
         public List<ICombatActionExecutionFunction> functionsOnDispose;
     }

@@ -5,5 +5,6 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataBlockOverworldEntityAI
     {
+        public bool isAggressive;
     }
 }

@@ -8,6 +8,12 @@ namespace PhantomBrigade.Data
     public class DataBlockOverworldEntityProduction
     {
         public float duration;
+        public int limit;
+
+        /// <summary>
+        /// Only entities of these factions produce; none listed means every faction.
+        /// </summary>
+        public HashSet<string> controllingFactions;
         public HashSet<string> eventsOnCompletion;
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace PhantomBrigade.Data
 {
     /// <summary>
@@ -6,5 +8,6 @@ namespace PhantomBrigade.Data
     public class DataBlockOverworldEntityReinforcements
     {
         public float threatMultiplier = 1f;
+        public List<string> reinforcementKeys;
     }
 }

@@ -7,5 +7,13 @@ namespace PhantomBrigade.Data
     public class DataBlockProjectileProximityFuse
     {
         public bool inertBeforeHit;
+        public float distance = 1f;
+
+        /// <summary>
+        /// Only the targeted unit sets the fuse off; with triggerWithoutEntity, nearing the target
+        /// point does too.
+        /// </summary>
+        public bool targetExclusive;
+        public bool triggerWithoutEntity;
     }
 }

@@ -26,6 +26,14 @@ namespace PhantomBrigade.Data
         public bool refreshTargetOnTermination;
         public bool discardOnWorldChange;
 
+        /// <summary>
+        /// Actions tied to a combat: completed by a victory, terminated by a defeat, and needing
+        /// the owner to take part.
+        /// </summary>
+        public bool requireCombatParticipation;
+        public bool completeOnCombatVictory;
+        public bool terminateOnCombatDefeat;
+
         public DataBlockOverworldActionChange changesOnStart;
         public DataBlockOverworldActionChange changesOnCompletion;
         public DataBlockOverworldActionChange changesOnCancellation;

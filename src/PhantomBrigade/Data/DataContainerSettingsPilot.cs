@@ -1,0 +1,6 @@
+namespace PhantomBrigade.Data
+{
+    public class DataContainerSettingsPilot : DataContainerUnique
+    {
+    }
+}
