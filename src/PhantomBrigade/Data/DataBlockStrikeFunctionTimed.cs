@@ -13,7 +13,7 @@ namespace PhantomBrigade.Data
         public DataBlockActionFunctionRepeat repeat;
         public List<ICombatFunction> functions;
 
-        public void Run (StrikeJob job)
+        public void Run (CombatStrikeHelper.StrikeJob job)
         {
             if (functions == null)
                 return;

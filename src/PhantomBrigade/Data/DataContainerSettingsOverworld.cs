@@ -121,6 +121,7 @@ namespace PhantomBrigade.Data
         {
             base.OnAfterDeserialization ();
             threatComparisonLevelsSorted?.Sort ((x, y) => x.threshold.CompareTo (y.threshold));
+            weatherLevelsSorted?.Sort ((x, y) => x.threshold.CompareTo (y.threshold));
         }
     }
 }
