@@ -1,3 +1,5 @@
+using PhantomBrigade.Overworld;
+
 namespace PhantomBrigade.Data
 {
     /// <summary>

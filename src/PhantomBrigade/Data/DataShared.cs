@@ -10,7 +10,8 @@ namespace PhantomBrigade.Data
         Distance,
         DistanceInv,
         Dot,
-        DotInv
+        DotInv,
+        Random
     }
 
     public enum InputActionType
