@@ -12,7 +12,6 @@ using BugSplat;
 using BugSplatUnity;
 
 using Content.Code.Utility;
-using UtilityT;
 using PhantomBrigade.Data;
 using PhantomBrigade.Mods;
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -8,7 +9,7 @@ public static class UtilityMath
 {
     public const float roughThreshold = 0.0001f;
 
-    public static bool RoughlyEqual(float a, float b, float threshold = roughThreshold)
+    public static bool RoughlyEqual(this float a, float b, float threshold = roughThreshold)
     {
         return Mathf.Abs(a - b) <= threshold;
     }
@@ -16,9 +17,33 @@ public static class UtilityMath
     /// <summary>
     /// False for a null collection or an index outside it.
     /// </summary>
-    public static bool IsValidIndex(int index, ICollection collection)
+    public static bool IsValidIndex(this int index, ICollection collection)
     {
         return collection != null && index >= 0 && index < collection.Count;
+    }
+
+    public static bool IsValidIndex<T>(int index, List<T> list)
+    {
+        return list != null && index >= 0 && index < list.Count;
+    }
+
+    /// <summary>
+    /// Where value falls between min (0) and max (1), unclamped: 1.5 lies halfway past max. An
+    /// empty range gives 0.
+    /// </summary>
+    public static float RemapTo01(float value, float min, float max)
+    {
+        if (Mathf.Approximately(min, max))
+            return 0f;
+        return (value - min) / (max - min);
+    }
+
+    /// <summary>
+    /// True when time lies within the span that starts at start and lasts duration, ends included.
+    /// </summary>
+    public static bool ContainsTime(this float time, float start, float duration)
+    {
+        return time >= start && time <= start + duration;
     }
 
     /// <summary>

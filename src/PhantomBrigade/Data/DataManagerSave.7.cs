@@ -14,7 +14,6 @@ using PhantomBrigade.Overworld.Components;
 using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Combat.Components;
-using GameUtilityPlus;
 using Sirenix.OdinInspector;
 using Entitas;
 using Unity.SharpZipLib.Zip;
