@@ -57,6 +57,7 @@ namespace PhantomBrigade.Data
 
             string folder = Paths.GetMultiLinkerFolder(dataType);
             dataInternal = UtilitiesYAML.LoadDecomposedDictionary<T>(folder, true, true, true);
+            Mods.ModManager.ProcessConfigMods(dataInternal, LoadData);
             keyUpgrades = UtilitiesYAML.LoadDataFromFile<SortedDictionary<string, string>>(Paths.keyUpgrades, Paths.GetDataName(dataType) + Paths.extension, false, true)
                 ?? new SortedDictionary<string, string>();
             unsavedChangesPossible = false;

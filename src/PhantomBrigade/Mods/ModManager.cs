@@ -323,8 +323,11 @@ namespace PhantomBrigade.Mods
 			{
 				foreach (var entry in loaded.configOverrides)
 				{
-					if (entry.type == typeof(T))
-						data[entry.key] = (T)entry.containerObject;
+					if (entry.type != typeof(T))
+						continue;
+					var container = UtilitiesYAML.CloneThroughYaml((T)entry.containerObject);
+					container.OnAfterDeserialization(entry.key);
+					data[entry.key] = container;
 				}
 
 				foreach (var entry in loaded.configEdits)
