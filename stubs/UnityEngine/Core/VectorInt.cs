@@ -50,6 +50,8 @@ namespace UnityEngine
         public int x, y, z;
         public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
         public Vector3Int(int x, int y) { this.x = x; this.y = y; z = 0; }
+        // Nearest whole steps of a float vector (grid offsets are computed in floats).
+        public Vector3Int(Vector3 v) { x = Mathf.RoundToInt(v.x); y = Mathf.RoundToInt(v.y); z = Mathf.RoundToInt(v.z); }
         public int this[int index]
         {
             get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3Int index!") };
