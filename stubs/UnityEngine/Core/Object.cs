@@ -150,10 +150,29 @@ namespace UnityEngine
         static void CopyComponent(Component src, Component dst, Dictionary<object, object> map)
         {
             if (src is Transform) return;
+            if (IsEngineType(src.GetType())) { RemapEngineFields(dst, map); return; }
             if (src is Behaviour sb) ((Behaviour)dst).m_Enabled = sb.m_Enabled;
             if (src is ISerializationCallbackReceiver r) r.OnBeforeSerialize();
             CopyFields(src, dst, map, 0, true);
             if (dst is ISerializationCallbackReceiver rd) rd.OnAfterDeserialize();
+        }
+
+        // An engine component copied memberwise points at the original's objects: those inside the copied hierarchy
+        // (bones, linked components) are swapped for their copies.
+        static void RemapEngineFields(Component dst, Dictionary<object, object> map)
+        {
+            for (Type t = dst.GetType(); t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object v = f.GetValue(dst);
+                    if (v is Object o && !(v is GameObject g && ReferenceEquals(g, dst.m_GameObject)) && map.TryGetValue(o, out var copy)) f.SetValue(dst, copy);
+                    else if (v is Object[] arr && Array.Exists(arr, e => e is not null && map.ContainsKey(e)))
+                    {
+                        var n = (Object[])arr.Clone();
+                        for (int i = 0; i < n.Length; i++) if (n[i] is not null && map.TryGetValue(n[i], out var c)) n[i] = (Object)c;
+                        f.SetValue(dst, n);
+                    }
+                }
         }
 
         // A new component of the same type as src, fields not yet copied.
