@@ -160,7 +160,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; }
-        public float weight { get; }
     }
 
     public class AnimatorControllerParameter
