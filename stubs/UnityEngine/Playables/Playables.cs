@@ -21,10 +21,6 @@ namespace UnityEngine.Playables
     {
         internal GraphData data;
 
-        public static PlayableGraph Create() => new PlayableGraph { data = new GraphData() };
-
-        public bool IsValid() => data != null;
-
         internal PlayableNode Add(PlayableBehaviour behaviour, int inputCount)
         {
             if (data == null) data = new GraphData();
@@ -55,8 +51,6 @@ namespace UnityEngine.Playables
         internal readonly PlayableNode node;
         internal Playable(PlayableNode node) { this.node = node; }
 
-        public static Playable Null => default;
-        public bool IsValid() => node != null;
         public PlayableGraph GetGraph() => node.graph;
         public int GetInputCount() => node.inputs.Count;
         public Playable GetInput(int inputPort) => node.inputs[inputPort];
@@ -106,11 +100,7 @@ namespace UnityEngine.Playables
         internal PlayableBehaviour Copy() => (PlayableBehaviour)MemberwiseClone();
     }
 
-    public struct FrameData
-    {
-        public float deltaTime { get; }
-        public float weight { get; }
-    }
+    public struct FrameData { }
 
     public struct PlayableBinding
     {
