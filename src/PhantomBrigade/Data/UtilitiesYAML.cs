@@ -20,6 +20,7 @@ namespace PhantomBrigade.Data
     /// </summary>
     public static class UtilitiesYAML
     {
+        private static readonly object rebuildLock = new object();
         private static Dictionary<string, Type> tagMappings;
         private static IDeserializer deserializer;
         private static ISerializer serializer;
@@ -30,7 +31,7 @@ namespace PhantomBrigade.Data
         /// </summary>
         public static void RebuildTagMappings()
         {
-            tagMappings = new Dictionary<string, Type>();
+            var mappings = new Dictionary<string, Type>();
             Type[] types;
             try
             {
@@ -49,17 +50,32 @@ namespace PhantomBrigade.Data
             foreach (var type in candidates)
             {
                 string tag = "!" + (nameCounts[type.Name] > 1 ? type.FullName.Replace('+', '.') : type.Name);
-                tagMappings[tag] = type;
+                mappings[tag] = type;
             }
 
-            serializer = null;
-            deserializer = null;
+            lock (rebuildLock)
+            {
+                tagMappings = mappings;
+                serializer = null;
+                deserializer = null;
+            }
         }
 
         public static void RebuildDeserializer()
         {
+            Build(out var deserializerNew, out var serializerNew);
+            lock (rebuildLock)
+            {
+                deserializer = deserializerNew;
+                serializer = serializerNew;
+            }
+        }
+
+        private static void Build(out IDeserializer deserializerNew, out ISerializer serializerNew)
+        {
             if (tagMappings == null)
                 RebuildTagMappings();
+            var mappings = tagMappings;
 
             var builderDeserializer = new DeserializerBuilder()
                 .WithNamingConvention(NullNamingConvention.Instance)
@@ -71,14 +87,14 @@ namespace PhantomBrigade.Data
                 .WithEventEmitter(next => new TagOnlyWhenPolymorphicEmitter(next), where => where.After<TypeAssigningEventEmitter>())
                 .DisableAliases();
 
-            foreach (var kvp in tagMappings)
+            foreach (var kvp in mappings)
             {
                 builderDeserializer.WithTagMapping(kvp.Key, kvp.Value);
                 builderSerializer.WithTagMapping(kvp.Key, kvp.Value);
             }
 
-            deserializer = builderDeserializer.Build();
-            serializer = builderSerializer.Build();
+            deserializerNew = builderDeserializer.Build();
+            serializerNew = builderSerializer.Build();
         }
 
         /// <summary>
@@ -101,16 +117,18 @@ namespace PhantomBrigade.Data
 
         private static IDeserializer GetDeserializer()
         {
-            if (deserializer == null)
+            var result = deserializer;
+            if (result == null)
                 RebuildDeserializer();
-            return deserializer;
+            return result ?? deserializer;
         }
 
         private static ISerializer GetSerializer()
         {
-            if (serializer == null)
+            var result = serializer;
+            if (result == null)
                 RebuildDeserializer();
-            return serializer;
+            return result ?? serializer;
         }
 
         public static string GetFullPath(string path, bool appendApplicationPath)
