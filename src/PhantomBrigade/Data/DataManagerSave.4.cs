@@ -161,6 +161,25 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
+        /// Turns event actors saved by internal name (the reverse of SaveActorsAsNames) back into
+        /// the ids of the persistent entities of this session; actors whose entity no longer exists
+        /// are left out.
+        /// </summary>
+        private static Dictionary<string, int> ResolveEntityLinkBackDictionary(Dictionary<string, string> namesInternal)
+        {
+            var result = new Dictionary<string, int>();
+            foreach (var kvp in namesInternal)
+            {
+                var persistent = IDUtility.GetPersistentEntity(kvp.Value);
+                if (persistent != null && persistent.hasId)
+                    result.Add(kvp.Key, persistent.id.id);
+                else
+                    Debug.LogWarning($"Event actor {kvp.Key} not restored: no persistent entity named {kvp.Value}");
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Values are only set, never cleared, so keys missing from the save keep whatever the
         /// entity already holds. A null memory set leaves the entity untouched.
         /// </summary>
