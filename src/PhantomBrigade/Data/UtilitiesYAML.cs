@@ -20,6 +20,7 @@ namespace PhantomBrigade.Data
     /// </summary>
     public static class UtilitiesYAML
     {
+        private const string filenameMetadata = "metadata.yaml";
         private static readonly object rebuildLock = new object();
         private static Dictionary<string, Type> tagMappings;
         private static IDeserializer deserializer;
@@ -296,10 +297,12 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Deletes the given files and folders whose names match one of the regular expression
-        /// filters; the rest are kept. Folders go with their contents.
+        /// Deletes the given files and folders of a save whose names match one of the regular
+        /// expression filters; the rest are kept. Folders go with their contents. The save's
+        /// header (metadata.yaml), which the save list reads from the folder itself, is kept unless
+        /// deleteMetadata is set.
         /// </summary>
-        public static void DeleteData(DirectoryInfo[] directories, FileInfo[] files, string[] filters, bool log)
+        public static void DeleteData(DirectoryInfo[] directories, FileInfo[] files, string[] filters, bool deleteMetadata)
         {
             if (filters == null)
                 return;
@@ -308,12 +311,11 @@ namespace PhantomBrigade.Data
             {
                 foreach (var file in files)
                 {
-                    if (file != null && IsMatchingAny(file.Name, filters))
-                    {
-                        file.Delete();
-                        if (log)
-                            Debug.Log($"Deleted file {file.FullName}");
-                    }
+                    if (file == null || !IsMatchingAny(file.Name, filters))
+                        continue;
+                    if (!deleteMetadata && file.Name == filenameMetadata)
+                        continue;
+                    file.Delete();
                 }
             }
 
@@ -322,11 +324,7 @@ namespace PhantomBrigade.Data
                 foreach (var directory in directories)
                 {
                     if (directory != null && IsMatchingAny(directory.Name, filters))
-                    {
                         directory.Delete(true);
-                        if (log)
-                            Debug.Log($"Deleted folder {directory.FullName}");
-                    }
                 }
             }
         }
