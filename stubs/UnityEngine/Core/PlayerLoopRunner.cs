@@ -1,4 +1,4 @@
-// Stand-in for the engine's player loop: the host calls Step once a frame; it advances Time, sends the messages, steps coroutines, runs destroys.
+// Stand-in for the engine's player loop: the host calls Step once a frame; it advances Time, sends the messages, steps coroutines and Invoke calls, runs destroys.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,12 +11,14 @@ namespace UnityEngine
         enum Phase { Fixed, Update, EndOfFrame }
 
         sealed class Pending { public Object target; public float time; }
+        sealed class Invocation { public MonoBehaviour owner; public string method; public float due; }
 
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static MonoBehaviour[] s_Snapshot = Array.Empty<MonoBehaviour>();
         static bool s_Dirty;
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static readonly List<Pending> s_Destroys = new List<Pending>();
+        static readonly List<Invocation> s_Invokes = new List<Invocation>();
+        static readonly Dictionary<Object, Pending> s_Destroys = new Dictionary<Object, Pending>(ReferenceEqualityComparer.Instance);
         static readonly Stopwatch s_FrameClock = new Stopwatch();
 
         // Set by Application.Quit; the host stops calling Step.
@@ -48,6 +50,7 @@ namespace UnityEngine
             }
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_Update);
+            RunInvokes();
             StepCoroutines(Phase.Update);
             RunStarts();
             foreach (var mb in Behaviours()) if (Runs(mb) && mb.m_Started) Call(mb, mb.m_LateUpdate);
@@ -125,19 +128,37 @@ namespace UnityEngine
         // ---- destroy ----
         internal static void QueueDestroy(Object target, float delay)
         {
-            foreach (var p in s_Destroys) if (ReferenceEquals(p.target, target)) { p.time = Math.Min(p.time, Time.time + delay); return; }
-            s_Destroys.Add(new Pending { target = target, time = Time.time + Math.Max(0f, delay) });
+            float due = Time.time + Math.Max(0f, delay);
+            if (s_Destroys.TryGetValue(target, out var p)) p.time = Math.Min(p.time, due);
+            else s_Destroys[target] = new Pending { target = target, time = due };
         }
         static void RunDestroys()
         {
             if (s_Destroys.Count == 0) return;
-            var due = s_Destroys.FindAll(p => p.time <= Time.time);
-            s_Destroys.RemoveAll(p => p.time <= Time.time);
+            var due = new List<Pending>();
+            foreach (var p in s_Destroys.Values) if (p.time <= Time.time) due.Add(p);
             foreach (var p in due)
             {
+                s_Destroys.Remove(p.target);
                 if (!Object.IsAlive(p.target)) continue;
                 try { p.target.DestroyNow(); }
                 catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        // ---- Invoke ----
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time) =>
+            s_Invokes.Add(new Invocation { owner = owner, method = method, due = Time.time + Math.Max(0f, time) });
+        internal static void CancelInvokes(MonoBehaviour owner) => s_Invokes.RemoveAll(i => ReferenceEquals(i.owner, owner));
+        static void RunInvokes()
+        {
+            if (s_Invokes.Count == 0) return;
+            foreach (var inv in s_Invokes.ToArray())
+            {
+                if (inv.due > Time.time || !inv.owner.gameObject.activeInHierarchy) continue;
+                s_Invokes.Remove(inv);
+                if (!Messages.Send(inv.owner, inv.method, null))
+                    Debug.LogError($"Trying to Invoke method: {inv.owner.GetType().Name}.{inv.method} couldn't be called.");
             }
         }
 
