@@ -20,6 +20,8 @@ namespace PhantomBrigade.Data
     /// </summary>
     public static class UtilitiesYAML
     {
+        private const string filenameMetadata = "metadata.yaml";
+        private static readonly object rebuildLock = new object();
         private static Dictionary<string, Type> tagMappings;
         private static IDeserializer deserializer;
         private static ISerializer serializer;
@@ -30,7 +32,7 @@ namespace PhantomBrigade.Data
         /// </summary>
         public static void RebuildTagMappings()
         {
-            tagMappings = new Dictionary<string, Type>();
+            var mappings = new Dictionary<string, Type>();
             Type[] types;
             try
             {
@@ -49,17 +51,32 @@ namespace PhantomBrigade.Data
             foreach (var type in candidates)
             {
                 string tag = "!" + (nameCounts[type.Name] > 1 ? type.FullName.Replace('+', '.') : type.Name);
-                tagMappings[tag] = type;
+                mappings[tag] = type;
             }
 
-            serializer = null;
-            deserializer = null;
+            lock (rebuildLock)
+            {
+                tagMappings = mappings;
+                serializer = null;
+                deserializer = null;
+            }
         }
 
         public static void RebuildDeserializer()
         {
+            Build(out var deserializerNew, out var serializerNew);
+            lock (rebuildLock)
+            {
+                deserializer = deserializerNew;
+                serializer = serializerNew;
+            }
+        }
+
+        private static void Build(out IDeserializer deserializerNew, out ISerializer serializerNew)
+        {
             if (tagMappings == null)
                 RebuildTagMappings();
+            var mappings = tagMappings;
 
             var builderDeserializer = new DeserializerBuilder()
                 .WithNamingConvention(NullNamingConvention.Instance)
@@ -71,14 +88,14 @@ namespace PhantomBrigade.Data
                 .WithEventEmitter(next => new TagOnlyWhenPolymorphicEmitter(next), where => where.After<TypeAssigningEventEmitter>())
                 .DisableAliases();
 
-            foreach (var kvp in tagMappings)
+            foreach (var kvp in mappings)
             {
                 builderDeserializer.WithTagMapping(kvp.Key, kvp.Value);
                 builderSerializer.WithTagMapping(kvp.Key, kvp.Value);
             }
 
-            deserializer = builderDeserializer.Build();
-            serializer = builderSerializer.Build();
+            deserializerNew = builderDeserializer.Build();
+            serializerNew = builderSerializer.Build();
         }
 
         /// <summary>
@@ -101,16 +118,18 @@ namespace PhantomBrigade.Data
 
         private static IDeserializer GetDeserializer()
         {
-            if (deserializer == null)
+            var result = deserializer;
+            if (result == null)
                 RebuildDeserializer();
-            return deserializer;
+            return result ?? deserializer;
         }
 
         private static ISerializer GetSerializer()
         {
-            if (serializer == null)
+            var result = serializer;
+            if (result == null)
                 RebuildDeserializer();
-            return serializer;
+            return result ?? serializer;
         }
 
         public static string GetFullPath(string path, bool appendApplicationPath)
@@ -278,10 +297,12 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Deletes the given files and folders whose names match one of the regular expression
-        /// filters; the rest are kept. Folders go with their contents.
+        /// Deletes the given files and folders of a save whose names match one of the regular
+        /// expression filters; the rest are kept. Folders go with their contents. The save's
+        /// header (metadata.yaml), which the save list reads from the folder itself, is kept unless
+        /// deleteMetadata is set.
         /// </summary>
-        public static void DeleteData(DirectoryInfo[] directories, FileInfo[] files, string[] filters, bool log)
+        public static void DeleteData(DirectoryInfo[] directories, FileInfo[] files, string[] filters, bool deleteMetadata)
         {
             if (filters == null)
                 return;
@@ -290,12 +311,11 @@ namespace PhantomBrigade.Data
             {
                 foreach (var file in files)
                 {
-                    if (file != null && IsMatchingAny(file.Name, filters))
-                    {
-                        file.Delete();
-                        if (log)
-                            Debug.Log($"Deleted file {file.FullName}");
-                    }
+                    if (file == null || !IsMatchingAny(file.Name, filters))
+                        continue;
+                    if (!deleteMetadata && file.Name == filenameMetadata)
+                        continue;
+                    file.Delete();
                 }
             }
 
@@ -304,11 +324,7 @@ namespace PhantomBrigade.Data
                 foreach (var directory in directories)
                 {
                     if (directory != null && IsMatchingAny(directory.Name, filters))
-                    {
                         directory.Delete(true);
-                        if (log)
-                            Debug.Log($"Deleted folder {directory.FullName}");
-                    }
                 }
             }
         }
