@@ -1,0 +1,9 @@
+namespace PhantomBrigade.Data
+{
+    /// <summary>
+    /// A blend shape weight of the female pilot model.
+    /// </summary>
+    public class DataBlockPilotBlendShapeF : DataBlockPilotBlendShape
+    {
+    }
+}
