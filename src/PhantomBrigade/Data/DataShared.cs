@@ -40,6 +40,11 @@ namespace PhantomBrigade.Data
         Critical = 2,
         Warning = 1,
         Hint = 0,
+
+        /// <summary>
+        /// Another name for Hint, the lowest level, as the check views name it.
+        /// </summary>
+        Info = Hint,
     }
 
     public enum IntCheckMode
