@@ -31,6 +31,7 @@ namespace UnityEngine.SceneManagement
         static Scene s_Active, s_DontDestroyOnLoad;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
 
         internal static string NameOf(int handle) => s_Names.TryGetValue(handle, out var n) ? n : null;
 
@@ -52,13 +53,18 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var go in GameObject.s_All.ToArray())
+                foreach (var go in GameObject.AllSnapshot())
                     if (go && go.transform.parent is null && s_Loaded.ContainsKey(go.m_Scene.m_Handle)) Object.DestroyImmediate(go);
                 s_Loaded.Clear();
             }
             Scene scene = NewScene(sceneName, true);
-            if (mode == LoadSceneMode.Single || s_Active.m_Handle == 0) s_Active = scene;
             sceneLoaded?.Invoke(scene, mode);
+            if (mode == LoadSceneMode.Single || s_Active.m_Handle == 0)
+            {
+                Scene old = s_Active;
+                s_Active = scene;
+                activeSceneChanged?.Invoke(old, scene);
+            }
         }
     }
 }
