@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using PhantomBrigade.Data;
 
@@ -22,8 +23,10 @@ namespace Content.Code.Utility
             if (!loaded)
             {
                 loaded = true;
-                BuildInfo info = UtilitiesYAML.LoadDataFromFile<BuildInfo>("Configs", "buildinfo.yaml", false);
-                buildInfo = info?.data;
+                // The file is a one-field mapping ("data: ..."), read here as a plain dictionary.
+                var info = UtilitiesYAML.LoadDataFromFile<Dictionary<string, string>>("Configs", "buildinfo.yaml", false);
+                if (info != null)
+                    info.TryGetValue("data", out buildInfo);
             }
             return buildInfo;
         }
