@@ -62,7 +62,7 @@ public static class UIHelper
     /// <summary>
     /// Falls back to 1920x1080 when the root or the game camera is missing.
     /// </summary>
-    public static Vector2Int GetUIResolution(UIRoot root, bool constrained = true)
+    public static Vector2Int GetUIResolution(this UIRoot root, bool constrained = true)
     {
         if (root == null)
         {

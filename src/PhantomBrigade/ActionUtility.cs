@@ -534,7 +534,7 @@ namespace PhantomBrigade
         /// End time of the unit's latest live action, never earlier than the current simulation
         /// time. With primaryOnly set, secondary-track actions are ignored.
         /// </summary>
-        public static float GetLastActionTime(CombatEntity selectedEntity, bool primaryOnly)
+        public static float GetLastActionTime(this CombatEntity selectedEntity, bool primaryOnly)
         {
             CombatContext combatContext = Contexts.sharedInstance.combat;
             ActionContext actionContext = Contexts.sharedInstance.action;
@@ -571,7 +571,7 @@ namespace PhantomBrigade
         /// Same as the overload above, but it filters on the per-action track flags instead of the
         /// data's track type. Any trackType other than Secondary or Core counts every track.
         /// </summary>
-        public static float GetLastActionTime(CombatEntity selectedEntity, TrackType trackType)
+        public static float GetLastActionTime(this CombatEntity selectedEntity, TrackType trackType)
         {
             CombatContext combatContext = Contexts.sharedInstance.combat;
             ActionContext actionContext = Contexts.sharedInstance.action;

@@ -171,7 +171,7 @@ namespace PhantomBrigade
             return validTarget;
         }
 
-        public static bool IsUnitPlayerControllable(CombatEntity unit)
+        public static bool IsUnitPlayerControllable(this CombatEntity unit)
         {
             if (unit == null)
                 return false;

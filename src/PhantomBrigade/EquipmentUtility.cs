@@ -65,7 +65,7 @@ namespace PhantomBrigade
         #endregion
 
         #region Part/unit entity interactions / accessors
-        public static EquipmentEntity GetPartInUnit(PersistentEntity unit, string socket, bool logAbsence = false, HashSet<EquipmentEntity> parts = null)
+        public static EquipmentEntity GetPartInUnit(this PersistentEntity unit, string socket, bool logAbsence = false, HashSet<EquipmentEntity> parts = null)
         {
             if (unit == null)
             {
@@ -101,7 +101,7 @@ namespace PhantomBrigade
             return null;
         }
 
-        public static HashSet<EquipmentEntity> GetPartsInUnit(PersistentEntity unit)
+        public static HashSet<EquipmentEntity> GetPartsInUnit(this PersistentEntity unit)
         {
             if (unit == null || !unit.isUnitTag)
                 return (fallbackSet);
@@ -109,7 +109,7 @@ namespace PhantomBrigade
             return ContextsExtensions.GetEntitiesWithPartParentUnit(Contexts.sharedInstance.equipment, unit.id.id);
         }
 
-        public static HashSet<EquipmentEntity> GetPartsInInventory(PersistentEntity inventory)
+        public static HashSet<EquipmentEntity> GetPartsInInventory(this PersistentEntity inventory)
         {
             if (inventory == null || !inventory.isEquipmentInventory)
                 return (fallbackSet);
@@ -703,7 +703,7 @@ namespace PhantomBrigade
             return GetSubsystemInPart(partMatching, hardpoint, logAbsence);
         }
 
-        public static EquipmentEntity GetSubsystemInPart(EquipmentEntity part, string hardpoint, bool logAbsence = false, HashSet<EquipmentEntity> subsystems = null)
+        public static EquipmentEntity GetSubsystemInPart(this EquipmentEntity part, string hardpoint, bool logAbsence = false, HashSet<EquipmentEntity> subsystems = null)
         {
             if (part == null)
             {
@@ -757,7 +757,7 @@ namespace PhantomBrigade
             return ContextsExtensions.GetEntitiesWithSubsystemParentPart(Contexts.sharedInstance.equipment, part.id.id);
         }
 
-        public static HashSet<EquipmentEntity> GetSubsystemsInInventory(PersistentEntity inventory)
+        public static HashSet<EquipmentEntity> GetSubsystemsInInventory(this PersistentEntity inventory)
         {
             if (inventory == null || !inventory.isEquipmentInventory)
                 return (fallbackSet);
@@ -2261,7 +2261,7 @@ namespace PhantomBrigade
         /// applied. Then each stat mapped to resources adds value×multiplier, e.g. stat 40 × 0.25
         /// gives 10.
         /// </summary>
-        public static void ExtractResourcesToDictionary(EquipmentEntity entity, Dictionary<string, float> resources)
+        public static void ExtractResourcesToDictionary(this EquipmentEntity entity, Dictionary<string, float> resources)
         {
             if (entity == null || resources == null)
                 return;

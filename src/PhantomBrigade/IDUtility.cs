@@ -77,35 +77,35 @@ namespace PhantomBrigade
             return Contexts.sharedInstance.aI.GetEntityWithId(aiID);
         }
 
-        public static PersistentEntity GetPersistentEntity(int id)
+        public static PersistentEntity GetPersistentEntity(this int id)
         {
             return Contexts.sharedInstance.persistent.GetEntityWithId(id);
         }
 
-        public static PersistentEntity GetPersistentEntity(string nameInternal)
+        public static PersistentEntity GetPersistentEntity(this string nameInternal)
         {
             // A null or empty name returns null without touching the name index.
             if (string.IsNullOrEmpty(nameInternal)) return null;
             return Contexts.sharedInstance.persistent.GetEntityWithNameInternal(nameInternal);
         }
 
-        public static EquipmentEntity GetEquipmentEntity(int id)
+        public static EquipmentEntity GetEquipmentEntity(this int id)
         {
             return Contexts.sharedInstance.equipment.GetEntityWithId(id);
         }
 
-        public static EquipmentEntity GetEquipmentEntity(string nameInternal)
+        public static EquipmentEntity GetEquipmentEntity(this string nameInternal)
         {
             if (string.IsNullOrEmpty(nameInternal)) return null;
             return Contexts.sharedInstance.equipment.GetEntityWithNameInternal(nameInternal);
         }
 
-        public static OverworldEntity GetOverworldEntity(int overworldID)
+        public static OverworldEntity GetOverworldEntity(this int overworldID)
         {
             return Contexts.sharedInstance.overworld.GetEntityWithId(overworldID);
         }
 
-        public static OverworldEntity GetOverworldEntity(string nameInternal)
+        public static OverworldEntity GetOverworldEntity(this string nameInternal)
         {
             if (string.IsNullOrEmpty(nameInternal)) return null;
             return Contexts.sharedInstance.overworld.GetEntityWithNameInternal(nameInternal);
@@ -116,7 +116,7 @@ namespace PhantomBrigade
             return Contexts.sharedInstance.overworldAction.GetEntityWithId(overworldActionID);
         }
 
-        public static OverworldEntity GetLinkedOverworldEntity(PersistentEntity entity)
+        public static OverworldEntity GetLinkedOverworldEntity(this PersistentEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkOverworld) return null;
@@ -144,35 +144,35 @@ namespace PhantomBrigade
             return Contexts.sharedInstance.overworld.GetEntityWithId(entity.overworldTarget.overworldID);
         }
 
-        public static PersistentEntity GetLinkedPersistentEntity(OverworldEntity entity)
+        public static PersistentEntity GetLinkedPersistentEntity(this OverworldEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkPersistent) return null;
             return Contexts.sharedInstance.persistent.GetEntityWithId(entity.contextLinkPersistent.id);
         }
 
-        public static PersistentEntity GetLinkedPersistentEntity(CombatEntity entity)
+        public static PersistentEntity GetLinkedPersistentEntity(this CombatEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkPersistent) return null;
             return Contexts.sharedInstance.persistent.GetEntityWithId(entity.contextLinkPersistent.id);
         }
 
-        public static PersistentEntity GetLinkedPersistentEntity(AIEntity entity)
+        public static PersistentEntity GetLinkedPersistentEntity(this AIEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkPersistent) return null;
             return Contexts.sharedInstance.persistent.GetEntityWithId(entity.contextLinkPersistent.id);
         }
 
-        public static CombatEntity GetLinkedCombatEntity(PersistentEntity entity)
+        public static CombatEntity GetLinkedCombatEntity(this PersistentEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkCombat) return null;
             return Contexts.sharedInstance.combat.GetEntityWithId(entity.contextLinkCombat.id);
         }
 
-        public static CombatEntity GetLinkedCombatEntity(AIEntity entity)
+        public static CombatEntity GetLinkedCombatEntity(this AIEntity entity)
         {
             if (entity == null) return null;
             if (!entity.hasContextLinkCombat) return null;
@@ -249,17 +249,17 @@ namespace PhantomBrigade
             return IDUtility.GetCombatEntity(Contexts.sharedInstance.combat.unitSelected.id);
         }
 
-        public static CombatEntity GetCombatEntity(int id)
+        public static CombatEntity GetCombatEntity(this int id)
         {
             return Contexts.sharedInstance.combat.GetEntityWithId(id);
         }
 
-        public static ActionEntity GetActionEntity(int id)
+        public static ActionEntity GetActionEntity(this int id)
         {
             return Contexts.sharedInstance.action.GetEntityWithId(id);
         }
 
-        public static PersistentEntity GetLinkedPilot(PersistentEntity source)
+        public static PersistentEntity GetLinkedPilot(this PersistentEntity source)
         {
             if (source == null || !source.hasEntityLinkPilot)
             {

@@ -229,7 +229,7 @@ namespace PhantomBrigade
         /// left until touchdown and goes negative once landing is over. Units without landing data,
         /// destroyed units and hidden units get their current position, world forward and 0.
         /// </summary>
-        public static void GetLandingTransform(CombatEntity unitCombat, float time, out Vector3 position, out Vector3 direction, out float countdown)
+        public static void GetLandingTransform(this CombatEntity unitCombat, float time, out Vector3 position, out Vector3 direction, out float countdown)
         {
             // Reads unitCombat before the null check below.
             position = unitCombat.position.v;

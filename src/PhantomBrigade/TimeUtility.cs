@@ -37,7 +37,7 @@ namespace PhantomBrigade
         /// Inclusive at both ends, so actions that touch at a boundary both count as running at
         /// that moment.
         /// </summary>
-        public static bool ContainsTime(float currentTime, float startTime, float duration)
+        public static bool ContainsTime(this float currentTime, float startTime, float duration)
         {
             return currentTime >= startTime && currentTime <= startTime + duration;
         }

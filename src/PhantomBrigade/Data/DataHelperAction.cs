@@ -576,7 +576,7 @@ namespace PhantomBrigade.Data
             return unitIsValid;
         }
 
-        public static List<string> GetAvailableActions(CombatEntity unitCombat, bool unitStateValidation = true, bool chargeValidation = false)
+        public static List<string> GetAvailableActions(this CombatEntity unitCombat, bool unitStateValidation = true, bool chargeValidation = false)
         {
             // One shared list is reused and cleared on every call, so callers must copy the result
             // before calling again.

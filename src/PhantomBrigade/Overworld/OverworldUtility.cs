@@ -1257,7 +1257,7 @@ namespace PhantomBrigade.Overworld
 		/// the entity up again. With moveToTarget, the target is set to the current position so
 		/// that the entity stays where it is.
 		/// </summary>
-		public static void StopMovement(OverworldEntity entity, bool moveToTarget = false)
+		public static void StopMovement(this OverworldEntity entity, bool moveToTarget = false)
 		{
             if (entity == null)
 				return;
@@ -1401,7 +1401,7 @@ namespace PhantomBrigade.Overworld
 			GameCameraSystem.SetTargetOverworldEntity(entitySelectedID);
 		}
 
-		public static void ForceRecovery(OverworldEntity entity)
+		public static void ForceRecovery(this OverworldEntity entity)
         {
 			if (entity == null || !entity.hasDataLinkOverworldEntityBlueprint)
 				return;
@@ -2689,7 +2689,7 @@ namespace PhantomBrigade.Overworld
 			return owPatrol;
         }
 
-		public static bool TryGetPersistentEntity(OverworldEntity entity, out PersistentEntity persistentEntity)
+		public static bool TryGetPersistentEntity(this OverworldEntity entity, out PersistentEntity persistentEntity)
         {
 			persistentEntity = null;
             if (entity.hasContextLinkPersistent)
