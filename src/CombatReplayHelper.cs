@@ -1754,7 +1754,7 @@ public class CombatReplayHelper : MonoBehaviour
 	/// </summary>
 	private static float GetPartIntegrity(string socket, PersistentEntity unitPersistent, HashSet<EquipmentEntity> parts)
 	{
-		EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unitPersistent, socket, allowMissing: false, parts);
+		EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unitPersistent, socket, logAbsence: false, parts);
 		if (partInUnit == null || !partInUnit.hasIntegrityNormalized)
 		{
 			return 0f;

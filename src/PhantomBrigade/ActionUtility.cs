@@ -534,7 +534,7 @@ namespace PhantomBrigade
         /// End time of the unit's latest live action, never earlier than the current simulation
         /// time. With primaryOnly set, secondary-track actions are ignored.
         /// </summary>
-        public static float GetLastActionTime(this CombatEntity selectedEntity, bool primaryOnly)
+        public static float GetLastActionTime(this CombatEntity selectedEntity, bool primaryOnly = true)
         {
             CombatContext combatContext = Contexts.sharedInstance.combat;
             ActionContext actionContext = Contexts.sharedInstance.action;
