@@ -5,9 +5,9 @@ namespace PhantomBrigade.Data
     /// </summary>
     public static class Txt
     {
-        public static string Get(string sectorKey, string textKey, bool replaceTagsInText = true)
+        public static string Get(string sectorKey, string textKey, bool screen = true)
         {
-            return DataManagerText.GetText(sectorKey, textKey, replaceTagsInText);
+            return DataManagerText.GetText(sectorKey, textKey, screen);
         }
     }
 }
