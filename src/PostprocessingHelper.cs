@@ -447,7 +447,7 @@ public class PostprocessingHelper : MonoBehaviour
         if (ins.log) { Debug.Log($"Fade duration set to {duration} (speed is now {ins.fadeSpeed})"); }
     }
 
-    public static void SetFadeTarget(float target, bool instant)
+    public static void SetFadeTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -478,7 +478,7 @@ public class PostprocessingHelper : MonoBehaviour
         if (ins.log) { Debug.Log($"Blackout duration set to {duration} (speed is now {ins.blackoutSpeed})"); }
     }
 
-    public static void SetBlackoutTarget(float target, bool instant)
+    public static void SetBlackoutTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -494,7 +494,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
 
-    public static void SetOutlineTarget(float target, bool instant)
+    public static void SetOutlineTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -529,7 +529,7 @@ public class PostprocessingHelper : MonoBehaviour
         ins.fogSpeed = fogSpeed;
     }
 
-    public static void SetFogTarget(float target, bool instant)
+    public static void SetFogTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -624,7 +624,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
 
-    public static void SetCombatIntensityTarget(float target, bool instant)
+    public static void SetCombatIntensityTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -640,7 +640,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
 
-    public static void SetWarTarget(float target, bool instant)
+    public static void SetWarTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -656,7 +656,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
 
-    public static void SetRainTarget(float target, bool instant)
+    public static void SetRainTarget(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
