@@ -232,16 +232,16 @@ public class UIHideable : MonoBehaviour
     /// Does nothing but run the callback when the state already matches, even if a tween is still
     /// running toward that same state.
     /// </summary>
-    public void SetVisible(bool visible, bool instant = false, float delayBeforeAnimation = 0f, float delayBeforeCallback = 0f, Action callbackOnComplete = null, bool invertPositionHidden = false, bool skipActivation = false)
+    public void SetVisible(bool state = true, bool instant = false, float delayBeforeAnimation = 0f, float delayBeforeCallback = 0f, Action callback = null, bool invertPositionHidden = false, bool skipActivation = false)
     {
         if (log)
         {
             Debug.Log("UIHideable | SetVisible" +
                 " | Object: " + gameObject.name +
                 " | Currently visible: " + this.visible +
-                " | New state: " + visible +
+                " | New state: " + state +
                 " | Delay before animation: " + Mathf.Max(0f, delayBeforeAnimation) +
-                (callbackOnComplete != null ? " | Callback present, delayed by: " + delayBeforeCallback : string.Empty));
+                (callback != null ? " | Callback present, delayed by: " + delayBeforeCallback : string.Empty));
         }
 
         if (!started)
@@ -254,7 +254,7 @@ public class UIHideable : MonoBehaviour
             Debug.LogWarning("UIHideable | SetVisible" +
                 " | Object: " + gameObject.name +
                 " | Currently visible: " + this.visible +
-                " | New state: " + visible +
+                " | New state: " + state +
                 " | Component is disabled, aborting the request");
             return;
         }
@@ -264,31 +264,31 @@ public class UIHideable : MonoBehaviour
         if (coroutineDelayedAnimation != null)
             Co.StopAndClear(ref coroutineDelayedAnimation);
 
-        if (this.visible == visible)
+        if (this.visible == state)
         {
-            if (callbackOnComplete != null)
-                callbackOnComplete();
+            if (callback != null)
+                callback();
             return;
         }
 
-        this.visible = visible;
+        this.visible = state;
         this.delayBeforeCallback = Mathf.Max(0f, delayBeforeCallback);
         this.delayBeforeAnimation = Mathf.Max(0f, delayBeforeAnimation);
-        this.callbackOnComplete = callbackOnComplete;
+        this.callbackOnComplete = callback;
         this.invertPositionHidden = invertPositionHidden;
 
         // Showing always starts again from 0. Hiding continues from the current value, so a show
         // that was cut short fades out from where it stopped.
-        valueCurrent = visible ? 0f : valueCurrent;
+        valueCurrent = state ? 0f : valueCurrent;
 
         // Objects are turned on before a show so the animation can be seen. Turning them off
         // happens only in OnAnimationEnd.
-        if (visible && setActive && !skipActivation)
+        if (state && setActive && !skipActivation)
             SetElementsActive(true);
 
         // The popups get staggered delays. For example three popups with 0.05 between them start
         // at 0, 0.05 and 0.1 seconds.
-        if (Application.isPlaying & visible)
+        if (Application.isPlaying & state)
         {
             float delay = 0f;
             foreach (var popup in popupWidgetList)
@@ -305,7 +305,7 @@ public class UIHideable : MonoBehaviour
         {
             if (instant)
             {
-                OnAnimationStep(visible ? 1f : 0f);
+                OnAnimationStep(state ? 1f : 0f);
                 OnAnimationEnd();
             }
             else
@@ -318,10 +318,10 @@ public class UIHideable : MonoBehaviour
                 {
                     LeanTween.cancelIfTweening(gameObject);
 
-                    float duration = !visible && durationOutUsed ? durationOut : this.duration;
-                    var tween = LeanTween.value(gameObject, valueCurrent, visible ? 1f : 0f, duration);
+                    float duration = !state && durationOutUsed ? durationOut : this.duration;
+                    var tween = LeanTween.value(gameObject, valueCurrent, state ? 1f : 0f, duration);
                     // easingOut is used for showing and easingIn for hiding.
-                    tween.setEase(visible ? easingOut : easingIn);
+                    tween.setEase(state ? easingOut : easingIn);
                     tween.setIgnoreTimeScale(true);
                     tween.setOnUpdate(OnAnimationStep);
                     tween.setOnComplete(OnAnimationEnd);
@@ -336,7 +336,7 @@ public class UIHideable : MonoBehaviour
         {
             // Outside play mode the callback is dropped and the state is applied straight away.
             this.callbackOnComplete = null;
-            OnAnimationStep(visible ? 1f : 0f);
+            OnAnimationStep(state ? 1f : 0f);
             OnAnimationEnd();
         }
     }
