@@ -42,6 +42,20 @@ public static class UtilityTransform
     }
 
     /// <summary>
+    /// The names from the root down to the component's object, e.g. "UI Root/Panel/Label".
+    /// </summary>
+    public static string GetTransformPath(this Component component)
+    {
+        if (component == null)
+            return "null";
+        Transform transform = component.transform;
+        string path = transform.name;
+        for (Transform parent = transform.parent; parent != null; parent = parent.parent)
+            path = parent.name + "/" + path;
+        return path;
+    }
+
+    /// <summary>
     /// Every transform below this one, at any depth, with the given name.
     /// </summary>
     public static List<Transform> FindChildrenDeep(this Transform transform, string name)
