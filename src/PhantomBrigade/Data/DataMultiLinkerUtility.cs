@@ -11,7 +11,7 @@ namespace PhantomBrigade.Data
     public static class DataMultiLinkerUtility
     {
         private static Type[] typesInAssembly;
-        private static readonly Dictionary<Type, System.Action> callbacksOnAfterDeserialization = new Dictionary<Type, System.Action>();
+        private static readonly Dictionary<Type, List<System.Action>> callbacksOnAfterDeserialization = new Dictionary<Type, List<System.Action>>();
         private static readonly Dictionary<Type, System.Action> callbacksOnTextResolution = new Dictionary<Type, System.Action>();
         private static readonly Dictionary<Type, KeyValuePair<System.Action, System.Action>> callbacksOnTextExport = new Dictionary<Type, KeyValuePair<System.Action, System.Action>>();
 
@@ -30,11 +30,21 @@ namespace PhantomBrigade.Data
             callbacksOnTextExport[dataType] = new KeyValuePair<System.Action, System.Action>(onBeforeExport, onAfterExport);
         }
 
+        /// <summary>
+        /// Adds a callback run after every load of the type's library, in the order registered; a
+        /// callback registered again is kept once.
+        /// </summary>
         public static void RegisterOnAfterDeserialization(Type dataType, System.Action callback)
         {
             if (dataType == null || callback == null)
                 return;
-            callbacksOnAfterDeserialization[dataType] = callback;
+            if (!callbacksOnAfterDeserialization.TryGetValue(dataType, out var callbacks))
+            {
+                callbacks = new List<System.Action>();
+                callbacksOnAfterDeserialization.Add(dataType, callbacks);
+            }
+            if (!callbacks.Contains(callback))
+                callbacks.Add(callback);
         }
 
         public static void RegisterTextResolution(Type dataType, System.Action callback)
@@ -46,8 +56,11 @@ namespace PhantomBrigade.Data
 
         public static void OnAfterDeserialization(Type dataType)
         {
-            if (dataType != null && callbacksOnAfterDeserialization.TryGetValue(dataType, out var callback))
-                callback.Invoke();
+            if (dataType != null && callbacksOnAfterDeserialization.TryGetValue(dataType, out var callbacks))
+            {
+                foreach (var callback in callbacks.ToArray())
+                    callback.Invoke();
+            }
         }
 
         /// <summary>
