@@ -12,7 +12,7 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataLinker<T> : MonoBehaviour where T : class, new()
     {
-        public static readonly Type dataType = typeof(T);
+        private static readonly Type dataType = typeof(T);
 
         private static T dataInternal;
         private static bool loadedOnce = false;

@@ -132,7 +132,7 @@ namespace PhantomBrigade.Data
             return result ?? serializer;
         }
 
-        public static string GetFullPath(string path, bool appendApplicationPath)
+        private static string GetFullPath(string path, bool appendApplicationPath)
         {
             path = DataPathHelper.GetCleanPath(path);
             if (!appendApplicationPath)
@@ -148,7 +148,7 @@ namespace PhantomBrigade.Data
             return folderPath + filename;
         }
 
-        public static T LoadDataFromString<T>(string text)
+        private static T LoadDataFromString<T>(string text)
         {
             return GetDeserializer().Deserialize<T>(text);
         }
