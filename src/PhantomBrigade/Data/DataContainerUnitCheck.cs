@@ -9,6 +9,9 @@ namespace PhantomBrigade.Data
     {
         public EntityCheckSeverity severity;
 
+        [DataEditor.SpriteName (true, 32f)]
+        public string icon;
+
         [YamlIgnore]
         public string textName;
 
