@@ -16,7 +16,7 @@ namespace PhantomBrigade.Data
         public string classIcon;
         public string assetPreview;
 
-        public SortedDictionary<string, DataBlockUnitBlueprintSocket> sockets;
+        public Dictionary<string, DataBlockUnitBlueprintSocket> sockets;
 
         /// <summary>
         /// Sockets that need another socket filled, by socket key.
