@@ -47,6 +47,14 @@ namespace PhantomBrigade.Data
 
         }
 
+        /// <summary>
+        /// What the group spawns, for logs; subclasses describe their own source of units.
+        /// </summary>
+        public virtual string GetDescription()
+        {
+            return GetReport();
+        }
+
         public override string GetReport()
         {
             string baseText = base.GetReport();
