@@ -23,8 +23,8 @@ namespace PhantomBrigade.Data
         public bool escalationLevelsOverTime;
         public float escalationRate;
         public float hopeWarScoreScale;
-        public float maxHope;
-        public float minHope;
+        public int maxHope = 100;
+        public int minHope;
         public float playerMaxWarScore;
         public float playerWarScoreDecayDelay;
         public float playerWarScoreDecayRate;

@@ -87,7 +87,7 @@ namespace PhantomBrigade.Data
         public float provinceWakeRadius;
         public float provinceWakeUpdateInterval;
         public int reinforcementsFromChasingLimit;
-        public string retreatDurationBase;
+        public float retreatDurationBase = 30f;
         public float retreatDurationFromDistance;
         public bool saveAfterCombat;
         public bool saveBeforeCombat;

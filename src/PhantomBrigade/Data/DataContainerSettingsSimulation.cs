@@ -75,7 +75,7 @@ namespace PhantomBrigade.Data
         public float fieldDissipationMultiplierWater;
         public bool fieldStatusFromWater;
         public bool fieldStatusImmediateWater;
-        public float gravityForce;
+        public Vector3 gravityForce = new Vector3 (0f, -9.81f, 0f);
         public float healthRecoveryRate;
         public float heatLevelMaxMultiplier;
         public float heatLevelMinMultiplier;
@@ -131,7 +131,7 @@ namespace PhantomBrigade.Data
         public int partLevelCostIncrease;
         public bool partLevelExponential;
         public float partLevelIncrease;
-        public float partLevelLimit;
+        public int partLevelLimit = 10;
         public int partLevelUpgradeLimit;
         public bool partLevelUpgradeLimitFromWorkshop;
         public bool partLevelUpgradeable;
@@ -141,7 +141,7 @@ namespace PhantomBrigade.Data
         public float pathRelaxationFactor;
         public float pathSegmentLengthLimit;
         public Pathfinding.StartEndModifier.Exactness pathStartPointExactness;
-        public float pathSubdivisionLevel;
+        public int pathSubdivisionLevel = 4;
         public float pathfindingMaxSearchRange;
         public float pathfindingPushbackDistance;
         public float penetrationUnitDistance;
@@ -219,7 +219,7 @@ namespace PhantomBrigade.Data
         public float verticalVelocityGain;
         public float verticalVelocityLimit;
         public bool workshopChargeSpending;
-        public float workshopLevelBias;
+        public int workshopLevelBias;
         public float beamSingularityAreaDamage;
         public float crashingSlopeGroundingThreshold;
         public float ricochetGravityScalar = 1f;

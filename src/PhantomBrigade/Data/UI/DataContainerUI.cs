@@ -31,7 +31,7 @@ namespace PhantomBrigade.Data.UI
         /// Below x the close overlays show, above y the province overlays; in between they blend.
         /// </summary>
         public Vector2 overlayOverworldSwitchHeights = new Vector2 (100f, 200f);
-        public float overlayOverworldSwitchDistanceProvince = 100f;
+        public Vector2 overlayOverworldSwitchDistanceProvince = new Vector2 (100f, 150f);
         public Vector2 overlayOverworldFadeDistancesClose = new Vector2 (50f, 100f);
         public Vector2 overlayOverworldFadeDistancesFar = new Vector2 (100f, 200f);
 
