@@ -1,12 +1,11 @@
 namespace PhantomBrigade.Data
 {
     /// <summary>
-    /// Whether an action lasts the duration its data gives, or as long as its painted path takes
-    /// at the unit's speed.
+    /// The durations of actions under the names the path code compares with: a variable duration
+    /// is the time the painted path takes at the unit's speed.
     /// </summary>
-    public enum ActionDurationType
+    public static class ActionDurationType
     {
-        Fixed,
-        DependsOnPath,
+        public const DurationType DependsOnPath = DurationType.Variable;
     }
 }

@@ -17,7 +17,7 @@ namespace PhantomBrigade.Data
         public bool secondaryDirection;
         public bool locking;
 
-        public ActionDurationType durationType = ActionDurationType.Fixed;
+        public DurationType durationType = DurationType.Data;
         public float duration = 1f;
 
         /// <summary>

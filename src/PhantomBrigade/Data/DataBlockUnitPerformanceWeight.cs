@@ -6,7 +6,7 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataBlockUnitPerformanceWeight
     {
-        public float stabilityBonus;
+        public int stabilityBonus;
         public float concussionMultiplier = 1f;
     }
 }

@@ -11,8 +11,8 @@ namespace PhantomBrigade.Data
         public List<DataBlockRoadmap> blocks = new List<DataBlockRoadmap> ();
         public int nextIndex;
 
-        public float releaseCutoff;
-        public float futureCutoff;
+        public int releaseCutoff;
+        public int futureCutoff;
         public List<DataBlockRoadmapTimeline> timeline = new List<DataBlockRoadmapTimeline> ();
     }
 }

@@ -220,7 +220,12 @@ namespace PhantomBrigade.Data
         Variable,
         Data,
         Equipment,
-        UnitStat
+        UnitStat,
+
+        /// <summary>
+        /// A fixed duration of one second.
+        /// </summary>
+        Default
     }
 
     public enum ModFolderType
