@@ -148,7 +148,7 @@ namespace PhantomBrigade.Data
             return folderPath + filename;
         }
 
-        private static T LoadDataFromString<T>(string text)
+        public static T LoadDataFromString<T>(string text)
         {
             return GetDeserializer().Deserialize<T>(text);
         }
