@@ -27,6 +27,12 @@ namespace PhantomBrigade.Data
         [DataEditor.SpriteName (true, 32f)]
         public string icon;
         public string textIdentifierGroup;
+        public string image;
+
+        /// <summary>
+        /// Unit groups this entity adds to the scenarios it starts (those carrying their tags).
+        /// </summary>
+        public List<DataBlockScenarioUnits> scenarioUnits;
         public DataBlockFloat salvageBudget;
         public DataBlockStringNonSerialized textName;
         public DataBlockStringNonSerializedLong textDesc;
@@ -54,6 +60,8 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public HashSet<string> tagsProcessed;
         [YamlIgnore] public string iconProcessed;
         [YamlIgnore] public string textIdentifierGroupProcessed;
+        [YamlIgnore] public string imageProcessed;
+        [YamlIgnore] public List<DataBlockScenarioUnits> scenarioUnitsProcessed;
         [YamlIgnore] public DataBlockFloat salvageBudgetProcessed;
         [YamlIgnore] public DataBlockStringNonSerialized textNameProcessed;
         [YamlIgnore] public DataBlockStringNonSerializedLong textDescProcessed;
@@ -90,6 +98,13 @@ namespace PhantomBrigade.Data
 
             iconProcessed = !string.IsNullOrEmpty (icon) ? icon : p?.iconProcessed;
             textIdentifierGroupProcessed = !string.IsNullOrEmpty (textIdentifierGroup) ? textIdentifierGroup : p?.textIdentifierGroupProcessed;
+            imageProcessed = !string.IsNullOrEmpty (image) ? image : p?.imageProcessed;
+
+            scenarioUnitsProcessed = new List<DataBlockScenarioUnits> ();
+            if (p?.scenarioUnitsProcessed != null)
+                scenarioUnitsProcessed.AddRange (p.scenarioUnitsProcessed);
+            if (scenarioUnits != null)
+                scenarioUnitsProcessed.AddRange (scenarioUnits);
             salvageBudgetProcessed = salvageBudget ?? p?.salvageBudgetProcessed;
             textNameProcessed = textName ?? p?.textNameProcessed;
             textDescProcessed = textDesc ?? p?.textDescProcessed;

@@ -10,6 +10,11 @@ namespace PhantomBrigade.Data
     {
         public bool training;
 
+        /// <summary>
+        /// Unit livery presets of the branch are named by this prefix and a tier, as "prefix_g1".
+        /// </summary>
+        public string liveryPrefix;
+
         [YamlIgnore]
         public string textName;
 
