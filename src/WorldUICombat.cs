@@ -1470,7 +1470,7 @@ public class WorldUICombat : MonoBehaviour
 							var volumePoint = pointsList[internalIndex];
 
 							// Only present, destructible, directly breakable points get a cube.
-							if (volumePoint.pointState == AreaVolumePointState.NotPresent || !volumePoint.destructible || volumePoint.indestructibleIndirect)
+							if (volumePoint.pointState == AreaVolumePointState.Empty || !volumePoint.destructible || volumePoint.indestructibleIndirect)
 							{
 								continue;
 							}
@@ -1847,7 +1847,7 @@ public class WorldUICombat : MonoBehaviour
 			if (internalIndex >= 0 && internalIndex < pointsCount)
 			{
 				var volumePoint = pointsList[internalIndex];
-				bool hasVolume = volumePoint.pointState != AreaVolumePointState.NotPresent && volumePoint.destructible && !volumePoint.indestructibleIndirect;
+				bool hasVolume = volumePoint.pointState != AreaVolumePointState.Empty && volumePoint.destructible && !volumePoint.indestructibleIndirect;
 				bool isVisible = hasVolume && volumePoint.pointState != AreaVolumePointState.FullDestroyed;
 
 				if (inst.renderers.TryGetValue(internalIndex, out MeshRenderer renderer))

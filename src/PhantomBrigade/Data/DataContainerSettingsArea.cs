@@ -9,5 +9,10 @@ namespace PhantomBrigade.Data
     public class DataContainerSettingsArea : DataContainerUnique
     {
         public int horizontalCost;
+        public int diagonalCost;
+        public int jumpUpCost;
+        public int jumpDownCost;
+        public int jumpOverDropCost;
+        public int jumpOverClimbCost;
     }
 }
