@@ -1,4 +1,3 @@
-using BrisaTor;
 using PhantomBrigade;
 using System;
 using System.Collections;

@@ -9,7 +9,6 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Mods;
 using Sirenix.OdinInspector;
-using Replay;
 
 //Base data classes
 
