@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public static class ItemHelper
 {
-    public const string visualsPath = "Content/Items/";
+    private const string visualsPath = "Content/Items/";
 
     private static readonly Dictionary<string, ItemVisual> visuals = new Dictionary<string, ItemVisual>();
     private static readonly HashSet<string> keysMissing = new HashSet<string>();

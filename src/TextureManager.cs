@@ -18,7 +18,7 @@ public static class TextureManager
     private static readonly Dictionary<string, bool> texturesOpaque = new Dictionary<string, bool>();
     private static bool loaded;
 
-    public static string GetRootPath()
+    private static string GetRootPath()
     {
         return Path.Combine(Application.streamingAssetsPath, "Textures");
     }

@@ -1,6 +1,5 @@
 using Entitas;
 using PhantomBrigade.Data;
-using Replay;
 using Entitas.CodeGeneration.Attributes;
 using Priority_Queue;
 using PhantomBrigade.Functions;

@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Input.Components;
-using Projection.Animation;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityObject = UnityEngine.Object;
