@@ -25,7 +25,8 @@ namespace Area
             new Vector3Int(0, 1, 0), new Vector3Int(1, 1, 0), new Vector3Int(0, 1, 1), new Vector3Int(1, 1, 1)
         };
 
-        private static readonly List<int> indexesTemp = new List<int>();
+        /// <summary> Spots whose corners changed since the level instances were last updated. </summary>
+        private readonly List<int> spotsPending = new List<int>();
 
         /// <summary>
         /// Builds the points from the area's core data; a point not listed as filled is empty.
@@ -42,6 +43,8 @@ namespace Area
                 {
                     spotIndex = i,
                     pointPositionIndex = AreaUtility.GetVolumePositionFromIndex(i, boundsFull),
+                    pointPositionLocal = (Vector3)AreaUtility.GetVolumePositionFromIndex(i, boundsFull) * Constants.gridSize,
+                    tileset = core.tilesets != null && i < core.tilesets.Count ? core.tilesets[i] : -1,
                     pointState = full ? AreaVolumePointState.Full : AreaVolumePointState.Empty
                 });
             }
@@ -68,6 +71,7 @@ namespace Area
         public void UnloadArea(bool immediate)
         {
             points.Clear();
+            spotsPending.Clear();
             boundsFull = Vector3Int.zero;
             destructiblePointCount = 0;
             if (immediate)
@@ -229,14 +233,44 @@ namespace Area
 
         private void RefreshSpotsAround(AreaVolumePoint point)
         {
-            indexesTemp.Clear();
             foreach (var corner in spotCorners)
             {
                 int index = AreaUtility.GetIndexFromInternalPosition(point.pointPositionIndex - corner, boundsFull);
-                if (index >= 0)
-                    indexesTemp.Add(index);
+                if (index >= 0 && !spotsPending.Contains(index))
+                    spotsPending.Add(index);
             }
-            ApplyShaderPropertiesToIndexes(indexesTemp);
+        }
+
+        /// <summary>
+        /// Brings the level instances up to date with the damage of the frame: rebuilds the spots
+        /// around every point that changed.
+        /// </summary>
+        public void UpdateInstancedPositions()
+        {
+            ApplyShaderPropertiesToIndexes(spotsPending);
+            spotsPending.Clear();
+        }
+
+        /// <summary>
+        /// The tileset of the point at the position, or the fallback tileset when it has none.
+        /// </summary>
+        public AreaTileset GetExactTileset(Vector3 position)
+        {
+            var database = AreaTilesetHelper.database;
+            var point = GetPoint(position);
+            if (database?.tilesets != null && point != null && database.tilesets.TryGetValue(point.tileset, out var tileset))
+                return tileset;
+            return database?.tilesetFallback;
+        }
+
+        public static void OnPropImpactFromProjectile(int colliderID, Vector3 position, Vector3 direction, float swayCoefficient, float swayMagnitude)
+        {
+            AreaAnimationSystem.AddPropImpact(colliderID, position, direction, swayCoefficient, swayMagnitude);
+        }
+
+        public static void OnPropImpactFromUnit(int colliderID, Vector3 position, Vector3 direction, float swayCoefficient, float swayMagnitude)
+        {
+            AreaAnimationSystem.AddPropImpact(colliderID, position, direction, swayCoefficient, swayMagnitude);
         }
 
         public void ApplyShaderPropertiesEverywhere()

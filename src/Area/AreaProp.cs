@@ -66,4 +66,12 @@ namespace Area {
 	}
 
 
+
+	/// <summary>
+	/// A prop placed in the level from a prototype's prefab; its collider's ID keys its sway in
+	/// AreaAnimationSystem.
+	/// </summary>
+	public class AreaProp : MonoBehaviour
+	{
+	}
 }

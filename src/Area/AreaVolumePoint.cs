@@ -12,6 +12,10 @@ namespace Area
         /// <summary> Index of the point in the volume, which is also the index of its spot. </summary>
         public int spotIndex;
         public Vector3Int pointPositionIndex;
+        public Vector3 pointPositionLocal;
+
+        /// <summary> ID of the tileset the point is built from, -1 for none. </summary>
+        public int tileset = -1;
         public AreaVolumePointState pointState;
         public float integrity = 1f;
         public float integrityForDestructionAnimation = 1f;
