@@ -31,7 +31,7 @@ namespace PhantomBrigade.AI.BT.Nodes
     /// Test node that stores its output strings, wait count and result, but the shown updates
     /// always return Success without writing anything.
     /// </summary>
-    public class BTAction_UnitTestOut : BTNode
+    public class BTAction_UnitTestOut : BTNodeWithoutState
     {
         private string m_outInit;
         private string m_outUpdate;

@@ -8,7 +8,7 @@ namespace PhantomBrigade.AI.BT.Nodes
     /// starting from the configured value; the flip persists on the shared node.
     /// </summary>
     [Serializable]
-    public class Condition_Alternate : BTNode
+    public class Condition_Alternate : BTNodeWithoutState
     {
         [YamlForce]
         private bool m_result;
