@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Types;
 using System.Linq;
 using System.Text;
 using UnityEngine.Rendering.PostProcessing;

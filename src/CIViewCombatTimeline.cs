@@ -3,7 +3,6 @@ using System.Text;
 
 using UnityEngine;
 
-using RTTI;
 using PhantomBrigade;
 using PhantomBrigade.Input.Components;
 using PhantomBrigade.Combat.Systems;

@@ -7,7 +7,6 @@ using Entitas;
 using System.Linq;
 using System.Text;
 using PhantomBrigade.Functions;
-using Unit = PhantomBrigade.Functions.Unit;
 using Debug = UnityEngine.Debug;
 using Sirenix.OdinInspector;
 

@@ -7,6 +7,8 @@ namespace JBooth.MicroSplat
 
     public class MicroSplatKeywords : ScriptableObject { }
 
+    public class TextureArrayConfig : ScriptableObject { }
+
     public class MicroSplatDecalReceiver : MonoBehaviour { }
 
     public class MicroSplatDecal : MonoBehaviour

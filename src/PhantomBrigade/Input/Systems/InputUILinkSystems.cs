@@ -11,7 +11,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Animations;
 
 using TMPro;
-using FFECS;
 using PhantomBrigade.Combat;
 using PhantomBrigade.Data;
 using PhantomBrigade.Combat.Components;
