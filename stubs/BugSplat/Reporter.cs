@@ -4,6 +4,12 @@ using UnityEngine;
 
 namespace BugSplat
 {
+    /// <summary>An error report as it would be sent; its description can be edited before sending.</summary>
+    public class Report
+    {
+        public string description;
+    }
+
     public class Reporter
     {
         public string database;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Entitas;
 using PhantomBrigade.Combat.Components;
+using PhantomBrigade.Combat.View;
 using PhantomBrigade.Data;
 
 namespace PhantomBrigade.Combat.Systems

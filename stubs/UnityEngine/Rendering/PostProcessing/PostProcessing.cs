@@ -256,3 +256,28 @@ namespace UnityEngine.Rendering.PostProcessing
         public FloatParameter distanceFade = new FloatParameter { value = 0.5f };
     }
 }
+
+namespace UnityEngine.Rendering.PostProcessing
+{
+    /// <summary>A curve sampled into 128 values for the shaders; cachedData holds the samples of the curve.</summary>
+    [Serializable]
+    public sealed class Spline
+    {
+        public AnimationCurve curve;
+        public float[] cachedData = new float[128];
+
+        public Spline(AnimationCurve curve)
+        {
+            this.curve = curve;
+            Cache();
+        }
+
+        public void Cache()
+        {
+            for (int i = 0; i < cachedData.Length; i++)
+                cachedData[i] = curve != null ? curve.Evaluate(i / (cachedData.Length - 1f)) : 0f;
+        }
+    }
+
+    [Serializable] public sealed class SplineParameter : ParameterOverride<Spline> { }
+}
