@@ -47,6 +47,12 @@ namespace PhantomBrigade
         /// </summary>
         public const int invalidID = -99;
 
+        /// <summary>
+        /// Combat id that stands for "no unit" in targeting and overlap lookups; it shares the
+        /// sentinel value, so it never resolves to an entity.
+        /// </summary>
+        public const int nullCombatID = invalidID;
+
         public static bool IsPersistentIDValid(int id)
         {
             // False for the sentinel or for an id with no entity in the persistent context.
@@ -252,6 +258,14 @@ namespace PhantomBrigade
         public static CombatEntity GetCombatEntity(this int id)
         {
             return Contexts.sharedInstance.combat.GetEntityWithId(id);
+        }
+
+        /// <summary>
+        /// Null for the null/invalid sentinel as well as for an id with no combat entity.
+        /// </summary>
+        public static CombatEntity ToCombatEntity(this int id)
+        {
+            return id == nullCombatID ? null : Contexts.sharedInstance.combat.GetEntityWithId(id);
         }
 
         public static ActionEntity GetActionEntity(this int id)
