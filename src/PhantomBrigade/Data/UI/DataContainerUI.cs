@@ -15,6 +15,16 @@ namespace PhantomBrigade.Data.UI
         public Dictionary<string, DataBlockMainMenuTrack> mainMenuTracks = new Dictionary<string, DataBlockMainMenuTrack> ();
         public Dictionary<UIWidget.Pivot, Vector2> tooltipPivotOffsets = new Dictionary<UIWidget.Pivot, Vector2> ();
 
+        /// <summary>
+        /// Named interface colours (DataHelperUI.GetColor), faction colour groups with selected
+        /// variants, base colours with their hover/press/lock states, and unit projection colours
+        /// keyed "friendly", "enemy", "friendly_selected", "enemy_selected" and "collision".
+        /// </summary>
+        public Dictionary<string, Color> colors = new Dictionary<string, Color> ();
+        public Dictionary<string, FactionColorGroup> factionColors = new Dictionary<string, FactionColorGroup> ();
+        public Dictionary<string, ColorBase> colorsBase = new Dictionary<string, ColorBase> ();
+        public Dictionary<string, UnitProjectionConfig> projectionConfigs = new Dictionary<string, UnitProjectionConfig> ();
+
         public DataBlockEfficiencyPrediction efficiencyPrediction = new DataBlockEfficiencyPrediction ();
         public DataBlockDebugDrawing debugDrawing = new DataBlockDebugDrawing ();
 
