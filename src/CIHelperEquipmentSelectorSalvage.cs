@@ -1,3 +1,4 @@
+using PhantomBrigade;
 using System.Collections.Generic;
 using UnityEngine;
 

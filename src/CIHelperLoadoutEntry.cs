@@ -1,3 +1,4 @@
+using PhantomBrigade;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PhantomBrigade.Data;
+using PhantomBrigade;
 using UnityEngine;
 
 /// <summary>

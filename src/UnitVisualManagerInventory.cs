@@ -1,3 +1,4 @@
+using PhantomBrigade;
 using System;
 using System.Collections.Generic; using Sirenix.OdinInspector;
 using System.Linq;

@@ -561,5 +561,186 @@ namespace PhantomBrigade.Data
         }
 
         #endregion
+            #region Equipment
+
+        /// <summary>
+        /// Creates a subsystem from its blueprint, with the given serial (raising the serial
+        /// counter past it) or the next free one. Returns null for an unknown blueprint.
+        /// </summary>
+        public static EquipmentEntity CreateSubsystemEntity(string blueprintKey, string livery = null, bool inventoryAdded = false, int serial = -1)
+        {
+            var blueprint = DataMultiLinker<DataContainerSubsystem>.GetEntry(blueprintKey, false);
+            if (blueprint == null)
+            {
+                Debug.LogWarning($"Can't create subsystem: blueprint {blueprintKey} not found");
+                return null;
+            }
+
+            var subsystem = Contexts.sharedInstance.equipment.CreateEntity();
+            subsystem.isSubsystem = true;
+            subsystem.ReplaceDataKeySubsystem(blueprint.key);
+            subsystem.ReplaceDataLinkSubsystem(blueprint);
+
+            if (serial >= 0)
+            {
+                DataHelperStats.AdjustSubsystemSerial(serial);
+                subsystem.ReplaceSerial(serial);
+            }
+            else
+                subsystem.ReplaceSerial(DataHelperStats.GetNextSubsystemSerial());
+
+            if (!string.IsNullOrEmpty(livery))
+                subsystem.ReplaceDataKeyEquipmentLivery(livery);
+
+            subsystem.isInventoryAddition = inventoryAdded;
+            return subsystem;
+        }
+
+        /// <summary>
+        /// Recreates the saved subsystems of a part in their hardpoints, with their saved state.
+        /// </summary>
+        public static void CreateSubsystemsFromSave(EquipmentEntity part, Dictionary<string, DataBlockSavedSubsystem> systems)
+        {
+            if (part == null || systems == null)
+                return;
+
+            foreach (var kvp in systems)
+            {
+                var saved = kvp.Value;
+                if (saved == null)
+                    continue;
+
+                var subsystem = CreateSubsystemEntity(saved.blueprint, saved.livery, saved.inventoryAdded, saved.serial);
+                if (subsystem == null)
+                    continue;
+
+                subsystem.isWrecked = saved.destroyed;
+                subsystem.isSalvageable = saved.salvageable;
+                subsystem.isFavorite = saved.favorite;
+                EquipmentUtility.AttachSubsystemToPart(subsystem, part, kvp.Key, false, null, saved.fused, false);
+            }
+        }
+
+        /// <summary>
+        /// Creates a bare part from a preset with the given sockets and hardpoints, condition,
+        /// livery and flags, and the given serial or the next free one. No subsystems, level,
+        /// rating or stats: the caller fills those in.
+        /// </summary>
+        public static EquipmentEntity CreatePartEntityBase(string presetKey, HashSet<string> sockets, HashSet<string> hardpoints, float integrity, float barrier,
+            DataContainerPartPreset presetData, string livery, bool salvageable, bool inventoryAdded, int serial = -1)
+        {
+            if (presetData == null)
+                presetData = DataMultiLinkerPartPreset.GetEntry(presetKey);
+            if (presetData == null)
+            {
+                Debug.LogWarning($"Can't create part: preset {presetKey} not found");
+                return null;
+            }
+
+            var part = Contexts.sharedInstance.equipment.CreateEntity();
+            part.isPart = true;
+            part.ReplaceDataKeyPartPreset(presetData.key);
+            part.ReplaceDataLinkPartPreset(presetData);
+            part.ReplacePartBlueprint(
+                sockets != null ? new HashSet<string>(sockets) : new HashSet<string>(),
+                hardpoints != null ? new HashSet<string>(hardpoints) : new HashSet<string>());
+            part.ReplaceIntegrityNormalized(integrity);
+            part.ReplaceBarrierNormalized(barrier);
+
+            if (serial >= 0)
+            {
+                DataHelperStats.AdjustPartSerial(serial);
+                part.ReplaceSerial(serial);
+            }
+            else
+                part.ReplaceSerial(DataHelperStats.GetNextPartSerial());
+
+            if (!string.IsNullOrEmpty(livery))
+                part.ReplaceDataKeyEquipmentLivery(livery);
+
+            part.isSalvageable = salvageable;
+            part.isInventoryAddition = inventoryAdded;
+            return part;
+        }
+
+        public static EquipmentEntity CreatePartEntityFromPreset(string presetKey, float integrity, float barrier, int level, int rating)
+        {
+            var preset = DataMultiLinkerPartPreset.GetEntry(presetKey);
+            if (preset == null)
+            {
+                Debug.LogWarning($"Can't create part: preset {presetKey} not found");
+                return null;
+            }
+
+            return CreatePartEntityFromPreset(preset, integrity, barrier, level, rating);
+        }
+
+        /// <summary>
+        /// Generates a part from a preset: runs the preset's generation steps whose checks pass for
+        /// the rating, installs the subsystems of the resulting layout in their hardpoints, then
+        /// sets level and rating, refreshes the stats and fills the charges.
+        /// </summary>
+        public static EquipmentEntity CreatePartEntityFromPreset(DataContainerPartPreset preset, float integrity, float barrier, int level, int rating)
+        {
+            if (preset == null)
+                return null;
+
+            var layout = new Dictionary<string, GeneratedHardpoint>();
+            if (preset.genStepsProcessed != null)
+            {
+                var steps = new List<DataBlockPartGenerationStep>(preset.genStepsProcessed);
+                steps.RemoveAll(x => x == null || x.step == null);
+                steps.Sort((a, b) => a.step.GetPriority().CompareTo(b.step.GetPriority()));
+
+                foreach (var genStep in steps)
+                {
+                    bool passed = true;
+                    if (genStep.checks != null)
+                    {
+                        foreach (var check in genStep.checks)
+                        {
+                            if (check != null && !check.IsPassed(preset, layout, rating))
+                            {
+                                passed = false;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (passed)
+                        genStep.step.Run(preset, layout, rating, false);
+                }
+            }
+
+            var sockets = preset.socketsProcessed ?? preset.sockets;
+            var part = CreatePartEntityBase(preset.key, sockets, new HashSet<string>(layout.Keys), integrity, barrier, preset, null, false, false);
+            if (part == null)
+                return null;
+
+            part.ReplaceLevel(level);
+            part.ReplaceLevelOriginal(level);
+            part.ReplaceRating(rating);
+
+            foreach (var kvp in layout)
+            {
+                var generated = kvp.Value;
+                if (generated == null || string.IsNullOrEmpty(generated.subsystemKey))
+                    continue;
+
+                var subsystem = CreateSubsystemEntity(generated.subsystemKey);
+                if (subsystem != null)
+                    EquipmentUtility.AttachSubsystemToPart(subsystem, part, kvp.Key, false, null, generated.fused, false);
+            }
+
+            DataHelperStats.RefreshStatCacheForPart(part, true);
+
+            int charges = Mathf.RoundToInt(DataHelperStats.GetCachedStatForPart("act_charges", part));
+            if (charges > 0)
+                part.ReplaceChargeCount(charges);
+
+            return part;
+        }
+
+        #endregion
     }
 }
