@@ -325,7 +325,9 @@ namespace PhantomBrigade.Data
 
             if (unit != null)
             {
+                // A seated pilot's unit takes the pilot's faction.
                 unit.ReplaceEntityLinkPilot(pilot.id.id);
+                unit.ReplaceFaction(faction);
                 pilot.ReplaceEntityLinkPersistentParent(unit.id.id);
             }
 
@@ -685,32 +687,7 @@ namespace PhantomBrigade.Data
             if (preset == null)
                 return null;
 
-            var layout = new Dictionary<string, GeneratedHardpoint>();
-            if (preset.genStepsProcessed != null)
-            {
-                var steps = new List<DataBlockPartGenerationStep>(preset.genStepsProcessed);
-                steps.RemoveAll(x => x == null || x.step == null);
-                steps.Sort((a, b) => a.step.GetPriority().CompareTo(b.step.GetPriority()));
-
-                foreach (var genStep in steps)
-                {
-                    bool passed = true;
-                    if (genStep.checks != null)
-                    {
-                        foreach (var check in genStep.checks)
-                        {
-                            if (check != null && !check.IsPassed(preset, layout, rating))
-                            {
-                                passed = false;
-                                break;
-                            }
-                        }
-                    }
-
-                    if (passed)
-                        genStep.step.Run(preset, layout, rating, false);
-                }
-            }
+            var layout = GeneratePartLayout(preset, rating, false);
 
             var sockets = preset.socketsProcessed ?? preset.sockets;
             var part = CreatePartEntityBase(preset.key, sockets, new HashSet<string>(layout.Keys), integrity, barrier, preset, null, false, false);
@@ -739,6 +716,529 @@ namespace PhantomBrigade.Data
                 part.ReplaceChargeCount(charges);
 
             return part;
+        }
+
+        #endregion
+            #region Units
+
+        /// <summary>
+        /// Creates a unit of a blueprint: tag, blueprint and class, faction, random
+        /// identification, parent (by internal name) and, when asked, the blueprint's default part
+        /// in every socket at the given level. Returns null for an unknown blueprint or a taken
+        /// internal name.
+        /// </summary>
+        public static PersistentEntity CreatePersistentUnit(string nameInternal, string blueprintKey, string parentNameInternal, string faction, bool equipDefaultParts = false, int level = 1)
+        {
+            var blueprint = DataMultiLinker<DataContainerUnitBlueprint>.GetEntry(blueprintKey, false);
+            if (blueprint == null)
+            {
+                Debug.LogWarning($"Can't create unit {nameInternal}: blueprint {blueprintKey} not found");
+                return null;
+            }
+
+            var unit = CreateUnitBase(nameInternal, blueprint, parentNameInternal, faction);
+            if (unit == null)
+                return null;
+
+            if (equipDefaultParts && blueprint.sockets != null)
+            {
+                foreach (var kvp in blueprint.sockets)
+                {
+                    string presetKey = kvp.Value?.presetDefault;
+                    var preset = string.IsNullOrEmpty(presetKey) ? null : DataMultiLinkerPartPreset.GetEntry(presetKey);
+                    if (preset == null)
+                        continue;
+
+                    int rating = preset.ratingRange != null ? preset.ratingRange.min : 1;
+                    var part = CreatePartEntityFromPreset(preset, 1f, 1f, level, rating);
+                    if (part != null)
+                        EquipmentUtility.AttachPartToUnit(part, unit, kvp.Key, false, null, false);
+                }
+
+                DataHelperStats.RefreshStatCacheForUnit(unit, false);
+            }
+
+            return unit;
+        }
+
+        /// <summary>
+        /// Creates a unit from a unit preset, building its parts from a description (saved parts
+        /// keyed by socket), generated from the preset when none is given. The unit takes the
+        /// faction of its parent (by internal name), else the invader faction until a pilot joins.
+        /// </summary>
+        public static PersistentEntity CreatePersistentUnit(DataContainerUnitPreset preset, string nameInternal, int level, string parentNameInternal,
+            DataContainerOverworldFactionBranch branch, string liveryOverride, int quality, bool log, Dictionary<string, DataBlockSavedPart> description)
+        {
+            if (preset == null)
+                return null;
+
+            var blueprint = DataMultiLinker<DataContainerUnitBlueprint>.GetEntry(preset.blueprintProcessed ?? preset.blueprint, false);
+            if (blueprint == null)
+            {
+                Debug.LogWarning($"Can't create unit from preset {preset.key}: blueprint {preset.blueprintProcessed} not found");
+                return null;
+            }
+
+            var parent = string.IsNullOrEmpty(parentNameInternal) ? null : IDUtility.GetPersistentEntity(parentNameInternal);
+            string faction = parent != null && parent.hasFaction ? parent.faction.s : "Invaders";
+
+            var unit = CreateUnitBase(nameInternal, blueprint, parentNameInternal, faction);
+            if (unit == null)
+                return null;
+
+            unit.ReplaceDataKeyUnitPreset(preset.key);
+            if (branch != null)
+                unit.ReplaceFactionBranch(branch.key);
+
+            if (description == null)
+                description = CreatePersistentUnitDescription(preset, level, false, false, branch, null, liveryOverride, quality, log);
+
+            foreach (var kvp in description)
+            {
+                var part = CreatePartEntityFromDescription(kvp.Value);
+                if (part != null)
+                    EquipmentUtility.AttachPartToUnit(part, unit, kvp.Key, false, null, false);
+                else if (log)
+                    Debug.LogWarning($"Unit {unit.ToLog()} from preset {preset.key}: failed to build part for socket {kvp.Key}");
+            }
+
+            DataHelperStats.RefreshStatCacheForUnit(unit, false);
+            return unit;
+        }
+
+        /// <summary>
+        /// Describes the parts a unit of the preset gets, as saved parts keyed by socket. Each
+        /// blueprint socket takes (in order) its locked preset, the preset's override (cleared,
+        /// picked among keys or among tag-filtered presets), a preset matching the preset's tag
+        /// preferences, or the blueprint default. Ratings come from the override, else the quality,
+        /// else the lowest rating of the part preset. Subsystems come from the part preset's
+        /// generation, with the preset's subsystem overrides applied per hardpoint.
+        /// </summary>
+        public static Dictionary<string, DataBlockSavedPart> CreatePersistentUnitDescription(DataContainerUnitPreset preset, int level, bool salvageable = false, bool inventoryAdded = false,
+            DataContainerOverworldFactionBranch branch = null, DataContainerUnitLiveryPreset liveryPreset = null, string liveryOverride = null, int quality = -1, bool log = false,
+            Dictionary<string, string> partPresetLocks = null)
+        {
+            var result = new Dictionary<string, DataBlockSavedPart>();
+            if (preset == null)
+                return result;
+
+            var blueprint = DataMultiLinker<DataContainerUnitBlueprint>.GetEntry(preset.blueprintProcessed ?? preset.blueprint, false);
+            if (blueprint?.sockets == null)
+                return result;
+
+            string branchKey = branch?.key;
+            string livery = !string.IsNullOrEmpty(liveryOverride) ? liveryOverride : liveryPreset?.nodeProcessed?.livery;
+
+            foreach (var kvpSocket in blueprint.sockets)
+            {
+                string socket = kvpSocket.Key;
+                DataBlockUnitPartOverride partOverride = null;
+                preset.partsProcessed?.TryGetValue(socket, out partOverride);
+
+                string presetKey = null;
+                if (partPresetLocks != null && partPresetLocks.TryGetValue(socket, out var locked) && !string.IsNullOrEmpty(locked))
+                    presetKey = locked;
+                else if (partOverride?.preset is DataBlockPartSlotResolverClear)
+                    continue;
+                else if (partOverride?.preset is DataBlockPartSlotResolverKeys resolverKeys)
+                    presetKey = GetRandom(resolverKeys.keys);
+                else if (partOverride?.preset is DataBlockPartSlotResolverTags resolverTags)
+                    presetKey = GetRandom(GetPresetsFromFilters(socket, resolverTags.filters, blueprint.key, branchKey));
+                else if (preset.partTagPreferencesProcessed != null && preset.partTagPreferencesProcessed.TryGetValue(socket, out var preferences))
+                    presetKey = GetRandom(GetPresetsFromFilters(socket, preferences, blueprint.key, branchKey));
+
+                if (string.IsNullOrEmpty(presetKey))
+                    presetKey = kvpSocket.Value?.presetDefault;
+
+                var partPreset = string.IsNullOrEmpty(presetKey) ? null : DataMultiLinkerPartPreset.GetEntry(presetKey);
+                if (partPreset == null)
+                {
+                    if (log && !string.IsNullOrEmpty(presetKey))
+                        Debug.LogWarning($"Unit preset {preset.key}, socket {socket}: part preset {presetKey} not found");
+                    continue;
+                }
+
+                int rating = partOverride?.rating != null ? partOverride.rating.i : quality >= 0 ? quality : partPreset.ratingRange != null ? partPreset.ratingRange.min : 1;
+                if (partPreset.ratingRange != null && partPreset.ratingRange.max >= partPreset.ratingRange.min)
+                    rating = Mathf.Clamp(rating, partPreset.ratingRange.min, partPreset.ratingRange.max);
+
+                var layout = GeneratePartLayout(partPreset, rating, log);
+                var saved = new DataBlockSavedPart
+                {
+                    version = EquipmentUtility.generationVersionExpected,
+                    preset = partPreset.key,
+                    rating = rating,
+                    level = level,
+                    levelOriginal = level,
+                    livery = partOverride?.livery?.livery ?? livery,
+                    salvageable = salvageable,
+                    inventoryAdded = inventoryAdded,
+                    sockets = new HashSet<string>(partPreset.socketsProcessed ?? partPreset.sockets ?? new HashSet<string>()),
+                    hardpoints = new HashSet<string>(layout.Keys),
+                    systems = new Dictionary<string, DataBlockSavedSubsystem>()
+                };
+
+                foreach (var kvpHardpoint in layout)
+                {
+                    string subsystemKey = kvpHardpoint.Value?.subsystemKey;
+                    if (partOverride?.systems != null && partOverride.systems.TryGetValue(kvpHardpoint.Key, out var systemOverride))
+                    {
+                        string overrideKey = ResolveSubsystem(systemOverride?.resolver, kvpHardpoint.Key);
+                        if (!string.IsNullOrEmpty(overrideKey))
+                            subsystemKey = overrideKey;
+                    }
+
+                    if (string.IsNullOrEmpty(subsystemKey))
+                        continue;
+
+                    saved.systems[kvpHardpoint.Key] = new DataBlockSavedSubsystem
+                    {
+                        blueprint = subsystemKey,
+                        fused = kvpHardpoint.Value != null && kvpHardpoint.Value.fused,
+                        salvageable = salvageable,
+                        inventoryAdded = inventoryAdded,
+                        livery = null
+                    };
+                }
+
+                result[socket] = saved;
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Creates a unit from a unit setup block (library preset or embedded one) with a pilot
+        /// seated in it, both of the setup's faction. Units made for combat only are disposed of
+        /// after combat, with their pilots.
+        /// </summary>
+        public static PersistentEntity CreatePersistentUnitWithPilot(DataBlockUnitSetup unitBlock, bool combatOnly)
+        {
+            if (unitBlock == null)
+                return null;
+
+            var preset = unitBlock.unitFromLibrary ? DataMultiLinker<DataContainerUnitPreset>.GetEntry(unitBlock.unitPresetName, false) : unitBlock.unit;
+            if (preset == null)
+            {
+                Debug.LogWarning($"Can't create unit with pilot: preset {unitBlock.unitPresetName} not found");
+                return null;
+            }
+
+            string nameInternal = !string.IsNullOrEmpty(unitBlock.unitNameInternalCustom) ? unitBlock.unitNameInternalCustom : GetSafePersistentInternalName("unit_" + preset.key);
+            var unit = CreatePersistentUnit(preset, nameInternal, unitBlock.level, null, null, null, -1, false, null);
+            if (unit == null)
+                return null;
+
+            unit.ReplaceFaction(unitBlock.faction);
+            unit.isDisposableOutsideCombat = combatOnly;
+            if (!unitBlock.speedFromBlueprint && unitBlock.speedOverrideUsed)
+                unit.ReplaceMovementSpeedOverride(unitBlock.speedOverride);
+
+            CreatePilotEntity(combatOnly, unitBlock.faction, unitBlock.pilotNameInternalCustom, unit);
+            return unit;
+        }
+
+        /// <summary>
+        /// Copies a unit under a new internal name: same blueprint, preset, faction, parent and
+        /// livery, and a copy of each part with its subsystems. The pilot is not copied.
+        /// </summary>
+        public static PersistentEntity ClonePersistentUnit(PersistentEntity unit, string nameInternal)
+        {
+            if (unit == null || !unit.isUnitTag || !unit.hasDataLinkUnitBlueprint)
+                return null;
+
+            var parent = unit.hasEntityLinkPersistentParent ? IDUtility.GetPersistentEntity(unit.entityLinkPersistentParent.persistentID) : null;
+            var clone = CreateUnitBase(nameInternal, unit.dataLinkUnitBlueprint.data, parent != null && parent.hasNameInternal ? parent.nameInternal.s : null, unit.faction.s);
+            if (clone == null)
+                return null;
+
+            if (unit.hasDataKeyUnitPreset)
+                clone.ReplaceDataKeyUnitPreset(unit.dataKeyUnitPreset.s);
+            if (unit.hasFactionBranch)
+                clone.ReplaceFactionBranch(unit.factionBranch.s);
+            if (unit.hasDataKeyEquipmentLivery)
+                clone.ReplaceDataKeyEquipmentLivery(unit.dataKeyEquipmentLivery.s);
+
+            foreach (var part in EquipmentUtility.GetPartsInUnit(unit))
+            {
+                if (part.isDestroyed || !part.hasPartParentUnit)
+                    continue;
+
+                var copy = CreatePartEntityBase(part.dataKeyPartPreset.s, part.partBlueprint.sockets, part.partBlueprint.hardpoints,
+                    part.hasIntegrityNormalized ? part.integrityNormalized.f : 1f, part.hasBarrierNormalized ? part.barrierNormalized.f : 1f,
+                    part.hasDataLinkPartPreset ? part.dataLinkPartPreset.data : null, part.hasDataKeyEquipmentLivery ? part.dataKeyEquipmentLivery.s : null, false, false);
+                if (copy == null)
+                    continue;
+
+                copy.ReplaceLevel(part.hasLevel ? part.level.i : 1);
+                copy.ReplaceLevelOriginal(part.hasLevelOriginal ? part.levelOriginal.i : copy.level.i);
+                copy.ReplaceRating(part.hasRating ? part.rating.i : 1);
+                if (part.hasChargeCount)
+                    copy.ReplaceChargeCount(part.chargeCount.i);
+
+                foreach (var subsystem in EquipmentUtility.GetSubsystemsInPart(part))
+                {
+                    if (subsystem.isDestroyed || !subsystem.hasSubsystemParentPart)
+                        continue;
+
+                    var subsystemCopy = CreateSubsystemEntity(subsystem.dataKeySubsystem.s, subsystem.hasDataKeyEquipmentLivery ? subsystem.dataKeyEquipmentLivery.s : null);
+                    if (subsystemCopy != null)
+                        EquipmentUtility.AttachSubsystemToPart(subsystemCopy, copy, subsystem.subsystemParentPart.hardpoint, false, null, subsystem.isFused, false);
+                }
+
+                DataHelperStats.RefreshStatCacheForPart(copy, true);
+                EquipmentUtility.AttachPartToUnit(copy, clone, part.partParentUnit.socket, false, null, false);
+            }
+
+            DataHelperStats.RefreshStatCacheForUnit(clone, false);
+            return clone;
+        }
+
+        private static PersistentEntity CreateUnitBase(string nameInternal, DataContainerUnitBlueprint blueprint, string parentNameInternal, string faction)
+        {
+            var context = Contexts.sharedInstance.persistent;
+            if (string.IsNullOrEmpty(nameInternal))
+                nameInternal = GetSafePersistentInternalName("unit_" + blueprint.key);
+            else if (context.GetEntityWithNameInternal(nameInternal) != null)
+            {
+                Debug.LogWarning($"Can't create unit {nameInternal}: an entity with that internal name already exists");
+                return null;
+            }
+
+            var unit = context.CreateEntity();
+            unit.AddNameInternal(nameInternal);
+            unit.isUnitTag = true;
+            unit.ReplaceDataKeyUnitBlueprint(blueprint.key);
+            unit.ReplaceDataLinkUnitBlueprint(blueprint);
+            if (!string.IsNullOrEmpty(blueprint.classTag))
+                unit.ReplaceDataKeyUnitClass(blueprint.classTag);
+            unit.ReplaceFaction(faction);
+
+            TextUtility.GetRandomUnitIdentification(out int nameSerial, out int nameIndex);
+            unit.ReplaceUnitIdentification(nameSerial, nameIndex, null, null);
+
+            if (!string.IsNullOrEmpty(parentNameInternal))
+            {
+                var parent = IDUtility.GetPersistentEntity(parentNameInternal);
+                if (parent != null)
+                    unit.ReplaceEntityLinkPersistentParent(parent.id.id);
+                else
+                    Debug.LogWarning($"Unit {nameInternal}: parent {parentNameInternal} not found");
+            }
+
+            return unit;
+        }
+
+        /// <summary>
+        /// Builds a part from a saved part description (the same way a saved part is loaded).
+        /// </summary>
+        private static EquipmentEntity CreatePartEntityFromDescription(DataBlockSavedPart saved)
+        {
+            if (saved == null || string.IsNullOrEmpty(saved.preset))
+                return null;
+
+            var part = CreatePartEntityBase(saved.preset, saved.sockets, saved.hardpoints, saved.integrity, saved.barrier, null, saved.livery, saved.salvageable, saved.inventoryAdded);
+            if (part == null)
+                return null;
+
+            int level = Mathf.Max(1, saved.level);
+            part.ReplaceLevel(level);
+            part.ReplaceLevelOriginal(saved.levelOriginal > 0 ? saved.levelOriginal : level);
+            part.ReplaceRating(Mathf.Max(0, saved.rating));
+            CreateSubsystemsFromSave(part, saved.systems);
+            DataHelperStats.RefreshStatCacheForPart(part, true);
+
+            int charges = saved.charges > 0 ? saved.charges : Mathf.RoundToInt(DataHelperStats.GetCachedStatForPart("act_charges", part));
+            if (charges > 0)
+                part.ReplaceChargeCount(charges);
+
+            return part;
+        }
+
+        private static List<string> GetPresetsFromFilters(string socket, List<DataBlockPartTagFilter> filters, string blueprintKey, string branchKey)
+        {
+            var result = new List<string>();
+            if (filters == null)
+                return result;
+
+            foreach (var filter in filters)
+            {
+                if (filter == null)
+                    continue;
+                foreach (var key in DataHelperUnitEquipment.FilterPartPresetsForSocketGroup(socket, filter.tags, blueprintKey, branchKey))
+                {
+                    if (!result.Contains(key))
+                        result.Add(key);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A subsystem for a hardpoint from a preset override: one of the listed keys, or one of
+        /// the subsystems fitting the hardpoint whose tags pass the filter.
+        /// </summary>
+        private static string ResolveSubsystem(DataBlockSubsystemSlotResolver resolver, string hardpoint)
+        {
+            if (resolver is DataBlockSubsystemSlotResolverKeys resolverKeys)
+                return GetRandom(resolverKeys.keys);
+
+            if (resolver is DataBlockSubsystemSlotResolverTags resolverTags)
+            {
+                var candidates = new List<string>();
+                foreach (var kvp in DataMultiLinker<DataContainerSubsystem>.data)
+                {
+                    var subsystem = kvp.Value;
+                    if (subsystem == null || subsystem.hardpointsProcessed == null || !subsystem.hardpointsProcessed.Contains(hardpoint))
+                        continue;
+
+                    bool passed = true;
+                    if (resolverTags.filter != null)
+                    {
+                        foreach (var tag in resolverTags.filter)
+                        {
+                            bool present = subsystem.tagsProcessed != null && subsystem.tagsProcessed.Contains(tag.Key);
+                            if (present != tag.Value)
+                            {
+                                passed = false;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (passed)
+                        candidates.Add(kvp.Key);
+                }
+                return GetRandom(candidates);
+            }
+
+            return null;
+        }
+
+        private static string GetRandom(List<string> keys)
+        {
+            if (keys == null || keys.Count == 0)
+                return null;
+            return keys[Random.Range(0, keys.Count)];
+        }
+
+        /// <summary>
+        /// Runs the generation steps of a part preset whose checks pass for the rating, in order of
+        /// priority, and returns the resulting hardpoint layout.
+        /// </summary>
+        private static Dictionary<string, GeneratedHardpoint> GeneratePartLayout(DataContainerPartPreset preset, int rating, bool log)
+        {
+            var layout = new Dictionary<string, GeneratedHardpoint>();
+            if (preset?.genStepsProcessed == null)
+                return layout;
+
+            var steps = new List<DataBlockPartGenerationStep>(preset.genStepsProcessed);
+            steps.RemoveAll(x => x == null || x.step == null);
+            steps.Sort((a, b) => a.step.GetPriority().CompareTo(b.step.GetPriority()));
+
+            foreach (var genStep in steps)
+            {
+                bool passed = true;
+                if (genStep.checks != null)
+                {
+                    foreach (var check in genStep.checks)
+                    {
+                        if (check != null && !check.IsPassed(preset, layout, rating))
+                        {
+                            passed = false;
+                            break;
+                        }
+                    }
+                }
+
+                if (passed)
+                    genStep.step.Run(preset, layout, rating, log);
+            }
+
+            return layout;
+        }
+
+        #endregion
+
+        #region Combat units
+
+        /// <summary>
+        /// Creates the combat side of a persistent unit: a combat unit at the pose, linked both
+        /// ways, controlled by the player and/or the AI (with the preset's AI keys), hidden when not
+        /// visible, with its stat based components. With applyEffectTags the unit preset's
+        /// functions are run on the unit. Returns null for a missing or already linked unit.
+        /// </summary>
+        public static CombatEntity CreateCombatUnit(PersistentEntity unitPersistent, Vector3 position, Quaternion rotation, bool isPlayerUnit,
+            bool isAIControlled = false, bool isVisible = true, bool sendAnalytics = true, bool applyEffectTags = false)
+        {
+            if (unitPersistent == null || !unitPersistent.isUnitTag)
+                return null;
+
+            var existing = IDUtility.GetLinkedCombatEntity(unitPersistent);
+            if (existing != null && !existing.isDestroyed)
+            {
+                Debug.LogWarning($"Unit {unitPersistent.ToLog()} already has a combat entity {existing.ToLog()}");
+                return null;
+            }
+
+            var combat = Contexts.sharedInstance.combat;
+            var unitCombat = combat.CreateEntity();
+            unitCombat.isUnitTag = true;
+            unitCombat.ReplaceContextLinkPersistent(unitPersistent.id.id);
+            unitPersistent.ReplaceContextLinkCombat(unitCombat.id.id);
+
+            unitCombat.ReplacePosition(position);
+            unitCombat.ReplaceRotation(rotation);
+            unitCombat.ReplaceFacing(rotation * Vector3.forward);
+            unitCombat.ReplaceProjectedPosition(position);
+            unitCombat.ReplaceProjectedRotation(rotation);
+            if (combat.hasSimulationTime)
+                unitCombat.ReplaceCreationTime(combat.simulationTime.f);
+
+            unitCombat.isPlayerControllable = isPlayerUnit;
+            unitCombat.isAIControllable = isAIControlled;
+            unitCombat.isHidden = !isVisible;
+
+            var preset = unitPersistent.hasDataKeyUnitPreset ? DataMultiLinker<DataContainerUnitPreset>.GetEntry(unitPersistent.dataKeyUnitPreset.s, false) : null;
+            string aiBehavior = preset?.aiBehaviorProcessed;
+            if (string.IsNullOrEmpty(aiBehavior) && unitPersistent.hasDataLinkUnitBlueprint)
+                aiBehavior = unitPersistent.dataLinkUnitBlueprint.data.aiBehavior;
+            if (!string.IsNullOrEmpty(aiBehavior))
+                unitCombat.ReplaceAIBehaviorKey(aiBehavior);
+            if (!string.IsNullOrEmpty(preset?.aiTargetingProcessed))
+                unitCombat.ReplaceAITargetingProfileKey(preset.aiTargetingProcessed);
+
+            DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent, unitCombat);
+
+            if (applyEffectTags && preset?.functionsProcessed != null)
+            {
+                foreach (var function in preset.functionsProcessed)
+                    function?.Run(unitPersistent);
+            }
+
+            if (sendAnalytics)
+                Debug.Log($"Combat unit created: {unitCombat.ToLog()} for {unitPersistent.ToLog()} at {position}");
+
+            return unitCombat;
+        }
+
+        /// <summary>
+        /// Enters a unit (which has its combat entity) into the combat: it becomes a participant,
+        /// its stats and stat based combat components are refreshed, and its pilot's current
+        /// health becomes the origin of the pilot's concussion range.
+        /// </summary>
+        public static void RegisterUnitToCombat(PersistentEntity unitPersistent)
+        {
+            if (unitPersistent == null || !unitPersistent.isUnitTag)
+                return;
+
+            unitPersistent.isCombatParticipant = true;
+            DataHelperStats.RefreshStatCacheForUnit(unitPersistent, false);
+            DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent);
+
+            var pilot = IDUtility.GetLinkedPilot(unitPersistent);
+            if (pilot != null)
+                UpdatePilotConcussionInputs(pilot);
         }
 
         #endregion
