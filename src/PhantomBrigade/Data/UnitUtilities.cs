@@ -1242,5 +1242,173 @@ namespace PhantomBrigade.Data
         }
 
         #endregion
+            #region Composite units
+
+        /// <summary>
+        /// Spawns a composite instance of a composite blueprint at the pose: every unit of its
+        /// layout is created from its preset (at the level plus its offset, invader faction, AI
+        /// controlled, disposed of after combat), linked to the instance and registered to combat;
+        /// units with a transform link become children of the linked unit at their local pose,
+        /// the core unit becomes the composite root, and the spawn functions of each unit are run.
+        /// Returns the root, or null when nothing could be spawned.
+        /// </summary>
+        public static CombatEntity CreateCompositeUnit(string blueprintKey, string instanceName, Vector3 position, Quaternion rotation, int level)
+        {
+            var blueprint = DataMultiLinker<DataContainerUnitComposite>.GetEntry(blueprintKey, false);
+            var layout = blueprint?.layoutProcessed?.units;
+            if (layout == null || layout.Count == 0)
+            {
+                Debug.LogWarning($"Can't spawn composite {blueprintKey}: no such blueprint or an empty layout");
+                return null;
+            }
+
+            if (string.IsNullOrEmpty(instanceName))
+                instanceName = blueprintKey;
+            if (GetUnitsInComposite(instanceName).Count > 0)
+            {
+                Debug.LogWarning($"Can't spawn composite {blueprintKey}: instance {instanceName} already exists");
+                return null;
+            }
+
+            var created = new Dictionary<string, CombatEntity>();
+            foreach (var kvp in layout)
+            {
+                var unitData = kvp.Value;
+                if (unitData == null || unitData.removedInProcessing)
+                    continue;
+
+                var preset = DataMultiLinker<DataContainerUnitPreset>.GetEntry(unitData.preset, false);
+                if (preset == null)
+                {
+                    Debug.LogWarning($"Composite {blueprintKey}, unit {kvp.Key}: preset {unitData.preset} not found");
+                    continue;
+                }
+
+                var spawn = unitData.spawnInfo;
+                int unitLevel = Mathf.Max(1, level + (spawn?.levelOffset != null ? spawn.levelOffset.i : 0));
+                var liveryPreset = string.IsNullOrEmpty(spawn?.liveryPreset) ? null : DataMultiLinker<DataContainerUnitLiveryPreset>.GetEntry(spawn.liveryPreset, false);
+                var description = CreatePersistentUnitDescription(preset, unitLevel, false, false, null, liveryPreset);
+
+                string nameInternal = GetSafePersistentInternalName(instanceName + "_" + kvp.Key);
+                var unitPersistent = CreatePersistentUnit(preset, nameInternal, unitLevel, null, null, null, -1, false, description);
+                if (unitPersistent == null)
+                    continue;
+
+                unitPersistent.ReplaceFaction("Invaders");
+                unitPersistent.isDisposableOutsideCombat = true;
+                unitPersistent.isCombatParticipant = true;
+
+                var unitCombat = CreateCombatUnit(unitPersistent, position, rotation, false, true, true, false, false);
+                if (unitCombat == null)
+                    continue;
+
+                unitCombat.ReplaceUnitCompositeLink(instanceName, blueprintKey, kvp.Key);
+                if (!string.IsNullOrEmpty(spawn?.aiBehavior))
+                    unitCombat.ReplaceAIBehaviorKey(spawn.aiBehavior);
+                if (!string.IsNullOrEmpty(spawn?.aiTargeting))
+                    unitCombat.ReplaceAITargetingProfileKey(spawn.aiTargeting);
+
+                RegisterUnitToCombat(unitPersistent);
+                created[kvp.Key] = unitCombat;
+            }
+
+            if (created.Count == 0)
+                return null;
+
+            foreach (var kvp in created)
+            {
+                var link = layout[kvp.Key].linkTransform;
+                if (link == null || string.IsNullOrEmpty(link.unitKey) || !created.TryGetValue(link.unitKey, out var parent) || parent == kvp.Value)
+                    continue;
+
+                parent.isUnitCompositeParent = true;
+                kvp.Value.ReplaceUnitCompositeChild(parent.id.id, link.position, Quaternion.Euler(link.rotation));
+            }
+
+            string rootKey = blueprint.coreProcessed?.unitRoot;
+            if (string.IsNullOrEmpty(rootKey) || !created.TryGetValue(rootKey, out var root))
+            {
+                var keys = new List<string>(created.Keys);
+                root = created[keys[0]];
+            }
+
+            // Instances of the same blueprint are numbered from 1 in spawn order.
+            int identificationIndex = 1;
+            foreach (var other in GetActiveCompositeRoots())
+            {
+                if (other.hasUnitCompositeLink && other.unitCompositeLink.blueprintKey == blueprintKey)
+                    identificationIndex = Mathf.Max(identificationIndex, other.unitCompositeRoot.identificationIndex + 1);
+            }
+
+            root.ReplaceUnitCompositeRoot(identificationIndex, 0, 0, new List<UnitDirectorNodeState>(), new Dictionary<string, int[]>());
+            FinalizeCompositeSetup(root, true);
+
+            foreach (var kvp in created)
+            {
+                var functions = layout[kvp.Key].spawnFunctions;
+                if (functions == null)
+                    continue;
+
+                var unitPersistent = IDUtility.GetLinkedPersistentEntity(kvp.Value);
+                foreach (var function in functions)
+                    function?.Run(unitPersistent);
+            }
+
+            return root;
+        }
+
+        /// <summary>
+        /// Brings a composite root's state in line with its blueprint: one director node state per
+        /// director node and one activation counter per conditional link of each unit (all reset
+        /// when the composite is new, kept otherwise), then places every child unit from its parent.
+        /// </summary>
+        public static void FinalizeCompositeSetup(CombatEntity root, bool isNew)
+        {
+            if (root == null || !root.hasUnitCompositeRoot || !root.hasUnitCompositeLink)
+                return;
+
+            var blueprint = DataMultiLinker<DataContainerUnitComposite>.GetEntry(root.unitCompositeLink.blueprintKey, false);
+            if (blueprint == null)
+                return;
+
+            var state = root.unitCompositeRoot;
+            var nodeStates = !isNew && state.directorNodeStates != null ? state.directorNodeStates : new List<UnitDirectorNodeState>();
+            var nodes = blueprint.directorProcessed?.nodes;
+            int nodeCount = nodes != null ? nodes.Count : 0;
+            while (nodeStates.Count < nodeCount)
+                nodeStates.Add(new UnitDirectorNodeState());
+
+            var activations = !isNew && state.conditionalLinkActivations != null ? state.conditionalLinkActivations : new Dictionary<string, int[]>();
+            var layout = blueprint.layoutProcessed?.units;
+            if (layout != null)
+            {
+                foreach (var kvp in layout)
+                {
+                    var links = kvp.Value?.linksConditional;
+                    if (links == null || links.Count == 0)
+                        continue;
+
+                    if (!activations.TryGetValue(kvp.Key, out var counts) || counts == null || counts.Length != links.Count)
+                    {
+                        var countsNew = new int[links.Count];
+                        if (counts != null)
+                            System.Array.Copy(counts, countsNew, Mathf.Min(counts.Length, countsNew.Length));
+                        activations[kvp.Key] = countsNew;
+                    }
+                }
+            }
+
+            root.ReplaceUnitCompositeRoot(state.identificationIndex, state.directorNavigationOptionIndex, state.directorNavigationPointIndex, nodeStates, activations);
+
+            var combat = Contexts.sharedInstance.combat;
+            float time = combat.hasSimulationTime ? combat.simulationTime.f : 0f;
+            foreach (var kvp in GetUnitsInComposite(root.unitCompositeLink.compositeInstanceKey))
+            {
+                if (kvp.Value.isUnitCompositeParent)
+                    PhantomBrigade.Combat.Systems.CompositeHelper.OnCompositeParentUpdate(kvp.Value, time);
+            }
+        }
+
+        #endregion
     }
 }
