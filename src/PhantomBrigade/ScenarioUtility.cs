@@ -1,0 +1,421 @@
+using System.Collections;
+using Entitas;
+using System.Collections.Generic;
+using PhantomBrigade.Combat.Components;
+using PhantomBrigade.Data;
+using PhantomBrigade.Functions;
+using PhantomBrigade.Game;
+using UnityEngine;
+
+namespace PhantomBrigade
+{
+    /// <summary>
+    /// The running combat scenario: its current step and states, the units taking part, their
+    /// scenario tags, the global blackboard, the step's action restrictions and the outcome.
+    /// </summary>
+    public static class ScenarioUtility
+    {
+        /// <summary>
+        /// Set from the overworld feature unlock; without it, planning shows no prediction.
+        /// </summary>
+        public static bool predictionEnabled = false;
+
+        /// <summary>
+        /// Debug switch: with it off, the step's action restrictions are ignored.
+        /// </summary>
+        public static bool actionRestrictionsUsed = true;
+
+        /// <summary>
+        /// Functions queued by steps and tutorial pages; the realtime playback system runs and
+        /// clears them once no comms are playing.
+        /// </summary>
+        public static List<ICombatFunction> functionQueue = new List<ICombatFunction>();
+
+        /// <summary>
+        /// Actions that the conditional hint on display blocks, and those it allows despite the
+        /// step's disabled list.
+        /// </summary>
+        public static HashSet<string> actionsBlockedByConditionalHints = new HashSet<string>();
+        public static HashSet<string> actionsUnblockedByConditionalHints = new HashSet<string>();
+
+        /// <summary>
+        /// Combat entity IDs saved under a key by unit checks and functions, for later lookups.
+        /// Cleared when combat loads.
+        /// </summary>
+        public static Dictionary<string, List<int>> combatEntityIDBlackboard = new Dictionary<string, List<int>>();
+
+        /// <summary>
+        /// The spawn groups used last for the player squad and for the first enemy step.
+        /// </summary>
+        public static DataBlockAreaSpawnGroup spawnGroupPlayerLast;
+        public static DataBlockAreaSpawnGroup spawnGroupEnemyLast;
+
+        private static HashSet<string> combatModifiers = new HashSet<string>();
+
+        private static IGroup<PersistentEntity> participantUnitGroup;
+
+        #region Unit tags
+
+        public static bool IsUnitTagged(this CombatEntity unitCombat, string tag)
+        {
+            if (unitCombat == null || string.IsNullOrEmpty(tag) || !unitCombat.hasUnitScenarioTags || unitCombat.unitScenarioTags.tags == null)
+                return false;
+
+            return unitCombat.unitScenarioTags.tags.Contains(tag);
+        }
+
+        /// <summary>
+        /// True when the unit carries any of the tags the scenario currently highlights.
+        /// </summary>
+        public static bool IsUnitTagDisplayed(CombatEntity unitCombat)
+        {
+            if (unitCombat == null || !unitCombat.hasUnitScenarioTags || unitCombat.unitScenarioTags.tags == null)
+                return false;
+
+            var combat = Contexts.sharedInstance.combat;
+            if (!combat.hasScenarioUnitTagsDisplayed || combat.scenarioUnitTagsDisplayed.s == null)
+                return false;
+
+            var tagsDisplayed = combat.scenarioUnitTagsDisplayed.s;
+            foreach (var tag in unitCombat.unitScenarioTags.tags)
+            {
+                if (tagsDisplayed.Contains(tag))
+                    return true;
+            }
+
+            return false;
+        }
+
+        public static void ChangeUnitScenarioTag(CombatEntity unitCombat, string tag, bool present)
+        {
+            if (unitCombat == null || string.IsNullOrEmpty(tag))
+                return;
+
+            var tags = unitCombat.hasUnitScenarioTags && unitCombat.unitScenarioTags.tags != null ? unitCombat.unitScenarioTags.tags : new HashSet<string>();
+            bool changed = present ? tags.Add(tag) : tags.Remove(tag);
+            if (changed || !unitCombat.hasUnitScenarioTags)
+                unitCombat.ReplaceUnitScenarioTags(tags);
+        }
+
+        public static void ChangeUnitScenarioTags(CombatEntity unitCombat, IDictionary<string, bool> tagChanges)
+        {
+            if (unitCombat == null || tagChanges == null)
+                return;
+
+            foreach (var kvp in tagChanges)
+                ChangeUnitScenarioTag(unitCombat, kvp.Key, kvp.Value);
+        }
+
+        #endregion
+
+        #region Unit state
+
+        /// <summary>
+        /// Whether a unit is still in play: not destroyed or wrecked, and crewed by a pilot that is
+        /// present, alive and conscious (a missing or knocked out pilot can be allowed). A regular
+        /// check also needs the unit deployed and its combat entity present, visible and not
+        /// retreated.
+        /// </summary>
+        public static bool IsUnitActive(PersistentEntity unitPersistent, CombatEntity combat = null, bool regular = true, bool allowPilotMissing = false, bool allowPilotKnockedOut = false)
+        {
+            if (unitPersistent == null || unitPersistent.isDestroyed || unitPersistent.isWrecked)
+                return false;
+
+            if (regular)
+            {
+                if (combat == null)
+                    combat = IDUtility.GetLinkedCombatEntity(unitPersistent);
+
+                if (combat == null || combat.isDestroyed || combat.isRetreated || !unitPersistent.isUnitDeployed || unitPersistent.isHidden)
+                    return false;
+            }
+
+            var pilot = IDUtility.GetLinkedPilot(unitPersistent);
+            if (pilot == null || pilot.isDestroyed || pilot.isEjected)
+                return allowPilotMissing;
+
+            if (pilot.isDeceased)
+                return false;
+
+            if (pilot.isKnockedOut)
+                return allowPilotKnockedOut;
+
+            return true;
+        }
+
+        public static bool IsCombatResolved()
+        {
+            return Contexts.sharedInstance.persistent.hasCombatResolved;
+        }
+
+        #endregion
+
+        #region Participants
+
+        private static IGroup<PersistentEntity> GetParticipantUnitGroup()
+        {
+            if (participantUnitGroup == null)
+                participantUnitGroup = Contexts.sharedInstance.persistent.GetGroup(PersistentMatcher.AllOf(PersistentMatcher.UnitTag, PersistentMatcher.CombatParticipant));
+            return participantUnitGroup;
+        }
+
+        /// <summary>
+        /// Every unit taking part in the current combat, on either side. A new list each call, so
+        /// callers may keep it while other checks run.
+        /// </summary>
+        public static List<PersistentEntity> GetCombatParticipantUnits()
+        {
+            return new List<PersistentEntity>(GetParticipantUnitGroup().GetEntities());
+        }
+
+        public static List<CombatEntity> GetCombatParticipantUnitsCombat()
+        {
+            var result = new List<CombatEntity>();
+            foreach (var unitPersistent in GetParticipantUnitGroup().GetEntities())
+            {
+                var unitCombat = IDUtility.GetLinkedCombatEntity(unitPersistent);
+                if (unitCombat != null)
+                    result.Add(unitCombat);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The pilots of the participating units; units without a pilot add nothing.
+        /// </summary>
+        public static List<PersistentEntity> GetCombatParticipantPilots()
+        {
+            var result = new List<PersistentEntity>();
+            foreach (var unitPersistent in GetParticipantUnitGroup().GetEntities())
+            {
+                var pilot = IDUtility.GetLinkedPilot(unitPersistent);
+                if (pilot != null && !result.Contains(pilot))
+                    result.Add(pilot);
+            }
+            return result;
+        }
+
+        public static PersistentEntity GetCombatSite()
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (!persistent.hasCombatSiteLink)
+                return null;
+            return IDUtility.GetPersistentEntity(persistent.combatSiteLink.persistentID);
+        }
+
+        #endregion
+
+        #region Scenario, step, area
+
+        /// <summary>
+        /// The scenario of the current combat, from the scenario key in the persistent context.
+        /// A read-only caller gets a warning when the key points at no scenario.
+        /// </summary>
+        public static DataContainerScenario GetCurrentScenario(bool isReadOnly = false)
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (!persistent.hasCombatScenarioKey || string.IsNullOrEmpty(persistent.combatScenarioKey.s))
+                return null;
+            return DataMultiLinker<DataContainerScenario>.GetEntry(persistent.combatScenarioKey.s, isReadOnly);
+        }
+
+        public static DataContainerScenario GetCurrentScenarioAndStep(out DataBlockScenarioStep step)
+        {
+            step = null;
+            var scenario = GetCurrentScenario();
+            if (scenario == null)
+                return null;
+
+            var combat = Contexts.sharedInstance.combat;
+            if (scenario.stepsProc != null && combat.hasScenarioStepCurrent && !string.IsNullOrEmpty(combat.scenarioStepCurrent.s))
+                scenario.stepsProc.TryGetValue(combat.scenarioStepCurrent.s, out step);
+
+            return scenario;
+        }
+
+        public static DataBlockScenarioStep GetCurrentStep()
+        {
+            GetCurrentScenarioAndStep(out var step);
+            return step;
+        }
+
+        public static ScenarioStepStartInfo GetStepStartInfo(string stepKey)
+        {
+            var combat = Contexts.sharedInstance.combat;
+            if (string.IsNullOrEmpty(stepKey) || !combat.hasScenarioStepsStartInfo || combat.scenarioStepsStartInfo.lookup == null)
+                return null;
+            return combat.scenarioStepsStartInfo.lookup.TryGetValue(stepKey, out var info) ? info : null;
+        }
+
+        public static DataBlockScenarioState GetStateDefinition(string stateKey, DataContainerScenario scenario = null)
+        {
+            if (scenario == null)
+                scenario = GetCurrentScenario();
+            if (scenario == null || scenario.statesProc == null || string.IsNullOrEmpty(stateKey))
+                return null;
+            return scenario.statesProc.TryGetValue(stateKey, out var state) ? state : null;
+        }
+
+        public static DataContainerCombatArea GetCurrentArea()
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (!persistent.hasCombatAreaKey || string.IsNullOrEmpty(persistent.combatAreaKey.s))
+                return null;
+            return DataMultiLinker<DataContainerCombatArea>.GetEntry(persistent.combatAreaKey.s, false);
+        }
+
+        public static DataBlockAreaLocation GetLocationFromCurrentArea(string locationKey)
+        {
+            var area = GetCurrentArea();
+            return area != null ? area.GetLocation(locationKey) : null;
+        }
+
+        public static DataBlockAreaVolume GetVolumeFromCurrentArea(string volumeKey)
+        {
+            var area = GetCurrentArea();
+            if (area == null || area.volumesProc == null || string.IsNullOrEmpty(volumeKey))
+                return null;
+            return area.volumesProc.TryGetValue(volumeKey, out var volume) && volume != null ? volume.data : null;
+        }
+
+        #endregion
+
+        #region Modifiers
+
+        public static HashSet<string> GetCombatModifiers()
+        {
+            return combatModifiers;
+        }
+
+        public static void UpdateCombatModifiers(HashSet<string> modifiersActive)
+        {
+            combatModifiers.Clear();
+            if (modifiersActive != null)
+                combatModifiers.UnionWith(modifiersActive);
+        }
+
+        #endregion
+
+        #region Functions and blackboard
+
+        public static void QueueFunctions(List<ICombatFunction> functions)
+        {
+            if (functions == null)
+                return;
+
+            foreach (var function in functions)
+            {
+                if (function != null)
+                    functionQueue.Add(function);
+            }
+        }
+
+        public static void SaveEntityToGlobalBlackboard(string key, CombatEntity entity)
+        {
+            if (string.IsNullOrEmpty(key))
+                return;
+
+            var ids = GetBlackboardList(key);
+            if (entity != null && entity.hasId)
+                ids.Add(entity.id.id);
+        }
+
+        public static void SaveEntitiesToGlobalBlackboard(string key, List<CombatEntity> entities)
+        {
+            if (string.IsNullOrEmpty(key))
+                return;
+
+            var ids = GetBlackboardList(key);
+            if (entities == null)
+                return;
+
+            foreach (var entity in entities)
+            {
+                if (entity != null && entity.hasId)
+                    ids.Add(entity.id.id);
+            }
+        }
+
+        private static List<int> GetBlackboardList(string key)
+        {
+            if (!combatEntityIDBlackboard.TryGetValue(key, out var ids))
+            {
+                ids = new List<int>();
+                combatEntityIDBlackboard[key] = ids;
+            }
+            ids.Clear();
+            return ids;
+        }
+
+        /// <summary>
+        /// The unit's own blackboard takes precedence over the global one.
+        /// </summary>
+        public static CombatEntity GetEntityFromBlackboard(CombatEntity unitCombatHost, string key)
+        {
+            if (string.IsNullOrEmpty(key))
+                return null;
+
+            if (unitCombatHost != null && unitCombatHost.hasUnitBlackboardEntities && unitCombatHost.unitBlackboardEntities.s != null &&
+                unitCombatHost.unitBlackboardEntities.s.TryGetValue(key, out int idLocal))
+                return IDUtility.GetCombatEntity(idLocal);
+
+            if (combatEntityIDBlackboard.TryGetValue(key, out var ids) && ids.Count > 0)
+                return IDUtility.GetCombatEntity(ids[0]);
+
+            return null;
+        }
+
+        public static List<CombatEntity> GetEntitiesFromBlackboard(CombatEntity unitCombatHost, string key)
+        {
+            var result = new List<CombatEntity>();
+            if (string.IsNullOrEmpty(key))
+                return result;
+
+            if (unitCombatHost != null && unitCombatHost.hasUnitBlackboardEntities && unitCombatHost.unitBlackboardEntities.s != null &&
+                unitCombatHost.unitBlackboardEntities.s.TryGetValue(key, out int idLocal))
+            {
+                var entityLocal = IDUtility.GetCombatEntity(idLocal);
+                if (entityLocal != null)
+                    result.Add(entityLocal);
+                return result;
+            }
+
+            if (combatEntityIDBlackboard.TryGetValue(key, out var ids))
+            {
+                foreach (int id in ids)
+                {
+                    var entity = IDUtility.GetCombatEntity(id);
+                    if (entity != null)
+                        result.Add(entity);
+                }
+            }
+
+            return result;
+        }
+
+        #endregion
+
+        #region Outcome
+
+        /// <summary>
+        /// Resolves the combat once: an instant outcome leaves for the overworld at once, any other
+        /// shows the end screen first.
+        /// </summary>
+        public static void EndCombatWithOutcome(CombatOutcome outcome, bool early, bool instant)
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (persistent.hasCombatResolved)
+                return;
+
+            Debug.Log($"Ending combat with outcome {outcome} | Early: {early} | Instant: {instant}");
+            persistent.ReplaceCombatResolved(outcome, early);
+
+            if (instant)
+                Contexts.sharedInstance.game.ReplaceGameControllerStatePopRequest(GameStates.overworld);
+            else
+                CIViewCombatEnd.ins.OnEnd(outcome, early);
+        }
+
+        #endregion
+    }
+}
