@@ -395,6 +395,283 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region States
+
+        /// <summary>
+        /// Every required state must hold its required value; a state with no value counts as
+        /// false. Without values given, the combat's current state values are used.
+        /// </summary>
+        public static bool AreStateRequirementsPassed(SortedDictionary<string, bool> stateRequirements, SortedDictionary<string, bool> stateValues = null)
+        {
+            if (stateRequirements == null || stateRequirements.Count == 0)
+                return true;
+
+            if (stateValues == null)
+            {
+                var combat = Contexts.sharedInstance.combat;
+                stateValues = combat.hasScenarioStateValues ? combat.scenarioStateValues.s : null;
+            }
+
+            foreach (var kvp in stateRequirements)
+            {
+                bool value = stateValues != null && stateValues.TryGetValue(kvp.Key, out bool v) && v;
+                if (value != kvp.Value)
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// True brings a state into scope (stamped with the current step, turn and times), false
+        /// takes it out.
+        /// </summary>
+        public static void ApplyStateScopeChanges(SortedDictionary<string, bool> stateScopeChanges)
+        {
+            if (stateScopeChanges == null || stateScopeChanges.Count == 0)
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var scopes = combat.hasScenarioStateScope && combat.scenarioStateScope.s != null ? combat.scenarioStateScope.s : new Dictionary<string, ScenarioStateScopeMetadata>();
+            bool modified = !combat.hasScenarioStateScope;
+
+            foreach (var kvp in stateScopeChanges)
+            {
+                string key = kvp.Key;
+                if (string.IsNullOrEmpty(key))
+                    continue;
+
+                if (kvp.Value)
+                {
+                    if (scopes.ContainsKey(key))
+                        continue;
+
+                    scopes.Add(key, new ScenarioStateScopeMetadata
+                    {
+                        entryStepKey = combat.hasScenarioStepCurrent ? combat.scenarioStepCurrent.s : null,
+                        entryTurn = combat.hasCurrentTurn ? combat.currentTurn.i : 0,
+                        entrySimulationTime = combat.hasSimulationTime ? combat.simulationTime.f : 0f,
+                        entryRealTime = TimeCustom.unscaledTime
+                    });
+                    modified = true;
+                }
+                else if (scopes.Remove(key))
+                {
+                    modified = true;
+                }
+            }
+
+            if (modified)
+                combat.ReplaceScenarioStateScope(scopes);
+        }
+
+        public static void ApplyStateValueChanges(SortedDictionary<string, bool> stateValueChanges)
+        {
+            if (stateValueChanges == null || stateValueChanges.Count == 0)
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var values = combat.hasScenarioStateValues && combat.scenarioStateValues.s != null ? combat.scenarioStateValues.s : new SortedDictionary<string, bool>();
+            bool modified = !combat.hasScenarioStateValues;
+
+            foreach (var kvp in stateValueChanges)
+            {
+                if (string.IsNullOrEmpty(kvp.Key))
+                    continue;
+
+                if (values.TryGetValue(kvp.Key, out bool current) && current == kvp.Value)
+                    continue;
+
+                values[kvp.Key] = kvp.Value;
+                modified = true;
+            }
+
+            if (modified)
+                combat.ReplaceScenarioStateValues(values);
+        }
+
+        public static void ApplyMemoryDisplayChanges(SortedDictionary<string, bool> memoryDisplayChanges)
+        {
+            if (memoryDisplayChanges == null || memoryDisplayChanges.Count == 0)
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var displayed = combat.hasScenarioMemoryDisplayed && combat.scenarioMemoryDisplayed.s != null ? combat.scenarioMemoryDisplayed.s : new HashSet<string>();
+            foreach (var kvp in memoryDisplayChanges)
+            {
+                if (kvp.Value)
+                    displayed.Add(kvp.Key);
+                else
+                    displayed.Remove(kvp.Key);
+            }
+            combat.ReplaceScenarioMemoryDisplayed(displayed);
+        }
+
+        public static void ApplyUnitTagDisplayChanges(SortedDictionary<string, bool> unitTagDisplayChanges)
+        {
+            if (unitTagDisplayChanges == null || unitTagDisplayChanges.Count == 0)
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var displayed = combat.hasScenarioUnitTagsDisplayed && combat.scenarioUnitTagsDisplayed.s != null ? combat.scenarioUnitTagsDisplayed.s : new HashSet<string>();
+            foreach (var kvp in unitTagDisplayChanges)
+            {
+                if (kvp.Value)
+                    displayed.Add(kvp.Key);
+                else
+                    displayed.Remove(kvp.Key);
+            }
+            combat.ReplaceScenarioUnitTagsDisplayed(displayed);
+        }
+
+        /// <summary>
+        /// Each tag filter entry must match: a true entry needs the tag, a false one its absence.
+        /// </summary>
+        public static bool AreTagsPresent(SortedDictionary<string, bool> tagFilter, HashSet<string> tags)
+        {
+            if (tagFilter == null || tagFilter.Count == 0)
+                return true;
+
+            foreach (var kvp in tagFilter)
+            {
+                bool present = tags != null && tags.Contains(kvp.Key);
+                if (present != kvp.Value)
+                    return false;
+            }
+
+            return true;
+        }
+
+        #endregion
+
+        #region Transitions and execution
+
+        /// <summary>
+        /// The state-based transition of the current step whose requirements hold, highest
+        /// priority first; null when none does.
+        /// </summary>
+        public static DataBlockScenarioTransitionStateBased GetSelectedTransitionStateBased(bool log = true)
+        {
+            var step = GetCurrentStep();
+            if (step == null || step.transitions == null || step.transitions.transitionsStateBased == null)
+                return null;
+
+            DataBlockScenarioTransitionStateBased selected = null;
+            foreach (var branch in step.transitions.transitionsStateBased)
+            {
+                if (branch == null || string.IsNullOrEmpty(branch.stepKey))
+                    continue;
+
+                if (!AreStateRequirementsPassed(branch.stateRequirements))
+                    continue;
+
+                if (selected == null || branch.priority > selected.priority)
+                    selected = branch;
+            }
+
+            if (log)
+                Debug.Log(selected != null ? $"Step {step.key} selected transition to {selected.stepKey}" : $"Step {step.key} has no transition with satisfied requirements");
+
+            return selected;
+        }
+
+        /// <summary>
+        /// Sets the consumed states to false, then makes the given step current, which the step
+        /// activation system responds to.
+        /// </summary>
+        public static void InvokeTransition(string stepKey, List<string> stateKeysToConsume)
+        {
+            var scenario = GetCurrentScenario();
+            if (scenario == null || scenario.stepsProc == null || string.IsNullOrEmpty(stepKey) || !scenario.stepsProc.ContainsKey(stepKey))
+            {
+                Debug.LogWarning($"Failed to transition to step {stepKey}: no such step in the current scenario");
+                return;
+            }
+
+            if (stateKeysToConsume != null && stateKeysToConsume.Count > 0)
+            {
+                var consumed = new SortedDictionary<string, bool>();
+                foreach (var key in stateKeysToConsume)
+                {
+                    if (!string.IsNullOrEmpty(key))
+                        consumed[key] = false;
+                }
+                ApplyStateValueChanges(consumed);
+            }
+
+            var combat = Contexts.sharedInstance.combat;
+            Debug.Log($"Transitioning from step {(combat.hasScenarioStepCurrent ? combat.scenarioStepCurrent.s : "-")} to {stepKey}");
+            combat.ReplaceScenarioStepCurrent(stepKey);
+        }
+
+        /// <summary>
+        /// Execution is allowed while combat is unresolved and the current step permits it; a step
+        /// whose transitions lock execution also needs a transition ready. A reset removes the flag
+        /// first so that its listeners see the value again.
+        /// </summary>
+        public static void RecheckExecutionAvailability(bool resetCurrentValues)
+        {
+            var combat = Contexts.sharedInstance.combat;
+            var step = GetCurrentStep();
+
+            bool allowed = step != null && !IsCombatResolved() && (step.core == null || step.core.executionAllowed);
+            if (allowed && step.transitions != null && step.transitions.transitionLocksExecution)
+            {
+                var mode = step.transitions.transitionMode;
+                if (mode == ScenarioTransitionEvaluation.OnExecutionStart || mode == ScenarioTransitionEvaluation.OnExecutionEnd)
+                    allowed = GetSelectedTransitionStateBased(false) != null;
+            }
+
+            if (resetCurrentValues)
+                combat.isScenarioAllowingExecution = false;
+
+            if (combat.isScenarioAllowingExecution != allowed)
+                combat.isScenarioAllowingExecution = allowed;
+        }
+
+        #endregion
+
+        #region Actions
+
+        /// <summary>
+        /// The current step's restrictions list the actions it offers (or, inverted, the actions it
+        /// withholds).
+        /// </summary>
+        public static bool IsNewActionAllowed(string actionKey)
+        {
+            if (!actionRestrictionsUsed || string.IsNullOrEmpty(actionKey))
+                return true;
+
+            var step = GetCurrentStep();
+            var restrictions = step != null ? step.actionRestrictions : null;
+            if (restrictions == null || restrictions.keys == null || restrictions.keys.Count == 0)
+                return true;
+
+            bool listed = restrictions.keys.Contains(actionKey);
+            return restrictions.inverted ? !listed : listed;
+        }
+
+        /// <summary>
+        /// The time to show a unit at: the requested time, held at the unit's prediction horizon
+        /// when it has one.
+        /// </summary>
+        public static float GetPredictionTimeForUnit(CombatEntity unitCombat, float time)
+        {
+            if (unitCombat == null || !unitCombat.hasPredictionTimeHorizon)
+                return time;
+
+            var combat = Contexts.sharedInstance.combat;
+            float horizon = combat.simulationTime.f + unitCombat.predictionTimeHorizon.f;
+            return Mathf.Min(time, horizon);
+        }
+
+        public static float GetPredictionTimeForUnit(int unitCombatID, float time)
+        {
+            return GetPredictionTimeForUnit(IDUtility.GetCombatEntity(unitCombatID), time);
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
