@@ -672,6 +672,99 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Units
+
+        public static bool IsUnitDisplayedAsDisposable(PersistentEntity unitPersistent)
+        {
+            return unitPersistent != null && unitPersistent.isDisposableOutsideCombat;
+        }
+
+        /// <summary>
+        /// Gives every charged part of the unit its full charge count again.
+        /// </summary>
+        public static void ResetUnitPartCharges(PersistentEntity unitPersistent)
+        {
+            if (unitPersistent == null)
+                return;
+
+            var parts = EquipmentUtility.GetPartsInUnit(unitPersistent);
+            if (parts == null)
+                return;
+
+            foreach (var part in parts)
+            {
+                if (part == null || part.isDestroyed)
+                    continue;
+
+                int chargesInitial = Mathf.RoundToInt(DataHelperStats.GetCachedStatForPart("act_charges", part));
+                if (chargesInitial > 0)
+                    part.ReplaceChargeCount(chargesInitial);
+            }
+        }
+
+        public static void ResetUnitPartCharges(List<PersistentEntity> unitsPersistent)
+        {
+            if (unitsPersistent == null)
+                return;
+
+            foreach (var unitPersistent in unitsPersistent)
+                ResetUnitPartCharges(unitPersistent);
+        }
+
+        /// <summary>
+        /// Fills each unit's barrier repair pool to the combat limit. Units fielded by a host base
+        /// draw their repairs from its supplies (cost multiplier 1); others repair for free.
+        /// </summary>
+        public static void RefuelUnitBarrierCharges(List<PersistentEntity> unitsPersistent, PersistentEntity hostPersistent = null)
+        {
+            if (unitsPersistent == null)
+                return;
+
+            float limit = DataShortcuts.sim.repairCombatBarrierLimit;
+            float costMultiplier = hostPersistent != null ? 1f : 0f;
+            foreach (var unitPersistent in unitsPersistent)
+            {
+                if (unitPersistent != null)
+                    unitPersistent.ReplaceUnitBarrierRepairCharges(limit, limit, costMultiplier);
+            }
+        }
+
+        #endregion
+
+        #region Scenario info
+
+        /// <summary>
+        /// The name of the scenario's first group, or its key when it belongs to no named group.
+        /// </summary>
+        public static string GetScenarioName(DataContainerScenario scenario)
+        {
+            if (scenario == null)
+                return string.Empty;
+
+            if (scenario.groupKeys != null)
+            {
+                foreach (var groupKey in scenario.groupKeys)
+                {
+                    var group = DataMultiLinkerScenarioGroup.GetEntry(groupKey, false);
+                    if (group != null && !string.IsNullOrEmpty(group.textName))
+                        return group.textName;
+                }
+            }
+
+            return scenario.key;
+        }
+
+        /// <summary>
+        /// Overworld entities drawn into the combat indirectly, through a scenario state.
+        /// </summary>
+        public static List<PersistentEntity> GetIndirectParticipants()
+        {
+            var group = Contexts.sharedInstance.persistent.GetGroup(PersistentMatcher.AllOf(PersistentMatcher.OverworldTag, PersistentMatcher.CombatParticipantIndirect));
+            return new List<PersistentEntity>(group.GetEntities());
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
