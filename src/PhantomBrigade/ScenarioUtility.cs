@@ -765,6 +765,492 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Unit checks
+
+        /// <summary>
+        /// Whether a unit passes every part of a scenario unit check. Retreated units, immobile
+        /// ("stopped") units and inactive limbs of composite units fail unless included. The
+        /// location is the one resolved for the state being evaluated; the origin is the point and
+        /// facing that relative checks are measured from.
+        /// </summary>
+        public static bool IsUnitMatchingCheck
+        (
+            PersistentEntity unitPersistent,
+            CombatEntity unitCombat,
+            DataBlockScenarioSubcheckUnit check,
+            bool includeRetreatedUnits = false,
+            bool includeStoppedUnits = false,
+            bool includeInactiveLimbs = false,
+            DataBlockAreaLocation location = null,
+            string stateKey = null,
+            Vector3 originPosition = default(Vector3),
+            Vector3 originDirection = default(Vector3)
+        )
+        {
+            if (unitPersistent == null || unitCombat == null)
+                return false;
+
+            if (!includeRetreatedUnits && unitCombat.isRetreated)
+                return false;
+
+            if (!includeStoppedUnits && CombatUtilities.IsUnitImmobilized(unitPersistent))
+                return false;
+
+            if (!includeInactiveLimbs && unitCombat.hasUnitCompositeLink && !unitCombat.hasUnitCompositeRoot && !IsUnitActive(unitPersistent, unitCombat, true, true, true))
+                return false;
+
+            if (check == null)
+                return true;
+
+            if (check.name != null && !string.IsNullOrEmpty(check.name.nameInternal))
+            {
+                if (!unitPersistent.hasNameInternal || unitPersistent.nameInternal.s != check.name.nameInternal)
+                    return false;
+            }
+
+            if (check.faction != null && !string.IsNullOrEmpty(check.faction.key))
+            {
+                if (!unitPersistent.hasFaction || unitPersistent.faction.s != check.faction.key)
+                    return false;
+            }
+
+            if (check.tags != null && check.tags.Count > 0)
+            {
+                var tags = unitCombat.hasUnitScenarioTags ? unitCombat.unitScenarioTags.tags : null;
+                if (!AreTagsPresent(check.tags, tags))
+                    return false;
+            }
+
+            var blueprint = unitPersistent.hasDataLinkUnitBlueprint ? unitPersistent.dataLinkUnitBlueprint.data : null;
+            if (check.blueprints != null && check.blueprints.Count > 0)
+            {
+                if (!IsKeyInWhitelist(check.blueprints, blueprint != null ? blueprint.key : null))
+                    return false;
+            }
+
+            if (check.classes != null && check.classes.Count > 0)
+            {
+                if (!IsKeyInWhitelist(check.classes, blueprint != null ? blueprint.classTag : null))
+                    return false;
+            }
+
+            if (check.state != null && !IsUnitMatchingState(unitPersistent, unitCombat, check.state))
+                return false;
+
+            if (check.stats != null)
+            {
+                foreach (var kvp in check.stats)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    float value = DataHelperStats.GetCachedStatForUnit(kvp.Key, unitPersistent);
+                    if (!kvp.Value.IsPassed(true, value))
+                        return false;
+                }
+            }
+
+            if (check.statsNormalized != null)
+            {
+                foreach (var kvp in check.statsNormalized)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    float value = DataHelperStats.GetNormalizedCombatStat(unitCombat, kvp.Key);
+                    if (!kvp.Value.IsPassed(true, value))
+                        return false;
+                }
+            }
+
+            if (check.actionsInProgress != null && check.actionsInProgress.Count > 0)
+            {
+                foreach (var kvp in check.actionsInProgress)
+                {
+                    if (IsActionInProgress(unitCombat, kvp.Key) != kvp.Value)
+                        return false;
+                }
+            }
+
+            if (check.actionPlanned != null && !IsActionPlannedMatching(unitCombat, check.actionPlanned))
+                return false;
+
+            if (check.locationOccupied != null)
+            {
+                if (location == null)
+                {
+                    Debug.LogWarning($"Unit check on {unitPersistent.ToLog()} needs a location for state {stateKey}, but none was resolved");
+                    return false;
+                }
+
+                if (IsPositionInLocation(unitCombat.position.v, location) != check.locationOccupied.present)
+                    return false;
+            }
+
+            if (check.locationOccupiedUnlinked != null && !IsLocationOccupiedMatching(unitCombat, check.locationOccupiedUnlinked))
+                return false;
+
+            if (check.relativeTransform != null && !IsRelativeTransformMatching(unitCombat, check.relativeTransform, originPosition, originDirection))
+                return false;
+
+            if (check.functions != null)
+            {
+                foreach (var function in check.functions)
+                {
+                    if (function != null && !function.IsValid(unitPersistent))
+                        return false;
+                }
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// A key listed false fails; when any key is listed true, the key must be one of them.
+        /// </summary>
+        private static bool IsKeyInWhitelist(SortedDictionary<string, bool> whitelist, string key)
+        {
+            if (!string.IsNullOrEmpty(key) && whitelist.TryGetValue(key, out bool allowed))
+                return allowed;
+            return !whitelist.ContainsValue(true);
+        }
+
+        private static bool IsUnitMatchingState(PersistentEntity unitPersistent, CombatEntity unitCombat, DataBlockScenarioSubcheckUnitState state)
+        {
+            var pilot = IDUtility.GetLinkedPilot(unitPersistent);
+            if (state.unitActive != null && IsUnitActive(unitPersistent, unitCombat) != state.unitActive.present)
+                return false;
+            if (state.unitMobile != null && !CombatUtilities.IsUnitImmobilized(unitPersistent) != state.unitMobile.present)
+                return false;
+            if (state.unitHidden != null && (unitCombat.isHidden || unitPersistent.isHidden) != state.unitHidden.present)
+                return false;
+            if (state.unitWrecked != null && unitPersistent.isWrecked != state.unitWrecked.present)
+                return false;
+            if (state.unitDisabled != null && !unitPersistent.isFunctional != state.unitDisabled.present)
+                return false;
+            if (state.pilotMissing != null && (pilot == null) != state.pilotMissing.present)
+                return false;
+            if (state.pilotDead != null && (pilot != null && pilot.isDeceased) != state.pilotDead.present)
+                return false;
+            if (state.pilotConcussed != null && (pilot != null && pilot.isKnockedOut) != state.pilotConcussed.present)
+                return false;
+            if (state.pilotActive != null)
+            {
+                bool pilotActive = pilot != null && !pilot.isDeceased && !pilot.isKnockedOut && !pilot.isEjected;
+                if (pilotActive != state.pilotActive.present)
+                    return false;
+            }
+            return true;
+        }
+
+        private static bool IsActionInProgress(CombatEntity unitCombat, string actionKey)
+        {
+            var actions = Contexts.sharedInstance.action.GetEntitiesWithActionOwner(unitCombat.id.id);
+            if (actions == null)
+                return false;
+
+            float time = Contexts.sharedInstance.combat.simulationTime.f;
+            foreach (var action in actions)
+            {
+                if (action.isDisposed || action.isDestroyed || !action.hasDataKeyAction || action.dataKeyAction.s != actionKey)
+                    continue;
+                if (action.startTime.f <= time && time < action.startTime.f + action.duration.f)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Counts the unit's planned actions of the key, aimed at the required unit or inside the
+        /// required circle; at least the required count (or one) must be found.
+        /// </summary>
+        private static bool IsActionPlannedMatching(CombatEntity unitCombat, DataBlockScenarioSubcheckUnitAction actionCheck)
+        {
+            var actions = Contexts.sharedInstance.action.GetEntitiesWithActionOwner(unitCombat.id.id);
+            int count = 0;
+            if (actions != null)
+            {
+                CombatEntity targetRequired = null;
+                if (actionCheck.targetUnit != null && !string.IsNullOrEmpty(actionCheck.targetUnit.nameInternal))
+                    targetRequired = IDUtility.GetLinkedCombatEntity(IDUtility.GetPersistentEntity(actionCheck.targetUnit.nameInternal));
+
+                foreach (var action in actions)
+                {
+                    if (action.isDisposed || action.isDestroyed || !action.hasDataKeyAction)
+                        continue;
+                    if (!string.IsNullOrEmpty(actionCheck.key) && action.dataKeyAction.s != actionCheck.key)
+                        continue;
+
+                    if (actionCheck.targetUnit != null)
+                    {
+                        if (targetRequired == null || !action.hasTargetedEntity || action.targetedEntity.combatID != targetRequired.id.id)
+                            continue;
+                    }
+
+                    if (actionCheck.targetPosition != null)
+                    {
+                        if (!action.hasTargetedPoint || !IsPointInCircle(action.targetedPoint.v, actionCheck.targetPosition.position, actionCheck.targetPosition.radius))
+                            continue;
+                    }
+
+                    count += 1;
+                }
+            }
+
+            int countRequired = actionCheck.actionCount != null ? actionCheck.actionCount.i : 1;
+            return count >= Mathf.Max(1, countRequired);
+        }
+
+        private static bool IsPointInCircle(Vector3 point, Vector3 center, float radius)
+        {
+            Vector3 offset = point - center;
+            offset.y = 0f;
+            return offset.sqrMagnitude <= radius * radius;
+        }
+
+        /// <summary>
+        /// A circular location holds points within its radius (sizeX); a rectangular one holds
+        /// points within its sizeX by sizeY extent, turned by its rotation.
+        /// </summary>
+        public static bool IsPositionInLocation(Vector3 position, DataBlockAreaLocation location)
+        {
+            if (location == null)
+                return false;
+
+            if (!location.rect)
+                return IsPointInCircle(position, location.point, location.sizeX);
+
+            Vector3 local = Quaternion.Inverse(Quaternion.Euler(0f, location.rotation, 0f)) * (position - location.point);
+            return Mathf.Abs(local.x) <= location.sizeX * 0.5f && Mathf.Abs(local.z) <= location.sizeY * 0.5f;
+        }
+
+        private static DataBlockAreaLocation GetLocationFromSource(CombatLocationSource source, string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                return null;
+
+            if (source == CombatLocationSource.State)
+            {
+                var combat = Contexts.sharedInstance.combat;
+                var stateLocations = combat.hasScenarioStateLocations ? combat.scenarioStateLocations.s : null;
+                if (stateLocations == null || !stateLocations.TryGetValue(name, out var locationKey))
+                    return null;
+                return GetLocationFromCurrentArea(locationKey);
+            }
+
+            return GetLocationFromCurrentArea(name);
+        }
+
+        private static bool IsLocationOccupiedMatching(CombatEntity unitCombat, DataBlockScenarioSubcheckLocationOccupied check)
+        {
+            var location = GetLocationFromSource(check.locationSource, check.locationSourceName);
+            if (location == null)
+                return false;
+
+            Vector3 position = unitCombat.position.v;
+            if (check.distance != null)
+            {
+                Vector3 offset = position - location.point;
+                offset.y = 0f;
+                if (!check.distance.IsPassed(true, offset.magnitude))
+                    return false;
+            }
+            else if (check.occupied != null)
+            {
+                if (IsPositionInLocation(position, location) != check.occupied.present)
+                    return false;
+            }
+
+            return true;
+        }
+
+        private static bool IsRelativeTransformMatching(CombatEntity unitCombat, DataBlockScenarioSubcheckUnitRelativeTransform check, Vector3 originPosition, Vector3 originDirection)
+        {
+            if (check.origin != null && check.origin.IsTargetUsed)
+            {
+                if (!GetTarget(unitCombat, check.origin, out originPosition, out originDirection, out _))
+                    return false;
+            }
+
+            if (originDirection.sqrMagnitude < 0.0001f)
+                originDirection = Vector3.forward;
+
+            originDirection = Quaternion.Euler(check.directionOriginRotation) * originDirection.normalized;
+            Vector3 toUnit = unitCombat.position.v - originPosition;
+
+            if (check.distance != null)
+            {
+                float distance = toUnit.magnitude;
+                if (distance < check.distance.min || distance > check.distance.max)
+                    return false;
+            }
+
+            if (check.directionDot != null && !check.directionDot.IsPassed(true, Vector3.Dot(originDirection, toUnit.normalized)))
+                return false;
+
+            if (check.directionDotFlat != null)
+            {
+                Vector3 directionFlat = new Vector3(originDirection.x, 0f, originDirection.z).normalized;
+                Vector3 toUnitFlat = new Vector3(toUnit.x, 0f, toUnit.z).normalized;
+                if (!check.directionDotFlat.IsPassed(true, Vector3.Dot(directionFlat, toUnitFlat)))
+                    return false;
+            }
+
+            if (check.directionAngle != null && !check.directionAngle.IsPassed(true, Vector3.Angle(originDirection, toUnit)))
+                return false;
+
+            return true;
+        }
+
+        #endregion
+
+        #region Targets
+
+        /// <summary>
+        /// Resolves a target source to a point and facing: the unit itself, a named unit, a unit
+        /// from the blackboard, a state's location or volume, or an area location or volume.
+        /// </summary>
+        public static bool GetTarget(CombatEntity unitCombatSelf, TargetFromSource target, out Vector3 position, out Vector3 direction, out CombatEntity targetEntity)
+        {
+            position = Vector3.zero;
+            direction = Vector3.forward;
+            targetEntity = null;
+
+            if (target == null)
+                return false;
+
+            switch (target.type)
+            {
+                case CombatTargetSource.Self:
+                case CombatTargetSource.SelfRelative:
+                    targetEntity = unitCombatSelf;
+                    break;
+
+                case CombatTargetSource.Unit:
+                case CombatTargetSource.UnitRelative:
+                    targetEntity = IDUtility.GetLinkedCombatEntity(IDUtility.GetPersistentEntity(target.name));
+                    break;
+
+                case CombatTargetSource.UnitBlackboard:
+                case CombatTargetSource.UnitBlackboardRelative:
+                    targetEntity = GetEntityFromBlackboard(unitCombatSelf, target.name);
+                    break;
+
+                case CombatTargetSource.State:
+                {
+                    var combat = Contexts.sharedInstance.combat;
+                    if (combat.hasScenarioStateLocations && combat.scenarioStateLocations.s != null && combat.scenarioStateLocations.s.TryGetValue(target.name ?? string.Empty, out var locationKey))
+                        return GetLocationTarget(GetLocationFromCurrentArea(locationKey), out position, out direction);
+                    if (combat.hasScenarioStateVolume && combat.scenarioStateVolume.s != null && combat.scenarioStateVolume.s.TryGetValue(target.name ?? string.Empty, out var volumeKey))
+                        return GetVolumeTarget(GetVolumeFromCurrentArea(volumeKey), out position);
+                    return false;
+                }
+
+                case CombatTargetSource.Location:
+                    return GetLocationTarget(GetLocationFromCurrentArea(target.name), out position, out direction);
+
+                case CombatTargetSource.Volume:
+                    return GetVolumeTarget(GetVolumeFromCurrentArea(target.name), out position);
+
+                default:
+                    return false;
+            }
+
+            if (targetEntity == null || !targetEntity.hasPosition)
+                return false;
+
+            position = targetEntity.position.v;
+            if (targetEntity.hasRotation)
+                direction = targetEntity.rotation.q * Vector3.forward;
+            return true;
+        }
+
+        private static bool GetLocationTarget(DataBlockAreaLocation location, out Vector3 position, out Vector3 direction)
+        {
+            position = location != null ? location.point : Vector3.zero;
+            direction = location != null ? Quaternion.Euler(0f, location.rotation, 0f) * Vector3.forward : Vector3.forward;
+            return location != null;
+        }
+
+        /// <summary>
+        /// The centre of a volume, whose origin and size count inclusive cells.
+        /// </summary>
+        private static bool GetVolumeTarget(DataBlockAreaVolume volume, out Vector3 position)
+        {
+            position = Vector3.zero;
+            if (volume == null)
+                return false;
+
+            position = new Vector3
+            (
+                volume.origin.x + (volume.size.x - 1) * 0.5f,
+                volume.origin.y + (volume.size.y - 1) * 0.5f,
+                volume.origin.z + (volume.size.z - 1) * 0.5f
+            );
+            return true;
+        }
+
+        /// <summary>
+        /// States in scope whose unit checks ask for a planned action of this key from this unit
+        /// can fix its target: a unit check naming a target unit only accepts that unit.
+        /// </summary>
+        public static bool IsNewTargetEntityAllowed(string actionKey, PersistentEntity unitPersistent, CombatEntity unitCombat, string targetNameInternal)
+        {
+            foreach (var actionCheck in GetPlannedActionChecks(actionKey, unitPersistent))
+            {
+                if (actionCheck.targetUnit != null && !string.IsNullOrEmpty(actionCheck.targetUnit.nameInternal) && actionCheck.targetUnit.nameInternal != targetNameInternal)
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// As above, for target points: a unit check with a target circle only accepts points
+        /// inside it.
+        /// </summary>
+        public static bool IsNewTargetPositionAllowed(string actionKey, PersistentEntity unitPersistent, CombatEntity unitCombat, Vector3 position)
+        {
+            foreach (var actionCheck in GetPlannedActionChecks(actionKey, unitPersistent))
+            {
+                if (actionCheck.targetPosition != null && !IsPointInCircle(position, actionCheck.targetPosition.position, actionCheck.targetPosition.radius))
+                    return false;
+            }
+            return true;
+        }
+
+        private static List<DataBlockScenarioSubcheckUnitAction> GetPlannedActionChecks(string actionKey, PersistentEntity unitPersistent)
+        {
+            var result = new List<DataBlockScenarioSubcheckUnitAction>();
+            if (!actionRestrictionsUsed || string.IsNullOrEmpty(actionKey) || unitPersistent == null)
+                return result;
+
+            var scenario = GetCurrentScenario();
+            var combat = Contexts.sharedInstance.combat;
+            if (scenario == null || scenario.statesProc == null || !combat.hasScenarioStateScope || combat.scenarioStateScope.s == null)
+                return result;
+
+            foreach (var stateKey in combat.scenarioStateScope.s.Keys)
+            {
+                if (!scenario.statesProc.TryGetValue(stateKey, out var state) || state == null || state.unitChecks == null)
+                    continue;
+
+                foreach (var unitCheck in state.unitChecks)
+                {
+                    var actionCheck = unitCheck != null ? unitCheck.actionPlanned : null;
+                    if (actionCheck == null || actionCheck.key != actionKey)
+                        continue;
+
+                    if (unitCheck.name != null && !string.IsNullOrEmpty(unitCheck.name.nameInternal) &&
+                        (!unitPersistent.hasNameInternal || unitPersistent.nameInternal.s != unitCheck.name.nameInternal))
+                        continue;
+
+                    result.Add(actionCheck);
+                }
+            }
+
+            return result;
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
