@@ -1251,6 +1251,208 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Arrival and retreat
+
+        /// <summary>
+        /// Sets the pose a unit lands into, with an optional custom approach (start offset and
+        /// facing relative to the final pose, duration, easing).
+        /// </summary>
+        public static void AssignLandingData(CombatEntity unitCombat, Vector3 position, Quaternion rotation, DataBlockScenarioUnitCustomLandingData dataCustom = null)
+        {
+            if (unitCombat == null)
+                return;
+
+            unitCombat.ReplaceLandingData(false, position, rotation * Vector3.forward);
+
+            if (dataCustom != null)
+            {
+                Vector3 directionStart = Quaternion.Euler(dataCustom.rotationStart) * Vector3.forward;
+                unitCombat.ReplaceLandingDataCustom(dataCustom.duration, dataCustom.positionStart, directionStart, dataCustom.easing, dataCustom.convertToAction);
+            }
+            else if (unitCombat.hasLandingDataCustom)
+            {
+                unitCombat.RemoveLandingDataCustom();
+            }
+        }
+
+        /// <summary>
+        /// Arrival is now; a staggered arrival adds a small random landing delay so that units
+        /// arriving together do not land in lockstep.
+        /// </summary>
+        public static void UpdateArrivalTime(CombatEntity unitCombat, bool staggered)
+        {
+            if (unitCombat == null)
+                return;
+
+            float time = Contexts.sharedInstance.combat.simulationTime.f;
+            if (staggered)
+                time += Random.Range(0f, Mathf.Clamp(DataShortcuts.anim.landingDelayRange, 0f, 0.5f));
+
+            unitCombat.ReplaceArrivalTime(time);
+        }
+
+        private static DataBlockAreaLocation GetRetreatLocation(DataBlockScenarioRetreat retreat)
+        {
+            if (retreat == null || string.IsNullOrEmpty(retreat.stateKey))
+                return null;
+            return GetLocationFromSource(CombatLocationSource.State, retreat.stateKey);
+        }
+
+        /// <summary>
+        /// Retreat is open when the current step names a retreat state whose location is placed.
+        /// Retreating counts as positive when the step fixes the state value to true or, without
+        /// that, when the state currently holds.
+        /// </summary>
+        public static bool IsRetreatAvailable(out string summary, out bool retreatPositive)
+        {
+            summary = null;
+            retreatPositive = false;
+
+            var step = GetCurrentStep();
+            var retreat = step != null ? step.retreat : null;
+            if (retreat == null)
+                return false;
+
+            summary = retreat.GetReport();
+            if (retreat.stateValueModified)
+            {
+                retreatPositive = retreat.stateValue;
+            }
+            else
+            {
+                var combat = Contexts.sharedInstance.combat;
+                retreatPositive = combat.hasScenarioStateValues && combat.scenarioStateValues.s != null &&
+                    combat.scenarioStateValues.s.TryGetValue(retreat.stateKey, out bool value) && value;
+            }
+
+            return GetRetreatLocation(retreat) != null;
+        }
+
+        public static bool IsRetreatAvailable()
+        {
+            return IsRetreatAvailable(out _, out _);
+        }
+
+        public static bool IsRetreatAvailableAtPosition(Vector3 position)
+        {
+            if (!IsRetreatAvailable())
+                return false;
+
+            var location = GetRetreatLocation(GetCurrentStep().retreat);
+            return IsPositionInLocation(position, location);
+        }
+
+        /// <summary>
+        /// Planned actions of hostile units aimed at the given unit.
+        /// </summary>
+        public static List<ActionEntity> GetTargetWarningActionsForUnit(int unitCombatID)
+        {
+            var result = new List<ActionEntity>();
+            var unitCombat = IDUtility.GetCombatEntity(unitCombatID);
+            if (unitCombat == null)
+                return result;
+
+            bool unitFriendly = CombatUIUtility.IsUnitFriendly(unitCombat);
+            var actions = Contexts.sharedInstance.action.GetGroup(ActionMatcher.AllOf(ActionMatcher.ActionOwner, ActionMatcher.TargetedEntity)).GetEntities();
+            foreach (var action in actions)
+            {
+                if (action.isDisposed || action.isDestroyed || action.targetedEntity.combatID != unitCombatID)
+                    continue;
+
+                var owner = IDUtility.GetCombatEntity(action.actionOwner.combatID);
+                if (owner == null || owner == unitCombat || CombatUIUtility.IsUnitFriendly(owner) == unitFriendly)
+                    continue;
+
+                result.Add(action);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Hostile participants that never deployed before the combat ended.
+        /// </summary>
+        public static float GetTotalAvoidedEnemies()
+        {
+            int count = 0;
+            foreach (var unitPersistent in GetParticipantUnitGroup().GetEntities())
+            {
+                if (!CombatUIUtility.IsUnitFriendly(unitPersistent) && !unitPersistent.isUnitDeployed && !unitPersistent.isDestroyed)
+                    count += 1;
+            }
+            return count;
+        }
+
+        #endregion
+
+        #region After combat
+
+        /// <summary>
+        /// Timed overworld actions that answer combat results: an owner that won completes the
+        /// action when its blueprint asks for it, an owner that lost has it terminated. Actions
+        /// that require participation only react when their owner took part.
+        /// </summary>
+        public static void ClearActionsAfterCombat(bool victory, PersistentEntity combatSitePersistent)
+        {
+            var actions = Contexts.sharedInstance.overworldAction.GetGroup(OverworldActionMatcher.DataKeyOverworldAction).GetEntities();
+            foreach (var actionOW in actions)
+            {
+                if (!actionOW.hasDataLinkOverworldAction)
+                    continue;
+
+                var actionData = actionOW.dataLinkOverworldAction.data;
+                if (!actionData.completeOnCombatVictory && !actionData.terminateOnCombatDefeat)
+                    continue;
+
+                var ownerOverworld = IDUtility.GetOverworldActionOwner(actionOW);
+                var ownerPersistent = ownerOverworld != null ? IDUtility.GetLinkedPersistentEntity(ownerOverworld) : null;
+                if (ownerPersistent == null)
+                    continue;
+
+                if (actionData.requireCombatParticipation && ownerPersistent != combatSitePersistent && !ownerPersistent.isCombatParticipant)
+                    continue;
+
+                string faction = ownerPersistent.hasFaction ? ownerPersistent.faction.s : "Invaders";
+                bool ownerWon = faction == "Phantoms" ? victory : !victory;
+
+                if (ownerWon && actionData.completeOnCombatVictory)
+                {
+                    Debug.Log($"Completing timed action {IDUtility.ToLog(actionOW)}: its owner won the combat");
+                    OverworldActionUtility.OnActionCompleted(actionOW);
+                }
+                else if (!ownerWon && actionData.terminateOnCombatDefeat)
+                {
+                    Debug.Log($"Terminating timed action {IDUtility.ToLog(actionOW)}: its owner lost the combat");
+                    actionOW.isDestroyed = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A defeated hostile site whose blueprint says so is removed from the world.
+        /// </summary>
+        public static void TryToDestroyCombatSite(bool victory, OverworldEntity combatSiteOverworld, PersistentEntity combatSitePersistent)
+        {
+            if (!victory || combatSiteOverworld == null || combatSitePersistent == null)
+                return;
+
+            if (!combatSiteOverworld.hasDataLinkOverworldEntityBlueprint)
+                return;
+
+            var blueprint = combatSiteOverworld.dataLinkOverworldEntityBlueprint.data;
+            if (blueprint == null || blueprint.coreProcessed == null || !blueprint.coreProcessed.destroyOnDefeat)
+                return;
+
+            if (combatSitePersistent.hasFaction && combatSitePersistent.faction.s == "Phantoms")
+                return;
+
+            Debug.Log($"Destroying combat site {IDUtility.ToLog(combatSitePersistent)}: its blueprint removes it on defeat");
+            combatSiteOverworld.isDestroyed = true;
+            combatSitePersistent.isDestroyed = true;
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
