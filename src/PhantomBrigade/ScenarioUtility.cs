@@ -1453,6 +1453,249 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Spawn groups
+
+        /// <summary>
+        /// The area's spawn groups a slot can use: its named group, or groups matching its spawn
+        /// tags, with enough free points for the units (an exact count when the slot is strict)
+        /// and passing its distance filters. Points already claimed in the combat setup count as
+        /// taken when points used are checked.
+        /// </summary>
+        public static List<DataBlockAreaSpawnGroup> GetSpawnGroups(DataContainerCombatArea area, DataBlockScenarioSlot slot, int unitCount, string context, bool pointsUsedChecked, bool log)
+        {
+            var result = new List<DataBlockAreaSpawnGroup>();
+            if (area == null || area.spawnGroupsProc == null || slot == null)
+            {
+                if (log)
+                    Debug.LogWarning($"Failed to find spawn groups ({context}): no area, no spawn groups or no slot");
+                return result;
+            }
+
+            var persistent = Contexts.sharedInstance.persistent;
+            var pointsUsed = pointsUsedChecked && persistent.hasCombatSetupData ? persistent.combatSetupData.spawnPointsUsed : null;
+            bool strict = slot is DataBlockScenarioUnitGroup unitGroup && unitGroup.spawnCountStrict;
+
+            foreach (var kvp in area.spawnGroupsProc)
+            {
+                var group = kvp.Value;
+                if (group == null || group.points == null)
+                    continue;
+
+                if (!string.IsNullOrEmpty(slot.spawnGroupKey))
+                {
+                    if (kvp.Key != slot.spawnGroupKey)
+                        continue;
+                }
+                else if (slot.spawnTagsUsed && !AreTagsPresent(slot.spawnTags, group.tags))
+                {
+                    continue;
+                }
+
+                int pointsTaken = pointsUsed != null && pointsUsed.TryGetValue(kvp.Key, out int taken) ? taken : 0;
+                int pointsFree = group.points.Count - pointsTaken;
+                if (strict && pointsTaken == 0 ? group.points.Count != unitCount : pointsFree < unitCount)
+                    continue;
+
+                if (!IsSpawnGroupPassingDistanceFilters(area, slot, group))
+                    continue;
+
+                result.Add(group);
+            }
+
+            if (log)
+                Debug.Log($"Found {result.Count} spawn groups for {unitCount} units ({context}) | Slot: {slot.GetReport()}");
+
+            return result;
+        }
+
+        /// <summary>
+        /// One spawn group for the slot, picked at random among the usable ones not excluded.
+        /// </summary>
+        public static DataBlockAreaSpawnGroup GetSpawnGroup(DataContainerCombatArea area, DataBlockScenarioSlot slot, int unitCount, string context, bool pointsUsedChecked, HashSet<string> groupKeysExcluded)
+        {
+            var groups = GetSpawnGroups(area, slot, unitCount, context, pointsUsedChecked, DataShortcuts.sim.logScenarioGeneration);
+            if (groupKeysExcluded != null)
+                groups.RemoveAll(group => groupKeysExcluded.Contains(group.key));
+
+            if (groups.Count == 0)
+            {
+                Debug.LogWarning($"Failed to find a spawn group for {unitCount} units ({context})");
+                return null;
+            }
+
+            return groups.GetRandomEntry();
+        }
+
+        private static bool IsSpawnGroupPassingDistanceFilters(DataContainerCombatArea area, DataBlockScenarioSlot slot, DataBlockAreaSpawnGroup group)
+        {
+            Vector3 position = group.averagePosition;
+
+            if (slot.filterDistancePlayer != null && spawnGroupPlayerLast != null &&
+                !slot.filterDistancePlayer.IsPassed(true, Vector3.Distance(position, spawnGroupPlayerLast.averagePosition)))
+                return false;
+
+            if (slot.filterDistanceEnemy != null && spawnGroupEnemyLast != null &&
+                !slot.filterDistanceEnemy.IsPassed(true, Vector3.Distance(position, spawnGroupEnemyLast.averagePosition)))
+                return false;
+
+            if (slot.filterDistanceSpawn != null)
+            {
+                if (area.spawnGroupsProc == null || !area.spawnGroupsProc.TryGetValue(slot.filterDistanceSpawn.key ?? string.Empty, out var other) || other == null)
+                    return false;
+                if (!slot.filterDistanceSpawn.IsPassed(true, Vector3.Distance(position, other.averagePosition)))
+                    return false;
+            }
+
+            if (slot.filterDistanceLocation != null)
+            {
+                var location = area.GetLocation(slot.filterDistanceLocation.key);
+                if (location == null || !slot.filterDistanceLocation.IsPassed(true, Vector3.Distance(position, location.point)))
+                    return false;
+            }
+
+            if (slot.filterDistanceVolume != null)
+            {
+                DataBlockAreaVolume volume = null;
+                if (area.volumesProc != null && area.volumesProc.TryGetValue(slot.filterDistanceVolume.key ?? string.Empty, out var volumeTagged) && volumeTagged != null)
+                    volume = volumeTagged.data;
+                if (!GetVolumeTarget(volume, out var volumeCenter) || !slot.filterDistanceVolume.IsPassed(true, Vector3.Distance(position, volumeCenter)))
+                    return false;
+            }
+
+            if (slot.filterDistanceState != null)
+            {
+                var location = GetLocationFromSource(CombatLocationSource.State, slot.filterDistanceState.key);
+                if (location == null || !slot.filterDistanceState.IsPassed(true, Vector3.Distance(position, location.point)))
+                    return false;
+            }
+
+            if (slot.filterDistanceRetreat != null)
+            {
+                var location = GetLocationFromSource(CombatLocationSource.State, slot.filterDistanceRetreat.key);
+                if (location == null || !slot.filterDistanceRetreat.IsPassed(true, Vector3.Distance(position, location.point)))
+                    return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Takes a point of the group and records its index as used: the point at the index when
+        /// it is free, or with an index below zero the first free point (a random free one when
+        /// asked). Returns null when the point is taken or the group has no free point.
+        /// </summary>
+        public static DataBlockAreaPoint GetAndRegisterSpawnPoint(DataBlockAreaSpawnGroup group, bool random, Dictionary<string, HashSet<int>> indexesUsedPerGroup, int index, bool log, string context)
+        {
+            if (group == null || group.points == null || group.points.Count == 0)
+            {
+                Debug.LogWarning($"Failed to get spawn point ({context}): no group or group has no points");
+                return null;
+            }
+
+            if (indexesUsedPerGroup == null)
+            {
+                var combat = Contexts.sharedInstance.combat;
+                if (!combat.hasSpawnLookupPerGroup)
+                    combat.ReplaceSpawnLookupPerGroup(new Dictionary<string, HashSet<int>>());
+                indexesUsedPerGroup = combat.spawnLookupPerGroup.indexesUsedPerGroup;
+            }
+
+            string groupKey = group.key ?? string.Empty;
+            if (!indexesUsedPerGroup.TryGetValue(groupKey, out var indexesUsed))
+            {
+                indexesUsed = new HashSet<int>();
+                indexesUsedPerGroup[groupKey] = indexesUsed;
+            }
+
+            int indexSelected = -1;
+            if (index >= 0)
+            {
+                if (index < group.points.Count && !indexesUsed.Contains(index))
+                    indexSelected = index;
+            }
+            else
+            {
+                var indexesFree = new List<int>();
+                for (int i = 0; i < group.points.Count; i++)
+                {
+                    if (!indexesUsed.Contains(i))
+                        indexesFree.Add(i);
+                }
+
+                if (indexesFree.Count > 0)
+                    indexSelected = random ? indexesFree.GetRandomEntry() : indexesFree[0];
+            }
+
+            if (indexSelected < 0)
+            {
+                if (log)
+                    Debug.LogWarning($"Failed to get spawn point {index} from group {groupKey} ({context}): taken or out of range");
+                return null;
+            }
+
+            indexesUsed.Add(indexSelected);
+            if (log)
+                Debug.Log($"Registered spawn point {indexSelected} of group {groupKey} ({context})");
+
+            return group.points[indexSelected];
+        }
+
+        /// <summary>
+        /// A spawn group that exists only for this call: the layout of the current area's spawn
+        /// group nearest the position that has enough points, moved to the position, turned by the
+        /// rotation and scaled by the spacing.
+        /// </summary>
+        public static DataBlockAreaSpawnGroup GetVirtualSpawnGroupAt(Vector3 position, Vector3 rotation, int count, float spacing)
+        {
+            var area = GetCurrentArea();
+            if (area == null || area.spawnGroupsProc == null || count <= 0)
+                return null;
+
+            DataBlockAreaSpawnGroup template = null;
+            float distanceMin = float.MaxValue;
+            foreach (var group in area.spawnGroupsProc.Values)
+            {
+                if (group == null || group.points == null || group.points.Count < count)
+                    continue;
+
+                float distance = (group.averagePosition - position).sqrMagnitude;
+                if (distance < distanceMin)
+                {
+                    distanceMin = distance;
+                    template = group;
+                }
+            }
+
+            if (template == null)
+            {
+                Debug.LogWarning($"Failed to build a spawn group for {count} units: the area has no spawn group that large");
+                return null;
+            }
+
+            var templateCenter = Vector3.zero;
+            for (int i = 0; i < count; i++)
+                templateCenter += template.points[i].point;
+            templateCenter /= count;
+
+            var turn = Quaternion.Euler(rotation);
+            var result = new DataBlockAreaSpawnGroup { key = "virtual" };
+            for (int i = 0; i < count; i++)
+            {
+                var source = template.points[i];
+                result.points.Add(new DataBlockAreaPoint
+                {
+                    point = position + turn * ((source.point - templateCenter) * spacing),
+                    rotation = (turn * Quaternion.Euler(source.rotation)).eulerAngles,
+                    index = i
+                });
+            }
+
+            result.RefreshAveragePosition();
+            return result;
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
