@@ -5,6 +5,7 @@ using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Game;
+using PhantomBrigade.Overworld;
 using UnityEngine;
 
 namespace PhantomBrigade
@@ -1692,6 +1693,253 @@ namespace PhantomBrigade
 
             result.RefreshAveragePosition();
             return result;
+        }
+
+        #endregion
+
+        #region State reactions
+
+        /// <summary>
+        /// Advances a state's trigger counter when it holds its expected value and runs the
+        /// reaction for that increment (or, without per-increment reactions, the one at the
+        /// limit). Reports whether a reaction ran and whether this was the last trigger, after
+        /// which the state leaves scope if its reactions say so.
+        /// </summary>
+        public static void TryTriggeringState(string stateKey, out bool triggered, out bool triggeredLastTime, List<CombatEntity> unitsCombatLinked)
+        {
+            triggered = false;
+            triggeredLastTime = false;
+
+            var state = GetStateDefinition(stateKey);
+            var reactions = state != null ? state.reactions : null;
+            if (reactions == null)
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var stateValues = combat.hasScenarioStateValues ? combat.scenarioStateValues.s : null;
+            bool value = stateValues != null && stateValues.TryGetValue(stateKey, out bool v) && v;
+            if (value != reactions.expectedValue)
+                return;
+
+            if (!combat.hasScenarioStateTriggerCounts || combat.scenarioStateTriggerCounts.s == null)
+                combat.ReplaceScenarioStateTriggerCounts(new SortedDictionary<string, int>());
+
+            var triggerCounts = combat.scenarioStateTriggerCounts.s;
+            int triggerLimit = Mathf.Max(1, reactions.triggerLimit);
+            int triggerCount = triggerCounts.TryGetValue(stateKey, out int c) ? c : 0;
+            if (triggerCount >= triggerLimit)
+                return;
+
+            triggerCount += 1;
+            triggerCounts[stateKey] = triggerCount;
+            combat.ReplaceScenarioStateTriggerCounts(triggerCounts);
+
+            bool limitReached = triggerCount >= triggerLimit;
+            triggeredLastTime = limitReached && reactions.scopeRemovalOnLimit;
+
+            if (reactions.effectsPerIncrement == null)
+                return;
+
+            if (!reactions.triggerIncrement && !limitReached)
+                return;
+
+            int reactionKey = reactions.triggerIncrement ? triggerCount : triggerLimit;
+            if (!reactions.effectsPerIncrement.TryGetValue(reactionKey, out var reaction) || reaction == null)
+                return;
+
+            Debug.Log($"State {stateKey} triggered ({triggerCount}/{triggerLimit}), running its reaction {reactionKey}");
+            triggered = true;
+            ApplyStateReaction(stateKey, reactionKey, reaction, unitsCombatLinked);
+        }
+
+        private static bool IsOutcomeMatchingMask(DataBlockScenarioStateOutcomeMask mask)
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (!persistent.hasCombatResolved)
+                return true;
+
+            bool victory = persistent.combatResolved.playerOutcome == CombatOutcome.Victory;
+            bool early = persistent.combatResolved.early;
+            bool outcomeMatch = victory ? mask.outcomeVictory : mask.outcomeDefeat;
+            bool caseMatch = early ? mask.caseEarly : mask.caseTotal;
+            return outcomeMatch && caseMatch;
+        }
+
+        private static void ApplyStateReaction(string stateKey, int reactionKey, DataBlockScenarioStateReaction reaction, List<CombatEntity> unitsCombatLinked)
+        {
+            if (reaction.executionOnOutcome != null && !IsOutcomeMatchingMask(reaction.executionOnOutcome))
+                return;
+
+            var combat = Contexts.sharedInstance.combat;
+            var persistent = Contexts.sharedInstance.persistent;
+
+            if (reaction.commsOnStart != null && reaction.commsOnStart.Count > 0)
+            {
+                var queue = combat.hasScenarioPlaybackQueueComms && combat.scenarioPlaybackQueueComms.queue != null ? combat.scenarioPlaybackQueueComms.queue : new List<ScenarioScheduledComms>();
+                foreach (var comms in reaction.commsOnStart)
+                {
+                    if (comms != null && !string.IsNullOrEmpty(comms.key))
+                        queue.Add(new ScenarioScheduledComms { key = comms.key, timeRemaining = comms.time });
+                }
+                combat.ReplaceScenarioPlaybackQueueComms(queue);
+            }
+
+            if (reaction.memoryChanges != null)
+            {
+                foreach (var group in reaction.memoryChanges)
+                {
+                    if (group == null || group.changes == null)
+                        continue;
+                    var host = GetMemoryChangeHost(group);
+                    if (host != null)
+                        OverworldUtility.ApplyEventMemoryChangeFloat(host, group.changes);
+                }
+            }
+
+            ApplyStateScopeChanges(reaction.stateScopeChanges);
+            ApplyStateValueChanges(reaction.stateValueChanges);
+            ApplyMemoryDisplayChanges(reaction.memoryDisplayChanges);
+            ApplyUnitTagDisplayChanges(reaction.unitTagDisplayChanges);
+
+            if (reaction.rewards != null && reaction.rewards.Count > 0)
+            {
+                var rewards = persistent.hasCombatScenarioStateRewardsDelayed && persistent.combatScenarioStateRewardsDelayed.s != null ? persistent.combatScenarioStateRewardsDelayed.s : new Dictionary<string, int>();
+                foreach (var kvp in reaction.rewards)
+                    rewards[kvp.Key] = (rewards.TryGetValue(kvp.Key, out int count) ? count : 0) + kvp.Value;
+                persistent.ReplaceCombatScenarioStateRewardsDelayed(rewards);
+            }
+
+            var scenario = GetCurrentScenario();
+            if (reaction.callsImmediate != null)
+            {
+                var siteOverworld = IDUtility.GetLinkedOverworldEntity(GetCombatSite());
+                foreach (var call in reaction.callsImmediate)
+                    ScenarioStateFunctionUtility.InvokeFunction(call, siteOverworld, scenario, stateKey);
+            }
+
+            if (reaction.callsDelayed != null && reaction.callsDelayed.Count > 0)
+            {
+                var calls = persistent.hasCombatScenarioStateCallsDelayed && persistent.combatScenarioStateCallsDelayed.s != null ? persistent.combatScenarioStateCallsDelayed.s : new List<ScenarioStateCallDescription>();
+                foreach (var call in reaction.callsDelayed)
+                {
+                    calls.Add(new ScenarioStateCallDescription
+                    {
+                        call = call,
+                        state = stateKey,
+                        outcomeChecked = reaction.callsDelayedOutcomeCheck,
+                        outcomeRequired = (int)reaction.callsDelayedOutcomeRequired
+                    });
+                }
+                persistent.ReplaceCombatScenarioStateCallsDelayed(calls);
+            }
+
+            QueueFunctions(reaction.functions);
+
+            if (reaction.functionsPerUnit != null && unitsCombatLinked != null)
+            {
+                foreach (var unitCombat in unitsCombatLinked)
+                {
+                    var unitPersistent = IDUtility.GetLinkedPersistentEntity(unitCombat);
+                    if (unitPersistent == null)
+                        continue;
+
+                    if (reaction.functionsPerUnit.functions != null)
+                    {
+                        foreach (var function in reaction.functionsPerUnit.functions)
+                            function?.Run();
+                    }
+
+                    if (reaction.functionsPerUnit.functionsTargeted != null)
+                    {
+                        foreach (var function in reaction.functionsPerUnit.functionsTargeted)
+                            function?.Run(unitPersistent);
+                    }
+                }
+            }
+
+            if (reaction.unitGroups != null && reaction.unitGroups.Count > 0)
+                ActivateUnitsForStateReaction(stateKey, reactionKey, reaction);
+
+            if (reaction.stepTransition != null && !string.IsNullOrEmpty(reaction.stepTransition.stepKey))
+                InvokeTransition(reaction.stepTransition.stepKey, null);
+
+            if (reaction.outcome != null)
+                EndCombatWithOutcome(reaction.outcome.type, reaction.outcome.early, reaction.outcome.instant);
+        }
+
+        /// <summary>
+        /// Source is the player base, Target the combat site, Province the site's province of
+        /// origin and SpecificProvince the named province.
+        /// </summary>
+        private static PersistentEntity GetMemoryChangeHost(DataBlockMemoryChangeGroupScenario group)
+        {
+            switch (group.context)
+            {
+                case MemoryChangeContextScenario.Source:
+                    return IDUtility.playerBasePersistent;
+                case MemoryChangeContextScenario.Target:
+                    return GetCombatSite();
+                case MemoryChangeContextScenario.Province:
+                    return IDUtility.GetLinkedPersistentEntity(ScenarioUtilityGeneration.GetCombatSiteProvince());
+                case MemoryChangeContextScenario.SpecificProvince:
+                    return string.IsNullOrEmpty(group.provinceKey) ? null : IDUtility.GetPersistentEntity(group.provinceKey);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Brings in the units pre-created for this state reaction's unit groups, like a step
+        /// does for its own groups.
+        /// </summary>
+        private static void ActivateUnitsForStateReaction(string stateKey, int reactionKey, DataBlockScenarioStateReaction reaction)
+        {
+            var combat = Contexts.sharedInstance.combat;
+            if (!combat.hasScenarioUnitLookupStates || combat.scenarioUnitLookupStates.statesToActivationsToSlots == null)
+                return;
+
+            if (!combat.scenarioUnitLookupStates.statesToActivationsToSlots.TryGetValue(stateKey, out var activations) ||
+                activations == null || !activations.TryGetValue(reactionKey, out var groups) || groups == null || groups.slotData == null)
+            {
+                Debug.LogWarning($"No units were registered for state {stateKey} reaction {reactionKey}");
+                return;
+            }
+
+            int unitsFriendly = 0;
+            int unitsEnemy = 0;
+            for (int i = 0; i < reaction.unitGroups.Count; i++)
+            {
+                var unitGroup = reaction.unitGroups[i];
+                if (unitGroup == null || (unitGroup.check != null && !unitGroup.check.IsPassed()))
+                    continue;
+
+                if (!groups.slotData.TryGetValue(i, out var unitIDs) || unitIDs == null)
+                    continue;
+
+                foreach (int unitID in unitIDs)
+                {
+                    var unitCombat = IDUtility.GetCombatEntity(unitID);
+                    var unitPersistent = IDUtility.GetLinkedPersistentEntity(unitCombat);
+                    if (unitCombat == null || unitPersistent == null)
+                        continue;
+
+                    unitCombat.isHidden = false;
+                    unitPersistent.isUnitDeployed = true;
+                    UpdateArrivalTime(unitCombat, true);
+                    CombatReplayHelper.OnUnitVisibilityChange(unitCombat);
+                    CIHelperOverlays.OnUnitEligibilityChange(unitPersistent);
+
+                    if (CombatUIUtility.IsUnitFriendly(unitPersistent))
+                        unitsFriendly += 1;
+                    else
+                        unitsEnemy += 1;
+                }
+            }
+
+            if (unitsEnemy > 0 && !IsCombatResolved())
+                AudioUtility.CreateAudioEvent("ui_new_wave");
+
+            Debug.Log($"State {stateKey} reaction {reactionKey} brought in {unitsFriendly} friendly and {unitsEnemy} hostile units");
         }
 
         #endregion
