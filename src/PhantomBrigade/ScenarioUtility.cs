@@ -1,7 +1,9 @@
 using System.Collections;
 using Entitas;
 using System.Collections.Generic;
+using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
+using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Game;
@@ -1940,6 +1942,223 @@ namespace PhantomBrigade
                 AudioUtility.CreateAudioEvent("ui_new_wave");
 
             Debug.Log($"State {stateKey} reaction {reactionKey} brought in {unitsFriendly} friendly and {unitsEnemy} hostile units");
+        }
+
+        #endregion
+
+        #region Validation and selection
+
+        /// <summary>
+        /// A scenario can start when it has processed core data and steps that include its start
+        /// step.
+        /// </summary>
+        public static bool IsScenarioValid(DataContainerScenario scenario)
+        {
+            if (scenario == null)
+            {
+                Debug.LogWarning("Scenario is invalid: no data");
+                return false;
+            }
+
+            if (scenario.coreProc == null || scenario.stepsProc == null || scenario.stepsProc.Count == 0)
+            {
+                Debug.LogWarning($"Scenario {scenario.key} is invalid: no processed core data or steps");
+                return false;
+            }
+
+            if (string.IsNullOrEmpty(scenario.coreProc.stepOnStart) || !scenario.stepsProc.ContainsKey(scenario.coreProc.stepOnStart))
+            {
+                Debug.LogWarning($"Scenario {scenario.key} is invalid: start step {scenario.coreProc.stepOnStart} is missing from its steps");
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// An area can host combat when it has spawn groups to field units on.
+        /// </summary>
+        public static bool IsAreaValid(DataContainerCombatArea area)
+        {
+            if (area == null)
+            {
+                Debug.LogWarning("Area is invalid: no data");
+                return false;
+            }
+
+            if (area.spawnGroupsProc == null || area.spawnGroupsProc.Count == 0)
+            {
+                Debug.LogWarning($"Area {area.key} is invalid: no spawn groups");
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Scenarios whose tags match the site blueprint's scenario tag filter; hidden scenarios
+        /// only when asked for.
+        /// </summary>
+        public static List<string> GetScenarioKeysFromSite(DataContainerOverworldEntityBlueprint siteBlueprint, bool includeHidden = false)
+        {
+            var result = new List<string>();
+            if (siteBlueprint == null || siteBlueprint.scenariosProcessed == null || siteBlueprint.scenariosProcessed.tags == null || siteBlueprint.scenariosProcessed.tags.Count == 0)
+                return result;
+
+            foreach (var kvp in DataMultiLinker<DataContainerScenario>.data)
+            {
+                var scenario = kvp.Value;
+                if (scenario == null || (!includeHidden && scenario.IsHidden()))
+                    continue;
+
+                if (AreTagsPresent(siteBlueprint.scenariosProcessed.tags, scenario.tagsProc))
+                    result.Add(kvp.Key);
+            }
+
+            return result;
+        }
+
+        #endregion
+
+        #region Unit changes
+
+        /// <summary>
+        /// Applies a step's unit changes to the named unit, or to every participant passing the
+        /// change's check: control and visibility flags, a delayed destruction, a new pose,
+        /// targeted functions and new actions.
+        /// </summary>
+        public static void ApplyUnitChanges(List<DataBlockScenarioUnitChangeChecked> unitChanges)
+        {
+            if (unitChanges == null)
+                return;
+
+            foreach (var change in unitChanges)
+            {
+                if (change == null)
+                    continue;
+
+                var units = new List<PersistentEntity>();
+                if (!string.IsNullOrEmpty(change.nameInternal))
+                {
+                    var unitNamed = IDUtility.GetPersistentEntity(change.nameInternal);
+                    if (unitNamed != null)
+                        units.Add(unitNamed);
+                }
+                else if (change.check != null)
+                {
+                    foreach (var unitPersistent in GetCombatParticipantUnits())
+                    {
+                        if (IsUnitMatchingCheck(unitPersistent, IDUtility.GetLinkedCombatEntity(unitPersistent), change.check, true, true, true))
+                            units.Add(unitPersistent);
+                    }
+                }
+
+                foreach (var unitPersistent in units)
+                {
+                    var unitCombat = IDUtility.GetLinkedCombatEntity(unitPersistent);
+                    if (unitCombat == null)
+                        continue;
+
+                    if (change.check != null && !string.IsNullOrEmpty(change.nameInternal) && !IsUnitMatchingCheck(unitPersistent, unitCombat, change.check, true, true, true))
+                        continue;
+
+                    ApplyUnitChange(unitPersistent, unitCombat, change);
+                }
+            }
+        }
+
+        private static void ApplyUnitChange(PersistentEntity unitPersistent, CombatEntity unitCombat, DataBlockScenarioUnitChange change)
+        {
+            if (change.flags != null)
+            {
+                unitCombat.isPlayerControllable = change.flags.playerControllable;
+                unitCombat.isAIControllable = change.flags.aiControllable;
+                unitCombat.isAIControllableNextTurn = change.flags.aiControllableNextTurn;
+                unitCombat.isHidden = !change.flags.visible;
+                CIHelperOverlays.OnUnitEligibilityChange(unitPersistent);
+            }
+
+            if (change.transform != null)
+            {
+                Vector3 direction = Quaternion.Euler(0f, change.transform.rotation, 0f) * Vector3.forward;
+                unitCombat.ForceUnitTransform(change.transform.position, direction, true);
+            }
+
+            if (change.functions != null)
+            {
+                foreach (var function in change.functions)
+                    function?.Run(unitPersistent);
+            }
+
+            if (change.actions != null && change.actions.Count > 0)
+                Co.Run(CreateUnitActionsIE(unitCombat, unitPersistent, change.actions));
+
+            if (change.destruction != null)
+            {
+                int unitCombatID = unitCombat.id.id;
+                Co.Delay(Mathf.Max(0f, change.destruction.delay), () =>
+                {
+                    var unitCombatDelayed = IDUtility.GetCombatEntity(unitCombatID);
+                    if (unitCombatDelayed != null)
+                        CombatActionEvent.OnDestruction(unitCombatDelayed, null, true);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Creates the given actions for a unit one frame apart, so each sees the ones before it.
+        /// Local start times count from the start of the turn. Targets come from the action's
+        /// target source: a unit becomes the targeted entity, anything else a targeted point.
+        /// Movement actions need a navigation path, which only the path painting and AI planning
+        /// produce, so they are skipped with a warning.
+        /// </summary>
+        public static IEnumerator CreateUnitActionsIE(CombatEntity unitCombat, PersistentEntity unitPersistent, List<DataBlockScenarioUnitChangeAction> actions)
+        {
+            if (unitCombat == null || actions == null)
+                yield break;
+
+            var actionsCopied = new List<DataBlockScenarioUnitChangeAction>(actions);
+            foreach (var actionData in actionsCopied)
+            {
+                yield return null;
+
+                if (actionData == null || string.IsNullOrEmpty(actionData.key) || unitCombat.isDestroyed)
+                    continue;
+
+                var data = DataMultiLinker<DataContainerAction>.GetEntry(actionData.key, false);
+                if (data == null)
+                {
+                    Debug.LogWarning($"Failed to create action {actionData.key} for unit {unitPersistent.ToLog()}: no such action");
+                    continue;
+                }
+
+                if (data.dataMovement != null)
+                {
+                    Debug.LogWarning($"Skipping movement action {actionData.key} for unit {unitPersistent.ToLog()}: movement needs a navigation path");
+                    continue;
+                }
+
+                float startTime = actionData.startTime;
+                if (actionData.startTimeIsLocal)
+                    startTime += Contexts.sharedInstance.combat.simulationTime.f;
+
+                var action = DataHelperAction.InstantiateAction(unitCombat, actionData.key, startTime, out bool valid);
+                if (!valid || action == null)
+                    continue;
+
+                if (actionData.durationVariable != null)
+                    action.ReplaceDuration(actionData.durationVariable.f);
+
+                action.isLocked = actionData.locked;
+
+                if (actionData.target != null && GetTarget(unitCombat, actionData.target, out var targetPosition, out _, out var targetEntity))
+                {
+                    if (targetEntity != null && targetEntity != unitCombat)
+                        action.ReplaceTargetedEntity(targetEntity.id.id);
+                    else
+                        action.ReplaceTargetedPoint(targetPosition);
+                }
+            }
         }
 
         #endregion
