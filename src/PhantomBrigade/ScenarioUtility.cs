@@ -2163,6 +2163,87 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Scenario generation
+
+        /// <summary>
+        /// Rebuilds the processed form of the combat's scenario with the random generator seeded,
+        /// so the same key and seed always give the same result: steps and states are fresh copies
+        /// of their sources, then the unit blocks of the combat site's blueprint are inserted into
+        /// the steps and reactions whose tags they name. Without arguments the current combat's
+        /// key and seed are used.
+        /// </summary>
+        public static void RegenerateCurrentScenario(string scenarioKey = null, int scenarioSeed = 0)
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (string.IsNullOrEmpty(scenarioKey))
+            {
+                if (!persistent.hasCombatScenarioKey)
+                {
+                    Debug.LogWarning("Failed to regenerate scenario: no scenario key given or stored");
+                    return;
+                }
+                scenarioKey = persistent.combatScenarioKey.s;
+                scenarioSeed = persistent.combatScenarioKey.seed;
+            }
+
+            var scenario = DataMultiLinker<DataContainerScenario>.GetEntry(scenarioKey, false);
+            if (scenario == null)
+            {
+                Debug.LogWarning($"Failed to regenerate scenario {scenarioKey}: no such scenario");
+                return;
+            }
+
+            var randomState = Random.state;
+            Random.InitState(scenarioSeed);
+
+            DataMultiLinkerScenario.ProcessRelated(scenario);
+            scenario.stepsProc = CloneEntries(scenario.stepsProc);
+            scenario.statesProc = CloneEntries(scenario.statesProc);
+
+            var siteOverworld = IDUtility.GetLinkedOverworldEntity(GetCombatSite());
+            var siteBlueprint = siteOverworld != null && siteOverworld.hasDataLinkOverworldEntityBlueprint ? siteOverworld.dataLinkOverworldEntityBlueprint.data : null;
+            if (siteBlueprint != null && siteBlueprint.scenarioUnitsProcessed != null)
+                ScenarioUtilityGeneration.InsertUnitBlocks(scenario, siteBlueprint.scenarioUnitsProcessed, $"site blueprint {siteBlueprint.key}");
+
+            scenario.RefreshNonSerializedDataProcessed();
+            Random.state = randomState;
+
+            Debug.Log($"Regenerated scenario {scenarioKey} with seed {scenarioSeed}");
+        }
+
+        private static SortedDictionary<string, T> CloneEntries<T>(SortedDictionary<string, T> source) where T : class
+        {
+            if (source == null)
+                return null;
+
+            var result = new SortedDictionary<string, T>();
+            foreach (var kvp in source)
+                result[kvp.Key] = kvp.Value != null ? UtilitiesYAML.CloneThroughYaml(kvp.Value) : null;
+            return result;
+        }
+
+        /// <summary>
+        /// Debug start of a scenario on the test site, on the given area or, without one, on an
+        /// area the scenario picks; the active combat modifiers carry over.
+        /// </summary>
+        public static void ForceScenarioAndArea(DataContainerScenario scenario, DataContainerCombatArea area, int seed = 0)
+        {
+            if (scenario == null)
+                return;
+
+            var site = IDUtility.GetPersistentEntity("site_intro");
+            if (site == null)
+            {
+                Debug.LogWarning($"Failed to start scenario {scenario.key}: test site site_intro is missing");
+                return;
+            }
+
+            Debug.Log($"Forcing scenario {scenario.key} on area {(area != null ? area.key : "-")} with seed {seed}");
+            Contexts.sharedInstance.persistent.ReplaceCombatRequest(true, scenario.key, seed, area != null ? area.key : null, site.id.id, new HashSet<string>(combatModifiers), false);
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
