@@ -1450,8 +1450,7 @@ namespace PhantomBrigade
                 return;
 
             Debug.Log($"Destroying combat site {IDUtility.ToLog(combatSitePersistent)}: its blueprint removes it on defeat");
-            combatSiteOverworld.isDestroyed = true;
-            combatSitePersistent.isDestroyed = true;
+            OverworldUtility.TryDestroySite(combatSiteOverworld);
         }
 
         #endregion
@@ -2240,6 +2239,51 @@ namespace PhantomBrigade
 
             Debug.Log($"Forcing scenario {scenario.key} on area {(area != null ? area.key : "-")} with seed {seed}");
             Contexts.sharedInstance.persistent.ReplaceCombatRequest(true, scenario.key, seed, area != null ? area.key : null, site.id.id, new HashSet<string>(combatModifiers), false);
+        }
+
+        #endregion
+
+        #region Briefing
+
+        /// <summary>
+        /// Opens the pre-combat briefing on the base: combat is marked incoming, the squad is
+        /// filled for scenarios that field it, and the base state and briefing view are entered.
+        /// </summary>
+        public static void EnterCombatBriefing()
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            persistent.isCombatIncoming = true;
+
+            var scenario = GetCurrentScenario(true);
+            if (scenario != null && scenario.entryProc != null && scenario.entryProc.squadUsed)
+                OverworldUtility.AutofillPlayerSquad(scenario);
+
+            CIViewOverworldNav.ins.SetCombatMode(true);
+            CIViewOverworldNav.ins.OnClickBase(true);
+            Co.DelayFrames(1, () => CIViewBaseBriefingV2.ins.TryEntry());
+        }
+
+        /// <summary>
+        /// Leaves the briefing without fighting: a smoke escape spends one charge, the site can be
+        /// sent into recovery so it does not engage again at once, the combat request is undone and
+        /// the game returns to the overworld.
+        /// </summary>
+        public static void ExitBriefing(bool consumeSmokeCharge = false, bool forceSiteRecovery = false)
+        {
+            var siteOverworld = IDUtility.GetLinkedOverworldEntity(GetCombatSite());
+
+            if (consumeSmokeCharge && IDUtility.playerBasePersistent != null)
+                EquipmentUtility.ModifyResourceInInventory(IDUtility.playerBasePersistent, "item_block_combat", -1f);
+
+            if (forceSiteRecovery && siteOverworld != null)
+                siteOverworld.ForceRecovery();
+
+            CombatRequestSystem.CancelLoading("Player left the briefing");
+            CIViewOverworldNav.ins.SetCombatMode(false);
+
+            var game = Contexts.sharedInstance.game;
+            if (IDUtility.IsGameState(GameStates.basecrawler) && !game.hasGameControllerStatePopRequest)
+                game.ReplaceGameControllerStatePopRequest(GameStates.overworld);
         }
 
         #endregion
