@@ -2000,8 +2000,15 @@ namespace PhantomBrigade
         /// </summary>
         public static List<string> GetScenarioKeysFromSite(DataContainerOverworldEntityBlueprint siteBlueprint, bool includeHidden = false)
         {
+            if (siteBlueprint == null || siteBlueprint.scenariosProcessed == null)
+                return new List<string>();
+            return GetScenarioKeysWithTags(siteBlueprint.scenariosProcessed.tags, includeHidden);
+        }
+
+        private static List<string> GetScenarioKeysWithTags(SortedDictionary<string, bool> tagFilter, bool includeHidden)
+        {
             var result = new List<string>();
-            if (siteBlueprint == null || siteBlueprint.scenariosProcessed == null || siteBlueprint.scenariosProcessed.tags == null || siteBlueprint.scenariosProcessed.tags.Count == 0)
+            if (tagFilter == null || tagFilter.Count == 0)
                 return result;
 
             foreach (var kvp in DataMultiLinker<DataContainerScenario>.data)
@@ -2010,11 +2017,48 @@ namespace PhantomBrigade
                 if (scenario == null || (!includeHidden && scenario.IsHidden()))
                     continue;
 
-                if (AreTagsPresent(siteBlueprint.scenariosProcessed.tags, scenario.tagsProc))
+                if (AreTagsPresent(tagFilter, scenario.tagsProc))
                     result.Add(kvp.Key);
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Starts the combat an event option asks for: a random scenario matching the option's
+        /// scenario tags (or the target's), on the target as combat site, with the modifiers
+        /// chosen on the event screen.
+        /// </summary>
+        public static void StartCombatFromBlock(PersistentEntity basePersistent, PersistentEntity targetPersistent, DataContainerOverworldEvent eventData, DataBlockOverworldEventCombat combatData, HashSet<string> modifiersActive)
+        {
+            string context = $"event {(eventData != null ? eventData.key : "-")}, base {IDUtility.ToLog(basePersistent)}, target {IDUtility.ToLog(targetPersistent)}";
+            if (combatData == null || targetPersistent == null)
+            {
+                Debug.LogWarning($"Failed to start combat from {context}: no combat data or target");
+                return;
+            }
+
+            SortedDictionary<string, bool> tagFilter = combatData.scenarioTags;
+            if (combatData.scenarioTagsFromTarget)
+            {
+                var targetOverworld = IDUtility.GetLinkedOverworldEntity(targetPersistent);
+                var blueprint = targetOverworld != null && targetOverworld.hasDataLinkOverworldEntityBlueprint ? targetOverworld.dataLinkOverworldEntityBlueprint.data : null;
+                tagFilter = blueprint != null && blueprint.scenariosProcessed != null ? blueprint.scenariosProcessed.tags : null;
+            }
+
+            var scenarioKeys = GetScenarioKeysWithTags(tagFilter, false);
+            if (scenarioKeys.Count == 0)
+            {
+                Debug.LogWarning($"Failed to start combat from {context}: no scenario matches tags {(tagFilter != null ? tagFilter.ToStringFormattedKeyValuePairs() : "-")}");
+                return;
+            }
+
+            string scenarioKey = scenarioKeys.GetRandomEntry();
+            int scenarioSeed = Random.Range(0, int.MaxValue);
+            var modifiers = modifiersActive != null ? new HashSet<string>(modifiersActive) : new HashSet<string>();
+
+            Debug.Log($"Starting combat from {context} | Scenario: {scenarioKey} | Seed: {scenarioSeed} | Optional: {combatData.optional}");
+            Contexts.sharedInstance.persistent.ReplaceCombatRequest(false, scenarioKey, scenarioSeed, null, targetPersistent.id.id, modifiers, combatData.optional);
         }
 
         #endregion
