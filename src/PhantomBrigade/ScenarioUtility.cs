@@ -2332,6 +2332,76 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Scenario visuals and squad
+
+        /// <summary>
+        /// Rebuilds the world markers of every scenario state and applies their visibility.
+        /// </summary>
+        public static void SetupScenarioVisuals(DataContainerScenario scenario)
+        {
+            WorldUICombat.OnStateLocationCleanup();
+            if (scenario == null || scenario.statesProc == null)
+                return;
+
+            foreach (var kvp in scenario.statesProc)
+            {
+                if (kvp.Value != null)
+                    WorldUICombat.OnStateSetup(kvp.Key, kvp.Value);
+            }
+
+            WorldUICombat.RefreshStateVisibility();
+        }
+
+        /// <summary>
+        /// Keeps the squad composition usable: slots lose units that are gone, wrecked or no
+        /// longer on the player base and pilots that are gone or dead; a unit or pilot named in
+        /// two slots keeps only the first; and with a scenario incoming the squad is cut to the
+        /// size it fields.
+        /// </summary>
+        public static void ValidateSquad()
+        {
+            var persistent = Contexts.sharedInstance.persistent;
+            if (!persistent.hasSquadComposition || persistent.squadComposition.slots == null)
+                return;
+
+            var slots = persistent.squadComposition.slots;
+            var playerBase = IDUtility.playerBasePersistent;
+            var namesUsed = new HashSet<string>();
+
+            foreach (var slot in slots)
+            {
+                if (slot == null)
+                    continue;
+
+                if (!string.IsNullOrEmpty(slot.unitNameInternal))
+                {
+                    var unit = IDUtility.GetPersistentEntity(slot.unitNameInternal);
+                    bool unitValid = unit != null && !unit.isDestroyed && !unit.isWrecked && (playerBase == null || IDUtility.GetPersistentParent(unit) == playerBase);
+                    if (!unitValid || !namesUsed.Add(slot.unitNameInternal))
+                        slot.unitNameInternal = null;
+                }
+
+                if (!string.IsNullOrEmpty(slot.pilotNameInternal))
+                {
+                    var pilot = IDUtility.GetPersistentEntity(slot.pilotNameInternal);
+                    bool pilotValid = pilot != null && !pilot.isDestroyed && pilot.isPilotTag && !pilot.isDeceased;
+                    if (!pilotValid || !namesUsed.Add(slot.pilotNameInternal))
+                        slot.pilotNameInternal = null;
+                }
+            }
+
+            slots.RemoveAll(slot => slot == null);
+
+            var scenario = persistent.isCombatIncoming ? GetCurrentScenario() : null;
+            int squadSize = scenario != null && scenario.entryProc != null && scenario.entryProc.squadUsed ? Mathf.Max(0, scenario.entryProc.squadSize) : -1;
+            if (squadSize >= 0 && slots.Count > squadSize)
+                slots.RemoveRange(squadSize, slots.Count - squadSize);
+
+            persistent.ReplaceSquadComposition(slots);
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
