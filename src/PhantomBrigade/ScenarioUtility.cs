@@ -1775,15 +1775,7 @@ namespace PhantomBrigade
             var persistent = Contexts.sharedInstance.persistent;
 
             if (reaction.commsOnStart != null && reaction.commsOnStart.Count > 0)
-            {
-                var queue = combat.hasScenarioPlaybackQueueComms && combat.scenarioPlaybackQueueComms.queue != null ? combat.scenarioPlaybackQueueComms.queue : new List<ScenarioScheduledComms>();
-                foreach (var comms in reaction.commsOnStart)
-                {
-                    if (comms != null && !string.IsNullOrEmpty(comms.key))
-                        queue.Add(new ScenarioScheduledComms { key = comms.key, timeRemaining = comms.time });
-                }
-                combat.ReplaceScenarioPlaybackQueueComms(queue);
-            }
+                CIViewCombatComms.ScheduleMessageGroup(reaction.commsOnStart);
 
             if (reaction.memoryChanges != null)
             {
