@@ -2394,6 +2394,81 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Level destruction
+
+        private static bool IsPointDestructible(Area.AreaVolumePoint point)
+        {
+            return point != null && point.destructible && !point.indestructibleIndirect && point.pointState != Area.AreaVolumePointState.Empty;
+        }
+
+        private static bool IsPointDestroyed(Area.AreaVolumePoint point)
+        {
+            return point.pointState == Area.AreaVolumePointState.FullDestroyed || point.integrity <= 0f;
+        }
+
+        /// <summary>
+        /// The state of the level inside the volume tied to a scenario state: mean integrity of
+        /// its destructible points (1 when it has none), how many are destroyed and how many
+        /// there are. Volume origin and size count point cells, ends inclusive of the origin.
+        /// </summary>
+        public static void GetVolumeState(string stateKey, out float integrity, out int destroyedPoints, out int destructiblePoints)
+        {
+            integrity = 1f;
+            destroyedPoints = 0;
+            destructiblePoints = 0;
+
+            var combat = Contexts.sharedInstance.combat;
+            if (!combat.hasScenarioStateVolume || combat.scenarioStateVolume.s == null || !combat.scenarioStateVolume.s.TryGetValue(stateKey ?? string.Empty, out var volumeKey))
+                return;
+
+            var volume = GetVolumeFromCurrentArea(volumeKey);
+            var areaManager = CombatSceneHelper.ins != null ? CombatSceneHelper.ins.areaManager : null;
+            if (volume == null || areaManager == null || areaManager.points == null)
+                return;
+
+            Vector3Int min = volume.origin;
+            Vector3Int max = volume.origin + volume.size;
+            float integritySum = 0f;
+
+            foreach (var point in areaManager.points)
+            {
+                if (!IsPointDestructible(point))
+                    continue;
+
+                var index = point.pointPositionIndex;
+                if (index.x < min.x || index.y < min.y || index.z < min.z || index.x >= max.x || index.y >= max.y || index.z >= max.z)
+                    continue;
+
+                destructiblePoints += 1;
+                integritySum += Mathf.Clamp01(point.integrity);
+                if (IsPointDestroyed(point))
+                    destroyedPoints += 1;
+            }
+
+            if (destructiblePoints > 0)
+                integrity = integritySum / destructiblePoints;
+        }
+
+        /// <summary>
+        /// How many destructible points of the level were destroyed in this combat.
+        /// </summary>
+        public static float GetTotalPointsDestroyed()
+        {
+            var areaManager = CombatSceneHelper.ins != null ? CombatSceneHelper.ins.areaManager : null;
+            if (areaManager == null || areaManager.points == null)
+                return 0f;
+
+            int count = 0;
+            foreach (var point in areaManager.points)
+            {
+                if (IsPointDestructible(point) && IsPointDestroyed(point))
+                    count += 1;
+            }
+            return count;
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
