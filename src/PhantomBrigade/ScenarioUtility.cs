@@ -2467,6 +2467,26 @@ namespace PhantomBrigade
             return count;
         }
 
+
+        /// <summary>
+        /// Applies the combat biome to the freshly loaded area: the biome last applied (the one a
+        /// save restores), or the neutral biome when none was.
+        /// </summary>
+        public static void RefreshBiome(DataContainerCombatArea area)
+        {
+            var sceneHelper = CombatSceneHelper.ins;
+            if (sceneHelper == null || sceneHelper.materialHelper == null)
+                return;
+
+            var biome = CombatMaterialHelper.biomeLast ?? DataMultiLinker<DataContainerCombatBiome>.GetEntry("mossy_neutral", false);
+            if (biome == null)
+            {
+                Debug.LogWarning($"Failed to apply a biome to area {(area != null ? area.key : "-")}: no biome data");
+                return;
+            }
+
+            sceneHelper.materialHelper.ApplyBiome(biome, false);
+        }
         #endregion
 
         #region Outcome
