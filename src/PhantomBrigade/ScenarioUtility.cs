@@ -2489,6 +2489,98 @@ namespace PhantomBrigade
         }
         #endregion
 
+        #region Unit groups
+
+        /// <summary>
+        /// Chooses the units for a scenario slot before combat: a linked group by key, a filtered
+        /// group at random among the listed groups matching its tags, or the slot's embedded
+        /// units. Linked and filtered picks are saved by key and grade (the slot's base grade,
+        /// held to the grades the group has) so the setup can be rebuilt; the count is the most
+        /// units the chosen grade can field, which the spawn group must hold.
+        /// </summary>
+        public static void PickUnitGroup
+        (
+            DataContainerScenario scenario,
+            DataContainerCombatArea area,
+            int index,
+            DataBlockScenarioUnitGroup slot,
+            PersistentEntity combatSitePersistent,
+            out bool unitGroupSaved,
+            out string unitGroupKey,
+            out int unitGroupGrade,
+            out int unitCount
+        )
+        {
+            unitGroupSaved = false;
+            unitGroupKey = null;
+            unitGroupGrade = slot != null ? Mathf.Max(0, slot.baseGrade) : 0;
+            unitCount = 0;
+
+            if (slot == null)
+                return;
+
+            string context = $"scenario {(scenario != null ? scenario.key : "-")}, area {(area != null ? area.key : "-")}, slot {index}, site {IDUtility.ToLog(combatSitePersistent)}";
+
+            if (slot is DataBlockScenarioUnitGroupEmbedded embedded)
+            {
+                unitCount = GetUnitCountMax(embedded.units);
+                return;
+            }
+
+            DataContainerCombatUnitGroup group = null;
+            if (slot is DataBlockScenarioUnitGroupLink link)
+            {
+                group = DataMultiLinker<DataContainerCombatUnitGroup>.GetEntry(link.key, false);
+            }
+            else if (slot is DataBlockScenarioUnitGroupFilter filter)
+            {
+                var candidates = new List<DataContainerCombatUnitGroup>();
+                foreach (var candidate in DataMultiLinker<DataContainerCombatUnitGroup>.data.Values)
+                {
+                    if (candidate == null || candidate.hidden || !candidate.listed || candidate.unitsPerGrade == null || candidate.unitsPerGrade.Count == 0)
+                        continue;
+
+                    var candidateTags = candidate.tags != null ? candidate.tags : new HashSet<string>();
+                    if (AreTagsPresent(filter.tags, candidateTags))
+                        candidates.Add(candidate);
+                }
+
+                if (candidates.Count > 0)
+                    group = candidates.GetRandomEntry();
+            }
+
+            if (group == null || group.unitsPerGrade == null || group.unitsPerGrade.Count == 0)
+            {
+                Debug.LogWarning($"Failed to pick a unit group ({context}): {slot.GetDescription()} resolves to no group with units");
+                return;
+            }
+
+            unitGroupSaved = true;
+            unitGroupKey = group.key;
+            unitGroupGrade = Mathf.Clamp(unitGroupGrade, 0, group.unitsPerGrade.Count - 1);
+            var grade = group.unitsPerGrade[unitGroupGrade];
+            unitCount = grade != null ? GetUnitCountMax(grade.units) : 0;
+
+            if (DataShortcuts.sim.logScenarioGeneration)
+                Debug.Log($"Picked unit group {unitGroupKey} grade {unitGroupGrade} with up to {unitCount} units ({context})");
+        }
+
+        private static int GetUnitCountMax(List<DataBlockScenarioUnitResolver> units)
+        {
+            int count = 0;
+            if (units == null)
+                return count;
+
+            foreach (var unit in units)
+            {
+                if (unit != null)
+                    count += unit.countRandom ? unit.countMax : unit.countMin;
+            }
+            return count;
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
