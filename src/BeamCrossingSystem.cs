@@ -3,7 +3,6 @@ using System;
 using Entitas;
 using PhantomBrigade;
 using PhantomBrigade.Combat.Components;
-using Content.Code.CombatOverhaul.Combat.Features.EnergyBeams.Utilities;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using PhantomBrigade.Data;

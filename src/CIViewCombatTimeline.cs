@@ -9,7 +9,6 @@ using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Overworld;
 
-using Combat.UI.Isolines;
 
 public class CIViewCombatTimeline : CIView, IViewLocalized
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Combat.Components;
 using Entitas;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
