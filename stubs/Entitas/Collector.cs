@@ -39,7 +39,10 @@ namespace Entitas
         /// <summary>The entities of the matcher's group, as the group's shared array.</summary>
         public static TEntity[] GetEntities<TEntity>(this IContext<TEntity> context, IMatcher<TEntity> matcher) where TEntity : class, IEntity
             => context.GetGroup(matcher).GetEntities();
+    }
 
+    public static class CollectorContextExtension
+    {
         /// <summary>A collector of the entities that enter the matcher's group.</summary>
         public static ICollector<TEntity> CreateCollector<TEntity>(this IContext<TEntity> context, IMatcher<TEntity> matcher) where TEntity : class, IEntity
             => context.CreateCollector(matcher.Added());

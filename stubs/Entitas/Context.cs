@@ -94,6 +94,8 @@ namespace Entitas
 
         public ContextInfo contextInfo => _contextInfo;
         public int count => _entities.Count;
+        /// <summary>Destroyed entities that something still retains.</summary>
+        public int retainedEntitiesCount => _retainedEntities.Count;
 
         /// <summary>Takes a destroyed and released entity back when there is one, else builds a new one.</summary>
         public TEntity CreateEntity()

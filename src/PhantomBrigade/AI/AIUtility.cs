@@ -412,7 +412,7 @@ namespace PhantomBrigade.AI
         /// Returns (planned heat, overheat limit). Planned heat is 0 when none has been computed
         /// yet.
         /// </summary>
-        public static (float, float) GetHeatInfo(AIEntity p_entity)
+        public static (float currentHeat, float heatMax) GetHeatInfo(AIEntity p_entity)
         {
             CombatEntity combatEnt = IDUtility.GetCombatEntity(p_entity.contextLinkCombat.id);
             if(combatEnt == null || !combatEnt.hasHeat)

@@ -87,6 +87,15 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
+        /// The pilot's callsign: its override when set, else the stored index's text.
+        /// </summary>
+        public static string GetPilotCallsignText(this PersistentEntity pilot)
+        {
+            GetPilotIdentificationText(pilot, out _, out string callsign);
+            return callsign;
+        }
+
+        /// <summary>
         /// Given and family name joined with a space.
         /// </summary>
         public static string GetPilotNameTextFromIndexes(int indexPrimary, int indexSecondary)

@@ -1,4 +1,5 @@
 using System.IO;
+using PhantomBrigade.Data;
 
 namespace PhantomBrigade.AI.BT
 {

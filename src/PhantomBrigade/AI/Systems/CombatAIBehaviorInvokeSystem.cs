@@ -123,7 +123,7 @@ namespace PhantomBrigade.AI.Systems
                 CombatAITargetingUtils.TargetingProfile profile = new CombatAITargetingUtils.TargetingProfile
                 {
                     priority = profileData.priority,
-                    coefficients = new float[(int)CombatAITargetingUtils.StatType._COUNT],
+                    coefficients = new float[(int)CombatAITargetingUtils.StatType.Count],
                 };
                 foreach (var valueKvp in profileData.values)
                 {
@@ -138,9 +138,9 @@ namespace PhantomBrigade.AI.Systems
                 defaultProfile = new CombatAITargetingUtils.TargetingProfile
                 {
                     priority = -1,
-                    coefficients = new float[(int)CombatAITargetingUtils.StatType._COUNT],
+                    coefficients = new float[(int)CombatAITargetingUtils.StatType.Count],
                 };
-                defaultProfile.coefficients[(int)CombatAITargetingUtils.StatType.Hitscore] = 1f;
+                defaultProfile.coefficients[(int)CombatAITargetingUtils.StatType.AnyAttackFalloff] = 1f;
             }
         }
         
@@ -545,7 +545,7 @@ namespace PhantomBrigade.AI.Systems
                         ++targetingNum;
                         // Counting how many units already chose a target lets later agents'
                         // profiles weigh it down or up.
-                        ++bestTarget.stats[(int)CombatAITargetingUtils.StatType.TargetedByUnits];
+                        ++bestTarget.stats[(int)CombatAITargetingUtils.StatType.TargetedCount];
                     }
                 }
             }

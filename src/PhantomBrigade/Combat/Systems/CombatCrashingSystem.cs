@@ -3,6 +3,7 @@ using System.Linq;
 using Entitas;
 using PhantomBrigade.Combat.View;
 using PhantomBrigade.Data;
+using PhantomBrigade.Combat.Components;
 using RootMotion.Dynamics;
 using UnityEngine;
 

@@ -426,7 +426,7 @@ namespace PhantomBrigade.Combat.Systems
                             // heat tick.
                             float level = CalcLevelMultiplier(simSettings.buildupLevelOffsetScalar, simSettings.buildupLevelMinScalar, simSettings.buildupLevelMaxScalar, levelOut, levelIn);
 
-                            UnitStatusSource source = damageEvent.isDamageHeat ? UnitStatusSource.Heat : UnitStatusSource.Integrity;
+                            UnitStatusSource source = damageEvent.isDamageHeat ? UnitStatusSource.Overheat : UnitStatusSource.Hit;
                             UnitStatusUtility.OffsetBuildup(eventTarget, inflictedBuildup.key, buildupInflicted * level, source);
                         }
 

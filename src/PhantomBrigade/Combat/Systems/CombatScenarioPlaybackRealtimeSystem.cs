@@ -2,6 +2,7 @@ using Entitas;
 using PhantomBrigade.Data;
 using PhantomBrigade.Game;
 using UnityEngine;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {

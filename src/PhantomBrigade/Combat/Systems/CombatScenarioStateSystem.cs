@@ -5,6 +5,7 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Game;
 using UnityEngine;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -6,6 +6,7 @@ using PhantomBrigade.Combat;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {

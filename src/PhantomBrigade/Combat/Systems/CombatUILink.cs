@@ -9,6 +9,7 @@ using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input.Components;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {
@@ -185,7 +186,7 @@ namespace PhantomBrigade.Combat.Systems
                 return;
             }
 
-            if (dataCore.paintingType != ActionPaintingType.None)
+            if (dataCore.paintingType != PaintingType.Wait)
             {
                 return;
             }

@@ -3,6 +3,7 @@ using Entitas;
 using PhantomBrigade.Data;
 using PhantomBrigade.Overworld.Systems;
 using UnityEngine;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade.Combat.Systems
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using Entitas;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Overworld;
+using PhantomBrigade.Data;
 using UnityEngine;
 
 namespace PhantomBrigade.Combat.Systems

@@ -1,4 +1,5 @@
 using PhantomBrigade.Data;
+using PhantomBrigade.Combat.Components;
 using UnityEngine;
 
 namespace PhantomBrigade.Combat.Systems

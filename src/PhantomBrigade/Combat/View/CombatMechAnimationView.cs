@@ -81,7 +81,7 @@ namespace PhantomBrigade.Combat.View
 		public float debugSnapshotHueSpeed = 734.8423f;
 		public bool debugSnapshotsRotationEnabled = true;
 		public List<CombatMechAnimationSnapshot> debugSnapshots = new List<CombatMechAnimationSnapshot>();
-		public CombatMechAnimationSnapshot debugSnapshotSelected = null;
+		public CombatMechAnimationSnapshot? debugSnapshotSelected = null;
 
 		// Refs to components
 
@@ -543,8 +543,8 @@ namespace PhantomBrigade.Combat.View
 		public float equipmentActionEndTimer = 0.0f;
 		public float equipmentActionDuration = 0.0f;
 		public float equipmentActionStart = 0.0f;
-		public EquipmentActionStage equipmentActionStage = EquipmentActionStage.None;
-		public EquipmentActionSide equipmentActionSide = EquipmentActionSide.None;
+		public EquipmentActionStage equipmentActionStage = EquipmentActionStage.Inactive;
+		public EquipmentActionSide equipmentActionSide = EquipmentActionSide.Inactive;
 
 		public bool isAimingLast = false;
 		public bool isAimingLLast = false;

@@ -45,7 +45,7 @@ namespace PhantomBrigade.Combat.View
             if (visualManager == null)
                 return;
 
-            PhantomBrigade.UnitLightManager lm = visualManager.GetLightManager();
+            UnitLightManager lm = visualManager.GetLightManager();
             if (lm == null)
                 return;
 
@@ -60,7 +60,7 @@ namespace PhantomBrigade.Combat.View
             if (visualManager == null)
                 return;
 
-            PhantomBrigade.UnitLightManager lm = visualManager.GetLightManager();
+            UnitLightManager lm = visualManager.GetLightManager();
             if (lm == null)
                 return;
 

@@ -184,7 +184,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 
             // don't bother moving if target position is invalid
             bool movementRestricted = AIUtility.GetIsMovementRestricted(p_myEntity);
-            if (AINavigationService.ins.RequestCostGraph(target, movementRestricted) == RequestCostGraphResult.InvalidAreaMaterial)
+            if (AINavigationService.ins.RequestCostGraph(target, movementRestricted) == AINavigationService.RequestStatus.Failed)
             {
                 return BTStatus.Blocked;
             }

@@ -83,7 +83,7 @@ namespace PhantomBrigade.AI.BT.Nodes
             bool movementRestricted = AIUtility.GetIsMovementRestricted(p_myEntity);
             // The cost graph is built around the target position, so an invalid area material
             // there blocks the retreat and no path is searched.
-            if (AINavigationService.ins.RequestCostGraph(targetPos, movementRestricted) == RequestCostGraphResult.InvalidAreaMaterial)
+            if (AINavigationService.ins.RequestCostGraph(targetPos, movementRestricted) == AINavigationService.RequestStatus.Failed)
             {
                 return BTStatus.Blocked;
             }

@@ -30,7 +30,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 			var actionCurrent = AIUtility.GetCurrentEquipmentUse(p_myEntity);
 			// With no current equipment use, the suggested one stands in; with neither, movement
 			// counts as allowed.
-			if (actionCurrent == AIActionType.Invalid)
+			if (actionCurrent == AIActionType.None)
 			{
 				if (p_myEntity.hasSuggestedEquipmentUse)
 					actionCurrent = p_myEntity.suggestedEquipmentUse.suggestion.m_actionType;

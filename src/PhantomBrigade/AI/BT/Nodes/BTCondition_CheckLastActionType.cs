@@ -31,7 +31,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 		{
 			// With no recorded action the type is Invalid, so checking for Invalid with true
 			// succeeds.
-			var actionType = p_myEntity.hasLastPlannedActionType ? p_myEntity.lastPlannedActionType.actionType : AIActionType.Invalid;
+			var actionType = p_myEntity.hasLastPlannedActionType ? p_myEntity.lastPlannedActionType.actionType : AIActionType.None;
 			if ((actionType == m_actionType) != m_checkValue)
 				return BTStatus.Failed;
 
