@@ -150,7 +150,7 @@ public class CIElement
     /// press 1 fully overrides hover. The results are kept in the last-value fields even when apply
     /// is false.
     /// </summary>
-    public void Update(float hover, float press, bool apply = true)
+    public void Update(float hover, float press = 0f, bool apply = true)
     {
         if (!Application.isPlaying || widget == null)
             return;

@@ -153,7 +153,7 @@ public class CIHelperEquipmentSelectorSalvage : MonoBehaviour
         labelLeftSubtitle.color = UtilityColor.WithAlpha(Color.white, 1f);
     }
 
-    public void ConfigureForEquipment(EquipmentEntity entity, bool updateDetails = true, float costMultiplier = 1f)
+    public void ConfigureForEquipment(EquipmentEntity entity, bool updateSelection = true, float costMultiplier = 1f)
     {
         if (entity == null) return;
 
@@ -213,9 +213,9 @@ public class CIHelperEquipmentSelectorSalvage : MonoBehaviour
         // cost label.
         OnInputStateChanged(inputState);
         // Updating details sets the toggle instantly; a decision-only refresh animates it.
-        OnDecisionChanged(selected, dismantled, !updateDetails);
+        OnDecisionChanged(selected, dismantled, !updateSelection);
 
-        if(updateDetails)
+        if(updateSelection)
         {
             if (entity.isPart)
             {

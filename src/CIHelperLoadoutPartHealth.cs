@@ -50,8 +50,8 @@ public class CIHelperLoadoutPartHealth : MonoBehaviour
 
 	public void RedrawWithComparison(int integrity, int integrityCompared, int barrier, int barrierCompared)
 	{
-		labelLeftValue.text = DataHelperStats.GetComparedValueText(integrity, integrityCompared, 0f, not_zero: true, reverse: false);
-		labelRightValue.text = DataHelperStats.GetComparedValueText(barrier, barrierCompared, 0f, not_zero: true, reverse: false);
+		labelLeftValue.text = DataHelperStats.GetComparedValueText(integrity, integrityCompared, 0f, colorTagUsed: true, colorInverted: false);
+		labelRightValue.text = DataHelperStats.GetComparedValueText(barrier, barrierCompared, 0f, colorTagUsed: true, colorInverted: false);
 		// Integrity plus barrier of zero gives a NaN share here, because the barrier guard above
 		// is not repeated.
 		float num = Mathf.Clamp01((float)barrier / (float)(integrity + barrier));

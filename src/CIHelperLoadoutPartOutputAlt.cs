@@ -119,7 +119,7 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		// tooltip.
 		Txt.Get("ui_base", "inventory_info_status_buildup_header");
 		string text = Txt.Get("ui_base", "inventory_info_status_buildup_desc");
-		string statusDescriptionEmbedded = UnitStatusUtility.GetStatusDescriptionEmbedded(status, detail: true, showFunctionality: true);
+		string statusDescriptionEmbedded = UnitStatusUtility.GetStatusDescriptionEmbedded(status, true, true);
 		instanceFromPool.button.tooltipContent = text + "\n\n" + statusDescriptionEmbedded;
 		instanceFromPool.button.tooltipColorCustom = true;
 		instanceFromPool.button.tooltipColor = UtilityColor.WithAlpha(status.colorHighlight, 0.3f);

@@ -1401,7 +1401,7 @@ public class CIHelperVectorLines : MonoBehaviour
     /// Repeated calls with roughly the same time return early. An initial value of -1 ensures the
     /// first real time always passes.
     /// </summary>
-    public static void OnProjectedTimeChange(float time, bool showProjections, float duration = 0f)
+    public static void OnProjectedTimeChange(float time, bool showProjections = false, float duration = 0f)
     {
         if (!Application.isPlaying || ins == null || time.RoughlyEqual(ins.projectedTimeLast))
         {
@@ -1652,7 +1652,7 @@ public class CIHelperVectorLines : MonoBehaviour
         ins.ClearLinesMatchingFilter(ins.linesWaitHighlighted, unitID);
     }
 
-    public static void OnPlannedTargetChange(int unitID, int actionID, bool friendly, bool selected, Vector3 origin, Vector3 target, bool defensive)
+    public static void OnPlannedTargetChange(int unitID, int actionID, bool friendly, bool selected, Vector3 origin, Vector3 target, bool defensive = false)
     {
         if (!Application.isPlaying || ins == null)
         {

@@ -26,7 +26,7 @@ public class CIInputHelper : MonoBehaviour
     /// <summary>
     /// Registration is idempotent per list, and there is no path here to unregister.
     /// </summary>
-    public static void RegisterObstruction(CIHoverable hoverable, bool obstructClicks, bool obstructSensor)
+    public static void RegisterObstruction(CIHoverable hoverable, bool obstructClicks = true, bool obstructSensor = true)
     {
         if (hoverable == null)
         {

@@ -57,7 +57,7 @@ public class CIPanel
         alphaLast = panel.alpha;
     }
     
-    public void Update(float hover, float press, bool apply = true)
+    public void Update(float hover, float press = 0f, bool apply = true)
     {
         if (!Application.isPlaying || panel == null)
             return;

@@ -134,7 +134,7 @@ public class CIViewBaseCustomizationRoot : CIViewBasePage
     {
         PersistentEntity unitEntity = CIViewBaseLoadout.selectedUnitName.GetPersistentEntity();
         EquipmentEntity partEntity = unitEntity.GetPartInUnit(socket);
-        HQHelperRoot.ins.helperUnitCustomization.UpdatePartModel(socket, partEntity, unitEntity, partHightlight:false, partAnim:false);
+        HQHelperRoot.ins.helperUnitCustomization.UpdatePartModel(socket, partEntity, unitEntity, partHighlight:false, partAnim:false);
     }
 
     public void UpdateSubsystemModel(string socket, string hardpoint, int subsystemID, bool partHighlight = false)

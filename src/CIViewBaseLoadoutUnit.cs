@@ -273,7 +273,7 @@ public class CIViewBaseLoadoutUnit : CIView, IViewLocalized
                 DataHelperStats.SetOverridePart(overrideEntity, overrideSocket);
             }
 
-            DataHelperStats.RefreshStatCacheForUnit(unit, skipPartsAndSubsystems: true, cacheOverrides: false, primeOverrides: true);
+            DataHelperStats.RefreshStatCacheForUnit(unit, refreshIntoOverride: true, evaluateFullUnitPerPart: false, evaluateFullBaseline: true);
 
             if (overrideWithNew)
             {

@@ -67,7 +67,7 @@ public class CIViewBasePilots : CIViewBasePage, IViewDeveloperMode
         base.TryEntry();
 
         // Other base views are closed first so only one base page is entered at a time.
-        PostprocessingHelper.SetFogTarget(fogStrength: 0.66f);
+        PostprocessingHelper.SetFogTarget(0.66f);
         CIViewOverworldNav.ins.TryExitBaseViews(this);
 
         CIViewOverworldNav.ins.buttonBasePilots.available = false;

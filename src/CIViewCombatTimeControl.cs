@@ -182,7 +182,7 @@ public class CIViewCombatTimeControl : CIView
     /// <summary>
     /// Request a specific time multiplier with or without normalized scale
     /// </summary>
-    public void SetTimeScaleTarget(float timeScale, bool normalized)
+    public void SetTimeScaleTarget(float timeScale, bool normalized = false)
     {
         CombatUIModes uiMode = Contexts.sharedInstance.input.combatUIMode.e;
         if (!IsTimeControlAllowed())

@@ -453,13 +453,13 @@ public class CIViewCombatUnitData : CIView
         var pilotView = PilotView.Get(selection ? "combatSelection" : "combatTarget");
         pilotView.SetActive(true);
         pilotView.OnPilotChanged(
-            pilotContainer: pilot,
-            dataLinkPortraitOverlay: null,
-            overlayEnabled: true,
-            overlayFeedback: false,
-            overlayTint: null,
-            linkedUnitCombatEntityOverride: unit,
-            customDarkness: -1f);
+            pilot: pilot,
+            appearanceOverride: null,
+            inMech: true,
+            updateRender: false,
+            personalityOverride: null,
+            unitCombat: unit,
+            animationSpeedOverride: -1f);
 
         pilotTexturePortrait.gameObject.SetActive(false);
     }
@@ -1004,7 +1004,7 @@ public class CIViewCombatUnitData : CIView
     {
         if (buttonTargetWarning != null)
         {
-            CIViewSharedPopups.AddPopupOnWidget(buttonTargetWarning.widget, Vector3.zero, popupGroup: "center_expand");
+            CIViewSharedPopups.AddPopupOnWidget(buttonTargetWarning.widget, Vector3.zero, keyCenter: "center_expand");
         }
     }
 
@@ -1769,7 +1769,7 @@ public class CIViewCombatUnitData : CIView
             var part = EquipmentUtility.GetPartInUnit(selection, socket);
             if (part != null)
             {
-                CIViewBaseCustomizationInfo.ins.OnPartRefresh(part.id.id, null, hovering: false, redrawStat: true, pin: false);
+                CIViewBaseCustomizationInfo.ins.OnPartRefresh(part.id.id, null, false, true, false);
             }
         }
     }
@@ -1793,7 +1793,7 @@ public class CIViewCombatUnitData : CIView
             var part = EquipmentUtility.GetPartInUnit(selection, "core");
             if (part != null)
             {
-                CIViewBaseCustomizationInfo.ins.OnPartRefresh(part.id.id, null, hovering: false, redrawStat: true, pin: false);
+                CIViewBaseCustomizationInfo.ins.OnPartRefresh(part.id.id, null, false, true, false);
             }
         }
     }

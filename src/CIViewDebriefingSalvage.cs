@@ -539,7 +539,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		}
 		labelConfirm.text = Txt.Get("ui_base", hasEntries ? "debriefing_salvage_button_confirm" : "debriefing_salvage_button_continue");
 		spriteConfirm.color = (hasEntries ? colorConfirm : colorContinue);
-		EquipmentVisualHelper.ins.SetLocation(base_or_salvage: false);
+		EquipmentVisualHelper.ins.SetLocation(false);
 		TryEntry();
 		if (hasEntries)
 		{
@@ -1637,7 +1637,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 			// is written.
 			Co.DelayFrames(2, delegate
 			{
-				if (DataManagerSave.CanSave(autoSave: true))
+				if (DataManagerSave.CanSave(true))
 				{
 					UnityEngine.Debug.Log("Auto-saving after combat requested");
 					DataManagerSave.DoSave("autosave_after_combat", DataManagerSave.SaveLocation.Normal, "save_name_after_combat");
@@ -1805,7 +1805,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		EquipmentEntity equipmentEntity = id.GetEquipmentEntity();
 		OverworldInspectionSceneHelper.HideUnitVisuals();
 		EquipmentVisualHelper.RequestPartPreview(equipmentEntity);
-		CIViewBaseCustomizationInfo.ins.OnPartPinned(id, slotDetailsOnly: false, selectAnimated: true);
+		CIViewBaseCustomizationInfo.ins.OnPartPinned(id, false, true);
 		OverworldInspectionSceneHelper.HideRewardVisual();
 		groupLast = null;
 		ResetSelection();
@@ -1817,7 +1817,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		if (groupsByEquipmentID.ContainsKey(id))
 		{
 			SalvageGroup salvageGroup = groupsByEquipmentID[id];
-			CIViewDebriefingGroupInfo.ins.OpenWithGroup(salvageGroup, emergencyWarning: false);
+			CIViewDebriefingGroupInfo.ins.OpenWithGroup(salvageGroup, false);
 		}
 	}
 
@@ -1841,7 +1841,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		EquipmentVisualHelper.RequestSubsystemPreview(equipmentEntity);
 		OverworldInspectionSceneHelper.HideRewardVisual();
 		groupLast = null;
-		CIViewBaseCustomizationInfo.ins.OnSubsystemPinned(id, selectAnimated: true);
+		CIViewBaseCustomizationInfo.ins.OnSubsystemPinned(id, true);
 		ResetSelection();
 		PlayRatingAudio(equipmentEntity);
 		if (selectorsByEquipmentID.ContainsKey(id))
@@ -1851,7 +1851,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		if (groupsByEquipmentID.ContainsKey(id))
 		{
 			SalvageGroup salvageGroup = groupsByEquipmentID[id];
-			CIViewDebriefingGroupInfo.ins.OpenWithGroup(salvageGroup, emergencyWarning: false);
+			CIViewDebriefingGroupInfo.ins.OpenWithGroup(salvageGroup, false);
 		}
 	}
 

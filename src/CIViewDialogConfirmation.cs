@@ -90,7 +90,7 @@ public class CIViewDialogConfirmation : CIView
         }
     }
 
-    public void Open(string header, string content, Action callbackOnConfirm, Action callbackOnCancel, string onConfirmAudioEvent = null, string onCancelAudioEvent = null, float hue = 0f, bool showConfirm = true, bool showCancel = true)
+    public void Open(string header, string content, Action callbackOnConfirm = null, Action callbackOnCancel = null, string onConfirmAudioEvent = null, string onCancelAudioEvent = null, float hue = 0f, bool showConfirm = true, bool showCancel = true)
     {
         // Entry comes before the labels and callbacks are filled. TryEntry returns early if the
         // dialog is already open, so reopening only overwrites its contents.

@@ -133,7 +133,7 @@ public class CIViewOverworldRoster : CIView
 			string unitPersistentIDLabel = unitPersistentID.ToString();
 			string unitName = TextUtility.GetUnitIdentificationText(unitPersistent).ToUpperInvariant();
 			unitName = !string.IsNullOrWhiteSpace(unitName) ? unitName : "Unnamed";
-			bool unitHasMobility = DataHelperStats.GetEquipmentUIData
+			DataHelperStats.GetEquipmentUIData
 			(
 				unitPersistent,
 				out bool hasTrackSheet,
@@ -516,7 +516,7 @@ public class CIViewOverworldRoster : CIView
 			null,
 			voiceTime,
 			true,
-			enableInitialAutoFocus:true
+			true
 		);
 	}
 	void RestoreTimeScale ()
@@ -599,7 +599,7 @@ public class CIViewOverworldRoster : CIView
 			null,
 			voiceTime,
 			true,
-			enableInitialAutoFocus:true
+			true
 		);
 	}
 	void InitiateResupplyPilot ()

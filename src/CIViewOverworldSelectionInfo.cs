@@ -158,7 +158,7 @@ public class CIViewOverworldSelectionInfo : CIView
 		OnEntityRefresh(entityPersistentID, selected);
 	}
 
-	public void OnEntityRefresh(int entityPersistentIDDisplayed, bool selected)
+	public void OnEntityRefresh(int entityPersistentIDDisplayed, bool selected = false)
 	{
 		// The panel stays frozen while the salvage debriefing is open.
 		if (CIViewDebriefingSalvage.ins.IsEntered())

@@ -159,7 +159,7 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			if (!CIViewPauseNew.ins.IsEntered())
 			{
 				CIViewPauseRoot.ins.buttonDifficulty.available = true;
-				CIViewPauseRoot.ins.SetBackgroundActive(enable: true);
+				CIViewPauseRoot.ins.SetBackgroundActive(true);
 			}
 			DifficultyUtility.ApplyDifficultySelections();
 		}
@@ -180,7 +180,7 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 		Dictionary<string, List<DataContainerDifficultySetting>> dataByGroup = DataMultiLinkerDifficultySetting.dataByGroup;
 		SortedDictionary<string, string> difficultySelections = DifficultyUtility.GetDifficultySelections();
 		Transform panel = settingScrollView.panel.transform;
-		settingScrollView.ClearEntries(alsoClearActions: false);
+		settingScrollView.ClearEntries(false);
 		settingInstances.Clear();
 		// The row counter drives even/odd striping; it advances only on setting rows, so a header
 		// takes the colour of the row that follows it.
@@ -218,7 +218,7 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 		UIHelper.HideUnusedPoolInstances(settingPool, markInUse);
 		UIHelper.HideUnusedPoolInstances(settingPoolHeaders, markInUse2);
 		RefreshColliderList();
-		settingScrollView.OnEntryListChanged(alsoClearActions: false);
+		settingScrollView.OnEntryListChanged(false);
 	}
 
 	/// <summary>

@@ -101,7 +101,7 @@ public class CIViewPauseInfoPages : CIViewPausePage
 
         base.TryEntry();
 
-        CIViewPauseRoot.ins.TryExitSubordinates(this, null);
+        CIViewPauseRoot.ins.TryExitSubordinates(this);
         CIViewPauseRoot.ins.labelHeader.text = DataManagerText.GetText("ui_pause", "root_button_info", false);
 
         CIViewPauseFooter.ins.TryEntry();

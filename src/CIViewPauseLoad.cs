@@ -82,7 +82,7 @@ public class CIViewPauseLoad : CIViewPausePage
         // earlier visit.
         saveNameSelectedLast = null;
 
-        CIViewPauseRoot.ins.TryExitSubordinates(this, null);
+        CIViewPauseRoot.ins.TryExitSubordinates(this);
 
         CIViewPauseRoot.ins.buttonLoad.available = false;
         CIViewPauseRoot.ins.labelHeader.text = DataManagerText.GetText("ui_pause", "root_button_load", false);

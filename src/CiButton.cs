@@ -487,7 +487,7 @@ public class CIButton : CIBase, IViewLocalized
 			wasDragged = false;
 			if (callbackOnDragEnd != null)
 			{
-				callbackOnDragEnd();
+				callbackOnDragEnd.Invoke();
 			}
 		}
 
@@ -505,7 +505,7 @@ public class CIButton : CIBase, IViewLocalized
 					{
 						audio.onClick.Play();
 					}
-					callbackOnClickSecondary();
+					callbackOnClickSecondary.Invoke();
 
 					// Blocks further input in this frame so the click does not reach other
 					// handlers as well.
@@ -552,7 +552,7 @@ public class CIButton : CIBase, IViewLocalized
 				}
 				if (callbackOnClick != null)
 				{
-					callbackOnClick();
+					callbackOnClick.Invoke();
 
 					InputHelper.BlockFrame();
 				}
@@ -641,14 +641,14 @@ public class CIButton : CIBase, IViewLocalized
 		{
 			if (callbackOnClick != null)
 			{
-				callbackOnClick();
+				callbackOnClick.Invoke();
 			}
 		}
 		else
 		{
 			if (callbackOnClickSecondary != null)
 			{
-				callbackOnClickSecondary();
+				callbackOnClickSecondary.Invoke();
 			}
 		}
 	}
@@ -734,7 +734,7 @@ public class CIButton : CIBase, IViewLocalized
 			// The horizontal drag delta is passed to the callback through argumentFloat before it
 			// is invoked.
 			callbackOnDragHorizontal.argumentFloat = delta.x;
-			callbackOnDragHorizontal();
+			callbackOnDragHorizontal.Invoke();
 		}
 		if (tooltipUsed)
 		{

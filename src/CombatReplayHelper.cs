@@ -400,7 +400,7 @@ public class CombatReplayHelper : MonoBehaviour
 		// Speed eases toward a target within 0–1. Activation starts at 0 and targets 0.6, so
 		// playback accelerates from a standstill.
 		playbackSpeedTarget = Mathf.Clamp(playbackSpeedTarget, 0f, 1f);
-		playbackSpeedCurrent = UtilityEasing.SmoothOverTime(playbackSpeedCurrent, playbackSpeedTarget, 1f, 0.01f, useDeltaTime: true);
+		playbackSpeedCurrent = UtilityEasing.SmoothOverTime(playbackSpeedCurrent, playbackSpeedTarget, 1f, 0.01f, unscaled: true);
 		if (playbackSpeedCurrent <= 0f)
 		{
 			return;
@@ -687,13 +687,13 @@ public class CombatReplayHelper : MonoBehaviour
 				{
 					UnitVFXManagerBase vFXManager = combatView2.visualManager.GetVFXManager();
 					// Wrecked units do not get their effects re-enabled. Overheat VFX is set to 1
-					// with skipEffects, so the visual comes back without replaying its effects.
+					// instantly, so the visual comes back without replaying its effects.
 					if (!linkedPersistentEntity.isWrecked)
 					{
 						vFXManager.SetEffectsActive(set: true);
 						if (combatEntity2.hasOverheating)
 						{
-							vFXManager.SetOverheatVFXAmount(1f, skipEffects: true);
+							vFXManager.SetOverheatVFXAmount(1f, instant: true);
 						}
 					}
 				}
@@ -1128,7 +1128,7 @@ public class CombatReplayHelper : MonoBehaviour
 				{
 					if (replayEntityMelee.timeStart <= num && replayEntityMelee.timeEnd >= num)
 					{
-						DataContainerEquipmentShockwave entry = DataMultiLinker<DataContainerEquipmentShockwave>.GetEntry(replayEntityMelee.shockwaveKey, required: false);
+						DataContainerEquipmentShockwave entry = DataMultiLinker<DataContainerEquipmentShockwave>.GetEntry(replayEntityMelee.shockwaveKey, false);
 						AnimationCurve timeRemap = (replayEntityMelee.partUsed ? anim.timeRemapMeleeStandard : anim.timeRemapMeleeFallback);
 						float t4 = (num - replayEntityMelee.timeStart) / (replayEntityMelee.timeEnd - replayEntityMelee.timeStart);
 						flag2 = true;
@@ -1287,7 +1287,7 @@ public class CombatReplayHelper : MonoBehaviour
 						CombatEntity combatEntity2 = IDUtility.GetCombatEntity(replayKeyframePopupText.unitCombatID);
 						if (!(combatEntity2 == null) && combatEntity2.isUnitTag && !combatEntity2.isDestroyed && combatEntity2.hasPosition)
 						{
-							CIViewCombatPopups.AddDamageText(combatEntity2, replayKeyframePopupText.animKey, replayKeyframePopupText.value, replayKeyframePopupText.format, playSound: false);
+							CIViewCombatPopups.AddDamageText(combatEntity2, replayKeyframePopupText.animKey, replayKeyframePopupText.value, replayKeyframePopupText.format, false);
 						}
 					}
 				}
@@ -1315,7 +1315,7 @@ public class CombatReplayHelper : MonoBehaviour
 						{
 							continue;
 						}
-						CIViewCombatPopups.AddPopup(replayKeyframePopup.animKey, replayKeyframePopup.anchored, null, replayKeyframePopup.position, playSound: false);
+						CIViewCombatPopups.AddPopup(replayKeyframePopup.animKey, replayKeyframePopup.anchored, null, replayKeyframePopup.position, false);
 					}
 				}
 			}
@@ -1367,7 +1367,7 @@ public class CombatReplayHelper : MonoBehaviour
 			{
 				if (AssetPoolUtility.IsInstanceAvailable(replayEntityAsset.assetKey, blockAssetReuse))
 				{
-					AssetLinker assetLinker = AssetPoolUtility.ActivateInstance(replayEntityAsset.assetKey, Vector3.zero, Vector3.forward, Vector3.one, null, reparent: false, playRequestedAudio: true, overrideInstanceCap: true, blockReuse: blockAssetReuse, replayEntityAsset.assetHueOffset, replayEntityAsset.assetColorOverride);
+					AssetLinker assetLinker = AssetPoolUtility.ActivateInstance(replayEntityAsset.assetKey, Vector3.zero, Vector3.forward, Vector3.one, null, play: false, clearPS: true, replay: true, blockReuse: blockAssetReuse, replayEntityAsset.assetHueOffset, replayEntityAsset.assetColorOverride);
 					replayEntityAsset.AssignAsset(assetLinker);
 					if (logAssets && (string.IsNullOrEmpty(logAssetsFilter) || replayEntityAsset.assetKey.Contains(logAssetsFilter)))
 					{
@@ -1439,7 +1439,7 @@ public class CombatReplayHelper : MonoBehaviour
 	/// The first call for an ID creates the track and always samples. Later samples wait for the
 	/// simple or guided interval unless skipTimeCheck is set.
 	/// </summary>
-	public static void OnProjectileTransform(CombatEntity entity, bool skipTimeCheck)
+	public static void OnProjectileTransform(CombatEntity entity, bool skipTimeCheck = false)
 	{
 		if (!recordingAllowed)
 		{

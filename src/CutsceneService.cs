@@ -100,7 +100,7 @@ public class CutsceneService : MonoBehaviour
 
         // Debug timestamping
 
-        bool checkInCutscene = InputHelper.CheckAndConsumeAction(InputAction.Confirm, skipContextCheck: true);
+        bool checkInCutscene = InputHelper.CheckAndConsumeAction(InputAction.Confirm);
         // Confirm toggles a timer that only logs, for timing subtitles.
         if (checkInCutscene)
         {
@@ -276,7 +276,7 @@ public class CutsceneService : MonoBehaviour
         GameCameraSystem.OnCutsceneState(false);
 
         // Undo hack to mute, restore audio settings
-        SettingUtility.ApplyOption("audio_volume_main", forceUpdate: false);
+        SettingUtility.ApplyOption("audio_volume_main", forceApply: false);
         InputHelper.ExitInputContext("Cutscene");
 
         // Enable game visuals

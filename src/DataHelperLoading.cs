@@ -202,7 +202,7 @@ public static class DataHelperLoading
     /// teardown and a pop to mainmenu, then waits two frames so the state change lands before
     /// LoadingStart checks the state.
     /// </summary>
-    public static void TryLoading(string key, DataManagerSave.SaveLocation saveLocation, 
+    public static void TryLoading(string key, DataManagerSave.SaveLocation saveLocation = DataManagerSave.SaveLocation.Normal, 
         System.Action callbackOnEnd = null, bool keepScreenAfterLoading = false, bool isScheduleOverworldAudio = false)
     {
         var context = Contexts.sharedInstance.game;
@@ -389,7 +389,7 @@ public static class DataHelperLoading
 
         if (IDUtility.IsGameState("overworld"))
         {
-            CIViewOverworldRoot.ForceTimeScale(0f, forceButtons: true);
+            CIViewOverworldRoot.ForceTimeScale(0f, true);
             Contexts.sharedInstance.overworld.isProvinceWarCheckRequested = true;
         }
         

@@ -16,7 +16,7 @@ public static class ExternalLinkHelper
                 // The privacy URL is fetched asynchronously and opened only after it arrives; a
                 // failure is logged and nothing opens.
                 DataPrivacy.FetchPrivacyUrl(OnURLReceived, OnFailure);
-            }, alwaysOnTop: true, yOffsetText: 0.55f);
+            }, hue: 0.55f);
     }
 
     public static void OpenChatURL()
@@ -25,7 +25,7 @@ public static class ExternalLinkHelper
             DataManagerText.GetText("ui_pause", "dialog_url_text_chat"), delegate
             {
                 Application.OpenURL("https://discord.gg/example-invite");
-            }, alwaysOnTop: true, yOffsetText: 0.55f);
+            }, hue: 0.55f);
     }
 
     public static void OpenChangelogURL()
@@ -34,7 +34,7 @@ public static class ExternalLinkHelper
             DataManagerText.GetText("ui_pause", "dialog_url_text_changelog"), delegate
             {
                 Application.OpenURL(urlChangelog);
-            }, alwaysOnTop: true, yOffsetText: 0.55f);
+            }, hue: 0.55f);
     }
 
     public static void OpenForumURL()
@@ -43,7 +43,7 @@ public static class ExternalLinkHelper
             DataManagerText.GetText("ui_pause", "dialog_url_text_forum"), delegate
             {
                 Application.OpenURL("https://www.reddit.com/r/phantombrigade/");
-            }, alwaysOnTop: true, yOffsetText: 0.55f);
+            }, hue: 0.55f);
     }
     
     public static void OpenCustomURL(string url)
@@ -60,7 +60,7 @@ public static class ExternalLinkHelper
             delegate
             {
                 Application.OpenURL(url);
-            }, alwaysOnTop: true, yOffsetText: 0.55f);
+            }, hue: 0.55f);
     }
 
     private static void OnFailure(string reason)

@@ -176,7 +176,7 @@ public class HQHelperUnitVisual : MonoBehaviour
 				unitVisualManagerSimple = item2.Value;
 				visualManagerLast = unitVisualManagerSimple;
 				unitVisualManagerSimple.ApplyUnit(unit);
-				unitVisualManagerSimple.SetSelected(isSelected: false);
+				unitVisualManagerSimple.SetSelected(false);
 			}
 		}
 		if (unitVisualManagerSimple == null)
@@ -312,7 +312,7 @@ public class HQHelperUnitVisual : MonoBehaviour
 		{
 			// Uses unscaled time, so the one-second reveal still runs while the game is paused.
 			LTDescr lTDescr = LeanTween.value(base.gameObject, 0f, 1f, 1f);
-			lTDescr.setIgnoreTimeScale(ignoreTimeScale: true);
+			lTDescr.setIgnoreTimeScale(true);
 			lTDescr.setEase(LeanTweenType.easeInSine);
 			lTDescr.setOnUpdate(AnimateDamageReveal);
 		}

@@ -20,7 +20,7 @@ public interface IUnitVisualManager
     bool IsSelected();
     void ApplyProjectionBlock(MaterialPropertyBlock mpb);
     Vector3 GetCorePosition();
-    Transform GetFXTransform(string socket, string hardpoint);
+    Transform GetFXTransform(string socket, string hardpoint = null);
     Transform GetFXTransformCustom(string socket, Vector3 position, Vector3 rotation, bool root);
     UnitSocketVisual GetSocketLink(string socketName);
     Dictionary<string, UnitSocketVisual> GetSocketLinks();

@@ -12,7 +12,7 @@ public static class OverworldFSMUtil
     /// the entity's current state generation (0 without a state machine), and otherwise -1. A
     /// timestamp of -1 marks the message as untimed.
     /// </summary>
-    public static void QueueMessage(OverworldEntity ent, string msg, bool stateSpecific)
+    public static void QueueMessage(OverworldEntity ent, string msg, bool stateSpecific = false)
     {
         OverworldContext c = Contexts.sharedInstance.overworld;
         if (!c.hasStateMachineMessages)

@@ -494,7 +494,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
 
-    public static void SetOutlineTarget(float target, bool instant = false)
+    public static void SetOutlineTarget(float target = 0f, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {
@@ -609,7 +609,7 @@ public class PostprocessingHelper : MonoBehaviour
         }
     }
     
-    public static void SetFogTargetVirtual(float target, bool instant)
+    public static void SetFogTargetVirtual(float target, bool instant = false)
     {
         if (Application.isPlaying == false || ins == null)
         {

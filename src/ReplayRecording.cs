@@ -91,11 +91,11 @@ public class ReplayEntityAsset : ReplayEntity
         }
     }
 
-    public virtual void UnlinkAsset(bool reset)
+    public virtual void UnlinkAsset(bool exclusive)
     {
         if (assetInstance != null)
         {
-            // Removes the instance's link back to this entity. The base class ignores reset.
+            // Removes the instance's link back to this entity. The base class ignores exclusive.
             assetInstance.SetReplayTrackLink(null);
         }
 
@@ -208,14 +208,14 @@ public class ReplayEntityAssetProjectile : ReplayEntityAsset
         }
     }
 
-    public override void UnlinkAsset(bool reset)
+    public override void UnlinkAsset(bool exclusive)
     {
         // This must run before base.UnlinkAsset, which drops assetInstance. The trail is cleared
-        // only on reset.
-        if (assetAssigned && reset && assetInstance.trail != null)
+        // only when exclusive is set.
+        if (assetAssigned && exclusive && assetInstance.trail != null)
             assetInstance.trail.Clear();
 
-        base.UnlinkAsset(reset);
+        base.UnlinkAsset(exclusive);
     }
 
     public override void ApplyTime(float timeRequested)

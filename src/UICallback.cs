@@ -52,7 +52,7 @@ public class UICallback
     {
         SetupCallbackFloat(actionFloat, argumentFloat);
     }
-    public UICallback(Action<object> actionObject, object argumentObject)
+    public UICallback(Action<object> actionObject, object argumentObject = null)
     {
         SetupCallbackObject(actionObject, argumentObject);
     }

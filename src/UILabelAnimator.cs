@@ -247,7 +247,7 @@ public class UILabelAnimator : MonoBehaviour
 		StartAnimation(originalText, fadeoutOnCompletion, callbackOnFinish);
 	}
 
-	public void StartAnimation(string text, bool fadeoutOnCompletion, Action callbackOnFinish = null)
+	public void StartAnimation(string text, bool fadeoutOnCompletion = true, Action callbackOnFinish = null)
 	{
 		if (label == null)
 		{

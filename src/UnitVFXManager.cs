@@ -826,39 +826,39 @@ public class UnitVFXManager : UnitVFXManagerBase
         }
     }
 
-    public override void SetEffectsActive(bool active)
+    public override void SetEffectsActive(bool set)
     {
-        base.SetEffectsActive(active);
+        base.SetEffectsActive(set);
 
         // Each transform is null-checked, because each VFX anchor is optional on a unit.
         if (m_CrashingVFXTransform != null)
         {
-            m_CrashingVFXTransform.gameObject.SetActive(active);
+            m_CrashingVFXTransform.gameObject.SetActive(set);
         }
 
         if (m_DestructionVFXTransform != null)
         {
-            m_DestructionVFXTransform.gameObject.SetActive(active);
+            m_DestructionVFXTransform.gameObject.SetActive(set);
         }
 
         if (m_ThrusterVertLeftVFXTransform != null)
         {
-            m_ThrusterVertLeftVFXTransform.gameObject.SetActive(active);
+            m_ThrusterVertLeftVFXTransform.gameObject.SetActive(set);
         }
 
         if (m_ThrusterVertRightVFXTransform != null)
         {
-            m_ThrusterVertRightVFXTransform.gameObject.SetActive(active);
+            m_ThrusterVertRightVFXTransform.gameObject.SetActive(set);
         }
 
         if (m_ThrusterHorizLeftVFXTransform != null)
         {
-            m_ThrusterHorizLeftVFXTransform.gameObject.SetActive(active);
+            m_ThrusterHorizLeftVFXTransform.gameObject.SetActive(set);
         }
 
         if (m_ThrusterHorizRightVFXTransform != null)
         {
-            m_ThrusterHorizRightVFXTransform.gameObject.SetActive(active);
+            m_ThrusterHorizRightVFXTransform.gameObject.SetActive(set);
         }
     }
 }

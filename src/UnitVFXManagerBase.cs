@@ -574,9 +574,9 @@ using Sirenix.OdinInspector;
             }
         }
 
-        public virtual void SetEffectsActive(bool active)
+        public virtual void SetEffectsActive(bool set)
         {
-            if (active)
+            if (set)
             {
                 // Get values from attachments in the visual manager
                 if (visualManagerSimple != null)

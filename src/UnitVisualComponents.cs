@@ -198,7 +198,7 @@ public static class UnitVisualUtility
     /// Initialization runs before the null check, so even a call with no manager sets up the shared
     /// block.
     /// </summary>
-    public static void UpdateProjection(IUnitVisualManager uvm, float value, float collisionFactor)
+    public static void UpdateProjection(IUnitVisualManager uvm, float value, float collisionFactor = 0f)
     {
         CheckInitialization();
 

@@ -345,7 +345,7 @@ public static class VPHelper
 		reference.SetDirty();
 		return reference;
 	}
-	public static UILabel CheckLabel(UILabel reference, GameObject host, bool overrideIfExists, string nameChild = null, string text = null, int? width = null, int? height = null, int? spacingX = null, int? spacingY = null, int? depth = null, UIWidget.Pivot? pivot = null, LabelStyle? style = null, NGUIText.Alignment? alignment = null, UILabel.Overflow? overflow = null, Color? color = null)
+	public static UILabel CheckLabel(UILabel reference, GameObject host, bool overrideIfExists = false, string nameChild = null, string text = null, int? width = null, int? height = null, int? spacingX = null, int? spacingY = null, int? depth = null, UIWidget.Pivot? pivot = null, LabelStyle? style = null, NGUIText.Alignment? alignment = null, UILabel.Overflow? overflow = null, Color? color = null)
 	{
 		bool existed;
 		

@@ -837,7 +837,7 @@ public class WeatherManager : MonoBehaviour
 		return precIntensity;
 	}
 
-	public static float GetPrecipitationIntensityFromColor(Color weatherColor, bool scaled)
+	public static float GetPrecipitationIntensityFromColor(Color weatherColor, bool scaled = true)
 	{
 		if (!scaled)
 		{

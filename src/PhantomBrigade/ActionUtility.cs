@@ -726,7 +726,7 @@ namespace PhantomBrigade
         /// Returns the first matching action in index order, not the earliest one. Completed and
         /// disposed actions are not filtered out.
         /// </summary>
-        public static ActionEntity GetActionAtTime(CombatEntity entity, float time, bool primary, bool secondary)
+        public static ActionEntity GetActionAtTime(CombatEntity entity, float time, bool primary = true, bool secondary = true)
         {
             ActionContext actionContext = Contexts.sharedInstance.action;
             var entityActions = actionContext.GetEntitiesWithActionOwner(entity.id.id);
@@ -894,7 +894,7 @@ namespace PhantomBrigade
         /// Heat dissipated over the duration. 35 per second is used when no unit is given, for
         /// example 70 over 2 s.
         /// </summary>
-        public static float GetHeatDissipation(PersistentEntity unitPersistent, float duration)
+        public static float GetHeatDissipation(PersistentEntity unitPersistent, float duration = 1f)
         {
             float baseValue = 35f;
 

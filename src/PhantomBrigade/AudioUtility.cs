@@ -141,7 +141,7 @@ namespace PhantomBrigade
             }
         }
 
-        public static void CreateAudioSyncUpdate (string name, float value)
+        public static void CreateAudioSyncUpdate (string name, float value = 1f)
         {
             if (String.IsNullOrEmpty(name))
             {

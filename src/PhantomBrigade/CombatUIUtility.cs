@@ -105,31 +105,31 @@ namespace PhantomBrigade
             }
         }
         
-        public static bool CheckAndFillState(EquipmentEntity part, out float integrityCurrent, out float integrityMax, out float barrierCurrent, out float barrierMax)
+        public static bool CheckAndFillState(EquipmentEntity partPersistent, out float valueIntegrity, out float limitIntegrity, out float valueBarrier, out float limitBarrier)
         {
-            integrityCurrent = 0f;
-            integrityMax = 0f;
-            barrierCurrent = 0f;
-            barrierMax = 0f;
+            valueIntegrity = 0f;
+            limitIntegrity = 0f;
+            valueBarrier = 0f;
+            limitBarrier = 0f;
             // Returns false and leaves all outputs at zero for null, destroyed or non-damageable
             // parts. The later hasIntegrityNormalized check is always true once this guard passes.
-            if (part == null || part.hasIntegrityNormalized == false || part.isDestroyed)
+            if (partPersistent == null || partPersistent.hasIntegrityNormalized == false || partPersistent.isDestroyed)
                 return false;
-            if (!EquipmentUtility.IsPartTaggedAs(part, "type_damageable"))
+            if (!EquipmentUtility.IsPartTaggedAs(partPersistent, "type_damageable"))
                 return false;
 
-            if (part.hasBarrierNormalized)
+            if (partPersistent.hasBarrierNormalized)
             {
-                barrierMax = DataHelperStats.GetCachedStatForPart("barrier", part);
+                limitBarrier = DataHelperStats.GetCachedStatForPart("barrier", partPersistent);
                 // The stored values are normalized 0..1 and scaled by the cached max stat.
                 // Example: 0.4 × 250 hp gives 100.
-                barrierCurrent = part.barrierNormalized.f * barrierMax;
+                valueBarrier = partPersistent.barrierNormalized.f * limitBarrier;
             }
 
-            if (part.hasIntegrityNormalized)
+            if (partPersistent.hasIntegrityNormalized)
             {
-                integrityMax = DataHelperStats.GetCachedStatForPart("hp", part);
-                integrityCurrent = part.integrityNormalized.f * integrityMax;
+                limitIntegrity = DataHelperStats.GetCachedStatForPart("hp", partPersistent);
+                valueIntegrity = partPersistent.integrityNormalized.f * limitIntegrity;
             }
             
             return true;

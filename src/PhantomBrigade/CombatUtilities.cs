@@ -334,7 +334,7 @@ namespace PhantomBrigade
         /// that faces from the owner toward the target. For a targeted point, the result is the
         /// point, optionally blended toward a secondary point over the action's duration.
         /// </summary>
-        public static Vector3 GetTargetPointFinal(float timeChecked, Vector3 fromPos, ActionEntity parentAction, Vector3 ownerPos, Quaternion ownerRot, out Vector3 offset, bool projected)
+        public static Vector3 GetTargetPointFinal(float timeChecked, Vector3 fromPos, ActionEntity parentAction, Vector3 ownerPos, Quaternion ownerRot, out Vector3 offset, bool projected = false)
         {
             Vector3 result = fromPos;
 
@@ -718,7 +718,7 @@ namespace PhantomBrigade
             return defenseActive && !partActive.isWrecked && partActive.partParentUnit.socket == socket && partActive.hasIntegrityNormalized && partActive.integrityNormalized.f > 0f;
         }
 
-        public static Quaternion ScatterAngleXY(float angleMax, float xScalar, float yScalar, int deviations, float angleMin)
+        public static Quaternion ScatterAngleXY(float angleMax, float xScalar, float yScalar, int deviations, float angleMin = 0f)
         {
             Vector2 v = Scatter2D(angleMax, deviations);
 

@@ -2682,7 +2682,7 @@ namespace PhantomBrigade
         /// levelOriginal: from original 2 going to 4, difference 1 with an increase factor of 0.5
         /// turns a base cost of 10 into 10+ceil(5) = 15.
         /// </summary>
-        public static bool TryLevelUpgradeForPart(EquipmentEntity part, bool checkContext, bool checkWorkshopLevel, bool checkPartLevel, bool checkResources)
+        public static bool TryLevelUpgradeForPart(EquipmentEntity part, bool checkContext = true, bool checkWorkshopLevel = true, bool checkPartLevel = true, bool checkResources = true)
         {
             if (!IsLevelUpgradeAvailable(part, checkContext, checkWorkshopLevel, checkPartLevel, checkResources))
                 return false;
@@ -2796,7 +2796,7 @@ namespace PhantomBrigade
         /// workshop level, the per-part gain limit, and finally whether the base can afford the
         /// next level. Each check runs only while earlier ones passed.
         /// </summary>
-        public static bool IsLevelUpgradeAvailable(EquipmentEntity part, bool checkFeature, bool checkWorkshopLevel, bool checkPartLevel, bool checkResources)
+        public static bool IsLevelUpgradeAvailable(EquipmentEntity part, bool checkFeature = true, bool checkWorkshopLevel = false, bool checkPartLevel = false, bool checkResources = false)
         {
             if (!DataShortcuts.sim.partLevelUpgradeable)
                 return false;
@@ -3761,7 +3761,7 @@ namespace PhantomBrigade
             }
         }
 
-        public static void OnPartEventTargeted(this EquipmentEntity part, string context, Vector3 position, Vector3 direction, Vector3 targetPosition, CombatEntity targetUnitCombat, CombatEntity projectile)
+        public static void OnPartEventTargeted(this EquipmentEntity part, string context, Vector3 position, Vector3 direction, Vector3 targetPosition, CombatEntity targetUnitCombat, CombatEntity projectile = null)
         {
             if (part == null || string.IsNullOrEmpty(context))
                 return;

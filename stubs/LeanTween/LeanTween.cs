@@ -161,9 +161,9 @@ public class LTDescr
         return this;
     }
 
-    public LTDescr setIgnoreTimeScale(bool useUnscaledTime)
+    public LTDescr setIgnoreTimeScale(bool useUnScaledTime)
     {
-        this.useUnscaledTime = useUnscaledTime;
+        this.useUnscaledTime = useUnScaledTime;
         return this;
     }
 

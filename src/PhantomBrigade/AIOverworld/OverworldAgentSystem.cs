@@ -19,7 +19,7 @@ namespace PhantomBrigade.AIOverworld
         {
             // Fires on removal as well as addition of AIAgent, so a non-destroyed, enabled entity
             // that loses its agent still gets blackboards.
-            return context.CreateCollector(OverworldMatcher.AddedOrRemoved(OverworldMatcher.AIAgent));
+            return context.CreateCollector(OverworldMatcher.AIAgent.AddedOrRemoved());
         }
 
         protected override bool Filter(OverworldEntity entity)

@@ -183,7 +183,7 @@ namespace PhantomBrigade.Combat
             CombatReplayHelper.OnUnitVisibilityChange(unitCombat);
         }
 
-        public static void OnEjection(CombatEntity unitCombat, ActionEntity action)
+        public static void OnEjection(CombatEntity unitCombat, ActionEntity action = null)
         {
             Debug.Log("CombatActionEvent | OnEjection");
 
@@ -373,7 +373,7 @@ namespace PhantomBrigade.Combat
             ActionUtility.DestroyActionsFromTime(unitCombat, time, false, true);
         }
 
-        public static void CrashUnit(CombatEntity unitCombat, ActionEntity action)
+        public static void CrashUnit(CombatEntity unitCombat, ActionEntity action = null)
         {
             // The crash side is chosen at random between left and right.
             var side = Utilities.RandomChoice("left", "right");

@@ -182,7 +182,7 @@ namespace PhantomBrigade.Data
         /// Checks the entity, its position, the pool and the instance, in that order. Any failure
         /// leaves the entity unchanged.
         /// </summary>
-        public static void AttachInstance(string key, CombatEntity entityCombat, bool play)
+        public static void AttachInstance(string key, CombatEntity entityCombat, bool play = true)
         {
             if (entityCombat == null)
             {

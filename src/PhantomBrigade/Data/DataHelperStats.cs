@@ -1502,7 +1502,7 @@ namespace PhantomBrigade.Data
 			return part.level.i;
 		}
 
-		public static Color GetRatingColor(int averageLevelRounded, bool highlight)
+		public static Color GetRatingColor(int averageLevelRounded, bool highlight = false)
 		{
 			if (highlight)
 				return DataHelperUI.GetColor("rating_" + averageLevelRounded + "_highlight");
@@ -1510,7 +1510,7 @@ namespace PhantomBrigade.Data
 			return DataHelperUI.GetColor("rating_" + averageLevelRounded + "_fill");
 		}
 
-		public static Color GetLoadoutColor(int rating, int variant)
+		public static Color GetLoadoutColor(int rating, int variant = 0)
 		{
 			return DataHelperUI.GetColor("loadout_r" + rating + "_v" + variant);
 		}

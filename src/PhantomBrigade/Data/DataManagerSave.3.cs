@@ -1839,7 +1839,7 @@ namespace PhantomBrigade.Data
                                 GameCameraSystem.overworldLayersShowBase = true;
 
                                 var sitePersistent = IDUtility.GetPersistentEntity(DataManagerSave.data.combatSetup.sitePersistentNameInternal);
-                                var provinceOverworld = IDUtility.GetOverworldEntity(sitePersistent);
+                                var provinceOverworld = IDUtility.GetLinkedOverworldEntity(sitePersistent);
                                 // Assumes the site's province entity and its data entry exist.
                                 var provinceData = DataMultiLinkerOverworldProvince.GetEntry(provinceOverworld.dataKeyOverworldProvince.s);
                                 var positionX = provinceData.backdrops?.mesh?.positionMesh;

@@ -32,7 +32,7 @@ namespace PhantomBrigade.Data
         /// saveName is set first because both steps read it. Entity state is captured into save
         /// data before SaveData writes it for the chosen location.
         /// </summary>
-        public static void DoSave(string p_saveName, SaveLocation saveLocation, string autosaveTextKey = null, int autosaveIndex = -1)
+        public static void DoSave(string p_saveName, SaveLocation saveLocation = SaveLocation.Normal, string autosaveTextKey = null, int autosaveIndex = -1)
         {
             saveName = p_saveName;
             SaveFromECS(autosaveTextKey, autosaveIndex);

@@ -624,7 +624,7 @@ namespace PhantomBrigade.DebugConsole
             SetUnitHP(integrityNormalized, socketFilter, false);
         }
 
-        public static void SetUnitHP(float valueNormalized, string socketFilter, bool barrier)
+        public static void SetUnitHP(float valueNormalized, string socketFilter = null, bool barrier = false)
         {
             CombatEntity entityCombat = null;
             PersistentEntity entity = null;

@@ -199,7 +199,7 @@ namespace PhantomBrigade.Overworld
             Vector3 target = contextOverworld.paintedAbilityTarget.v;
             Quaternion rotation = Quaternion.LookRotation(UtilityVector3.FlattenAndNormalize(target - souce));
 
-            CIViewOverworldPopups.AddPopup("target_locked", true, worldPosition: target);
+            CIViewOverworldPopups.AddPopup("target_locked", true, null, target);
 
             DataContainerOverworldEntityBlueprint blueprint = DataMultiLinker<DataContainerOverworldEntityBlueprint>.GetEntry("drone_decoy", true);
             if (blueprint == null)

@@ -130,7 +130,7 @@ namespace PhantomBrigade.Overworld
         /// Dependencies act as a gate in both directions: a required one must have a count of at
         /// least 1, and an optional one must have none, so it blocks the part once it is installed.
         /// </summary>
-        public static bool IsPartUnlocked(DataContainerBasePart partBlueprint, bool log)
+        public static bool IsPartUnlocked(DataContainerBasePart partBlueprint, bool log = false)
         {
             if (partBlueprint == null)
                 return false;
@@ -182,7 +182,7 @@ namespace PhantomBrigade.Overworld
         /// Buildable means unlocked, affordable and under the count limit, checked in that order.
         /// Only the first failure is logged when log is set.
         /// </summary>
-        public static bool IsPartBuildable(DataContainerBasePart partBlueprint, bool log)
+        public static bool IsPartBuildable(DataContainerBasePart partBlueprint, bool log = false)
         {
             if (partBlueprint == null)
                 return false;
@@ -250,7 +250,7 @@ namespace PhantomBrigade.Overworld
         /// When check is false, unlock and affordability are bypassed, but the limit is still
         /// enforced below. This method never deducts the cost itself.
         /// </summary>
-        public static bool TryInstallPart(DataContainerBasePart partBlueprint, bool check, bool refreshStats)
+        public static bool TryInstallPart(DataContainerBasePart partBlueprint, bool check = false, bool refreshStats = false)
         {
             if (partBlueprint == null)
                 return false;

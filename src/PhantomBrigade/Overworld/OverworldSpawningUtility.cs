@@ -49,12 +49,12 @@ namespace PhantomBrigade.Overworld
         }
 
         /// <summary>
-        /// A non-empty blueprintKeyOverride skips tag-based selection entirely.
+        /// A non-empty blueprintKeyNew skips tag-based selection entirely.
         /// </summary>
-        public static OverworldEntity CreateOverworldSquad(Dictionary<string, bool> tags, Vector3 requestedPosition, string blueprintKeyLast = null, string nameInternal = null, string blueprintKeyOverride = null)
+        public static OverworldEntity CreateOverworldSquad(Dictionary<string, bool> tags, Vector3 requestedPosition, string blueprintKeyLast = null, string nameInternal = null, string blueprintKeyNew = null)
         {
-            if (!string.IsNullOrEmpty(blueprintKeyOverride))
-                return CreateOverworldSquad(blueprintKeyOverride, requestedPosition);
+            if (!string.IsNullOrEmpty(blueprintKeyNew))
+                return CreateOverworldSquad(blueprintKeyNew, requestedPosition);
 
             OverworldEntity entity = OverworldUtility.InstantiateFromTags(tags, requestedPosition, new Quaternion(), null, "creating AI squad", blueprintKeyLast, nameInternal);
             PersistentEntity persistentEntity = IDUtility.GetLinkedPersistentEntity(entity);

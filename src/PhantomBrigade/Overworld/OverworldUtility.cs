@@ -713,7 +713,7 @@ namespace PhantomBrigade.Overworld
 
 			// For example, a change of -30 supplies needs at least 30 in the inventory.
 			int resourceCostValue = Mathf.Abs(change.value);
-			int resourceValueAtInventory = EquipmentUtility.GetResourceInInventory(inventoryPersistent, change.key);
+			int resourceValueAtInventory = EquipmentUtility.GetResourceInInventoryRounded(inventoryPersistent, change.key);
 
 			return resourceValueAtInventory >= resourceCostValue;
         }
@@ -2337,7 +2337,7 @@ namespace PhantomBrigade.Overworld
         /// asks for faction application across the province, resets escalation and sets the victory
         /// flags.
         /// </summary>
-        public static void CaptureProvince(PersistentEntity provincePersistent, bool captureEverything, bool setMemoryFlags = true)
+        public static void CaptureProvince(PersistentEntity provincePersistent, bool captureEverything = false, bool setMemoryFlags = true)
         {
             var provinceOverworld = IDUtility.GetLinkedOverworldEntity(provincePersistent);
             if (provinceOverworld == null || !provinceOverworld.hasDataLinkOverworldProvince)

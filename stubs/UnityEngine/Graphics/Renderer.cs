@@ -91,6 +91,27 @@ namespace UnityEngine
             dest.Clear();
             if (block != null) dest.values.CopyFrom(block.values);
         }
+
+        private Dictionary<int, MaterialPropertyBlock> blocksPerMaterial = new Dictionary<int, MaterialPropertyBlock>();
+
+        /// <summary>A block for one material slot, kept apart from the renderer-wide one; the map is replaced, never changed in place.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex)
+        {
+            var next = new Dictionary<int, MaterialPropertyBlock>(blocksPerMaterial);
+            next.Remove(materialIndex);
+            if (properties != null)
+            {
+                next[materialIndex] = new MaterialPropertyBlock();
+                next[materialIndex].values.CopyFrom(properties.values);
+            }
+            blocksPerMaterial = next;
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex)
+        {
+            dest.Clear();
+            if (blocksPerMaterial.TryGetValue(materialIndex, out var slot)) dest.values.CopyFrom(slot.values);
+        }
     }
 
     public class MeshRenderer : Renderer

@@ -2364,7 +2364,7 @@ namespace PhantomBrigade.Combat.Systems
                     unit.id.id, unitFriendly ? 2 : 1, origin, targetPoint, new Vector4(range.x - 3f, range.x, range.y, range.y + 3f),
                     false, hasCheckAngle, checkAngle, false, 0f,
                     hasCheckLOS && hasCheckAngle, false, false, null, false, true, 
-                    alpha: alpha
+                    coneFalloffOpacity: alpha
                 );
 
                 // The secondary direction snaps to the scan direction each tick.

@@ -625,7 +625,7 @@ namespace PhantomBrigade.Combat.Systems {
                             float distance = DataHelperStats.GetCachedStatForPart("wpn_range_min", actionPart);
                             float distanceOptimal = DataHelperStats.GetCachedStatForPart("wpn_range_max", actionPart);
                             float eff = DataHelperStats.GetEffectivenessAtDistance(dataProjectile, directDistance, scatterDegAtTime, 
-                                distance, distanceOptimal, ignoreLimits: false, out float aimAccuracy, out float aimDamage);
+                                distance, distanceOptimal, false, out float aimAccuracy, out float aimDamage);
                             CIViewCombatMarkerTargeting.ins.OnRangeChange(eff, aimAccuracy, aimDamage, scatterDegAtTime, directDistance, 
                                 entered, true, posEndPoint, actionPart, dataProjectile);
                         }

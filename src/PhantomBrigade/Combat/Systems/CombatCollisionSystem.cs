@@ -309,7 +309,7 @@ namespace PhantomBrigade.Combat.Systems {
             string fxName = friendly || string.IsNullOrEmpty(impactFX.keyEnemy) ? impactFX.key : impactFX.keyEnemy;
             DataBlockFloat01 hueShift = friendly || impactFX.hueOffsetEnemy == null ? impactFX.hueOffset : impactFX.hueOffsetEnemy;
             if (string.IsNullOrEmpty(fxName)) return;
-            AssetPoolUtility.ActivateInstance(fxName, contactPoint, contactNormal, impactFX.scale, null, hueShift: hueShift);
+            AssetPoolUtility.ActivateInstance(fxName, contactPoint, contactNormal, impactFX.scale, null, hueOffset: hueShift);
         }
 
         /// <summary>

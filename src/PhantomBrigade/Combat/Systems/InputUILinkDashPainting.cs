@@ -322,7 +322,7 @@ namespace PhantomBrigade.Combat.Systems
                 }
             }
 
-            MeleeUtility.CheckDashData(dataContainerAction, pathingOrigin, destinationPoint, out bool dashConflict, out bool dashClosest, out Vector3 conflictMin, out Vector3 conflictMax);
+            MeleeUtility.CheckDashData(dataContainerAction, pathingOrigin, destinationPoint, out bool dashConflict, out float dashClosest, out Vector3 conflictMin, out Vector3 conflictMax);
             WorldUICombat.OnPaintedDashChange(reusedPoints, lighterPoint, notEnoughDashSpace, dashConflict, movementDistanceMin, movementDistanceMax, conflictMin, conflictMax);
             WorldUICombat.OnRangeDisplay(-1, 0, pathingOrigin, Vector3.zero, new Vector4(movementDistanceMin, movementDistanceMin, movementDistanceMax, movementDistanceMax), true);
             CIViewCombatMarkerMelee.ins.OnDashChange(destinationPoint, distance, movementDistanceMin, movementDistanceMax, lighterPoint, notEnoughDashSpace, dashConflict);

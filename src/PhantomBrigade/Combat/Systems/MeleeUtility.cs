@@ -85,7 +85,7 @@ namespace PhantomBrigade.Combat.Systems
         /// and flying projectiles are hit. The two static result collections are cleared first, so
         /// results never carry over between calls.
         /// </summary>
-        public static void CheckOverlapsWithShockwave(CombatEntity unitCombatOwner, Vector3 positionRootStart, Vector3 positionRootEnd, DataContainerEquipmentShockwave shockwave, AnimationCurve timeRemapCurve, float actionTimeNormalized, bool predictionMode, bool registerHits, ActionEntity actionExecuted)
+        public static void CheckOverlapsWithShockwave(CombatEntity unitCombatOwner, Vector3 positionRootStart, Vector3 positionRootEnd, DataContainerEquipmentShockwave shockwave, AnimationCurve timeRemapCurve, float actionTimeNormalized, bool predictionMode = false, bool registerHits = false, ActionEntity actionExecuted = null)
         {
             overlapEntitiesFound.Clear();
             overlapEntitiesConfirmed.Clear();

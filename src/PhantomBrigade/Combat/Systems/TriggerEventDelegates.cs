@@ -414,12 +414,12 @@ namespace PhantomBrigade.Combat.Systems
 
             if (crashPrimary)
             {
-                ActionUtility.CrashEntity(primaryImpactor, crashHitDirPrimary, time, true, true, false, true, overrideDir: crashDirPrimary);
+                ActionUtility.CrashEntity(primaryImpactor, crashHitDirPrimary, time, true, true, false, true, crashDirPrimary);
             }
 
             if (crashSecondary)
             {
-                ActionUtility.CrashEntity(secondaryImpactor, crashHitDirSecondary, time, true, true, false, true, overrideDir: crashDirSecondary);
+                ActionUtility.CrashEntity(secondaryImpactor, crashHitDirSecondary, time, true, true, false, true, crashDirSecondary);
             }
             
             EquipmentUtility.OnPartEventGeneral(IDUtility.GetLinkedPersistentEntity(primaryImpactor), "on_collision");

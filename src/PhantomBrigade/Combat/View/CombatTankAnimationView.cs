@@ -221,11 +221,11 @@ namespace PhantomBrigade.Combat.View
         /// Works on game objects, not emission, so it overrides the play state set in
         /// UpdateDirectionAndSpeed.
         /// </summary>
-        public void SetEffectsActive(bool active)
+        public void SetEffectsActive(bool set)
         {
             if (dustEffectHolder != null)
             {
-                dustEffectHolder.gameObject.SetActive(active);
+                dustEffectHolder.gameObject.SetActive(set);
             }
 
             if (crashAngularLeftSystems != null)
@@ -233,7 +233,7 @@ namespace PhantomBrigade.Combat.View
                 foreach (ParticleSystem system in crashAngularLeftSystems)
                 {
                     if (system != null)
-                        system.gameObject.SetActive(active);
+                        system.gameObject.SetActive(set);
                 }
             }
 
@@ -242,7 +242,7 @@ namespace PhantomBrigade.Combat.View
                 foreach (ParticleSystem system in crashAngularRightSystems)
                 {
                     if (system != null)
-                        system.gameObject.SetActive(active);
+                        system.gameObject.SetActive(set);
                 }
             }
         }

@@ -253,7 +253,7 @@ namespace PhantomBrigade.Overworld.Systems
                 // preferred pool, which wins whenever it is not empty.
                 patrolOriginIDsFallback.Add(resident.id.id);
 
-                if (blueprintData.AreContainerTagsMatchingFilter(originTags, checkMethod: EntityCheckMethod.RequireAll, fallback: true))
+                if (blueprintData.AreContainerTagsMatchingFilter(originTags, EntityCheckMethod.RequireAll, true))
                 {
                     patrolOriginIDsTagged.Add(resident.id.id);
                 }

@@ -186,7 +186,7 @@ namespace PhantomBrigade.AI.BT.Nodes
         /// <summary>
         /// Wait in place for the given amount of time
         /// </summary>
-        public BTBuilder Idle(float p_time)
+        public BTBuilder Idle(float p_time = 1f)
         {
             PushItem(new BTAction_Idle(p_time));
             return this;
@@ -209,7 +209,7 @@ namespace PhantomBrigade.AI.BT.Nodes
         /// </summary>
         /// <param name="p_threshold">Variable that controls the time threshold for each move step.  Rollouts will each run for this amount of time.</param>
         /// <param name="p_searchNSteps">Variable that controls how many rollouts to run in our queue before terminating the search.  Set to 0 to disable rollouts, yo</param>
-        public BTBuilder RetreatFromTarget(IVariableSource<CombatEntity> p_targetSource, IVariableSource<float> p_threshold, uint p_searchNSteps)
+        public BTBuilder RetreatFromTarget(IVariableSource<CombatEntity> p_targetSource, IVariableSource<float> p_threshold, uint p_searchNSteps = 0)
         {
             PushItem(new BTAction_RetreatFromTarget(p_targetSource, p_threshold, p_searchNSteps));
             return this;
