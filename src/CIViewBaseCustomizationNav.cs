@@ -319,7 +319,7 @@ public class CIViewBaseCustomizationNav : CIView, IViewLocalized, IViewScaled
         foreach (EquipmentEntity subsystem in subsystemEntities)
         {
             DataContainerSubsystem subsystemData = subsystem.dataLinkSubsystem.data;
-            HashSet<string> subsystemHardpoints = subsystemData.hardpointsProcessed;
+            List<string> subsystemHardpoints = subsystemData.hardpointsProcessed;
 
             totalSubsystems++;
             if (subsystem.isInventoryAddition) totalNewSubsystems++;

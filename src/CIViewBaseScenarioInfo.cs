@@ -176,7 +176,7 @@ public class CIViewBaseScenarioInfo : CIView
                 sbDeveloper.Append("\n\nScenario tags: ");
                 for (int i = 0; i < scenario.tagsProc.Count; i++)
                 {
-                    string scenarioTag = scenario.tagsProc[i];
+                    string scenarioTag = scenario.tagsProc.ElementAt(i);
                     sbDeveloper.Append("\n[aaeeff][aa]■[ff] ");
                     sbDeveloper.Append(scenarioTag);
                     sbDeveloper.Append("[-]");

@@ -81,7 +81,7 @@ namespace PhantomBrigade.Combat.View
 		public float debugSnapshotHueSpeed = 734.8423f;
 		public bool debugSnapshotsRotationEnabled = true;
 		public List<CombatMechAnimationSnapshot> debugSnapshots = new List<CombatMechAnimationSnapshot>();
-		public CombatMechAnimationSnapshot debugSnapshotSelected = null;
+		public CombatMechAnimationSnapshot debugSnapshotSelected = default;
 
 		// Refs to components
 
