@@ -184,7 +184,7 @@ namespace PhantomBrigade
         /// combat id; the first one flagged Agent wins. HashSet order is unspecified, so with more
         /// than one agent the pick is arbitrary. Returns null when none is an agent.
         /// </summary>
-        public static AIEntity GetLinkedAIAgent(CombatEntity entity)
+        public static AIEntity GetLinkedAIAgent(this CombatEntity entity)
         {
             if (entity == null || !entity.isUnitTag)
             {

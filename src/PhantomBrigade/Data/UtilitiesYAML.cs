@@ -343,7 +343,7 @@ namespace PhantomBrigade.Data
         /// A deep copy made by writing the object to YAML and reading it back; members the YAML
         /// layer leaves out keep their defaults in the copy.
         /// </summary>
-        public static T CloneThroughYaml<T>(T obj)
+        public static T CloneThroughYaml<T>(this T obj)
         {
             if (obj == null)
                 return default;
