@@ -219,7 +219,7 @@ public class CIViewPauseRoot : CIView, IViewScaled, IViewLocalized
             }
             else if (IDUtility.IsGameState("combat") && Contexts.sharedInstance.combat.Simulating)
             {
-                CIViewCombatTimeControl.ins.SetTimeScaleTarget(1f);
+                CIViewCombatTimeControl.ins.SetTimeScaleTarget(1f, true);
             }
         }
 
