@@ -152,7 +152,7 @@ public static class UIHelper
     /// Makes a copy of the prefab on the UI layer (5) with a reset local transform, and refreshes
     /// the fonts on its labels. Returns null with a warning when the prefab is missing.
     /// </summary>
-    public static T CreateUIObject<T>(T prefab, Transform parent) where T : MonoBehaviour
+    public static T CreateUIObject<T>(this T prefab, Transform parent) where T : MonoBehaviour
     {
         MonoBehaviour template = prefab as MonoBehaviour;
 
