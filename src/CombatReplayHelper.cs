@@ -743,7 +743,7 @@ public class CombatReplayHelper : MonoBehaviour
 						asset2.ReturnToPool();
 						continue;
 					}
-					AssetPoolUtility.AttachInstanceWithoutCheckout(value2.assetKey, asset2, combatEntity3, reparent: false);
+					AssetPoolUtility.AttachInstanceWithoutCheckout(value2.assetKey, asset2, combatEntity3, play: false);
 					asset2.UpdateColors(value2.assetHueOffset, value2.assetColorOverride);
 					float timePlayedIn = f - value2.timeStart;
 					asset2.PlayPastReplay(timePlayedIn);
@@ -771,7 +771,7 @@ public class CombatReplayHelper : MonoBehaviour
 						asset3.ReturnToPool();
 						continue;
 					}
-					AssetPoolUtility.AttachInstanceWithoutCheckout(value3.assetKey, asset3, combatEntity4, reparent: false);
+					AssetPoolUtility.AttachInstanceWithoutCheckout(value3.assetKey, asset3, combatEntity4, play: false);
 					asset3.UpdateColors(value3.assetHueOffset, value3.assetColorOverride);
 					float timePlayedIn2 = f - value3.timeStart;
 					asset3.PlayPastReplay(timePlayedIn2);

@@ -1,3 +1,4 @@
+using Unity.Entities;
 using UnityEngine;
 
 namespace CustomRendering
@@ -6,7 +7,7 @@ namespace CustomRendering
     /// Draws many copies of one model with one call, laid out by an IIndirectLayout. Drawing belongs
     /// to the renderer, which this build does not have; the model it draws is kept.
     /// </summary>
-    public class InstancedMeshRenderer
+    public struct InstancedMeshRenderer : ISharedComponentData
     {
         public Mesh mesh;
         public Material material;
