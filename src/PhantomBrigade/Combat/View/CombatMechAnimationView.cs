@@ -543,8 +543,8 @@ namespace PhantomBrigade.Combat.View
 		public float equipmentActionEndTimer = 0.0f;
 		public float equipmentActionDuration = 0.0f;
 		public float equipmentActionStart = 0.0f;
-		public EquipmentActionStage equipmentActionStage = EquipmentActionStage.None;
-		public EquipmentActionSide equipmentActionSide = EquipmentActionSide.None;
+		public EquipmentActionStage equipmentActionStage = EquipmentActionStage.Inactive;
+		public EquipmentActionSide equipmentActionSide = EquipmentActionSide.Inactive;
 
 		public bool isAimingLast = false;
 		public bool isAimingLLast = false;
