@@ -14,7 +14,7 @@ public class CombatSceneHelper : MonoBehaviour
     public CombatMaterialHelper materialHelper;
     public CombatSceneTerrain terrain;
     public Transform segmentHelper;
-    public Transform fieldHelper;
+    public CombatFieldHelper fieldHelper;
     public Transform boundary;
     public Transform background;
 

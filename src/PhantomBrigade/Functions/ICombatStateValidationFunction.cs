@@ -8,5 +8,9 @@ namespace PhantomBrigade.Functions
     [TypeHinted]
     public interface ICombatStateValidationFunction
     {
+        /// <summary>
+        /// Whether the state holds as far as this function is concerned; any false fails the state.
+        /// </summary>
+        bool IsValid(string stateKey, PhantomBrigade.Data.DataBlockScenarioState state);
     }
 }

@@ -566,7 +566,7 @@ namespace PhantomBrigade.Combat.Systems
             foreach (var spawnGroupPair in area.spawnGroupsProc)
             {
                 string spawnGroupKey = spawnGroupPair.Key;
-                DataBlockAreaSpawnGroup spawnGroup = spawnGroupPair.Value;
+                DataBlockAreaSpawnGroup spawnGroupCandidate = spawnGroupPair.Value;
 
                 // Any group already present in spawnPointsUsed is left out, so the fallback only
                 // lands on a group that is still fully free. The current full group is also
@@ -574,11 +574,11 @@ namespace PhantomBrigade.Combat.Systems
                 if (combatSetupData.spawnPointsUsed.ContainsKey(spawnGroupKey))
                     continue;
                 
-                float sqrMagnitude = (spawnGroup.averagePosition - spawnGroupPositionBase).sqrMagnitude;
+                float sqrMagnitude = (spawnGroupCandidate.averagePosition - spawnGroupPositionBase).sqrMagnitude;
 
                 spawnGroupCandidates.Add(new SpawnGroupDistanceSortable()
                 {
-                    spawnGroup = spawnGroup,
+                    spawnGroup = spawnGroupCandidate,
                     distanceSqr = sqrMagnitude
                 });
             }

@@ -321,7 +321,7 @@ namespace PhantomBrigade.Combat.Systems
                     if (retreatedUnitCount > 0)
                     {
                         bool hasRetreatTarget = ScenarioUtility.IsRetreatAvailable(out _, out bool retreatTargetHidden);
-                        var outcome = hasRetreatTarget && retreatTargetHidden ? CombatOutcome.Success : CombatOutcome.Failure;
+                        var outcome = hasRetreatTarget && retreatTargetHidden ? CombatOutcome.Victory : CombatOutcome.Defeat;
 
                         Debug.Log($"Triggering combat outcome {outcome} early: all friendly units retreated!");
                         ScenarioUtility.EndCombatWithOutcome(outcome, true, false);
@@ -440,7 +440,7 @@ namespace PhantomBrigade.Combat.Systems
 
                     // Check if any state changed to/from true: if so, start transition evaluation (but only if transitions are automatic)
 
-                    if (currentStep.transitions != null && (currentStep.transitions.transitionMode == ScenarioTransitionMode.Automatic))
+                    if (currentStep.transitions != null && (currentStep.transitions.transitionMode == ScenarioTransitionEvaluation.OnStateChange))
                     {
                         Debug.Log($"Step {currentStep.key} requires transition evaluation on any state change, triggering it...");
                         // Only automatic transition modes request a transition refresh after a

@@ -434,13 +434,13 @@ namespace PhantomBrigade.Combat.Systems
                 var linkPrimary = IDUtility.GetLinkedPersistentEntity(primaryImpactor);
                 var linkSecondary = IDUtility.GetLinkedPersistentEntity(secondaryImpactor);
 
-                float primaryMass =  DataHelperStats.GetCachedStatForUnit("hp", linkPrimary) +
+                float primaryCrashMass =  DataHelperStats.GetCachedStatForUnit("hp", linkPrimary) +
                                      DataHelperStats.GetCachedStatForUnit("barrier", linkPrimary);
-                float secondaryMass = DataHelperStats.GetCachedStatForUnit("hp", linkSecondary) +
+                float secondaryCrashMass = DataHelperStats.GetCachedStatForUnit("hp", linkSecondary) +
                                       DataHelperStats.GetCachedStatForUnit("barrier", linkSecondary);
 
-                float primaryImpactDamage = primaryMass * DataShortcuts.sim.unitCollisionDamageScalar;
-                float secondaryImpactDamage = secondaryMass * DataShortcuts.sim.unitCollisionDamageScalar;
+                float primaryImpactDamage = primaryCrashMass * DataShortcuts.sim.unitCollisionDamageScalar;
+                float secondaryImpactDamage = secondaryCrashMass * DataShortcuts.sim.unitCollisionDamageScalar;
                 
                 bool isPrimaryHeavier =   primaryMomentum >  secondaryMomentum;
                 bool isPrimaryEqual   =   primaryMomentum == secondaryMomentum;
