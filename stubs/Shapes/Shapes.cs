@@ -25,6 +25,8 @@ namespace Shapes
         public Color ColorStart = Color.white;
         public Color ColorEnd = Color.white;
         public float DashOffset;
+        public Vector3 Start;
+        public Vector3 End = Vector3.right;
 
         // Setting the one colour sets both ends, and it reads back as the start colour.
         public override Color Color
@@ -70,6 +72,7 @@ namespace Shapes
         public float Thickness = 0.125f;
         public Vector4 FillDataPrimary;
         public Vector4 FillDataSecondary;
+        public bool Closed;
 
         public int Count => points.Count;
 
