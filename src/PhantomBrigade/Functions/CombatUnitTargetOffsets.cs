@@ -44,7 +44,7 @@ namespace PhantomBrigade.Functions
         {
             get
             {
-                return !(type == CombatTargetSource.Unused || type == CombatTargetSource.Self || type == CombatTargetSource.SelfRelative);
+                return !(type == CombatTargetSource.None || type == CombatTargetSource.Self || type == CombatTargetSource.SelfRelative);
             }
         }
     }
