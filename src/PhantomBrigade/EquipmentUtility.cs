@@ -1112,7 +1112,7 @@ namespace PhantomBrigade
         /// The entity's own faction branch comes first; otherwise the branch of the province of
         /// origin is used. A null key lets the lookup return no branch.
         /// </summary>
-        public static DataContainerOverworldFactionBranch GetFactionBranchOfEntity(PersistentEntity entityPersistent)
+        public static DataContainerOverworldFactionBranch GetFactionBranchOfEntity(this PersistentEntity entityPersistent)
         {
             if (entityPersistent == null)
                 return null;

@@ -18,5 +18,13 @@ namespace PhantomBrigade.Data
         {
             this.curve = curve;
         }
+
+        /// <summary>
+        /// The curve's value at the given time; a missing curve gives 0.
+        /// </summary>
+        public float GetCurveSample(float time)
+        {
+            return curve != null ? curve.Evaluate(time) : 0f;
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace PhantomBrigade.Data
     {
         public string key;
         public bool offset = true;
-        public float value;
+        public int value;
         public bool check;
         public bool checkStrict;
     }

@@ -16,7 +16,7 @@ namespace PhantomBrigade.Data
         /// <summary>
         /// Tells which combat outcomes trigger this entry's functions.
         /// </summary>
-        public CombatOutcomesMask mask;
+        public CombatOutcomeMask mask;
         public List<IOverworldFunction> functions;
     }
 

@@ -112,7 +112,7 @@ namespace PhantomBrigade.Data
         public string entityTagResupplyPoint;
         public AnimationCurve eventEvaluationCooldownDelta;
         public float eventEvaluationCooldownMediumDelta = 1f;
-        public Vector3 navRestrictionOrigin;
+        public Vector2 navRestrictionOrigin;
         public Vector2 retreatDurationDistances = new Vector2 (0f, 100f);
         public List<DataBlockThreatComparisonLevel> threatComparisonLevelsSorted = new List<DataBlockThreatComparisonLevel> ();
         public AnimationCurve viewBlipAnimationCurve;

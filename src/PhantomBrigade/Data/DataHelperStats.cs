@@ -814,7 +814,7 @@ namespace PhantomBrigade.Data
 			if (hardpointCheck)
 			{
 				var subsystemHardpoints = subsystemBlueprint.hardpointsProcessed;
-				string subsystemHardpointMain = subsystemHardpoints != null && subsystemHardpoints.Count > 0 ? subsystemHardpoints[0] : null;
+				string subsystemHardpointMain = subsystemHardpoints != null && subsystemHardpoints.Count > 0 ? System.Linq.Enumerable.First(subsystemHardpoints) : null;
 				var subsystemHardpointDataLink = DataMultiLinker<DataContainerSubsystemHardpoint>.GetEntry(subsystemHardpointMain, false);
 
 				if (subsystemHardpointDataLink == null || subsystemHardpointDataLink.visual)

@@ -1689,7 +1689,7 @@ namespace PhantomBrigade.Data
                     // spawn key was saved; holding left Shift overrides it.
                     var spawnCheck = !(hasScenario && entryScenario.entryProc.squadUsed) || !string.IsNullOrEmpty(combatSetup.spawnKeyPlayer);
                     var playerSpawnableOk = spawnCheck;
-                    if (Input.GetKey(KeyCode.LeftShift))
+                    if (UnityEngine.Input.GetKey(KeyCode.LeftShift))
                         playerSpawnableOk = true;
                     if (hasSiteOW && hasCoreP && hasOwnerOW && hasScenario && hasAreaProc && combatAreaLoadSuccess && playerSpawnableOk)
                     {

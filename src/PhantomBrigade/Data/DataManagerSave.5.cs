@@ -4,6 +4,7 @@ using Entitas;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
+using PhantomBrigade.Game.Systems;
 using PhantomBrigade.Functions;
 using PhantomBrigade.Input.Components;
 using PhantomBrigade.Overworld.Components;

@@ -19,7 +19,8 @@ namespace PhantomBrigade.Data
         Spawn,
         SpawnProvince,
         ActorSite,
-        ActorSiteProvince
+        ActorSiteProvince,
+        Player
     }
 
     /// <summary>
@@ -40,7 +41,8 @@ namespace PhantomBrigade.Data
         ActorSite,
         ActorSiteProvince,
         ActorUnit,
-        ActorPilot
+        ActorPilot,
+        Player
     }
 
     public enum ActorPick
@@ -112,16 +114,17 @@ namespace PhantomBrigade.Data
 
     /// <summary>
     /// Values are powers of two so outcomes can be combined. For example, VictoryEarly |
-    /// VictoryTotal = 3 accepts either victory.
+    /// VictoryTotal = 3 accepts either victory; Any accepts every outcome.
     /// </summary>
     [Flags]
-    public enum CombatOutcomesMask
+    public enum CombatOutcomeMask
     {
         None = 0,
         VictoryEarly = 1,
         VictoryTotal = 2,
         DefeatEarly = 4,
-        DefeatTotal = 8
+        DefeatTotal = 8,
+        Any = VictoryEarly | VictoryTotal | DefeatEarly | DefeatTotal
     }
 
     public enum CombatTargetSource

@@ -10,5 +10,6 @@ namespace PhantomBrigade.Data
         Add = 1,
         Multiply = 2,
         Assign = 3,
+        Pinpoint = 4,
     }
 }

@@ -229,7 +229,7 @@ namespace PhantomBrigade.Overworld
 
             string provinceKey = null;
             // "Source" means the player base's province, not the source argument passed in.
-            if (spawnData.locationProvider == OverworldEventSpawnLocationProvider.Source)
+            if (spawnData.locationProvider == OverworldEventSpawnLocationProvider.SourceProvince)
             {
                 OverworldEntity overworldEntitySource = IDUtility.playerBaseOverworld;
                 if (overworldEntitySource == null)

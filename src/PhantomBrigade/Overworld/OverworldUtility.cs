@@ -713,7 +713,7 @@ namespace PhantomBrigade.Overworld
 
 			// For example, a change of -30 supplies needs at least 30 in the inventory.
 			int resourceCostValue = Mathf.Abs(change.value);
-			int resourceValueAtInventory = EquipmentUtility.GetResourceInInventory(inventoryPersistent, change.key);
+			int resourceValueAtInventory = Mathf.FloorToInt(EquipmentUtility.GetResourceInInventory(inventoryPersistent, change.key));
 
 			return resourceValueAtInventory >= resourceCostValue;
         }

@@ -73,9 +73,10 @@ namespace PhantomBrigade.Overworld.Components
     { 
         public StateDescription state;
         /// <summary>
-        /// Calm is the first member, so a new state defaults to Calm.
+        /// Calm is the first member, so a new state defaults to Calm. Idle and NA stand for
+        /// entities without an AI state.
         /// </summary>
-        public enum StateDescription { Calm, Investigating, Alerted }
+        public enum StateDescription { Calm, Investigating, Alerted, Idle, NA }
     }
 
     [Overworld, Unique]

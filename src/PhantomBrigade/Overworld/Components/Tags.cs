@@ -59,8 +59,10 @@ namespace PhantomBrigade.Overworld.Components
         public DetectionState state;
         /// <summary>
         /// NotDetected is the first member, so a default-constructed status reads NotDetected.
+        /// None and Inactive stand for entities without a status; Hinted (the meter is filling)
+        /// is the same state as InProgress.
         /// </summary>
-        public enum DetectionState { NotDetected, InProgress, Detected }
+        public enum DetectionState { NotDetected, InProgress, Detected, None, Inactive, Hinted = InProgress }
     }
 
     [Overworld]

@@ -55,7 +55,7 @@ namespace PhantomBrigade.Overworld.Systems
                 return;
 
             // Initial cached values
-            ScenarioDataCombatEntry scenarioCurrent = ScenarioUtility.GetCombatSite();
+            PersistentEntity scenarioCurrent = ScenarioUtility.GetCombatSite();
 
             // Enemy war score
             float scoreEnemy = overworld.warScores.enemyWarScore;

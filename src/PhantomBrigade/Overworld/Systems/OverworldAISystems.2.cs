@@ -28,11 +28,11 @@ namespace PhantomBrigade.Overworld.Systems
             Add(new OverworldAIFactionCommanderSystem(contexts));
             Add(new OverworldAICounterAttackSystem(contexts));
 
-            Add(new AIOverworld.OverworldFSMInit(contexts));
-            Add(new AIOverworld.OverworldFSMProcessMessages(contexts));
+            Add(new OverworldFSMInit(contexts));
+            Add(new OverworldFSMProcessMessages(contexts));
             Add(new AIOverworld.OverworldAgentSystem(contexts));
-            Add(new AIOverworld.OverworldAIBehaviorAssignmentSystem(contexts));
-            Add(new AIOverworld.OverworldAIBehaviorSystem(contexts));
+            Add(new OverworldAIBehaviorAssignmentSystem(contexts));
+            Add(new OverworldAIBehaviorSystem(contexts));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Entitas;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using Entitas;
 using System.Collections.Generic;
 using PhantomBrigade.Linking;
 using PhantomBrigade.Overworld.View;

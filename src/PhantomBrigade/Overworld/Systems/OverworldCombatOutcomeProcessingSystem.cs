@@ -610,7 +610,7 @@ namespace PhantomBrigade.Overworld.Systems
                             // A block runs when its mask is Any or shares a bit with this
                             // outcome's mask. A block with mask 0 never matches unless Any equals
                             // 0.
-                            if (block.mask == (int)CombatOutcomeMask.Any || (block.mask & mask) != 0)
+                            if (block.mask == CombatOutcomeMask.Any || ((int)block.mask & mask) != 0)
                             {
                                 if (block.functions != null)
                                 {

@@ -127,7 +127,7 @@ namespace PhantomBrigade.Overworld.Systems
 
             // The cursor can sit outside the game window; such positions are rejected before any
             // raycast.
-            Vector3 mousePosition = Input.mousePosition;
+            Vector3 mousePosition = UnityEngine.Input.mousePosition;
 
             // Check legality of mouse position relative to game window
             if (mousePosition.x < 0

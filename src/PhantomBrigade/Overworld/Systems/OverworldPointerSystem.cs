@@ -47,7 +47,7 @@ namespace PhantomBrigade.Overworld.Systems
             }
 
             var camera = GameCameraSystem.GetCamera();
-            var mousePos = Input.mousePosition;
+            var mousePos = UnityEngine.Input.mousePosition;
             // Pointers outside the game window are ignored, so hover and selection stay as they
             // are.
             if (mousePos.x < 0 || mousePos.x >= Screen.width || mousePos.y < 0 || mousePos.y >= Screen.height)

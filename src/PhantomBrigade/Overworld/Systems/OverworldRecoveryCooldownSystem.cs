@@ -48,7 +48,7 @@ namespace PhantomBrigade.Overworld.Systems
                 // Entities with no blueprint link are not counted down.
                 if (entity.hasDataLinkOverworldEntityBlueprint)
                 {
-                    string skeletonKey = entity.dataLinkOverworldEntityBlueprint.data;
+                    string skeletonKey = entity.dataLinkOverworldEntityBlueprint.data.key;
 
                     float rtime = entity.recoveryCooldown.f;
 

@@ -461,7 +461,7 @@ namespace PhantomBrigade.Overworld.Systems
             return entity.hasSimulationTime;
         }
 
-        protected override void Execute(List<OverworldEntity> entities)
+        protected override void Execute(List<OverworldEntity> entitiesTriggered)
         {
             if (!IDUtility.IsGameLoaded())
                 return;

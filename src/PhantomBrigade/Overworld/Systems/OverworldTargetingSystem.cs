@@ -36,7 +36,7 @@ namespace PhantomBrigade.Overworld.Systems
                 return;
             Camera camera = GameCameraSystem.GetCamera();
 
-            Vector3 pointerPos = Input.mousePosition;
+            Vector3 pointerPos = UnityEngine.Input.mousePosition;
             bool oob =
                 pointerPos.x < 0f || pointerPos.x >= Screen.width ||
                 pointerPos.y < 0f || pointerPos.y >= Screen.height;

@@ -1,3 +1,4 @@
+using Entitas;
 namespace PhantomBrigade.Overworld.Systems
 {
     /// <summary>
