@@ -64,6 +64,10 @@ public class GameCameraSystem : MonoBehaviour
     public LayerMask cameraExclusionMask;
     private float lastExclusionDistance;
 
+    // Set while the camera looks at a briefing site from the overworld, so the layers of the
+    // base's mesh stay shown
+    public static bool overworldLayersShowBase;
+
     // Entity IDs to follow, negative means targeting disabled
     private int combatUnitToFollow = -99;
     private int overworldUnitToFollow = -99;
@@ -1128,6 +1132,17 @@ public class GameCameraSystem : MonoBehaviour
         instance.currentCameraState.cameraRotationY = instance.currentCameraState.cameraRotationYTarget = rotation.y;
 
         instance.SyncCameraPosition(false);
+    }
+
+    /// <summary>
+    /// Moves the camera to the position at once, keeping its current rotation and zoom.
+    /// </summary>
+    public static void OverrideInputs(Vector3 position)
+    {
+        if (instance == null) { return; }
+
+        DataBlockCameraState state = instance.currentCameraState;
+        OverrideInputs(position, state.cameraRotationY, state.cameraRotationX, state.zoomCurrent);
     }
 
     public static void OverrideInputs(Vector3 position, float yaw, float pitch, float zoom)

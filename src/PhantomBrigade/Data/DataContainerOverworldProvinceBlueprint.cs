@@ -41,6 +41,7 @@ namespace PhantomBrigade.Data
         public List<DataBlockProvinceWarObjectiveDecisive> warObjectivesDecisive;
         public int warObjectivesDecisiveRequired;
         public int warVFXContainerIndex;
+        public DataBlockOverworldProvinceBackdrops backdrops;
 
         [YamlIgnore]
         public string textName;

@@ -1845,7 +1845,7 @@ namespace PhantomBrigade.Data
                                 var positionX = provinceData.backdrops?.mesh?.positionMesh;
                                 if (positionX != null)
                                 {
-                                    GameCameraSystem.OverrideInputs(positionX);
+                                    GameCameraSystem.OverrideInputs(positionX.Value);
                                 }
                             }
                         });
