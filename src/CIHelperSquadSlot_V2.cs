@@ -347,7 +347,7 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
         spriteUnitWeight.gameObject.SetActive(expanded);
         labelUnitLevel.fontSize = (expanded ? 36 : 24);
         labelUnitLevel.spacingX = 0;
-        labelUnitLevel.font = UIFontHelper.GetFontWithWeight(expanded ? FontWeight.Regular : FontWeight.SemiBold);
+        labelUnitLevel.font = UIFontHelper.GetFontWithWeight(expanded ? FontWeight.Regular : FontWeight.Medium);
         labelUnitName.width = width3;
         labelUnitName.fontSize = (expanded ? 16 : 12);
         labelUnitName.spacingX = (expanded ? 2 : 0);

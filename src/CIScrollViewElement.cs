@@ -115,7 +115,7 @@ public class CIScrollViewElement : MonoBehaviour
 	{
 		if (callbackOnHoverStart != null)
 		{
-			callbackOnHoverStart();
+			callbackOnHoverStart.Invoke();
 		}
 	}
 
@@ -146,7 +146,7 @@ public class CIScrollViewElement : MonoBehaviour
 	{
 		if (callbackOnHoverEnd != null)
 		{
-			callbackOnHoverEnd();
+			callbackOnHoverEnd.Invoke();
 		}
 	}
 
@@ -154,7 +154,7 @@ public class CIScrollViewElement : MonoBehaviour
 	{
 		if (callbackOnSelect != null)
 		{
-			callbackOnSelect();
+			callbackOnSelect.Invoke();
 		}
 	}
 
@@ -180,7 +180,7 @@ public class CIScrollViewElement : MonoBehaviour
 	{
 		if (callbackOnConfirm != null)
 		{
-			callbackOnConfirm();
+			callbackOnConfirm.Invoke();
 		}
 	}
 
@@ -219,7 +219,7 @@ public class CIScrollViewElement : MonoBehaviour
 	{
 		if (callbackOnConfirmLong != null)
 		{
-			callbackOnConfirmLong();
+			callbackOnConfirmLong.Invoke();
 		}
 	}
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PhantomBrigade;
 
 /// <summary>
 /// Left nav button: only forwards clicks to the briefing view.

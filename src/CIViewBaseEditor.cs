@@ -105,11 +105,11 @@ public class CIViewBaseEditor : CIView, IViewScaled
     {
         base.Start();
 
-        buttonSave.callbackOnClick = OnEditSave;
-        buttonCancel.callbackOnClick = OnEditCancel;
-        buttonAppearanceRandom.callbackOnClick = OnAppearanceRandom;
-        buttonGenerateName.callbackOnClick = OnGenerateName;
-        buttonGenerateCallsign.callbackOnClick = OnGenerateCallsign;
+        buttonSave.callbackOnClick = new UICallback(OnEditSave);
+        buttonCancel.callbackOnClick = new UICallback(OnEditCancel);
+        buttonAppearanceRandom.callbackOnClick = new UICallback(OnAppearanceRandom);
+        buttonGenerateName.callbackOnClick = new UICallback(OnGenerateName);
+        buttonGenerateCallsign.callbackOnClick = new UICallback(OnGenerateCallsign);
 
         propPronouns.Setup("Pronouns", PilotAppearancePropertyType.Text, OnPronouns);
         propModel.Setup("Body", PilotAppearancePropertyType.Text, OnAppearanceModel);

@@ -1011,7 +1011,7 @@ public class CIViewBaseLoadout : CIView, IViewScaled, IViewLocalized
         string selectedLivery = selectedUnitLivery;
         bool selectedLiveryValid = !string.IsNullOrEmpty(selectedLivery);
 
-        System.Collections.Generic.Dictionary<string, DataContainerEquipmentLivery> dataAll = DataMultiLinkerEquipmentLivery.data;
+        System.Collections.Generic.SortedDictionary<string, DataContainerEquipmentLivery> dataAll = DataMultiLinkerEquipmentLivery.data;
         System.Collections.Generic.List<DataContainerEquipmentLivery> dataAllSorted = DataMultiLinkerEquipmentLivery.dataSorted;
         int dataAllSortedLength = dataAllSorted.Count;
 
@@ -1797,7 +1797,7 @@ public class CIViewBaseLoadout : CIView, IViewScaled, IViewLocalized
         }
 
         string unitRoleOld = unitPersistent.unitIdentification.role;
-        System.Collections.Generic.Dictionary<string, DataContainerUnitRole> rolesAll = DataMultiLinkerUnitRole.data;
+        System.Collections.Generic.SortedDictionary<string, DataContainerUnitRole> rolesAll = DataMultiLinkerUnitRole.data;
 
         // Sorted list with all possible roles
         System.Collections.Generic.List<string> rolesAllList = DataMultiLinkerUnitRole.dataKeysSelectable;

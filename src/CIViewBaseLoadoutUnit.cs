@@ -725,7 +725,7 @@ public class CIViewBaseLoadoutUnit : CIView, IViewLocalized
         // A fixed heat type adds its value once, while a constant rate is scaled by duration.
         // Example: rate 15 over a 2 second action adds 30. Any other heat type adds nothing from
         // the core.
-        if (heatTypeFromCore == HeatType.DataFixed)
+        if (heatTypeFromCore == HeatType.DataConstant)
         {
             heatChangeFromCore = action.dataCore.heatChange;
         }

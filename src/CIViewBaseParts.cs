@@ -871,7 +871,7 @@ public class CIViewBaseParts : CIViewBasePage, IViewScaled, IViewLocalized
             {
                 sb.Append("×");
             }
-            else if (pair.modifier == BaseStatModifier.Add)
+            else if (pair.modifier == BaseStatModifier.Offset)
             {
                 if (pair.value > 0)
                 {

@@ -173,9 +173,8 @@ public class CIViewBaseScenarioInfo : CIView
             if (scenario.tagsProc != null && scenario.tagsProc.Count > 0)
             {
                 sbDeveloper.Append("\n\nScenario tags: ");
-                for (int i = 0; i < scenario.tagsProc.Count; i++)
+                foreach (string scenarioTag in scenario.tagsProc)
                 {
-                    string scenarioTag = scenario.tagsProc[i];
                     sbDeveloper.Append("\n[aaeeff][aa]■[ff] ");
                     sbDeveloper.Append(scenarioTag);
                     sbDeveloper.Append("[-]");
@@ -214,7 +213,7 @@ public class CIViewBaseScenarioInfo : CIView
         bool autoBattle = true;
         // Sites without a unit level are treated as level 1.
         int unitLevel = targetPersistent.hasCombatUnitLevel ? targetPersistent.combatUnitLevel.i : 1;
-        int levelBoost = Overworld.OverworldUtility.GetEntityEscalationLevel(targetPersistent);
+        int levelBoost = OverworldUtility.GetEntityEscalationLevel(targetPersistent);
         var combatModifiers = ScenarioUtility.GetCombatModifiers();
 
         if (combatModifiers != null)
@@ -225,7 +224,7 @@ public class CIViewBaseScenarioInfo : CIView
                 levelBoost = 0;
         }
 
-        int threatLvl = Overworld.OverworldUtility.GetThreatLevelScaled(targetOverworld, targetPersistent, levelBoost, unitLevel);
+        int threatLvl = OverworldUtility.GetThreatLevelScaled(targetOverworld, targetPersistent, levelBoost, unitLevel);
         // Clamping to 25 puts a floor under the displayed threat, so a scaled result of 0 or 10
         // shows as 25. Because of this clamp the "?" fallback further down never fires for the
         // label.
@@ -927,7 +926,7 @@ public class CIViewBaseScenarioInfo : CIView
         }
 
         int unitLevel = target.hasCombatUnitLevel ? target.combatUnitLevel.i : 1;
-        int escalationLevel = Overworld.OverworldUtility.GetEntityEscalationLevel(target);
+        int escalationLevel = OverworldUtility.GetEntityEscalationLevel(target);
         var combatModifiers = ScenarioUtility.GetCombatModifiers();
 
         if (combatModifiers != null)
@@ -938,7 +937,7 @@ public class CIViewBaseScenarioInfo : CIView
                 escalationLevel = 0;
         }
 
-        int threatLevel = Overworld.OverworldUtility.GetThreatLevelScaled(targetOverworld, target, escalationLevel, unitLevel);
+        int threatLevel = OverworldUtility.GetThreatLevelScaled(targetOverworld, target, escalationLevel, unitLevel);
 
         int unitCount = 0;
         float unitLevelAverage = 0f;

@@ -1334,7 +1334,7 @@ public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
     /// </summary>
     public static void OnWorkshopTutorialEntry()
     {
-        DebugConsole.ConsoleCommandsBasecrawler.IssueWorkshopResources("utl_unit_frame");
+        PhantomBrigade.DebugConsole.ConsoleCommandsBasecrawler.IssueWorkshopResources("utl_unit_frame");
         ins.OnProjectSelected("utl_unit_frame");
     }
 

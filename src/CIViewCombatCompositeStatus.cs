@@ -102,7 +102,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
         base.Awake();
         ins = this;
 
-        logButtonExpand.callbackOnClick = OnLogExpandToggle;
+        logButtonExpand.callbackOnClick = new UICallback(OnLogExpandToggle);
 
         // Fills the log pool up to logLimit helpers once, at startup. The log never creates more
         // helpers later, so logLimit sets how many lines can show at once. At zero the pool is

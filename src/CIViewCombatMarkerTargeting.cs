@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
+using PhantomBrigade;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Game;

@@ -1135,10 +1135,10 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         buttonAction.callbackOnHoverStart = new UICallback(OnActionHoverStart, actionID);
         buttonAction.callbackOnHoverEnd = new UICallback(OnActionHoverEnd);
 
-        buttonAction.callbackOnDragHorizontal = new UICallback(OnActionDrag);
+        buttonAction.callbackOnDragHorizontal = new UICallback(OnActionDrag, null);
         buttonAction.callbackOnDragHorizontal.argumentInt = actionID;
         buttonAction.callbackOnDragHorizontal.argumentObject = buttonAction.callbackOnDragHorizontal;
-        buttonAction.callbackOnDragEnd = new UICallback(OnActionDragEnd);
+        buttonAction.callbackOnDragEnd = new UICallback(OnActionDragEnd, null);
         buttonAction.callbackOnDragEnd.argumentInt = actionID;
         buttonAction.callbackOnDragEnd.argumentObject = buttonAction.callbackOnDragEnd;
 
@@ -1323,7 +1323,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         DataContainerSubsystem subsystemData = IDUtility.GetEquipmentEntity(equipment.primaryActivationSubsystem.equipmentID)?.dataLinkSubsystem.data;
         DataBlockSubsystemProjectile_V2 projectileData = subsystemData?.projectileProcessed;
 
-        DataBlockEffectivenessData dataEffectiveness = equipment.effectivenessData;
+        PhantomBrigade.Game.EffectivenessData dataEffectiveness = equipment.effectivenessData;
         float angleScatter = ActionUtility.GetScatterAngleAtTime(unit, equipment, Contexts.sharedInstance.combat.predictionTime.f);
         bool showFalloff = (projectileData?.falloff?.curve != null) || projectileData?.falloffGlobal != null;
         bool missileFlight = (projectileData?.guidanceData != null);
@@ -1343,7 +1343,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         float penetrationCharges = DataHelperStats.GetCachedStatForPart("wpn_penetration_charges", equipment);
 
         // Targeting trajectory
-        CIViewCombatTargetingTrajectoryData trajectory = projectileData?.uiTrajectory;
+        DataBlockUITrajectory trajectory = projectileData?.uiTrajectory;
 
         // Time stuff
         float absolutePredictionTime = predictionTime;

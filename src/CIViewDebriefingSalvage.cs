@@ -991,7 +991,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 		}
 		else
 		{
-			instance = prefab.CreateUIObject(scrollView.panel.transform);
+			instance = UIHelper.CreateUIObject(prefab, scrollView.panel.transform);
 			entry = instance.scrollElement;
 			pool.Add(instance);
 		}
@@ -1535,20 +1535,20 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 			DataBlockScenarioExitBehaviour customExitBehaviour = entry.coreProc.customExitBehaviour;
 			if (customExitBehaviour.functions != null && customExitBehaviour.functions.Count > 0)
 			{
-				FunctionConditionOutcome outcomeMask = FunctionConditionOutcome.Any;
+				CombatOutcomesMask outcomeMask = CombatOutcomesMask.None;
 				if (outcomeVictoryLast)
 				{
 					// Narrows the outcome to exactly one flag. An exit block runs when its mask is
-					// Any or shares a bit with this flag.
-					outcomeMask = ((!outcomeEarlyLast) ? FunctionConditionOutcome.NormalVictory : FunctionConditionOutcome.EarlyVictory);
+					// None (any outcome) or shares a bit with this flag.
+					outcomeMask = ((!outcomeEarlyLast) ? CombatOutcomesMask.VictoryTotal : CombatOutcomesMask.VictoryEarly);
 				}
 				else
 				{
-					outcomeMask = (outcomeEarlyLast ? FunctionConditionOutcome.EarlyDefeat : FunctionConditionOutcome.NormalDefeat);
+					outcomeMask = (outcomeEarlyLast ? CombatOutcomesMask.DefeatEarly : CombatOutcomesMask.DefeatTotal);
 				}
 				foreach (DataBlockScenarioExitFunctions exitFunctions in customExitBehaviour.functions)
 				{
-					if (exitFunctions.mask == FunctionConditionOutcome.Any || (exitFunctions.mask & outcomeMask) != 0)
+					if (exitFunctions.mask == CombatOutcomesMask.None || (exitFunctions.mask & outcomeMask) != 0)
 					{
 						if (exitFunctions.functions == null)
 						{
@@ -1599,18 +1599,18 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 			}
 			if (exitBehaviour.functions != null && exitBehaviour.functions.Count > 0)
 			{
-				FunctionConditionOutcome outcomeMaskLate = FunctionConditionOutcome.Any;
+				CombatOutcomesMask outcomeMaskLate = CombatOutcomesMask.None;
 				if (outcomeVictoryLast)
 				{
-					outcomeMaskLate = ((!outcomeEarlyLast) ? FunctionConditionOutcome.NormalVictory : FunctionConditionOutcome.EarlyVictory);
+					outcomeMaskLate = ((!outcomeEarlyLast) ? CombatOutcomesMask.VictoryTotal : CombatOutcomesMask.VictoryEarly);
 				}
 				else
 				{
-					outcomeMaskLate = (outcomeEarlyLast ? FunctionConditionOutcome.EarlyDefeat : FunctionConditionOutcome.NormalDefeat);
+					outcomeMaskLate = (outcomeEarlyLast ? CombatOutcomesMask.DefeatEarly : CombatOutcomesMask.DefeatTotal);
 				}
 				foreach (DataBlockScenarioExitFunctions exitFunctions in exitBehaviour.functions)
 				{
-					if (exitFunctions.mask == FunctionConditionOutcome.Any || (exitFunctions.mask & outcomeMaskLate) != 0)
+					if (exitFunctions.mask == CombatOutcomesMask.None || (exitFunctions.mask & outcomeMaskLate) != 0)
 					{
 						if (exitFunctions.functions == null)
 						{

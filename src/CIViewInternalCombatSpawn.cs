@@ -294,7 +294,7 @@ public class CIViewInternalCombatSpawn : CIView, IViewScaled
         ResetLookups();
         barLevel.ForceValue(0f);
         // The level slider reports a float that is rounded to an integer level.
-        barLevel.callbackOnAdjustment = new UICallback (delegate(float value) {level = Mathf.RoundToInt(value);});
+        barLevel.callbackOnAdjustment = new UICallback (delegate(float value) {level = Mathf.RoundToInt(value);}, 0f);
         buttonLanding.UpdateToggle(landing);
         buttonLanding.callbackOnClick = new UICallback(delegate { buttonLanding.SetToggle(ref landing, !landing); });
         buttonExit.callbackOnClick = new UICallback(delegate { TryExit(); });

@@ -238,8 +238,8 @@ public class CIViewOverworldOverlays : CIView
 
         bool playerRecognized = entityOverworld.isPlayerRecognized;
         bool playerVisionActive = entityOverworld.isInPlayerVisionRange;
-        PlayerDetectionState playerDetectionState = entityOverworld.hasPlayerDetectionStatus ? entityOverworld.playerDetectionStatus.state : PlayerDetectionState.Inactive;
-        StateDescription playerDetectionAIState = entityOverworld.hasAgentAIState ? entityOverworld.agentAIState.state : StateDescription.NA;
+        PlayerDetectionState playerDetectionState = entityOverworld.hasPlayerDetectionStatus ? entityOverworld.playerDetectionStatus.state : PlayerDetectionState.NotDetected;
+        StateDescription playerDetectionAIState = entityOverworld.hasAgentAIState ? entityOverworld.agentAIState.state : StateDescription.Calm;
 
         bool entityAIStateActiveLast = false;
         string entityAIStateIconLast = null;

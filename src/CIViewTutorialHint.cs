@@ -159,11 +159,11 @@ public class CIViewTutorialHint : CIView, IViewScaled
         // The frame hoverable and the boundary overlays are registered as input obstructions once,
         // here; whether they block is then switched per hint through the collider and
         // statusOverride.
-        CIInputHelper.RegisterObstruction(hoverableWithinFrame);
+        CIInputHelper.RegisterObstruction(hoverableWithinFrame, true, true);
 
         foreach (var hoverable in hoverablesBoundaryOverlay)
         {
-            CIInputHelper.RegisterObstruction(hoverable);
+            CIInputHelper.RegisterObstruction(hoverable, true, true);
         }
     }
     #endregion

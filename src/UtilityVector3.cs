@@ -7,6 +7,14 @@ using UnityEngine;
 public static class UtilityVector3
 {
     /// <summary>
+    /// The integer vector as a float vector, component by component.
+    /// </summary>
+    public static Vector3 ToVector3(this Vector3Int vector)
+    {
+        return new Vector3(vector.x, vector.y, vector.z);
+    }
+
+    /// <summary>
     /// The vector with y set to 0.
     /// </summary>
     public static Vector3 Flatten(this Vector3 vector)

@@ -9,7 +9,7 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataContainerInputHint : DataContainerWithText
     {
-        public List<string> actions;
+        public List<DataBlockInputHintAction> actions;
 
         [YamlIgnore] public string textHeader;
         [YamlIgnore] public string textOverview;

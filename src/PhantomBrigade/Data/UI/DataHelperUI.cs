@@ -146,6 +146,17 @@ namespace PhantomBrigade.Data.UI
             return Mathf.Clamp01 ((escalation - from) / (to - from));
         }
 
+        /// <summary>
+        /// Name of the sprite shown for an escalation level, one per level from 0 up to the number
+        /// of thresholds; levels outside that range use the nearest one.
+        /// </summary>
+        public static string GetEscalationLevelIcon (int escalationLevel)
+        {
+            var thresholds = DataShortcuts.escalation?.escalationThresholds;
+            int levelMax = thresholds != null ? thresholds.Count : 0;
+            return "s_icon_escalation_" + Mathf.Clamp (escalationLevel, 0, levelMax);
+        }
+
         private static void ReportMissing (string kind, string key)
         {
             string id = kind + ":" + key;

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
-namespace PhantomBrigade.Game.Systems
+namespace PhantomBrigade
 {
     /// <summary>
     /// Combat-screen panel listing the current scenario step's visible states as pooled rows,
