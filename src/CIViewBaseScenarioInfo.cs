@@ -173,8 +173,9 @@ public class CIViewBaseScenarioInfo : CIView
             if (scenario.tagsProc != null && scenario.tagsProc.Count > 0)
             {
                 sbDeveloper.Append("\n\nScenario tags: ");
-                foreach (string scenarioTag in scenario.tagsProc)
+                for (int i = 0; i < scenario.tagsProc.Count; i++)
                 {
+                    string scenarioTag = scenario.tagsProc.ElementAt(i);
                     sbDeveloper.Append("\n[aaeeff][aa]■[ff] ");
                     sbDeveloper.Append(scenarioTag);
                     sbDeveloper.Append("[-]");

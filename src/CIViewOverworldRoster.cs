@@ -516,7 +516,7 @@ public class CIViewOverworldRoster : CIView
 			null,
 			voiceTime,
 			true,
-			enableInitialAutoFocus:true
+			true
 		);
 	}
 	void RestoreTimeScale ()
@@ -599,7 +599,7 @@ public class CIViewOverworldRoster : CIView
 			null,
 			voiceTime,
 			true,
-			enableInitialAutoFocus:true
+			true
 		);
 	}
 	void InitiateResupplyPilot ()
