@@ -187,7 +187,7 @@ public static class AchievementChecks
     {
         PersistentEntity unit = IDUtility.GetPersistentEntity(CIViewBaseLoadout.selectedUnitName);
         if (unit == null) return;
-        List<EquipmentEntity> parts = EquipmentUtility.GetPartsInUnit(unit);
+        HashSet<EquipmentEntity> parts = EquipmentUtility.GetPartsInUnit(unit);
 
         bool t1 = false, t2 = false, t3 = false;
         foreach (var part in parts)

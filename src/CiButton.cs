@@ -9,6 +9,22 @@ using UnityEngine;
 /// </summary>
 public class CIButton : CIBase, IViewLocalized
 {
+	/// <summary> Indexes of the sprites in a button's hierarchy, for TryGetSprite, the icon first. </summary>
+	public enum Sprite
+	{
+		Icon,
+		BorderStatic,
+		BorderGlow,
+		Lit,
+		Background
+	}
+
+	/// <summary> Indexes of the labels in a button's hierarchy, for TryGetLabel. </summary>
+	public enum Label
+	{
+		Primary
+	}
+
 	public PhantomBrigade.Game.DataBlockAudioEventsInButton audio;
 	public float animationTime = 0.25f;
 	public string toggleSpriteNameOn = "s_toggle_on";
@@ -487,7 +503,7 @@ public class CIButton : CIBase, IViewLocalized
 			wasDragged = false;
 			if (callbackOnDragEnd != null)
 			{
-				callbackOnDragEnd();
+				callbackOnDragEnd.Invoke();
 			}
 		}
 
@@ -505,7 +521,7 @@ public class CIButton : CIBase, IViewLocalized
 					{
 						audio.onClick.Play();
 					}
-					callbackOnClickSecondary();
+					callbackOnClickSecondary.Invoke();
 
 					// Blocks further input in this frame so the click does not reach other
 					// handlers as well.
@@ -552,7 +568,7 @@ public class CIButton : CIBase, IViewLocalized
 				}
 				if (callbackOnClick != null)
 				{
-					callbackOnClick();
+					callbackOnClick.Invoke();
 
 					InputHelper.BlockFrame();
 				}
@@ -641,14 +657,14 @@ public class CIButton : CIBase, IViewLocalized
 		{
 			if (callbackOnClick != null)
 			{
-				callbackOnClick();
+				callbackOnClick.Invoke();
 			}
 		}
 		else
 		{
 			if (callbackOnClickSecondary != null)
 			{
-				callbackOnClickSecondary();
+				callbackOnClickSecondary.Invoke();
 			}
 		}
 	}
@@ -734,7 +750,7 @@ public class CIButton : CIBase, IViewLocalized
 			// The horizontal drag delta is passed to the callback through argumentFloat before it
 			// is invoked.
 			callbackOnDragHorizontal.argumentFloat = delta.x;
-			callbackOnDragHorizontal();
+			callbackOnDragHorizontal.Invoke();
 		}
 		if (tooltipUsed)
 		{

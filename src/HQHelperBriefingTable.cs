@@ -94,7 +94,7 @@ public class HQHelperBriefingTable : MonoBehaviour
 
         // Unit group preview hacks
         // - If combat step preview is declared, use that instead of the starting step
-        string CombatStep = Combat.Systems.CombatRequestSystem.combatStepPreviewOverride;
+        string CombatStep = PhantomBrigade.Combat.Systems.CombatRequestSystem.combatStepPreviewOverride;
         // A preview step override is used only when it names an existing step; otherwise the
         // scenario's start step counts as current.
         string CombatStepCurrent = (!string.IsNullOrEmpty(CombatStep) && scenario.stepsProc.ContainsKey(CombatStep)) ? CombatStep : scenario.coreProc.stepOnStart;

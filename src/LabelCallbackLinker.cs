@@ -103,7 +103,7 @@ public class LabelCallbackLinker : MonoBehaviour
         if (!callbacksOnClick.TryGetValue(key, out callback) || callback == null)
             return;
 
-        callback();
+        callback.Invoke();
     }
     #endregion
 }

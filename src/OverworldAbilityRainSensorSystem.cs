@@ -5,6 +5,7 @@ using PhantomBrigade.Data;
 using PhantomBrigade.Overworld;
 using PhantomBrigade.Overworld.Systems;
 using PhantomBrigade.Functions;
+using Entitas;
 
 // Time-based timer that disables rain sensor availability on the main base
 public class OverworldAbilityRainSensorSystem : Entitas.ReactiveSystem<OverworldEntity> {

@@ -690,7 +690,7 @@ public class ProceduralAreaIsolines : MonoBehaviour
             // first. With 6 points and 2 segments per span, a closed line gets 12 segments and an
             // open one gets 10.
             int lineSegmentsCount = line.loop ? linePointsCount * lineSplineSegments : (linePointsCount - 1) * lineSplineSegments;
-            List<Vector3> splinePoints = PathUtilitySecondary.MakeCatmullRomSpline(smoothPoints, lineSegmentsCount, 0.0f, line.loop);
+            List<Vector3> splinePoints = PathUtilitySecondary.MakeCatmullRomSpline(smoothPoints, lineSegmentsCount, 0, line.loop);
 
             // For loops the last returned point is dropped, which matches the no-duplicate rule
             // for closed lines.

@@ -589,7 +589,7 @@ namespace PhantomBrigade
                 if (trackType == TrackType.Secondary && !action.isOnSecondaryTrack)
                     continue;
 
-                if (trackType == TrackType.Core && !action.isOnPrimaryTrack)
+                if (trackType == TrackType.Primary && !action.isOnPrimaryTrack)
                     continue;
 
                 float actionEndTime = action.startTime.f + action.duration.f;

@@ -14,6 +14,7 @@ using Entitas.CodeGeneration.Attributes;
 using Sirenix.OdinInspector;
 using Rewired;
 using PhantomBrigade.Input;
+using PhantomBrigade.Game.Systems;
 
 namespace PhantomBrigade
 {

@@ -172,7 +172,7 @@ namespace PhantomBrigade
                 gamepadSensorPos = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             }
 
-            Vector3 tempVector3 = InputHelper.gamepad ? gamepadSensorPos : Input.mousePosition;
+            Vector3 tempVector3 = InputHelper.gamepad ? gamepadSensorPos : UnityEngine.Input.mousePosition;
             Physics.SyncTransforms();
             
             // if the mouse is outside the game window 
@@ -223,7 +223,7 @@ namespace PhantomBrigade
                 gamepadSensorPos = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             }
 
-            Vector3 tempVector3 = InputHelper.gamepad ? gamepadSensorPos : Input.mousePosition;
+            Vector3 tempVector3 = InputHelper.gamepad ? gamepadSensorPos : UnityEngine.Input.mousePosition;
             
             if (tempVector3.x < 0f || tempVector3.x >= Screen.width || tempVector3.y < 0f || tempVector3.y >= Screen.height)
             {

@@ -25,6 +25,8 @@ namespace Shapes
         public Color ColorStart = Color.white;
         public Color ColorEnd = Color.white;
         public float DashOffset;
+        public Vector3 Start;
+        public Vector3 End = Vector3.right;
 
         // Setting the one colour sets both ends, and it reads back as the start colour.
         public override Color Color
@@ -40,9 +42,16 @@ namespace Shapes
         public float Height = 1f;
     }
 
-    public class Sphere : ShapeRenderer { }
+    public class Sphere : ShapeRenderer
+    {
+        public float Radius = 1f;
+    }
 
-    public class Cone : ShapeRenderer { }
+    public class Cone : ShapeRenderer
+    {
+        public float Radius = 1f;
+        public float Length = 1f;
+    }
 
     public class Quad : ShapeRenderer
     {
@@ -68,6 +77,7 @@ namespace Shapes
     {
         public List<PolylinePoint> points = new List<PolylinePoint>();
         public float Thickness = 0.125f;
+        public bool Closed;
         public Vector4 FillDataPrimary;
         public Vector4 FillDataSecondary;
 

@@ -6,7 +6,7 @@ namespace PhantomBrigade.Data
     public class DataBlockPilotBlendShape
     {
         public string key;
-        public float value;
+        public int value;
 
         public DataBlockPilotBlendShape () { }
 

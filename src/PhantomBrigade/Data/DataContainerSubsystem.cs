@@ -75,7 +75,7 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public DataBlockStringNonSerialized textNameProcessed;
         [YamlIgnore] public DataBlockStringNonSerializedLong textDescProcessed;
         [YamlIgnore] public HashSet<string> tagsProcessed;
-        [YamlIgnore] public HashSet<string> hardpointsProcessed;
+        [YamlIgnore] public List<string> hardpointsProcessed;
         [YamlIgnore] public SortedDictionary<string, DataBlockSubsystemStat> statsProcessed;
         [YamlIgnore] public DataBlockPartCustom customProcessed;
         [YamlIgnore] public List<string> visualsProcessed;
@@ -100,7 +100,7 @@ namespace PhantomBrigade.Data
             if (tags != null)
                 tagsProcessed.UnionWith (tags);
 
-            hardpointsProcessed = hardpoints != null ? new HashSet<string> (hardpoints) : p?.hardpointsProcessed != null ? new HashSet<string> (p.hardpointsProcessed) : new HashSet<string> ();
+            hardpointsProcessed = hardpoints != null ? new List<string> (hardpoints) : p?.hardpointsProcessed != null ? new List<string> (p.hardpointsProcessed) : new List<string> ();
 
             statsProcessed = new SortedDictionary<string, DataBlockSubsystemStat> ();
             if (p?.statsProcessed != null)

@@ -8,6 +8,7 @@ using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using PhantomBrigade.Game;
+using PhantomBrigade.Game.Systems;
 using QFSW.QC;
 using QFSW.QC.Suggestors.Tags;
 

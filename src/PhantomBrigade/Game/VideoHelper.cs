@@ -54,7 +54,7 @@ namespace PhantomBrigade.Game
             // A skip must fire the same end handling as a natural finish. Otherwise the callback
             // would never run and the player would stay enabled. Blocking the input frame keeps
             // the same Space press from reaching gameplay input.
-            if (allowSkip && Input.GetKeyDown(KeyCode.Space) && instance.videoPlayer.isPlaying)
+            if (allowSkip && UnityEngine.Input.GetKeyDown(KeyCode.Space) && instance.videoPlayer.isPlaying)
             {
                 videoPlayer.Stop();
                 VideoPlayerOnloopPointReached(videoPlayer);

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Color and Color32: RGBA colours with their math and HSV conversion, computed for real.
+// Stand-in for the engine's Color and Color32: RGBA colours with their math and HSV conversion, computed for real; ColorUtility writes them as hex.
 using System;
 using System.Globalization;
 
@@ -130,5 +130,15 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public override int GetHashCode() => r | (g << 8) | (b << 16) | (a << 24);
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
+    }
+
+    public static class ColorUtility
+    {
+        // Two hex digits per channel, e.g. opaque white is "FFFFFFFF".
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
+        }
     }
 }

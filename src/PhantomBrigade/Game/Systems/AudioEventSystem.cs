@@ -2,6 +2,7 @@ using Entitas;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using PhantomBrigade.Data;
 
 namespace PhantomBrigade.Game.Systems
 {
