@@ -9,6 +9,22 @@ using UnityEngine;
 /// </summary>
 public class CIButton : CIBase, IViewLocalized
 {
+	/// <summary> Indexes of the sprites in a button's hierarchy, for TryGetSprite, the icon first. </summary>
+	public enum Sprite
+	{
+		Icon,
+		BorderStatic,
+		BorderGlow,
+		Lit,
+		Background
+	}
+
+	/// <summary> Indexes of the labels in a button's hierarchy, for TryGetLabel. </summary>
+	public enum Label
+	{
+		Primary
+	}
+
 	public PhantomBrigade.Game.DataBlockAudioEventsInButton audio;
 	public float animationTime = 0.25f;
 	public string toggleSpriteNameOn = "s_toggle_on";

@@ -42,9 +42,16 @@ namespace Shapes
         public float Height = 1f;
     }
 
-    public class Sphere : ShapeRenderer { }
+    public class Sphere : ShapeRenderer
+    {
+        public float Radius = 1f;
+    }
 
-    public class Cone : ShapeRenderer { }
+    public class Cone : ShapeRenderer
+    {
+        public float Radius = 1f;
+        public float Length = 1f;
+    }
 
     public class Quad : ShapeRenderer
     {
@@ -70,6 +77,7 @@ namespace Shapes
     {
         public List<PolylinePoint> points = new List<PolylinePoint>();
         public float Thickness = 0.125f;
+        public bool Closed;
         public Vector4 FillDataPrimary;
         public Vector4 FillDataSecondary;
         public bool Closed;
