@@ -99,7 +99,7 @@ public class CIViewOverworldRoster : CIView
 		int parentID = IDUtility.playerBasePersistent.id.id;
 		var personnelPersistent = contextPersistent.GetEntitiesWithEntityLinkPersistentParent(parentID);
 		int playerBaseUnitSlots = BasePartUtility.GetBaseStatAsInt("unit_slots");
-		HashSet<string> socketIDs = DataHelperUnitEquipment.GetSockets();
+		List<string> socketIDs = DataHelperUnitEquipment.GetSockets();
 
 		unitInstances.Clear();
 		// unitInstances is emptied before the rebuild because OnUnitStateChange and

@@ -147,7 +147,7 @@ public class HQHelperUnitVisualBriefing : MonoBehaviour
 		string[] socketsBody = DataHelperUnitEquipment.GetSocketsBody();
 		foreach (string socket in socketsBody)
 		{
-			if (EquipmentUtility.GetPartInUnit(unitPersistent, socket, partsInUnitLookup: partsInUnit) == null)
+			if (EquipmentUtility.GetPartInUnit(unitPersistent, socket, parts: partsInUnit) == null)
 			{
 				missing_part = true;
 				break;

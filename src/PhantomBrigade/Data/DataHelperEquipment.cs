@@ -35,7 +35,7 @@ namespace PhantomBrigade.Data
             return fallback ?? fallbackGroupName;
         }
 
-        public static string GetEquipmentGroupIcon(EquipmentEntity part)
+        public static string GetEquipmentGroupIcon(this EquipmentEntity part)
         {
             var group = GetEquipmentGroup(part);
             if (group != null && !string.IsNullOrEmpty(group.icon))

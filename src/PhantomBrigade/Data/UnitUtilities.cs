@@ -223,9 +223,9 @@ namespace PhantomBrigade.Data
 
         /// <summary>
         /// Order used when cycling through units: composite roots and plain units by their
-        /// persistent internal name, ties broken by combat id so the order is stable.
+        /// persistent internal name, ties broken by persistent id so the order is stable.
         /// </summary>
-        public static int CompareUnitForTabSorting(CombatEntity a, CombatEntity b)
+        public static int CompareUnitForTabSorting(PersistentEntity a, PersistentEntity b)
         {
             if (ReferenceEquals(a, b))
                 return 0;
@@ -234,10 +234,8 @@ namespace PhantomBrigade.Data
             if (b == null)
                 return -1;
 
-            var pa = IDUtility.GetLinkedPersistentEntity(a);
-            var pb = IDUtility.GetLinkedPersistentEntity(b);
-            string na = pa != null && pa.hasNameInternal ? pa.nameInternal.s : string.Empty;
-            string nb = pb != null && pb.hasNameInternal ? pb.nameInternal.s : string.Empty;
+            string na = a.hasNameInternal ? a.nameInternal.s : string.Empty;
+            string nb = b.hasNameInternal ? b.nameInternal.s : string.Empty;
 
             int result = string.CompareOrdinal(na, nb);
             if (result != 0)

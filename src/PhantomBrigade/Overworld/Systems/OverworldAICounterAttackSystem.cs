@@ -201,7 +201,7 @@ namespace PhantomBrigade.Overworld.Systems
             squad.ReplaceCurrentAIOrder("assault_site");
             squad.ReplacePreviousAIOrder("assault_site");
 
-            string factionColor = DataHelperUI.GetFactionColor("ProvinceBorder", "Invaders", true);
+            Color factionColor = DataHelperUI.GetFactionColor("ProvinceBorder", "Invaders", true);
             string messagePreFormat = Txt.Get("ui_overworld", "log_ai_command_prefix", false);
             squad.isIntelLocked = true;
         }
