@@ -222,8 +222,8 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Order used when cycling through units: by persistent internal name, ties broken by
-        /// persistent id so the order is stable.
+        /// Order used when cycling through units: composite roots and plain units by their
+        /// persistent internal name, ties broken by persistent id so the order is stable.
         /// </summary>
         public static int CompareUnitForTabSorting(PersistentEntity a, PersistentEntity b)
         {
