@@ -80,7 +80,6 @@ namespace Shapes
         public bool Closed;
         public Vector4 FillDataPrimary;
         public Vector4 FillDataSecondary;
-        public bool Closed;
 
         public int Count => points.Count;
 
