@@ -1535,20 +1535,20 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 			DataBlockScenarioExitBehaviour customExitBehaviour = entry.coreProc.customExitBehaviour;
 			if (customExitBehaviour.functions != null && customExitBehaviour.functions.Count > 0)
 			{
-				CombatOutcomesMask outcomeMask = CombatOutcomesMask.None;
+				CombatOutcomeMask outcomeMask = CombatOutcomeMask.Any;
 				if (outcomeVictoryLast)
 				{
 					// Narrows the outcome to exactly one flag. An exit block runs when its mask is
-					// None (any outcome) or shares a bit with this flag.
-					outcomeMask = ((!outcomeEarlyLast) ? CombatOutcomesMask.VictoryTotal : CombatOutcomesMask.VictoryEarly);
+					// Any or shares a bit with this flag.
+					outcomeMask = ((!outcomeEarlyLast) ? CombatOutcomeMask.VictoryTotal : CombatOutcomeMask.VictoryEarly);
 				}
 				else
 				{
-					outcomeMask = (outcomeEarlyLast ? CombatOutcomesMask.DefeatEarly : CombatOutcomesMask.DefeatTotal);
+					outcomeMask = (outcomeEarlyLast ? CombatOutcomeMask.DefeatEarly : CombatOutcomeMask.DefeatTotal);
 				}
 				foreach (DataBlockScenarioExitFunctions exitFunctions in customExitBehaviour.functions)
 				{
-					if (exitFunctions.mask == CombatOutcomesMask.None || (exitFunctions.mask & outcomeMask) != 0)
+					if (exitFunctions.mask == CombatOutcomeMask.Any || (exitFunctions.mask & outcomeMask) != 0)
 					{
 						if (exitFunctions.functions == null)
 						{
@@ -1599,18 +1599,18 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 			}
 			if (exitBehaviour.functions != null && exitBehaviour.functions.Count > 0)
 			{
-				CombatOutcomesMask outcomeMaskLate = CombatOutcomesMask.None;
+				CombatOutcomeMask outcomeMaskLate = CombatOutcomeMask.Any;
 				if (outcomeVictoryLast)
 				{
-					outcomeMaskLate = ((!outcomeEarlyLast) ? CombatOutcomesMask.VictoryTotal : CombatOutcomesMask.VictoryEarly);
+					outcomeMaskLate = ((!outcomeEarlyLast) ? CombatOutcomeMask.VictoryTotal : CombatOutcomeMask.VictoryEarly);
 				}
 				else
 				{
-					outcomeMaskLate = (outcomeEarlyLast ? CombatOutcomesMask.DefeatEarly : CombatOutcomesMask.DefeatTotal);
+					outcomeMaskLate = (outcomeEarlyLast ? CombatOutcomeMask.DefeatEarly : CombatOutcomeMask.DefeatTotal);
 				}
 				foreach (DataBlockScenarioExitFunctions exitFunctions in exitBehaviour.functions)
 				{
-					if (exitFunctions.mask == CombatOutcomesMask.None || (exitFunctions.mask & outcomeMaskLate) != 0)
+					if (exitFunctions.mask == CombatOutcomeMask.Any || (exitFunctions.mask & outcomeMaskLate) != 0)
 					{
 						if (exitFunctions.functions == null)
 						{
