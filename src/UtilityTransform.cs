@@ -31,15 +31,6 @@ public static class UtilityTransform
     }
 
     /// <summary>
-    /// Destroys every child object of the transform; the transform itself stays.
-    /// </summary>
-    public static void DestroyChildren(this Transform transform)
-    {
-        for (int i = transform.childCount - 1; i >= 0; i--)
-            Object.Destroy(transform.GetChild(i).gameObject);
-    }
-
-    /// <summary>
     /// "parent/name", or just the name for a root object.
     /// </summary>
     public static string GetNameWithParent(this Transform transform)

@@ -419,7 +419,7 @@ namespace PhantomBrigade
                     EquipmentEntity part = unit.GetPartInUnit(actionData.dataEquipment.partSocket);
                     if (part != null)
                     {
-                        icon = part.GetEquipmentGroupIcon();
+                        icon = DataHelperEquipment.GetEquipmentGroupIcon(part);
                         bool chargesPresent = Mathf.RoundToInt(DataHelperStats.GetCachedStatForPart("act_charges", part)) > 0;
                         if (chargesPresent)
                         {

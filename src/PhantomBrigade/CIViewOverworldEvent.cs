@@ -1249,7 +1249,7 @@ namespace PhantomBrigade
                             sbOptionDetails.Append("[-][/b]");
                             
                             sbOptionDetails.Append("[bb] — " + Txt.Get("ui_overworld", "event_war_score") + " (");
-                            string factionName = Txt.Get("ui_overworld", option.warScoreChange.faction == OverworldFaction.Home ? "event_faction_home_guard" : "event_faction_enemy");
+                            string factionName = Txt.Get("ui_overworld", option.warScoreChange.faction == DataBlockOverworldEventWarScoreChange.Faction.Player ? "event_faction_home_guard" : "event_faction_enemy");
                             sbOptionDetails.Append(factionName);
                             sbOptionDetails.Append(")[ff]");
                         }
@@ -1343,10 +1343,10 @@ namespace PhantomBrigade
                                     continue;
                                 }
                                 
-                                foreach (DataBlockMemoryChangeFloat instance in changeGroup.changes)
+                                foreach (DataBlockMemoryChangeFloat memoryChange in changeGroup.changes)
                                 {
-                                    if (instance == null) continue;
-                                    DataContainerOverworldMemory entry = DataMultiLinkerOverworldMemory.GetEntry(instance.key, true);
+                                    if (memoryChange == null) continue;
+                                    DataContainerOverworldMemory entry = DataMultiLinkerOverworldMemory.GetEntry(memoryChange.key, true);
                                     // Memory changes appear only when the memory entry has UI data
                                     // with showInEventOptions and a name.
                                     if (entry == null || entry.ui == null || !entry.ui.showInEventOptions || string.IsNullOrEmpty(entry.ui.textName)) continue;
@@ -1359,22 +1359,22 @@ namespace PhantomBrigade
                                     sbOptionDetails.Append("[bb]—  ");
                                     sbOptionDetails.Append(entry.ui.textName);
                                     sbOptionDetails.Append(" [ff]");
-                                    if (instance.change == DictionaryEntryChangeFloat.Add)
+                                    if (memoryChange.change == DictionaryEntryChangeFloat.Add)
                                     {
                                         sbOptionDetails.Append(Txt.Get("ui_overworld", "event_added"));
                                     }
-                                    else if (instance.change == DictionaryEntryChangeFloat.Remove)
+                                    else if (memoryChange.change == DictionaryEntryChangeFloat.Remove)
                                     {
                                         sbOptionDetails.Append(Txt.Get("ui_overworld", "event_removed"));
                                     }
-                                    else if (instance.change == DictionaryEntryChangeFloat.Set)
+                                    else if (memoryChange.change == DictionaryEntryChangeFloat.Set)
                                     {
-                                        sbOptionDetails.Append(instance.value.ToString(entry.ui.format));
+                                        sbOptionDetails.Append(memoryChange.value.ToString(entry.ui.format));
                                     }
-                                    else if (instance.change == DictionaryEntryChangeFloat.Offset)
+                                    else if (memoryChange.change == DictionaryEntryChangeFloat.Offset)
                                     {
-                                        bool valueOffsetPositive = instance.value > 0;
-                                        float valueOffsetAbs = Mathf.Abs(instance.value);
+                                        bool valueOffsetPositive = memoryChange.value > 0;
+                                        float valueOffsetAbs = Mathf.Abs(memoryChange.value);
                                         sbOptionDetails.Append(valueOffsetPositive ? "+" : "-");
                                         sbOptionDetails.Append(valueOffsetAbs.ToString(entry.ui.format));
                                     }
@@ -1833,7 +1833,7 @@ namespace PhantomBrigade
             {
                 // In this mode the effects apply but no fade or exit follows. Step input was
                 // already turned off at the start of OnOption.
-                if (option.stepFallbackMode == OutcomeFallbackMode.Invalid)
+                if (option.stepFallbackMode == OutcomeFallbackMode.None)
                 {
                     Debug.LogWarning("Failed to find a step passing checks among " + option.steps.Count + " steps in option \"" + option.key + "\" in event \"" + eventData.key + "\", no fallback mode defined for such a case");
                     ApplyOptionEffects(eventData, option, basePersistent, targetPersistent, optionContextInfo);

@@ -37,14 +37,14 @@ namespace PhantomBrigade.Functions
         public List<ITargetModifierFunction> modifiers;
 
         /// <summary>
-        /// Self and SelfRelative report false like Unused. Every other source type reports true,
+        /// Self and SelfRelative report false like None. Every other source type reports true,
         /// including any added later.
         /// </summary>
         public bool IsTargetUsed
         {
             get
             {
-                return !(type == CombatTargetSource.Unused || type == CombatTargetSource.Self || type == CombatTargetSource.SelfRelative);
+                return !(type == CombatTargetSource.None || type == CombatTargetSource.Self || type == CombatTargetSource.SelfRelative);
             }
         }
     }

@@ -14,6 +14,7 @@ namespace PhantomBrigade.Input.Components
         Targeting_Locations,
         Targeting_Units,
         Marker_Targeting_Unit,
+        Marker_Targeting_Position,
         AI_Planning,
         Simulating,
         Replay,
