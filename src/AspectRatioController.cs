@@ -1,39 +1,47 @@
 using UnityEngine;
 
 /// <summary>
-/// Keeps the window at an aspect ratio and within size limits. While enabled it checks the window
-/// every frame and, when calls are allowed, resizes it to the nearest size that fits.
+/// Singleton that keeps the game window at a set aspect ratio and within set size limits. While
+/// the component is enabled it checks the window each frame; it resizes the window only while
+/// allowScreenCalls is set.
 /// </summary>
 public class AspectRatioController : MonoBehaviour
 {
 	public static AspectRatioController ins;
 
 	public bool allowScreenCalls = true;
+
 	public int aspectWidth = 16;
 	public int aspectHeight = 9;
+
 	public int widthMin = 640;
-	public int widthMax = 7680;
+	public int widthMax = 8192;
 	public int heightMin = 360;
-	public int heightMax = 4320;
+	public int heightMax = 8192;
 
 	private void Awake()
 	{
 		ins = this;
 	}
 
-	private void Update()
+	private void OnDestroy()
 	{
-		Enforce();
+		if (ins == this)
+			ins = null;
 	}
 
 	/// <summary>
-	/// Sets the enforced ratio; with apply, the window is resized to it at once.
+	/// Sets the ratio to width:height; applyNow resizes the window at once instead of on the next
+	/// frame.
 	/// </summary>
-	public void SetAspectRatio(int width, int height, bool apply)
+	public void SetAspectRatio(int width, int height, bool applyNow)
 	{
+		if (width <= 0 || height <= 0)
+			return;
+
 		aspectWidth = width;
 		aspectHeight = height;
-		if (apply)
+		if (applyNow)
 			Enforce();
 	}
 
@@ -45,18 +53,28 @@ public class AspectRatioController : MonoBehaviour
 		this.heightMax = heightMax;
 	}
 
-	/// <summary>
-	/// Keeps the window width (within limits) and derives the height from the ratio, clamped in
-	/// turn; e.g. 1000 wide at 16:9 gives 1000x563.
-	/// </summary>
+	private void Update()
+	{
+		Enforce();
+	}
+
 	private void Enforce()
 	{
-		if (!allowScreenCalls || aspectWidth <= 0 || aspectHeight <= 0)
+		if (!allowScreenCalls || Screen.width <= 0 || Screen.height <= 0)
 			return;
 
-		float aspect = (float)aspectWidth / aspectHeight;
+		// Keep the current width within its limits, derive the height from the ratio, and if the
+		// height hits a limit, derive the width back from the clamped height.
+		float ratio = (float)aspectWidth / aspectHeight;
 		int width = Mathf.Clamp(Screen.width, widthMin, widthMax);
-		int height = Mathf.Clamp(Mathf.RoundToInt(width / aspect), heightMin, heightMax);
+		int height = Mathf.RoundToInt(width / ratio);
+		int heightClamped = Mathf.Clamp(height, heightMin, heightMax);
+		if (heightClamped != height)
+		{
+			height = heightClamped;
+			width = Mathf.RoundToInt(height * ratio);
+		}
+
 		if (width != Screen.width || height != Screen.height)
 			Screen.SetResolution(width, height, false);
 	}

@@ -4,12 +4,11 @@ using System.Collections.Generic;
 namespace PhantomBrigade.Functions
 {
     /// <summary>
-    /// A subsystem function that passes on to the unit owning the subsystem: the combat functions
-    /// listed are the ones applied to that unit.
+    /// A subsystem function that applies its unit functions to the unit owning the subsystem.
     /// </summary>
     [Serializable]
     public class SubsystemFunctionModifyOwner : ISubsystemFunctionGeneral, ISubsystemFunctionTargeted, ISubsystemFunctionAction
     {
-        public List<ICombatFunctionTargeted> functions = new List<ICombatFunctionTargeted>();
+        public List<ICombatFunctionTargeted> functions;
     }
 }
