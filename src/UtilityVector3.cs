@@ -23,14 +23,6 @@ public static class UtilityVector3
     }
 
     /// <summary>
-    /// The integer vector as a float vector, component by component.
-    /// </summary>
-    public static Vector3 ToVector3(this Vector3Int vector)
-    {
-        return new Vector3(vector.x, vector.y, vector.z);
-    }
-
-    /// <summary>
     /// The flattened vector scaled to length 1; a vertical or zero vector gives zero.
     /// </summary>
     public static Vector3 FlattenAndNormalize(this Vector3 vector)
