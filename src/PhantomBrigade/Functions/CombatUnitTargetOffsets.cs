@@ -37,7 +37,7 @@ namespace PhantomBrigade.Functions
         public List<ITargetModifierFunction> modifiers;
 
         /// <summary>
-        /// Self and SelfRelative report false like Unused. Every other source type reports true,
+        /// Self and SelfRelative report false like None. Every other source type reports true,
         /// including any added later.
         /// </summary>
         public bool IsTargetUsed
