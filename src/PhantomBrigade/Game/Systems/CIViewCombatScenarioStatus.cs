@@ -153,7 +153,7 @@ namespace PhantomBrigade
         /// Rebuilds every row from the current combat scenario state. animate is not read in this
         /// method.
         /// </summary>
-        public void Refresh(bool animate)
+        public void Refresh(bool animate = false)
         {
             // Once combat is resolved the panel leaves and builds nothing, so no rows are left
             // pointing at stale state.
