@@ -93,7 +93,7 @@ public static class NGUITools
             widget.ResizeCollider();
     }
 
-    public static void DestroyChildren(Transform t)
+    public static void DestroyChildren(this Transform t)
     {
         if (t == null)
             return;

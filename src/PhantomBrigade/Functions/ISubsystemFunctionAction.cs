@@ -8,5 +8,6 @@ namespace PhantomBrigade.Functions
     [TypeHinted]
     public interface ISubsystemFunctionAction
     {
+        void OnPartEventAction(EquipmentEntity part, PhantomBrigade.Data.DataContainerSubsystem subsystem, string context, ActionEntity action);
     }
 }

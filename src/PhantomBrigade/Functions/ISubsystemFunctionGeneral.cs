@@ -8,5 +8,6 @@ namespace PhantomBrigade.Functions
     [TypeHinted]
     public interface ISubsystemFunctionGeneral
     {
+        void OnPartEventGeneral(EquipmentEntity part, PhantomBrigade.Data.DataContainerSubsystem subsystem, string context);
     }
 }

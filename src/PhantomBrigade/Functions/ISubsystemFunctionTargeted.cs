@@ -8,5 +8,6 @@ namespace PhantomBrigade.Functions
     [TypeHinted]
     public interface ISubsystemFunctionTargeted
     {
+        void OnPartEventTargeted(EquipmentEntity part, PhantomBrigade.Data.DataContainerSubsystem subsystem, string context, UnityEngine.Vector3 position, UnityEngine.Vector3 direction, UnityEngine.Vector3 targetPosition, CombatEntity targetUnitCombat, CombatEntity projectile);
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using PhantomBrigade.Combat.Components;
+using PhantomBrigade.Data;
 
 namespace PhantomBrigade.Functions
 {
@@ -9,5 +11,12 @@ namespace PhantomBrigade.Functions
     public class SubsystemStatusAddWithAction : ISubsystemFunctionAction
     {
         public string key;
+
+        public void OnPartEventAction(EquipmentEntity part, DataContainerSubsystem subsystem, string context, ActionEntity action)
+        {
+            var unitCombat = EquipmentUtility.GetPartParentUnit(part)?.GetLinkedCombatEntity();
+            if (unitCombat != null)
+                UnitStatusUtility.AddStatus(unitCombat, key, UnitStatusSource.Function);
+        }
     }
 }
