@@ -236,6 +236,39 @@ namespace PhantomBrigade
             return scenario;
         }
 
+        private static DataBlockViewTutorialHint hintConditionalShown;
+
+        /// <summary>
+        /// Shows the conditional hint of the current step, or closes it when the step has none.
+        /// Conditional hints carry no conditions of their own in the data, so the first hint of the
+        /// step is the one that applies, and it blocks and unblocks no actions. Unless forceRefresh
+        /// is set, a hint already on display is left as it is.
+        /// </summary>
+        public static void RecheckConditionalHints(bool forceRefresh = true)
+        {
+            actionsBlockedByConditionalHints.Clear();
+            actionsUnblockedByConditionalHints.Clear();
+            if (!CIViewTutorialHint.instances.TryGetValue(TutorialHintID.Conditional, out var instance) || instance == null)
+                return;
+
+            var hint = GetCurrentStep()?.hintsConditional?.Find(h => h?.data != null)?.data;
+            if (hint == null)
+            {
+                hintConditionalShown = null;
+                instance.TryExit();
+                return;
+            }
+
+            if (!forceRefresh && hint == hintConditionalShown)
+                return;
+
+            hintConditionalShown = hint;
+            string text = hint.textReused != null ? hint.textReused.text : hint.text;
+            if (hint.textInputActions != null)
+                text = TextLibraryHelper.InsertInputActionList(text, hint.textInputActions);
+            instance.OpenInUI(hint.frameLocation, new Vector2Int(hint.framePositionX, hint.framePositionY), new Vector2Int(hint.frameSizeX, hint.frameSizeY), hint.frameBlocksInput, hint.frameBoundary, hint.frameGradientMode, text, hint.textLocation, hint.textWidth, hint.buttonLocation, hint.color, -1, false, hint.id, hint.worldAnchor, hint.arrowCustom, hint.frameHighlight);
+        }
+
         public static DataBlockScenarioStep GetCurrentStep()
         {
             GetCurrentScenarioAndStep(out var step);
