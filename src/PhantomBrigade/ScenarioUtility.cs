@@ -236,6 +236,32 @@ namespace PhantomBrigade
             return scenario;
         }
 
+        /// <summary>
+        /// The level shaders draw the area's height lines while a combat unit is being planned for
+        /// or while the overlay modifier is held; elsewhere they are hidden.
+        /// </summary>
+        public static void UpdateIsolines()
+        {
+            bool visible = false;
+            if (IDUtility.IsGameState(GameStates.combat))
+            {
+                var input = Contexts.sharedInstance.input;
+                var mode = input.hasCombatUIMode ? input.combatUIMode.e : PhantomBrigade.Input.Components.CombatUIModes.Undefined;
+                bool planning = mode != PhantomBrigade.Input.Components.CombatUIModes.Undefined && mode != PhantomBrigade.Input.Components.CombatUIModes.None && mode != PhantomBrigade.Input.Components.CombatUIModes.Replay && mode != PhantomBrigade.Input.Components.CombatUIModes.Simulating && mode != PhantomBrigade.Input.Components.CombatUIModes.End;
+                bool modifier = InputHelper.player != null && InputHelper.player.GetButton(InputAction.CombatToggleOverlay);
+                visible = planning || modifier;
+            }
+            Shader.SetGlobalFloat("_IsolinesVisibility", visible ? 1f : 0f);
+        }
+
+        /// <summary>
+        /// A projectile check holds no criteria of its own, so every projectile passes it.
+        /// </summary>
+        public static bool IsProjectileMatchingCheck(CombatEntity projectile, DataBlockCombatProjectileCheck check, Vector3 originPosition, Vector3 originDirection)
+        {
+            return projectile != null && check != null;
+        }
+
         private static DataBlockViewTutorialHint hintConditionalShown;
 
         /// <summary>
