@@ -1512,6 +1512,109 @@ namespace PhantomBrigade
             OverworldUtility.TryDestroySite(combatSiteOverworld);
         }
 
+        /// <summary>
+        /// Releases everything still flagged as a direct combat participant. Units and pilots that
+        /// exist only for combat are destroyed; overworld participants are settled by the outcome.
+        /// </summary>
+        public static void FreeOrDestroyCombatParticipants(bool victory)
+        {
+            var participants = Contexts.sharedInstance.persistent.GetGroup(PersistentMatcher.CombatParticipant).GetEntities();
+            foreach (var p in participants)
+            {
+                p.isCombatParticipant = false;
+
+                if (p.isOverworldTag)
+                {
+                    SettleOverworldParticipant(p, victory);
+                    continue;
+                }
+
+                if (!p.isDisposableOutsideCombat || p.isDestroyed)
+                    continue;
+
+                Debug.Log($"Destroying combat-only participant {IDUtility.ToLog(p)}");
+                if (p.isUnitTag)
+                {
+                    var pilot = IDUtility.GetLinkedPilot(p);
+                    if (pilot != null && pilot.isDisposableOutsideCombat)
+                        pilot.isDestroyed = true;
+                    EquipmentUtility.DestroySubsystems(new List<EquipmentEntity>(EquipmentUtility.GetSubsystemsInUnit(p)));
+                    EquipmentUtility.DestroyParts(new List<EquipmentEntity>(EquipmentUtility.GetPartsInUnit(p)));
+                }
+                p.isDestroyed = true;
+            }
+        }
+
+        /// <summary>
+        /// Releases the overworld entities drawn in through scenario states. Those whose state was
+        /// activated fought in the combat and share its outcome like direct participants.
+        /// </summary>
+        public static void CheckIndirectParticipantActivation(bool victory)
+        {
+            foreach (var p in GetIndirectParticipants())
+            {
+                bool activated = p.combatParticipantIndirect.activated;
+                p.RemoveCombatParticipantIndirect();
+                if (activated)
+                    SettleOverworldParticipant(p, victory);
+            }
+        }
+
+        /// <summary>
+        /// A losing participant loses its combat units and is destroyed when its blueprint says so
+        /// (never the player's side); after a defeat, hostile participants go into recovery.
+        /// </summary>
+        static void SettleOverworldParticipant(PersistentEntity p, bool victory)
+        {
+            var o = IDUtility.GetLinkedOverworldEntity(p);
+            bool player = p.hasFaction && p.faction.s == "Phantoms";
+            if (o != null && !victory && !player)
+                o.ForceRecovery();
+
+            if (player == victory)
+                return;
+
+            p.hasCombatUnits = false;
+            var core = o != null && o.hasDataLinkOverworldEntityBlueprint ? o.dataLinkOverworldEntityBlueprint.data?.coreProcessed : null;
+            if (!player && core != null && core.destroyOnDefeat)
+            {
+                Debug.Log($"Destroying defeated participant {IDUtility.ToLog(p)}: its blueprint removes it on defeat");
+                OverworldUtility.TryDestroySite(o);
+            }
+        }
+
+        /// <summary>
+        /// Home guard reputation: a victory at a battle site where at least one of the player's
+        /// combat-only units came through intact raises it by one, up to 5.
+        /// </summary>
+        public static void CheckAllies(bool victory, OverworldEntity combatSiteOverworld)
+        {
+            if (!victory || combatSiteOverworld == null || !combatSiteOverworld.hasBattleSite)
+                return;
+
+            bool survivors = false;
+            foreach (var unit in GetCombatParticipantUnits())
+            {
+                if (!unit.isUnitDeployed || unit.isHidden || !unit.isDisposableOutsideCombat || !unit.hasFaction || unit.faction.s != "Phantoms")
+                    continue;
+
+                var pilot = IDUtility.GetLinkedPilot(unit);
+                if (!unit.isWrecked && pilot != null && !pilot.isDeceased && !pilot.isKnockedOut && !pilot.isEjected)
+                {
+                    survivors = true;
+                    break;
+                }
+            }
+
+            if (!survivors)
+                return;
+
+            var playerBase = IDUtility.playerBasePersistent;
+            playerBase.TryGetMemoryRounded("world_reputation_guard", out int reputation);
+            Debug.Log($"Allied survivors at battle site {IDUtility.ToLog(combatSiteOverworld)} | Home guard reputation {reputation} + 1");
+            playerBase.SetMemoryFloat("world_reputation_guard", Mathf.Clamp(reputation + 1, 0, 5));
+        }
+
         #endregion
 
         #region Spawn groups
