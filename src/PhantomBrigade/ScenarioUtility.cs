@@ -262,6 +262,90 @@ namespace PhantomBrigade
             return projectile != null && check != null;
         }
 
+        /// <summary>
+        /// The key of an area matching the scenario's tag filter. With preferred tags (those of the
+        /// site), the areas matching the most of them are favoured; a random one of those is picked.
+        /// </summary>
+        public static string GetAreaKeyBiased(SortedDictionary<string, bool> tagFilter, SortedDictionary<string, bool> tagsPreferred)
+        {
+            var data = DataMultiLinker<DataContainerCombatArea>.data;
+            var keys = data.GetKeysWithTags(tagFilter, true, false, true, 0);
+            if (keys.Count == 0)
+                return null;
+
+            if (tagsPreferred != null && tagsPreferred.Count > 0)
+            {
+                int scoreBest = -1;
+                var keysBest = new List<string>();
+                foreach (var key in keys)
+                {
+                    var tags = data[key].GetTags(true);
+                    int score = 0;
+                    foreach (var kvp in tagsPreferred)
+                    {
+                        if ((tags != null && tags.Contains(kvp.Key)) == kvp.Value)
+                            score += 1;
+                    }
+                    if (score > scoreBest)
+                    {
+                        scoreBest = score;
+                        keysBest.Clear();
+                    }
+                    if (score == scoreBest)
+                        keysBest.Add(key);
+                }
+                keys = keysBest;
+            }
+
+            return keys.GetRandomEntry();
+        }
+
+        /// <summary>
+        /// The keys of the areas a scenario can be fought in at a site: the areas matching its tag
+        /// filter (and the site's area tags, when the scenario takes them from the site), or else
+        /// its listed areas.
+        /// </summary>
+        public static List<string> GetAreaKeysFromSiteAndScenario(DataContainerOverworldEntityBlueprint siteBlueprint, DataContainerScenario scenario)
+        {
+            var areas = scenario?.areasProc;
+            if (areas == null)
+                return new List<string>();
+            if (!areas.tagFilterUsed)
+                return areas.keys != null ? new List<string>(areas.keys) : new List<string>();
+
+            var filter = new SortedDictionary<string, bool>(areas.tagFilter ?? new SortedDictionary<string, bool>());
+            var tagsSite = siteBlueprint?.areasProcessed?.tags;
+            if (areas.tagFilterFromSite && tagsSite != null)
+            {
+                foreach (var kvp in tagsSite)
+                    filter[kvp.Key] = kvp.Value;
+            }
+            return DataMultiLinker<DataContainerCombatArea>.data.GetKeysWithTags(filter, true, false, true, 0);
+        }
+
+        /// <summary>
+        /// Shows a changed state value: the scenario status panel is refreshed, animated unless
+        /// the change is instant.
+        /// </summary>
+        public static void OnStateValueChange(string stateKey, bool value, bool instant)
+        {
+            if (DataShortcuts.sim.logScenarioUpdates)
+                Debug.Log($"State {stateKey} value changed to {value}");
+            if (CIViewCombatScenarioStatus.ins != null)
+                CIViewCombatScenarioStatus.ins.Refresh(!instant);
+        }
+
+        /// <summary>
+        /// Tells the player in the combat log how many friendly and hostile units have just arrived.
+        /// </summary>
+        public static void PostArrivalNotification(int unitsFriendly, int unitsEnemy)
+        {
+            if (unitsFriendly > 0)
+                CIViewCombatEventLog.AddMessagePositive(Txt.Get("ui_combat", "log_arrival_sender"), string.Format(Txt.Get("ui_combat", "log_arrival_friendly"), unitsFriendly));
+            if (unitsEnemy > 0)
+                CIViewCombatEventLog.AddMessageWarning(Txt.Get("ui_combat", "log_arrival_sender"), string.Format(Txt.Get("ui_combat", "log_arrival_enemy"), unitsEnemy));
+        }
+
         private static DataBlockViewTutorialHint hintConditionalShown;
 
         /// <summary>

@@ -11,8 +11,15 @@ namespace PhantomBrigade.Data
     /// blocks are taken from the first parent that has them, and the results are kept in the
     /// processed (Proc) fields.
     /// </summary>
-    public class DataContainerCombatArea : DataContainer
+    public class DataContainerCombatArea : DataContainer, IDataContainerTagged
     {
+        /// <summary> Tags scenarios select the area by; hidden areas are never selected by tags. </summary>
+        public HashSet<string> tags;
+        public bool hidden;
+
+        public HashSet<string> GetTags(bool processed) => tags;
+        public bool IsHidden() => hidden;
+
         public List<DataContainerCombatAreaParent> parents;
 
         public string image;

@@ -61,6 +61,27 @@ namespace PhantomBrigade.Data
             return fallbackGroupName;
         }
 
+        /// <summary>
+        /// Name of the model a preset gives at a rating: the preset generates a part at that rating,
+        /// the part is named as above, and the part and its subsystems are then destroyed.
+        /// </summary>
+        public static string GetPartModelName(DataContainerPartPreset preset, int rating, bool fallbackToKey)
+        {
+            var part = UnitUtilities.CreatePartEntityFromPreset(preset, 1f, 1f, 1, rating);
+            if (part == null)
+                return fallbackToKey && preset != null ? preset.key : fallbackGroupName;
+
+            string name = GetPartModelName(part, fallbackToKey);
+            var subsystems = EquipmentUtility.GetSubsystemsInPart(part);
+            if (subsystems != null)
+            {
+                foreach (var subsystem in subsystems)
+                    subsystem.isDestroyed = true;
+            }
+            part.isDestroyed = true;
+            return name;
+        }
+
         public static string GetPartModelDesc(EquipmentEntity part)
         {
             var subsystem = GetPartModelSubsystem(part);
