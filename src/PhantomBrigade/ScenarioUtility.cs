@@ -2640,6 +2640,187 @@ namespace PhantomBrigade
 
         #endregion
 
+        #region Unit group spawning
+
+        /// <summary>
+        /// Creates the units of a scenario slot at its prepared spawn group: the embedded units of
+        /// the slot, or the saved unit group at the saved grade. A level below zero means the level
+        /// of the unit host (1 without one). Units start hidden and undeployed until their step or
+        /// state reaction brings them in; each combat ID goes into unitEntityIndexes.
+        /// </summary>
+        public static List<PersistentEntity> CreateUnitsFromGroup(DataContainerScenario scenario, DataContainerCombatArea area, PersistentEntity unitHostPersistent,
+            DataBlockScenarioUnitGroup scenarioSubConfig, string spawnGroupKey, string unitGroupKey, int grade, int level, List<int> unitEntityIndexes)
+        {
+            string context = $"scenario {scenario?.key}, spawn group {spawnGroupKey}, unit group {unitGroupKey}, grade {grade}";
+            DataBlockAreaSpawnGroup spawnGroup = null;
+            if (area?.spawnGroupsProc == null || string.IsNullOrEmpty(spawnGroupKey) || !area.spawnGroupsProc.TryGetValue(spawnGroupKey, out spawnGroup))
+            {
+                Debug.LogWarning($"Failed to create units ({context}): spawn group not found in area {area?.key}");
+                return new List<PersistentEntity>();
+            }
+
+            var group = scenarioSubConfig is DataBlockScenarioUnitGroupEmbedded ? null : DataMultiLinker<DataContainerCombatUnitGroup>.GetEntry(unitGroupKey, false);
+            var units = scenarioSubConfig is DataBlockScenarioUnitGroupEmbedded embedded ? embedded.units : GetUnitGroupGradeUnits(group, grade, context);
+            if (level < 0)
+                level = unitHostPersistent != null && unitHostPersistent.hasCombatUnitLevel ? unitHostPersistent.combatUnitLevel.i : 1;
+
+            string hostName = unitHostPersistent != null && unitHostPersistent.hasNameInternal ? unitHostPersistent.nameInternal.s : null;
+            return CreateUnitsAtSpawnGroup(units, group, scenarioSubConfig, null, level, spawnGroup, null, hostName, false, unitEntityIndexes, context);
+        }
+
+        /// <summary>
+        /// Brings a unit group into the ongoing combat outside of the scenario (debug and tools):
+        /// the units of the grade land at once on the given spawn group, deployed and visible, with
+        /// charges reset. A level below zero means the combat site's level. Returns null when the
+        /// group, grade or spawn group is missing.
+        /// </summary>
+        public static List<PersistentEntity> ActivateNewExternalUnitGroup(string unitGroupKey, DataBlockScenarioUnitGroup scenarioSubConfig, int grade, int level,
+            DataBlockAreaSpawnGroup spawnGroup, string factionBranchKey)
+        {
+            string context = $"external unit group {unitGroupKey}, grade {grade}";
+            var group = DataMultiLinker<DataContainerCombatUnitGroup>.GetEntry(unitGroupKey, false);
+            var units = GetUnitGroupGradeUnits(group, grade, context);
+            if (units == null || spawnGroup == null)
+                return null;
+
+            if (level < 0)
+            {
+                var site = GetCombatSite();
+                level = site != null && site.hasCombatUnitLevel ? site.combatUnitLevel.i : 1;
+            }
+
+            // A separate lookup of used points, so that virtual groups sharing a key do not block
+            // each other.
+            var created = CreateUnitsAtSpawnGroup(units, group, scenarioSubConfig, factionBranchKey, level, spawnGroup,
+                new Dictionary<string, HashSet<int>>(), null, true, null, context);
+
+            foreach (var unitPersistent in created)
+            {
+                var unitCombat = IDUtility.GetLinkedCombatEntity(unitPersistent);
+                unitPersistent.isUnitDeployed = true;
+                UpdateArrivalTime(unitCombat, true);
+                CombatReplayHelper.OnUnitVisibilityChange(unitCombat);
+                CIHelperOverlays.OnUnitEligibilityChange(unitPersistent);
+            }
+
+            ResetUnitPartCharges(created);
+            RefuelUnitBarrierCharges(created);
+            return created;
+        }
+
+        private static List<DataBlockScenarioUnitResolver> GetUnitGroupGradeUnits(DataContainerCombatUnitGroup group, int grade, string context)
+        {
+            if (group?.unitsPerGrade == null || group.unitsPerGrade.Count == 0)
+            {
+                Debug.LogWarning($"Failed to create units ({context}): unit group not found or has no grades");
+                return null;
+            }
+
+            return group.unitsPerGrade[Mathf.Clamp(grade, 0, group.unitsPerGrade.Count - 1)]?.units;
+        }
+
+        /// <summary>
+        /// Creates the units of each resolver (its count, at the level plus its offset) with a
+        /// pilot unless uncrewed, each on its own point of the spawn group, and enters them into
+        /// combat with the resolver's and slot's AI keys, landing, name, tags and functions.
+        /// Faction: the resolver's custom one, else allied groups join the player, else invaders.
+        /// </summary>
+        private static List<PersistentEntity> CreateUnitsAtSpawnGroup(List<DataBlockScenarioUnitResolver> units, DataContainerCombatUnitGroup group, DataBlockScenarioUnitGroup slot,
+            string branchKey, int level, DataBlockAreaSpawnGroup spawnGroup, Dictionary<string, HashSet<int>> pointsUsed, string hostName, bool visible, List<int> unitEntityIndexes, string context)
+        {
+            var created = new List<PersistentEntity>();
+            if (units == null)
+                return created;
+
+            if (slot != null && slot.factionBranchOverride)
+                branchKey = slot.factionBranchKey;
+            else if (string.IsNullOrEmpty(branchKey))
+                branchKey = group?.factionBranchDefault;
+            var branch = string.IsNullOrEmpty(branchKey) ? null : DataMultiLinker<DataContainerOverworldFactionBranch>.GetEntry(branchKey, false);
+            bool log = DataShortcuts.sim.logScenarioGeneration;
+
+            foreach (var resolver in units)
+            {
+                var preset = resolver != null ? DataMultiLinker<DataContainerUnitPreset>.GetEntry(resolver.key, false) : null;
+                if (preset == null)
+                {
+                    Debug.LogWarning($"Skipping unit ({context}): preset {resolver?.key} not found");
+                    continue;
+                }
+
+                var custom = resolver.custom;
+                string faction = !string.IsNullOrEmpty(custom?.faction?.faction) ? custom.faction.faction : group != null && group.factionAllied ? "Phantoms" : "Invaders";
+                bool uncrewed = custom != null && (custom.uncrewed != null || (custom.flags != null && custom.flags.uncrewed));
+                int count = resolver.countRandom ? Random.Range(resolver.countMin, resolver.countMax + 1) : resolver.countMin;
+
+                for (int i = 0; i < count; i++)
+                {
+                    var point = GetAndRegisterSpawnPoint(spawnGroup, slot == null || slot.spawnOrderRandom, pointsUsed, custom?.spawn != null ? custom.spawn.index : -1, log, context);
+                    if (point == null)
+                        break;
+
+                    int levelOffset = resolver.levelOffsetRandom ? Random.Range(resolver.levelOffsetMin, resolver.levelOffsetMax + 1) : resolver.levelOffsetMin;
+                    int unitLevel = Mathf.Max(1, level + levelOffset);
+                    string nameInternal = UnitUtilities.GetSafePersistentInternalName("unit_" + preset.key);
+                    var unitPersistent = UnitUtilities.CreatePersistentUnit(preset, nameInternal, unitLevel, hostName, branch, resolver.liveryPreset, -1, log, null);
+                    if (unitPersistent == null)
+                        continue;
+
+                    unitPersistent.ReplaceFaction(faction);
+                    unitPersistent.isDisposableOutsideCombat = true;
+                    if (!uncrewed)
+                        UnitUtilities.CreatePilotEntity(true, faction, null, unitPersistent);
+                    if (unitPersistent.hasUnitIdentification && !string.IsNullOrEmpty(custom?.id?.nameOverride))
+                    {
+                        var identification = unitPersistent.unitIdentification;
+                        unitPersistent.ReplaceUnitIdentification(identification.nameSerial, identification.nameIndex, custom.id.nameOverride, custom.role ?? identification.role);
+                    }
+
+                    var rotation = Quaternion.Euler(point.rotation);
+                    bool playerControlled = custom?.flags != null && custom.flags.controlByPlayer;
+                    bool aiControlled = custom?.flags == null || custom.flags.controlledByAI;
+                    var unitCombat = UnitUtilities.CreateCombatUnit(unitPersistent, point.point, rotation, playerControlled, aiControlled, visible);
+                    if (unitCombat == null)
+                        continue;
+
+                    UnitUtilities.RegisterUnitToCombat(unitPersistent);
+                    if (!string.IsNullOrEmpty(resolver.aiBehavior))
+                        unitCombat.ReplaceAIBehaviorKey(resolver.aiBehavior);
+                    if (!string.IsNullOrEmpty(resolver.aiTargeting))
+                        unitCombat.ReplaceAITargetingProfileKey(resolver.aiTargeting);
+                    if (custom?.landing == null || custom.landing.landingUsed)
+                        AssignLandingData(unitCombat, point.point, rotation, custom?.landing?.landingData);
+
+                    ApplyUnitTagsAndFunctions(unitPersistent, unitCombat, slot?.combatTags, slot?.functions);
+                    ApplyUnitTagsAndFunctions(unitPersistent, unitCombat, custom?.combatTags, custom?.functions);
+
+                    unitEntityIndexes?.Add(unitCombat.id.id);
+                    created.Add(unitPersistent);
+                }
+            }
+
+            if (log)
+                Debug.Log($"Created {created.Count} units ({context})");
+            return created;
+        }
+
+        private static void ApplyUnitTagsAndFunctions(PersistentEntity unitPersistent, CombatEntity unitCombat, HashSet<string> tags, List<ICombatFunctionTargeted> functions)
+        {
+            if (tags != null)
+            {
+                foreach (var tag in tags)
+                    ChangeUnitScenarioTag(unitCombat, tag, true);
+            }
+
+            if (functions != null)
+            {
+                foreach (var function in functions)
+                    function?.Run(unitPersistent);
+            }
+        }
+
+        #endregion
+
         #region Outcome
 
         /// <summary>
