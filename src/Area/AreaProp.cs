@@ -73,5 +73,9 @@ namespace Area {
 	/// </summary>
 	public class AreaProp : MonoBehaviour
 	{
+		/// <summary>
+		/// The prototype ID that the prop library files this prefab under.
+		/// </summary>
+		public int id;
 	}
 }

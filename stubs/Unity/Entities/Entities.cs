@@ -52,6 +52,7 @@ namespace Unity.Entities
     {
         private readonly Dictionary<int, Dictionary<Type, object>> components = new Dictionary<int, Dictionary<Type, object>>();
         private readonly Dictionary<int, int> versions = new Dictionary<int, int>();
+        private readonly Dictionary<int, string> names = new Dictionary<int, string>();
         private int nextIndex = 1;
 
         public EntityArchetype CreateArchetype(params ComponentType[] types) => new EntityArchetype { Types = types ?? new ComponentType[0] };
@@ -74,6 +75,7 @@ namespace Unity.Entities
             if (!Exists(entity)) return;
             versions.Remove(entity.Index);
             components.Remove(entity.Index);
+            names.Remove(entity.Index);
         }
 
         private Dictionary<Type, object> Of(Entity entity)
@@ -90,6 +92,7 @@ namespace Unity.Entities
             if (!set.ContainsKey(typeof(T))) throw new ArgumentException($"{entity} has no {typeof(T).Name}");
             set[typeof(T)] = data;
         }
+        public void SetName(Entity entity, string name) { Of(entity); names[entity.Index] = name; }
         public void AddSharedComponentData<T>(Entity entity, T data) where T : struct, ISharedComponentData => Of(entity)[typeof(T)] = data;
     }
 }

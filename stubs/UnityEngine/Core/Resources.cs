@@ -16,5 +16,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => null;
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
     }
 }
