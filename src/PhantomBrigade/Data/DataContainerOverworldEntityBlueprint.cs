@@ -9,7 +9,7 @@ namespace PhantomBrigade.Data
     /// may name a parent: every block it leaves out is taken from the parent, tags are merged over
     /// the parent's, and the results are kept in the processed fields once the library is loaded.
     /// </summary>
-    public class DataContainerOverworldEntityBlueprint : DataContainerWithText
+    public class DataContainerOverworldEntityBlueprint : DataContainerWithText, IDataContainerTagged
     {
         /// <summary>
         /// The first blueprint read registers the processing of the whole library, which runs
@@ -58,6 +58,10 @@ namespace PhantomBrigade.Data
         public DataBlockOverworldEntityThreatLevel threatLevel;
 
         [YamlIgnore] public HashSet<string> tagsProcessed;
+
+        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
+        public bool IsHidden () => hidden;
+
         [YamlIgnore] public string iconProcessed;
         [YamlIgnore] public string textIdentifierGroupProcessed;
         [YamlIgnore] public string imageProcessed;

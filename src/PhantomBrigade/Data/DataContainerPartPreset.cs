@@ -11,7 +11,7 @@ namespace PhantomBrigade.Data
     /// are merged over theirs, generation steps follow theirs, and the results are kept in the
     /// processed fields once the library is loaded.
     /// </summary>
-    public class DataContainerPartPreset : DataContainer
+    public class DataContainerPartPreset : DataContainer, IDataContainerTagged
     {
         /// <summary>
         /// The first preset read registers the processing of the whole library, which runs after
@@ -35,6 +35,10 @@ namespace PhantomBrigade.Data
 
         [YamlIgnore] public HashSet<string> socketsProcessed;
         [YamlIgnore] public HashSet<string> tagsProcessed;
+
+        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
+        public bool IsHidden () => hidden;
+
         [YamlIgnore] public List<DataBlockPartGenerationStep> genStepsProcessed;
 
         /// <summary>

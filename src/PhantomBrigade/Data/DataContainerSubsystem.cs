@@ -9,7 +9,7 @@ namespace PhantomBrigade.Data
     /// the parent, tags and stats are merged over the parent's, and the results are kept in the
     /// processed fields once the library is loaded.
     /// </summary>
-    public class DataContainerSubsystem : DataContainerWithText
+    public class DataContainerSubsystem : DataContainerWithText, IDataContainerTagged
     {
         /// <summary>
         /// The first blueprint read registers the processing of the whole library, which runs
@@ -75,6 +75,10 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public DataBlockStringNonSerialized textNameProcessed;
         [YamlIgnore] public DataBlockStringNonSerializedLong textDescProcessed;
         [YamlIgnore] public HashSet<string> tagsProcessed;
+
+        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
+        public bool IsHidden () => hidden;
+
         [YamlIgnore] public List<string> hardpointsProcessed;
         [YamlIgnore] public SortedDictionary<string, DataBlockSubsystemStat> statsProcessed;
         [YamlIgnore] public DataBlockPartCustom customProcessed;

@@ -8,11 +8,14 @@ namespace PhantomBrigade.Data
     /// it takes and at what rating, what it outputs (parts, subsystems, units, resources), and the
     /// variant libraries its primary and secondary variants come from.
     /// </summary>
-    public class DataContainerWorkshopProject : DataContainerWithText
+    public class DataContainerWorkshopProject : DataContainerWithText, IDataContainerTagged
     {
         public bool hidden;
         public bool rewarded = true;
         public HashSet<string> tags;
+
+        public HashSet<string> GetTags (bool processed) => tags;
+        public bool IsHidden () => hidden;
 
         [DataEditor.SpriteName (true, 32f)]
         public string icon;
