@@ -32,10 +32,15 @@ namespace Tests.Game
                 if (type != LogType.Log && type != LogType.Warning && Environment.CurrentManagedThreadId == stepThread)
                     lock (faults) faults.Add(message + "\n" + stack);
             };
-            // As the scene holds them: the entry point and the behaviour that forwards late updates to it.
+            // As the engine starts: the load hooks, then the scene's entry point and the behaviour
+            // that forwards late updates to it.
+            var assembly = typeof(Heartbeat).Assembly;
+            foreach (var load in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
+                PlayerLoopRunner.RunInitializeOnLoadMethods(assembly, load);
             var go = new GameObject("Heartbeat");
             go.AddComponent<Heartbeat>();
             go.AddComponent<HeartbeatLateUpdate>();
+            PlayerLoopRunner.RunInitializeOnLoadMethods(assembly, RuntimeInitializeLoadType.AfterSceneLoad);
             return go;
         });
 
