@@ -231,8 +231,15 @@ namespace Area
             }
         }
 
+        /// <summary>
+        /// Called for a point destroyed in play (not for damage restored from a save, whose count is
+        /// restored with it): the combat's level destruction count rises by one.
+        /// </summary>
         private void RefreshSpotsAround(AreaVolumePoint point)
         {
+            var combat = Contexts.sharedInstance.combat;
+            if (combat.hasDestructionCount)
+                combat.ReplaceDestructionCount(combat.destructionCount.i + 1);
             foreach (var corner in spotCorners)
             {
                 int index = AreaUtility.GetIndexFromInternalPosition(point.pointPositionIndex - corner, boundsFull);
