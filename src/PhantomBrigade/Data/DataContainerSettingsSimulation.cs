@@ -121,8 +121,8 @@ namespace PhantomBrigade.Data
         public bool noHeatModeEnemy;
         public bool noHeatModeFriendly;
         public int openPathTags;
-        public int overheatBuildupPerTick;
-        public int overheatDamagePerTick;
+        public float overheatBuildupPerTick;
+        public float overheatDamagePerTick;
         public float overheatDuration;
         public float overheatTickInterval;
         public float paintToSecondsScalar;
