@@ -116,5 +116,46 @@ namespace Tests.Combat
             Assert.Equal(40f, unit.combat.heat.f, 3); // 10 + 40 less the quarter resisted
             Assert.False(core.isWrecked);
         }
+    
+        [Fact]
+        public void StaggerPastTheUnitStabilityCrashesItAndReplacesItsPlansWithACrash()
+        {
+            using var unit = new CombatUnit("tank", noStats, ("core", 100f, 0f, 1));
+            unit.Simulation("staggerUsed: true\nstaggerLevelMaxMultiplier: 2\n");
+            string folder = System.IO.Path.Combine(UnityEngine.Application.dataPath, "Configs", "Data", "action");
+            System.IO.Directory.CreateDirectory(folder);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "crash.yaml"), "dataCore:\n  trackType: Double\n  locking: true\n  duration: 2\n");
+            PhantomBrigade.Data.DataMultiLinker<PhantomBrigade.Data.DataContainerAction>.LoadData();
+            var contexts = CombatUnit.Contexts;
+            var pilot = contexts.persistent.CreateEntity();
+            unit.persistent.AddEntityLinkPilot(pilot.id.id);
+            unit.combat.isCrashable = true;
+            unit.combat.AddWeightClassIndex(0);
+            var planned = contexts.action.CreateEntity();
+            planned.AddActionOwner(unit.combat.id.id);
+            (planned.isOnPrimaryTrack, planned.isLocked) = (true, true);
+            planned.AddStartTime(3f);
+            planned.AddDuration(1f);
+            var system = new CombatDamageSystem(contexts);
+
+            unit.Hit(0f).AddInflictedStagger(2.5f);
+            Step(system, 1f);
+            Assert.Equal(1, PhantomBrigade.CombatUtilities.GetUnitStability(unit.combat)); // 3 less 2 whole staggers
+            Assert.False(unit.combat.isCrashing);
+
+            unit.Hit(0f).AddInflictedStagger(2f);
+            Step(system, 2f);
+            Assert.True(unit.combat.isCrashing);
+            Assert.False(unit.combat.hasStaggerDebuff);
+            Assert.True(unit.combat.executionHistory.flags.hadCrash);
+            Assert.True(planned.isDisposed);
+            var crash = Assert.Single(PhantomBrigade.ActionUtility.GetActionsAtTime(unit.combat, 3f, true, true));
+            Assert.Equal(("crash", 2f, 2f), (crash.dataKeyAction.s, crash.startTime.f, crash.duration.f));
+            Assert.True(crash.isLocked);
+
+            foreach (var action in contexts.action.GetEntities())
+                action.Destroy();
+            pilot.Destroy();
+        }
     }
 }

@@ -53,10 +53,10 @@ namespace Tests.Combat
             }
             File.WriteAllText(Path.Combine(folder, table + ".yaml"), yaml);
             DataMultiLinker<DataContainerUnitHitTable>.LoadData();
-            // One weight class, which a stat refresh after a part loss classes the unit by.
+            // One weight class (stability 3), which a stat refresh after a part loss classes the unit by.
             folder = Path.Combine(Application.dataPath, "Configs", "Data", "unit_performance_class");
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "test_weight.yaml"), "group: weight\nindex: 0\nthreshold: 0\n");
+            File.WriteAllText(Path.Combine(folder, "test_weight.yaml"), "group: weight\nindex: 0\nthreshold: 0\nvaluesWeight:\n  stabilityBonus: 3\n");
             DataMultiLinker<DataContainerUnitPerformanceClass>.LoadData();
 
             var blueprint = new DataContainerUnitBlueprint { sockets = new Dictionary<string, DataBlockUnitBlueprintSocket>() };
