@@ -172,5 +172,42 @@ namespace Tests.Combat
             Assert.Equal("dirt", again.tilesetFallback.interior.name);
             Assert.False(again.tilesetFallback.usedAsInterior);
         }
+    
+        [Fact]
+        public void UnitPathOverTheLevelClimbsTheBlockByAJumpAtItsCost()
+        {
+            string settings = System.IO.Path.Combine(Application.dataPath, "Configs", "Data", "Settings");
+            System.IO.Directory.CreateDirectory(settings);
+            string file = System.IO.Path.Combine(settings, "area.yaml");
+            System.IO.File.WriteAllText(file, "horizontalCost: 10\ndiagonalCost: 14\njumpUpCost: 30\njumpDownCost: 20\n");
+            DataLinker<DataContainerSettingsArea>.LoadData();
+            System.IO.File.Delete(file);
+            Load(new Vector3Int(3, 3, 2), Floor(3, 2).Append(new Vector3Int(2, 1, 0)));
+
+            // The combat pathfinding system sets up the pathfinder and scans the level on request.
+            var contexts = new Contexts();
+            var pathfinding = new PhantomBrigade.Combat.Systems.CombatPathfindingSystem(contexts);
+            pathfinding.Initialize();
+            contexts.combat.isPathRescanRequest = true;
+            pathfinding.Execute();
+            var graph = contexts.combat.pathfindingLink.graph;
+            Assert.Equal(6, graph.nodeCount);
+
+            var seeker = new GameObject("unit").AddComponent<Pathfinding.Seeker>();
+            List<AreaNavLink> links = null;
+            List<Vector3> points = null;
+            seeker.StartPath(At(0, 1, 0), At(2, 2, 0), path =>
+            {
+                points = path.vectorPath;
+                links = AreaNavUtility.GetLinksFromNodePath(path);
+            });
+            PlayerLoopRunner.Step();
+            Object.Destroy(contexts.combat.pathfindingLink.pathfinder.gameObject);
+
+            Assert.Equal(new[] { At(0, 1, 0), At(1, 1, 0), At(2, 2, 0) }, points);
+            Assert.Equal(new[] { AreaNavLinkType.Horizontal, AreaNavLinkType.JumpUp }, links.Select(l => l.type));
+            var nodes = graph.nodes.ToDictionary(n => Vector3Int.RoundToInt(n.GetPosition() / g));
+            Assert.Equal(30u, nodes[new Vector3Int(1, 1, 0)].GetConnectionCost(nodes[new Vector3Int(2, 2, 0)]));
+        }
     }
 }
