@@ -13,7 +13,7 @@ namespace Tests.Combat
     public class CombatRulesTests
     {
         [Fact]
-        public void DamageEventsAimAtUnitsOnlyAndCompositePartsPassHitsToTheirReceiver()
+        public void DamageEventsAimAtUnitsCompositePartsPassHitsOnAndTheSideHitFollowsFacing()
         {
             using var receiver = new CombatUnit("tank", new Dictionary<string, float>(), ("core", 100f, 0f, 1));
             var combat = CombatUnit.Contexts.combat;
@@ -32,11 +32,8 @@ namespace Tests.Combat
             // A receiver with no persistent unit behind it doesn't take the hit for the sender.
             sender.ReplaceUnitCompositeDamageSender(prop.id.id);
             Assert.Equal(sender.id.id, CombatUtilities.CreateDamageEvent(DamageEventGroup.Splash, sender.id.id).eventTargetEntity.combatID);
-        }
 
-        [Fact]
-        public void HitsComeFromTheFrontWithin60DegreesOfFacingAndFromTheBackBeyond120()
-        {
+            // The side hit: front within 60 degrees of facing, back beyond 120, the sides between.
             var facingEast = Quaternion.Euler(0f, 90f, 0f);
             string From(float degreesFromFacing) => CombatUtilities.GetHitDirection(facingEast, Quaternion.Euler(0f, 90f + degreesFromFacing, 0f) * Vector3.forward);
             Assert.Equal("front", From(0f));
