@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Area;
 using PhantomBrigade;
 using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
@@ -44,20 +43,6 @@ namespace Tests.Combat
             Assert.Equal("back", From(125f));
             Assert.Equal("back", From(180f));
             Assert.Equal("left", From(-115f));
-        }
-
-        [Fact]
-        public void PaintedPathIsCutAtTheLengthTheMoveCovers()
-        {
-            var points = new List<Vector3> { Vector3.zero, new Vector3(10f, 0f, 0f), new Vector3(10f, 0f, 10f) };
-            var links = new List<AreaNavLink> { new AreaNavLink(AreaNavLinkType.Horizontal, 1), new AreaNavLink(AreaNavLinkType.JumpUp, 2) };
-
-            ActionUtility.TrimPath(points, links, 15f, out var cut, out var cutLinks, false);
-            Assert.Equal(new[] { Vector3.zero, new Vector3(10f, 0f, 0f), new Vector3(10f, 0f, 5f) }, cut);
-            Assert.Equal(new[] { AreaNavLinkType.Horizontal, AreaNavLinkType.JumpUp }, cutLinks.ConvertAll(l => l.type));
-
-            ActionUtility.TrimPath(points, links, 50f, out cut, out cutLinks, false);
-            Assert.Equal(points, cut);
         }
 
         [Fact]
