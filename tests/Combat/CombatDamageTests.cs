@@ -122,10 +122,6 @@ namespace Tests.Combat
         {
             using var unit = new CombatUnit("tank", noStats, ("core", 100f, 0f, 1));
             unit.Simulation("staggerUsed: true\nstaggerLevelMaxMultiplier: 2\n");
-            string folder = System.IO.Path.Combine(UnityEngine.Application.dataPath, "Configs", "Data", "action");
-            System.IO.Directory.CreateDirectory(folder);
-            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "crash.yaml"), "dataCore:\n  trackType: Double\n  locking: true\n  duration: 2\n");
-            PhantomBrigade.Data.DataMultiLinker<PhantomBrigade.Data.DataContainerAction>.LoadData();
             var contexts = CombatUnit.Contexts;
             var pilot = contexts.persistent.CreateEntity();
             unit.persistent.AddEntityLinkPilot(pilot.id.id);
@@ -152,10 +148,44 @@ namespace Tests.Combat
             var crash = Assert.Single(PhantomBrigade.ActionUtility.GetActionsAtTime(unit.combat, 3f, true, true));
             Assert.Equal(("crash", 2f, 2f), (crash.dataKeyAction.s, crash.startTime.f, crash.duration.f));
             Assert.True(crash.isLocked);
-
-            foreach (var action in contexts.action.GetEntities())
-                action.Destroy();
             pilot.Destroy();
+        }
+    
+        [Fact]
+        public void LosingItsCriticalPartDestroysAnEnemyUnitAndItsPilotWhileHeatOnlyDisablesIt()
+        {
+            // The combat mode view as the UI scene holds it, to be told of the loss.
+            var ui = new UnityEngine.GameObject("combat ui");
+            ui.SetActive(false);
+            ui.AddComponent<CIViewCombatMode>().obstructions = new List<CIObstruction>();
+            ui.SetActive(true);
+            var contexts = CombatUnit.Contexts;
+            foreach (bool heat in new[] { false, true })
+            {
+                using var unit = new CombatUnit("tank", noStats, ("core", 100f, 0f, 1), ("body", 100f, 0f, 0));
+                unit.persistent.dataLinkUnitBlueprint.data.sockets["core"].critical = true;
+                unit.persistent.AddFaction("Invaders");
+                unit.combat.isCrashable = true;
+                var pilot = contexts.persistent.CreateEntity();
+                unit.persistent.AddEntityLinkPilot(pilot.id.id);
+                pilot.AddEntityLinkPersistentParent(unit.persistent.id.id);
+                contexts.combat.ReplaceTotalEnemiesDestroyedThisTurn(0);
+
+                unit.Hit(100f).isDamageHeat = heat;
+                Step(new CombatDamageSystem(contexts), 1f);
+                Assert.True(unit.parts["core"].isWrecked);
+                Assert.False(unit.persistent.isFunctional);
+                Assert.Equal(1, contexts.combat.totalEnemiesDestroyedThisTurn.i);
+                Assert.Equal(!heat, unit.persistent.isWrecked);
+                Assert.Equal(!heat, unit.parts["body"].isWrecked);
+                Assert.Equal(!heat, unit.combat.isCrashing);
+                Assert.Equal(!heat, pilot.isDeceased);
+                Assert.Equal(heat, pilot.isEjected);
+                Assert.Equal(heat, unit.combat.isEmergencyVenting);
+                pilot.Destroy();
+            }
+            UnityEngine.Object.Destroy(ui);
+            CIViewCombatMode.ins = null;
         }
     }
 }

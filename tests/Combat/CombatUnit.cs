@@ -58,6 +58,11 @@ namespace Tests.Combat
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "test_weight.yaml"), "group: weight\nindex: 0\nthreshold: 0\nvaluesWeight:\n  stabilityBonus: 3\n");
             DataMultiLinker<DataContainerUnitPerformanceClass>.LoadData();
+            // The crash action a crashing unit gets in place of its plans.
+            folder = Path.Combine(Application.dataPath, "Configs", "Data", "action");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "crash.yaml"), "dataCore:\n  trackType: Double\n  locking: true\n  duration: 2\n");
+            DataMultiLinker<DataContainerAction>.LoadData();
 
             var blueprint = new DataContainerUnitBlueprint { sockets = new Dictionary<string, DataBlockUnitBlueprintSocket>() };
             persistent = contexts.persistent.CreateEntity();
@@ -121,6 +126,8 @@ namespace Tests.Combat
             persistent.Destroy();
             var contexts = Contexts;
             foreach (var e in contexts.combat.GetEntities())
+                e.Destroy();
+            foreach (var e in contexts.action.GetEntities())
                 e.Destroy();
             contexts.game.RemoveGameControllerStateCurrent();
         }
