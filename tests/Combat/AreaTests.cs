@@ -202,7 +202,7 @@ namespace Tests.Combat
                 links = AreaNavUtility.GetLinksFromNodePath(path);
             });
             PlayerLoopRunner.Step();
-            Object.Destroy(contexts.combat.pathfindingLink.pathfinder.gameObject);
+            Object.DestroyImmediate(contexts.combat.pathfindingLink.pathfinder.gameObject);
 
             Assert.Equal(new[] { At(0, 1, 0), At(1, 1, 0), At(2, 2, 0) }, points);
             Assert.Equal(new[] { AreaNavLinkType.Horizontal, AreaNavLinkType.JumpUp }, links.Select(l => l.type));

@@ -184,7 +184,7 @@ namespace Tests.Combat
                 Assert.Equal(heat, unit.combat.isEmergencyVenting);
                 pilot.Destroy();
             }
-            UnityEngine.Object.Destroy(ui);
+            UnityEngine.Object.DestroyImmediate(ui);
             CIViewCombatMode.ins = null;
         }
     }
