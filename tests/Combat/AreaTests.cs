@@ -172,7 +172,7 @@ namespace Tests.Combat
             Assert.Equal("dirt", again.tilesetFallback.interior.name);
             Assert.False(again.tilesetFallback.usedAsInterior);
         }
-    
+
         [Fact]
         public void UnitPathOverTheLevelClimbsTheBlockByAJumpAtItsCost()
         {

@@ -41,7 +41,7 @@ namespace Tests.Combat
             Assert.Equal(2f, core.destructionTime.f);
             Assert.False(unit.parts["body"].isWrecked);
         }
-    
+
         [Fact]
         public void DispersedDamageFollowsTheHitTableAndSurvivorsTakeTheSharesOfLostParts()
         {
@@ -116,7 +116,7 @@ namespace Tests.Combat
             Assert.Equal(40f, unit.combat.heat.f, 3); // 10 + 40 less the quarter resisted
             Assert.False(core.isWrecked);
         }
-    
+
         [Fact]
         public void StaggerPastTheUnitStabilityCrashesItAndReplacesItsPlansWithACrash()
         {
@@ -150,7 +150,7 @@ namespace Tests.Combat
             Assert.True(crash.isLocked);
             pilot.Destroy();
         }
-    
+
         [Fact]
         public void LosingItsCriticalPartDestroysAnEnemyUnitAndItsPilotWhileHeatOnlyDisablesIt()
         {
