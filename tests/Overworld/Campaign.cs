@@ -1,0 +1,51 @@
+using System.IO;
+using PhantomBrigade;
+using UnityEngine;
+
+namespace Tests.Overworld
+{
+    /// <summary>
+    /// A loaded campaign in the shared contexts: a save key, the game state and the player base
+    /// (a persistent entity linked to an overworld entity); and config files for the data linkers.
+    /// </summary>
+    internal static class Campaign
+    {
+        private static bool subscribed;
+
+        public static PersistentEntity Start(string state = "overworld")
+        {
+            var contexts = Contexts.sharedInstance;
+            if (!subscribed)
+                contexts.SubscribeToId();
+            subscribed = true;
+            contexts.Reset();
+            IDUtility.ResetCache();
+            contexts.persistent.ReplaceDataKeySave("test");
+            contexts.game.ReplaceGameControllerStateCurrent(state);
+            var basePersistent = Site("base", "Phantoms");
+            basePersistent.isPlayerBase = true;
+            return basePersistent;
+        }
+
+        public static PersistentEntity Site(string name, string faction)
+        {
+            var persistent = Contexts.sharedInstance.persistent.CreateEntity();
+            var overworld = Contexts.sharedInstance.overworld.CreateEntity();
+            persistent.ReplaceContextLinkOverworld(overworld.id.id);
+            overworld.ReplaceContextLinkPersistent(persistent.id.id);
+            persistent.ReplaceNameInternal(name);
+            persistent.ReplaceFaction(faction);
+            persistent.isOverworldTag = true;
+            overworld.ReplacePosition(Vector3.zero);
+            return persistent;
+        }
+
+        /// <summary>Writes Configs/Data/folder/key.yaml for a multi-linker.</summary>
+        public static void Config(string folder, string key, string yaml)
+        {
+            string path = Path.Combine(Application.dataPath, "Configs", "Data", folder);
+            Directory.CreateDirectory(path);
+            File.WriteAllText(Path.Combine(path, key + ".yaml"), yaml);
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using PhantomBrigade.Overworld;
+using Xunit;
+
+namespace Tests.Overworld
+{
+    [Collection("Overworld")]
+    public class OverworldRuleTests
+    {
+        private static PersistentEntity Pilot(PersistentEntity parent, string name)
+        {
+            var pilot = UnitUtilities.CreatePilotEntity(false, "Phantoms", name);
+            pilot.ReplaceEntityLinkPersistentParent(parent.id.id);
+            return pilot;
+        }
+
+        [Fact]
+        public void LivingPilotsOfATargetMoveToThePlayerBase()
+        {
+            var playerBase = Campaign.Start();
+            var target = Campaign.Site("prison", "Invaders");
+            var freed = Pilot(target, "pilot_freed");
+            var ejected = Pilot(target, "pilot_ejected");
+            ejected.isEjected = true;
+            var dead = Pilot(target, "pilot_dead");
+            dead.isDeceased = true;
+            var unit = Contexts.sharedInstance.persistent.CreateEntity();
+            unit.ReplaceEntityLinkPersistentParent(target.id.id);
+            target.ReplaceVirtualPilotGroup(new List<DataBlockVirtualPilots> { new DataBlockVirtualPilots { countMin = 2 } });
+
+            OverworldIndirectFunctions.TransferPilotsFromTarget(target.GetLinkedOverworldEntity());
+
+            var moved = Contexts.sharedInstance.persistent.GetEntitiesWithEntityLinkPersistentParent(playerBase.id.id);
+            Assert.Equal(4, moved.Count);
+            Assert.All(moved, x => Assert.True(x.isPilotTag));
+            Assert.Contains(freed, moved);
+            Assert.Contains(ejected, moved);
+            Assert.False(ejected.isEjected);
+            Assert.Equal(new[] { dead, unit }.OrderBy(x => x.id.id), Contexts.sharedInstance.persistent.GetEntitiesWithEntityLinkPersistentParent(target.id.id).OrderBy(x => x.id.id));
+            Assert.True(Contexts.sharedInstance.persistent.isPlayerCombatReadinessChecked);
+        }
+    
+        [Fact]
+        public void ConsoleEventEntryChecksTheTargetFillsActorsAndIsNotRepeated()
+        {
+            Campaign.Config("overworld_event", "convoy_ambush",
+                "trackCompletionOnSelf: true\nstepOnStart: start\nactorsUnits:\n  lead: {source: Self, sort: Name, pick: First}\n" +
+                "steps:\n  start:\n    check:\n      target:\n        tags: [{tag: type_convoy}]\n        eventMemory: {checks: [{key: convoy_spotted}]}\n");
+            DataMultiLinker<DataContainerOverworldEvent>.LoadData();
+            var console = ConsoleCommandTests.Console();
+            var playerBase = Campaign.Start();
+            foreach (string name in new[] { "unit_b", "unit_a" })
+            {
+                var unit = Contexts.sharedInstance.persistent.CreateEntity();
+                unit.ReplaceNameInternal(name);
+                unit.isUnitTag = true;
+                unit.ReplaceEntityLinkPersistentParent(playerBase.id.id);
+            }
+            var convoy = Campaign.Site("convoy", "Invaders");
+            var convoyOverworld = convoy.GetLinkedOverworldEntity();
+            convoyOverworld.AddDataLinkOverworldEntityBlueprint(new DataContainerOverworldEntityBlueprint { tagsProcessed = new HashSet<string> { "type_convoy" } });
+            var overworld = Contexts.sharedInstance.overworld;
+            overworld.ReplaceSelectedEntity(convoyOverworld.id.id);
+
+            console.InvokeCommand("ow.ow.e convoy_ambush");
+            Assert.False(overworld.hasEventInProgress);
+
+            convoy.SetMemoryFloat("convoy_spotted", 1f);
+            console.InvokeCommand("ow.ow.e convoy_ambush");
+            Assert.Equal(("convoy_ambush", "start", convoyOverworld.id.id), (overworld.eventInProgress.key, overworld.eventInProgress.step, overworld.eventInProgress.targetOverworldID));
+            Assert.Equal("unit_a", IDUtility.GetPersistentEntity(overworld.eventInProgressActorUnits.persistentIDs["lead"]).nameInternal.s);
+            Assert.True(playerBase.GetLinkedOverworldEntity().IsInEventEntryHistory("convoy_ambush"));
+
+            overworld.RemoveEventInProgress();
+            console.InvokeCommand("ow.ow.e convoy_ambush");
+            Assert.False(overworld.hasEventInProgress);
+        }
+    }
+}
