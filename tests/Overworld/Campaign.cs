@@ -1,5 +1,7 @@
 using System.IO;
 using PhantomBrigade;
+using PhantomBrigade.Data;
+using PhantomBrigade.Overworld;
 using UnityEngine;
 
 namespace Tests.Overworld
@@ -22,9 +24,9 @@ namespace Tests.Overworld
             IDUtility.ResetCache();
             contexts.persistent.ReplaceDataKeySave("test");
             contexts.game.ReplaceGameControllerStateCurrent(state);
-            var basePersistent = Site("base", "Phantoms");
-            basePersistent.isPlayerBase = true;
-            return basePersistent;
+            Config("overworld_entity_blueprint", "squad_mobilebase", "core: {faction: Phantoms}\n");
+            DataMultiLinker<DataContainerOverworldEntityBlueprint>.LoadData();
+            return OverworldUtility.InstantiateFromBlueprint("squad_mobilebase", Vector3.zero, Quaternion.identity, -1, "base").GetLinkedPersistentEntity();
         }
 
         public static PersistentEntity Site(string name, string faction)

@@ -1,0 +1,45 @@
+using System.IO;
+using System.Linq;
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using PhantomBrigade.Overworld;
+using Xunit;
+
+namespace Tests.Overworld
+{
+    [Collection("Overworld")]
+    public class SaveTests
+    {
+        [Fact]
+        public void CampaignSavedIsPackedAndReadsBackWithTheBaseItsMemoryAndPilots()
+        {
+            var playerBase = Campaign.Start();
+            var persistent = Contexts.sharedInstance.persistent;
+            persistent.ReplaceCombatLevelLast(4);
+            persistent.ReplaceWorkshopLevel(2);
+            persistent.ReplaceBaseProvinceLevel(3);
+            Contexts.sharedInstance.overworld.ReplaceHope(7);
+            playerBase.SetMemoryFloat("world_tension", 2.5f);
+            var pilot = UnitUtilities.CreatePilotEntity(false, "Phantoms", "pilot_kept");
+            pilot.ReplaceEntityLinkPersistentParent(playerBase.id.id);
+
+            DataManagerSave.DoSave("campaign_test");
+            string folder = DataManagerSave.GetSaveFolderPath(DataManagerSave.SaveLocation.Normal) + "campaign_test/";
+            Assert.True(File.Exists(folder + "metadata.yaml"));
+            Assert.True(File.Exists(folder + "data.zip"));
+            Assert.False(File.Exists(folder + "core.yaml"));
+            Assert.False(Directory.Exists(folder + "Pilots"));
+
+            // Read back from the packed folder into a fresh save container.
+            DataManagerSave.data = null;
+            Assert.True(DataManagerSave.LoadData(DataManagerSave.SaveLocation.Normal));
+            var save = DataManagerSave.data;
+            Assert.Equal(("overworld", 4, 2, 3, 7), (save.core.state, save.core.combatLevelReached, save.core.workshopLevel, save.core.baseProvinceLevel, save.world.hope.i));
+            var savedBase = save.overworldEntities.Values.Single(x => x.nameInternalPersistent == "base");
+            Assert.Equal("squad_mobilebase", savedBase.blueprint);
+            Assert.Equal(2.5f, savedBase.eventMemory["world_tension"]);
+            Assert.Equal("base", save.pilots["pilot_kept"].parentEntityName);
+            Assert.False(File.Exists(folder + "core.yaml"));
+        }
+    }
+}
