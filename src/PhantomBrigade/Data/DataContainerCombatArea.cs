@@ -13,6 +13,19 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataContainerCombatArea : DataContainer, IDataContainerTagged
     {
+        /// <summary> The library is processed after each load, so areas are checked and picked with their Proc fields. </summary>
+        static DataContainerCombatArea ()
+        {
+            DataMultiLinkerUtility.RegisterOnAfterDeserialization (typeof (DataContainerCombatArea), () =>
+            {
+                foreach (var kvp in DataMultiLinker<DataContainerCombatArea>.data)
+                {
+                    if (kvp.Value != null && !kvp.Value.processed)
+                        kvp.Value.Process (new HashSet<string> ());
+                }
+            });
+        }
+
         /// <summary> Tags scenarios select the area by; hidden areas are never selected by tags. </summary>
         public HashSet<string> tags;
         public bool hidden;
