@@ -57,5 +57,60 @@ namespace Tests.Overworld
             Assert.True(ScenarioUtility.IsAreaValid(areas["area_desert"]));
             Assert.False(ScenarioUtility.IsAreaValid(areas["area_empty"]));
         }
+
+        [Fact]
+        public void RegeneratedScenarioTakesTheSiteUnitGroupsIntoTheStepsTheyAreTaggedFor()
+        {
+            var site = Setup();
+            Contexts.sharedInstance.persistent.ReplaceCombatSiteLink(site.id.id);
+            ScenarioUtility.RegenerateCurrentScenario("convoy_raid", 5);
+            ScenarioUtility.RegenerateCurrentScenario("convoy_raid", 5);
+
+            var scenario = DataMultiLinker<DataContainerScenario>.GetEntry("convoy_raid");
+            var group = Assert.IsType<DataBlockScenarioUnitGroupFilter>(Assert.Single(scenario.stepsProc["start"].unitGroups));
+            Assert.True(group.tags["type_tank"]);
+            Assert.Null(scenario.stepsProc["late"].unitGroups);
+            Assert.Null(scenario.steps["start"].unitGroups);
+        }
+
+        [Fact]
+        public void SlotUnitGroupIsPickedByTagsAndItsUnitsSpawnHiddenOnSeparatePoints()
+        {
+            var site = Setup();
+            Campaign.Config("unit_blueprint", "mech_test", "classTag: tank\n");
+            Campaign.Config("unit_preset", "tank", "blueprint: mech_test\n");
+            string grades = "unitsPerGrade:\n- {units: [{key: tank}]}\n- {units: [{key: tank, countMin: 2}]}\n";
+            Campaign.Config("combat_unit_group", "tanks", "tags: [type_tank]\n" + grades);
+            Campaign.Config("combat_unit_group", "tanks_hidden", "hidden: true\ntags: [type_tank]\n" + grades);
+            Campaign.Config("combat_unit_group", "scouts", "tags: [type_scout]\n" + grades);
+            Campaign.Config("combat_area", "area_field", "tags: [open]\nspawnGroups:\n  enemy: {points: [{point: {x: 1, y: 0, z: 0}}, {point: {x: 2, y: 0, z: 0}}, {point: {x: 3, y: 0, z: 0}}]}\n");
+            Campaign.Config("unit_performance_class", "weight_light", "group: weight\n");
+            DataMultiLinker<DataContainerUnitPerformanceClass>.LoadData();
+            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
+            DataMultiLinker<DataContainerUnitPreset>.LoadData();
+            DataMultiLinker<DataContainerCombatUnitGroup>.LoadData();
+            DataMultiLinker<DataContainerCombatArea>.LoadData();
+            var scenario = DataMultiLinker<DataContainerScenario>.GetEntry("convoy_raid");
+            var area = DataMultiLinker<DataContainerCombatArea>.GetEntry("area_field");
+            var slot = new DataBlockScenarioUnitGroupFilter { tags = new SortedDictionary<string, bool> { { "type_tank", true } }, baseGrade = 3 };
+
+            ScenarioUtility.PickUnitGroup(scenario, area, 0, slot, site, out bool saved, out string groupKey, out int grade, out int count);
+            Assert.Equal((true, "tanks", 1, 2), (saved, groupKey, grade, count));
+
+            var indexes = new List<int>();
+            var units = ScenarioUtility.CreateUnitsFromGroup(scenario, area, site, slot, "enemy", groupKey, grade, -1, indexes);
+            Assert.Equal(2, units.Count);
+            var positions = new HashSet<Vector3>();
+            foreach (var unit in units)
+            {
+                var unitCombat = unit.GetLinkedCombatEntity();
+                Assert.Contains(unitCombat.id.id, indexes);
+                Assert.True(unitCombat.isHidden);
+                Assert.Equal(("Invaders", site.id.id), (unit.faction.s, unit.entityLinkPersistentParent.persistentID));
+                Assert.NotNull(IDUtility.GetLinkedPilot(unit));
+                positions.Add(unitCombat.position.v);
+            }
+            Assert.Equal(2, positions.Count);
+        }
     }
 }

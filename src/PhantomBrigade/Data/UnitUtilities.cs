@@ -1011,6 +1011,7 @@ namespace PhantomBrigade.Data
             if (!string.IsNullOrEmpty(blueprint.classTag))
                 unit.ReplaceDataKeyUnitClass(blueprint.classTag);
             unit.ReplaceFaction(faction);
+            unit.ReplaceStatCacheUnit(new Dictionary<string, float>(), new Dictionary<string, float>());
 
             TextUtility.GetRandomUnitIdentification(out int nameSerial, out int nameIndex);
             unit.ReplaceUnitIdentification(nameSerial, nameIndex, null, null);
