@@ -24,6 +24,10 @@ namespace Tests.Overworld
             IDUtility.ResetCache();
             contexts.persistent.ReplaceDataKeySave("test");
             contexts.game.ReplaceGameControllerStateCurrent(state);
+            contexts.persistent.ReplaceCombatLevelLast(1);
+            contexts.persistent.ReplaceWorkshopLevel(1);
+            contexts.persistent.ReplaceBaseProvinceLevel(1);
+            contexts.overworld.ReplaceHope(0);
             Config("overworld_entity_blueprint", "squad_mobilebase", "core: {faction: Phantoms}\n");
             DataMultiLinker<DataContainerOverworldEntityBlueprint>.LoadData();
             return OverworldUtility.InstantiateFromBlueprint("squad_mobilebase", Vector3.zero, Quaternion.identity, -1, "base").GetLinkedPersistentEntity();

@@ -78,5 +78,41 @@ namespace Tests.Overworld
             console.InvokeCommand("ow.ow.e convoy_ambush");
             Assert.False(overworld.hasEventInProgress);
         }
+
+        [Fact]
+        public void EscalationSetAtTheBaseGivesTheCombatProvinceItsLevelUnlessTheCombatBlocksIt()
+        {
+            string settings = System.IO.Path.Combine(UnityEngine.Application.dataPath, "Configs", "Data", "Settings");
+            System.IO.Directory.CreateDirectory(settings);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(settings, "escalation.yaml"), "escalationThresholds: [10, 30, 60]\n");
+            DataLinker<DataContainerSettingsEscalation>.LoadData();
+            var console = ConsoleCommandTests.Console();
+            Campaign.Start("basecrawler");
+            var province = Campaign.Site("province_north", "Invaders");
+            var provinceOverworld = province.GetLinkedOverworldEntity();
+            provinceOverworld.ReplaceNameInternal("province_north");
+            var site = Campaign.Site("convoy", "Invaders");
+            site.ReplaceProvinceOfOrigin("province_north");
+            Contexts.sharedInstance.persistent.ReplaceCombatSiteLink(site.id.id);
+            var system = new PhantomBrigade.Overworld.Systems.OverworldEscalationLevelSystem(Contexts.sharedInstance);
+            ScenarioUtility.UpdateCombatModifiers(null);
+
+            var levels = new List<(float, int, int)>();
+            foreach (string line in new[] { "ow.sl 2", "ow.set-escalation 500", "ow.sl 0" })
+            {
+                console.InvokeCommand(line);
+                system.Execute();
+                Assert.True(province.TryGetMemoryFloat("province_auto_escalation_level", out float remembered));
+                Assert.Equal(provinceOverworld.provinceEscalationLevel.level, (int)remembered);
+                levels.Add((provinceOverworld.provinceEscalation.escalation, provinceOverworld.provinceEscalationLevel.level, ScenarioUtilityGeneration.GetCombatTargetEscalationLevel()));
+            }
+            Assert.Equal(new[] { (45f, 2, 2), (60f, 3, 3), (0f, 0, 0) }, levels);
+
+            console.InvokeCommand("ow.sl 3");
+            system.Execute();
+            ScenarioUtility.UpdateCombatModifiers(new HashSet<string> { "block_escalation" });
+            Assert.Equal(0, ScenarioUtilityGeneration.GetCombatTargetEscalationLevel());
+            ScenarioUtility.UpdateCombatModifiers(null);
+        }
     }
 }

@@ -41,5 +41,25 @@ namespace Tests.Overworld
             Assert.Equal("base", save.pilots["pilot_kept"].parentEntityName);
             Assert.False(File.Exists(folder + "core.yaml"));
         }
+
+        [Fact]
+        public void ResavingReplacesTheSlotWhichIsListedUntilDeleted()
+        {
+            var playerBase = Campaign.Start();
+            foreach (string name in new[] { "pilot_stays", "pilot_leaves" })
+                UnitUtilities.CreatePilotEntity(false, "Phantoms", name).ReplaceEntityLinkPersistentParent(playerBase.id.id);
+            DataManagerSave.DoSave("slot_test");
+            IDUtility.GetPersistentEntity("pilot_leaves").Destroy();
+            DataManagerSave.DoSave("slot_test");
+
+            DataManagerSave.data = null;
+            Assert.True(DataManagerSave.LoadData(DataManagerSave.SaveLocation.Normal));
+            Assert.Equal(new[] { "pilot_stays" }, DataManagerSave.data.pilots.Keys);
+            Assert.Equal("overworld", DataManagerSave.GetSaveHeaders()["slot_test"].GetStat("state"));
+
+            DataManagerSave.DeleteSaveData("slot_test", DataManagerSave.SaveLocation.Normal);
+            Assert.False(DataManagerSave.GetSaveHeaders().ContainsKey("slot_test"));
+            Assert.False(DataManagerSave.LoadData(DataManagerSave.SaveLocation.Normal));
+        }
     }
 }
