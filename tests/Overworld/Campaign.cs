@@ -28,6 +28,7 @@ namespace Tests.Overworld
             contexts.persistent.ReplaceWorkshopLevel(1);
             contexts.persistent.ReplaceBaseProvinceLevel(1);
             contexts.overworld.ReplaceHope(0);
+            contexts.overworld.ReplaceSimulationTime(0f);
             Config("overworld_entity_blueprint", "squad_mobilebase", "core: {faction: Phantoms}\n");
             DataMultiLinker<DataContainerOverworldEntityBlueprint>.LoadData();
             return OverworldUtility.InstantiateFromBlueprint("squad_mobilebase", Vector3.zero, Quaternion.identity, -1, "base").GetLinkedPersistentEntity();
@@ -44,6 +45,14 @@ namespace Tests.Overworld
             persistent.isOverworldTag = true;
             overworld.ReplacePosition(Vector3.zero);
             return persistent;
+        }
+
+        /// <summary>Writes Configs/Data/Settings/name.yaml for a settings linker.</summary>
+        public static void Settings(string name, string yaml)
+        {
+            string path = Path.Combine(Application.dataPath, "Configs", "Data", "Settings");
+            Directory.CreateDirectory(path);
+            File.WriteAllText(Path.Combine(path, name + ".yaml"), yaml);
         }
 
         /// <summary>Writes Configs/Data/folder/key.yaml for a multi-linker.</summary>

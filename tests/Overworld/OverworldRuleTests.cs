@@ -82,9 +82,7 @@ namespace Tests.Overworld
         [Fact]
         public void EscalationSetAtTheBaseGivesTheCombatProvinceItsLevelUnlessTheCombatBlocksIt()
         {
-            string settings = System.IO.Path.Combine(UnityEngine.Application.dataPath, "Configs", "Data", "Settings");
-            System.IO.Directory.CreateDirectory(settings);
-            System.IO.File.WriteAllText(System.IO.Path.Combine(settings, "escalation.yaml"), "escalationThresholds: [10, 30, 60]\n");
+            Campaign.Settings("escalation", "escalationThresholds: [10, 30, 60]\n");
             DataLinker<DataContainerSettingsEscalation>.LoadData();
             var console = ConsoleCommandTests.Console();
             Campaign.Start("basecrawler");
@@ -113,6 +111,31 @@ namespace Tests.Overworld
             ScenarioUtility.UpdateCombatModifiers(new HashSet<string> { "block_escalation" });
             Assert.Equal(0, ScenarioUtilityGeneration.GetCombatTargetEscalationLevel());
             ScenarioUtility.UpdateCombatModifiers(null);
+        }
+
+        [Fact]
+        public void EventsOverTimeDoNotRepeatOneThatJustHappened()
+        {
+            Campaign.Settings("overworld", "evaluateEventsOverTime: true\neventHistorySize: 10\n");
+            DataLinker<DataContainerSettingsOverworld>.LoadData();
+            Campaign.Config("overworld_event", "patrol_sighted", "priority: 2\nevaluationInterval: Short\nstepOnStart: start\nsteps:\n  start: {}\n");
+            Campaign.Config("overworld_event", "supply_drop", "priority: 1\nevaluationInterval: Short\nstepOnStart: start\nsteps:\n  start: {}\n");
+            DataMultiLinker<DataContainerOverworldEvent>.LoadData();
+            Campaign.Start().GetLinkedOverworldEntity().ReplaceProvinceResidentStatic("province_north");
+            var overworld = Contexts.sharedInstance.overworld;
+            overworld.ReplaceEventEvaluationCooldownLong(100f);
+            overworld.ReplaceEventEvaluationCooldownMedium(100f);
+            overworld.ReplaceSimulationDeltaTime(1f);
+
+            var entered = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                overworld.ReplaceEventEvaluationCooldownShort(0f);
+                PhantomBrigade.Overworld.Systems.OverworldEventEvaluationOverTimeSystem.ForceExecute();
+                entered.Add(overworld.eventInProgress.key);
+                overworld.RemoveEventInProgress();
+            }
+            Assert.Equal(new[] { "patrol_sighted", "supply_drop" }, entered);
         }
     }
 }

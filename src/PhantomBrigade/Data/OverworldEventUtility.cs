@@ -83,7 +83,8 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Chance (0..1) that the event is picked when it is possible; forced and hidden events
+        /// Chance (0..1) that the event is picked when it is possible: the chance the pacing rules
+        /// left for it at the last evaluation over time, else its own; forced and hidden events
         /// are not picked by chance, so theirs is 1.
         /// </summary>
         public static float GetEventChanceThreshold (DataContainerOverworldEvent eventData, OverworldEntity targetOverworld)
@@ -92,6 +93,8 @@ namespace PhantomBrigade.Data
                 return 0f;
             if (eventData.forced || eventData.hidden)
                 return 1f;
+            if (PhantomBrigade.Overworld.Systems.OverworldEventEvaluationOverTimeSystem.chances.TryGetValue (eventData.key, out float chancePaced))
+                return Mathf.Clamp01 (chancePaced);
             return Mathf.Clamp01 (eventData.chance);
         }
 
