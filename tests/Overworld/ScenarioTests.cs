@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PhantomBrigade;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
@@ -111,6 +112,32 @@ namespace Tests.Overworld
                 positions.Add(unitCombat.position.v);
             }
             Assert.Equal(2, positions.Count);
+        }
+
+        [Fact]
+        public void SpawnGroupForASlotMatchesItsTagsHasRoomAndKeepsItsDistance()
+        {
+            string Points(int x, int count) => "[" + string.Join(", ", System.Linq.Enumerable.Range(0, count).Select(i => $"{{point: {{x: {x}, y: 0, z: {i}}}}}")) + "]";
+            Campaign.Config("combat_area", "area_spawns", "tags: [spawns]\nspawnGroups:\n" +
+                $"  player: {{tags: [player], points: {Points(0, 3)}}}\n  enemy_near: {{tags: [enemy], points: {Points(10, 3)}}}\n  enemy_far: {{tags: [enemy], points: {Points(100, 2)}}}\n");
+            DataMultiLinker<DataContainerCombatArea>.LoadData();
+            Campaign.Start();
+            var area = DataMultiLinker<DataContainerCombatArea>.GetEntry("area_spawns");
+            var enemy = new SortedDictionary<string, bool> { { "enemy", true } };
+            var loose = new DataBlockScenarioUnitGroup { spawnTags = enemy, spawnCountStrict = false };
+            var strict = new DataBlockScenarioUnitGroup { spawnTags = enemy };
+            var away = new DataBlockScenarioUnitGroup { spawnTags = enemy, spawnCountStrict = false,
+                filterDistancePlayer = new DataBlockOverworldEventSubcheckFloat { check = FloatCheckMode.Greater, value = 50f } };
+
+            Assert.Equal("enemy_near", ScenarioUtility.GetSpawnGroup(area, loose, 3, "test", true, null).key);
+            Assert.Equal("enemy_far", ScenarioUtility.GetSpawnGroup(area, strict, 2, "test", true, null).key);
+            ScenarioUtility.spawnGroupPlayerLast = area.spawnGroupsProc["player"];
+            Assert.Equal("enemy_far", ScenarioUtility.GetSpawnGroup(area, away, 1, "test", true, null).key);
+            ScenarioUtility.spawnGroupPlayerLast = null;
+
+            Contexts.sharedInstance.persistent.ReplaceCombatSetupData(null, null, null, new SortedDictionary<string, int> { { "enemy_near", 2 } }, false);
+            Assert.Equal("enemy_far", ScenarioUtility.GetSpawnGroup(area, loose, 2, "test", true, null).key);
+            Assert.Null(ScenarioUtility.GetSpawnGroup(area, loose, 3, "test", true, null));
         }
     }
 }

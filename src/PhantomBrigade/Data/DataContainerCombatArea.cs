@@ -78,6 +78,17 @@ namespace PhantomBrigade.Data
                         kvp.Value.key = kvp.Key;
                 }
             }
+
+            if (spawnGroups != null)
+            {
+                foreach (var kvp in spawnGroups)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.key = kvp.Key;
+                    kvp.Value.RefreshAveragePosition ();
+                }
+            }
         }
 
         /// <summary>
