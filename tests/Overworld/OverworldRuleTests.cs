@@ -137,5 +137,28 @@ namespace Tests.Overworld
             }
             Assert.Equal(new[] { "patrol_sighted", "supply_drop" }, entered);
         }
+
+        [Fact]
+        public void EventTargetChecksFollowTagsHostilityAndTheTargetsPresence()
+        {
+            Campaign.Start();
+            OverworldEntity Target(string faction, params string[] tags)
+            {
+                var target = Campaign.Site("site_" + faction + tags.Length, faction).GetLinkedOverworldEntity();
+                target.AddDataLinkOverworldEntityBlueprint(new DataContainerOverworldEntityBlueprint { tagsProcessed = new HashSet<string>(tags) });
+                return target;
+            }
+            var baseOverworld = IDUtility.playerBaseOverworld;
+            var anyTag = new DataBlockOverworldEventCheck { target = new DataBlockOverworldEventCheckTarget { tagsMethod = EntityCheckMethod.RequireOne,
+                tags = new List<DataBlockOverworldEventSubcheckTag> { new DataBlockOverworldEventSubcheckTag { tag = "convoy" }, new DataBlockOverworldEventSubcheckTag { tag = "escorted", not = true } } } };
+            var hostile = new DataBlockOverworldEventCheck { target = new DataBlockOverworldEventCheckTarget { faction = new DataBlockOverworldEventSubcheckFaction { hostileCheck = true, hostile = true } } };
+
+            Assert.True(anyTag.IsPassed(baseOverworld, Target("Invaders", "convoy", "escorted")));
+            Assert.False(anyTag.IsPassed(baseOverworld, Target("Invaders", "escorted")));
+            Assert.True(hostile.IsPassed(baseOverworld, Target("Invaders")));
+            Assert.False(hostile.IsPassed(baseOverworld, Target("Phantoms")));
+            Assert.False(hostile.IsPassed(baseOverworld, null));
+            Assert.True(hostile.IsPassed(baseOverworld, null, false));
+        }
     }
 }

@@ -70,7 +70,13 @@ namespace PhantomBrigade.Data
                 }
             }
 
-            if (check.faction != null && check.faction.factions != null && check.faction.factions.Count > 0 && !check.faction.hostileCheck)
+            if (check.faction != null && check.faction.hostileCheck)
+            {
+                string faction = persistent != null && persistent.hasFaction ? persistent.faction.s : null;
+                if (faction == null || CombatUIUtility.IsFactionFriendly (faction) == check.faction.hostile)
+                    return false;
+            }
+            else if (check.faction != null && check.faction.factions != null && check.faction.factions.Count > 0)
             {
                 string faction = persistent != null && persistent.hasFaction ? persistent.faction.s : null;
                 if (faction == null || !check.faction.factions.Contains (faction))
