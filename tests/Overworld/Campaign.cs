@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Tests.Overworld
 {
     /// <summary>
-    /// A loaded campaign in the shared contexts: a save key, the game state and the player base
-    /// (a persistent entity linked to an overworld entity); and config files for the data linkers.
+    /// A loaded campaign in the shared contexts: a save key, the game state, the levels and the
+    /// player base made from its blueprint; plain linked sites; config files for the data linkers.
     /// </summary>
     internal static class Campaign
     {

@@ -136,6 +136,7 @@ namespace Tests.Overworld
                 overworld.RemoveEventInProgress();
             }
             Assert.Equal(new[] { "patrol_sighted", "supply_drop" }, entered);
+            PhantomBrigade.Overworld.Systems.OverworldEventEvaluationOverTimeSystem.chances.Clear();
         }
 
         [Fact]

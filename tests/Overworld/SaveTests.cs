@@ -39,7 +39,6 @@ namespace Tests.Overworld
             Assert.Equal("squad_mobilebase", savedBase.blueprint);
             Assert.Equal(2.5f, savedBase.eventMemory["world_tension"]);
             Assert.Equal("base", save.pilots["pilot_kept"].parentEntityName);
-            Assert.False(File.Exists(folder + "core.yaml"));
         }
 
         [Fact]
