@@ -13,6 +13,19 @@ namespace PhantomBrigade.Data
     /// </summary>
     public class DataContainerCombatArea : DataContainer, IDataContainerTagged
     {
+        /// <summary> The library is processed after each load, so areas are checked and picked with their Proc fields. </summary>
+        static DataContainerCombatArea ()
+        {
+            DataMultiLinkerUtility.RegisterOnAfterDeserialization (typeof (DataContainerCombatArea), () =>
+            {
+                foreach (var kvp in DataMultiLinker<DataContainerCombatArea>.data)
+                {
+                    if (kvp.Value != null && !kvp.Value.processed)
+                        kvp.Value.Process (new HashSet<string> ());
+                }
+            });
+        }
+
         /// <summary> Tags scenarios select the area by; hidden areas are never selected by tags. </summary>
         public HashSet<string> tags;
         public bool hidden;
@@ -63,6 +76,17 @@ namespace PhantomBrigade.Data
                 {
                     if (kvp.Value != null)
                         kvp.Value.key = kvp.Key;
+                }
+            }
+
+            if (spawnGroups != null)
+            {
+                foreach (var kvp in spawnGroups)
+                {
+                    if (kvp.Value == null)
+                        continue;
+                    kvp.Value.key = kvp.Key;
+                    kvp.Value.RefreshAveragePosition ();
                 }
             }
         }
