@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 
+// The game keeps its state in statics (contexts, data linkers, the player loop): the test classes
+// take turns rather than run side by side.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Data
 {
     /// <summary>
