@@ -33,10 +33,13 @@ public class CombatSceneHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the level volume of the area; areaLoaded is false when the area has no level data.
+    /// Loads the level volume of the area, selecting the area first when its level content is not
+    /// loaded yet; areaLoaded is false when the area has no level data.
     /// </summary>
     public void LoadAreaConfig(DataContainerCombatArea area, out bool areaLoaded)
     {
+        if (area != null && area.content?.core == null)
+            area.TrySelection(false);
         var core = area?.content?.core;
         areaLoaded = core != null && areaManager != null;
         if (!areaLoaded)

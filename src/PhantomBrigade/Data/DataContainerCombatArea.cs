@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using YamlDotNet.Serialization;
 
@@ -68,9 +69,9 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Makes this the area of the coming combat: fills the processed fields (again when
-        /// forced) and prepares the content holder. Returns false when the area has no parent
-        /// chain it can resolve.
+        /// Makes this the area of the coming combat: fills the processed fields and loads the level
+        /// content (again when forced). Returns false when the area has no parent chain it can
+        /// resolve or its level content fails to load.
         /// </summary>
         public bool TrySelection (bool forced)
         {
@@ -81,8 +82,34 @@ namespace PhantomBrigade.Data
             if (content == null)
                 content = new DataBlockAreaContent ();
             content.parent = this;
+            if (content.core == null || forced)
+                success &= TryLoadingContent ();
 
             DataMultiLinkerCombatArea.selectedArea = this;
+            return success;
+        }
+
+        /// <summary>
+        /// Reads the level content from the area's level folder (Paths.levels/key), each channel in the
+        /// order of its priority, highest first, and applies it to the content.
+        /// </summary>
+        private bool TryLoadingContent ()
+        {
+            bool success = true;
+            content.pathLast = DataPathHelper.GetApplicationFolder () + "/" + Paths.levels + "/" + key;
+            content.core = null;
+            content.channels = new Dictionary<string, Area.ILevelDataChannel> ();
+            foreach (var info in DataMultiLinkerCombatArea.levelChannels.OrderByDescending (c => c.priority))
+            {
+                var channel = info.loadFromDisk (content, content.pathLast);
+                if (channel != null && channel.TryApplyingToScene (content))
+                    content.channels[info.alias] = channel;
+                else
+                {
+                    Debug.LogWarning ($"Combat area {key} failed to load level channel {info.alias} from {content.pathLast}");
+                    success = false;
+                }
+            }
             return success;
         }
 

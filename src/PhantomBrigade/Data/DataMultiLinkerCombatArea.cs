@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace PhantomBrigade.Data
@@ -9,6 +10,14 @@ namespace PhantomBrigade.Data
         /// The area picked for the current combat, set when the combat is requested.
         /// </summary>
         public static DataContainerCombatArea selectedArea;
+
+        /// <summary>
+        /// The channels of an area's level content, each read from its own file in the area's level folder.
+        /// </summary>
+        public static readonly List<Area.LevelContentChannelInfo> levelChannels = new List<Area.LevelContentChannelInfo>
+        {
+            new Area.LevelContentChannelInfo { alias = "core", loadFromDisk = Area.AreaChannelCore.LoadFromDisk }
+        };
 
         public class Presentation
         {

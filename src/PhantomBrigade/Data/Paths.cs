@@ -14,6 +14,11 @@ namespace PhantomBrigade.Data
         public const string settings = "Configs/Data/Settings";
         /// <summary> Per type, a map from keys entries had in older versions to their current keys. </summary>
         public const string keyUpgrades = "Configs/Data/KeyUpgrades";
+        /// <summary>
+        /// A folder per combat area (named by its key) holding its level content, one file per channel;
+        /// beside the areas' own folder, which is read with its subfolders, so it is never taken for entries.
+        /// </summary>
+        public const string levels = "Configs/Data/combat_area_levels";
         public const string text = "Configs/Text";
         public const string textLibrary = "Configs/Text/Library";
         public const string textLocalizations = "Configs/Text/Localizations";

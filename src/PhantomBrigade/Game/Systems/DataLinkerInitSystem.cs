@@ -23,6 +23,7 @@ namespace PhantomBrigade.Game.Systems
             DataLinker<DataContainerUI>.LoadData();
             DataLinker<DataContainerRendering>.LoadData();
             DataLinker<DataContainerSettingsArea>.LoadData();
+            Area.AreaTilesetHelper.LoadDatabase();
             DataLinker<DataContainerSettingsCamera>.LoadData();
             DataLinker<DataContainerSettingsSimulation>.LoadData();
             DataLinker<DataContainerSettingsAnimation>.LoadData();
