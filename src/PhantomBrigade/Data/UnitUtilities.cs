@@ -576,7 +576,9 @@ namespace PhantomBrigade.Data
                 return null;
             }
 
-            var subsystem = Contexts.sharedInstance.equipment.CreateEntity();
+            var equipment = Contexts.sharedInstance.equipment;
+            var subsystem = equipment.CreateEntity();
+            subsystem.AddNameInternal(GetSafeName("subsystem_" + blueprint.key, name => equipment.GetEntityWithNameInternal(name) != null));
             subsystem.isSubsystem = true;
             subsystem.ReplaceDataKeySubsystem(blueprint.key);
             subsystem.ReplaceDataLinkSubsystem(blueprint);
@@ -637,7 +639,9 @@ namespace PhantomBrigade.Data
                 return null;
             }
 
-            var part = Contexts.sharedInstance.equipment.CreateEntity();
+            var equipment = Contexts.sharedInstance.equipment;
+            var part = equipment.CreateEntity();
+            part.AddNameInternal(GetSafeName("part_" + presetData.key, name => equipment.GetEntityWithNameInternal(name) != null));
             part.isPart = true;
             part.ReplaceDataKeyPartPreset(presetData.key);
             part.ReplaceDataLinkPartPreset(presetData);
@@ -646,6 +650,7 @@ namespace PhantomBrigade.Data
                 hardpoints != null ? new HashSet<string>(hardpoints) : new HashSet<string>());
             part.ReplaceIntegrityNormalized(integrity);
             part.ReplaceBarrierNormalized(barrier);
+            part.ReplaceTagCache(new HashSet<string>());
 
             if (serial >= 0)
             {
@@ -1011,6 +1016,7 @@ namespace PhantomBrigade.Data
             if (!string.IsNullOrEmpty(blueprint.classTag))
                 unit.ReplaceDataKeyUnitClass(blueprint.classTag);
             unit.ReplaceFaction(faction);
+            unit.ReplaceStatCacheUnit(new Dictionary<string, float>(), new Dictionary<string, float>());
 
             TextUtility.GetRandomUnitIdentification(out int nameSerial, out int nameIndex);
             unit.ReplaceUnitIdentification(nameSerial, nameIndex, null, null);

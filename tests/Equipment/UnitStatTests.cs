@@ -1,0 +1,93 @@
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using Xunit;
+using static Tests.Equipment.EquipmentData;
+
+namespace Tests.Equipment
+{
+    [Collection("Equipment")]
+    public class UnitStatTests
+    {
+        public UnitStatTests() => FreshContexts();
+
+        [Fact]
+        public void UnitStatsAreTheSumOfItsPartsSubsystems()
+        {
+            Write("part_socket", "eq_torso", "body: true\n");
+            Write("part_socket", "eq_arm", "body: false\n");
+            Write("subsystem_hardpoint", "eq_frame", "exposed: false\n");
+            Write("unit_stat", "eq_mass", "derived: false\n");
+            Write("subsystem", "eq_frame_light", "hardpoints: [eq_frame]\nstats:\n  eq_mass: {value: 10}\n");
+            Write("subsystem", "eq_frame_heavy", "hardpoints: [eq_frame]\nstats:\n  eq_mass: {value: 25}\n");
+            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\n");
+            Write("part_preset", "eq_arm_basic", "sockets: [eq_arm]\n");
+            Write("unit_blueprint", "eq_mech", "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
+            DataMultiLinker<DataContainerPartSocket>.LoadData();
+            DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
+            DataMultiLinker<DataContainerUnitStat>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
+
+            var unit = UnitUtilities.CreatePersistentUnit("eq_unit_sum", "eq_mech", null, "Player", true, 1);
+            var torso = unit.GetPartInUnit("eq_torso");
+            var arm = unit.GetPartInUnit("eq_arm");
+            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_frame_light"), torso, "eq_frame");
+            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_frame_heavy"), arm, "eq_frame");
+
+            Assert.Equal(10f, DataHelperStats.GetCachedStatForPart("eq_mass", torso));
+            Assert.Equal(35f, DataHelperStats.GetCachedStatForUnit("eq_mass", unit));
+        }
+
+        [Fact]
+        public void ModifiersLevelsInheritanceAndVisualHardpointsShapeAPartStat()
+        {
+            Write("part_socket", "eq_torso", "body: true\n");
+            Write("subsystem_hardpoint", "eq_core", "exposed: true\neditable: true\n");
+            Write("subsystem_hardpoint", "eq_mod_a", "exposed: true\neditable: true\n");
+            Write("subsystem_hardpoint", "eq_mod_b", "exposed: true\neditable: true\n");
+            Write("subsystem_hardpoint", "eq_look", "visual: true\n");
+            Write("unit_stat", "eq_power", "increasePerLevel: {f: 0.1}\nmaxInPart: {f: 60}\n");
+            Write("subsystem", "eq_core_base", "hardpoints: [eq_core]\ntags: [eq_core]\nstats:\n  eq_power: {value: 10}\n");
+            Write("subsystem", "eq_core_child", "parent: eq_core_base\ntags: [eq_child]\n");
+            Write("subsystem", "eq_booster", "hardpoints: [eq_mod_a]\nstats:\n  eq_power: {value: 0.5, targetMode: 1}\n");
+            Write("subsystem", "eq_booster_big", "hardpoints: [eq_mod_a]\nstats:\n  eq_power: {value: 1.5, targetMode: 1}\n");
+            Write("subsystem", "eq_amp", "hardpoints: [eq_mod_b]\nstats:\n  eq_power: {value: 2, targetMode: 2}\n");
+            Write("subsystem", "eq_paint", "hardpoints: [eq_look]\nstats:\n  eq_power: {value: 1000}\n");
+            Write("part_preset", "eq_torso_base", "sockets: [eq_torso]\n");
+            Write("part_preset", "eq_torso_kit", "parents: [{key: eq_torso_base}]\ntags: [eq_kit]\n");
+            Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\n");
+            DataLinker<DataContainerSettingsSimulation>.LoadData();
+            DataMultiLinker<DataContainerPartSocket>.LoadData();
+            DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
+            DataMultiLinker<DataContainerUnitStat>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+
+            // A part as a save restores it: the preset's sockets, the saved hardpoints.
+            var preset = DataMultiLinkerPartPreset.GetEntry("eq_torso_kit");
+            var part = UnitUtilities.CreatePartEntityBase(preset.key, preset.socketsProcessed,
+                new System.Collections.Generic.HashSet<string> { "eq_core", "eq_mod_a", "eq_mod_b", "eq_look" }, 1f, 1f, null, null, false, false);
+            Assert.Contains("eq_torso", part.partBlueprint.sockets);
+            foreach (var (key, hardpoint) in new[] { ("eq_core_child", "eq_core"), ("eq_booster", "eq_mod_a"), ("eq_amp", "eq_mod_b"), ("eq_paint", "eq_look") })
+                EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity(key), part, hardpoint);
+            DataHelperStats.RefreshStatCacheForPart(part);
+
+            // The child takes its parent's hardpoint and stat; (10 + 10 * 0.5) * 2, the visual paint adds nothing.
+            Assert.Equal(30f, DataHelperStats.GetCachedStatForPart("eq_power", part), 3);
+            Assert.Contains("eq_core", part.tagCache.tags);
+            Assert.Contains("eq_child", part.tagCache.tags);
+
+            // Level 3 raises the base by 10% a level: (12 + 6) * 2.
+            part.ReplaceLevel(3);
+            DataHelperStats.RefreshStatCacheForPart(part);
+            Assert.Equal(36f, DataHelperStats.GetCachedStatForPart("eq_power", part), 3);
+
+            // Levels beyond the limit count as the limit, and the part bound caps the result.
+            part.ReplaceLevel(99);
+            Assert.Equal(57f, DataHelperStats.GetFinalStatForPart("eq_power", part), 3);
+            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_booster_big"), part, "eq_mod_a", true);
+            Assert.Equal(60f, DataHelperStats.GetFinalStatForPart("eq_power", part), 3);
+        }
+    }
+}
