@@ -1,4 +1,6 @@
 using System.IO;
+using PhantomBrigade;
+using PhantomBrigade.Data;
 using UnityEngine;
 
 namespace Tests.Equipment
@@ -13,6 +15,65 @@ namespace Tests.Equipment
             contexts.SubscribeToId();
             Contexts.sharedInstance = contexts;
             return contexts;
+        }
+
+        /// <summary>A player base as a loaded save holds it: persistent and overworld sides linked.</summary>
+        public static PersistentEntity PlayerBase(Contexts contexts)
+        {
+            PhantomBrigade.IDUtility.ResetCache();
+            contexts.persistent.ReplaceDataKeySave("eq_save");
+            contexts.overworld.ReplaceSimulationTime(0f);
+            var basePersistent = contexts.persistent.CreateEntity();
+            var baseOverworld = contexts.overworld.CreateEntity();
+            basePersistent.AddNameInternal("eq_base");
+            basePersistent.isPlayerBase = true;
+            basePersistent.isEquipmentInventory = true;
+            basePersistent.ReplaceContextLinkOverworld(baseOverworld.id.id);
+            baseOverworld.ReplaceContextLinkPersistent(basePersistent.id.id);
+            return basePersistent;
+        }
+
+        /// <summary>
+        /// A mech blueprint with a torso and an arm socket, a frame hardpoint, a mass stat and a
+        /// light (10, tagged eq_light) and a heavy (25, tagged eq_heavy) frame subsystem.
+        /// </summary>
+        public static void MechLibrary()
+        {
+            Write("part_socket", "eq_torso", "body: true\n");
+            Write("part_socket", "eq_arm", "body: false\n");
+            Write("subsystem_hardpoint", "eq_frame", "exposed: false\n");
+            Write("unit_stat", "eq_mass", "derived: false\n");
+            Write("subsystem", "eq_frame_light", "hardpoints: [eq_frame]\ntags: [eq_light]\nstats:\n  eq_mass: {value: 10}\n");
+            Write("subsystem", "eq_frame_heavy", "hardpoints: [eq_frame]\ntags: [eq_heavy]\nstats:\n  eq_mass: {value: 25}\n");
+            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\n");
+            Write("part_preset", "eq_arm_basic", "sockets: [eq_arm]\n");
+            Write("unit_blueprint", "eq_mech", "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
+            DataMultiLinker<DataContainerPartSocket>.LoadData();
+            DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
+            DataMultiLinker<DataContainerUnitStat>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
+        }
+
+        /// <summary>
+        /// The simulation settings these tests rest on: parts gain 10% a level up to 10, and
+        /// dismantled parts yield 20 supplies when heavy, else 5.
+        /// </summary>
+        public static void Simulation()
+        {
+            Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\ndismantlingRewardsUsed: true\n" +
+                "dismantlingRewardsParts:\n- {tags: {eq_heavy: true}, resources: {eq_supplies: 20}}\n- {tags: {eq_heavy: false}, resources: {eq_supplies: 5}}\n");
+            DataLinker<DataContainerSettingsSimulation>.LoadData();
+        }
+
+        /// <summary>A mech of the library with the given frames in its torso and arm.</summary>
+        public static PersistentEntity Mech(string name, string torsoFrame, string armFrame)
+        {
+            var unit = UnitUtilities.CreatePersistentUnit(name, "eq_mech", null, "Player", true, 1);
+            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity(torsoFrame), unit.GetPartInUnit("eq_torso"), "eq_frame");
+            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity(armFrame), unit.GetPartInUnit("eq_arm"), "eq_frame");
+            return unit;
         }
 
         public static void Write(string folder, string name, string yaml)

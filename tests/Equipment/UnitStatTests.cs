@@ -13,29 +13,10 @@ namespace Tests.Equipment
         [Fact]
         public void UnitStatsAreTheSumOfItsPartsSubsystems()
         {
-            Write("part_socket", "eq_torso", "body: true\n");
-            Write("part_socket", "eq_arm", "body: false\n");
-            Write("subsystem_hardpoint", "eq_frame", "exposed: false\n");
-            Write("unit_stat", "eq_mass", "derived: false\n");
-            Write("subsystem", "eq_frame_light", "hardpoints: [eq_frame]\nstats:\n  eq_mass: {value: 10}\n");
-            Write("subsystem", "eq_frame_heavy", "hardpoints: [eq_frame]\nstats:\n  eq_mass: {value: 25}\n");
-            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\n");
-            Write("part_preset", "eq_arm_basic", "sockets: [eq_arm]\n");
-            Write("unit_blueprint", "eq_mech", "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
-            DataMultiLinker<DataContainerPartSocket>.LoadData();
-            DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
-            DataMultiLinker<DataContainerUnitStat>.LoadData();
-            DataMultiLinker<DataContainerSubsystem>.LoadData();
-            DataMultiLinker<DataContainerPartPreset>.LoadData();
-            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
+            MechLibrary();
+            var unit = Mech("eq_unit_sum", "eq_frame_light", "eq_frame_heavy");
 
-            var unit = UnitUtilities.CreatePersistentUnit("eq_unit_sum", "eq_mech", null, "Player", true, 1);
-            var torso = unit.GetPartInUnit("eq_torso");
-            var arm = unit.GetPartInUnit("eq_arm");
-            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_frame_light"), torso, "eq_frame");
-            EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_frame_heavy"), arm, "eq_frame");
-
-            Assert.Equal(10f, DataHelperStats.GetCachedStatForPart("eq_mass", torso));
+            Assert.Equal(10f, DataHelperStats.GetCachedStatForPart("eq_mass", unit.GetPartInUnit("eq_torso")));
             Assert.Equal(35f, DataHelperStats.GetCachedStatForUnit("eq_mass", unit));
         }
 
@@ -56,8 +37,7 @@ namespace Tests.Equipment
             Write("subsystem", "eq_paint", "hardpoints: [eq_look]\nstats:\n  eq_power: {value: 1000}\n");
             Write("part_preset", "eq_torso_base", "sockets: [eq_torso]\n");
             Write("part_preset", "eq_torso_kit", "parents: [{key: eq_torso_base}]\ntags: [eq_kit]\n");
-            Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\n");
-            DataLinker<DataContainerSettingsSimulation>.LoadData();
+            Simulation();
             DataMultiLinker<DataContainerPartSocket>.LoadData();
             DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
             DataMultiLinker<DataContainerUnitStat>.LoadData();

@@ -1,0 +1,98 @@
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using Xunit;
+using static Tests.Equipment.EquipmentData;
+
+namespace Tests.Equipment
+{
+    [Collection("Equipment")]
+    public class InventoryTests
+    {
+        private readonly Contexts contexts = FreshContexts();
+
+        public InventoryTests()
+        {
+            Write("resource", "eq_supplies", "constantLimit: {f: 1000}\n");
+            Write("resource", "eq_scrap", "constantLimit: {f: 100}\nstatConversions: {eq_mass: 0.5}\n");
+            DataMultiLinker<DataContainerResource>.LoadData();
+        }
+
+        [Fact]
+        public void SalvageHandsSalvageablePartsAndResourcesToTheBaseAndScrapsTheRest()
+        {
+            MechLibrary();
+            var playerBase = PlayerBase(contexts);
+            var salvage = contexts.persistent.CreateEntity();
+            salvage.AddNameInternal("eq_salvage");
+            salvage.isEquipmentInventory = true;
+            var wreck = Mech("eq_wreck", "eq_frame_light", "eq_frame_heavy");
+            wreck.isUnitSalvageable = true;
+            wreck.ReplaceEntityLinkPersistentParent(salvage.id.id);
+            var torso = wreck.GetPartInUnit("eq_torso");
+            var arm = wreck.GetPartInUnit("eq_arm");
+            torso.isSalvageable = true;
+            var loose = UnitUtilities.CreatePartEntityFromPreset("eq_arm_basic", 1f, 1f, 1, 1);
+            EquipmentUtility.AttachPartToInventory(loose, salvage);
+            EquipmentUtility.ModifyResourceInInventory(salvage, "eq_supplies", 40f);
+
+            EquipmentUtility.TransferFullInventory(salvage, playerBase, true);
+
+            Assert.Equal(new[] { torso, loose }, Sorted(playerBase.GetPartsInInventory()));
+            Assert.True(torso.isInventoryAddition);
+            Assert.Single(EquipmentUtility.GetSubsystemsInPart(torso));
+            Assert.True(arm.isDestroyed && wreck.isDestroyed);
+            Assert.True(Assert.Single(EquipmentUtility.GetSubsystemsInPart(arm)).isDestroyed);
+            Assert.Equal(40f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"));
+            Assert.False(salvage.hasInventoryResources);
+        }
+
+        [Fact]
+        public void DismantlingAPartYieldsItsFirstMatchingRewardAndItsStatConversions()
+        {
+            MechLibrary();
+            Simulation();
+            var playerBase = PlayerBase(contexts);
+            var unit = Mech("eq_scrapped", "eq_frame_heavy", "eq_frame_light");
+
+            EquipmentUtility.ExtractResourcesToInventory(unit.GetPartInUnit("eq_torso"), playerBase);
+            Assert.Equal(20f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
+            Assert.Equal(12.5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_scrap"), 3);
+
+            EquipmentUtility.ExtractResourcesToInventory(unit.GetPartInUnit("eq_arm"), playerBase);
+            Assert.Equal(25f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
+            Assert.Equal(17.5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_scrap"), 3);
+        }
+
+        [Fact]
+        public void ResourcesStayWithinTheirLimitsVanishAtZeroAndLockedOnesDoNotFall()
+        {
+            var inventory = contexts.persistent.CreateEntity();
+            EquipmentUtility.ModifyResourceInInventory(inventory, "eq_scrap", 150f);
+            Assert.Equal(100f, EquipmentUtility.GetResourceInInventory(inventory, "eq_scrap"));
+            EquipmentUtility.ModifyResourceInInventory(inventory, "eq_unknown", 5f);
+            Assert.Single(inventory.inventoryResources.s);
+
+            EquipmentUtility.ToggleResourceLock("eq_scrap");
+            try
+            {
+                EquipmentUtility.ModifyResourceInInventory(inventory, "eq_scrap", -30f);
+                EquipmentUtility.SetResourceInInventory(inventory, "eq_scrap", 10f);
+                Assert.Equal(100f, EquipmentUtility.GetResourceInInventory(inventory, "eq_scrap"));
+            }
+            finally
+            {
+                EquipmentUtility.ToggleResourceLock("eq_scrap");
+            }
+
+            EquipmentUtility.ModifyResourceInInventory(inventory, "eq_scrap", -130f);
+            Assert.False(inventory.hasInventoryResources);
+        }
+
+        private static EquipmentEntity[] Sorted(System.Collections.Generic.IEnumerable<EquipmentEntity> parts)
+        {
+            var list = new System.Collections.Generic.List<EquipmentEntity>(parts);
+            list.Sort((a, b) => a.id.id.CompareTo(b.id.id));
+            return list.ToArray();
+        }
+    }
+}
