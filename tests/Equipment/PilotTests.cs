@@ -1,0 +1,50 @@
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using Xunit;
+using static Tests.Equipment.EquipmentData;
+
+namespace Tests.Equipment
+{
+    [Collection("Equipment")]
+    public class PilotTests
+    {
+        private readonly Contexts contexts = FreshContexts();
+
+        [Fact]
+        public void ANewPilotIsSeatedHealthyInItsUnitWhichTakesItsFaction()
+        {
+            MechLibrary();
+            var unit = Mech("eq_seat", "eq_frame_light", "eq_frame_light");
+
+            var pilot = UnitUtilities.CreatePilotEntity(false, "Player", "eq_pilot", unit);
+
+            Assert.True(pilot.isPilotTag);
+            Assert.Equal(pilot.id.id, unit.entityLinkPilot.persistentID);
+            Assert.Equal(unit.id.id, pilot.entityLinkPersistentParent.persistentID);
+            Assert.Equal("Player", unit.faction.s);
+            Assert.Equal(pilot.pilotStats.healthLimit, pilot.pilotHealth.f);
+            Assert.Equal(System.Math.Max(0f, pilot.pilotHealth.f - pilot.pilotStats.concussionOffset), pilot.pilotConcussionInputs.concussionThreshold);
+            Assert.Null(UnitUtilities.CreatePilotEntity(false, "Player", "eq_pilot"));
+        }
+
+        [Fact]
+        public void BeforeABriefingDeadOrStrayPilotsLeaveTheirSeatsForTheBase()
+        {
+            MechLibrary();
+            var playerBase = PlayerBase(contexts);
+            var units = new[] { Mech("eq_a", "eq_frame_light", "eq_frame_light"), Mech("eq_b", "eq_frame_light", "eq_frame_light"), Mech("eq_c", "eq_frame_light", "eq_frame_light") };
+            var fit = UnitUtilities.CreatePilotEntity(false, "Player", "eq_fit", units[0]);
+            var dead = UnitUtilities.CreatePilotEntity(false, "Player", "eq_dead", units[1]);
+            dead.isDeceased = true;
+            var stray = UnitUtilities.CreatePilotEntity(false, "Player", "eq_stray", units[2]);
+            stray.ReplaceEntityLinkPersistentParent(units[0].id.id);
+
+            UnitUtilities.ValidatePilotsBeforeBriefing();
+
+            Assert.Equal(fit.id.id, units[0].entityLinkPilot.persistentID);
+            Assert.False(units[1].hasEntityLinkPilot || units[2].hasEntityLinkPilot);
+            Assert.Equal(playerBase.id.id, dead.entityLinkPersistentParent.persistentID);
+            Assert.Equal(playerBase.id.id, stray.entityLinkPersistentParent.persistentID);
+        }
+    }
+}
