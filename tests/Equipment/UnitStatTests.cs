@@ -69,5 +69,34 @@ namespace Tests.Equipment
             EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity("eq_booster_big"), part, "eq_mod_a", true);
             Assert.Equal(60f, DataHelperStats.GetFinalStatForPart("eq_power", part), 3);
         }
+
+        [Fact]
+        public void AUnitFromAPresetGetsItsInheritedPartsAtTheClampedRatingAndASeatedPilot()
+        {
+            MechLibrary();
+            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\nratingRange: {min: 1, max: 3}\n");
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+            Write("unit_preset", "eq_scout", "blueprint: eq_mech\nparts:\n  eq_arm: {preset: !DataBlockPartSlotResolverClear {}}\n  eq_torso: {rating: {i: 5}}\n");
+            Write("unit_preset", "eq_scout_elite", "parents: [eq_scout]\n");
+            Write("part_preset", "eq_torso_armored", "sockets: [eq_torso]\ntags: [eq_armored]\n");
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+            Write("unit_preset", "eq_brawler", "blueprint: eq_mech\npartTagPreferences:\n  eq_torso: [{tags: {eq_armored: true}}]\n");
+            DataMultiLinker<DataContainerUnitPreset>.LoadData();
+
+            var unit = UnitUtilities.CreatePersistentUnitWithPilot(new DataBlockUnitSetup { unitPresetName = "eq_scout_elite", faction = "Player", level = 2 }, false);
+
+            var part = Assert.Single(unit.GetPartsInUnit());
+            Assert.Equal(("eq_torso", "eq_torso_basic", 3, 2), (part.partParentUnit.socket, part.dataKeyPartPreset.s, part.rating.i, part.level.i));
+            Assert.Equal("eq_scout_elite", unit.dataKeyUnitPreset.s);
+            Assert.Equal("Player", unit.faction.s);
+            var pilot = PhantomBrigade.IDUtility.GetPersistentEntity(unit.entityLinkPilot.persistentID);
+            Assert.Equal("Player", pilot.faction.s);
+
+            // A tag preference picks among the presets carrying the tags, the default one left out.
+            var brawler = UnitUtilities.CreatePersistentUnit(DataMultiLinker<DataContainerUnitPreset>.GetEntry("eq_brawler"), "eq_brawler_1", 1, null, null, null, -1, false, null);
+            Assert.Equal("eq_torso_armored", brawler.GetPartInUnit("eq_torso").dataKeyPartPreset.s);
+            Assert.Equal(new[] { "eq_torso_armored" }, DataHelperUnitEquipment.FilterPartPresetsForSocketGroup("eq_torso",
+                new System.Collections.Generic.SortedDictionary<string, bool> { { "eq_armored", true } }, "eq_mech", null));
+        }
     }
 }

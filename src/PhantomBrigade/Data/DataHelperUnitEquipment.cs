@@ -71,8 +71,7 @@ namespace PhantomBrigade.Data
         /// <summary>
         /// Part presets that fit the socket and pass the tag filter (a tag mapped to true must be
         /// present, one mapped to false absent). With a unit blueprint, the socket must belong to
-        /// it and the blueprint's own default preset for it is always kept. Faction branches hold no
-        /// part constraints, so the branch does not narrow the list.
+        /// it. Faction branches hold no part constraints, so the branch does not narrow the list.
         /// </summary>
         public static List<string> FilterPartPresetsForSocketGroup(string socket, SortedDictionary<string, bool> tags, string unitBlueprint, string factionBranch)
         {
@@ -80,13 +79,11 @@ namespace PhantomBrigade.Data
             if (string.IsNullOrEmpty(socket))
                 return result;
 
-            string presetDefault = null;
             if (!string.IsNullOrEmpty(unitBlueprint))
             {
                 var blueprint = DataMultiLinker<DataContainerUnitBlueprint>.GetEntry(unitBlueprint, false);
-                if (blueprint == null || blueprint.sockets == null || !blueprint.sockets.TryGetValue(socket, out var socketInfo))
+                if (blueprint == null || blueprint.sockets == null || !blueprint.sockets.ContainsKey(socket))
                     return result;
-                presetDefault = socketInfo?.presetDefault;
             }
 
             foreach (var key in GetPartPresetsForSocket(socket, true))
@@ -108,7 +105,7 @@ namespace PhantomBrigade.Data
                     }
                 }
 
-                if (passed || key == presetDefault)
+                if (passed)
                     result.Add(key);
             }
 
