@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using Xunit;
@@ -47,6 +48,41 @@ namespace Tests.Equipment
         }
 
         [Fact]
+        public void BattleRewardsPickedByTagsBecomeResourcesChargesPartsAndSubsystems()
+        {
+            MechLibrary();
+            Write("part_preset", "eq_torso_armored", "sockets: [eq_torso]\ntags: [eq_armored]\n");
+            Write("subsystem_hardpoint", "eq_mount", "exposed: true\neditable: true\n");
+            Write("subsystem", "eq_gun", "hardpoints: [eq_mount]\ntags: [eq_gun]\n");
+            Write("workshop_project", "eq_cannon", "tags: [eq_weapon]\n");
+            DataMultiLinker<DataContainerPartPreset>.LoadData();
+            DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            DataMultiLinker<DataContainerWorkshopProject>.LoadData();
+            PlayerBase(contexts);
+            var salvage = contexts.persistent.CreateEntity();
+            salvage.isEquipmentInventory = true;
+            var rewards = new DataBlockOverworldEntityRewardBlock
+            {
+                resources = new SortedDictionary<string, DataBlockVirtualResource> { { "eq_supplies", new DataBlockVirtualResource { amountMin = 7 } } },
+                projects = new List<DataBlockVirtualWorkshopProject> { new DataBlockVirtualWorkshopProject { tagsUsed = true, tags = Tags("eq_weapon") } },
+                parts = new List<DataBlockVirtualParts> { new DataBlockVirtualParts { tags = Tags("eq_armored"), countMin = 2, levelMin = 3 } },
+                subsystems = new List<DataBlockVirtualSubsystems> { new DataBlockVirtualSubsystems { tags = Tags("eq_gun") } }
+            };
+
+            EquipmentUtility.PrepareRewardsForSalvage(rewards, salvage, false, null);
+
+            Assert.Equal(7f, EquipmentUtility.GetResourceInInventory(salvage, "eq_supplies"));
+            Assert.Equal(1, salvage.inventoryWorkshopCharges.s["eq_cannon"]);
+            var parts = Sorted(salvage.GetPartsInInventory());
+            Assert.Equal(2, parts.Length);
+            Assert.All(parts, p => Assert.Equal(("eq_torso_armored", 3), (p.dataKeyPartPreset.s, p.level.i)));
+            Assert.Equal("eq_gun", Assert.Single(salvage.GetSubsystemsInInventory()).dataKeySubsystem.s);
+        }
+
+        private static SortedDictionary<string, bool> Tags(string tag) => new SortedDictionary<string, bool> { { tag, true } };
+
+        [Fact]
         public void DismantlingAPartYieldsItsFirstMatchingRewardAndItsStatConversions()
         {
             MechLibrary();
@@ -88,9 +124,9 @@ namespace Tests.Equipment
             Assert.False(inventory.hasInventoryResources);
         }
 
-        private static EquipmentEntity[] Sorted(System.Collections.Generic.IEnumerable<EquipmentEntity> parts)
+        private static EquipmentEntity[] Sorted(IEnumerable<EquipmentEntity> parts)
         {
-            var list = new System.Collections.Generic.List<EquipmentEntity>(parts);
+            var list = new List<EquipmentEntity>(parts);
             list.Sort((a, b) => a.id.id.CompareTo(b.id.id));
             return list.ToArray();
         }

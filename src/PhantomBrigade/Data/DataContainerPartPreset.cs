@@ -11,7 +11,7 @@ namespace PhantomBrigade.Data
     /// are merged over theirs, generation steps follow theirs, and the results are kept in the
     /// processed fields once the library is loaded.
     /// </summary>
-    public class DataContainerPartPreset : DataContainer
+    public class DataContainerPartPreset : DataContainer, IDataContainerTagged
     {
         /// <summary>
         /// The first preset read registers the processing of the whole library, which runs after
@@ -36,6 +36,9 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public HashSet<string> socketsProcessed;
         [YamlIgnore] public HashSet<string> tagsProcessed;
         [YamlIgnore] public List<DataBlockPartGenerationStep> genStepsProcessed;
+
+        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
+        public bool IsHidden () => hidden;
 
         /// <summary>
         /// Runs the generation steps whose checks pass for the rating and returns the generated

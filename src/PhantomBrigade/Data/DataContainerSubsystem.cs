@@ -9,7 +9,7 @@ namespace PhantomBrigade.Data
     /// the parent, tags and stats are merged over the parent's, and the results are kept in the
     /// processed fields once the library is loaded.
     /// </summary>
-    public class DataContainerSubsystem : DataContainerWithText
+    public class DataContainerSubsystem : DataContainerWithText, IDataContainerTagged
     {
         /// <summary>
         /// The first blueprint read registers the processing of the whole library, which runs
@@ -84,6 +84,9 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public DataBlockSubsystemProjectile_V2 projectileProcessed;
         [YamlIgnore] public DataBlockSubsystemBeam_V2 beamProcessed;
         [YamlIgnore] public DataBlockSubsystemFunctions functionsProcessed;
+
+        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
+        public bool IsHidden () => hidden;
 
         /// <summary>
         /// Fills the processed fields from this blueprint over the processed parent (null for none).

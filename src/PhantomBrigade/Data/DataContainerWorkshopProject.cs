@@ -8,7 +8,7 @@ namespace PhantomBrigade.Data
     /// it takes and at what rating, what it outputs (parts, subsystems, units, resources), and the
     /// variant libraries its primary and secondary variants come from.
     /// </summary>
-    public class DataContainerWorkshopProject : DataContainerWithText
+    public class DataContainerWorkshopProject : DataContainerWithText, IDataContainerTagged
     {
         public bool hidden;
         public bool rewarded = true;
@@ -38,6 +38,9 @@ namespace PhantomBrigade.Data
 
         [YamlIgnore]
         public string textName;
+
+        public HashSet<string> GetTags (bool processed) => tags;
+        public bool IsHidden () => hidden;
 
         public SortedDictionary<string, DataBlockWorkshopProjectVariant> GetVariantsPrimary () => GetVariants (variantLinkPrimary);
         public SortedDictionary<string, DataBlockWorkshopProjectVariant> GetVariantsSecondary () => GetVariants (variantLinkSecondary);
