@@ -57,13 +57,15 @@ namespace Tests.Equipment
         }
 
         /// <summary>
-        /// The simulation settings these tests rest on: parts gain 10% a level up to 10, and
-        /// dismantled parts yield 20 supplies when heavy, else 5.
+        /// The simulation settings these tests rest on: parts gain 10% a level up to 10,
+        /// dismantled parts yield 20 supplies when heavy, else 5, and each point of power lifts 2
+        /// mass, each spare mass adding 0.1 speed.
         /// </summary>
         public static void Simulation()
         {
             Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\ndismantlingRewardsUsed: true\n" +
-                "dismantlingRewardsParts:\n- {tags: {eq_heavy: true}, resources: {eq_supplies: 20}}\n- {tags: {eq_heavy: false}, resources: {eq_supplies: 5}}\n");
+                "dismantlingRewardsParts:\n- {tags: {eq_heavy: true}, resources: {eq_supplies: 20}}\n- {tags: {eq_heavy: false}, resources: {eq_supplies: 5}}\n" +
+                "powerToMassRatio: 2\nmassToSpeedRatio: 0.1\n");
             DataLinker<DataContainerSettingsSimulation>.LoadData();
         }
 

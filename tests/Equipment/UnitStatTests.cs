@@ -21,6 +21,37 @@ namespace Tests.Equipment
         }
 
         [Fact]
+        public void DerivedStatsUnitBoundsAndMultipliersActOnTheSummedTotals()
+        {
+            MechLibrary();
+            Simulation();
+            Write("unit_stat", "mass", "maxInUnit: {f: 100}\n");
+            Write("unit_stat", "power", "derived: false\n");
+            Write("unit_stat", "drv_speed", "derived: true\n");
+            Write("subsystem", "eq_reactor", "hardpoints: [eq_frame]\nstats:\n  power: {value: 25}\n  mass: {value: 20}\n");
+            Write("subsystem", "eq_armor", "hardpoints: [eq_frame]\nstats:\n  mass: {value: 90}\n");
+            Write("unit_blueprint", "eq_mech", "movementSpeedBase: 10\nmovementSpeedMin: 0\nmovementSpeedMax: 20\n" +
+                "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
+            DataMultiLinker<DataContainerUnitStat>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
+
+            // Power 25 lifts 50: mass 20 leaves 30 spare, 10 + 30 * 0.1 speed.
+            var light = Mech("eq_light", "eq_reactor", "eq_frame_light");
+            Assert.Equal(13f, DataHelperStats.GetCachedStatForUnit("drv_speed", light), 3);
+
+            // Mass 110 is held to 100 before the speed is derived from it: 10 - 50 * 0.1.
+            var heavy = Mech("eq_heavy", "eq_reactor", "eq_armor");
+            Assert.Equal(100f, DataHelperStats.GetCachedStatForUnit("mass", heavy), 3);
+            Assert.Equal(5f, DataHelperStats.GetCachedStatForUnit("drv_speed", heavy), 3);
+
+            heavy.ReplaceStatMultipliers(new System.Collections.Generic.Dictionary<string, float> { { "mass", 1.5f } });
+            DataHelperStats.RefreshStatCacheForUnit(heavy);
+            Assert.Equal(150f, DataHelperStats.GetCachedStatForUnit("mass", heavy), 3);
+            Assert.Equal(100f, DataHelperStats.GetCachedStatForUnit("mass", heavy, false, true), 3);
+        }
+
+        [Fact]
         public void ModifiersLevelsInheritanceAndVisualHardpointsShapeAPartStat()
         {
             Write("part_socket", "eq_torso", "body: true\n");
