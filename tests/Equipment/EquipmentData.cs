@@ -8,19 +8,28 @@ namespace Tests.Equipment
     /// <summary>Config files written into the test run's data folder, and fresh shared contexts.</summary>
     internal static class EquipmentData
     {
-        /// <summary>Fresh shared contexts with ids given on creation, as the game's start does.</summary>
+        private static Contexts subscribed;
+
+        /// <summary>
+        /// The shared contexts emptied, with ids given on creation as the game's start does, and
+        /// the cached player base dropped.
+        /// </summary>
         public static Contexts FreshContexts()
         {
-            var contexts = new Contexts();
-            contexts.SubscribeToId();
-            Contexts.sharedInstance = contexts;
+            var contexts = Contexts.sharedInstance;
+            if (subscribed != contexts)
+            {
+                contexts.SubscribeToId();
+                subscribed = contexts;
+            }
+            contexts.Reset();
+            IDUtility.ResetCache();
             return contexts;
         }
 
         /// <summary>A player base as a loaded save holds it: persistent and overworld sides linked.</summary>
         public static PersistentEntity PlayerBase(Contexts contexts)
         {
-            PhantomBrigade.IDUtility.ResetCache();
             contexts.persistent.ReplaceDataKeySave("eq_save");
             contexts.overworld.ReplaceSimulationTime(0f);
             var basePersistent = contexts.persistent.CreateEntity();
@@ -59,13 +68,14 @@ namespace Tests.Equipment
         /// <summary>
         /// The simulation settings these tests rest on: parts gain 10% a level up to 10,
         /// dismantled parts yield 20 supplies when heavy, else 5, and each point of power lifts 2
-        /// mass, each spare mass adding 0.1 speed.
+        /// mass, each spare mass adding 0.1 speed; salvage takes 10 for an intact part (4 damaged),
+        /// 2 for dismantling it.
         /// </summary>
         public static void Simulation()
         {
             Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\ndismantlingRewardsUsed: true\n" +
                 "dismantlingRewardsParts:\n- {tags: {eq_heavy: true}, resources: {eq_supplies: 20}}\n- {tags: {eq_heavy: false}, resources: {eq_supplies: 5}}\n" +
-                "powerToMassRatio: 2\nmassToSpeedRatio: 0.1\n");
+                "powerToMassRatio: 2\nmassToSpeedRatio: 0.1\ncostTakePartIntact: 10\ncostTakePartDamaged: 4\ncostDismantlePartIntact: 2\n");
             DataLinker<DataContainerSettingsSimulation>.LoadData();
         }
 

@@ -48,6 +48,44 @@ namespace Tests.Equipment
         }
 
         [Fact]
+        public void SalvagePickedWithinBudgetIsRepairedOrDismantledAndOverBudgetNothingMoves()
+        {
+            MechLibrary();
+            Simulation();
+            var playerBase = PlayerBase(contexts);
+            var host = contexts.persistent.CreateEntity();
+            host.isEquipmentInventory = true;
+            (EquipmentEntity torso, EquipmentEntity arm) Enemy(string name)
+            {
+                var enemy = Mech(name, "eq_frame_light", "eq_frame_heavy");
+                enemy.ReplaceFaction("Invaders");
+                enemy.isCombatParticipant = true;
+                var torso = enemy.GetPartInUnit("eq_torso");
+                var arm = enemy.GetPartInUnit("eq_arm");
+                torso.isSalvageable = arm.isSalvageable = torso.isWrecked = true;
+                torso.ReplaceIntegrityNormalized(0.2f);
+                torso.ReplaceSalvageSelection(false);
+                arm.ReplaceSalvageSelection(true);
+                return (torso, arm);
+            }
+
+            // Taking a damaged torso (4) and dismantling an arm (2) costs 6.
+            var first = Enemy("eq_enemy_a");
+            EquipmentUtility.ProcessSalvageSelections(host, playerBase, 5, true);
+            Assert.Empty(playerBase.GetPartsInInventory());
+            Assert.False(first.arm.isDestroyed || playerBase.hasInventoryResources);
+
+            EquipmentUtility.GetPartParentUnit(first.torso).isCombatParticipant = false;
+            var (torso, arm) = Enemy("eq_enemy_b");
+            EquipmentUtility.ProcessSalvageSelections(host, playerBase, 6, true);
+            Assert.Same(torso, Assert.Single(playerBase.GetPartsInInventory()));
+            Assert.True(!torso.isWrecked && torso.integrityNormalized.f == 1f && torso.isInventoryAddition);
+            Assert.True(arm.isDestroyed);
+            Assert.Equal(20f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"));
+            Assert.Equal(12.5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_scrap"));
+        }
+
+        [Fact]
         public void BattleRewardsPickedByTagsBecomeResourcesChargesPartsAndSubsystems()
         {
             MechLibrary();
