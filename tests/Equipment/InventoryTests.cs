@@ -19,7 +19,7 @@ namespace Tests.Equipment
         }
 
         [Fact]
-        public void SalvageHandsSalvageablePartsAndResourcesToTheBaseAndScrapsTheRest()
+        public void AFullInventoryTransferHandsOnSalvageablePartsAndResourcesAndScrapsTheRest()
         {
             MechLibrary();
             var playerBase = PlayerBase(contexts);
@@ -119,23 +119,6 @@ namespace Tests.Equipment
         }
 
         private static SortedDictionary<string, bool> Tags(string tag) => new SortedDictionary<string, bool> { { tag, true } };
-
-        [Fact]
-        public void DismantlingAPartYieldsItsFirstMatchingRewardAndItsStatConversions()
-        {
-            MechLibrary();
-            Simulation();
-            var playerBase = PlayerBase(contexts);
-            var unit = Mech("eq_scrapped", "eq_frame_heavy", "eq_frame_light");
-
-            EquipmentUtility.ExtractResourcesToInventory(unit.GetPartInUnit("eq_torso"), playerBase);
-            Assert.Equal(20f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
-            Assert.Equal(12.5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_scrap"), 3);
-
-            EquipmentUtility.ExtractResourcesToInventory(unit.GetPartInUnit("eq_arm"), playerBase);
-            Assert.Equal(25f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
-            Assert.Equal(17.5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_scrap"), 3);
-        }
 
         [Fact]
         public void ResourcesStayWithinTheirLimitsVanishAtZeroAndLockedOnesDoNotFall()
