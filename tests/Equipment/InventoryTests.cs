@@ -118,6 +118,29 @@ namespace Tests.Equipment
             Assert.Equal("eq_gun", Assert.Single(salvage.GetSubsystemsInInventory()).dataKeySubsystem.s);
         }
 
+        [Fact]
+        public void BaseUpgradesRaiseTheBaseStatThatCapsAResource()
+        {
+            Write("base_stat", "eq_storage", "valueStart: 50\nmax: {f: 120}\n");
+            Write("base_part", "eq_silo", "limit: 2\neffect: {stats: [{key: eq_storage, modifier: Offset, value: 20}]}\n" +
+                "effectPerInstance:\n  2: {stats: [{key: eq_storage, modifier: Multiply, value: 2}]}\n");
+            Write("resource", "eq_ore", "baseStatLimit: eq_storage\n");
+            DataMultiLinker<DataContainerBaseStat>.LoadData();
+            DataMultiLinker<DataContainerBasePart>.LoadData();
+            DataMultiLinker<DataContainerResource>.LoadData();
+            var inventory = contexts.persistent.CreateEntity();
+
+            Assert.True(PhantomBrigade.Overworld.BasePartUtility.TryInstallPart("eq_silo", false, true));
+            EquipmentUtility.ModifyResourceInInventory(inventory, "eq_ore", 500f);
+            Assert.Equal(70f, EquipmentUtility.GetResourceInInventory(inventory, "eq_ore"));
+
+            // The second silo adds 20 again, then doubles: 180, held to the stat's 120.
+            Assert.True(PhantomBrigade.Overworld.BasePartUtility.TryInstallPart("eq_silo", false, true));
+            EquipmentUtility.ModifyResourceInInventory(inventory, "eq_ore", 500f);
+            Assert.Equal(120f, EquipmentUtility.GetResourceInInventory(inventory, "eq_ore"));
+            Assert.False(PhantomBrigade.Overworld.BasePartUtility.TryInstallPart("eq_silo", false, true));
+        }
+
         private static SortedDictionary<string, bool> Tags(string tag) => new SortedDictionary<string, bool> { { tag, true } };
 
         [Fact]
