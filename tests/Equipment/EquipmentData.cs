@@ -69,13 +69,13 @@ namespace Tests.Equipment
         /// The simulation settings these tests rest on: parts gain 10% a level up to 10,
         /// dismantled parts yield 20 supplies when heavy, else 5, and each point of power lifts 2
         /// mass, each spare mass adding 0.1 speed; salvage takes 10 for an intact part (4 damaged),
-        /// 2 for dismantling it.
+        /// 2 for dismantling it; pilots heal 2 health a second.
         /// </summary>
         public static void Simulation()
         {
             Write("Settings", "simulation", "partLevelUsed: true\npartLevelIncrease: 0.1\npartLevelLimit: 10\ndismantlingRewardsUsed: true\n" +
                 "dismantlingRewardsParts:\n- {tags: {eq_heavy: true}, resources: {eq_supplies: 20}}\n- {tags: {eq_heavy: false}, resources: {eq_supplies: 5}}\n" +
-                "powerToMassRatio: 2\nmassToSpeedRatio: 0.1\ncostTakePartIntact: 10\ncostTakePartDamaged: 4\ncostDismantlePartIntact: 2\n");
+                "powerToMassRatio: 2\nmassToSpeedRatio: 0.1\ncostTakePartIntact: 10\ncostTakePartDamaged: 4\ncostDismantlePartIntact: 2\nhealthRecoveryRate: 2\n");
             DataLinker<DataContainerSettingsSimulation>.LoadData();
         }
 

@@ -46,5 +46,32 @@ namespace Tests.Equipment
             Assert.Equal(playerBase.id.id, dead.entityLinkPersistentParent.persistentID);
             Assert.Equal(playerBase.id.id, stray.entityLinkPersistentParent.persistentID);
         }
+
+        [Fact]
+        public void WoundedLivingPilotsHealOverTimeWhileTheBaseHasSupplies()
+        {
+            Simulation();
+            Write("resource", "supplies", "constantLimit: {f: 1000}\n");
+            DataMultiLinker<DataContainerResource>.LoadData();
+            var playerBase = PlayerBase(contexts);
+            var wounded = UnitUtilities.CreatePilotEntity(false, "Player", "eq_wounded");
+            var dead = UnitUtilities.CreatePilotEntity(false, "Player", "eq_fallen");
+            wounded.ReplacePilotHealth(50f);
+            dead.ReplacePilotHealth(30f);
+            dead.isDeceased = true;
+            var healing = new PhantomBrigade.Overworld.Systems.OverworldPilotHealthRecoverySystem(contexts);
+            contexts.overworld.ReplaceSimulationDeltaTime(5f);
+
+            contexts.overworld.ReplaceSimulationTime(5f);
+            healing.Execute();
+            Assert.Equal(50f, wounded.pilotHealth.f);
+
+            EquipmentUtility.ModifyResourceInInventory(playerBase, "supplies", 10f);
+            contexts.overworld.ReplaceSimulationTime(10f);
+            healing.Execute();
+            Assert.Equal(60f, wounded.pilotHealth.f);
+            Assert.Equal(60f, wounded.pilotConcussionInputs.healthOrigin);
+            Assert.Equal(30f, dead.pilotHealth.f);
+        }
     }
 }
