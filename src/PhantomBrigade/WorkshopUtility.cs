@@ -288,7 +288,9 @@ namespace PhantomBrigade
             var processed = new DataBlockWorkshopProjectProcessed ();
             ProcessProject (processed, project, variantPrimaryKey, variantSecondaryKey);
 
-            float durationMultiplier = project.duration > 0f ? processed.duration / project.duration : 1f;
+            var blueprint = DataMultiLinkerOverworldAction.GetEntry (actionKeyBuild, false);
+            float durationBlueprint = blueprint?.time != null ? blueprint.time.duration : 0f;
+            float durationMultiplier = durationBlueprint > 0f ? processed.duration / durationBlueprint : 1f;
             var action = OverworldActionUtility.InstantiateOverworldActionForBase (actionKeyBuild, null, null, durationMultiplier);
             if (action == null)
             {

@@ -17,7 +17,7 @@ namespace Tests.Equipment
             Write("resource", "eq_supplies", "constantLimit: {f: 1000}\n");
             Write("overworld_action", "workshop_build", "time: {duration: 10}\n");
             Write("workshop_variants", "eq_speeds", "variants:\n  eq_rushed: {durationMultiplier: {f: 0.5}, inputResourceMultipliers: {eq_supplies: 1.5}}\n  eq_steady: {}\n");
-            Write("workshop_project", "eq_rifle", "duration: 10\ninputCharges: 1\ninputResources: [{key: eq_supplies, amount: 30}]\n" +
+            Write("workshop_project", "eq_rifle", "duration: 24\ninputCharges: 1\ninputResources: [{key: eq_supplies, amount: 30}]\n" +
                 "variantLinkPrimary: {key: eq_speeds}\nvariantLinkSecondary: {key: ''}\noutputParts: [{key: eq_rifle_part, count: 1}]\n");
             DataMultiLinker<DataContainerResource>.LoadData();
             DataMultiLinker<DataContainerOverworldAction>.LoadData();
@@ -37,7 +37,7 @@ namespace Tests.Equipment
 
             Assert.Equal("eq_rifle", action.payloadWorkshopProject.projectKey);
             Assert.Equal("eq_rushed", action.payloadWorkshopProject.variantPrimaryKey);
-            Assert.Equal(5f, action.duration.f, 3);
+            Assert.Equal(12f, action.duration.f, 3);
             Assert.Equal(5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
             Assert.Equal(0, playerBase.inventoryWorkshopCharges.s["eq_rifle"]);
             Assert.False(WorkshopUtility.IsProjectBuildable(project, "eq_steady", null, null));
