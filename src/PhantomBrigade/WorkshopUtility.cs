@@ -276,8 +276,8 @@ namespace PhantomBrigade
 
         /// <summary>
         /// Takes the charges and resources of the project from the player base and starts the
-        /// workshop build action, carrying the project and its variants, for the processed
-        /// duration.
+        /// workshop build action, carrying the project and its variants and what was invested in
+        /// it, for the processed duration.
         /// </summary>
         public static OverworldActionEntity StartProjectBuild (DataContainerWorkshopProject project, string variantPrimaryKey, string variantSecondaryKey)
         {
@@ -301,12 +301,17 @@ namespace PhantomBrigade
             action.ReplacePayloadWorkshopProject (project.key, variantPrimaryKey, variantSecondaryKey);
 
             if (processed.inputCharges > 0)
+            {
                 EquipmentUtility.ModifyChargesInInventory (basePersistent, project.key, -processed.inputCharges);
+                action.ReplaceInvestedCharges (new Dictionary<string, int> { { project.key, processed.inputCharges } });
+            }
 
             if (!BasePartUtility.skipCosts)
             {
                 foreach (var kvp in processed.inputResources)
                     EquipmentUtility.ModifyResourceInInventory (basePersistent, kvp.Key, -kvp.Value);
+                if (processed.inputResources.Count > 0)
+                    action.ReplaceInvestedResources (new Dictionary<string, int> (processed.inputResources));
             }
 
             AnalyticsWrapper.OverworldWorkshopStart (project.key, variantPrimaryKey, variantSecondaryKey);

@@ -59,5 +59,22 @@ namespace Tests.Equipment
             WorkshopUtility.GetProjectStats(project, out buildable, out _);
             Assert.Equal(0, buildable);
         }
+
+        [Fact]
+        public void ACancelledBuildGivesItsCostsBack()
+        {
+            Write("overworld_action", "workshop_build", "time: {duration: 10}\nrefundOnCancellation: true\n");
+            DataMultiLinker<DataContainerOverworldAction>.LoadData();
+            var termination = new PhantomBrigade.Overworld.Systems.OverworldActionTerminationSystem(Contexts.sharedInstance);
+
+            var action = WorkshopUtility.StartProjectBuild(DataMultiLinkerWorkshopProject.GetEntry("eq_rifle"), "eq_steady", null);
+            Assert.Equal(20f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"));
+            action.isCancelled = true;
+            action.isDestroyed = true;
+            termination.Execute();
+
+            Assert.Equal(50f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"));
+            Assert.Equal(1, playerBase.inventoryWorkshopCharges.s["eq_rifle"]);
+        }
     }
 }
