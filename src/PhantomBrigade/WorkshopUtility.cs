@@ -323,13 +323,13 @@ namespace PhantomBrigade
         #region Outputs
 
         /// <summary>
-        /// Level of the equipment the workshop produces: the player base's workshop level.
+        /// Level of the equipment the workshop produces: the campaign's workshop level.
         /// </summary>
         public static int GetWorkshopOutputLevel ()
         {
-            var basePersistent = IDUtility.playerBasePersistent;
-            if (basePersistent != null && basePersistent.hasWorkshopLevel)
-                return Mathf.Max (1, basePersistent.workshopLevel.level);
+            var persistent = Contexts.sharedInstance.persistent;
+            if (persistent.hasWorkshopLevel)
+                return Mathf.Max (1, persistent.workshopLevel.level);
             return 1;
         }
 

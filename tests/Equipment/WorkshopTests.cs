@@ -41,6 +41,10 @@ namespace Tests.Equipment
             Assert.Equal(5f, EquipmentUtility.GetResourceInInventory(playerBase, "eq_supplies"), 3);
             Assert.Equal(0, playerBase.inventoryWorkshopCharges.s["eq_rifle"]);
             Assert.False(WorkshopUtility.IsProjectBuildable(project, "eq_steady", null, null));
+
+            // What the workshop makes comes out at the workshop's level.
+            Contexts.sharedInstance.persistent.ReplaceWorkshopLevel(3);
+            Assert.Equal(3, WorkshopUtility.GetWorkshopOutputLevel());
         }
 
         [Fact]
