@@ -43,8 +43,9 @@ namespace Tests.Equipment
         }
 
         /// <summary>
-        /// A mech blueprint with a torso and an arm socket, a frame hardpoint, a mass stat and a
-        /// light (10, tagged eq_light) and a heavy (25, tagged eq_heavy) frame subsystem.
+        /// A mech blueprint (speed 10, from 0 to 20) with a torso socket (a basic preset of
+        /// ratings 1 to 3, and an armored one) and an arm socket, a frame hardpoint, a mass stat
+        /// and a light (10, tagged eq_light) and a heavy (25, tagged eq_heavy) frame subsystem.
         /// </summary>
         public static void MechLibrary()
         {
@@ -54,9 +55,11 @@ namespace Tests.Equipment
             Write("unit_stat", "eq_mass", "derived: false\n");
             Write("subsystem", "eq_frame_light", "hardpoints: [eq_frame]\ntags: [eq_light]\nstats:\n  eq_mass: {value: 10}\n");
             Write("subsystem", "eq_frame_heavy", "hardpoints: [eq_frame]\ntags: [eq_heavy]\nstats:\n  eq_mass: {value: 25}\n");
-            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\n");
+            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\nratingRange: {min: 1, max: 3}\n");
+            Write("part_preset", "eq_torso_armored", "sockets: [eq_torso]\ntags: [eq_armored]\n");
             Write("part_preset", "eq_arm_basic", "sockets: [eq_arm]\n");
-            Write("unit_blueprint", "eq_mech", "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
+            Write("unit_blueprint", "eq_mech", "movementSpeedBase: 10\nmovementSpeedMin: 0\nmovementSpeedMax: 20\n" +
+                "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
             DataMultiLinker<DataContainerPartSocket>.LoadData();
             DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
             DataMultiLinker<DataContainerUnitStat>.LoadData();

@@ -89,11 +89,9 @@ namespace Tests.Equipment
         public void BattleRewardsPickedByTagsBecomeResourcesChargesPartsAndSubsystems()
         {
             MechLibrary();
-            Write("part_preset", "eq_torso_armored", "sockets: [eq_torso]\ntags: [eq_armored]\n");
             Write("subsystem_hardpoint", "eq_mount", "exposed: true\neditable: true\n");
             Write("subsystem", "eq_gun", "hardpoints: [eq_mount]\ntags: [eq_gun]\n");
             Write("workshop_project", "eq_cannon", "tags: [eq_weapon]\n");
-            DataMultiLinker<DataContainerPartPreset>.LoadData();
             DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
             DataMultiLinker<DataContainerSubsystem>.LoadData();
             DataMultiLinker<DataContainerWorkshopProject>.LoadData();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using Xunit;
@@ -30,11 +31,8 @@ namespace Tests.Equipment
             Write("unit_stat", "drv_speed", "derived: true\n");
             Write("subsystem", "eq_reactor", "hardpoints: [eq_frame]\nstats:\n  power: {value: 25}\n  mass: {value: 20}\n");
             Write("subsystem", "eq_armor", "hardpoints: [eq_frame]\nstats:\n  mass: {value: 90}\n");
-            Write("unit_blueprint", "eq_mech", "movementSpeedBase: 10\nmovementSpeedMin: 0\nmovementSpeedMax: 20\n" +
-                "sockets:\n  eq_torso: {presetDefault: eq_torso_basic}\n  eq_arm: {presetDefault: eq_arm_basic}\n");
             DataMultiLinker<DataContainerUnitStat>.LoadData();
             DataMultiLinker<DataContainerSubsystem>.LoadData();
-            DataMultiLinker<DataContainerUnitBlueprint>.LoadData();
 
             // Power 25 lifts 50: mass 20 leaves 30 spare, 10 + 30 * 0.1 speed.
             var light = Mech("eq_light", "eq_reactor", "eq_frame_light");
@@ -45,7 +43,7 @@ namespace Tests.Equipment
             Assert.Equal(100f, DataHelperStats.GetCachedStatForUnit("mass", heavy), 3);
             Assert.Equal(5f, DataHelperStats.GetCachedStatForUnit("drv_speed", heavy), 3);
 
-            heavy.ReplaceStatMultipliers(new System.Collections.Generic.Dictionary<string, float> { { "mass", 1.5f } });
+            heavy.ReplaceStatMultipliers(new Dictionary<string, float> { { "mass", 1.5f } });
             DataHelperStats.RefreshStatCacheForUnit(heavy);
             Assert.Equal(150f, DataHelperStats.GetCachedStatForUnit("mass", heavy), 3);
             Assert.Equal(100f, DataHelperStats.GetCachedStatForUnit("mass", heavy, false, true), 3);
@@ -54,7 +52,6 @@ namespace Tests.Equipment
         [Fact]
         public void ModifiersLevelsInheritanceAndVisualHardpointsShapeAPartStat()
         {
-            Write("part_socket", "eq_torso", "body: true\n");
             Write("subsystem_hardpoint", "eq_core", "exposed: true\neditable: true\n");
             Write("subsystem_hardpoint", "eq_mod_a", "exposed: true\neditable: true\n");
             Write("subsystem_hardpoint", "eq_mod_b", "exposed: true\neditable: true\n");
@@ -69,7 +66,6 @@ namespace Tests.Equipment
             Write("part_preset", "eq_torso_base", "sockets: [eq_torso]\n");
             Write("part_preset", "eq_torso_kit", "parents: [{key: eq_torso_base}]\ntags: [eq_kit]\n");
             Simulation();
-            DataMultiLinker<DataContainerPartSocket>.LoadData();
             DataMultiLinker<DataContainerSubsystemHardpoint>.LoadData();
             DataMultiLinker<DataContainerUnitStat>.LoadData();
             DataMultiLinker<DataContainerSubsystem>.LoadData();
@@ -78,7 +74,7 @@ namespace Tests.Equipment
             // A part as a save restores it: the preset's sockets, the saved hardpoints.
             var preset = DataMultiLinkerPartPreset.GetEntry("eq_torso_kit");
             var part = UnitUtilities.CreatePartEntityBase(preset.key, preset.socketsProcessed,
-                new System.Collections.Generic.HashSet<string> { "eq_core", "eq_mod_a", "eq_mod_b", "eq_look" }, 1f, 1f, null, null, false, false);
+                new HashSet<string> { "eq_core", "eq_mod_a", "eq_mod_b", "eq_look" }, 1f, 1f, null, null, false, false);
             Assert.Contains("eq_torso", part.partBlueprint.sockets);
             foreach (var (key, hardpoint) in new[] { ("eq_core_child", "eq_core"), ("eq_booster", "eq_mod_a"), ("eq_amp", "eq_mod_b"), ("eq_paint", "eq_look") })
                 EquipmentUtility.AttachSubsystemToPart(UnitUtilities.CreateSubsystemEntity(key), part, hardpoint);
@@ -105,12 +101,8 @@ namespace Tests.Equipment
         public void AUnitFromAPresetGetsItsInheritedPartsAtTheClampedRatingAndASeatedPilot()
         {
             MechLibrary();
-            Write("part_preset", "eq_torso_basic", "sockets: [eq_torso]\nratingRange: {min: 1, max: 3}\n");
-            DataMultiLinker<DataContainerPartPreset>.LoadData();
             Write("unit_preset", "eq_scout", "blueprint: eq_mech\nparts:\n  eq_arm: {preset: !DataBlockPartSlotResolverClear {}}\n  eq_torso: {rating: {i: 5}}\n");
             Write("unit_preset", "eq_scout_elite", "parents: [eq_scout]\n");
-            Write("part_preset", "eq_torso_armored", "sockets: [eq_torso]\ntags: [eq_armored]\n");
-            DataMultiLinker<DataContainerPartPreset>.LoadData();
             Write("unit_preset", "eq_brawler", "blueprint: eq_mech\npartTagPreferences:\n  eq_torso: [{tags: {eq_armored: true}}]\n");
             DataMultiLinker<DataContainerUnitPreset>.LoadData();
 
@@ -127,7 +119,7 @@ namespace Tests.Equipment
             var brawler = UnitUtilities.CreatePersistentUnit(DataMultiLinker<DataContainerUnitPreset>.GetEntry("eq_brawler"), "eq_brawler_1", 1, null, null, null, -1, false, null);
             Assert.Equal("eq_torso_armored", brawler.GetPartInUnit("eq_torso").dataKeyPartPreset.s);
             Assert.Equal(new[] { "eq_torso_armored" }, DataHelperUnitEquipment.FilterPartPresetsForSocketGroup("eq_torso",
-                new System.Collections.Generic.SortedDictionary<string, bool> { { "eq_armored", true } }, "eq_mech", null));
+                new SortedDictionary<string, bool> { { "eq_armored", true } }, "eq_mech", null));
         }
     }
 }
