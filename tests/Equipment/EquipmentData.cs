@@ -5,6 +5,15 @@ using UnityEngine;
 
 namespace Tests.Equipment
 {
+    /// <summary>
+    /// These tests reload shared libraries and reset the shared contexts, so they run on their
+    /// own, after the parallel collections.
+    /// </summary>
+    [Xunit.CollectionDefinition("Equipment", DisableParallelization = true)]
+    public class EquipmentCollection
+    {
+    }
+
     /// <summary>Config files written into the test run's data folder, and fresh shared contexts.</summary>
     internal static class EquipmentData
     {
