@@ -22,8 +22,8 @@ namespace Tests.Equipment
             Assert.Equal(pilot.id.id, unit.entityLinkPilot.persistentID);
             Assert.Equal(unit.id.id, pilot.entityLinkPersistentParent.persistentID);
             Assert.Equal("Player", unit.faction.s);
-            Assert.Equal(pilot.pilotStats.healthLimit, pilot.pilotHealth.f);
-            Assert.Equal(System.Math.Max(0f, pilot.pilotHealth.f - pilot.pilotStats.concussionOffset), pilot.pilotConcussionInputs.concussionThreshold);
+            // Full default health (100), concussed 20 below it.
+            Assert.Equal((100f, 100f, 80f), (pilot.pilotStats.healthLimit, pilot.pilotHealth.f, pilot.pilotConcussionInputs.concussionThreshold));
             Assert.Null(UnitUtilities.CreatePilotEntity(false, "Player", "eq_pilot"));
         }
 
