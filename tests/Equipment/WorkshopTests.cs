@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using PhantomBrigade;
 using PhantomBrigade.Data;
 using Xunit;
@@ -18,7 +17,7 @@ namespace Tests.Equipment
             Write("overworld_action", "workshop_build", "time: {duration: 10}\n");
             Write("workshop_variants", "eq_speeds", "variants:\n  eq_rushed: {durationMultiplier: {f: 0.5}, inputResourceMultipliers: {eq_supplies: 1.5}}\n  eq_steady: {}\n");
             Write("workshop_project", "eq_rifle", "duration: 24\ninputCharges: 1\ninputResources: [{key: eq_supplies, amount: 30}]\n" +
-                "variantLinkPrimary: {key: eq_speeds}\nvariantLinkSecondary: {key: ''}\noutputParts: [{key: eq_rifle_part, count: 1}]\n");
+                "variantLinkPrimary: {key: eq_speeds}\nvariantLinkSecondary: {key: ''}\n");
             DataMultiLinker<DataContainerResource>.LoadData();
             DataMultiLinker<DataContainerOverworldAction>.LoadData();
             DataMultiLinker<DataContainerWorkshopVariants>.LoadData();
