@@ -276,8 +276,8 @@ namespace PhantomBrigade
 
         /// <summary>
         /// Takes the charges and resources of the project from the player base and starts the
-        /// workshop build action, carrying the project and its variants, for the processed
-        /// duration.
+        /// workshop build action, carrying the project and its variants and what was invested in
+        /// it, for the processed duration.
         /// </summary>
         public static OverworldActionEntity StartProjectBuild (DataContainerWorkshopProject project, string variantPrimaryKey, string variantSecondaryKey)
         {
@@ -288,7 +288,9 @@ namespace PhantomBrigade
             var processed = new DataBlockWorkshopProjectProcessed ();
             ProcessProject (processed, project, variantPrimaryKey, variantSecondaryKey);
 
-            float durationMultiplier = project.duration > 0f ? processed.duration / project.duration : 1f;
+            var blueprint = DataMultiLinkerOverworldAction.GetEntry (actionKeyBuild, false);
+            float durationBlueprint = blueprint?.time != null ? blueprint.time.duration : 0f;
+            float durationMultiplier = durationBlueprint > 0f ? processed.duration / durationBlueprint : 1f;
             var action = OverworldActionUtility.InstantiateOverworldActionForBase (actionKeyBuild, null, null, durationMultiplier);
             if (action == null)
             {
@@ -299,12 +301,17 @@ namespace PhantomBrigade
             action.ReplacePayloadWorkshopProject (project.key, variantPrimaryKey, variantSecondaryKey);
 
             if (processed.inputCharges > 0)
+            {
                 EquipmentUtility.ModifyChargesInInventory (basePersistent, project.key, -processed.inputCharges);
+                action.ReplaceInvestedCharges (new Dictionary<string, int> { { project.key, processed.inputCharges } });
+            }
 
             if (!BasePartUtility.skipCosts)
             {
                 foreach (var kvp in processed.inputResources)
                     EquipmentUtility.ModifyResourceInInventory (basePersistent, kvp.Key, -kvp.Value);
+                if (processed.inputResources.Count > 0)
+                    action.ReplaceInvestedResources (new Dictionary<string, int> (processed.inputResources));
             }
 
             AnalyticsWrapper.OverworldWorkshopStart (project.key, variantPrimaryKey, variantSecondaryKey);
@@ -316,13 +323,13 @@ namespace PhantomBrigade
         #region Outputs
 
         /// <summary>
-        /// Level of the equipment the workshop produces: the player base's workshop level.
+        /// Level of the equipment the workshop produces: the campaign's workshop level.
         /// </summary>
         public static int GetWorkshopOutputLevel ()
         {
-            var basePersistent = IDUtility.playerBasePersistent;
-            if (basePersistent != null && basePersistent.hasWorkshopLevel)
-                return Mathf.Max (1, basePersistent.workshopLevel.level);
+            var persistent = Contexts.sharedInstance.persistent;
+            if (persistent.hasWorkshopLevel)
+                return Mathf.Max (1, persistent.workshopLevel.level);
             return 1;
         }
 
