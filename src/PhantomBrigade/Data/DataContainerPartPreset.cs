@@ -41,9 +41,6 @@ namespace PhantomBrigade.Data
 
         [YamlIgnore] public List<DataBlockPartGenerationStep> genStepsProcessed;
 
-        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
-        public bool IsHidden () => hidden;
-
         /// <summary>
         /// Runs the generation steps whose checks pass for the rating and returns the generated
         /// layout as YAML text.

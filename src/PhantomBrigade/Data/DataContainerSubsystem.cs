@@ -89,9 +89,6 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public DataBlockSubsystemBeam_V2 beamProcessed;
         [YamlIgnore] public DataBlockSubsystemFunctions functionsProcessed;
 
-        public HashSet<string> GetTags (bool processed) => processed ? tagsProcessed : tags;
-        public bool IsHidden () => hidden;
-
         /// <summary>
         /// Fills the processed fields from this blueprint over the processed parent (null for none).
         /// </summary>

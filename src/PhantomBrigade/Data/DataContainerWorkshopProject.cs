@@ -42,9 +42,6 @@ namespace PhantomBrigade.Data
         [YamlIgnore]
         public string textName;
 
-        public HashSet<string> GetTags (bool processed) => tags;
-        public bool IsHidden () => hidden;
-
         public SortedDictionary<string, DataBlockWorkshopProjectVariant> GetVariantsPrimary () => GetVariants (variantLinkPrimary);
         public SortedDictionary<string, DataBlockWorkshopProjectVariant> GetVariantsSecondary () => GetVariants (variantLinkSecondary);
 
