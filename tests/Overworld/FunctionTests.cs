@@ -13,29 +13,35 @@ namespace Tests.Overworld
     public class FunctionTests
     {
         [Fact]
-        public void InstallingABasePartRunsItsOverworldFunctionsOnTheBaseMemory()
+        public void InstalledBasePartRunsItsOverworldFunctionsAndReplaysTheLoadTimeOnesOnLoad()
         {
-            Campaign.Config("base_part", "ow_radar", "effect:\n  functions:\n  - !ModifyBaseMemory {changes: [{key: feature_radar, change: Set, value: 2}]}\n");
+            Campaign.Config("base_part", "ow_radar", "effect:\n  functions: [!ModifyBaseMemory {changes: [{key: radar_built, change: Offset, value: 1}]}]\n" +
+                "  functionsOnLoad: [!ModifyBaseMemory {changes: [{key: radar_online, change: Offset, value: 1}]}]\n");
             DataMultiLinker<DataContainerBasePart>.LoadData();
             var playerBase = Campaign.Start();
 
             Assert.True(BasePartUtility.TryInstallPart("ow_radar", false, false));
-            Assert.True(playerBase.TryGetMemoryFloat("feature_radar", out float radar));
-            Assert.Equal(2f, radar);
+            BasePartUtility.RefreshEffectsOnLoad();
+            Assert.Equal((1f, 2f), (playerBase.eventMemory.s["radar_built"], playerBase.eventMemory.s["radar_online"]));
         }
 
         [Fact]
-        public void ScenarioSlotCheckRejectsABaseWhoseMemoryFailsIt()
+        public void ScenarioSlotChecksRejectABaseOrCombatSiteWhoseMemoryFailsThem()
         {
-            Campaign.Config("scenario", "ow_ambush", "core: {stepOnStart: start}\nsteps:\n  start:\n    unitGroups:\n    - !DataBlockScenarioUnitGroupFilter\n" +
-                "      check: {checksBase: [!CheckMemory {memory: {checks: [{key: feature_radar, valueCheck: GreaterEqual, value: 1}]}}]}\n");
+            string Group(string list, string check) => $"    - !DataBlockScenarioUnitGroupFilter\n      check: {{{list}: [!CheckMemory {{memory: {{checks: [{check}]}}}}]}}\n";
+            Campaign.Config("scenario", "ow_ambush", "core: {stepOnStart: start}\nsteps:\n  start:\n    unitGroups:\n" +
+                Group("checksBase", "{key: feature_radar, valueCheck: GreaterEqual, value: 1}") + Group("checksTarget", "{key: site_alarm}"));
             DataMultiLinker<DataContainerScenario>.LoadData();
             var playerBase = Campaign.Start();
-            var check = DataMultiLinker<DataContainerScenario>.GetEntry("ow_ambush").steps["start"].unitGroups[0].check;
+            var site = Campaign.Site("depot", "Invaders");
+            Contexts.sharedInstance.persistent.ReplaceCombatSiteLink(site.id.id);
+            var groups = DataMultiLinker<DataContainerScenario>.GetEntry("ow_ambush").steps["start"].unitGroups;
 
-            Assert.False(check.IsPassed());
+            playerBase.SetMemoryFloat("site_alarm", 1f);
+            Assert.Equal((false, false), (groups[0].check.IsPassed(), groups[1].check.IsPassed()));
             playerBase.SetMemoryFloat("feature_radar", 1f);
-            Assert.True(check.IsPassed());
+            site.SetMemoryFloat("site_alarm", 0f);
+            Assert.Equal((true, true), (groups[0].check.IsPassed(), groups[1].check.IsPassed()));
         }
 
         /// <summary>A view as the UI scene holds it: its widgets and prefabs on child objects, then woken.</summary>
