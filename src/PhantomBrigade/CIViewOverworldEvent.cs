@@ -601,11 +601,11 @@ namespace PhantomBrigade
             
             if (hasUnitActors)
             {
-                Dictionary<string, int> worldActorPersistentIDs = overworld.eventInProgressActorWorld.persistentIDs;
-                foreach (KeyValuePair<string, DataBlockOverworldEventActorWorld> kvp in eventData.actorsSites)
+                Dictionary<string, int> worldActorPersistentIDs = overworld.eventInProgressActorUnits.persistentIDs;
+                foreach (KeyValuePair<string, DataBlockOverworldEventActorUnit> kvp in eventData.actorsUnits)
                 {
                     string actorKey = kvp.Key;
-                    DataBlockOverworldEventActorWorld actorEntry = kvp.Value;
+                    DataBlockOverworldEventActorUnit actorEntry = kvp.Value;
                     if (actorEntry == null || actorEntry.hidden) continue;
                     int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : -99;
                             

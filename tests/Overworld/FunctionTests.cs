@@ -102,11 +102,15 @@ namespace Tests.Overworld
         }
 
         [Fact]
-        public void EventStepMovesThePilotsOfItsTargetToTheBase()
+        public void EventStepWithAUnitActorMovesThePilotsOfItsTargetToTheBase()
         {
-            Campaign.Config("overworld_event", "ow_prison_break", "stepOnStart: start\nsteps:\n  start:\n    functions: [!TransferTargetPilotsToBase {}]\n");
+            Campaign.Config("overworld_event", "ow_prison_break", "stepOnStart: start\nactorsUnits:\n  lead: {source: Self, pick: First}\n" +
+                "steps:\n  start:\n    functions: [!TransferTargetPilotsToBase {}]\n");
             DataMultiLinker<DataContainerOverworldEvent>.LoadData();
             var playerBase = Campaign.Start();
+            var unit = Contexts.sharedInstance.persistent.CreateEntity();
+            unit.isUnitTag = true;
+            unit.ReplaceEntityLinkPersistentParent(playerBase.id.id);
             var prison = Campaign.Site("prison", "Invaders");
             var pilot = UnitUtilities.CreatePilotEntity(false, "Phantoms", "pilot_captive");
             pilot.ReplaceEntityLinkPersistentParent(prison.id.id);
