@@ -44,52 +44,54 @@ namespace Tests.Overworld
             Assert.Equal((true, true), (groups[0].check.IsPassed(), groups[1].check.IsPassed()));
         }
 
-        /// <summary>A view as the UI scene holds it: its widgets and prefabs on child objects, then woken.</summary>
+        /// <summary>A view as the UI scene holds it: wired (see Fill) while inactive, then woken.</summary>
         private static T View<T>() where T : Component
         {
             var go = new GameObject(typeof(T).Name);
             go.SetActive(false);
             var view = go.AddComponent<T>();
-            Fill(view, 1);
+            Fill(view, 2);
             go.SetActive(true);
             return view;
         }
 
+        /// <summary>
+        /// What the scene wires into a view, to the given depth: empty lists, and its widgets,
+        /// holders and prefabs on child objects (a button on its sprite).
+        /// </summary>
         private static void Fill(Component target, int depth)
         {
             foreach (var field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
                 Type type = field.FieldType;
-                if (field.GetValue(target) != null)
+                if (field.GetValue(target) != null || type.IsAbstract)
                     continue;
                 if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     field.SetValue(target, Activator.CreateInstance(type));
-                else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     var child = new GameObject(field.Name);
                     child.transform.SetParent(target.transform);
-                    if (type == typeof(GameObject))
-                    {
-                        field.SetValue(target, child);
-                        continue;
-                    }
-                    var component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
-                    if (depth > 0)
-                        Fill(component, depth - 1);
-                    field.SetValue(target, component);
+                    object value = type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                    if (value is CIBase)
+                        child.AddComponent<UISprite>();
+                    if (depth > 0 && value is MonoBehaviour behaviour)
+                        Fill(behaviour, depth - 1);
+                    field.SetValue(target, value);
                 }
             }
         }
 
-        /// <summary>Enters the event through the event window and the views it reports to.</summary>
-        private static void Enter(string eventKey, OverworldEntity target)
+        /// <summary>Enters the event through the event window and the views it reports to, then does what the player does next.</summary>
+        private static void Enter(string eventKey, OverworldEntity target, Action<CIViewOverworldEvent> then = null)
         {
             var views = new Component[] { View<CIViewInternalBuildInfo>(), View<CIViewOverlayButtons>(), View<CIViewOverworldSelectionInfo>(), View<CIViewOverworldEvent>(),
-                View<CIViewPauseRoot>(), View<CIViewDebriefingSalvage>(), View<CIViewOverworldProcess>(), View<CIViewBaseLoadout>(), View<CIViewCombatEventLog>(), View<CIViewInternalCombatSpawn>() };
+                View<CIViewPauseRoot>(), View<CIViewDebriefingSalvage>(), View<CIViewOverworldProcess>(), View<CIViewBaseLoadout>(), View<CIViewCombatEventLog>(), View<CIViewInternalCombatSpawn>(), View<CIViewOverworldState>() };
             PlayerLoopRunner.Step(0f);
             try
             {
                 Assert.True(OverworldEventUtility.TryEnterEvent(eventKey, target, false, false));
+                then?.Invoke(CIViewOverworldEvent.ins);
             }
             finally
             {
@@ -143,6 +145,25 @@ namespace Tests.Overworld
             var outpostOverworld = outpost.GetLinkedOverworldEntity();
             Assert.Equal(("Invaders", "ow_outpost", "province_north"), (outpost.faction.s, outpostOverworld.dataLinkOverworldEntityBlueprint.data.key, outpostOverworld.provinceResidentStatic.provinceNameInternal));
             Assert.Equal(point.position, outpostOverworld.position.v);
+        }
+
+        [Fact]
+        public void EventOptionEndingTheEventMovesThePilotsOfItsTargetToTheBase()
+        {
+            Campaign.Config("overworld_event", "ow_prison_talks", "stepOnStart: start\noptions:\n  free: {functions: [!TransferTargetPilotsToBase {}]}\nsteps:\n  start: {options: [{key: free}]}\n");
+            DataMultiLinker<DataContainerOverworldEvent>.LoadData();
+            var playerBase = Campaign.Start();
+            var prison = Campaign.Site("prison", "Invaders");
+            var pilot = UnitUtilities.CreatePilotEntity(false, "Phantoms", "pilot_captive");
+            pilot.ReplaceEntityLinkPersistentParent(prison.id.id);
+
+            Enter("ow_prison_talks", prison.GetLinkedOverworldEntity(), view =>
+            {
+                Assert.Equal(prison.id.id, pilot.entityLinkPersistentParent.persistentID);
+                view.optionHolder.GetChild(0).GetComponent<CIHelperBlockEventOption>().ForceClick();
+            });
+            Assert.Equal(playerBase.id.id, pilot.entityLinkPersistentParent.persistentID);
+            Assert.False(Contexts.sharedInstance.overworld.hasEventInProgress);
         }
     }
 }
