@@ -42,37 +42,12 @@ namespace PhantomBrigade.Data
         [YamlIgnore] public List<DataBlockPartGenerationStep> genStepsProcessed;
 
         /// <summary>
-        /// Runs the generation steps whose checks pass for the rating and returns the generated
-        /// layout as YAML text.
+        /// Runs the generation steps whose checks pass for the rating, in order of priority as a
+        /// part's creation does, and returns the generated layout as YAML text.
         /// </summary>
         public string GenerateToText (int rating, bool log)
         {
-            var layout = new Dictionary<string, GeneratedHardpoint> ();
-            if (genStepsProcessed != null)
-            {
-                foreach (var genStep in genStepsProcessed)
-                {
-                    if (genStep?.step == null)
-                        continue;
-
-                    bool passed = true;
-                    if (genStep.checks != null)
-                    {
-                        foreach (var check in genStep.checks)
-                        {
-                            if (check != null && !check.IsPassed (this, layout, rating))
-                            {
-                                passed = false;
-                                break;
-                            }
-                        }
-                    }
-
-                    if (passed)
-                        genStep.step.Run (this, layout, rating, log);
-                }
-            }
-
+            var layout = UnitUtilities.GeneratePartLayout (this, rating, log);
             return UtilitiesYAML.SaveDataToString (layout);
         }
 

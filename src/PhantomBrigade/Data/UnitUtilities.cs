@@ -1130,7 +1130,7 @@ namespace PhantomBrigade.Data
         /// Runs the generation steps of a part preset whose checks pass for the rating, in order of
         /// priority, and returns the resulting hardpoint layout.
         /// </summary>
-        private static Dictionary<string, GeneratedHardpoint> GeneratePartLayout(DataContainerPartPreset preset, int rating, bool log)
+        public static Dictionary<string, GeneratedHardpoint> GeneratePartLayout(DataContainerPartPreset preset, int rating, bool log)
         {
             var layout = new Dictionary<string, GeneratedHardpoint>();
             if (preset?.genStepsProcessed == null)
