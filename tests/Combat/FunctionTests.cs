@@ -70,13 +70,16 @@ namespace Tests.Combat
         }
 
         [Fact]
-        public void StateCountingEnemiesThroughItsFunctionHoldsUntilTheEnemyIsWrecked()
+        public void StatesCountingEnemiesThroughTheirFunctionsFollowTheCountRuleOrAnyEnemyLeft()
         {
-            using var unit = Field("steps:\n  start: {}\nstates:\n  enemies:\n    functions:\n    - !CombatUnitCountCheck\n" +
-                "      unitCheck: {faction: {key: Invaders}, count: {check: GreaterEqual, value: 1}}\n");
-            Assert.True(Evaluate()["enemies"]);
+            using var unit = Field("steps:\n  start: {}\nstates:\n" +
+                "  present: {functions: [!CombatUnitCountCheck {unitCheck: {faction: {key: Invaders}}}]}\n" +
+                "  cleared: {functions: [!CombatUnitCountCheck {unitCheck: {faction: {key: Invaders}, count: {check: Less, value: 1}}}]}\n");
+            var values = Evaluate();
+            Assert.Equal((true, false), (values["present"], values["cleared"]));
             unit.persistent.isWrecked = true;
-            Assert.False(Evaluate()["enemies"]);
+            values = Evaluate();
+            Assert.Equal((false, true), (values["present"], values["cleared"]));
         }
 
         [Fact]
@@ -87,6 +90,27 @@ namespace Tests.Combat
             Assert.False(Evaluate()["boss"]);
             unit.combat.AddUnitScenarioTags(new HashSet<string> { "boss" });
             Assert.True(Evaluate()["boss"]);
+        }
+
+        [Fact]
+        public void StatusStartEffectsRunOnlyOnUnitsPassingTheirUnitCheck()
+        {
+            using var unit = new CombatUnit("tank", noStats, ("core", 100f, 0f, 1));
+            Campaign.Config("unit_status", "fn_marked", "hidden: true\n");
+            Campaign.Config("unit_status", "fn_enraged", "hidden: true\neffectsOnStart:\n" +
+                "- triggerCheckUnit: [!CombatUnitCheck {unitCheck: {tags: {boss: true}}}]\n" +
+                "  functionsOnHost: [!CombatUnitStatusAdd {key: fn_marked}]\n");
+            DataMultiLinker<DataContainerUnitStatus>.LoadData();
+            var statuses = new List<UnitStatusState>();
+            unit.combat.AddUnitStatusStates(statuses);
+
+            UnitStatusUtility.AddStatus(unit.combat, "fn_enraged", UnitStatusSource.Function);
+            Assert.True(UnitStatusUtility.IsStatusPresent(unit.combat, "fn_enraged"));
+            Assert.False(UnitStatusUtility.IsStatusPresent(unit.combat, "fn_marked"));
+            statuses.Clear();
+            unit.combat.AddUnitScenarioTags(new HashSet<string> { "boss" });
+            UnitStatusUtility.AddStatus(unit.combat, "fn_enraged", UnitStatusSource.Function);
+            Assert.True(UnitStatusUtility.IsStatusPresent(unit.combat, "fn_marked"));
         }
 
         [Fact]
