@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using System.Linq;
+using Entitas;
+using PhantomBrigade;
+using PhantomBrigade.AI;
+using PhantomBrigade.AIOverworld;
+using PhantomBrigade.Data;
+using PhantomBrigade.Overworld;
+using PhantomBrigade.Overworld.Components;
+using PhantomBrigade.Overworld.Systems;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Overworld
+{
+    [Collection("Overworld")]
+    public class AITests
+    {
+        private const string Fsm = "stateMachine:\n  initialState: {0}\n  states:\n{1}";
+
+        /// <summary>
+        /// Writes the AI data (settings, blueprints, state machines, the convoy's tree, square
+        /// provinces of side 100 centred at x = 0, 100, 200) and starts a campaign whose base is at
+        /// (0, 0, -40).
+        /// </summary>
+        private static PersistentEntity Start(string settings = "")
+        {
+            Campaign.Settings("overworld", "aiMaxUnitResponseRange: 60\naiInvestigationEnabled: true\naiConvoyRedirect: true\n" +
+                "aiConvoyReassignmentDestinationTags: [aiw_depot]\naiPatrolRework: true\naiPatrolQuotasPerEscalation: [1]\n" +
+                "aiConvoyRework: true\naiConvoyReworkSharedTags: {aiw_convoy: true}\naiConvoyTargetPopulation: 1\n" + settings);
+            DataLinker<DataContainerSettingsOverworld>.LoadData();
+            Campaign.Config("overworld_entity_blueprint", "aiw_depot", "core: {faction: Invaders}\ntags: [aiw_depot]\n");
+            Campaign.Config("overworld_entity_blueprint", "aiw_patrol", "core: {faction: Invaders}\ntags: [aiw_patrol]\nmovement: {speed: 10}\n" +
+                "ai: {isAggressive: true}\nranges: {vision: 20}\ndetection: {pingInterval: 1, detectionIncrementMin: 0.5, detectionIncrementMax: 0.5}\n");
+            Campaign.Config("overworld_entity_blueprint", "aiw_convoy", "core: {faction: Invaders}\ntags: [aiw_convoy]\nmovement: {speed: 5}\nai: {}\n");
+            Campaign.Config("overworld_state_machine", "static_site", string.Format(Fsm, "idle", "  - name: idle\n"));
+            Campaign.Config("overworld_state_machine", "convoy", string.Format(Fsm, "travel", "  - {name: travel, linkedData: {order: deliver_cargo}}\n"));
+            Campaign.Config("overworld_state_machine", "patrol", string.Format(Fsm, "patrolling",
+                "  - name: patrolling\n    linkedData: {order: simple_patrol}\n" +
+                "    transitions: [{Item1: player_detected, Item2: chasing}, {Item1: call_for_help, Item2: responding}]\n" +
+                "  - name: chasing\n    linkedData: {order: attack_player, speedMultiplierTarget: 1.5}\n    transitions: [{Item1: player_lost, Item2: patrolling}]\n" +
+                "  - {name: responding, linkedData: {order: respond_to_call_for_help}}\n"));
+            Campaign.Config("overworld_behavior_tree", "deliver_cargo", "behaviorTree:\n  m_treeRoot: !PhantomBrigade.AIOverworld.BT.Nodes.BTComposite_Sequence\n    m_children:\n" +
+                "    - !BTAction_MoveToDestination {destinationKey: movement_destination}\n    - !BTAction_NotifyCommander {notificationKey: movement_complete}\n");
+            foreach (var (key, x) in new[] { ("aiw_east", 0), ("aiw_west", 100), ("aiw_far", 200) })
+                Campaign.Config("overworld_province_blueprint", key, $"position: {{x: {x}, y: 0, z: 0}}\nneighbourData: {{aiw_west: {{}}}}\nborder: [{{x: {x - 50}, y: 0, z: -50}}, " +
+                    $"{{x: {x + 50}, y: 0, z: -50}}, {{x: {x + 50}, y: 0, z: 50}}, {{x: {x - 50}, y: 0, z: 50}}]\n" + (x == 0 ? "tagFilterPatrol: {aiw_patrol: true}\n" : ""));
+            DataMultiLinker<DataContainerOverworldProvinceBlueprint>.LoadData();
+            DataMultiLinker<DataContainerOverworldStateMachine>.LoadData();
+            DataMultiLinker<DataContainerOverworldBehaviorTree>.LoadData();
+            DataHelperOverworldFSM.Init();
+            OverworldAIPatrolSystem.ResetLookups();
+            OverworldAIConvoySystem.ResetLookups();
+            var playerBase = Campaign.Start();
+            playerBase.GetLinkedOverworldEntity().ReplacePosition(new Vector3(0f, 0f, -40f));
+            Contexts.sharedInstance.overworld.ReplaceSimulationDeltaTime(1f);
+            return playerBase;
+        }
+
+        /// <summary>A province's entity pair as the save loader makes it.</summary>
+        private static OverworldEntity Province(string key, string faction, bool awake = true)
+        {
+            var province = Campaign.Site(key, faction).GetLinkedOverworldEntity();
+            province.ReplaceNameInternal(key);
+            province.AddDataKeyOverworldProvince(key);
+            province.AddDataLinkOverworldProvince(DataMultiLinker<DataContainerOverworldProvinceBlueprint>.GetEntry(key));
+            province.ReplaceProvinceLevel(1);
+            province.AddProvinceEscalationLevel(0);
+            province.isProvinceSimulationAwake = awake;
+            return province;
+        }
+
+        private static OverworldEntity Spawn(string blueprint, float x, float z = 0f) =>
+            OverworldUtility.InstantiateFromBlueprint(blueprint, new Vector3(x, 0f, z));
+
+        private static string State(OverworldEntity agent) =>
+            agent.agentStateMachine.stateMachine.StateIdToName(agent.agentStateMachine.currentStateId);
+
+        /// <summary>Advances simulation time by one second and runs the systems in order.</summary>
+        private static void Tick(params IExecuteSystem[] systems)
+        {
+            var overworld = Contexts.sharedInstance.overworld;
+            overworld.ReplaceSimulationTime(overworld.simulationTime.f + 1f);
+            foreach (var system in systems)
+                system.Execute();
+        }
+
+        [Fact]
+        public void StateMachineFromDataStartsTheAgentAndMovesItOnMessages()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var init = new OverworldFSMInit(contexts);
+            var messages = new OverworldFSMProcessMessages(contexts);
+            var agent = contexts.overworld.CreateEntity();
+            agent.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+            init.Execute();
+            Assert.Equal(("patrolling", "simple_patrol"), (State(agent), agent.currentAIOrder.behaviorKey));
+
+            OverworldFSMUtil.QueueMessage(agent, "player_detected");
+            messages.Execute();
+            Assert.Equal(("chasing", "attack_player", 1.5f), (State(agent), agent.currentAIOrder.behaviorKey, agent.movementSpeedMultiplierTween.toVal));
+        }
+
+        [Fact]
+        public void MessagesOfAnEndedStateAreDroppedAndTimedOnesWaitForTheirTime()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var init = new OverworldFSMInit(contexts);
+            var messages = new OverworldFSMProcessMessages(contexts);
+            var agent = contexts.overworld.CreateEntity();
+            agent.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+            init.Execute();
+
+            // Queued while patrolling: the state-bound "call_for_help" dies with the state the
+            // first message ends; an unknown message changes nothing.
+            OverworldFSMUtil.QueueMessage(agent, "player_detected");
+            OverworldFSMUtil.QueueMessage(agent, "call_for_help", true);
+            OverworldFSMUtil.QueueMessage(agent, "no_such_message");
+            messages.Execute();
+            Assert.Equal("chasing", State(agent));
+
+            OverworldFSMUtil.TimedMessage(agent, "player_lost", 2f);
+            Tick(messages);
+            Assert.Equal("chasing", State(agent));
+            Tick(messages);
+            Assert.Equal("patrolling", State(agent));
+            Assert.Empty(contexts.overworld.stateMachineMessages.messagesTimed);
+        }
+
+        [Fact]
+        public void AnAgentSeeingThePlayerFillsItsMeterChasesThenReturnsWhenThePlayerIsLost()
+        {
+            var playerBase = Start().GetLinkedOverworldEntity();
+            var contexts = Contexts.sharedInstance;
+            contexts.overworld.ReplaceBaseStats(new SortedDictionary<string, float> { ["sensor_scan_time_enemy"] = 1f });
+            var awareness = new OverworldAIAwarenessSystem(contexts);
+            var commander = new OverworldAIFactionCommanderSystem(contexts);
+            var init = new OverworldFSMInit(contexts);
+            var messages = new OverworldFSMProcessMessages(contexts);
+            var patrol = Spawn("aiw_patrol", 0f, -30f);
+            patrol.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+
+            var seen = new List<(PlayerDetectionStatus.DetectionState, string)>();
+            for (int i = 0; i < 3; i++)
+            {
+                Tick(awareness, commander, init, messages);
+                seen.Add((patrol.playerDetectionStatus.state, State(patrol)));
+            }
+            Assert.Equal(new[] { (PlayerDetectionStatus.DetectionState.Hinted, "patrolling"), (PlayerDetectionStatus.DetectionState.Detected, "chasing"),
+                (PlayerDetectionStatus.DetectionState.Detected, "chasing") }, seen);
+            Assert.Equal(playerBase.id.id, patrol.agentEntityBlackboard.entityData["player"]);
+            Assert.Equal(new Vector3(0f, 0f, -40f), patrol.agentDataBlackboard.vectorData["player_position"]);
+
+            playerBase.ReplacePosition(new Vector3(0f, 0f, 40f));
+            Tick(awareness, commander, init, messages);
+            Assert.Equal((PlayerDetectionStatus.DetectionState.NotDetected, "patrolling"), (patrol.playerDetectionStatus.state, State(patrol)));
+            Assert.False(patrol.agentEntityBlackboard.entityData.ContainsKey("player"));
+        }
+
+        [Fact]
+        public void AnAwakeProvinceBelowItsQuotaGetsAPatrolOfItsTagsFromItsSiteUntilItSleeps()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var systems = new IExecuteSystem[] { new OverworldAIPatrolDespawnSystem(contexts), new OverworldAIPatrolSystem(contexts),
+                new OverworldSpawningManagerSystem(contexts), new OverworldFSMInit(contexts) };
+            var province = Province("aiw_east", "Invaders");
+            var depot = Spawn("aiw_depot", 20f);
+            Tick(systems);
+            Tick(systems);
+
+            var patrol = Assert.Single(contexts.overworld.GetEntitiesWithProvinceSpawnOwner("aiw_east"), x => x.isPatrolSquad);
+            Assert.Equal(("aiw_patrol", depot.id.id, "simple_patrol"), (patrol.dataKeyOverworldEntityBlueprint.s, patrol.parent.overworldID, patrol.currentAIOrder.behaviorKey));
+            Assert.Equal(1f, Vector3.Distance(patrol.position.v, depot.position.v), 3);
+            Assert.True(province.dataLinkOverworldProvince.data.IsInsideBorder(patrol.agentDataBlackboard.vectorData["spawn_origin"]));
+
+            province.isProvinceSimulationAwake = false;
+            Tick(systems);
+            Assert.True(patrol.isDestroyed);
+            Assert.False(depot.isDestroyed);
+        }
+
+        [Fact]
+        public void PatrolsAreOnlySpawnedInAwakeInvaderProvincesAndUnseenSurplusIsRemoved()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var systems = new IExecuteSystem[] { new OverworldAIPatrolSystem(contexts), new OverworldSpawningManagerSystem(contexts) };
+            var east = Province("aiw_east", "Invaders");
+            Province("aiw_west", "Invaders", false);
+            Province("aiw_far", "Phantoms");
+            foreach (float x in new[] { 120f, 220f })
+                Spawn("aiw_depot", x);
+            var patrols = new[] { Spawn("aiw_patrol", 10f), Spawn("aiw_patrol", 20f), Spawn("aiw_patrol", 30f) };
+            foreach (var patrol in patrols)
+                patrol.isPatrolSquad = true;
+            patrols[0].isInPlayerVisionRange = true;
+            east.ReplaceProvinceEscalationLevel(1);
+
+            Tick(systems);
+            Tick(systems);
+            Assert.Equal(new[] { false, true, true }, patrols.Select(x => x.isDestroyed));
+            Assert.DoesNotContain(contexts.overworld.GetEntities(), x => x.isPatrolSquad && x.provinceSpawnOwner.provinceNameInternal != "aiw_east");
+        }
+
+        [Fact]
+        public void AConvoyIsSentBetweenTwoDepotsAndRedirectedToAnotherOnArrival()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var systems = new IExecuteSystem[] { new OverworldAIConvoySystem(contexts), new OverworldSpawningManagerSystem(contexts), new OverworldAIFactionCommanderSystem(contexts),
+                new OverworldFSMInit(contexts), new OverworldAIBehaviorAssignmentSystem(contexts), new OverworldAIBehaviorSystem(contexts) };
+            Province("aiw_east", "Invaders");
+            var depots = new[] { Spawn("aiw_depot", 20f), Spawn("aiw_depot", -20f) };
+            Tick(systems);
+
+            var convoy = Assert.Single(contexts.overworld.GetEntities(), x => x.isConvoySquad);
+            var to = IDUtility.GetOverworldEntity(convoy.agentEntityBlackboard.entityData["target_entity"]);
+            var from = depots.Single(x => x != to);
+            Assert.Contains(to, depots);
+            Assert.Equal(("deliver_cargo", to.position.v), (convoy.currentAIOrder.behaviorKey, convoy.agentDataBlackboard.vectorData["movement_destination"]));
+            Assert.Equal(to.position.v, convoy.pathfindingRequest.endPoint);
+
+            // The movement systems' part: the path is taken and the convoy stands at its goal.
+            convoy.RemovePathfindingRequest();
+            convoy.ReplacePosition(to.position.v);
+            Tick(systems);
+            Tick(systems);
+            Assert.Equal((from.id.id, from.position.v), (convoy.agentEntityBlackboard.entityData["target_entity"], convoy.agentDataBlackboard.vectorData["movement_destination"]));
+            Assert.False(convoy.isDestroyed);
+            Assert.Single(contexts.overworld.GetEntities(), x => x.isConvoySquad);
+        }
+    }
+}
