@@ -27,9 +27,10 @@ namespace Tests.Overworld
         {
             Campaign.Settings("overworld", "aiMaxUnitResponseRange: 60\naiInvestigationEnabled: true\naiConvoyRedirect: true\n" +
                 "aiConvoyReassignmentDestinationTags: [aiw_depot]\naiPatrolRework: true\naiPatrolQuotasPerEscalation: [1]\n" +
-                "aiConvoyRework: true\naiConvoyReworkSharedTags: {aiw_convoy: true}\naiConvoyTargetPopulation: 1\n" + settings);
+                "aiConvoyRework: true\naiConvoyReworkSharedTags: {aiw_convoy: true}\naiConvoyTargetPopulation: 1\naiReinforcementCooldown: 30\n" + settings);
             DataLinker<DataContainerSettingsOverworld>.LoadData();
             Campaign.Config("overworld_entity_blueprint", "aiw_depot", "core: {faction: Invaders}\ntags: [aiw_depot]\n");
+            Campaign.Config("overworld_entity_blueprint", "aiw_outpost", "core: {faction: Phantoms}\ntags: [aiw_outpost]\n");
             Campaign.Config("overworld_entity_blueprint", "aiw_patrol", "core: {faction: Invaders}\ntags: [aiw_patrol]\nmovement: {speed: 10}\n" +
                 "ai: {isAggressive: true}\nranges: {vision: 20}\ndetection: {pingInterval: 1, detectionIncrementMin: 0.5, detectionIncrementMax: 0.5}\n");
             Campaign.Config("overworld_entity_blueprint", "aiw_convoy", "core: {faction: Invaders}\ntags: [aiw_convoy]\nmovement: {speed: 5}\nai: {}\n");
@@ -231,6 +232,110 @@ namespace Tests.Overworld
             Assert.Equal((from.id.id, from.position.v), (convoy.agentEntityBlackboard.entityData["target_entity"], convoy.agentDataBlackboard.vectorData["movement_destination"]));
             Assert.False(convoy.isDestroyed);
             Assert.Single(contexts.overworld.GetEntities(), x => x.isConvoySquad);
+        }
+        [Fact]
+        public void ALostBattleSendsTheNearestAggressiveUnitInRangeToInvestigate()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var systems = new IExecuteSystem[] { new OverworldAIAlertSystem(contexts), new OverworldAIFactionCommanderSystem(contexts),
+                new OverworldFSMInit(contexts), new OverworldFSMProcessMessages(contexts) };
+            Province("aiw_east", "Invaders");
+            var site = Spawn("aiw_depot", 20f);
+            site.ReplacePlayerDetectionMeter(-99, 1f, 0f);
+            var near = Spawn("aiw_patrol", 40f);
+            var far = Spawn("aiw_patrol", -30f);
+            Spawn("aiw_convoy", 21f);
+            foreach (var patrol in new[] { near, far })
+                patrol.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+
+            contexts.persistent.ReplaceCombatOutcomeAINotification(PhantomBrigade.Game.CombatOutcome.Defeat, site.GetLinkedPersistentEntity().id.id);
+            Tick(systems);
+            Assert.Equal(site.position.v, near.agentDataBlackboard.vectorData["patrol_origin"]);
+            Assert.Equal(("responding", "patrolling"), (State(near), State(far)));
+            Assert.False(contexts.persistent.hasCombatOutcomeAINotification);
+        }
+
+        [Fact]
+        public void WithNoUnitInRangeTheNearestTaggedSiteSendsASquadAndUnseenOrLiberatedLossesSendNobody()
+        {
+            Start();
+            Campaign.Config("investigation_squad", "aiw_response", "originLocationTags: [{tag: aiw_depot}]\nmaximumDistance: 150\ninvestigationSquadTags: {aiw_patrol: true}\n");
+            DataMultiLinker<DataBlockInvestigationSquad>.LoadData();
+            var contexts = Contexts.sharedInstance;
+            var systems = new IExecuteSystem[] { new OverworldAIAlertSystem(contexts), new OverworldAIFactionCommanderSystem(contexts) };
+            Province("aiw_east", "Invaders");
+            Province("aiw_far", "Phantoms");
+            var far = Spawn("aiw_patrol", 120f);
+            var depot = Spawn("aiw_depot", 10f);
+            Spawn("aiw_depot", 100f);
+            void Loss(float x, float meter)
+            {
+                var battle = Spawn("aiw_convoy", x);
+                battle.ReplacePlayerDetectionMeter(-99, meter, 0f);
+                contexts.persistent.ReplaceCombatOutcomeAINotification(PhantomBrigade.Game.CombatOutcome.Defeat, battle.GetLinkedPersistentEntity().id.id);
+                Tick(systems);
+            }
+
+            Loss(-20f, 1f);
+            var squad = Assert.Single(contexts.overworld.GetEntities(), x => x.isResponseSquad);
+            Assert.Equal(("aiw_patrol", depot.id.id, 30f), (squad.dataKeyOverworldEntityBlueprint.s, squad.parent.overworldID, depot.reinforcementCooldown.f));
+            Assert.Equal(new Vector3(-20f, 0f, 0f), squad.agentDataBlackboard.vectorData["patrol_origin"]);
+
+            Loss(30f, 0.5f);
+            Loss(210f, 1f);
+            Assert.Single(contexts.overworld.GetEntities(), x => x.isResponseSquad);
+            Assert.Equal(new Vector3(-20f, 0f, 0f), squad.agentDataBlackboard.vectorData["patrol_origin"]);
+            Assert.False(far.agentDataBlackboard.vectorData.ContainsKey("patrol_origin"));
+        }
+
+        [Fact]
+        public void AnInvaderProvinceSendsAnAssaultSquadIntoAPlayerNeighbourUpToTheQuota()
+        {
+            Start("aiCounterAttackQuota: 1\nprovinceCounterAttackChance: 100\n");
+            Campaign.Config("attack_squad", "aiw_assault", "originLocationTags: [{tag: aiw_depot}]\ndestinationLocationTags: [{tag: aiw_outpost}]\nattackSquadTags: {aiw_patrol: true}\n");
+            DataMultiLinker<DataBlockAttackSquad>.LoadData();
+            var contexts = Contexts.sharedInstance;
+            var system = new OverworldAICounterAttackSystem(contexts);
+            Province("aiw_east", "Invaders");
+            Province("aiw_west", "Phantoms");
+            var depot = Spawn("aiw_depot", 20f);
+            var outpost = Spawn("aiw_outpost", 120f);
+            Tick(system);
+            Tick(system);
+
+            var squad = Assert.Single(contexts.overworld.GetEntities(), x => x.hasCurrentAIOrder);
+            Assert.Equal(("assault_site", depot.position.v, outpost.id.id, outpost.position.v), (squad.currentAIOrder.behaviorKey, squad.position.v,
+                squad.agentEntityBlackboard.entityData["target_entity"], squad.agentDataBlackboard.vectorData["movement_destination"]));
+        }
+
+        [Fact]
+        public void SpawnRequestsFailingTheirProvinceOrEndpointChecksAreDroppedOnePerTick()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            var manager = new OverworldSpawningManagerSystem(contexts);
+            Province("aiw_east", "Invaders");
+            Province("aiw_west", "Invaders", false);
+            int depot = Spawn("aiw_depot", 20f).id.id, outpost = Spawn("aiw_outpost", 30f).id.id;
+            EntitySpawningManager.SpawnRequest Request(EntitySpawningManager.SpawnType type, string province, int from) => new EntitySpawningManager.SpawnRequest
+            {
+                entType = type, blueprintKey = "aiw_patrol", provinceKey = province, fromEntId = from, toEntId = -1, checkFromEntFaction = "Invaders",
+                checkProvinceSimAwake = true, checkProvinceFaction = "Invaders"
+            };
+            OverworldSpawningUtility.QueueSpawnRequest(Request(EntitySpawningManager.SpawnType.Patrol, "aiw_west", depot));
+            OverworldSpawningUtility.QueueSpawnRequest(Request(EntitySpawningManager.SpawnType.Patrol, "aiw_east", outpost));
+            OverworldSpawningUtility.QueueSpawnRequest(Request(EntitySpawningManager.SpawnType.Convoy, "aiw_east", depot));
+            OverworldSpawningUtility.QueueSpawnRequest(Request(EntitySpawningManager.SpawnType.Patrol, "aiw_missing", depot));
+            OverworldSpawningUtility.QueueSpawnRequest(Request(EntitySpawningManager.SpawnType.Patrol, "aiw_east", depot));
+
+            var spawned = new List<int>();
+            for (int i = 0; i < 5; i++)
+            {
+                Tick(manager);
+                spawned.Add(contexts.overworld.GetEntities().Count(x => x.isPatrolSquad || x.isConvoySquad));
+            }
+            Assert.Equal(new[] { 0, 0, 0, 0, 1 }, spawned);
         }
     }
 }

@@ -204,6 +204,7 @@ namespace PhantomBrigade.Overworld.Systems
             Color factionColor = DataHelperUI.GetFactionColor("ProvinceBorder", "Invaders", true);
             string messagePreFormat = Txt.Get("ui_overworld", "log_ai_command_prefix", false);
             squad.isIntelLocked = true;
+            squad.isAssaultSquad = true;
         }
     }
 }
