@@ -41,6 +41,10 @@ namespace Tests.Overworld
                 "    transitions: [{Item1: player_detected, Item2: chasing}, {Item1: call_for_help, Item2: responding}]\n" +
                 "  - name: chasing\n    linkedData: {order: attack_player, speedMultiplierTarget: 1.5}\n    transitions: [{Item1: player_lost, Item2: patrolling}]\n" +
                 "  - {name: responding, linkedData: {order: respond_to_call_for_help}}\n"));
+            Campaign.Config("overworld_behavior_tree", "simple_patrol", "behaviorTree:\n  m_treeRoot: !PhantomBrigade.AIOverworld.BT.Nodes.BTDecorator_Repeat\n" +
+                "    m_taskChild: !PhantomBrigade.AIOverworld.BT.Nodes.BTComposite_Sequence\n      m_children:\n" +
+                "      - !BTAction_SelectDestinationAroundPoint {originKey: patrol_origin, targetPositionKey: patrol_destination}\n" +
+                "      - !BTAction_MoveToDestination {destinationKey: patrol_destination}\n");
             Campaign.Config("overworld_behavior_tree", "deliver_cargo", "behaviorTree:\n  m_treeRoot: !PhantomBrigade.AIOverworld.BT.Nodes.BTComposite_Sequence\n    m_children:\n" +
                 "    - !BTAction_MoveToDestination {destinationKey: movement_destination}\n    - !BTAction_NotifyCommander {notificationKey: movement_complete}\n");
             foreach (var (key, x) in new[] { ("aiw_east", 0), ("aiw_west", 100), ("aiw_far", 200) })
@@ -87,23 +91,6 @@ namespace Tests.Overworld
         }
 
         [Fact]
-        public void StateMachineFromDataStartsTheAgentAndMovesItOnMessages()
-        {
-            Start();
-            var contexts = Contexts.sharedInstance;
-            var init = new OverworldFSMInit(contexts);
-            var messages = new OverworldFSMProcessMessages(contexts);
-            var agent = contexts.overworld.CreateEntity();
-            agent.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
-            init.Execute();
-            Assert.Equal(("patrolling", "simple_patrol"), (State(agent), agent.currentAIOrder.behaviorKey));
-
-            OverworldFSMUtil.QueueMessage(agent, "player_detected");
-            messages.Execute();
-            Assert.Equal(("chasing", "attack_player", 1.5f), (State(agent), agent.currentAIOrder.behaviorKey, agent.movementSpeedMultiplierTween.toVal));
-        }
-
-        [Fact]
         public void MessagesOfAnEndedStateAreDroppedAndTimedOnesWaitForTheirTime()
         {
             Start();
@@ -120,7 +107,7 @@ namespace Tests.Overworld
             OverworldFSMUtil.QueueMessage(agent, "call_for_help", true);
             OverworldFSMUtil.QueueMessage(agent, "no_such_message");
             messages.Execute();
-            Assert.Equal("chasing", State(agent));
+            Assert.Equal(("chasing", "attack_player", 1.5f), (State(agent), agent.currentAIOrder.behaviorKey, agent.movementSpeedMultiplierTween.toVal));
 
             OverworldFSMUtil.TimedMessage(agent, "player_lost", 2f);
             Tick(messages);
@@ -204,6 +191,40 @@ namespace Tests.Overworld
             Tick(systems);
             Assert.Equal(new[] { false, true, true }, patrols.Select(x => x.isDestroyed));
             Assert.DoesNotContain(contexts.overworld.GetEntities(), x => x.isPatrolSquad && x.provinceSpawnOwner.provinceNameInternal != "aiw_east");
+        }
+
+        [Fact]
+        public void APatrolWalksToTheWalkablePointNearestARingAroundItsOrigin()
+        {
+            Start("aiSearchMinRadius: 30\naiSearchMaxRadius: 30\n");
+            var navigation = new GameObject("navigation").AddComponent<AstarPath>();
+            navigation.data.graphs = new Pathfinding.NavGraph[] { new Pathfinding.PhantomNavGraph { nodes = new[] {
+                new Area.AreaNavNode { position = Vector3.zero }, new Area.AreaNavNode { position = new Vector3(200f, 0f, 0f) } } } };
+            AstarPath.active = navigation;
+            try
+            {
+                var contexts = Contexts.sharedInstance;
+                var systems = new IExecuteSystem[] { new OverworldFSMInit(contexts), new OverworldAIBehaviorAssignmentSystem(contexts), new OverworldAIBehaviorSystem(contexts) };
+                var patrol = Spawn("aiw_patrol", 20f);
+                patrol.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+                Tick(systems);
+                Assert.Equal((new Vector3(20f, 0f, 0f), Vector3.zero), (patrol.agentDataBlackboard.vectorData["patrol_origin"], patrol.pathfindingRequest.endPoint));
+
+                // The movement systems' part: the path is taken and the patrol stands at its point.
+                patrol.RemovePathfindingRequest();
+                patrol.ReplacePosition(Vector3.zero);
+                Tick(systems);
+                Tick(systems);
+                Assert.False(patrol.hasPathfindingRequest);
+
+                patrol.agentDataBlackboard.vectorData["patrol_origin"] = new Vector3(200f, 0f, 0f);
+                Tick(systems);
+                Assert.Equal(new Vector3(200f, 0f, 0f), patrol.pathfindingRequest.endPoint);
+            }
+            finally
+            {
+                AstarPath.active = null;
+            }
         }
 
         [Fact]
