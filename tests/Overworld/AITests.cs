@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests.Overworld
 {
     [Collection("Overworld")]
-    public class AITests
+    public class AITests : System.IDisposable
     {
         private const string Fsm = "stateMachine:\n  initialState: {0}\n  states:\n{1}";
 
@@ -38,9 +38,9 @@ namespace Tests.Overworld
             Campaign.Config("overworld_state_machine", "convoy", string.Format(Fsm, "travel", "  - {name: travel, linkedData: {order: deliver_cargo}}\n"));
             Campaign.Config("overworld_state_machine", "patrol", string.Format(Fsm, "patrolling",
                 "  - name: patrolling\n    linkedData: {order: simple_patrol}\n" +
-                "    transitions: [{Item1: player_detected, Item2: chasing}, {Item1: call_for_help, Item2: responding}]\n" +
+                "    transitions: [{Item1: player_detected, Item2: chasing}, {Item1: call_for_help, Item2: responding}, {Item1: undefended_site, Item2: assaulting}]\n" +
                 "  - name: chasing\n    linkedData: {order: attack_player, speedMultiplierTarget: 1.5}\n    transitions: [{Item1: player_lost, Item2: patrolling}]\n" +
-                "  - {name: responding, linkedData: {order: respond_to_call_for_help}}\n"));
+                "  - {name: responding, linkedData: {order: respond_to_call_for_help}}\n  - {name: assaulting, linkedData: {order: assault_site}}\n"));
             Campaign.Config("overworld_behavior_tree", "simple_patrol", "behaviorTree:\n  m_treeRoot: !PhantomBrigade.AIOverworld.BT.Nodes.BTDecorator_Repeat\n" +
                 "    m_taskChild: !PhantomBrigade.AIOverworld.BT.Nodes.BTComposite_Sequence\n      m_children:\n" +
                 "      - !BTAction_SelectDestinationAroundPoint {originKey: patrol_origin, targetPositionKey: patrol_destination}\n" +
@@ -60,6 +60,13 @@ namespace Tests.Overworld
             playerBase.GetLinkedOverworldEntity().ReplacePosition(new Vector3(0f, 0f, -40f));
             Contexts.sharedInstance.overworld.ReplaceSimulationDeltaTime(1f);
             return playerBase;
+        }
+
+        /// <summary>Drops the provinces again, so entities other tests place near them stay outside any.</summary>
+        public void Dispose()
+        {
+            System.IO.Directory.Delete(System.IO.Path.Combine(Application.dataPath, "Configs", "Data", "overworld_province_blueprint"), true);
+            DataMultiLinker<DataContainerOverworldProvinceBlueprint>.LoadData();
         }
 
         /// <summary>A province's entity pair as the save loader makes it.</summary>
@@ -145,6 +152,35 @@ namespace Tests.Overworld
             Tick(awareness, commander, init, messages);
             Assert.Equal((PlayerDetectionStatus.DetectionState.NotDetected, "patrolling"), (patrol.playerDetectionStatus.state, State(patrol)));
             Assert.False(patrol.agentEntityBlackboard.entityData.ContainsKey("player"));
+        }
+
+        [Fact]
+        public void AnUndefendedPlayerSiteSpottedOutsidePlayerLandSendsTheAgentToTakeIt()
+        {
+            Start();
+            var contexts = Contexts.sharedInstance;
+            contexts.overworld.ReplaceBaseStats(new SortedDictionary<string, float> { ["sensor_scan_time_enemy"] = 1f });
+            var systems = new IExecuteSystem[] { new OverworldUpdateUndefendedSiteTargetability.CombatUnitsSystem(contexts), new OverworldAIAwarenessSystem(contexts),
+                new OverworldAIFactionCommanderSystem(contexts), new OverworldFSMInit(contexts), new OverworldFSMProcessMessages(contexts) };
+            var provinces = new[] { Province("aiw_east", "Invaders"), Province("aiw_west", "Phantoms") };
+            var sites = new List<OverworldEntity>();
+            var agents = new List<OverworldEntity>();
+            for (int i = 0; i < 2; i++)
+            {
+                var site = Spawn("aiw_outpost", i * 100f + 10f);
+                site.ReplaceProvinceCurrent(provinces[i].GetLinkedPersistentEntity().id.id);
+                site.GetLinkedPersistentEntity().hasCombatUnits = true;
+                site.GetLinkedPersistentEntity().hasCombatUnits = false;
+                sites.Add(site);
+                agents.Add(Spawn("aiw_patrol", i * 100f + 20f));
+                agents[i].ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
+            }
+
+            Tick(systems);
+            Tick(systems);
+            Assert.Equal(new[] { "assaulting", "patrolling" }, agents.Select(State));
+            Assert.Equal((sites[0].id.id, sites[0].position.v), (agents[0].agentEntityBlackboard.entityData["target_entity"], agents[0].agentDataBlackboard.vectorData["movement_destination"]));
+            Assert.Equal(PlayerDetectionStatus.DetectionState.Detected, agents[1].playerDetectionStatus.state);
         }
 
         [Fact]
