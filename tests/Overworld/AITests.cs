@@ -108,10 +108,10 @@ namespace Tests.Overworld
             agent.ReplaceAgentStateMachine(DataHelperOverworldFSM.GetFSM("patrol"), FastFSM.InvalidID, 0);
             init.Execute();
 
-            // Queued while patrolling: the state-bound "call_for_help" dies with the state the
-            // first message ends; an unknown message changes nothing.
+            // Queued while patrolling: the state-bound "player_lost" dies with the state the first
+            // message ends; an unknown message changes nothing.
             OverworldFSMUtil.QueueMessage(agent, "player_detected");
-            OverworldFSMUtil.QueueMessage(agent, "call_for_help", true);
+            OverworldFSMUtil.QueueMessage(agent, "player_lost", true);
             OverworldFSMUtil.QueueMessage(agent, "no_such_message");
             messages.Execute();
             Assert.Equal(("chasing", "attack_player", 1.5f), (State(agent), agent.currentAIOrder.behaviorKey, agent.movementSpeedMultiplierTween.toVal));
