@@ -39,7 +39,8 @@ namespace Tests.Overworld
             Campaign.Config("overworld_state_machine", "patrol", string.Format(Fsm, "patrolling",
                 "  - name: patrolling\n    linkedData: {order: simple_patrol}\n" +
                 "    transitions: [{Item1: player_detected, Item2: chasing}, {Item1: call_for_help, Item2: responding}, {Item1: undefended_site, Item2: assaulting}]\n" +
-                "  - name: chasing\n    linkedData: {order: attack_player, speedMultiplierTarget: 1.5}\n    transitions: [{Item1: player_lost, Item2: patrolling}]\n" +
+                "  - name: chasing\n    linkedData: {order: attack_player, speedMultiplierTarget: 1.5, entryCommands: [!TimedMessage {timerDone: timer_done, aiPursuitTimeLimit: 3}]}\n" +
+                "    transitions: [{Item1: player_lost, Item2: patrolling}, {Item1: timer_done, Item2: patrolling}]\n" +
                 "  - {name: responding, linkedData: {order: respond_to_call_for_help}}\n  - {name: assaulting, linkedData: {order: assault_site}}\n"));
             Campaign.Config("overworld_behavior_tree", "simple_patrol", "behaviorTree:\n  m_treeRoot: !PhantomBrigade.AIOverworld.BT.Nodes.BTDecorator_Repeat\n" +
                 "    m_taskChild: !PhantomBrigade.AIOverworld.BT.Nodes.BTComposite_Sequence\n      m_children:\n" +
@@ -98,7 +99,7 @@ namespace Tests.Overworld
         }
 
         [Fact]
-        public void MessagesOfAnEndedStateAreDroppedAndTimedOnesWaitForTheirTime()
+        public void TheStateMachineFollowsMessagesDropsThoseOfAnEndedStateAndTimesOutAChase()
         {
             Start();
             var contexts = Contexts.sharedInstance;
@@ -116,11 +117,14 @@ namespace Tests.Overworld
             messages.Execute();
             Assert.Equal(("chasing", "attack_player", 1.5f), (State(agent), agent.currentAIOrder.behaviorKey, agent.movementSpeedMultiplierTween.toVal));
 
-            OverworldFSMUtil.TimedMessage(agent, "player_lost", 2f);
-            Tick(messages);
-            Assert.Equal("chasing", State(agent));
-            Tick(messages);
-            Assert.Equal("patrolling", State(agent));
+            // The chase's entry command gives up the pursuit after its time limit.
+            var states = new List<string>();
+            for (int i = 0; i < 3; i++)
+            {
+                Tick(messages);
+                states.Add(State(agent));
+            }
+            Assert.Equal(new[] { "chasing", "chasing", "patrolling" }, states);
             Assert.Empty(contexts.overworld.stateMachineMessages.messagesTimed);
         }
 
