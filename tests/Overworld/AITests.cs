@@ -19,7 +19,7 @@ namespace Tests.Overworld
         private const string Fsm = "stateMachine:\n  initialState: {0}\n  states:\n{1}";
 
         /// <summary>
-        /// Writes the AI data (settings, blueprints, state machines, the convoy's tree, square
+        /// Writes the AI data (settings, blueprints, state machines, patrol and convoy trees, square
         /// provinces of side 100 centred at x = 0, 100, 200) and starts a campaign whose base is at
         /// (0, 0, -40).
         /// </summary>
