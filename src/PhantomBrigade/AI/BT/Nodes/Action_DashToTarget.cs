@@ -61,7 +61,7 @@ namespace PhantomBrigade.AI.BT.Nodes
             var myPos = AIUtility.GetPlannedPosition(p_myEntity);
             var restricted = AIUtility.GetIsMovementRestricted(p_myEntity);
 
-            if (AINavigationService.ins.RequestCostGraph(targetPos, restricted, false) == AINavigationService.RequestStatus.Failed)
+            if (AINavigationService.ins.RequestCostGraph(targetPos, restricted, false) == AINavigationService.RequestStatus.Busy)
                 return BTStatus.Blocked;
 
             var costGraph = AINavigationService.ins.GetCostGraph(targetPos, restricted);

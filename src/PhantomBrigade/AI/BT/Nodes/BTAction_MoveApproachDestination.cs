@@ -65,7 +65,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 
             // A Blocked request result ends this update with Blocked, before any move is
             // suggested.
-            if (AINavigationService.ins.RequestCostGraph(targetPos, restricted, false) == AINavigationService.RequestStatus.Failed)
+            if (AINavigationService.ins.RequestCostGraph(targetPos, restricted, false) == AINavigationService.RequestStatus.Busy)
                 return BTStatus.Blocked;
 
             p_myEntity.ReplaceLastMovementTarget(targetPos, true);
