@@ -83,6 +83,28 @@ namespace Tests.AI
             File.WriteAllText(Path.Combine(folder, name + ".yaml"), yaml);
         }
 
+        /// <summary>Asks for a plan and runs the AI systems frame by frame until it is done.</summary>
+        internal static void Plan(CombatAISystems systems)
+        {
+            var ai = CombatUnit.Contexts.aI;
+            ai.ReplaceAIPlanningRequest(AIPhase.Start);
+            for (int i = 0; i < 10 && ai.aIPlanningRequest.phase != AIPhase.Finished; i++)
+                systems.Execute();
+            Assert.Equal(AIPhase.Finished, ai.aIPlanningRequest.phase);
+        }
+
+        internal static void Cleanup(CombatAISystems systems, params PersistentEntity[] enemies)
+        {
+            systems.DeactivateReactiveSystems();
+            foreach (var e in CombatUnit.Contexts.aI.GetEntities())
+                e.Destroy();
+            foreach (var enemy in enemies)
+            {
+                IDUtility.GetLinkedPilot(enemy).Destroy();
+                enemy.Destroy();
+            }
+        }
+
         [Fact]
         public void AIUnitBoundToAnApproachBehaviourPlansAMoveTowardsItsEnemy()
         {
@@ -103,10 +125,7 @@ namespace Tests.AI
                 var agent = contexts.aI.GetEntitiesWithContextLinkCombat(ai.combat.id.id).Single();
                 Assert.Equal("ai_approach", agent.agentBehaviorTree.t.Name);
 
-                contexts.aI.ReplaceAIPlanningRequest(AIPhase.Start);
-                for (int i = 0; i < 10 && contexts.aI.aIPlanningRequest.phase != AIPhase.Finished; i++)
-                    systems.Execute();
-                Assert.Equal(AIPhase.Finished, contexts.aI.aIPlanningRequest.phase);
+                Plan(systems);
                 Assert.Equal(target.contextLinkCombat.id, agent.agentBehaviorBlackboard.targetId);
 
                 var move = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Single(a => a.dataKeyAction.s == "ai_move");
@@ -116,11 +135,41 @@ namespace Tests.AI
             }
             finally
             {
-                systems.DeactivateReactiveSystems();
-                foreach (var e in contexts.aI.GetEntities())
-                    e.Destroy();
-                IDUtility.GetLinkedPilot(target).Destroy();
-                target.Destroy();
+                Cleanup(systems, target);
+            }
+        }
+    
+        [Fact]
+        public void AIUnitPlansAnAttackOnTheEnemyInItsWeaponRange()
+        {
+            Floor(5, 1);
+            EquipmentData.Write("action", "ai_fire", "dataUI: {}\ndataCore: {trackType: Secondary, durationType: Data, duration: 1.5}\ndataEquipment: {partSocket: ai_body}\n" +
+                "dataAI: {possibleActionTypes: [{aiActionType: AttackMain, weightType: DataConstant, weightConstant: 1}]}\n");
+            Behavior("ai_shoot", "m_treeRoot: !BTAction_UseEquipment\n  m_actionType: AttackMain\n  m_targetIDSource: !VariableSource_BlackboardTargetID {}\n");
+            var contexts = CombatUnit.Contexts;
+            var systems = new CombatAISystems(contexts);
+            using var ai = AIUnit("ai_shoot", At(0, 0));
+            // The weapon's best range is up to 9 metres: the near enemy is in it, the far one is not.
+            ai.parts["ai_body"].AddEffectivenessData(1f, 5f, new Vector4(0f, 0f, 9f, 30f), 1f, Vector4.zero);
+            var near = Enemy(At(2, 0));
+            var far = Enemy(At(4, 0));
+            Actions();
+            contexts.combat.ReplaceCurrentTurn(0);
+            contexts.combat.ReplaceTurnLength(5);
+            try
+            {
+                systems.Execute();
+                Plan(systems);
+
+                var fire = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Where(a => a.dataKeyAction.s == "ai_fire").OrderBy(a => a.startTime.f).ToList();
+                // It fires at once and again one planning step (0.1 s) after each shot ends, all turn long.
+                Assert.Equal(new[] { 0f, 1.6f, 3.2f, 4.8f }, fire.Select(a => (float)System.Math.Round(a.startTime.f, 3)));
+                Assert.All(fire, a => Assert.Equal(near.contextLinkCombat.id, a.targetedEntity.combatID));
+                Assert.Equal(ai.parts["ai_body"].id.id, fire[0].activeEquipmentPart.equipmentID);
+            }
+            finally
+            {
+                Cleanup(systems, near, far);
             }
         }
     }
