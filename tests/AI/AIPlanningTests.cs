@@ -42,33 +42,42 @@ namespace Tests.AI
             unit.combat.AddMovementSpeedCurrent(6f);
             unit.combat.isUnitUncrewed = true;
             unit.combat.isAIControllable = true;
+            Actions();
             return unit;
         }
 
-        /// <summary>A piloted player unit as the AI's targeting sees it: functional, of the Phantoms, in combat.</summary>
-        internal static PersistentEntity Enemy(Vector3 position)
+        /// <summary>
+        /// A bare unit as the AI sees it: functional, of a faction, in combat. With a behaviour it
+        /// is an uncrewed AI unit; without, a piloted one.
+        /// </summary>
+        internal static PersistentEntity Unit(string faction, Vector3 position, string behavior = null)
         {
             var contexts = CombatUnit.Contexts;
             var persistent = contexts.persistent.CreateEntity();
             persistent.isFunctional = true;
-            persistent.AddFaction("Phantoms");
+            persistent.AddFaction(faction);
             persistent.AddDataKeyUnitClass("mech");
-            persistent.AddDataLinkUnitBlueprint(new DataContainerUnitBlueprint());
-            persistent.AddEntityLinkPilot(contexts.persistent.CreateEntity().id.id);
+            persistent.AddDataLinkUnitBlueprint(new DataContainerUnitBlueprint { aiBehavior = behavior });
             var combat = contexts.combat.CreateEntity();
             combat.isUnitTag = true;
             combat.AddContextLinkPersistent(persistent.id.id);
             combat.AddPosition(position);
             combat.AddMovementSpeedCurrent(6f);
             persistent.AddContextLinkCombat(combat.id.id);
+            if (behavior == null)
+                persistent.AddEntityLinkPilot(contexts.persistent.CreateEntity().id.id);
+            else
+                combat.isUnitUncrewed = combat.isAIControllable = true;
             return persistent;
         }
+
+        internal static PersistentEntity Enemy(Vector3 position) => Unit("Phantoms", position);
 
         /// <summary>
         /// Loads the action library, leaving out the bare entries other parts' tests write there
         /// (no UI block, which every action of the game has and the availability check reads).
         /// </summary>
-        internal static void Actions()
+        static void Actions()
         {
             DataMultiLinker<DataContainerAction>.LoadData();
             var data = DataMultiLinker<DataContainerAction>.data;
@@ -98,10 +107,10 @@ namespace Tests.AI
             systems.DeactivateReactiveSystems();
             foreach (var e in CombatUnit.Contexts.aI.GetEntities())
                 e.Destroy();
-            foreach (var enemy in enemies)
+            foreach (var unit in enemies)
             {
-                IDUtility.GetLinkedPilot(enemy).Destroy();
-                enemy.Destroy();
+                IDUtility.GetLinkedPilot(unit)?.Destroy();
+                unit.Destroy();
             }
         }
 
@@ -116,7 +125,6 @@ namespace Tests.AI
             var systems = new CombatAISystems(contexts);
             using var ai = AIUnit("ai_approach", At(0, 0));
             var target = Enemy(At(4, 0));
-            Actions();
             contexts.combat.ReplaceCurrentTurn(0);
             contexts.combat.ReplaceTurnLength(5);
             try
@@ -153,7 +161,6 @@ namespace Tests.AI
             ai.parts["ai_body"].AddEffectivenessData(1f, 5f, new Vector4(0f, 0f, 9f, 30f), 1f, Vector4.zero);
             var near = Enemy(At(2, 0));
             var far = Enemy(At(4, 0));
-            Actions();
             contexts.combat.ReplaceCurrentTurn(0);
             contexts.combat.ReplaceTurnLength(5);
             try
@@ -170,6 +177,47 @@ namespace Tests.AI
             finally
             {
                 Cleanup(systems, near, far);
+            }
+        }
+    
+        [Fact]
+        public void TargetsAreChosenByProfileFromDataStricterProfilesFirstAndOnlyAmongFightingEnemies()
+        {
+            // The first profile spreads targets (an enemy already chosen counts -100), the second,
+            // of higher priority, picks first; both prefer near enemies.
+            EquipmentData.Write("ai_targeting_profile", "ai_spread", "values: {Distance: -1, TargetedCount: -100}\n");
+            EquipmentData.Write("ai_targeting_profile", "ai_first", "priority: 5\nvalues: {Distance: -1}\n");
+            DataMultiLinker<DataContainerAITargetingProfile>.LoadData();
+            Behavior("ai_idle", "m_treeRoot: !Condition_Fixed {}\n");
+            var contexts = CombatUnit.Contexts;
+            var systems = new CombatAISystems(contexts);
+            using var spread = AIUnit("ai_idle", At(0, 0));
+            spread.combat.AddAITargetingProfileKey("AI_Spread");
+            var first = Unit("Invaders", At(0, 0), "ai_idle");
+            var firstCombat = IDUtility.GetLinkedCombatEntity(first);
+            firstCombat.AddAITargetingProfileKey("ai_first");
+            var near = Enemy(At(1, 0));
+            var far = Enemy(At(3, 0));
+            // Nearer still, but out of the fight: a knocked out pilot, a hidden unit, a wreck.
+            var knockedOut = Enemy(At(0, 1));
+            IDUtility.GetLinkedPilot(knockedOut).isKnockedOut = true;
+            var hidden = Enemy(At(0, 1));
+            IDUtility.GetLinkedCombatEntity(hidden).isHidden = true;
+            var wreck = Enemy(At(0, 1));
+            wreck.isFunctional = false;
+            contexts.combat.ReplaceCurrentTurn(0);
+            contexts.combat.ReplaceTurnLength(5);
+            try
+            {
+                systems.Execute();
+                Plan(systems);
+                int TargetOf(CombatEntity unit) => contexts.aI.GetEntitiesWithContextLinkCombat(unit.id.id).Single().agentBehaviorBlackboard.targetId;
+                Assert.Equal(near.contextLinkCombat.id, TargetOf(firstCombat));
+                Assert.Equal(far.contextLinkCombat.id, TargetOf(spread.combat));
+            }
+            finally
+            {
+                Cleanup(systems, first, near, far, knockedOut, hidden, wreck);
             }
         }
     }
