@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PhantomBrigade;
+using PhantomBrigade.AI.BT;
 using PhantomBrigade.AI.Components;
 using PhantomBrigade.AI.Systems;
 using PhantomBrigade.Data;
@@ -19,11 +20,12 @@ namespace Tests.AI
         static Vector3 At(int x, int z) => new Vector3(x, 1, z) * g; // standing on the floor at height 0
 
         /// <summary>A floor of x by z points, scanned into the nav graph the way a combat start does.</summary>
-        internal static void Floor(int x, int z)
+        internal static void Floor(int x, int z, params Vector3Int[] blocks)
         {
             EquipmentData.Write("Settings", "area", "horizontalCost: 10\ndiagonalCost: 14\njumpUpCost: 30\njumpDownCost: 20\n");
             DataLinker<DataContainerSettingsArea>.LoadData();
-            AreaTests.Load(new Vector3Int(x, 2, z), from i in Enumerable.Range(0, x) from k in Enumerable.Range(0, z) select new Vector3Int(i, 0, k));
+            File.Delete(Path.Combine(Application.dataPath, "Configs", "Data", "Settings", "area.yaml"));
+            AreaTests.Load(new Vector3Int(x, 3, z), (from i in Enumerable.Range(0, x) from k in Enumerable.Range(0, z) select new Vector3Int(i, 0, k)).Concat(blocks));
             var contexts = new Contexts();
             var pathfinding = new PhantomBrigade.Combat.Systems.CombatPathfindingSystem(contexts);
             pathfinding.Initialize();
@@ -218,6 +220,55 @@ namespace Tests.AI
             finally
             {
                 Cleanup(systems, first, near, far, knockedOut, hidden, wreck);
+            }
+        }
+    
+        [Fact]
+        public void EachAIUnitIsBoundOneAgentWithItsBehaviourWhichIsDroppedWithTheUnit()
+        {
+            Behavior("ai_a", "m_treeRoot: !Condition_Fixed {}\n");
+            Behavior("ai_b", "m_treeRoot: !Condition_Fixed {m_result: true}\n");
+            var contexts = CombatUnit.Contexts;
+            var systems = new CombatAISystems(contexts);
+            using var plain = AIUnit("ai_a", At(0, 0));
+            var keyedUnit = Unit("Invaders", At(1, 0), "ai_a");
+            var keyed = IDUtility.GetLinkedCombatEntity(keyedUnit);
+            keyed.AddAIBehaviorKey("ai_b"); // the unit's own key wins over its blueprint's
+            var unknownUnit = Unit("Invaders", At(2, 0), "ai_none");
+            var unknown = IDUtility.GetLinkedCombatEntity(unknownUnit);
+            var orphan = contexts.combat.CreateEntity(); // no persistent unit to read a behaviour from
+            orphan.isAIControllable = true;
+            try
+            {
+                systems.Execute();
+                AIEntity Agent(CombatEntity unit) => contexts.aI.GetEntitiesWithContextLinkCombat(unit.id.id).Single();
+                Assert.Equal("ai_a", Agent(plain.combat).agentBehaviorTree.t.Name);
+                Assert.Equal(plain.persistent.id.id, Agent(plain.combat).contextLinkPersistent.id);
+                Assert.Equal("ai_b", Agent(keyed).agentBehaviorTree.t.Name);
+                Assert.Equal(BTStatus.Success, Agent(keyed).agentBehaviorTree.t.Tick(Agent(keyed)));
+                Assert.False(Agent(unknown).hasAgentBehaviorTree);
+                Assert.False(Agent(unknown).isDestroyed);
+                Assert.True(Agent(orphan).isDestroyed);
+
+                // Flagging the unit again binds no second agent; releasing it drops its agent.
+                plain.combat.isAIControllable = false;
+                plain.combat.isAIControllable = true;
+                systems.Execute();
+                Assert.False(Agent(plain.combat).isDestroyed);
+                plain.combat.isAIControllable = false;
+                systems.Execute();
+                Assert.True(Agent(plain.combat).isDestroyed);
+
+                // A unit gone from combat loses its agent at the next release of any unit.
+                var keyedAgent = Agent(keyed);
+                keyed.Destroy();
+                unknown.isAIControllable = false;
+                systems.Execute();
+                Assert.True(keyedAgent.isDestroyed);
+            }
+            finally
+            {
+                Cleanup(systems, keyedUnit, unknownUnit);
             }
         }
     }
