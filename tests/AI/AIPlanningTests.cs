@@ -34,7 +34,10 @@ namespace Tests.AI
             Object.DestroyImmediate(contexts.combat.pathfindingLink.pathfinder.gameObject);
         }
 
-        /// <summary>An AI unit of the Invaders at a place, running the behaviour; Dispose clears the combat side.</summary>
+        /// <summary>
+        /// An AI unit of the Invaders at a place, running the behaviour, with a move action of its
+        /// speed (6); Dispose clears the combat side.
+        /// </summary>
         internal static CombatUnit AIUnit(string behavior, Vector3 position)
         {
             var unit = new CombatUnit("ai_mech", new Dictionary<string, float>(), ("ai_body", 100f, 0f, 1));
@@ -44,6 +47,8 @@ namespace Tests.AI
             unit.combat.AddMovementSpeedCurrent(6f);
             unit.combat.isUnitUncrewed = true;
             unit.combat.isAIControllable = true;
+            EquipmentData.Write("action", "ai_move", "dataUI: {}\ndataCore: {trackType: Primary, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n" +
+                "dataAI: {possibleActionTypes: [{aiActionType: Move, weightType: DataConstant, weightConstant: 1}]}\n");
             Actions();
             return unit;
         }
@@ -120,8 +125,6 @@ namespace Tests.AI
         public void AIUnitBoundToAnApproachBehaviourPlansAMoveTowardsItsEnemy()
         {
             Floor(5, 1);
-            EquipmentData.Write("action", "ai_move", "dataUI: {}\ndataCore: {trackType: Primary, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n" +
-                "dataAI: {possibleActionTypes: [{aiActionType: Move, weightType: DataConstant, weightConstant: 1}]}\n");
             Behavior("ai_approach", "m_treeRoot: !BTAction_MoveApproach\n  m_targetSource: !VariableSource_BlackboardTarget {}\n");
             var contexts = CombatUnit.Contexts;
             var systems = new CombatAISystems(contexts);
@@ -150,15 +153,20 @@ namespace Tests.AI
         }
     
         [Fact]
-        public void AIUnitPlansAnAttackOnTheEnemyInItsWeaponRange()
+        public void AIUnitClosesOnTheEnemyInItsWeaponRangeAndAttacksItOnceNearEnough()
         {
             Floor(5, 1);
             EquipmentData.Write("action", "ai_fire", "dataUI: {}\ndataCore: {trackType: Secondary, durationType: Data, duration: 1.5}\ndataEquipment: {partSocket: ai_body}\n" +
                 "dataAI: {possibleActionTypes: [{aiActionType: AttackMain, weightType: DataConstant, weightConstant: 1}]}\n");
-            Behavior("ai_shoot", "m_treeRoot: !BTAction_UseEquipment\n  m_actionType: AttackMain\n  m_targetIDSource: !VariableSource_BlackboardTargetID {}\n");
+            // Fire when within 4 metres of the target, else approach it; checked afresh at each step.
+            Behavior("ai_attack", "m_treeRoot: !PhantomBrigade.AI.BT.Nodes.BTComposite_Selector\n  m_dynamic: true\n  m_children:\n" +
+                "  - !PhantomBrigade.AI.BT.Nodes.BTComposite_Sequence\n    m_children:\n" +
+                "    - !BTCondition_CheckRangeTo {m_targetSource: !VariableSource_BlackboardTarget {}, m_checkType: LessOrEqualTo, m_checkThreshold: 4}\n" +
+                "    - !BTAction_UseEquipment {m_actionType: AttackMain, m_targetIDSource: !VariableSource_BlackboardTargetID {}}\n" +
+                "  - !BTAction_MoveApproach {m_targetSource: !VariableSource_BlackboardTarget {}}\n");
             var contexts = CombatUnit.Contexts;
             var systems = new CombatAISystems(contexts);
-            using var ai = AIUnit("ai_shoot", At(0, 0));
+            using var ai = AIUnit("ai_attack", At(0, 0));
             // The weapon's best range is up to 9 metres: the near enemy is in it, the far one is not.
             ai.parts["ai_body"].AddEffectivenessData(1f, 5f, new Vector4(0f, 0f, 9f, 30f), 1f, Vector4.zero);
             var near = Enemy(At(2, 0));
@@ -170,9 +178,13 @@ namespace Tests.AI
                 systems.Execute();
                 Plan(systems);
 
-                var fire = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Where(a => a.dataKeyAction.s == "ai_fire").OrderBy(a => a.startTime.f).ToList();
-                // It fires at once and again one planning step (0.1 s) after each shot ends, all turn long.
-                Assert.Equal(new[] { 0f, 1.6f, 3.2f, 4.8f }, fire.Select(a => (float)System.Math.Round(a.startTime.f, 3)));
+                var actions = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id);
+                var move = actions.Single(a => a.dataKeyAction.s == "ai_move");
+                Assert.Equal(new[] { At(0, 0), At(1, 0) }, move.movementPath.points);
+                var fire = actions.Where(a => a.dataKeyAction.s == "ai_fire").OrderBy(a => a.startTime.f).ToList();
+                // The step after it sets off (0.1 s), the place it is going to is in reach: it fires on
+                // the move, and again one planning step after each shot ends.
+                Assert.Equal(new[] { 0.1f, 1.7f, 3.3f, 4.9f }, fire.Select(a => (float)System.Math.Round(a.startTime.f, 3)));
                 Assert.All(fire, a => Assert.Equal(near.contextLinkCombat.id, a.targetedEntity.combatID));
                 Assert.Equal(ai.parts["ai_body"].id.id, fire[0].activeEquipmentPart.equipmentID);
             }
