@@ -109,9 +109,12 @@ namespace Tests.AI
             Assert.Equal(AIPhase.Finished, ai.aIPlanningRequest.phase);
         }
 
-        internal static void Cleanup(CombatAISystems systems, params PersistentEntity[] enemies)
+        internal static void Cleanup(global::Entitas.ISystem systems, params PersistentEntity[] enemies)
         {
-            systems.DeactivateReactiveSystems();
+            if (systems is global::Entitas.Systems feature)
+                feature.DeactivateReactiveSystems();
+            else
+                ((global::Entitas.IReactiveSystem)systems).Deactivate();
             foreach (var e in CombatUnit.Contexts.aI.GetEntities())
                 e.Destroy();
             foreach (var unit in enemies)
@@ -281,6 +284,47 @@ namespace Tests.AI
             finally
             {
                 Cleanup(systems, keyedUnit, unknownUnit);
+            }
+        }
+    
+        [Fact]
+        public void AReplanRequestStartsPlanningAfterAMomentUnlessPlanningIsOffOrLeftToThePlayer()
+        {
+            var contexts = CombatUnit.Contexts;
+            var replan = new CombatAIReplanSystem(contexts);
+            string path = Path.Combine(Application.dataPath, "Configs", "Data", "Settings", "ai.yaml");
+            try
+            {
+                void Request(string settings)
+                {
+                    EquipmentData.Write("Settings", "ai", settings + "\n");
+                    DataLinker<DataContainerSettingsAI>.LoadData();
+                    contexts.aI.isFullReplanningRequest = true;
+                    replan.Execute();
+                    Assert.False(contexts.aI.isFullReplanningRequest); // taken, so a new request triggers again
+                }
+                void Wait() // the delay is in real seconds
+                {
+                    PlayerLoopRunner.Step();
+                    System.Threading.Thread.Sleep(250);
+                    PlayerLoopRunner.Step();
+                }
+
+                Request("aiReplan: false");
+                Request("{aiReplan: true, allowAIControlByPlayer: true}");
+                Wait();
+                Assert.False(contexts.aI.hasAIPlanningRequest);
+                Request("aiReplan: true");
+                PlayerLoopRunner.Step();
+                Assert.False(contexts.aI.hasAIPlanningRequest);
+                Wait();
+                Assert.Equal(AIPhase.Start, contexts.aI.aIPlanningRequest.phase);
+            }
+            finally
+            {
+                File.Delete(path);
+                DataLinker<DataContainerSettingsAI>.LoadData();
+                Cleanup(replan);
             }
         }
     }
