@@ -125,14 +125,24 @@ namespace Tests.AI
         }
 
         [Fact]
-        public void AIUnitBoundToAnApproachBehaviourPlansAMoveTowardsItsEnemy()
+        public void AIUnitsPlanMovesTowardTheirEnemyToApproachAndAwayToRetreat()
         {
-            Floor(5, 1);
+            Floor(5, 2);
             Behavior("ai_approach", "m_treeRoot: !BTAction_MoveApproach\n  m_targetSource: !VariableSource_BlackboardTarget {}\n");
+            // Retreat a node at a time, searching up to 3 nodes away, until the unit's own time in the turn.
+            Behavior("ai_retreat", "m_treeRoot: !BTAction_RetreatFromTarget\n  m_targetSource: !VariableSource_BlackboardTarget {}\n" +
+                "  m_searchNSteps: 3\n  m_threshold: !VariableSource_IndividualTimeOffset {}\n");
+            // Each goes for the enemy nearest to it, so each follows its own cost table.
+            EquipmentData.Write("ai_targeting_profile", "ai_near", "values: {Distance: -1}\n");
+            DataMultiLinker<DataContainerAITargetingProfile>.LoadData();
             var contexts = CombatUnit.Contexts;
             var systems = new CombatAISystems(contexts);
             using var ai = AIUnit("ai_approach", At(0, 0));
+            ai.combat.AddAITargetingProfileKey("ai_near");
+            var retreating = Unit("Invaders", At(3, 1), "ai_retreat");
+            IDUtility.GetLinkedCombatEntity(retreating).AddAITargetingProfileKey("ai_near");
             var target = Enemy(At(4, 0));
+            var other = Enemy(At(4, 1));
             contexts.combat.ReplaceCurrentTurn(0);
             contexts.combat.ReplaceTurnLength(5);
             try
@@ -140,21 +150,23 @@ namespace Tests.AI
                 systems.Execute();
                 var agent = contexts.aI.GetEntitiesWithContextLinkCombat(ai.combat.id.id).Single();
                 Assert.Equal("ai_approach", agent.agentBehaviorTree.t.Name);
+                contexts.aI.GetEntitiesWithContextLinkCombat(retreating.contextLinkCombat.id).Single().ReplaceAgentBlackboardIndividualTimeOffset(4.9f);
 
                 Plan(systems);
                 Assert.Equal(target.contextLinkCombat.id, agent.agentBehaviorBlackboard.targetId);
-
-                var move = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Single(a => a.dataKeyAction.s == "ai_move");
+                ActionEntity Move(int unit) => contexts.action.GetEntitiesWithActionOwner(unit).Single(a => a.dataKeyAction.s == "ai_move");
                 // Node by node along the floor, at the unit's speed of 6: 12 metres in 2 seconds.
-                Assert.Equal(Enumerable.Range(0, 5).Select(x => At(x, 0)), move.movementPath.points);
-                Assert.Equal(2f, move.duration.f, 3);
+                Assert.Equal(Enumerable.Range(0, 5).Select(x => At(x, 0)), Move(ai.combat.id.id).movementPath.points);
+                Assert.Equal(2f, Move(ai.combat.id.id).duration.f, 3);
+                // The other goes off to the place farthest from its enemy.
+                Assert.Equal(new[] { At(3, 1), At(2, 1), At(1, 0), At(0, 0) }, Move(retreating.contextLinkCombat.id).movementPath.points);
             }
             finally
             {
-                Cleanup(systems, target);
+                Cleanup(systems, target, other, retreating);
             }
         }
-    
+
         [Fact]
         public void AIUnitClosesOnTheEnemyInItsWeaponRangeAndAttacksItOnceNearEnough()
         {

@@ -81,9 +81,9 @@ namespace PhantomBrigade.AI.BT.Nodes
 
             var start = AIUtility.GetPlannedPosition(p_myEntity);
             bool movementRestricted = AIUtility.GetIsMovementRestricted(p_myEntity);
-            // The cost graph is built around the target position, so an invalid area material
-            // there blocks the retreat and no path is searched.
-            if (AINavigationService.ins.RequestCostGraph(targetPos, movementRestricted) == AINavigationService.RequestStatus.Failed)
+            // The cost graph is built around the target position; while it is still being built
+            // the retreat is blocked and no path is searched.
+            if (AINavigationService.ins.RequestCostGraph(targetPos, movementRestricted) == AINavigationService.RequestStatus.Busy)
             {
                 return BTStatus.Blocked;
             }
