@@ -63,7 +63,7 @@ namespace PhantomBrigade.AI.BT.Nodes
             var myPos = AIUtility.GetPlannedPosition(p_myEntity);
             var restricted = AIUtility.GetIsMovementRestricted(p_myEntity);
 
-            // A Blocked request result ends this update with Blocked, before any move is
+            // A cost table still being built ends this update with Blocked, before any move is
             // suggested.
             if (AINavigationService.ins.RequestCostGraph(targetPos, restricted, false) == AINavigationService.RequestStatus.Busy)
                 return BTStatus.Blocked;
