@@ -277,6 +277,11 @@ namespace Tests.AI
                 Assert.False(Agent(unknown).isDestroyed);
                 Assert.True(Agent(orphan).isDestroyed);
 
+                // A scenario function swaps a unit's behaviour; a name that loads nothing keeps it.
+                new PhantomBrigade.Functions.CombatUnitBehaviorChange { behaviourName = "ai_b" }.Run(plain.persistent);
+                new PhantomBrigade.Functions.CombatUnitBehaviorChange { behaviourName = "ai_none" }.Run(plain.persistent);
+                Assert.Equal("ai_b", Agent(plain.combat).agentBehaviorTree.t.Name);
+
                 // Flagging the unit again binds no second agent; releasing it drops its agent.
                 plain.combat.isAIControllable = false;
                 plain.combat.isAIControllable = true;
