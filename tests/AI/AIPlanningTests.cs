@@ -168,6 +168,36 @@ namespace Tests.AI
         }
 
         [Fact]
+        public void AIUnitStrafesSidewaysAroundItsEnemy()
+        {
+            Floor(3, 3);
+            // The places it strafes to are the enemy's bearing turned a quarter either way.
+            EquipmentData.Write("Settings", "ai", "strafeAngle: 90\n");
+            DataLinker<DataContainerSettingsAI>.LoadData();
+            File.Delete(Path.Combine(Application.dataPath, "Configs", "Data", "Settings", "ai.yaml"));
+            Behavior("ai_strafe", "m_treeRoot: !BTAction_MoveStrafe {m_targetSource: !VariableSource_BlackboardTarget {}}\n");
+            var contexts = CombatUnit.Contexts;
+            var systems = new CombatAISystems(contexts);
+            using var ai = AIUnit("ai_strafe", At(0, 0));
+            var target = Enemy(At(2, 0));
+            contexts.combat.ReplaceCurrentTurn(0);
+            contexts.combat.ReplaceTurnLength(5);
+            try
+            {
+                systems.Execute();
+                Plan(systems);
+                // One side is off the floor, so it goes to the other, then back across as the bearing turns.
+                var move = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Single(a => a.dataKeyAction.s == "ai_move");
+                Assert.Equal(new[] { At(0, 0), At(0, 1), At(0, 2), At(0, 1), At(0, 0) }, move.movementPath.points);
+            }
+            finally
+            {
+                DataLinker<DataContainerSettingsAI>.LoadData();
+                Cleanup(systems, target);
+            }
+        }
+
+        [Fact]
         public void AIUnitClosesOnTheEnemyInItsWeaponRangeAndAttacksItOnceNearEnough()
         {
             Floor(5, 1);

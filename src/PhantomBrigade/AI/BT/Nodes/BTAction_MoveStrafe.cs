@@ -182,9 +182,9 @@ namespace PhantomBrigade.AI.BT.Nodes
             Vector3 plannedPosition = AIUtility.GetPlannedPosition(p_myEntity);
             Vector3 target = useRight ? m_rightTargetPos : m_leftTargetPos;
 
-            // don't bother moving if target position is invalid
+            // don't bother moving until the cost table for the target position is built
             bool movementRestricted = AIUtility.GetIsMovementRestricted(p_myEntity);
-            if (AINavigationService.ins.RequestCostGraph(target, movementRestricted) == AINavigationService.RequestStatus.Failed)
+            if (AINavigationService.ins.RequestCostGraph(target, movementRestricted) == AINavigationService.RequestStatus.Busy)
             {
                 return BTStatus.Blocked;
             }
