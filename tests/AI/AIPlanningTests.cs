@@ -49,7 +49,7 @@ namespace Tests.AI
             unit.combat.isAIControllable = true;
             EquipmentData.Write("action", "ai_move", "dataUI: {}\ndataCore: {trackType: Primary, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n" +
                 "dataAI: {possibleActionTypes: [{aiActionType: Move, weightType: DataConstant, weightConstant: 1}]}\n");
-            Actions();
+            DataMultiLinker<DataContainerAction>.LoadData();
             return unit;
         }
 
@@ -79,18 +79,6 @@ namespace Tests.AI
         }
 
         internal static PersistentEntity Enemy(Vector3 position) => Unit("Phantoms", position);
-
-        /// <summary>
-        /// Loads the action library, leaving out the bare entries other parts' tests write there
-        /// (no UI block, which every action of the game has and the availability check reads).
-        /// </summary>
-        static void Actions()
-        {
-            DataMultiLinker<DataContainerAction>.LoadData();
-            var data = DataMultiLinker<DataContainerAction>.data;
-            foreach (var key in data.Where(kv => kv.Value.dataUI == null).Select(kv => kv.Key).ToList())
-                data.Remove(key);
-        }
 
         internal static void Behavior(string name, string yaml)
         {

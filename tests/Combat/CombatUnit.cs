@@ -61,7 +61,7 @@ namespace Tests.Combat
             // The crash action a crashing unit gets in place of its plans.
             folder = Path.Combine(Application.dataPath, "Configs", "Data", "action");
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "crash.yaml"), "dataCore:\n  trackType: Double\n  locking: true\n  duration: 2\n");
+            File.WriteAllText(Path.Combine(folder, "crash.yaml"), "dataUI: {}\ndataCore:\n  trackType: Double\n  locking: true\n  duration: 2\n");
             DataMultiLinker<DataContainerAction>.LoadData();
 
             var blueprint = new DataContainerUnitBlueprint { sockets = new Dictionary<string, DataBlockUnitBlueprintSocket>() };
