@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using System.IO;
+using PhantomBrigade;
+using PhantomBrigade.Data;
+using PhantomBrigade.Game.Systems;
+using UnityEngine;
+using Xunit;
+using static Tests.Equipment.EquipmentData;
+
+namespace Tests.Game
+{
+    /// <summary>The game-wide systems of the "game" state and the utilities every context shares.</summary>
+    [Collection("Game")]
+    public class GameSystemsTests
+    {
+        private readonly Contexts contexts = FreshContexts();
+
+        [Fact]
+        public void TheStartLoadsTheLibrariesAndSettingsTheGameReads()
+        {
+            Write("resource", "gs_supplies", "priority: 1\n");
+            Write("Settings", "simulation", "logCombatRequests: true\n");
+            new DataLinkerInitSystem(contexts).Initialize();
+
+            Assert.NotNull(DataMultiLinker<DataContainerResource>.GetEntry("gs_supplies"));
+            Assert.True(DataShortcuts.sim.logCombatRequests);
+        }
+
+        [Fact]
+        public void ADelayedActionRunsOnceAfterItsDelayInRealSeconds()
+        {
+            var system = new DelayedActionSystem(contexts);
+            int runs = 0;
+            var action = contexts.game.CreateEntity();
+            action.AddDelayedAction(0.05f, 0f, () => runs++);
+            var empty = contexts.game.CreateEntity();
+            empty.AddDelayedAction(0f, 0f, null);
+
+            Time.timeScale = 0f;
+            for (int i = 0; i < 5; i++)
+            {
+                PlayerLoopRunner.Step(0.02f);
+                system.Execute();
+                Assert.Equal(i >= 2 ? 1 : 0, runs);
+            }
+            Time.timeScale = 1f;
+            Assert.True(action.isDestroyed);
+            // Without a callback there is nothing to run, and the entity is left as it is.
+            Assert.False(empty.isDestroyed);
+        }
+
+        [Fact]
+        public void DebugMessagesOfAFrameAreLoggedTogetherAndConsumed()
+        {
+            var logged = new List<string>();
+            Application.LogCallback capture = (message, stack, type) => logged.Add(message);
+            bool enabled = Debug.unityLogger.logEnabled;
+            Debug.unityLogger.logEnabled = true;
+            Application.logMessageReceived += capture;
+            var system = new DebugMessageSystem(contexts);
+            var first = contexts.game.CreateEntity();
+            first.AddDebugMessage("first");
+            var second = contexts.game.CreateEntity();
+            second.AddDebugMessage("second");
+            system.Execute();
+            Application.logMessageReceived -= capture;
+            Debug.unityLogger.logEnabled = enabled;
+
+            Assert.Equal(new[] { "first\nsecond\n" }, logged.ConvertAll(m => m.Replace("\r", "")));
+            Assert.True(first.isDestroyed && second.isDestroyed);
+        }
+
+        [Fact]
+        public void UnitsDisposableOutsideCutscenesGoWithTheirEquipmentWhenTheCutsceneEnds()
+        {
+            MechLibrary();
+            contexts.game.ReplaceGameControllerStateCurrent("mainmenu");
+            var extra = Mech("gs_extra", "eq_frame_light", "eq_frame_heavy");
+            extra.isDisposableOutsideCutscene = true;
+            var kept = Mech("gs_kept", "eq_frame_light", "eq_frame_heavy");
+            var part = extra.GetPartInUnit("eq_torso");
+            var subsystem = System.Linq.Enumerable.First(EquipmentUtility.GetSubsystemsInPart(part));
+            var system = new CutsceneReactionSystem(contexts);
+
+            contexts.game.isCutsceneInProgress = true;
+            system.Execute();
+            Assert.False(extra.isDestroyed);
+
+            contexts.game.isCutsceneInProgress = false;
+            system.Execute();
+            Assert.True(extra.isDestroyed && part.isDestroyed && subsystem.isDestroyed);
+            Assert.False(kept.isDestroyed || kept.GetPartInUnit("eq_torso").isDestroyed);
+        }
+
+        [Fact]
+        public void GameEventsReachTheirSubscribersInOrderUntilCleared()
+        {
+            MechLibrary();
+            var heard = new List<string>();
+            System.Action<object> onStats = unit => heard.Add(((PersistentEntity)unit).nameInternal.s);
+            GameEventUtility.SubscribeToEventOnObject(GameEventObject.UnitStatsRefresh, onStats);
+            GameEventUtility.SubscribeToEventOnObject(GameEventObject.UnitStatsRefresh, null);
+            GameEventUtility.SubscribeToEventGeneral(GameEventGeneral.CampaignExit, () => heard.Add("exit 1"));
+            GameEventUtility.SubscribeToEventGeneral(GameEventGeneral.CampaignExit, () => heard.Add("exit 2"));
+
+            // Building a unit refreshes its stats, which the game announces.
+            UnitUtilities.CreatePersistentUnit("gs_unit", "eq_mech", null, "Player", true, 1);
+            GameEventUtility.OnEventGeneral(GameEventGeneral.CampaignExit);
+            GameEventUtility.OnEventGeneral(GameEventGeneral.CampaignStart);
+            GameEventUtility.ClearActions();
+            GameEventUtility.OnEventGeneral(GameEventGeneral.CampaignExit);
+
+            Assert.Equal(new[] { "gs_unit", "exit 1", "exit 2" }, heard);
+        }
+
+        [Fact]
+        public void EachContextNumbersItsEntitiesAndLinksAreFollowedAcrossContexts()
+        {
+            var unit = contexts.persistent.CreateEntity();
+            var site = contexts.overworld.CreateEntity();
+            var combatUnit = contexts.combat.CreateEntity();
+            unit.ReplaceNameInternal("gs_unit");
+            unit.ReplaceContextLinkOverworld(site.id.id);
+            unit.ReplaceContextLinkCombat(combatUnit.id.id);
+            site.ReplaceContextLinkPersistent(unit.id.id);
+            combatUnit.ReplaceContextLinkPersistent(unit.id.id);
+
+            Assert.Equal(unit.id.id, site.id.id);
+            Assert.Equal(unit.id.id, combatUnit.id.id);
+            Assert.NotEqual(unit.id.id, contexts.persistent.CreateEntity().id.id);
+            Assert.Same(site, unit.GetLinkedOverworldEntity());
+            Assert.Same(combatUnit, unit.GetLinkedCombatEntity());
+            Assert.Same(unit, site.GetLinkedPersistentEntity());
+            Assert.Same(unit, combatUnit.GetLinkedPersistentEntity());
+            Assert.Same(unit, "gs_unit".GetPersistentEntity());
+            Assert.True(IDUtility.IsPersistentIDValid(unit.id.id) && IDUtility.IsCombatIDValid(combatUnit.id.id));
+
+            // The sentinel, empty names and missing links resolve to nothing.
+            Assert.False(IDUtility.IsPersistentIDValid(IDUtility.invalidID) || IDUtility.IsCombatIDValid(IDUtility.invalidID));
+            Assert.Null(IDUtility.invalidID.ToCombatEntity());
+            Assert.Null("".GetPersistentEntity());
+            Assert.Null(contexts.persistent.CreateEntity().GetLinkedOverworldEntity());
+            contexts.combat.ReplaceUnitSelected(combatUnit.id.id);
+            Assert.Same(unit, IDUtility.GetSelectedPersistentEntity());
+            combatUnit.Destroy();
+            Assert.Equal(IDUtility.invalidID, IDUtility.GetSelectedCombatEntityID());
+        }
+
+        [Fact]
+        public void APlayerBaseIsFoundOnlyInALoadedCampaignAndForgottenWithIt()
+        {
+            contexts.game.ReplaceGameControllerStateCurrent("overworld");
+            Assert.False(IDUtility.IsGameLoaded());
+            Assert.Null(IDUtility.playerBasePersistent);
+
+            var playerBase = PlayerBase(contexts);
+            Assert.True(IDUtility.IsGameLoaded());
+            Assert.Same(playerBase, IDUtility.playerBasePersistent);
+            Assert.Same(playerBase.GetLinkedOverworldEntity(), IDUtility.playerBaseOverworld);
+
+            contexts.game.isTeardownOfCampaignRequested = true;
+            Assert.False(IDUtility.IsGameLoaded());
+            contexts.game.isTeardownOfCampaignRequested = false;
+            contexts.game.ReplaceGameControllerStateCurrent("mainmenu");
+            Assert.False(IDUtility.IsGameLoaded());
+
+            // Another save's base is found once the cache is reset.
+            var next = PlayerBase(FreshContexts());
+            Assert.Same(next, IDUtility.playerBasePersistent);
+        }
+
+        [Fact]
+        public void TheLanguageSettingSwitchesTheTextOfLoadedLibraries()
+        {
+            string text = Path.Combine(Application.dataPath, "Configs", "Text");
+            Write(Path.Combine(text, "Library"), "core", "name: English\n");
+            Write(Path.Combine(text, "Library", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Fuel\n  gs_fuel__text:\n    text: Burns\n");
+            Write(Path.Combine(text, "Localizations", "Francais"), "core", "name: Francais\n");
+            Write(Path.Combine(text, "Localizations", "Francais", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Carburant\n");
+            Write("resource", "gs_fuel", "priority: 1\n");
+            DataManagerText.LoadLibrary();
+            DataMultiLinker<DataContainerResource>.LoadData();
+            var fuel = DataMultiLinker<DataContainerResource>.GetEntry("gs_fuel");
+            Assert.Equal("Fuel", fuel.textName);
+
+            SettingImplementations.Game_Language(null, "Francais");
+            Assert.Equal(("Carburant", "Burns"), (fuel.textName, fuel.textDesc));
+            SettingImplementations.Game_Language(null, "francais");
+            Assert.Equal("Francais", DataManagerText.localizationKeyLast);
+
+            SettingImplementations.Game_Language(null, "english");
+            Assert.Null(DataManagerText.localizationKeyLast);
+            Assert.Equal("Fuel", fuel.textName);
+        }
+    }
+}
