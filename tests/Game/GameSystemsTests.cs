@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.IO;
 using PhantomBrigade;
 using PhantomBrigade.Data;
+using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Game.Systems;
+using PhantomBrigade.Persistent.Systems;
+using Tests.Overworld;
 using UnityEngine;
 using Xunit;
 using static Tests.Equipment.EquipmentData;
@@ -170,7 +173,34 @@ namespace Tests.Game
         }
 
         [Fact]
-        public void TheLanguageSettingSwitchesTheTextOfLoadedLibraries()
+        public void ACombatRequestIsTakenAndRememberedButCancelledWithoutItsSiteOrThePlayerBase()
+        {
+            contexts.persistent.ReplaceDataKeySave("gs_save");
+            var site = Campaign.Site("gs_site", "Invaders");
+            var systems = new PersistentSystems(contexts);
+            systems.Initialize();
+
+            contexts.persistent.ReplaceCombatRequest(false, "gs_scenario", 7, null, site.id.id, new HashSet<string> { "gs_mod" }, true);
+            systems.Execute();
+            var last = CombatRequestSystem.combatRequestLast;
+            Assert.False(contexts.persistent.hasCombatRequest);
+            Assert.Equal(("gs_scenario", 7, site.id.id, true), (last.scenarioKey, last.scenarioSeed, last.hostPersistentID, last.optional));
+            Assert.Equal(new[] { "gs_mod" }, last.modifiersActive);
+            Assert.False(site.isCombatParticipant || contexts.persistent.hasCombatSiteLink);
+
+            // A request from a host that is gone is dropped too; a destroyed entity goes at cleanup.
+            site.isDestroyed = true;
+            contexts.persistent.ReplaceCombatRequest(false, "gs_scenario", 0, null, IDUtility.invalidID, null, false);
+            systems.Execute();
+            systems.Cleanup();
+            Assert.False(contexts.persistent.hasCombatRequest || contexts.persistent.hasCombatSiteLink);
+            Assert.Equal((IDUtility.invalidID, 0), (last.hostPersistentID, last.modifiersActive.Count));
+            Assert.False(site.isEnabled);
+            systems.DeactivateReactiveSystems();
+        }
+
+        [Fact]
+        public void TheChosenLanguageIsKeptInTheSettingsAndSwitchesTheTextOfLoadedLibraries()
         {
             string text = Path.Combine(Application.dataPath, "Configs", "Text");
             Write(Path.Combine(text, "Library"), "core", "name: English\n");
@@ -178,19 +208,27 @@ namespace Tests.Game
             Write(Path.Combine(text, "Localizations", "Francais"), "core", "name: Francais\n");
             Write(Path.Combine(text, "Localizations", "Francais", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Carburant\n");
             Write("resource", "gs_fuel", "priority: 1\n");
+            Write("game_setting", "game_language", "mode: String\nvalueDefault: English\n");
             DataManagerText.LoadLibrary();
             DataMultiLinker<DataContainerResource>.LoadData();
+            DataMultiLinker<DataContainerGameSetting>.LoadData();
             var fuel = DataMultiLinker<DataContainerResource>.GetEntry("gs_fuel");
             Assert.Equal("Fuel", fuel.textName);
 
-            SettingImplementations.Game_Language(null, "Francais");
+            SettingUtility.LoadData();
+            SettingUtility.GetSelections()["game_language"] = "Francais";
+            SettingUtility.SaveData();
+            // The next run reads the choice back and applies it.
+            SettingUtility.LoadData();
+            SettingUtility.ApplyOption("game_language", true);
             Assert.Equal(("Carburant", "Burns"), (fuel.textName, fuel.textDesc));
-            SettingImplementations.Game_Language(null, "francais");
+            SettingUtility.ApplyOption("game_language", "francais");
             Assert.Equal("Francais", DataManagerText.localizationKeyLast);
 
-            SettingImplementations.Game_Language(null, "english");
+            SettingUtility.ApplyOption("game_language", "english");
             Assert.Null(DataManagerText.localizationKeyLast);
             Assert.Equal("Fuel", fuel.textName);
+            File.Delete(Path.Combine(Application.dataPath, "Configs", "Data", "game_setting", "game_language.yaml"));
         }
     }
 }
