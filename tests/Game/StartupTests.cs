@@ -27,6 +27,8 @@ namespace Tests.Game
             Directory.CreateDirectory(settings);
             File.WriteAllText(Path.Combine(settings, "debug.yaml"), "log: true\n");
             DataLinker<DataContainerSettingsDebug>.LoadData();
+            // The sessions counted by earlier runs.
+            PlayerPrefs.SetInt("sessionID", 41);
             Application.logMessageReceivedThreaded += (message, stack, type) =>
             {
                 if (type != LogType.Log && type != LogType.Warning && Environment.CurrentManagedThreadId == stepThread)
@@ -106,6 +108,13 @@ namespace Tests.Game
             Assert.Equal(new[] { "game", "gameLate", "mainmenu" }, Stack());
             Assert.True(IDUtility.IsGameState("mainmenu"));
             Assert.Empty(faults);
+        }
+
+        [Fact]
+        public void EachStartCountsOneMoreSessionThanTheRunsBefore()
+        {
+            Frames(1);
+            Assert.Equal(42, PlayerPrefs.GetInt("sessionID"));
         }
     }
 }
