@@ -136,6 +136,12 @@ namespace Tests.Game
             Assert.Same(unit, site.GetLinkedPersistentEntity());
             Assert.Same(unit, combatUnit.GetLinkedPersistentEntity());
             Assert.Same(unit, "gs_unit".GetPersistentEntity());
+            combatUnit.isUnitTag = true;
+            contexts.aI.CreateEntity().ReplaceContextLinkCombat(combatUnit.id.id);
+            var agent = contexts.aI.CreateEntity();
+            agent.ReplaceContextLinkCombat(combatUnit.id.id);
+            agent.Agent = true;
+            Assert.Same(agent, combatUnit.GetLinkedAIAgent());
             Assert.True(IDUtility.IsPersistentIDValid(unit.id.id) && IDUtility.IsCombatIDValid(combatUnit.id.id));
 
             // The sentinel, empty names and missing links resolve to nothing.
@@ -202,18 +208,23 @@ namespace Tests.Game
         [Fact]
         public void TheChosenLanguageIsKeptInTheSettingsAndSwitchesTheTextOfLoadedLibraries()
         {
-            string text = Path.Combine(Application.dataPath, "Configs", "Text");
-            Write(Path.Combine(text, "Library"), "core", "name: English\n");
-            Write(Path.Combine(text, "Library", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Fuel\n  gs_fuel__text:\n    text: Burns\n");
-            Write(Path.Combine(text, "Localizations", "Francais"), "core", "name: Francais\n");
-            Write(Path.Combine(text, "Localizations", "Francais", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Carburant\n");
+            string folder = Path.Combine(Application.dataPath, "Configs", "Text");
+            Write(Path.Combine(folder, "Library"), "core", "name: English\n");
+            Write(Path.Combine(folder, "Library", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Fuel\n  gs_fuel__text:\n    text: Burns\n");
+            Write(Path.Combine(folder, "Localizations", "Francais"), "core", "name: Francais\n");
+            Write(Path.Combine(folder, "Localizations", "Francais", "Sectors"), "resources", "entries:\n  gs_fuel__header:\n    text: Carburant\n");
             Write("resource", "gs_fuel", "priority: 1\n");
             Write("game_setting", "game_language", "mode: String\nvalueDefault: English\n");
             DataManagerText.LoadLibrary();
             DataMultiLinker<DataContainerResource>.LoadData();
             DataMultiLinker<DataContainerGameSetting>.LoadData();
             var fuel = DataMultiLinker<DataContainerResource>.GetEntry("gs_fuel");
-            Assert.Equal("Fuel", fuel.textName);
+            var label = new GameObject("gs_label");
+            label.AddComponent<UILabel>();
+            var text = label.AddComponent<CILabel>();
+            (text.textSector, text.textKey) = ("resources", "gs_fuel__header");
+            PlayerLoopRunner.Step(0f);
+            Assert.Equal(("Fuel", "Fuel"), (fuel.textName, text.label.text));
 
             SettingUtility.LoadData();
             SettingUtility.GetSelections()["game_language"] = "Francais";
@@ -221,13 +232,14 @@ namespace Tests.Game
             // The next run reads the choice back and applies it.
             SettingUtility.LoadData();
             SettingUtility.ApplyOption("game_language", true);
-            Assert.Equal(("Carburant", "Burns"), (fuel.textName, fuel.textDesc));
+            Assert.Equal(("Carburant", "Burns", "Carburant"), (fuel.textName, fuel.textDesc, text.label.text));
             SettingUtility.ApplyOption("game_language", "francais");
             Assert.Equal("Francais", DataManagerText.localizationKeyLast);
 
             SettingUtility.ApplyOption("game_language", "english");
             Assert.Null(DataManagerText.localizationKeyLast);
-            Assert.Equal("Fuel", fuel.textName);
+            Assert.Equal(("Fuel", "Fuel"), (fuel.textName, text.label.text));
+            Object.Destroy(label);
             File.Delete(Path.Combine(Application.dataPath, "Configs", "Data", "game_setting", "game_language.yaml"));
         }
     }
