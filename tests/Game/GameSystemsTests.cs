@@ -84,15 +84,49 @@ namespace Tests.Game
             var part = extra.GetPartInUnit("eq_torso");
             var subsystem = System.Linq.Enumerable.First(EquipmentUtility.GetSubsystemsInPart(part));
             var system = new CutsceneReactionSystem(contexts);
+            // Outside combat, the area loaded for the cutscene goes when it ends.
+            var scene = new GameObject("gs_scene").AddComponent<CombatSceneHelper>();
+            scene.areaManager = scene.gameObject.AddComponent<Area.AreaManager>();
+            scene.areaManager.points.Add(new Area.AreaVolumePoint());
+            contexts.game.ReplaceAreaActive("gs_area");
 
             contexts.game.isCutsceneInProgress = true;
             system.Execute();
             Assert.False(extra.isDestroyed);
+            Assert.Single(scene.areaManager.points);
 
             contexts.game.isCutsceneInProgress = false;
             system.Execute();
             Assert.True(extra.isDestroyed && part.isDestroyed && subsystem.isDestroyed);
             Assert.False(kept.isDestroyed || kept.GetPartInUnit("eq_torso").isDestroyed);
+            Assert.Empty(scene.areaManager.points);
+            Object.DestroyImmediate(scene.gameObject);
+            system.Deactivate();
+        }
+
+        [Fact]
+        public void ALinkedTransformTurnsAboutItsOwnAxisToFollowItsReferenceUntilOneIsGone()
+        {
+            var reference = new GameObject("gs_reference").transform;
+            var target = new GameObject("gs_target").transform;
+            reference.rotation = Quaternion.Euler(0f, 90f, 0f);
+            target.rotation = Quaternion.Euler(0f, 0f, 20f);
+            Vector3 up = target.up;
+            var link = contexts.game.CreateEntity();
+            link.AddReferenceTransform(reference);
+            link.AddTargetTransform(target);
+            link.AddRotationAxisLink(RootMotion.Axis.Y);
+            var system = new PhantomBrigade.Game.Systems.RotationLinkSystem(contexts);
+
+            system.LateExecute();
+            Assert.True(Vector3.Angle(up, target.up) < 0.01f);
+            Assert.Equal(0f, target.InverseTransformDirection(reference.forward).x, 3);
+            Assert.True(target.InverseTransformDirection(reference.forward).z > 0f);
+
+            Object.DestroyImmediate(reference.gameObject);
+            system.LateExecute();
+            Assert.True(link.isDestroyed);
+            Object.DestroyImmediate(target.gameObject);
         }
 
         [Fact]
