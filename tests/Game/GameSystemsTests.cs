@@ -267,8 +267,10 @@ namespace Tests.Game
             SettingUtility.LoadData();
             SettingUtility.ApplyOption("game_language", true);
             Assert.Equal(("Carburant", "Burns", "Carburant"), (fuel.textName, fuel.textDesc, text.label.text));
+            // The same language in other letters is not loaded again; one with no files keeps the text.
             SettingUtility.ApplyOption("game_language", "francais");
-            Assert.Equal("Francais", DataManagerText.localizationKeyLast);
+            SettingUtility.ApplyOption("game_language", "Nowhere");
+            Assert.Equal(("Francais", "Carburant"), (DataManagerText.localizationKeyLast, fuel.textName));
 
             SettingUtility.ApplyOption("game_language", "english");
             Assert.Null(DataManagerText.localizationKeyLast);
