@@ -137,7 +137,7 @@ namespace PhantomBrigade.Combat.Systems
                     count += 1;
                 }
 
-                SplitWaitActions(action, timeEnd, timeStart);
+                SplitWaitActions(action, timeEnd, turnCutoff);
             }
 
             // Trimming runs after every action for the turn is settled. It covers every unit in

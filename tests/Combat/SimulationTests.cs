@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Area;
+using PhantomBrigade;
+using PhantomBrigade.Combat.Systems;
+using PhantomBrigade.Data;
+using Tests.Equipment;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Combat
+{
+    /// <summary> The combat turn: planning, the simulated execution of the planned actions, and back. </summary>
+    [Collection("Combat")]
+    public class SimulationTests : IDisposable
+    {
+        readonly Contexts contexts = CombatUnit.Contexts;
+        readonly List<GameObject> ui = new List<GameObject>();
+        readonly CombatUnit unit;
+
+        /// <summary>
+        /// A combat as its start leaves it (turn 0 of 5 s, at time 0, planning), the views of the
+        /// combat UI scene the clock reports to, and an uncrewed unit of speed 5 with a move action.
+        /// </summary>
+        public SimulationTests()
+        {
+            View<CIViewPauseRoot>();
+            View<CIViewCombatExecution>();
+            View<CIViewCombatTimeline>();
+            View<WorldUICombat>();
+            unit = new CombatUnit("sim_mech", new Dictionary<string, float>(), ("sim_body", 100f, 0f, 1));
+            unit.Simulation("timeScaleMain: 1\nturnLength: 5\nmaxActionTimePlacement: 5\npathSegmentLengthLimit: 2.5\n");
+            unit.combat.AddMovementSpeedCurrent(5f);
+            unit.combat.isUnitUncrewed = true;
+            unit.persistent.AddFaction("Phantoms");
+            unit.persistent.AddNameInternal("sim_unit");
+            // Its view, as the asset the view system instantiates holds it.
+            var view = new GameObject("sim_view");
+            ui.Add(view);
+            unit.combat.AddCombatView(view.AddComponent<PhantomBrigade.Combat.View.CombatView>());
+            EquipmentData.Write("action", "sim_move", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Path, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n");
+            EquipmentData.Write("action", "sim_wait", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Wait, duration: 1}\n");
+            DataMultiLinker<DataContainerAction>.LoadData();
+            contexts.persistent.ReplaceDataKeySave("sim_save");
+            var combat = contexts.combat;
+            combat.ReplaceTurnLength(5);
+            combat.ReplaceCurrentTurn(0);
+            combat.ReplaceSimulationTime(0f);
+            combat.ReplaceSimulationDeltaTime(0f);
+            combat.ReplaceSimulationTimeScale(1f);
+            combat.ReplaceSimulationTargetTime(0f);
+            combat.ReplaceSimulationTargetTimeScale(1f);
+            combat.ReplacePredictionTime(0f);
+            combat.ReplacePredictionTimeTarget(0f);
+            // Placed at its spawn point facing along +x, as the scenario's deployment does.
+            var point = combat.CreateEntity();
+            point.AddSpawnPoint("sim_spawn");
+            point.AddPosition(Vector3.zero);
+            point.AddRotation(Quaternion.Euler(0f, 90f, 0f));
+            var spawn = new SpawnSystem(contexts);
+            unit.combat.AddSpawnRequest("sim_spawn");
+            spawn.Execute();
+            spawn.Deactivate();
+        }
+
+        /// <summary> A view of the UI scene with its widgets in place. </summary>
+        T View<T>() where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var view = go.AddComponent<T>();
+            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.GetValue(view) != null)
+                    continue;
+                if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && !typeof(CIBase).IsAssignableFrom(field.FieldType))
+                    field.SetValue(view, new GameObject(field.Name, field.FieldType).GetComponent(field.FieldType));
+                else if (field.FieldType == typeof(GameObject))
+                    field.SetValue(view, new GameObject(field.Name));
+                else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                    field.SetValue(view, Activator.CreateInstance(field.FieldType));
+            }
+            go.SetActive(true);
+            ui.Add(go);
+            return view;
+        }
+
+        /// <summary> Frames of 0.1 s through the systems until the clock stops. </summary>
+        static List<float> Run(global::Entitas.Systems systems, Action<float> onFrame = null, int frames = 200)
+        {
+            var times = new List<float>();
+            bool started = false;
+            for (int i = 0; i < frames; i++)
+            {
+                PlayerLoopRunner.Step(0.1f);
+                systems.Execute();
+                times.Add(CombatUnit.Contexts.combat.simulationTime.f);
+                onFrame?.Invoke(times.Last());
+                started |= CombatUnit.Contexts.combat.Simulating;
+                if (started && !CombatUnit.Contexts.combat.Simulating)
+                    break;
+            }
+            return times;
+        }
+
+        public void Dispose()
+        {
+            unit.Dispose();
+            foreach (var go in ui)
+                UnityEngine.Object.DestroyImmediate(go);
+            Time.timeScale = 1f;
+            contexts.persistent.RemoveDataKeySave();
+            contexts.combat.Simulating = false;
+        }
+
+        [Fact]
+        public void ConfirmedTurnRunsTheClockToItsEndCarryingTheUnitAlongItsPlannedPathThenPlanningResumes()
+        {
+            var systems = new global::Entitas.Systems()
+                .Add(new SimulationTimeSystem(contexts))
+                .Add(new TurnSystem(contexts))
+                .Add(new ActionPlaybackSystem(contexts))
+                .Add(new PathLinker(contexts))
+                .Add(new CombatExecutionEndLateSystem(contexts));
+            var points = new List<Vector3> { Vector3.zero, new Vector3(5f, 0f, 0f), new Vector3(10f, 0f, 0f) };
+            var links = new List<AreaNavLink> { new AreaNavLink(AreaNavLinkType.Horizontal, 1), new AreaNavLink(AreaNavLinkType.Horizontal, 2) };
+            var move = ActionUtility.CreatePathAction(unit.combat, "sim_move", points, links);
+            Assert.Equal((0f, 2f), (move.startTime.f, move.duration.f)); // 10 m at 5 m/s
+            systems.Execute(); // the path is laid out for playback
+            Assert.True(move.hasMovementPathProcessed);
+
+            contexts.combat.ReplaceCurrentTurn(1); // the turn is confirmed
+            // Halfway through its 2 s the unit is halfway along.
+            float halfway = float.NaN;
+            bool startedOnly = false;
+            var times = Run(systems, t =>
+            {
+                if (t < 1f || !float.IsNaN(halfway))
+                    return;
+                halfway = unit.combat.position.v.x - 5f * t;
+                startedOnly = move.isStarted && !move.isEnded;
+            });
+            Assert.InRange(halfway, -0.3f, 0.3f);
+            Assert.True(startedOnly);
+            Assert.Equal(5f, contexts.combat.simulationTargetTime.f);
+            Assert.Equal(5f, times.Last(), 3);
+            Assert.False(contexts.combat.Simulating);
+            Assert.True(move.isStarted && move.isEnded && move.CompletedAction);
+            Assert.True(move.isDisposed);
+            Assert.True(Vector3.Distance(new Vector3(10f, 0f, 0f), unit.combat.position.v) < 0.01f);
+            Assert.True(contexts.combat.isPathRescanRequest);
+            systems.DeactivateReactiveSystems();
+        }
+    
+        [Fact]
+        public void ExecutionEndRetiresActionsEndedByTheTurnEndKeepsLaterOnesAndCutsAWaitToTheNewTurn()
+        {
+            var end = new CombatExecutionEndLateSystem(contexts);
+            ActionEntity Plan(string key, float start, float duration)
+            {
+                var action = DataHelperAction.InstantiateAction(unit.combat, key, start, out bool valid);
+                Assert.True(valid);
+                action.ReplaceDuration(duration);
+                return action;
+            }
+            var endingOnTheCut = Plan("sim_move", 3f, 2f);
+            var runningOn = Plan("sim_move", 4.5f, 1.5f);
+            var waitRunningOn = Plan("sim_wait", 4f, 3f);
+            var waitNearlyDone = Plan("sim_wait", 4.8f, 0.6f); // less than half a second left: kept whole
+            var extrapolated = Plan("sim_move", 6f, 1f);
+            extrapolated.isMovementExtrapolated = true;
+            contexts.combat.ReplaceCurrentTurn(1);
+            contexts.combat.ReplaceSimulationTime(5f);
+            contexts.combat.Simulating = true;
+            contexts.combat.Simulating = false;
+            end.Execute();
+
+            Assert.True(endingOnTheCut.isDisposed);
+            Assert.True(extrapolated.isDisposed);
+            Assert.False(runningOn.isDisposed);
+            Assert.Equal((4.5f, 1.5f), (runningOn.startTime.f, runningOn.duration.f));
+            Assert.Equal((5f, 2f), (waitRunningOn.startTime.f, waitRunningOn.duration.f));
+            Assert.Equal((4.8f, 0.6f), (waitNearlyDone.startTime.f, waitNearlyDone.duration.f));
+            end.Deactivate();
+        }
+    }
+}
