@@ -19,6 +19,7 @@ namespace Tests.Combat
         readonly Contexts contexts = CombatUnit.Contexts;
         readonly List<GameObject> ui = new List<GameObject>();
         readonly CombatUnit unit;
+        readonly GameObject view;
 
         /// <summary>
         /// A combat as its start leaves it (turn 0 of 5 s, at time 0, planning), the views of the
@@ -37,7 +38,7 @@ namespace Tests.Combat
             unit.persistent.AddFaction("Phantoms");
             unit.persistent.AddNameInternal("sim_unit");
             // Its view, as the asset the view system instantiates holds it.
-            var view = new GameObject("sim_view");
+            view = new GameObject("sim_view");
             ui.Add(view);
             unit.combat.AddCombatView(view.AddComponent<PhantomBrigade.Combat.View.CombatView>());
             EquipmentData.Write("action", "sim_move", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Path, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n");
@@ -184,6 +185,60 @@ namespace Tests.Combat
             Assert.Equal((5f, 2f), (waitRunningOn.startTime.f, waitRunningOn.duration.f));
             Assert.Equal((4.8f, 0.6f), (waitNearlyDone.startTime.f, waitNearlyDone.duration.f));
             end.Deactivate();
+        }
+    
+        [Fact]
+        public void WeaponActionFiresItsShotsAcrossItsDurationEachLeavingAProjectileForItsTarget()
+        {
+            EquipmentData.Write("subsystem", "sim_gun", "activation: {}\nprojectile: {}\n");
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+            EquipmentData.Write("action", "sim_fire", "dataUI: {}\ndataCore: {trackType: Secondary, paintingType: Targeting, duration: 2}\ndataEquipment: {partSocket: sim_body}\n");
+            DataMultiLinker<DataContainerAction>.LoadData();
+            view.AddComponent<UnitVisualManagerSimple>();
+            // The gun in the part, as the part's stat refresh leaves it: 3 shots of 10 damage at 100 m/s.
+            var part = unit.parts["sim_body"];
+            var gun = UnitUtilities.CreateSubsystemEntity("sim_gun");
+            gun.AddSubsystemParentPart(part.id.id, "sim_barrel");
+            part.ReplacePrimaryActivationSubsystem(gun.id.id);
+            part.AddLevel(1);
+            part.AddTagCache(new HashSet<string>());
+            unit.persistent.AddCombatStats(new Dictionary<string, float>());
+            foreach (var (stat, value) in new[] { ("act_count", 3f), ("wpn_damage", 10f), ("wpn_speed", 100f) })
+                part.statCache.totals[stat] = value;
+            var systems = new global::Entitas.Systems()
+                .Add(new SimulationTimeSystem(contexts))
+                .Add(new TurnSystem(contexts))
+                .Add(new ActionPlaybackSystem(contexts))
+                .Add(new EquipmentActionSystem(contexts))
+                .Add(new ScheduledAttackSystem(contexts));
+            var fire = DataHelperAction.InstantiateAction(unit.combat, "sim_fire", 1.05f, out bool valid);
+            Assert.True(valid);
+            Assert.Equal(part.id.id, fire.activeEquipmentPart.equipmentID);
+            var target = new Vector3(0f, 0f, 20f);
+            fire.ReplaceTargetedPoint(target);
+
+            contexts.combat.ReplaceCurrentTurn(1);
+            var shots = new List<(float time, bool active)>();
+            int fired = 0;
+            Run(systems, t =>
+            {
+                var projectiles = contexts.combat.GetEntities().Count(e => e.hasParentAction && e.parentAction.actionID == fire.id.id);
+                if (projectiles > fired)
+                    shots.Add((t, part.isActive));
+                fired = projectiles;
+            });
+            // Spread evenly from its start to its end, the part active from the first to the last.
+            Assert.Equal(new[] { 1.1f, 2.1f, 3.1f }, shots.Select(s => (float)Math.Round(s.time, 1)));
+            Assert.Equal(new[] { true, true, false }, shots.Select(s => s.active));
+            Assert.True(fire.CompletedAction);
+            var projectile = contexts.combat.GetEntities().First(e => e.hasParentAction && e.parentAction.actionID == fire.id.id);
+            Assert.Equal((unit.combat.id.id, part.id.id, 10f), (projectile.sourceEntity.combatID, projectile.parentPart.equipmentID, projectile.inflictedDamage.f));
+            Assert.Equal(target, projectile.projectileTargetPosition.v);
+            Assert.True(Vector3.Angle(target - projectile.position.v, projectile.facing.v) < 1f);
+            Assert.Equal((1, 1), (part.partUsage.turns, part.partUsage.activations)); // a player part's use is counted
+            Assert.Equal(3f, unit.persistent.combatStats.stats["projectiles_fired"]);
+            Assert.Equal(3, contexts.action.GetEntities().Count(a => a.hasScheduledAttack && a.isDisposed)); // each shot once
+            systems.DeactivateReactiveSystems();
         }
     }
 }
