@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Area;
 using PhantomBrigade;
+using PhantomBrigade.Combat.Components;
 using PhantomBrigade.Combat.Systems;
 using PhantomBrigade.Data;
 using Tests.Equipment;
@@ -18,6 +19,7 @@ namespace Tests.Combat
     {
         readonly Contexts contexts = CombatUnit.Contexts;
         readonly List<GameObject> ui = new List<GameObject>();
+        readonly List<Type> views = new List<Type>();
         readonly CombatUnit unit;
         readonly GameObject view;
 
@@ -27,20 +29,17 @@ namespace Tests.Combat
         /// </summary>
         public SimulationTests()
         {
-            View<CIViewPauseRoot>();
-            View<CIViewCombatExecution>();
-            View<CIViewCombatTimeline>();
-            View<WorldUICombat>();
+            Views(typeof(CIViewPauseRoot), typeof(CIViewCombatExecution), typeof(CIViewCombatTimeline), typeof(WorldUICombat));
             unit = new CombatUnit("sim_mech", new Dictionary<string, float>(), ("sim_body", 100f, 0f, 1));
             unit.Simulation("timeScaleMain: 1\nturnLength: 5\nmaxActionTimePlacement: 5\npathSegmentLengthLimit: 2.5\n");
             unit.combat.AddMovementSpeedCurrent(5f);
             unit.combat.isUnitUncrewed = true;
             unit.persistent.AddFaction("Phantoms");
             unit.persistent.AddNameInternal("sim_unit");
+            unit.persistent.isUnitDeployed = true;
+            unit.persistent.AddEntityLinkPilot(contexts.persistent.CreateEntity().id.id);
             // Its view, as the asset the view system instantiates holds it.
-            view = new GameObject("sim_view");
-            ui.Add(view);
-            unit.combat.AddCombatView(view.AddComponent<PhantomBrigade.Combat.View.CombatView>());
+            view = Link(unit.combat);
             EquipmentData.Write("action", "sim_move", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Path, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n");
             EquipmentData.Write("action", "sim_wait", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Wait, duration: 1}\n");
             DataMultiLinker<DataContainerAction>.LoadData();
@@ -66,26 +65,47 @@ namespace Tests.Combat
             spawn.Deactivate();
         }
 
-        /// <summary> A view of the UI scene with its widgets in place. </summary>
-        T View<T>() where T : Component
+        /// <summary> A unit's view with its visual manager, as the view system leaves it (drawing nothing). </summary>
+        GameObject Link(CombatEntity unitCombat)
         {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            var view = go.AddComponent<T>();
-            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-            {
-                if (field.GetValue(view) != null)
-                    continue;
-                if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && !typeof(CIBase).IsAssignableFrom(field.FieldType))
-                    field.SetValue(view, new GameObject(field.Name, field.FieldType).GetComponent(field.FieldType));
-                else if (field.FieldType == typeof(GameObject))
-                    field.SetValue(view, new GameObject(field.Name));
-                else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-                    field.SetValue(view, Activator.CreateInstance(field.FieldType));
-            }
-            go.SetActive(true);
+            var go = new GameObject("sim_unit_view");
             ui.Add(go);
-            return view;
+            var view = go.AddComponent<PhantomBrigade.Combat.View.CombatView>();
+            view.visualManager = Fill(go.AddComponent<UnitVisualManagerSimple>());
+            unitCombat.AddCombatView(view);
+            return go;
+        }
+
+        /// <summary> The widgets, objects and lists a scene object's fields are given in the scene. </summary>
+        static T Fill<T>(T component, int depth = 2) where T : Component
+        {
+            foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                var type = field.FieldType;
+                if (field.GetValue(component) != null)
+                    continue;
+                if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                    field.SetValue(component, depth > 0 ? Fill(new GameObject(field.Name, type).GetComponent(type), depth - 1) : new GameObject(field.Name, type).GetComponent(type));
+                else if (type == typeof(GameObject))
+                    field.SetValue(component, new GameObject(field.Name));
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    field.SetValue(component, Activator.CreateInstance(type));
+            }
+            return component;
+        }
+
+        /// <summary> Views of the UI scene with their widgets in place. </summary>
+        void Views(params Type[] types)
+        {
+            foreach (var type in types)
+            {
+                var go = new GameObject(type.Name);
+                go.SetActive(false);
+                Fill(go.AddComponent(type));
+                go.SetActive(true);
+                views.Add(type);
+                ui.Add(go);
+            }
         }
 
         /// <summary> Frames of 0.1 s through the systems until the clock stops. </summary>
@@ -106,11 +126,49 @@ namespace Tests.Combat
             return times;
         }
 
+        /// <summary> The scenario of this YAML (its steps and states), in its first step with every state in scope and false. </summary>
+        DataContainerScenario Scenario(string yaml, string step)
+        {
+            EquipmentData.Write("scenario", "sim_scenario", yaml);
+            DataMultiLinker<DataContainerScenario>.LoadData();
+            var scenario = DataMultiLinker<DataContainerScenario>.GetEntry("sim_scenario");
+            contexts.persistent.ReplaceCombatScenarioKey("sim_scenario", 0);
+            var states = scenario.statesProc?.Keys ?? Enumerable.Empty<string>();
+            contexts.combat.ReplaceScenarioStateValues(new SortedDictionary<string, bool>(states.ToDictionary(k => k, k => false)));
+            contexts.combat.ReplaceScenarioStateScope(new Dictionary<string, ScenarioStateScopeMetadata>(states.ToDictionary(k => k, k => new ScenarioStateScopeMetadata())));
+            contexts.combat.ReplaceScenarioStepCurrent(step);
+            return scenario;
+        }
+
+        /// <summary> A deployed enemy with its pilot and view. </summary>
+        PersistentEntity Enemy()
+        {
+            var enemy = Tests.AI.AIPlanningTests.Unit("Invaders", Vector3.forward);
+            enemy.isUnitTag = enemy.isUnitDeployed = true;
+            Link(IDUtility.GetLinkedCombatEntity(enemy));
+            enemies.Add(enemy);
+            return enemy;
+        }
+        readonly List<PersistentEntity> enemies = new List<PersistentEntity>();
+
         public void Dispose()
         {
+            foreach (var enemy in enemies)
+            {
+                IDUtility.GetLinkedPilot(enemy).Destroy();
+                enemy.Destroy();
+            }
+            IDUtility.GetLinkedPilot(unit.persistent).Destroy();
+            var persistent = contexts.persistent;
+            if (persistent.hasCombatScenarioKey)
+                persistent.RemoveCombatScenarioKey();
+            if (persistent.hasCombatResolved)
+                persistent.RemoveCombatResolved();
             unit.Dispose();
             foreach (var go in ui)
                 UnityEngine.Object.DestroyImmediate(go);
+            foreach (var type in views) // the scene is gone
+                type.GetField("ins", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(null, null);
             Time.timeScale = 1f;
             contexts.persistent.RemoveDataKeySave();
             contexts.combat.Simulating = false;
@@ -194,7 +252,6 @@ namespace Tests.Combat
             DataMultiLinker<DataContainerSubsystem>.LoadData();
             EquipmentData.Write("action", "sim_fire", "dataUI: {}\ndataCore: {trackType: Secondary, paintingType: Targeting, duration: 2}\ndataEquipment: {partSocket: sim_body}\n");
             DataMultiLinker<DataContainerAction>.LoadData();
-            view.AddComponent<UnitVisualManagerSimple>();
             // The gun in the part, as the part's stat refresh leaves it: 3 shots of 10 damage at 100 m/s.
             var part = unit.parts["sim_body"];
             var gun = UnitUtilities.CreateSubsystemEntity("sim_gun");
@@ -238,6 +295,27 @@ namespace Tests.Combat
             Assert.Equal((1, 1), (part.partUsage.turns, part.partUsage.activations)); // a player part's use is counted
             Assert.Equal(3f, unit.persistent.combatStats.stats["projectiles_fired"]);
             Assert.Equal(3, contexts.action.GetEntities().Count(a => a.hasScheduledAttack && a.isDisposed)); // each shot once
+            systems.DeactivateReactiveSystems();
+        }
+    
+        [Fact]
+        public void WreckingTheLastEnemyEndsTheCombatInVictory()
+        {
+            Scenario("core: {stepOnStart: start}\nsteps:\n  start: {core: {}}\n", "start");
+            Views(typeof(CIViewCombatEnd), typeof(CIViewCombatEventLog), typeof(CIViewCombatAction), typeof(CIViewCombatScenarioStatus),
+                typeof(PhantomBrigade.Combat.CIHelperWorldMarkers), typeof(CIViewBaseCustomizationInfo), typeof(CIHelperOverlays), typeof(CIViewCombatCompositeStatus));
+            var systems = new global::Entitas.Systems()
+                .Add(new CombatUnitWreckingSystem(contexts))
+                .Add(new CombatScenarioStateSystem(contexts));
+            var first = Enemy();
+            var last = Enemy();
+
+            first.isWrecked = true;
+            systems.Execute();
+            Assert.False(contexts.persistent.hasCombatResolved);
+            last.isWrecked = true;
+            systems.Execute();
+            Assert.Equal((PhantomBrigade.Game.CombatOutcome.Victory, false), (contexts.persistent.combatResolved.playerOutcome, contexts.persistent.combatResolved.early));
             systems.DeactivateReactiveSystems();
         }
     }
