@@ -54,6 +54,7 @@ namespace Tests.Combat
             combat.ReplaceSimulationTargetTimeScale(1f);
             combat.ReplacePredictionTime(0f);
             combat.ReplacePredictionTimeTarget(0f);
+            contexts.input.ReplaceCombatUIMode(PhantomBrigade.Input.Components.CombatUIModes.Unit_Selection);
             // Placed at its spawn point facing along +x, as the scenario's deployment does.
             var point = combat.CreateEntity();
             point.AddSpawnPoint("sim_spawn");
@@ -126,8 +127,8 @@ namespace Tests.Combat
             return times;
         }
 
-        /// <summary> The scenario of this YAML (its steps and states), in its first step with every state in scope and false. </summary>
-        DataContainerScenario Scenario(string yaml, string step)
+        /// <summary> The scenario of this YAML in its first step, its states false and these of them in scope. </summary>
+        DataContainerScenario Scenario(string yaml, string step, params string[] scoped)
         {
             EquipmentData.Write("scenario", "sim_scenario", yaml);
             DataMultiLinker<DataContainerScenario>.LoadData();
@@ -135,7 +136,13 @@ namespace Tests.Combat
             contexts.persistent.ReplaceCombatScenarioKey("sim_scenario", 0);
             var states = scenario.statesProc?.Keys ?? Enumerable.Empty<string>();
             contexts.combat.ReplaceScenarioStateValues(new SortedDictionary<string, bool>(states.ToDictionary(k => k, k => false)));
-            contexts.combat.ReplaceScenarioStateScope(new Dictionary<string, ScenarioStateScopeMetadata>(states.ToDictionary(k => k, k => new ScenarioStateScopeMetadata())));
+            contexts.combat.ReplaceScenarioStateScope(scoped.ToDictionary(k => k, k => new ScenarioStateScopeMetadata()));
+            contexts.combat.ReplaceScenarioStepsStartInfo(new Dictionary<string, ScenarioStepStartInfo>());
+            contexts.combat.ReplaceScenarioStateTriggerCounts(new SortedDictionary<string, int>());
+            contexts.combat.ReplaceScenarioMemoryDisplayed(new HashSet<string>());
+            contexts.combat.ReplaceScenarioUnitTagsDisplayed(new HashSet<string>());
+            contexts.combat.ReplaceScenarioUnitLookup(new Dictionary<string, Dictionary<int, List<int>>>());
+            contexts.combat.ReplaceScenarioUnitLookupStates(new Dictionary<string, Dictionary<int, UnitGroupsPerStateActivation>>());
             contexts.combat.ReplaceScenarioStepCurrent(step);
             return scenario;
         }
@@ -171,6 +178,7 @@ namespace Tests.Combat
                 type.GetField("ins", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(null, null);
             Time.timeScale = 1f;
             contexts.persistent.RemoveDataKeySave();
+            contexts.input.RemoveCombatUIMode();
             contexts.combat.Simulating = false;
         }
 
@@ -316,6 +324,38 @@ namespace Tests.Combat
             last.isWrecked = true;
             systems.Execute();
             Assert.Equal((PhantomBrigade.Game.CombatOutcome.Victory, false), (contexts.persistent.combatResolved.playerOutcome, contexts.persistent.combatResolved.early));
+            systems.DeactivateReactiveSystems();
+        }
+    
+        [Fact]
+        public void EachConfirmedTurnIsCountedAndItsEndTakesTheStepTransitionWhoseStatesHoldThereAStepOfferingRetreat()
+        {
+            Scenario("core: {stepOnStart: start}\nsteps:\n" +
+                "  start:\n    core: {executionAllowed: true}\n" +
+                "    transitions: {transitionMode: OnExecutionEnd, transitionsStateBased: [{stepKey: escape, stateRequirements: {late: true}}]}\n" +
+                "  escape: {core: {executionAllowed: true}, retreat: {stateKey: exit}}\n" +
+                "states:\n  late: {turn: {check: GreaterEqual, value: 2}}\n  exit: {}\n", "start", "late");
+            Views(typeof(CIViewCombatEventLog), typeof(CIViewCombatScenarioStatus), typeof(CIViewCombatAction), typeof(CIViewCombatMode));
+            var systems = new global::Entitas.Systems()
+                .Add(new SimulationTimeSystem(contexts))
+                .Add(new TurnSystem(contexts))
+                .Add(new CombatExecutionEndSystem(contexts))
+                .Add(new CombatScenarioStateSystem(contexts))
+                .Add(new CombatScenarioTransitionSystem(contexts))
+                .Add(new CombatScenarioStepActivationSystem(contexts));
+            var combat = contexts.combat;
+
+            CIViewCombatExecution.ins.ConfirmExecution();
+            Run(systems);
+            Assert.Equal((1, "start", false), (combat.currentTurn.i, combat.scenarioStepCurrent.s, combat.scenarioStateValues.s["late"]));
+            Assert.False(combat.scenarioStateScope.s.ContainsKey("exit"));
+
+            CIViewCombatExecution.ins.ConfirmExecution();
+            Run(systems);
+            Assert.Equal((2, "escape", true), (combat.currentTurn.i, combat.scenarioStepCurrent.s, combat.scenarioStateValues.s["late"]));
+            Assert.Equal(10f, combat.simulationTime.f, 3);
+            Assert.Equal(2, combat.scenarioStepsStartInfo.lookup["escape"].startTurn);
+            Assert.True(combat.scenarioStateScope.s.ContainsKey("exit")); // the retreat's state is brought into scope
             systems.DeactivateReactiveSystems();
         }
     }
