@@ -127,6 +127,15 @@ namespace Tests.Combat
             return times;
         }
 
+        /// <summary> An action of the unit planned as the player places it. </summary>
+        ActionEntity Plan(string key, float start, float duration)
+        {
+            var action = DataHelperAction.InstantiateAction(unit.combat, key, start, out bool valid);
+            Assert.True(valid);
+            action.ReplaceDuration(duration);
+            return action;
+        }
+
         /// <summary> The scenario of this YAML in its first step, its states false and these of them in scope. </summary>
         DataContainerScenario Scenario(string yaml, string step, params string[] scoped)
         {
@@ -225,13 +234,6 @@ namespace Tests.Combat
         public void ExecutionEndRetiresActionsEndedByTheTurnEndKeepsLaterOnesAndCutsAWaitToTheNewTurn()
         {
             var end = new CombatExecutionEndLateSystem(contexts);
-            ActionEntity Plan(string key, float start, float duration)
-            {
-                var action = DataHelperAction.InstantiateAction(unit.combat, key, start, out bool valid);
-                Assert.True(valid);
-                action.ReplaceDuration(duration);
-                return action;
-            }
             var endingOnTheCut = Plan("sim_move", 3f, 2f);
             var runningOn = Plan("sim_move", 4.5f, 1.5f);
             var waitRunningOn = Plan("sim_wait", 4f, 3f);
@@ -356,6 +358,102 @@ namespace Tests.Combat
             Assert.Equal(10f, combat.simulationTime.f, 3);
             Assert.Equal(2, combat.scenarioStepsStartInfo.lookup["escape"].startTurn);
             Assert.True(combat.scenarioStateScope.s.ContainsKey("exit")); // the retreat's state is brought into scope
+            systems.DeactivateReactiveSystems();
+        }
+    
+        [Fact]
+        public void PlaybackDropsActionsOfUnitsGoneOrOutOfTheFightKeepsLockedOnesAndSpendsAPartChargeOnStart()
+        {
+            var systems = new global::Entitas.Systems()
+                .Add(new SimulationTimeSystem(contexts))
+                .Add(new TurnSystem(contexts))
+                .Add(new ActionPlaybackSystem(contexts))
+                .Add(new ActionDisposalSystem(contexts));
+            Views(typeof(CIViewCombatAction), typeof(CIViewCombatMode));
+            var planned = Plan("sim_wait", 2f, 1f);
+            var locked = Plan("sim_wait", 1f, 1f);
+            locked.isLocked = true;
+            var part = unit.parts["sim_body"];
+            part.statCache.totals["act_charges"] = 2f;
+            part.AddChargeCount(2);
+            locked.AddActiveEquipmentPart(part.id.id);
+            var gone = contexts.combat.CreateEntity();
+            var orphan = contexts.action.CreateEntity();
+            orphan.AddActionOwner(gone.id.id);
+            orphan.AddStartTime(1f);
+            orphan.AddDuration(1f);
+            gone.Destroy();
+            unit.persistent.isWrecked = true; // out of the fight before the turn runs
+
+            contexts.combat.ReplaceCurrentTurn(1);
+            Run(systems);
+            Assert.True(orphan.isDestroyed);
+            Assert.True(planned.isDestroyed);
+            Assert.False(planned.isStarted);
+            Assert.True(locked.isStarted && locked.isEnded && locked.CompletedAction);
+            Assert.False(locked.isDisposed);
+            Assert.Equal(1, part.chargeCount.i);
+            systems.DeactivateReactiveSystems();
+        }
+    
+        [Fact]
+        public void OutcomesFollowTheStepRulesTurretsNeverHoldOffVictoryAndAllUnitsRetreatedEndTheCombatEarly()
+        {
+            Scenario("core: {stepOnStart: hold}\nsteps:\n  hold: {core: {allowOutcomeVictory: false}}\n  fight: {core: {}}\n", "hold");
+            Views(typeof(CIViewCombatEnd), typeof(CIViewCombatEventLog), typeof(CIViewCombatAction), typeof(CIViewCombatScenarioStatus),
+                typeof(PhantomBrigade.Combat.CIHelperWorldMarkers), typeof(CIViewBaseCustomizationInfo), typeof(CIHelperOverlays), typeof(CIViewCombatCompositeStatus));
+            var state = new CombatScenarioStateSystem(contexts);
+            var persistent = contexts.persistent;
+            void UnitDisabled()
+            {
+                CombatUtilities.AddScenarioStateRefreshContext(ScenarioStateRefreshContext.OnUnitDisabled);
+                state.Execute();
+            }
+            var turret = Enemy();
+            turret.dataLinkUnitBlueprint.data.classTag = "turret";
+            Enemy().isWrecked = true;
+
+            UnitDisabled();
+            Assert.False(persistent.hasCombatResolved); // this step allows no victory
+            contexts.combat.ReplaceScenarioStepCurrent("fight");
+            UnitDisabled();
+            Assert.Equal((PhantomBrigade.Game.CombatOutcome.Victory, false), (persistent.combatResolved.playerOutcome, persistent.combatResolved.early));
+
+            persistent.RemoveCombatResolved();
+            Enemy();
+            unit.combat.isRetreated = true; // no retreat open in this step: a loss, if an early one
+            UnitDisabled();
+            Assert.Equal((PhantomBrigade.Game.CombatOutcome.Defeat, true), (persistent.combatResolved.playerOutcome, persistent.combatResolved.early));
+            state.Deactivate();
+        }
+    
+        [Fact]
+        public void NoTurnIsConfirmedWhereTheStepForbidsItAndTheClockHoldsDuringACutsceneAndKeepsItsTargetOnceRunning()
+        {
+            Scenario("core: {stepOnStart: briefing}\nsteps:\n  briefing: {core: {}}\n  fight: {core: {executionAllowed: true}}\n", "briefing");
+            var systems = new global::Entitas.Systems()
+                .Add(new SimulationTimeSystem(contexts))
+                .Add(new TurnSystem(contexts));
+            var combat = contexts.combat;
+            var execution = CIViewCombatExecution.ins;
+            execution.ConfirmExecution();
+            Assert.Equal(0, combat.currentTurn.i);
+            combat.ReplaceScenarioStepCurrent("fight");
+            execution.ConfirmExecution(0); // at least one turn
+            Assert.Equal(1, combat.currentTurn.i);
+
+            contexts.game.isCutsceneInProgress = true;
+            for (int i = 0; i < 3; i++)
+            {
+                PlayerLoopRunner.Step(0.1f);
+                systems.Execute();
+            }
+            contexts.game.isCutsceneInProgress = false;
+            Assert.Equal(0f, combat.simulationTime.f);
+            // A turn confirmed while the clock runs (at most 50 at once) moves no target.
+            var times = Run(systems, t => { if (t > 2f && combat.currentTurn.i == 1) execution.ConfirmExecution(80); });
+            Assert.Equal(51, combat.currentTurn.i);
+            Assert.Equal(5f, times.Last(), 3);
             systems.DeactivateReactiveSystems();
         }
     }
