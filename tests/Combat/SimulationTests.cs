@@ -21,7 +21,6 @@ namespace Tests.Combat
         readonly List<GameObject> ui = new List<GameObject>();
         readonly List<Type> views = new List<Type>();
         readonly CombatUnit unit;
-        readonly GameObject view;
 
         /// <summary>
         /// A combat as its start leaves it (turn 0 of 5 s, at time 0, planning), the views of the
@@ -39,7 +38,7 @@ namespace Tests.Combat
             unit.persistent.isUnitDeployed = true;
             unit.persistent.AddEntityLinkPilot(contexts.persistent.CreateEntity().id.id);
             // Its view, as the asset the view system instantiates holds it.
-            view = Link(unit.combat);
+            Link(unit.combat);
             EquipmentData.Write("action", "sim_move", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Path, duration: 1}\ndataMovement: {movementSpeedScalar: 1}\n");
             EquipmentData.Write("action", "sim_wait", "dataUI: {}\ndataCore: {trackType: Primary, paintingType: Wait, duration: 1}\n");
             DataMultiLinker<DataContainerAction>.LoadData();
@@ -67,17 +66,16 @@ namespace Tests.Combat
         }
 
         /// <summary> A unit's view with its visual manager, as the view system leaves it (drawing nothing). </summary>
-        GameObject Link(CombatEntity unitCombat)
+        void Link(CombatEntity unitCombat)
         {
             var go = new GameObject("sim_unit_view");
             ui.Add(go);
             var view = go.AddComponent<PhantomBrigade.Combat.View.CombatView>();
             view.visualManager = Fill(go.AddComponent<UnitVisualManagerSimple>());
             unitCombat.AddCombatView(view);
-            return go;
         }
 
-        /// <summary> The widgets, objects and lists a scene object's fields are given in the scene. </summary>
+        /// <summary> The widgets, objects and lists a scene object's fields are given in the scene, under it. </summary>
         static T Fill<T>(T component, int depth = 2) where T : Component
         {
             foreach (var field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -85,10 +83,20 @@ namespace Tests.Combat
                 var type = field.FieldType;
                 if (field.GetValue(component) != null)
                     continue;
+                GameObject Child()
+                {
+                    var child = new GameObject(field.Name);
+                    child.transform.SetParent(component.transform);
+                    return child;
+                }
                 if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                    field.SetValue(component, depth > 0 ? Fill(new GameObject(field.Name, type).GetComponent(type), depth - 1) : new GameObject(field.Name, type).GetComponent(type));
+                {
+                    var child = Child();
+                    var part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                    field.SetValue(component, depth > 0 ? Fill(part, depth - 1) : part);
+                }
                 else if (type == typeof(GameObject))
-                    field.SetValue(component, new GameObject(field.Name));
+                    field.SetValue(component, Child());
                 else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
                     field.SetValue(component, Activator.CreateInstance(type));
             }
@@ -180,6 +188,8 @@ namespace Tests.Combat
                 persistent.RemoveCombatScenarioKey();
             if (persistent.hasCombatResolved)
                 persistent.RemoveCombatResolved();
+            if (contexts.combat.hasScenarioStepCurrent)
+                contexts.combat.RemoveScenarioStepCurrent();
             unit.Dispose();
             foreach (var go in ui)
                 UnityEngine.Object.DestroyImmediate(go);
@@ -295,7 +305,9 @@ namespace Tests.Combat
                 fired = projectiles;
             });
             // Spread evenly from its start to its end, the part active from the first to the last.
-            Assert.Equal(new[] { 1.1f, 2.1f, 3.1f }, shots.Select(s => (float)Math.Round(s.time, 1)));
+            Assert.Equal(3, shots.Count);
+            for (int i = 0; i < 3; i++)
+                Assert.InRange(shots[i].time, 1.05f + i, 1.35f + i); // at the first frame past each shot's time
             Assert.Equal(new[] { true, true, false }, shots.Select(s => s.active));
             Assert.True(fire.CompletedAction);
             var projectile = contexts.combat.GetEntities().First(e => e.hasParentAction && e.parentAction.actionID == fire.id.id);
