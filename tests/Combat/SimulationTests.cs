@@ -272,7 +272,7 @@ namespace Tests.Combat
             DataMultiLinker<DataContainerSubsystem>.LoadData();
             EquipmentData.Write("action", "sim_fire", "dataUI: {}\ndataCore: {trackType: Secondary, paintingType: Targeting, duration: 2}\ndataEquipment: {partSocket: sim_body}\n");
             DataMultiLinker<DataContainerAction>.LoadData();
-            // The gun in the part, as the part's stat refresh leaves it: 3 shots of 10 damage at 100 m/s.
+            // The gun in the part, as the part's stat refresh leaves it: 3 shots of 10 damage at 100 m/s, spent after 0.5 s.
             var part = unit.parts["sim_body"];
             var gun = UnitUtilities.CreateSubsystemEntity("sim_gun");
             gun.AddSubsystemParentPart(part.id.id, "sim_barrel");
@@ -280,14 +280,16 @@ namespace Tests.Combat
             part.AddLevel(1);
             part.AddTagCache(new HashSet<string>());
             unit.persistent.AddCombatStats(new Dictionary<string, float>());
-            foreach (var (stat, value) in new[] { ("act_count", 3f), ("wpn_damage", 10f), ("wpn_speed", 100f) })
+            foreach (var (stat, value) in new[] { ("act_count", 3f), ("wpn_damage", 10f), ("wpn_speed", 100f), ("wpn_proj_lifetime", 0.5f) })
                 part.statCache.totals[stat] = value;
             var systems = new global::Entitas.Systems()
                 .Add(new SimulationTimeSystem(contexts))
                 .Add(new TurnSystem(contexts))
                 .Add(new ActionPlaybackSystem(contexts))
                 .Add(new EquipmentActionSystem(contexts))
-                .Add(new ScheduledAttackSystem(contexts));
+                .Add(new ScheduledAttackSystem(contexts))
+                .Add(new ProjectileTimeToLiveSystem(contexts))
+                .Add(new SimpleMotionSystem(contexts));
             var fire = DataHelperAction.InstantiateAction(unit.combat, "sim_fire", 1.05f, out bool valid);
             Assert.True(valid);
             Assert.Equal(part.id.id, fire.activeEquipmentPart.equipmentID);
@@ -313,7 +315,10 @@ namespace Tests.Combat
             var projectile = contexts.combat.GetEntities().First(e => e.hasParentAction && e.parentAction.actionID == fire.id.id);
             Assert.Equal((unit.combat.id.id, part.id.id, 10f), (projectile.sourceEntity.combatID, projectile.parentPart.equipmentID, projectile.inflictedDamage.f));
             Assert.Equal(target, projectile.projectileTargetPosition.v);
-            Assert.True(Vector3.Angle(target - projectile.position.v, projectile.facing.v) < 1f);
+            Assert.True(Vector3.Angle(target, projectile.facing.v) < 1f);
+            // It flew along its aim at its speed until its lifetime ran out, some 50 m.
+            Assert.InRange(Vector3.Distance(unit.combat.GetCenterPoint(), projectile.projectileDestructionPosition.v), 40f, 60f);
+            Assert.True(Vector3.Angle(target, projectile.projectileDestructionPosition.v - unit.combat.GetCenterPoint()) < 1f);
             Assert.Equal((1, 1), (part.partUsage.turns, part.partUsage.activations)); // a player part's use is counted
             Assert.Equal(3f, unit.persistent.combatStats.stats["projectiles_fired"]);
             Assert.Equal(3, contexts.action.GetEntities().Count(a => a.hasScheduledAttack && a.isDisposed)); // each shot once
