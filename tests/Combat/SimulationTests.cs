@@ -210,32 +210,34 @@ namespace Tests.Combat
                 .Add(new ActionPlaybackSystem(contexts))
                 .Add(new PathLinker(contexts))
                 .Add(new CombatExecutionEndLateSystem(contexts));
-            var points = new List<Vector3> { Vector3.zero, new Vector3(5f, 0f, 0f), new Vector3(10f, 0f, 0f) };
-            var links = new List<AreaNavLink> { new AreaNavLink(AreaNavLinkType.Horizontal, 1), new AreaNavLink(AreaNavLinkType.Horizontal, 2) };
-            var move = ActionUtility.CreatePathAction(unit.combat, "sim_move", points, links);
-            Assert.Equal((0f, 2f), (move.startTime.f, move.duration.f)); // 10 m at 5 m/s
-            systems.Execute(); // the path is laid out for playback
-            Assert.True(move.hasMovementPathProcessed);
+            AreaNavLink Link(int to) => new AreaNavLink(AreaNavLinkType.Horizontal, to);
+            var move = ActionUtility.CreatePathAction(unit.combat, "sim_move", new List<Vector3> { Vector3.zero, new Vector3(5f, 0f, 0f), new Vector3(10f, 0f, 0f) }, new List<AreaNavLink> { Link(1), Link(2) });
+            // A second leg is chained on after the first.
+            var next = ActionUtility.CreatePathAction(unit.combat, "sim_move", new List<Vector3> { new Vector3(10f, 0f, 0f), new Vector3(15f, 0f, 0f) }, new List<AreaNavLink> { Link(1) });
+            Assert.Equal((0f, 2f, 2f, 1f), (move.startTime.f, move.duration.f, next.startTime.f, next.duration.f)); // 10 m, then 5 m, at 5 m/s
+            systems.Execute(); // the paths are laid out for playback
+            Assert.True(move.hasMovementPathProcessed && next.hasMovementPathProcessed);
 
             contexts.combat.ReplaceCurrentTurn(1); // the turn is confirmed
-            // Halfway through its 2 s the unit is halfway along.
-            float halfway = float.NaN;
-            bool startedOnly = false;
+            // At each moment the unit is as far along as its speed has carried it, and only the
+            // leg under way has started.
+            var offsets = new List<float>();
+            var started = new List<(bool, bool, bool)>();
             var times = Run(systems, t =>
             {
-                if (t < 1f || !float.IsNaN(halfway))
+                if (offsets.Count >= 2 || t < new[] { 1f, 2.5f }[offsets.Count]) // halfway along each leg
                     return;
-                halfway = unit.combat.position.v.x - 5f * t;
-                startedOnly = move.isStarted && !move.isEnded;
+                offsets.Add(unit.combat.position.v.x - 5f * t);
+                started.Add((move.isStarted, move.isEnded, next.isStarted));
             });
-            Assert.InRange(halfway, -0.3f, 0.3f);
-            Assert.True(startedOnly);
+            Assert.All(offsets, offset => Assert.InRange(offset, -0.3f, 0.3f));
+            Assert.Equal(new[] { (true, false, false), (true, true, true) }, started);
             Assert.Equal(5f, contexts.combat.simulationTargetTime.f);
             Assert.Equal(5f, times.Last(), 3);
             Assert.False(contexts.combat.Simulating);
-            Assert.True(move.isStarted && move.isEnded && move.CompletedAction);
-            Assert.True(move.isDisposed);
-            Assert.True(Vector3.Distance(new Vector3(10f, 0f, 0f), unit.combat.position.v) < 0.01f);
+            Assert.True(move.CompletedAction && next.isEnded && next.CompletedAction);
+            Assert.True(move.isDisposed && next.isDisposed);
+            Assert.True(Vector3.Distance(new Vector3(15f, 0f, 0f), unit.combat.position.v) < 0.01f);
             Assert.True(contexts.combat.isPathRescanRequest);
             systems.DeactivateReactiveSystems();
         }
