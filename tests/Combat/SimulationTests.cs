@@ -24,7 +24,8 @@ namespace Tests.Combat
 
         /// <summary>
         /// A combat as its start leaves it (turn 0 of 5 s, at time 0, planning), the views of the
-        /// combat UI scene the clock reports to, and an uncrewed unit of speed 5 with a move action.
+        /// combat UI scene the clock reports to, and a deployed player unit (uncrewed, speed 5)
+        /// spawned at the origin, with move and wait actions to plan.
         /// </summary>
         public SimulationTests()
         {
