@@ -115,9 +115,9 @@ namespace PhantomBrigade
 
         /// <summary>
         /// Whether a unit is still in play: not destroyed or wrecked, and crewed by a pilot that is
-        /// present, alive and conscious (a missing or knocked out pilot can be allowed). A regular
-        /// check also needs the unit deployed and its combat entity present, visible and not
-        /// retreated.
+        /// present, alive and conscious (a missing or knocked out pilot can be allowed; an uncrewed
+        /// unit needs none). A regular check also needs the unit deployed and its combat entity
+        /// present, visible and not retreated.
         /// </summary>
         public static bool IsUnitActive(PersistentEntity unitPersistent, CombatEntity combat = null, bool regular = true, bool allowPilotMissing = false, bool allowPilotKnockedOut = false)
         {
@@ -132,6 +132,9 @@ namespace PhantomBrigade
                 if (combat == null || combat.isDestroyed || combat.isRetreated || !unitPersistent.isUnitDeployed || unitPersistent.isHidden)
                     return false;
             }
+
+            if ((combat ?? IDUtility.GetLinkedCombatEntity(unitPersistent))?.isUnitUncrewed == true)
+                return true;
 
             var pilot = IDUtility.GetLinkedPilot(unitPersistent);
             if (pilot == null || pilot.isDestroyed || pilot.isEjected)

@@ -339,11 +339,17 @@ namespace Tests.Combat
                 .Add(new CombatScenarioStateSystem(contexts));
             var first = Enemy();
             var last = Enemy();
+            var drone = Enemy();
+            IDUtility.GetLinkedCombatEntity(drone).isUnitUncrewed = true;
+            IDUtility.GetLinkedPilot(drone).isDestroyed = true; // an uncrewed unit fights with no pilot
 
             first.isWrecked = true;
             systems.Execute();
             Assert.False(contexts.persistent.hasCombatResolved);
             last.isWrecked = true;
+            systems.Execute();
+            Assert.False(contexts.persistent.hasCombatResolved);
+            drone.isWrecked = true;
             systems.Execute();
             Assert.Equal((PhantomBrigade.Game.CombatOutcome.Victory, false), (contexts.persistent.combatResolved.playerOutcome, contexts.persistent.combatResolved.early));
             systems.DeactivateReactiveSystems();
