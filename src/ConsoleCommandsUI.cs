@@ -14,6 +14,7 @@ using PhantomBrigade.Combat.Systems;
 [CommandPrefix("ui.")]
 public static class ConsoleCommandsUI
 {
+    [Command]
     public static void List()
     {
         CIViewLoader cil = CIViewLoader.ins;
@@ -37,6 +38,7 @@ public static class ConsoleCommandsUI
         }
     }
 
+    [Command]
     public static void TryEntry(string type)
     {
         CIViewLoader cil = CIViewLoader.ins;
@@ -63,6 +65,7 @@ public static class ConsoleCommandsUI
         }
     }
 
+    [Command]
     public static void TryExit(string type)
     {
         CIViewLoader cil = CIViewLoader.ins;

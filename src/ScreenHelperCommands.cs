@@ -8,6 +8,7 @@ using QFSW.QC;
 [CommandPrefix("screen-helper.")]
 public static class ScreenHelperCommands
 {
+	[Command]
 	public static void Print()
 	{
 		if(AspectRatioController.ins == null)
@@ -23,6 +24,7 @@ public static class ScreenHelperCommands
 	/// Toggles the component itself, which switches enforcement on or off. This is separate from
 	/// allowScreenCalls, which AllowCalls sets.
 	/// </summary>
+	[Command]
 	public static void AllowUpdates(bool enabled)
 	{
 		if(AspectRatioController.ins == null)
@@ -34,6 +36,7 @@ public static class ScreenHelperCommands
 		QuantumConsole.Instance.LogToConsole("Screen helper enforcing window size and aspect ratio is now " + (enabled ? "active" : "inactive"),true);
 	}
 
+	[Command]
 	public static void AllowCalls(bool enabled)
 	{
 		if(AspectRatioController.ins == null)
@@ -45,6 +48,7 @@ public static class ScreenHelperCommands
 		QuantumConsole.Instance.LogToConsole("Screen helper enforcing window size and aspect ratio is now " + (enabled ? "allowed to make calls" : "blocked from calls"),true);
 	}
 
+	[Command]
 	public static void SetAspect(int width, int height)
 	{
 		if(AspectRatioController.ins == null)
@@ -65,6 +69,7 @@ public static class ScreenHelperCommands
 		QuantumConsole.Instance.LogToConsole(string.Format("Screen helper will now enforce aspect ratio of {0} (16:{1}",aspect,Mathf.RoundToInt((1 / aspect) * 16)),true);
 	}
 
+	[Command]
 	public static void SetLimits(int widthMin, int widthMax, int heightMin, int heightMax)
 	{
 		if(AspectRatioController.ins == null)

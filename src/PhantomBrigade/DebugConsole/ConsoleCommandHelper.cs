@@ -14,6 +14,7 @@ namespace PhantomBrigade.DebugConsole
         /// Explicit form shows or hides the province simulation gizmos; the overload without
         /// arguments flips the current state and reports it.
         /// </summary>
+        [Command]
         public static void ProvinceSim(bool visible)
         {
             if (visible)
@@ -26,6 +27,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         public static void ProvinceSim()
         {
             // Toggle returns the new state, which is echoed as Enabled or Disabled.
@@ -33,6 +35,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole(result ? "Enabled" : "Disabled");
         }
         
+        [Command]
         public static void DetectionMeters(bool visible)
         {
             if (visible)
@@ -45,12 +48,14 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         public static void DetectionMeters()
         {
             bool result = DebugGizmosDetectionMeters.Toggle();
             QuantumConsole.Instance.LogToConsole(result ? "Enabled" : "Disabled");
         }
         
+        [Command]
         public static void EntityPaths(bool visible)
         {
             if (visible)
@@ -63,6 +68,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         public static void EntityPaths()
         {
             bool result = DebugGizmosOverworldPath.Toggle();
@@ -72,6 +78,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Does nothing without a loaded overworld scene helper; no message is logged in that case.
         /// </summary>
+        [Command]
         public static void TerrainDebugLayer(bool visible)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -80,6 +87,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole("Terrain debug visualization " + (visible ? "enabled" : "disabled"));
         }
 
+        [Command]
         public static void TerrainDebugLayerMode(int mode)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -91,6 +99,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Terrain debug layer mode set to {mode} ({(mode == 2 ? "provinces" : mode == 1 ? "seasons" : "rain")})");
         }
 
+        [Command]
         public static void TerrainDebugLayerSelection(bool selection)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -106,11 +115,13 @@ namespace PhantomBrigade.DebugConsole
     [CommandPrefix("render.")]
     public static class ConsoleCommandsGraphics
     {
+        [Command]
         static public void TimeMaximumDeltaGet()
         {
             QuantumConsole.Instance.LogToConsole($"Max delta time: {Time.maximumDeltaTime:0.###}");
         }
 
+        [Command]
         static public void TimeMaximumDeltaSet(float value)
         {
             // Logs before assigning so the message shows the old value followed by the requested
@@ -119,11 +130,13 @@ namespace PhantomBrigade.DebugConsole
             Time.maximumDeltaTime = value;
         }
         
+        [Command]
         static public void TimeCaptureFramerateGet()
         {
             QuantumConsole.Instance.LogToConsole($"Capture frame rate: {Time.captureFramerate:0.###}");
         }
 
+        [Command]
         static public void TimeCaptureFramerateSet(int frameRate)
         {
             // Negative rates are clamped to 0 before the upper check, so they always reach the
@@ -143,11 +156,13 @@ namespace PhantomBrigade.DebugConsole
             Time.captureFramerate = frameRate;
         }
 
+        [Command]
         static public void SetAmbientIntensity(float value)
         {
             RenderSettings.ambientIntensity = value;
         }
 
+        [Command]
         static public void SetAmbientMode(int value)
         {
             // Any value other than 1, 2 or 3, including 0 and negatives, falls back to Flat.
@@ -160,6 +175,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Ambient mode: {target}");
         }
 
+        [Command]
         static public void SetAmbientColor(string mode, Color value)
         {
             // Mode names match case-insensitively, so "Sky" and "SKY" both select the sky color.
@@ -197,6 +213,7 @@ namespace PhantomBrigade.DebugConsole
         /// </summary>
         private static System.Text.StringBuilder sb = new System.Text.StringBuilder();
         
+        [Command]
         static public void GetValues()
         {
             sb.Clear();
@@ -227,6 +244,7 @@ namespace PhantomBrigade.DebugConsole
         /// Asks the sky system to push its ambient and reflection values again, which overwrites
         /// any manual ambient changes made through this class.
         /// </summary>
+        [Command]
         static public void SetFromSky()
         {
             TOD_Sky sky = TOD_Sky.Instance;
@@ -242,6 +260,7 @@ namespace PhantomBrigade.DebugConsole
             sky.UpdateReflection();
         }
         
+        [Command]
         static public void GetDirectionalLights()
         {
             // Directional lights are gathered first so the header count is known before any entry
@@ -303,6 +322,7 @@ namespace PhantomBrigade.DebugConsole
         /// Same report as GetDirectionalLights but for every light type, with the type added to
         /// each entry.
         /// </summary>
+        [Command]
         static public void GetLights()
         {
             List<Light> lights = new List<Light>();
@@ -359,6 +379,7 @@ namespace PhantomBrigade.DebugConsole
     [CommandPrefix("ovtr.")]
     public static class ConsoleCommandsOverworldTerrain
     {
+        [Command]
         static public void PrintAll()
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -373,6 +394,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         static public void PrintFiltered(string filter)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -384,6 +406,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         static public void PrintFloats()
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -395,6 +418,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         static public void PrintVectors()
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -406,6 +430,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         static public void PrintTextures()
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -417,6 +442,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
         
+        [Command]
         static public void SetFloat(string id, float value)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -431,6 +457,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         static public void SetVector(string id, Vector4 value)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -447,6 +474,7 @@ namespace PhantomBrigade.DebugConsole
         /// Sets a single named channel of a vector property instead of replacing all four
         /// components.
         /// </summary>
+        [Command]
         static public void SetVector(string id, string channel, float value)
         {
             if (OverworldSceneHelper.ins == null) return;
@@ -462,6 +490,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Restores the named terrain property, reporting the outcome through the returned text.
         /// </summary>
+        [Command]
         static public void Revert(string id)
         {
             if (OverworldSceneHelper.ins == null) return;

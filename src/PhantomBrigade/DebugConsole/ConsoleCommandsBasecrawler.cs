@@ -34,6 +34,7 @@ namespace PhantomBrigade.DebugConsole
             return true;
         }
 
+        [Command]
         public static void EscapeCombat()
         {
             if (!IsInBriefing()) return;
@@ -45,6 +46,7 @@ namespace PhantomBrigade.DebugConsole
         /// Toggles one combat modifier on the last combat request and then regenerates the
         /// scenario. Calling it twice with the same key restores the earlier set.
         /// </summary>
+        [Command]
         public static void ScenarioResetWithModifier([DataLinkerAutocomplete(typeof(DataContainerCombatModifier))] string modifierKey)
         {
             if (!IsInBriefing()) return;
@@ -84,6 +86,7 @@ namespace PhantomBrigade.DebugConsole
         /// Picks a random scenario compatible with the current site blueprint and regenerates with
         /// it; the seed is kept from the current scenario.
         /// </summary>
+        [Command]
         public static void ScenarioReroll()
         {
             if (!IsInBriefing()) return;
@@ -115,6 +118,7 @@ namespace PhantomBrigade.DebugConsole
             ScenarioReset(scenarioKeyRandomized);
         }
 
+        [Command]
         public static void ScenarioReset()
         {
             ScenarioReset(null);
@@ -126,6 +130,7 @@ namespace PhantomBrigade.DebugConsole
         /// always comes from the persistent context, so a reset without a reroll repeats the same
         /// layout.
         /// </summary>
+        [Command]
         public static void ScenarioReset(string scenarioKeyOverride)
         {
             if (!IsInBriefing()) return;
@@ -163,12 +168,14 @@ namespace PhantomBrigade.DebugConsole
             persistentContext.ReplaceCombatRequest(createCombatSite, scenarioKey, scenarioSeed, areaKeyOverride, combatSite.id.id, modifierKeys, optional);
         }
 
+        [Command]
         public static void ScenarioPreviewToggleSquads()
         {
             if (!IsInBriefing()) return;
             ScenarioPreviewShowSquads(!HQHelperRoot.ins.helperBriefingTable.showUnitGroupsCollapsed);
         }
 
+        [Command]
         public static void ScenarioPreviewShowSquads(bool enabled)
         {
             if (!IsInBriefing()) return;
@@ -179,18 +186,21 @@ namespace PhantomBrigade.DebugConsole
             helperBriefingTable.Refresh();
         }
 
+        [Command]
         public static void ScenarioPreviewCameraRotationReset()
         {
             if (!IsInBriefing()) return;
             HQHelperRoot.ins.helperCameras.ResetBriefingCameraRotation();
         }
 
+        [Command]
         public static void ScenarioPreviewCameraRotationToggle()
         {
             if (!IsInBriefing()) return;
             HQHelperRoot.ins.helperCameras.ToggleBriefingCameraRotation();
         }
 
+        [Command]
         public static void OverrideMovementActive()
         {
             if (!IsAtBase()) return;
@@ -200,6 +210,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Index 0, 1 and 2 select stealth, normal and fast; any other value only logs.
         /// </summary>
+        [Command]
         public static void OverrideMovementMode(int modeIndex)
         {
             if (!IsInBriefing()) return;
@@ -215,6 +226,7 @@ namespace PhantomBrigade.DebugConsole
                 QuantumConsole.Instance.LogToConsole($"Movement mode index {modeIndex} is not valid, use 0 (stealth), 1 (normal) or 2 (fast)", true);
         }
 
+        [Command]
         public static void ScenarioListSteps()
         {
             if (!IsInBriefing()) return;
@@ -248,6 +260,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole(sBuilder.ToString(), true);
         }
 
+        [Command]
         public static void ScenarioPreviewStepOverride(string stepKey = null)
         {
             if (!IsInBriefing()) return;
@@ -276,6 +289,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void ScenarioPreviewStepOverrideNext()
         {
             if (!IsInBriefing()) return;
@@ -384,6 +398,7 @@ namespace PhantomBrigade.DebugConsole
         /// attachment edit commands. The selection is cleared first, so any failure leaves nothing
         /// selected.
         /// </summary>
+        [Command]
         public static void EditSubsystem([DataLinkerAutocomplete(typeof(DataContainerSubsystemHardpoint))] string hardpointOverride = null)
         {
             editSystemID = -99;
@@ -423,6 +438,7 @@ namespace PhantomBrigade.DebugConsole
             editSystemID = subsystem.id.id;
         }
 
+        [Command]
         public static void EditSubsystemAttachmentDump()
         {
             EditSubsystemAttachmentDump(null);
@@ -433,6 +449,7 @@ namespace PhantomBrigade.DebugConsole
         /// key so output is stable between runs; with a key, prints a short summary of that
         /// attachment. Either way the text also goes to the system clipboard.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentDump(string attachmentKey)
         {
             if (!IsInSubsystemEditing())
@@ -524,6 +541,7 @@ namespace PhantomBrigade.DebugConsole
         /// collections are left alone, so clearing everything at runtime doesn't clear the saved
         /// data.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentSave()
         {
             if (!IsInSubsystemEditing())
@@ -559,6 +577,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Duplicates an attachment under a new key; an existing key is never overwritten.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentCopy(string lookupKeySource, string lookupKeyCopy)
         {
             var source = GetSelectedSubsystemAttachmentBlock(lookupKeySource);
@@ -582,21 +601,25 @@ namespace PhantomBrigade.DebugConsole
             editAttachmentKeyLast = lookupKeyCopy;
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMatchAll(string lookupKeyModified, string lookupKeySource)
         {
             EditSubsystemAttachmentMatch(lookupKeyModified, lookupKeySource, true, true, true);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMatchPos(string lookupKeyModified, string lookupKeySource)
         {
             EditSubsystemAttachmentMatch(lookupKeyModified, lookupKeySource, true, false, false);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMatchRot(string lookupKeyModified, string lookupKeySource)
         {
             EditSubsystemAttachmentMatch(lookupKeyModified, lookupKeySource, false, true, false);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMatchScale(string lookupKeyModified, string lookupKeySource)
         {
             EditSubsystemAttachmentMatch(lookupKeyModified, lookupKeySource, false, false, true);
@@ -606,6 +629,7 @@ namespace PhantomBrigade.DebugConsole
         /// Copies the chosen transform parts from the source attachment onto the modified one. Both
         /// keys must exist; the first lookup also runs the editing-state check and logs.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentMatch(string lookupKeyModified, string lookupKeySource, bool position, bool rotation, bool scale)
         {
             if (GetSelectedSubsystemAttachmentBlock(lookupKeySource) == null) return;
@@ -636,6 +660,7 @@ namespace PhantomBrigade.DebugConsole
         /// Sets the visual of an existing attachment, or adds a new centered attachment with that
         /// visual. The attachment dictionary is created if missing.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentVisual(string lookupKey, [LookupString(typeof(ItemHelper), "GetAllVisualKeys")] string visualKey)
         {
             // The last key is cleared up front so a failed call leaves no stale selection.
@@ -685,6 +710,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Switches placement between the visual's center and its true pivot.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentCentering(string lookupKey, bool centered)
         {
             var value = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -699,6 +725,7 @@ namespace PhantomBrigade.DebugConsole
         /// Removing needs an existing key; the refresh afterwards dumps nothing, because no key is
         /// passed.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentVisualRemove(string lookupKey)
         {
             var value = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -710,6 +737,7 @@ namespace PhantomBrigade.DebugConsole
             EditVisualRefresh();
         }
 
+        [Command]
         public static void EditSubsystemAttachmentVisualRemoveAll()
         {
             if (!IsInSubsystemEditing())
@@ -730,6 +758,7 @@ namespace PhantomBrigade.DebugConsole
             EditVisualRefresh();
         }
 
+        [Command]
         public static void EditSubsystemAttachmentVisualRemoveLegacy()
         {
             if (!IsInSubsystemEditing())
@@ -755,46 +784,55 @@ namespace PhantomBrigade.DebugConsole
         /// rotation, 2 scale and -1 local position; offset true adds to the current value instead
         /// of replacing it.
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentPosition(string lookupKey, Vector3 position)
         {
             EditSubsystemVector(lookupKey, 0, false, position);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentPositionOffset(string lookupKey, Vector3 position)
         {
             EditSubsystemVector(lookupKey, 0, true, position);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentPositionAxis(string lookupKey, string axis, float position)
         {
             EditSubsystemVectorAxis(lookupKey, 0, false, position, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentPositionAxisOffset(string lookupKey, string axis, float position)
         {
             EditSubsystemVectorAxis(lookupKey, 0, true, position, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentPositionAxisOffsetLocal(string lookupKey, string axis, float position)
         {
             EditSubsystemVectorAxis(lookupKey, -1, true, position, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentRotation(string lookupKey, Vector3 rotation)
         {
             EditSubsystemVector(lookupKey, 1, false, rotation);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentRotationOffset(string lookupKey, Vector3 rotation)
         {
             EditSubsystemVector(lookupKey, 1, true, rotation);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentRotationAxis(string lookupKey, string axis, float rotation)
         {
             EditSubsystemVectorAxis(lookupKey, 1, false, rotation, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentRotationAxisOffset(string lookupKey, string axis, float rotation)
         {
             EditSubsystemVectorAxis(lookupKey, 1, true, rotation, axis);
@@ -803,31 +841,37 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// A uniform scale is spread into an equal vector, e.g. 1.5 becomes (1.5, 1.5, 1.5).
         /// </summary>
+        [Command]
         public static void EditSubsystemAttachmentScale(string lookupKey, float scaleUniform)
         {
             EditSubsystemVector(lookupKey, 2, false, new Vector3(scaleUniform, scaleUniform, scaleUniform));
         }
 
+        [Command]
         public static void EditSubsystemAttachmentScale(string lookupKey, Vector3 scale)
         {
             EditSubsystemVector(lookupKey, 2, false, scale);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentScaleOffset(string lookupKey, Vector3 scale)
         {
             EditSubsystemVector(lookupKey, 2, true, scale);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentScaleAxis(string lookupKey, string axis, float scale)
         {
             EditSubsystemVectorAxis(lookupKey, 2, false, scale, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentScaleAxisOffset(string lookupKey, string axis, float scale)
         {
             EditSubsystemVectorAxis(lookupKey, 2, true, scale, axis);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMirror(string lookupKey, string axis)
         {
             var attachmentBlock = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -837,6 +881,7 @@ namespace PhantomBrigade.DebugConsole
             EditVisualRefresh(lookupKey);
         }
 
+        [Command]
         public static void EditSubsystemAttachmentMirrorLocal(string lookupKey, string axis)
         {
             var attachmentBlock = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -846,6 +891,7 @@ namespace PhantomBrigade.DebugConsole
             EditVisualRefresh(lookupKey);
         }
 
+        [Command]
         public static void EditSubsystemVector(string lookupKey, int mode, bool offset, Vector3 input)
         {
             var attachmentBlock = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -855,6 +901,7 @@ namespace PhantomBrigade.DebugConsole
             EditVisualRefresh(lookupKey);
         }
 
+        [Command]
         public static void EditSubsystemVectorAxis(string lookupKey, int mode, bool offset, float input, string axis)
         {
             var attachmentBlock = GetSelectedSubsystemAttachmentBlock(lookupKey);
@@ -924,18 +971,21 @@ namespace PhantomBrigade.DebugConsole
             editAttachmentKeyLast = null;
         }
 
+        [Command]
         public static void InvSpawnSubsystems()
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnSubsystems();
         }
 
+        [Command]
         public static void InvSpawnSubsystems([DataLinkerAutocomplete(typeof(DataContainerSubsystem))] string blueprintKeyFilter)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnSubsystems(blueprintKeyFilter);
         }
 
+        [Command]
         public static void InvSpawnSubsystem([DataLinkerAutocomplete(typeof(DataContainerSubsystem))] string blueprintKey)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -946,30 +996,35 @@ namespace PhantomBrigade.DebugConsole
             UtilityCheatInventory.SpawnSubsystem(blueprintKey);
         }
 
+        [Command]
         public static void InvSpawnPartsBodies(int level, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(level, level, rating, rating, "body_set");
         }
 
+        [Command]
         public static void InvSpawnPartsBodies(string bodySetKey, int level, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(level, level, rating, rating, $"body_set_{bodySetKey}");
         }
 
+        [Command]
         public static void InvSpawnPartsWeapons(int level, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(level, level, rating, rating, $"wpn_");
         }
 
+        [Command]
         public static void InvSpawnPartsWeapons(string weaponFilter, int level, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(level, level, rating, rating, $"wpn_{weaponFilter}");
         }
 
+        [Command]
         public static void InvSpawnPartsAllRatings()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -978,30 +1033,35 @@ namespace PhantomBrigade.DebugConsole
             UtilityCheatInventory.SpawnParts(1, 1, 3, 3, null);
         }
 
+        [Command]
         public static void InvSpawnPartsAllLevels()
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(1, 20, 1, 1, null);
         }
 
+        [Command]
         public static void InvSpawnParts(int levelMin, int levelMax, int ratingMin, int ratingMax)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(levelMin, levelMax, ratingMin, ratingMax, null);
         }
 
+        [Command]
         public static void InvSpawnParts([DataLinkerAutocomplete(typeof(DataContainerPartPreset))] string presetKeyFilter, int levelMin, int levelMax, int ratingMin, int ratingMax)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(levelMin, levelMax, ratingMin, ratingMax, presetKeyFilter);
         }
 
+        [Command]
         public static void InvSpawnParts([DataLinkerAutocomplete(typeof(DataContainerPartPreset))] string presetKeyFilter)
         {
             if (!IsAtBaseOrOverworld()) return;
             UtilityCheatInventory.SpawnParts(1, 1, 1, 1, presetKeyFilter);
         }
 
+        [Command]
         public static void InvSpawnPart([DataLinkerAutocomplete(typeof(DataContainerPartPreset))] string presetKey, int level, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1012,6 +1072,7 @@ namespace PhantomBrigade.DebugConsole
             UtilityCheatInventory.SpawnPart(presetKey, level, rating);
         }
 
+        [Command]
         public static void InvSpawnPart([DataLinkerAutocomplete(typeof(DataContainerPartPreset))] string presetKey)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1022,6 +1083,7 @@ namespace PhantomBrigade.DebugConsole
             UtilityCheatInventory.SpawnPart(presetKey, 1, 1);
         }
 
+        [Command]
         public static void InvGeneratePart([DataLinkerAutocomplete(typeof(DataContainerPartPreset))] string presetKey, int rating)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1033,6 +1095,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole(partYAML + "\n", true);
         }
 
+        [Command]
         public static void InvClear()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1040,6 +1103,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole("Inventory cleared", true);
         }
 
+        [Command]
         public static void ResourcesList()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1055,6 +1119,7 @@ namespace PhantomBrigade.DebugConsole
         /// Adds each resource's debug amount to the base inventory and logs only the resources
         /// whose rounded amount changed, so locked or capped resources stay silent.
         /// </summary>
+        [Command]
         public static void AddResourcesAll()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1084,6 +1149,7 @@ namespace PhantomBrigade.DebugConsole
             if (CIViewBaseParts.ins != null && CIViewBaseParts.ins.IsEntered()) CIViewBaseParts.ins.RedrawStatus();
         }
 
+        [Command]
         public static void AddResource([DataLinkerAutocomplete(typeof(DataContainerResource))] string key)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1098,6 +1164,7 @@ namespace PhantomBrigade.DebugConsole
             AddResource(key, resourceData.debugAmount);
         }
 
+        [Command]
         public static void AddResource([DataLinkerAutocomplete(typeof(DataContainerResource))] string key, int amount)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1125,6 +1192,7 @@ namespace PhantomBrigade.DebugConsole
             if (CIViewBaseParts.ins != null && CIViewBaseParts.ins.IsEntered()) CIViewBaseParts.ins.RedrawStatus();
         }
 
+        [Command]
         public static void ToggleResourceLock([DataLinkerAutocomplete(typeof(DataContainerResource))] string key)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1144,6 +1212,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Resource {key} now {(lockNow ? "locked (can't be subtracted from)" : "unlocked")}", true);
         }
 
+        [Command]
         public static void IssueWorkshopResources()
         {
             IssueWorkshopResources(null);
@@ -1153,6 +1222,7 @@ namespace PhantomBrigade.DebugConsole
         /// For every workshop project whose key contains the filter, adds that project's input
         /// resources. Projects sharing an input add it several times.
         /// </summary>
+        [Command]
         public static void IssueWorkshopResources([DataLinkerAutocomplete(typeof(DataContainerWorkshopProject))] string filter)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1177,6 +1247,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void IssueWorkshopCharges()
         {
             IssueWorkshopCharges(null);
@@ -1186,6 +1257,7 @@ namespace PhantomBrigade.DebugConsole
         /// Adds one charge for every workshop project matching the filter, creating the charge
         /// entry when none exists.
         /// </summary>
+        [Command]
         public static void IssueWorkshopCharges([DataLinkerAutocomplete(typeof(DataContainerWorkshopProject))] string filter)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1218,6 +1290,7 @@ namespace PhantomBrigade.DebugConsole
             if (CIViewBaseWorkshopV2.ins != null && CIViewBaseWorkshopV2.ins.IsEntered()) CIViewBaseWorkshopV2.ins.RefreshList();
         }
         
+        [Command]
         public static void InstallBasePartsAll()
         {
             InstallBasePartsFiltered(null);
@@ -1227,6 +1300,7 @@ namespace PhantomBrigade.DebugConsole
         /// Installs every base part matching the filter up to its limit. The logged count shows the
         /// limit, not a re-read of what really got installed.
         /// </summary>
+        [Command]
         public static void InstallBasePartsFiltered([DataLinkerAutocomplete(typeof(DataContainerBasePart))] string partKeyFilter)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1280,6 +1354,7 @@ namespace PhantomBrigade.DebugConsole
             if (CIViewBaseParts.ins.IsEntered()) CIViewBaseParts.ins.RedrawGrid(false);
         }
 
+        [Command]
         public static void InstallBasePart([DataLinkerAutocomplete(typeof(DataContainerBasePart))] string partKey)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1310,6 +1385,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"- Installed {partData.key} ({partData.ui?.textName ?? "?"}) | New count: {amountInstalled + 1}", true);
         }
 
+        [Command]
         public static void RemoveBasePartsAll()
         {
             RemoveBasePartsFiltered(null);
@@ -1318,6 +1394,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Removes every installed part whose key contains the filter, all copies at once.
         /// </summary>
+        [Command]
         public static void RemoveBasePartsFiltered([DataLinkerAutocomplete(typeof(DataContainerBasePart))] string partKeyFilter)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1373,6 +1450,7 @@ namespace PhantomBrigade.DebugConsole
         /// Removes one copy of a part; the last copy removes the key entirely instead of leaving a
         /// count of 0.
         /// </summary>
+        [Command]
         public static void RemoveBasePart([DataLinkerAutocomplete(typeof(DataContainerBasePart))] string partKey)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1411,6 +1489,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"- Removed {partData.key} ({partData.ui?.textName ?? "?"}) | New count: {amountInstalled - 1}", true);
         }
 
+        [Command]
         public static void ListBaseParts()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1435,6 +1514,7 @@ namespace PhantomBrigade.DebugConsole
             if (CIViewBaseParts.ins.IsEntered()) CIViewBaseParts.ins.RedrawGrid(false);
         }
 
+        [Command]
         public static void ToggleBasePartCost()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1443,6 +1523,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole(BasePartUtility.skipCosts ? "All base part costs are now skipped" : "All base part costs are now enabled", true);
         }
 
+        [Command]
         public static void SetBaseSimulationSpeed(float timeScale)
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1453,6 +1534,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Base simulation speed set to: {timeScaleTarget} ", true);
         }
 
+        [Command]
         public static void ResetBaseSimulationSpeed()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1473,6 +1555,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Base simulation speed reset to: {scale}", true);
         }
 
+        [Command]
         public static void InventoryRotationStop()
         {
             if (!IsAtBase()) return;
@@ -1480,6 +1563,7 @@ namespace PhantomBrigade.DebugConsole
             EquipmentVisualHelper.StopRotation();
         }
 
+        [Command]
         public static void InventoryRotationStart()
         {
             if (!IsAtBaseOrOverworld()) return;
@@ -1518,6 +1602,7 @@ namespace PhantomBrigade.DebugConsole
         /// Every early exit after console logging has been turned on goes through
         /// OnUtilityCoroutineEnd so logging is switched back off.
         /// </summary>
+        [Command]
         public static void ScreenshotInventoryList(string folderName, bool lossless, bool appendIndex, bool appendDateTime, bool cropList)
         {
             if (!IsAtBase()) return;

@@ -119,6 +119,7 @@ namespace PhantomBrigade.DebugConsole
             return $"<color={color}><link=\"copy\">{text}</link> <alpha=#22>►</color>";
         }
 
+        [Command]
         public static void ToggleWatermark()
         {
             var watermark = CIViewInternalBuildInfo.ins;
@@ -138,6 +139,7 @@ namespace PhantomBrigade.DebugConsole
         /// CanSave is checked before the name, so a blocked save reports that even when the name is
         /// empty.
         /// </summary>
+        [Command]
         public static void SaveGame(string filename)
         {
             if (!DataManagerSave.CanSave(true))
@@ -160,6 +162,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// No CanSave check on loading; only an empty name is rejected.
         /// </summary>
+        [Command]
         public static void LoadGame(string filename)
         {
             if (filename == "")
@@ -171,21 +174,25 @@ namespace PhantomBrigade.DebugConsole
             DataHelperLoading.TryLoading(filename);
         }
 
+        [Command]
         public static void CutsceneVideoPlay([QFSW.QC.Suggestors.Tags.DataLinkerAutocomplete(typeof(DataContainerCutsceneVideo))] string key)
         {
             CutsceneService.TryPlayingCutsceneVideo(key);
         }
 
+        [Command]
         public static void AudiosEvent(string name)
         {
             AudioUtility.CreateAudioEvent(name);
         }
         
+        [Command]
         public static void AudiosStateEvent(string group, string state)
         {
             AudioUtility.CreateAudioStateEvent(group, state);
         }
 
+        [Command]
         public static void AudiosSyncUpdate(string name, float value)
         {
             AudioUtility.CreateAudioSyncUpdate(name, value);
@@ -195,6 +202,7 @@ namespace PhantomBrigade.DebugConsole
         /// Prints the selected unit with its parts and pilot in combat, or the selected site in the
         /// overworld.
         /// </summary>
+        [Command]
         public static void PrintSelectedEntities()
         {
             if (IDUtility.IsGameState("combat"))
@@ -255,6 +263,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// Shows scenario key with seed and area key, with a dash for any not set.
         /// </summary>
+        [Command]
         public static void PrintCurrentScenario()
         {
             if (IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -282,6 +291,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void WeatherOverride(bool overrideWeather)
         {
             if (IDUtility.IsGameState("overworld") || IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -294,6 +304,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void WeatherGetIntensity()
         {
             if (IDUtility.IsGameState("overworld"))
@@ -317,6 +328,7 @@ namespace PhantomBrigade.DebugConsole
         /// Sets precipitation and then refreshes lighting that depends on it: sky ambient after two
         /// frames and unit light visibility in combat.
         /// </summary>
+        [Command]
         public static void WeatherSetIntensity(float intensity)
         {
             if (IDUtility.IsGameState("overworld") || IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -361,6 +373,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void WeatherSetTemperature(float intensity)
         {
             if (IDUtility.IsGameState("overworld") || IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -379,6 +392,7 @@ namespace PhantomBrigade.DebugConsole
         /// Turns on the custom fog and sets it to the given densities and height offset;
         /// WeatherFogReset turns it off again.
         /// </summary>
+        [Command]
         public static void WeatherFogOverride(float densityGlobal, float densityDistance, float densityHeight, float heightOffset)
         {
             if (IDUtility.IsGameState("overworld") || IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -394,6 +408,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void WeatherFogReset()
         {
             if (IDUtility.IsGameState("overworld") || IDUtility.IsGameState("combat") || IDUtility.IsGameState("basecrawler"))
@@ -428,6 +443,7 @@ namespace PhantomBrigade.DebugConsole
     [QFSW.QC.CommandPrefix("data.")]
     public static class ConsoleCommandsData
     {
+        [Command]
         public static void FlushAnalytics()
         {
             var response = UnityEngine.Analytics.Analytics.FlushEvents();
@@ -455,6 +471,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole($"Full version of this command is not supported in builds, as it relies on Editor-only attribute data. Found {results.Count} inheritors:\n{results.ToStringFormatted(true, x => x.Name, true, "- ")}");
         }
 
+        [Command]
         public static void ListMultiLinkerTypes()
         {
             Type[] types = Assembly.GetExecutingAssembly().GetTypes();
@@ -492,6 +509,7 @@ namespace PhantomBrigade.DebugConsole
         /// Reloads one database by calling its static LoadData through reflection; typeName is the
         /// class name without its namespace.
         /// </summary>
+        [Command]
         public static void Load(string typeName)
         {
             if (string.IsNullOrEmpty(typeName))
@@ -523,6 +541,7 @@ namespace PhantomBrigade.DebugConsole
             method.Invoke(null, null);
         }
 
+        [Command]
         public static void UpdateRoadmap()
         {
             // Reloads roadmap data and redraws the view only when it is open.
@@ -533,6 +552,7 @@ namespace PhantomBrigade.DebugConsole
             }
         }
 
+        [Command]
         public static void UpdateInfo()
         {
             // Reloads info pages and refreshes the pause view only when it is open.
@@ -555,18 +575,21 @@ namespace PhantomBrigade.DebugConsole
         /// </summary>
         static bool testCommandRegistered = false;
 
+        [Command]
         public static void LoadEverything()
         {
             QuantumConsole.Instance.LogToConsole("Loading mods (except for library mods)");
             ModManager.LoadEverything(false);
         }
 
+        [Command]
         public static void PreloadModList()
         {
             QuantumConsole.Instance.LogToConsole("Preloading mod list");
             ModManager.PreloadModList();
         }
 
+        [Command]
         public static void LoadMods()
         {
             QuantumConsole.Instance.LogToConsole("Loading mods");
@@ -577,6 +600,7 @@ namespace PhantomBrigade.DebugConsole
         /// Registers TestCommandImplementation at runtime as "test-command", to check that commands
         /// can be added through reflection.
         /// </summary>
+        [Command]
         public static void TestCommandInjection()
         {
             if (testCommandRegistered)
@@ -608,6 +632,7 @@ namespace PhantomBrigade.DebugConsole
             QuantumConsole.Instance.LogToConsole("Successfully executed test command using ConsoleCommandsMods.TestCommandImplementation");
         }
 
+        [Command]
         public static void AssetCheck(string modID, string assetBundleName, string assetName)
         {
             // Console logging is switched on only around the lookup so its messages reach the
@@ -617,11 +642,13 @@ namespace PhantomBrigade.DebugConsole
             DebugHelper.logToConsole = false;
         }
 
+        [Command]
         public static void AssetPreviewClear()
         {
             HQHelperRoot.ClearAssetPreview();
         }
 
+        [Command]
         public static void AssetPreviewPrefab(string modID, string assetBundleName, string assetName)
         {
             DebugHelper.logToConsole = true;

@@ -3,12 +3,16 @@ using System;
 
 namespace QFSW.QC
 {
-    /// <summary>Marks a method as a console command, under the given name.</summary>
+    /// <summary>Marks a method as a console command, under the given name, or the method's own name when none is given.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = false)]
     public sealed class CommandAttribute : Attribute
     {
         public readonly string Alias;
         public readonly string Description;
+
+        public CommandAttribute()
+        {
+        }
 
         public CommandAttribute(string alias, string description = null)
         {

@@ -62,7 +62,7 @@ namespace QFSW.QC
                         continue;
                     foreach (CommandAttribute attribute in method.GetCustomAttributes<CommandAttribute>(false))
                     {
-                        string name = GetPrefix(type) + attribute.Alias;
+                        string name = GetPrefix(type) + (attribute.Alias ?? method.Name);
                         ParameterInfo[] parameters = method.GetParameters();
                         // One form for the full list and one for each trailing default left out.
                         int defaults = 0;
