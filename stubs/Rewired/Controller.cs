@@ -1,4 +1,4 @@
-// Stand-in for the input library's controller devices: a device lists its elements by id; none is ever attached here.
+// Stand-in for the input library's controller devices: a device lists its elements by id; the keyboard and mouse here list none.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,4 +1,4 @@
-// Stand-in for the input library's player: holds its controller maps; with no devices attached it reports no buttons and no axes.
+// Stand-in for the input library's player: holds its controller maps (the first player has a keyboard and a mouse map, empty until bindings are given); it reports no buttons and no axes.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -12,6 +12,12 @@ namespace Rewired
         public Player(int id)
         {
             this.id = id;
+            // The keyboard and the mouse are assigned to the first player, each with one map of the default category.
+            if (id == 0)
+            {
+                controllers.maps.AddMap(new ControllerMap(ControllerType.Keyboard, 0));
+                controllers.maps.AddMap(new ControllerMap(ControllerType.Mouse, 0));
+            }
         }
 
         public bool GetButton(int actionId) => false;

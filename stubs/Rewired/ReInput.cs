@@ -1,4 +1,4 @@
-// Stand-in for the input library's entry point: players exist with no input devices attached, so no controller is found and no button or axis is ever active.
+// Stand-in for the input library's entry point: players exist; the keyboard and mouse are there as the library always has them, no gamepad is attached, and no button or axis is ever active.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,11 +44,23 @@ namespace Rewired
 
         public sealed class ControllerHelper
         {
-            /// <summary>The keyboard device; none is attached.</summary>
-            public Keyboard Keyboard => null;
+            private readonly Keyboard keyboard = new Keyboard();
+            private readonly Controller mouse = new Controller(0, ControllerType.Mouse);
 
-            /// <summary>The attached device of that type and id: there are none.</summary>
-            public Controller GetController(ControllerType controllerType, int controllerId) => null;
+            /// <summary>The keyboard device, always there; it lists no keys.</summary>
+            public Keyboard Keyboard => keyboard;
+
+            /// <summary>The device of that type and id: the keyboard or the mouse (id 0); no gamepad is attached.</summary>
+            public Controller GetController(ControllerType controllerType, int controllerId)
+            {
+                if (controllerId != 0)
+                    return null;
+                if (controllerType == ControllerType.Keyboard)
+                    return keyboard;
+                if (controllerType == ControllerType.Mouse)
+                    return mouse;
+                return null;
+            }
         }
 
         public sealed class MappingHelper
