@@ -22,4 +22,14 @@ public class UICamera : MonoBehaviour
     public static bool ignoreAllEvents;
 
     public static bool isOverUI => hoveredObject != null;
+
+    /// <summary>Sends an event to an object as the UI camera does: the named message, with its argument, to each of the object's behaviours.</summary>
+    public static void Notify(GameObject go, string funcName, object obj)
+    {
+        if (go == null || ignoreAllEvents)
+            return;
+        foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            if (mb != null && mb.isActiveAndEnabled)
+                Messages.Send(mb, funcName, obj);
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Application: always playing; folders under $GAME_DATA_DIR (default ~/.local/share/game-data); Quit stops the loop.
+// Stand-in for the engine's Application: always playing; folders under $GAME_DATA_DIR (default ~/.local/share/game-data), the data folder at $GAME_DATA_PATH when set; Quit stops the loop.
 using System;
 using System.IO;
 using System.Reflection;
@@ -40,7 +40,15 @@ namespace UnityEngine
             return path.Replace('\\', '/');
         }
 
-        public static string dataPath => Folder("Data");
+        // The application's data folder as the game ships it; the host points GAME_DATA_PATH at it.
+        public static string dataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+                return string.IsNullOrEmpty(path) ? Folder("Data") : Path.GetFullPath(path).Replace('\\', '/');
+            }
+        }
         public static string streamingAssetsPath => Folder("Data", "StreamingAssets");
         public static string persistentDataPath => Folder("Persistent");
         public static string temporaryCachePath => Folder("Cache");
