@@ -16,8 +16,10 @@ namespace Host
     /// </summary>
     public static class Scene
     {
-        // How far references are followed from a scene object: its fields, their objects' fields, and so on.
-        private const int depthLimit = 3;
+        // How far references are followed from a scene object: its fields, their objects' fields, and so on; a
+        // type is not made again under an object of its own type.
+        private const int depthLimit = 8;
+        private static readonly List<Type> filling = new List<Type>();
 
         private static readonly Assembly game = typeof(Heartbeat).Assembly;
 
@@ -25,17 +27,89 @@ namespace Host
         public static IEnumerable<Type> ViewTypes() => GameTypes().Where(t => t.IsSubclassOf(typeof(CIView)) && !t.IsAbstract && !t.ContainsGenericParameters);
 
         /// <summary>
-        /// The other scene objects: behaviours the code reaches through a static <c>ins</c> of their own type and
-        /// does not add itself.
+        /// The other scene objects: behaviours of the game or its libraries whose static instance of their own type
+        /// (<c>ins</c>, <c>instance</c>, <c>Instance</c>) the game's code reads, and that it does not make itself.
         /// </summary>
         public static IEnumerable<Type> SingletonTypes()
         {
-            var added = new HashSet<Type>();
+            HashSet<MemberInfo> read = StaticsRead();
+            return GameTypes().Concat(typeof(QuantumConsole).Assembly.GetTypes())
+                .Where(t => t.IsSubclassOf(typeof(MonoBehaviour)) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsSubclassOf(typeof(CIView)) && t != typeof(CIViewLoader)
+                    && new[] { "ins", "instance", "Instance" }.Any(name => Instance(t, name) is MemberInfo m && read.Contains(m)))
+                .OrderBy(t => t.FullName);
+        }
+
+        // The static field or property getter of that name holding the type itself.
+        private static MemberInfo Instance(Type t, string name)
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            if (t.GetField(name, flags) is FieldInfo field && field.FieldType == t)
+                return field;
+            return t.GetProperty(name, flags) is PropertyInfo property && property.PropertyType == t ? property.GetMethod : null;
+        }
+
+        // Static fields loaded and methods called by the game's code, outside instance methods of their own type.
+        private static HashSet<MemberInfo> StaticsRead()
+        {
+            var read = new HashSet<MemberInfo>();
             foreach (Type t in GameTypes())
-                if (t.IsSubclassOf(typeof(MonoBehaviour)) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsSubclassOf(typeof(CIView)) && t != typeof(CIViewLoader)
-                    && t.GetField("ins", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)?.FieldType == t)
-                    added.Add(t);
-            return added.OrderBy(t => t.FullName);
+                foreach (MethodBase method in Methods(t))
+                    foreach ((int at, MemberInfo member) in Calls(method, 0x7E, 0x28))
+                        if (method.IsStatic || member.DeclaringType != t)
+                            read.Add(member);
+            return read;
+        }
+
+        private static readonly Dictionary<Type, List<Type>> siblings = new Dictionary<Type, List<Type>>();
+
+        // The components that a type's own code looks up on its own object (GetComponent<T>() on itself or its
+        // gameObject), for it and its base types.
+        private static List<Type> Siblings(Type type)
+        {
+            if (siblings.TryGetValue(type, out List<Type> found))
+                return found;
+            found = type.BaseType != null && type.BaseType != typeof(MonoBehaviour) ? new List<Type>(Siblings(type.BaseType)) : new List<Type>();
+            foreach (MethodBase method in Methods(type))
+            {
+                byte[] il = Body(method);
+                foreach ((int at, MemberInfo member) in Calls(method, 0x28, 0x6F))
+                    if (member is MethodInfo call && call.IsGenericMethod && call.Name == "GetComponent" && call.GetParameters().Length == 0
+                        && (il[at - 1] == 0x02 || at >= 6 && il[at - 6] == 0x02 && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)).Name == "get_gameObject"))
+                    {
+                        Type sibling = call.GetGenericArguments()[0];
+                        if (typeof(Component).IsAssignableFrom(sibling) && !sibling.IsAbstract && !found.Contains(sibling))
+                            found.Add(sibling);
+                    }
+            }
+            return siblings[type] = found;
+        }
+
+        private static IEnumerable<MethodBase> Methods(Type t) =>
+            t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Cast<MethodBase>()
+                .Concat(t.GetConstructors(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic));
+
+        private static byte[] Body(MethodBase method)
+        {
+            try { return method.GetMethodBody()?.GetILAsByteArray(); }
+            catch (Exception) { return null; }
+        }
+
+        // The members that the method's instructions with these one-byte opcodes name, with where each stands.
+        private static IEnumerable<(int, MemberInfo)> Calls(MethodBase method, byte opcode, byte other)
+        {
+            byte[] il = Body(method);
+            if (il == null)
+                yield break;
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != opcode && il[i] != other)
+                    continue;
+                MemberInfo member;
+                try { member = method.Module.ResolveMember(BitConverter.ToInt32(il, i + 1), method.DeclaringType.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null); }
+                catch (Exception) { continue; }
+                if (member != null)
+                    yield return (i, member);
+            }
         }
 
         private static IEnumerable<Type> GameTypes()
@@ -46,7 +120,7 @@ namespace Host
 
         /// <summary>
         /// Builds the scene's objects inactive, fills their references, then activates them in order, so each
-        /// wakes with its references in place: the entry point, the console, the other scene objects, the UI.
+        /// wakes with its references in place: the entry point, the UI, the other scene objects.
         /// </summary>
         public static GameObject Load()
         {
@@ -55,16 +129,21 @@ namespace Host
             heartbeat.AddComponent<Heartbeat>();
             heartbeat.AddComponent<HeartbeatLateUpdate>();
 
-            var console = new GameObject("Quantum Console");
-            console.SetActive(false);
-            Fill(console.AddComponent<QuantumConsole>(), 0);
-
-            var roots = new List<GameObject> { heartbeat, console };
+            var roots = new List<GameObject> { heartbeat };
             foreach (Type type in SingletonTypes())
             {
                 var go = new GameObject(type.Name);
                 go.SetActive(false);
-                Fill(go.AddComponent(type), 0);
+                Add(go, type, 0);
+                roots.Add(go);
+            }
+
+            // The pilot portraits, each found by the selection the code asks for.
+            foreach (string selection in new[] { "combatSelection", "combatTarget" })
+            {
+                var go = new GameObject("PilotView " + selection);
+                go.SetActive(false);
+                ((PilotView)Add(go, typeof(PilotView), 0)).selectionID = selection;
                 roots.Add(go);
             }
 
@@ -77,17 +156,14 @@ namespace Host
             {
                 var go = new GameObject(type.Name);
                 go.transform.SetParent(prefabHolder.transform, false);
-                var view = (CIView)go.AddComponent(type);
-                Fill(view, 0);
-                prefabs.Add(view);
+                prefabs.Add((CIView)Add(go, type, 0));
             }
 
             var ui = new GameObject("UI Root");
             ui.SetActive(false);
-            var loader = ui.AddComponent<CIViewLoader>();
-            Fill(loader, 0);
+            var loader = (CIViewLoader)Add(ui, typeof(CIViewLoader), 0);
             loader.groups = new List<CIViewLoader.ViewGroup> { new CIViewLoader.ViewGroup { name = "Views", parent = ui.transform, prefabs = prefabs } };
-            roots.Add(ui);
+            roots.Insert(1, ui);
 
             foreach (GameObject root in roots)
                 root.SetActive(true);
@@ -96,11 +172,25 @@ namespace Host
 
         private static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
-        /// <summary>Fills the serialized references of a component, as the scene holds them.</summary>
-        public static void Fill(Component owner, int depth) => Fill(owner, owner.transform, depth);
+        /// <summary>
+        /// Adds a component to an object with its references filled, as the scene holds it, and the components that
+        /// its code looks up beside it.
+        /// </summary>
+        public static Component Add(GameObject go, Type type, int depth)
+        {
+            Component component = go.AddComponent(type);
+            if (component == null)
+                return null;
+            Fill(component, component.transform, depth);
+            foreach (Type sibling in Siblings(type))
+                if (go.GetComponent(sibling) == null)
+                    Fill(go.AddComponent(sibling), go.transform, depth);
+            return component;
+        }
 
         private static void Fill(object owner, Transform under, int depth)
         {
+            filling.Add(owner.GetType());
             for (Type t = owner.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -111,6 +201,7 @@ namespace Host
                     if (!ReferenceEquals(filled, value))
                         field.SetValue(owner, filled);
                 }
+            filling.RemoveAt(filling.Count - 1);
         }
 
         private static object Fresh(Type type, string name, object value, Transform under, int depth)
@@ -121,7 +212,7 @@ namespace Host
                 return value ?? Activator.CreateInstance(type);
             if (typeof(Object).IsAssignableFrom(type))
             {
-                if (value is Object existing && existing != null || type.IsAbstract || depth >= depthLimit)
+                if (value is Object existing && existing != null || type.IsAbstract || depth >= depthLimit || filling.Contains(type))
                     return value;
                 if (type == typeof(GameObject))
                     return Child(name, under);
@@ -129,11 +220,7 @@ namespace Host
                     return Child(name, under).transform;
                 if (typeof(Component).IsAssignableFrom(type))
                 {
-                    GameObject go = Child(name, under);
-                    Component component = go.GetComponent(type) ?? go.AddComponent(type);
-                    if (component != null)
-                        Fill(component, depth + 1);
-                    return component;
+                    return Add(Child(name, under), type, depth + 1);
                 }
                 // An asset: the engine's blank placeholder of its type.
                 Object asset = Resources.Load(name, type);
@@ -143,7 +230,7 @@ namespace Host
             }
             // A serializable class is always there in a scene object, with its own references filled.
             if (type.IsClass && type != typeof(string) && !type.IsAbstract && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type)
-                && !typeof(IEnumerable).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly && depth < depthLimit)
+                && !typeof(IEnumerable).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly && depth < depthLimit && !filling.Contains(type))
             {
                 if (value == null)
                 {
