@@ -68,6 +68,7 @@ namespace PhantomBrigade.Data
                 kvp.Value.OnAfterDeserialization(kvp.Key);
             }
 
+            Mods.ModManager.ProcessLocalizationEdits(languageLibrary, TryAddingTextToLibrary);
             OnTextChanged();
         }
 
@@ -114,6 +115,11 @@ namespace PhantomBrigade.Data
                 kvp.Value.OnAfterDeserialization(kvp.Key);
             }
 
+            Mods.ModManager.ProcessLocalizationEdits(key, (sectorKey, textKey, text) =>
+            {
+                if (sectorsLocalization.TryGetValue(sectorKey, out var sector) && sector.entries != null)
+                    sector.entries[textKey] = new DataBlockTextEntryLocalization { text = text, textProcessed = text };
+            });
             localizationKeyLast = key;
             Debug.Log($"Loaded localization {key} with {sectorsLocalization.Count} sectors");
             OnTextChanged();

@@ -351,6 +351,31 @@ namespace PhantomBrigade.Mods
 		}
 
 		/// <summary>
+		/// Called by the text manager after it loads a language: applies the loaded mods' text edits
+		/// of that language (each file under LocalizationEdits is named after its language, the
+		/// library's own being English), each edit keyed "sector/text key".
+		/// </summary>
+		public static void ProcessLocalizationEdits(string language, System.Action<string, string, string> apply)
+		{
+			foreach (var loaded in loadedMods)
+			{
+				foreach (var entry in loaded.localizationEdits)
+				{
+					if (!string.Equals(entry.key, language, StringComparison.OrdinalIgnoreCase) || entry.data.edits == null)
+						continue;
+					foreach (var edit in entry.data.edits)
+					{
+						int separator = edit.Key.IndexOf('/');
+						if (separator <= 0)
+							Debug.LogWarning($"Mod {loaded.metadata.id} text edit {edit.Key} in {entry.pathTrimmed} names no sector");
+						else
+							apply(edit.Key.Substring(0, separator), edit.Key.Substring(separator + 1), edit.Value);
+					}
+				}
+			}
+		}
+
+		/// <summary>
 		/// Mods carry no engine asset bundles in this build, so no asset is found.
 		/// </summary>
 		public static UnityEngine.Object GetAsset(string modID, string assetBundleName, string assetName, bool log)
