@@ -1,8 +1,9 @@
-// Stand-in for the pathfinding library's graph container: adds and lists graphs; saved graph archives are opened but their node format is not decoded.
+// Stand-in for the pathfinding library's graph container: adds and lists graphs; saved graphs are read from a plain text list of nodes and their connections.
 using System;
-using System.IO;
-using System.IO.Compression;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 
 namespace Pathfinding
@@ -28,23 +29,34 @@ namespace Pathfinding
         }
 
         /// <summary>
-        /// Replaces the graphs with those saved in the archive. The archive is read, but the
-        /// library's own node encoding inside it is not decoded, so the graphs are left empty and a
-        /// warning names what the archive held.
+        /// Replaces the graphs with the one the text describes: a node a line, "x y z: i j ...", its
+        /// position and the indexes (by line, from 0) of the nodes it connects to; blank lines and
+        /// lines starting with # are skipped.
         /// </summary>
         public void DeserializeGraphs(byte[] bytes)
         {
             graphs = Array.Empty<NavGraph>();
-            try
+            var nodes = new List<PointNode>();
+            var links = new List<int[]>();
+            foreach (string raw in Encoding.UTF8.GetString(bytes).Split('\n'))
             {
-                using ZipArchive archive = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read);
-                string entries = string.Join(", ", archive.Entries.Select(x => x.FullName));
-                Debug.LogWarning($"Saved graph data ({bytes.Length} bytes: {entries}) is not decoded by this pathfinder; no graphs loaded");
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                string[] halves = line.Split(':');
+                float[] xyz = halves[0].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                if (xyz.Length != 3)
+                {
+                    Debug.LogError($"Saved graph data line {line} holds no position x y z; no graphs loaded");
+                    return;
+                }
+                nodes.Add(new PointNode { position = new Vector3(xyz[0], xyz[1], xyz[2]) });
+                links.Add(halves.Length > 1 ? halves[1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToArray() : Array.Empty<int>());
             }
-            catch (InvalidDataException e)
-            {
-                Debug.LogError("Saved graph data is not a graph archive: " + e.Message);
-            }
+            for (int i = 0; i < nodes.Count; i++)
+                nodes[i].connections = links[i].Select(j => (GraphNode)nodes[j]).ToArray();
+            var graph = (PointGraph)AddGraph(typeof(PointGraph));
+            graph.nodes = nodes.ToArray();
         }
     }
 }

@@ -149,6 +149,35 @@ namespace Pathfinding
         public TriangleMeshNode[] nodes = Array.Empty<TriangleMeshNode>();
     }
 
+    /// <summary>A node of a point graph, joined to the nodes it lists.</summary>
+    public class PointNode : GraphNode
+    {
+        public GraphNode[] connections = Array.Empty<GraphNode>();
+
+        public override void GetConnections(Action<GraphNode> action)
+        {
+            foreach (GraphNode node in connections)
+                action(node);
+        }
+    }
+
+    /// <summary>A graph of points and their connections, as loaded; a scan keeps them.</summary>
+    public class PointGraph : NavGraph
+    {
+        public PointNode[] nodes = Array.Empty<PointNode>();
+
+        public override void GetNodes(Action<GraphNode> action)
+        {
+            foreach (PointNode node in nodes)
+                action(node);
+        }
+
+        protected override IEnumerable<Progress> ScanInternal()
+        {
+            yield return new Progress(1f, "Done");
+        }
+    }
+
     /// <summary>
     /// A navmesh graph built from the scene's geometry. There is no geometry to rasterize headless,
     /// so a scan leaves it with no tiles.
