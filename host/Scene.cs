@@ -173,18 +173,21 @@ namespace Host
         private static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
         /// <summary>
-        /// Adds a component to an object with its references filled, as the scene holds it, and the components that
-        /// its code looks up beside it.
+        /// Adds a component to an object with its references filled, as the scene holds it, beside the components
+        /// that its code looks up on its own object. A hideable is set up as its own auto-configuration sets up one
+        /// made with nothing but a panel.
         /// </summary>
         public static Component Add(GameObject go, Type type, int depth)
         {
             Component component = go.AddComponent(type);
             if (component == null)
                 return null;
-            Fill(component, component.transform, depth);
             foreach (Type sibling in Siblings(type))
                 if (go.GetComponent(sibling) == null)
-                    Fill(go.AddComponent(sibling), go.transform, depth);
+                    Add(go, sibling, depth);
+            Fill(component, component.transform, depth);
+            if (component is UIHideable)
+                typeof(UIHideable).GetMethod("AutoConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(component, null);
             return component;
         }
 
@@ -196,8 +199,11 @@ namespace Host
                 {
                     if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
                         continue;
-                    object value = field.GetValue(owner);
-                    object filled = Fresh(field.FieldType, field.Name, value, under, depth);
+                    object value = field.GetValue(owner), filled = value;
+                    // A reference to a component that the owner's code looks up beside it is that component.
+                    if (value == null && owner is Component && typeof(Component).IsAssignableFrom(field.FieldType) && Siblings(owner.GetType()).Any(field.FieldType.IsAssignableFrom))
+                        filled = under.GetComponent(field.FieldType);
+                    filled = Fresh(field.FieldType, field.Name, filled, under, depth);
                     if (!ReferenceEquals(filled, value))
                         field.SetValue(owner, filled);
                 }
