@@ -85,7 +85,10 @@ namespace PhantomBrigade
         private void Start()
         {
             // Start runs after all Awake calls, so the controller exists before the first state
-            // push.
+            // push. The player's settings are read and applied first, once the input player and
+            // the views are there.
+            SettingUtility.ApplyEverything();
+            AnalyticsWrapper.GameSettingsApplied();
             _gameController.Initialize();
         }
 

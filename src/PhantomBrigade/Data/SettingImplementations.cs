@@ -379,6 +379,9 @@ namespace PhantomBrigade.Data
                 Debug.Log("Applying language selection | Last value: " + lastLocalization + " | New raw value: " + valueRaw);
                 DataManagerText.LoadLocalizationFromKey(valueRaw);
             }
+
+            // The views fill their labels again in the language now in use.
+            CIViewLoader.RefreshLocalization();
         }
 
         public static void Game_Combat_TargetingDetailed(DataContainerGameSetting definition, string valueRaw)
