@@ -239,6 +239,7 @@ public static class DataHelperLoading
         if (gameState != "mainmenu")
         {
             Debug.LogWarning($"Failed to load save {key} due to wrong game state ({gameState})");
+            context.isLoadingInProgress = false;
             return;
         }
 

@@ -473,6 +473,7 @@ namespace PhantomBrigade.Data
         #endregion
 
         #region Utilities
+        [QFSW.QC.Command]
         public static void QuickSave()
         {
             // Nothing is saved when CanSave(true) refuses; a warning is logged instead.
@@ -486,9 +487,10 @@ namespace PhantomBrigade.Data
             }
         }
         
+        [QFSW.QC.Command]
         public static void QuickLoad()
         {
-            DataHelperLoading.TryLoading("quicksave", DataManagerSave.SaveLocation.Normal, () =>
+            DataHelperLoading.TryLoading("autosave_quicksave", DataManagerSave.SaveLocation.Normal, () =>
             {
                 // The loading screen is dismissed 10 frames after loading completes.
                 Co.DelayFrames(10, () =>

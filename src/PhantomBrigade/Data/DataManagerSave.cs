@@ -456,8 +456,15 @@ namespace PhantomBrigade.Data
                 // From here on savePath points at the extracted copy, so both the loader and the
                 // upgraders work on the unpacked files rather than on the folder that holds
                 // data.zip.
-                savePath = GetTemporaryExtractedDataPath(savePath);
-
+                try
+                {
+                    savePath = GetTemporaryExtractedDataPath(savePath);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError($"Failed to unpack saved game {saveName} | {e.Message}");
+                    return false;
+                }
             }
 
 
