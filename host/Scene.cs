@@ -27,15 +27,18 @@ namespace Host
         public static IEnumerable<Type> ViewTypes() => GameTypes().Where(t => t.IsSubclassOf(typeof(CIView)) && !t.IsAbstract && !t.ContainsGenericParameters);
 
         /// <summary>
-        /// The other scene objects: behaviours of the game or its libraries whose static instance of their own type
-        /// (<c>ins</c>, <c>instance</c>, <c>Instance</c>) the game's code reads, and that it does not make itself.
+        /// The other scene objects: behaviours of the game or its libraries that the game's code reaches through a
+        /// static instance of their own type (<c>ins</c>, <c>instance</c>, <c>Instance</c>) or through the static
+        /// fields that their Awake sets, and that it does not make itself.
         /// </summary>
         public static IEnumerable<Type> SingletonTypes()
         {
             HashSet<MemberInfo> read = StaticsRead();
             return GameTypes().Concat(typeof(QuantumConsole).Assembly.GetTypes())
-                .Where(t => t.IsSubclassOf(typeof(MonoBehaviour)) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsSubclassOf(typeof(CIView)) && t != typeof(CIViewLoader)
-                    && new[] { "ins", "instance", "Instance" }.Any(name => Instance(t, name) is MemberInfo m && read.Contains(m)))
+                .Where(t => t.IsSubclassOf(typeof(MonoBehaviour)) && !t.IsAbstract && !t.ContainsGenericParameters && !t.IsSubclassOf(typeof(CIView)) && t != typeof(CIViewLoader) && t != typeof(Heartbeat)
+                    && (new[] { "ins", "instance", "Instance" }.Any(name => Instance(t, name) is MemberInfo m && read.Contains(m))
+                        || t.Assembly == game && t.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is MethodInfo awake
+                            && Calls(awake, 0x80, 0x80).Any(c => c.Item2.DeclaringType == t && read.Contains(c.Item2))))
                 .OrderBy(t => t.FullName);
         }
 
@@ -58,6 +61,26 @@ namespace Host
                         if (method.IsStatic || member.DeclaringType != t)
                             read.Add(member);
             return read;
+        }
+
+        private static HashSet<MemberInfo> firstRead;
+
+        // The list fields that the game's code reads entry 0 of (the field, 0, then the list's indexer).
+        private static HashSet<MemberInfo> FirstRead()
+        {
+            if (firstRead != null)
+                return firstRead;
+            firstRead = new HashSet<MemberInfo>();
+            foreach (Type t in GameTypes())
+                foreach (MethodBase method in Methods(t))
+                {
+                    byte[] il = Body(method);
+                    foreach ((int at, MemberInfo member) in Calls(method, 0x7B, 0x7B))
+                        if (member is FieldInfo field && field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)
+                            && at + 10 < il.Length && il[at + 5] == 0x16 && il[at + 6] == 0x6F && method.Module.ResolveMember(BitConverter.ToInt32(il, at + 7)).Name == "get_Item")
+                            firstRead.Add(field);
+                }
+            return firstRead;
         }
 
         private static readonly Dictionary<Type, List<Type>> siblings = new Dictionary<Type, List<Type>>();
@@ -204,6 +227,10 @@ namespace Host
                     if (value == null && owner is Component && typeof(Component).IsAssignableFrom(field.FieldType) && Siblings(owner.GetType()).Any(field.FieldType.IsAssignableFrom))
                         filled = under.GetComponent(field.FieldType);
                     filled = Fresh(field.FieldType, field.Name, filled, under, depth);
+                    // A list that the code reads from its first entry holds one.
+                    if (filled is IList list && list.Count == 0 && FirstRead().Contains(field) && depth < depthLimit
+                        && Fresh(field.FieldType.GetGenericArguments()[0], field.Name, null, under, depth) is object entry)
+                        list.Add(entry);
                     if (!ReferenceEquals(filled, value))
                         field.SetValue(owner, filled);
                 }

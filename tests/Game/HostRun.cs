@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace Tests.Game
 {
@@ -25,6 +26,10 @@ namespace Tests.Game
             return root;
         }
 
+        // The repository's data/ folder, beside the tests' own folder, wherever the tests were built.
+        private static string DataFolder([CallerFilePath] string source = "") =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "data"));
+
         public static Result Run(params string[] lines) => RunIn(NewFolder(), lines);
 
         public static Result RunIn(string root, params string[] lines)
@@ -36,6 +41,7 @@ namespace Tests.Game
                 UseShellExecute = false,
             };
             start.Environment["GAME_DATA_DIR"] = root;
+            start.Environment["GAME_DATA_PATH"] = DataFolder();
             using var process = Process.Start(start);
             var output = process.StandardOutput.ReadToEndAsync();
             foreach (string line in lines)
