@@ -106,7 +106,8 @@ namespace Steamworks
         {
             if (string.IsNullOrEmpty(pchName))
                 return false;
-            achievements.Add(pchName);
+            if (achievements.Add(pchName))
+                UnityEngine.Debug.Log($"Steam | Achievement unlocked, kept in memory: {pchName}");
             return true;
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for the engine's Debug and logger: writes to the console, honours unityLogger.logEnabled; debug drawing does nothing.
+// Stand-in for the engine's Debug and logger: writes to the console and the player log file, honours unityLogger.logEnabled; debug drawing does nothing.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -8,11 +9,12 @@ namespace UnityEngine
         bool logEnabled { get; set; }
     }
 
-    // Writes each entry to the console (logs and warnings to standard output, the rest to standard error) and hands it
-    // to Application's log listeners.
+    // Writes each entry to the console (logs and warnings to standard output, the rest to standard error) and to the
+    // player log at Application.consoleLogPath (written afresh each run), and hands it to Application's log listeners.
     internal sealed class ConsoleLogger : ILogger
     {
         static readonly object s_Lock = new object();
+        static StreamWriter s_File;
         public bool logEnabled { get; set; } = true;
 
         public void Write(LogType type, string message, string stackTrace = null)
@@ -23,6 +25,9 @@ namespace UnityEngine
                 var w = type == LogType.Log || type == LogType.Warning ? Console.Out : Console.Error;
                 w.WriteLine(type == LogType.Log ? message : $"[{type}] {message}");
                 if (stackTrace != null) w.WriteLine(stackTrace);
+                s_File ??= new StreamWriter(new FileStream(Application.consoleLogPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
+                s_File.WriteLine(type == LogType.Log ? message : $"[{type}] {message}");
+                if (stackTrace != null) s_File.WriteLine(stackTrace);
             }
             if (Application.HasLogListeners) Application.OnLog(message, stackTrace ?? Environment.StackTrace, type);
         }

@@ -1,4 +1,4 @@
-// Stand-in for the engine's web requests: no connection is ever made; every request ends at once with a connection error.
+// Stand-in for the engine's web requests: no connection is ever made; each request sent logs where it would go and its sections, then ends at once with a connection error.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -64,9 +64,21 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, List<IMultipartFormSection> multipartFormSections) =>
             new UnityWebRequest(uri, "POST") { m_Form = multipartFormSections };
 
-        // This machine makes no connections: the request fails at once.
+        // This machine makes no connections: the request is logged and fails at once.
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
+            var log = new StringBuilder($"Web request not sent (no connection is made): {method} {url}");
+            if (m_Form != null)
+            {
+                foreach (IMultipartFormSection section in m_Form)
+                {
+                    if (section.fileName != null)
+                        log.Append($"\n- {section.sectionName}: file {section.fileName} ({section.contentType}, {section.sectionData?.Length ?? 0} bytes)");
+                    else
+                        log.Append($"\n- {section.sectionName}: {Encoding.UTF8.GetString(section.sectionData)}");
+                }
+            }
+            Debug.Log(log.ToString());
             result = Result.ConnectionError;
             error = "Cannot connect to destination host";
             isDone = true;
