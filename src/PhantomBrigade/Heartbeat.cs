@@ -85,10 +85,13 @@ namespace PhantomBrigade
         private void Start()
         {
             // Start runs after all Awake calls, so the controller exists before the first state
-            // push. The player's settings are read and applied first, once the input player and
-            // the views are there.
-            SettingUtility.ApplyEverything();
-            AnalyticsWrapper.GameSettingsApplied();
+            // push. The player's settings are read and applied on the next frame, once every
+            // object, the views included, has started.
+            Co.DelayFrames(1, () =>
+            {
+                SettingUtility.ApplyEverything();
+                AnalyticsWrapper.GameSettingsApplied();
+            });
             _gameController.Initialize();
         }
 
