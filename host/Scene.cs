@@ -63,6 +63,32 @@ namespace Host
             return read;
         }
 
+        private static Dictionary<FieldInfo, List<Type>> lookedUpOn;
+
+        // The components that the game's code looks up on the object a field refers to (GetComponent<T>() on it).
+        private static List<Type> LookedUpOn(FieldInfo field)
+        {
+            if (lookedUpOn == null)
+            {
+                lookedUpOn = new Dictionary<FieldInfo, List<Type>>();
+                foreach (Type t in GameTypes())
+                    foreach (MethodBase method in Methods(t))
+                    {
+                        byte[] il = Body(method);
+                        foreach ((int at, MemberInfo member) in Calls(method, 0x6F, 0x28))
+                            if (member is MethodInfo call && call.IsGenericMethod && call.Name == "GetComponent" && call.GetParameters().Length == 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B
+                                && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)) is FieldInfo on && !call.GetGenericArguments()[0].IsAbstract)
+                            {
+                                if (!lookedUpOn.TryGetValue(on, out List<Type> types))
+                                    lookedUpOn[on] = types = new List<Type>();
+                                if (!types.Contains(call.GetGenericArguments()[0]))
+                                    types.Add(call.GetGenericArguments()[0]);
+                            }
+                    }
+            }
+            return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
+        }
+
         private static HashSet<MemberInfo> firstRead;
 
         // The list fields that the game's code reads entry 0 of (the field, 0, then the list's indexer).
@@ -85,26 +111,45 @@ namespace Host
 
         private static readonly Dictionary<Type, List<Type>> siblings = new Dictionary<Type, List<Type>>();
 
-        // The components that a type's own code looks up on its own object (GetComponent<T>() on itself or its
-        // gameObject), for it and its base types.
-        private static List<Type> Siblings(Type type)
+        // The components that a type's own code looks up on its own object (GetComponent<T>() on itself, its
+        // gameObject or its transform), for it and its base types.
+        private static List<Type> Siblings(Type type) => Looked(type, siblings, false);
+
+        // The fields that such a look-up fills.
+        private static readonly HashSet<FieldInfo> lookedUpInto = new HashSet<FieldInfo>();
+
+        private static bool LookedUpInto(FieldInfo field)
         {
-            if (siblings.TryGetValue(type, out List<Type> found))
+            Siblings(field.DeclaringType);
+            return lookedUpInto.Contains(field);
+        }
+
+        private static readonly Dictionary<Type, List<Type>> children = new Dictionary<Type, List<Type>>();
+
+        // The components that a game type's own code looks for among its children (GetComponentsInChildren<T>(bool)).
+        private static List<Type> Children(Type type) => type.Assembly == game ? Looked(type, children, true) : new List<Type>();
+
+        private static List<Type> Looked(Type type, Dictionary<Type, List<Type>> cache, bool children)
+        {
+            if (cache.TryGetValue(type, out List<Type> found))
                 return found;
-            found = type.BaseType != null && type.BaseType != typeof(MonoBehaviour) ? new List<Type>(Siblings(type.BaseType)) : new List<Type>();
+            found = type.BaseType != null && type.BaseType != typeof(MonoBehaviour) ? new List<Type>(Looked(type.BaseType, cache, children)) : new List<Type>();
             foreach (MethodBase method in Methods(type))
             {
                 byte[] il = Body(method);
                 foreach ((int at, MemberInfo member) in Calls(method, 0x28, 0x6F))
-                    if (member is MethodInfo call && call.IsGenericMethod && call.Name == "GetComponent" && call.GetParameters().Length == 0
-                        && (il[at - 1] == 0x02 || at >= 6 && il[at - 6] == 0x02 && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)).Name == "get_gameObject"))
+                    if (member is MethodInfo call && call.IsGenericMethod && call.Name == (children ? "GetComponentsInChildren" : "GetComponent") && call.GetParameters().Length == (children ? 1 : 0)
+                        && (children ? at >= 2 && il[at - 2] == 0x02 && (il[at - 1] == 0x16 || il[at - 1] == 0x17)
+                            : il[at - 1] == 0x02 || at >= 6 && il[at - 6] == 0x02 && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)).Name is "get_gameObject" or "get_transform"))
                     {
                         Type sibling = call.GetGenericArguments()[0];
                         if (typeof(Component).IsAssignableFrom(sibling) && !sibling.IsAbstract && !found.Contains(sibling))
                             found.Add(sibling);
+                        if (!children && at + 9 < il.Length && il[at + 5] == 0x7D && method.Module.ResolveMember(BitConverter.ToInt32(il, at + 6)) is FieldInfo into)
+                            lookedUpInto.Add(into);
                     }
             }
-            return siblings[type] = found;
+            return cache[type] = found;
         }
 
         private static IEnumerable<MethodBase> Methods(Type t) =>
@@ -179,7 +224,11 @@ namespace Host
             {
                 var go = new GameObject(type.Name);
                 go.transform.SetParent(prefabHolder.transform, false);
-                prefabs.Add((CIView)Add(go, type, 0));
+                var view = (CIView)Add(go, type, 0);
+                // Kept through the gameplay UI's hiding, as the menus usable over it (main menu, pause, boot, dialogs)
+                // must be; which of the others the scene lets hide with it is not known here.
+                view.permanent = true;
+                prefabs.Add(view);
             }
 
             var ui = new GameObject("UI Root");
@@ -208,6 +257,9 @@ namespace Host
             foreach (Type sibling in Siblings(type))
                 if (go.GetComponent(sibling) == null)
                     Add(go, sibling, depth);
+            foreach (Type child in Children(type))
+                if (go.GetComponentInChildren(child, true) == null && depth < depthLimit && !filling.Contains(child))
+                    Add(Child(child.Name, go.transform), child, depth + 1);
             Fill(component, component.transform, depth);
             if (component is UIHideable)
                 typeof(UIHideable).GetMethod("AutoConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(component, null);
@@ -223,10 +275,18 @@ namespace Host
                     if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
                         continue;
                     object value = field.GetValue(owner), filled = value;
-                    // A reference to a component that the owner's code looks up beside it is that component.
-                    if (value == null && owner is Component && typeof(Component).IsAssignableFrom(field.FieldType) && Siblings(owner.GetType()).Any(field.FieldType.IsAssignableFrom))
+                    // A reference that the owner's code fills by looking up the component beside it is that component.
+                    if (value == null && owner is Component && LookedUpInto(field))
                         filled = under.GetComponent(field.FieldType);
                     filled = Fresh(field.FieldType, field.Name, filled, under, depth);
+                    // The components that the code looks up on the object of a fresh reference are on it.
+                    if (filled != value && filled is Component or GameObject)
+                        foreach (Type looked in LookedUpOn(field))
+                        {
+                            GameObject target = filled is Component c ? c.gameObject : (GameObject)filled;
+                            if (target.GetComponent(looked) == null)
+                                Add(target, looked, depth + 1);
+                        }
                     // A list that the code reads from its first entry holds one.
                     if (filled is IList list && list.Count == 0 && FirstRead().Contains(field) && depth < depthLimit
                         && Fresh(field.FieldType.GetGenericArguments()[0], field.Name, null, under, depth) is object entry)

@@ -10,10 +10,20 @@ namespace Tests.Game
     public class StartupTests
     {
         [Fact]
-        public void TheStartReachesTheMainMenuRunsTypedCommandsAndQuitsCleanly()
+        public void TheStartRunsTheStartScreensIntoTheMainMenuTakesTypedLinesAndQuitsCleanly()
         {
             var run = HostRun.Run(
-                "wait 2",
+                "wait 3",
+                "click CIViewSplashScreen.buttonContinue",
+                "wait 3",
+                "click CIViewPauseBoot.buttonEscapeToOptions",
+                "wait 3",
+                "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
+                "click CIViewPauseOptions.buttonApply",
+                "click CIViewPauseRoot.buttonOptions",
+                "wait 1",
+                "click CIViewPauseOptions.buttonApply",
                 "ow.ls",
                 "foo.bar",
                 "cm.scenario.victory",
@@ -21,9 +31,14 @@ namespace Tests.Game
 
             Assert.Equal(0, run.exitCode);
             Assert.Contains("Enabling state mainmenu", run.output);
+            Assert.Contains("triggering first time boot flow", run.output);
+            // The options screen is closed by the new game screen, then opened by its button.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.output, @"click CIViewPauseOptions\.buttonApply: the button is not shown"));
             Assert.Matches(@"\d+ scenarios found", run.output);
             Assert.Contains("No command found with the name 'foo.bar'", run.output);
             Assert.Contains("Command only available from combat", run.output);
+            Assert.DoesNotContain("[Error]", run.output);
+            Assert.DoesNotContain("[Exception]", run.output);
         }
 
         [Fact]
