@@ -1,0 +1,70 @@
+using System.IO;
+using System.Linq;
+using Tests.Game;
+using Xunit;
+
+namespace Tests.Settings
+{
+    public class SettingsTests
+    {
+        // A player who has been through the first run: the start opens on the main menu past the splash screen.
+        private static string[] Start(string root, params string[] lines)
+        {
+            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
+            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+            return new[] { "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3", "click CIViewPauseRoot.buttonOptions", "wait 0.5" }
+                .Concat(lines).Append("wait 0.5").Append("quit").ToArray();
+        }
+
+        [Fact]
+        public void OptionsChangedOnTheScreenAreAppliedKeptInTheSettingsFileAndReadBackOnTheNextStart()
+        {
+            string root = HostRun.NewFolder();
+            var first = HostRun.RunIn(root, Start(root,
+                "click CIViewPauseOptions.settingInstances[game_combat_damage_numbers].toggleButton",
+                "click CIViewPauseOptions.groupInstances[video].scrollElement.buttonBody",
+                "click CIViewPauseOptions.settingInstances[display_sync].levelButtonLeft",
+                "click CIViewPauseOptions.groupInstances[audio].scrollElement.buttonBody",
+                "click CIViewPauseOptions.settingInstances[audio_mode_mono].toggleButton",
+                "click CIViewPauseOptions.groupInstances[input].scrollElement.buttonBody",
+                "click CIViewPauseOptions.settingInstances[input_mouse_edge_scrolling].toggleButton",
+                "click CIViewPauseOptions.buttonApply"));
+            string[] applied =
+            {
+                "Applying option audio_mode_mono | Mode: Bool | Value: true",
+                "Applying option display_sync | Mode: String | Value: 0",
+                "Applying option game_combat_damage_numbers | Mode: Bool | Value: false",
+                "Applying option input_mouse_edge_scrolling | Mode: Bool | Value: false",
+            };
+            foreach (string line in applied)
+                Assert.Contains(line, first.output);
+            string options = File.ReadAllText(Path.Combine(first.persistent, "Settings", "options.yaml"));
+            Assert.Contains("display_sync: 0", options);
+            Assert.Contains("audio_mode_mono: true", options);
+            Assert.DoesNotContain("[Exception]", first.output);
+
+            // The next start reads the file and applies it before the menu.
+            var second = HostRun.RunIn(root, "wait 2", "quit");
+            foreach (string line in applied)
+                Assert.Contains(line, second.output);
+            Assert.DoesNotContain("Failed to load user game settings", second.output);
+        }
+
+        [Fact]
+        public void TheLanguageSwitchedInTheOptionsLoadsItsLocalizationAndAMissingKeyIsReported()
+        {
+            string root = HostRun.NewFolder();
+            var first = HostRun.RunIn(root, Start(root,
+                "click CIViewPauseOptions.settingInstances[game_language].levelButtonLeft",
+                "click CIViewPauseOptions.buttonApply"));
+            Assert.Contains("Applying language selection | Last value:  | New raw value: Deutsch", first.output);
+            Assert.Contains("Loaded localization Deutsch with 3 sectors", first.output);
+            // Setting descriptions are not shipped: each is reported once, whichever language is in use.
+            Assert.Single(first.output.Split('\n'), line => line.Contains("Can't find text ui_settings/game_language__text"));
+            Assert.DoesNotContain("[Exception]", first.output);
+
+            var second = HostRun.RunIn(root, "wait 2", "quit");
+            Assert.Contains("Loaded localization Deutsch with 3 sectors", second.output);
+        }
+    }
+}
