@@ -586,6 +586,7 @@ namespace PhantomBrigade
             {
                 CIViewBaseBriefingNavRight.ins.SetDeployMode(squadOpenLast);
             }
+            CIViewBaseBriefingNavRight.ins.SetDeployAvailable(IsDeploymentPossible());
 
             // Navs shrink only when the list is open and fewer than 256 pixels remain for them.
             bool fullSize = navHeightAvailable >= 256 || !listOpenLast;
@@ -626,6 +627,7 @@ namespace PhantomBrigade
             squadOpenLast = squadOpen;
             OnSlotDeselect();
             hideableSlots.SetVisible(squadOpen);
+            OnFlagsChanged(false);
         }
 
         public void OnList(bool listOpen)

@@ -1193,7 +1193,9 @@ namespace PhantomBrigade.Data
 
             unitCombat.ReplacePosition(position);
             unitCombat.ReplaceRotation(rotation);
+            unitCombat.ReplaceSecondaryRotation(rotation);
             unitCombat.ReplaceFacing(rotation * Vector3.forward);
+            unitCombat.ReplaceHeat(0f);
             unitCombat.ReplaceProjectedPosition(position);
             unitCombat.ReplaceProjectedRotation(rotation);
             if (combat.hasSimulationTime)
