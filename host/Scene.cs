@@ -12,7 +12,7 @@ namespace Host
 {
     /// <summary>
     /// The boot scene as the engine loads it: its objects, each serialized engine-object reference filled with a
-    /// fresh object of its type under its owner, lists and arrays empty.
+    /// fresh object of its type under its owner, lists and arrays empty but for those read from their first entry.
     /// </summary>
     public static class Scene
     {
