@@ -1,0 +1,173 @@
+using System.IO;
+using System.IO.Compression;
+using Tests.Game;
+using Xunit;
+
+namespace Tests.CampaignStart
+{
+    // Each job runs the start (host/) from the main menu with typed lines; what the campaign holds is
+    // read back from the quick save the game writes.
+    public class CampaignTests
+    {
+        private static readonly string[] Menu = { "wait 3" };
+
+        /// <summary>A player folder of one who has booted before, so every start of the new game page is offered.</summary>
+        private static string Player()
+        {
+            string root = HostRun.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
+            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+            return root;
+        }
+
+        /// <summary>The quick start's campaign as its quick save, its base under way to the second province.</summary>
+        private static string PlayerUnderWay()
+        {
+            string root = Player();
+            string save = Path.Combine(root, "Persistent", "Saves", "autosave_quicksave");
+            string source = Path.Combine(Repository(), "data", "Configs", "Saves", "save_internal_quickstart");
+            foreach (string file in Directory.GetFiles(source, "*.yaml", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(save, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            File.AppendAllText(Path.Combine(save, "OverworldEntities", "squad_mobilebase.yaml"), "pathUsed: true\npathDestinationPosition: {x: 200, y: 0, z: 0}\n");
+            Directory.CreateDirectory(Path.Combine(save, "OverworldProvinces"));
+            File.WriteAllText(Path.Combine(save, "OverworldProvinces", "province_00.yaml"), "faction: Phantoms\n");
+            File.AppendAllText(Path.Combine(save, "world.yaml"), "eventCooldownShort: 1000\n");
+            return root;
+        }
+
+        private static string Repository([System.Runtime.CompilerServices.CallerFilePath] string source = null)
+        {
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
+        }
+
+        private static HostRun.Result Run(string root, params string[] lines)
+        {
+            var run = HostRun.RunIn(root, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Menu, lines)));
+            Assert.Equal(0, run.exitCode);
+            Assert.DoesNotContain("[Exception]", run.output);
+            Assert.DoesNotContain("[Error]", run.output);
+            return run;
+        }
+
+        private static string Saved(HostRun.Result run, string entry)
+        {
+            using var zip = ZipFile.OpenRead(Path.Combine(run.persistent, "Saves", "autosave_quicksave", "data.zip"));
+            using var reader = new StreamReader(zip.GetEntry(entry).Open());
+            return reader.ReadToEnd();
+        }
+
+        [Fact]
+        public void QuickStartCapturesTheFirstProvinceWithTheBaseItsUnitAndPilotAndKeepsTheDifficultyChosen()
+        {
+            var run = Run(Player(),
+                "click CIViewPauseRoot.buttonNewGame",
+                "click CIViewPauseNew.buttonStartQuick",
+                "click CIViewPauseNew.buttonContextDifficulty",
+                "click CIViewPauseDifficulty.settingInstances[combat_salvage_allows_destroyed].toggleButton",
+                "click CIViewPauseDifficulty.buttonNewStart",
+                "wait 8",
+                "QuickSave",
+                "wait 1");
+
+            Assert.Contains("Finished loading save", run.output);
+            Assert.Contains("faction: Phantoms", Saved(run, "OverworldProvinces/province_00.yaml"));
+            Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Units/unit_00.yaml"));
+            Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Pilots/pilot_00.yaml"));
+            Assert.Contains("combat_salvage_allows_destroyed: true", Saved(run, "difficulty.yaml"));
+        }
+
+        [Fact]
+        public void OverworldTutorialStartRunsTheIntroEndAndOpensTheFirstNotification()
+        {
+            var run = Run(Player(),
+                "click CIViewPauseRoot.buttonNewGame",
+                "click CIViewPauseNew.buttonStartTutorialOverworld",
+                "click CIViewPauseNew.buttonContextStart",
+                "wait 10");
+
+            Assert.Contains("Invoking scenario function OnEndTutorialIntro", run.output);
+            Assert.Contains("Autofilled squad for 2 slots", run.output);
+            Assert.Contains("Entering event ftue_notification_new at step start", run.output);
+        }
+
+        [Fact]
+        public void FullTutorialStartRequestsTheIntroCombatAtTheIntroSite()
+        {
+            var run = Run(HostRun.NewFolder(),
+                "click CIViewPauseRoot.buttonNewGame",
+                "click CIViewPauseNew.buttonStartTutorialFull",
+                "click CIViewPauseNew.buttonContextStart",
+                "wait 10");
+
+            Assert.Contains("save_internal_newgame", run.output);
+            Assert.Contains("Regenerated scenario unique_intro with seed 0", run.output);
+        }
+
+        [Fact]
+        public void TimeRunsAndTheBaseTravelsAlongTheNavigationGraphToItsDestination()
+        {
+            var run = Run(PlayerUnderWay(),
+                "QuickLoad",
+                "wait 5",
+                "click CIViewOverworldRoot.buttonTime3x",
+                "wait 12",
+                "click CIViewOverworldRoot.buttonTimePause",
+                "QuickSave",
+                "wait 1");
+
+            string baseSaved = Saved(run, "OverworldEntities/squad_mobilebase.yaml");
+            Assert.Matches(@"position:\s+x: 19\d\.", baseSaved);
+            Assert.Contains("timeScale: 0", Saved(run, "world.yaml"));
+        }
+
+        [Fact]
+        public void AnEventOfferedOnTimeAppliesTheOptionChosen()
+        {
+            var run = Run(Player(),
+                "click CIViewPauseRoot.buttonNewGame",
+                "click CIViewPauseNew.buttonStartQuick",
+                "click CIViewPauseNew.buttonContextStart",
+                "wait 8",
+                "click CIViewOverworldRoot.buttonTime1x",
+                "wait 2",
+                "click CIViewOverworldEvent.optionInstances[0].button",
+                "wait 1",
+                "ow.ow.mem-list");
+
+            Assert.Contains("Entering event supply_drop at step start", run.output);
+            Assert.Contains("supply_drop_taken: 1", run.output);
+        }
+
+        [Fact]
+        public void APatrolFromTheEnemyDepotRoamsThenDetectsAndChasesTheBase()
+        {
+            var run = Run(PlayerUnderWay(),
+                "QuickLoad",
+                "wait 5",
+                "click CIViewOverworldRoot.buttonTime3x",
+                "wait 12",
+                "QuickSave",
+                "wait 1");
+
+            string patrol = Saved(run, "OverworldEntities/patrol.yaml");
+            Assert.Contains("targetNameInternal: squad_mobilebase", patrol);
+            Assert.Contains("state: Detected", patrol);
+            Assert.Contains("fsmState: chasing", patrol);
+        }
+
+        [Fact]
+        public void TheWarDeclaredOnArrivalEndsInCaptureOrLoss()
+        {
+            var won = Run(PlayerUnderWay(), "QuickLoad", "wait 5", "click CIViewOverworldRoot.buttonTime3x", "wait 10", "ow.war.win", "wait 1");
+            Assert.Contains("Attempting to declare province province_01 as contested automatically", won.output);
+            Assert.Contains("Province liberated!", won.output);
+
+            var lost = Run(PlayerUnderWay(), "QuickLoad", "wait 5", "click CIViewOverworldRoot.buttonTime3x", "wait 10", "ow.war.lose", "wait 1");
+            Assert.Contains("Province liberation failed!", lost.output);
+        }
+    }
+}
