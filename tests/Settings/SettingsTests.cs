@@ -7,20 +7,16 @@ namespace Tests.Settings
 {
     public class SettingsTests
     {
-        // A player who has been through the first run: the start opens on the main menu past the splash screen.
-        private static string[] Start(string root, params string[] lines)
-        {
-            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
-            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
-            return new[] { "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3", "click CIViewPauseRoot.buttonOptions", "wait 0.5" }
+        // The first start: the start screens, then the first-run screen's way out to the options.
+        private static string[] Start(params string[] lines) =>
+            new[] { "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3", "click CIViewPauseBoot.buttonEscapeToOptions", "wait 3" }
                 .Concat(lines).Append("wait 0.5").Append("quit").ToArray();
-        }
 
         [Fact]
         public void OptionsChangedOnTheScreenAreAppliedKeptInTheSettingsFileAndReadBackOnTheNextStart()
         {
             string root = HostRun.NewFolder();
-            var first = HostRun.RunIn(root, Start(root,
+            var first = HostRun.RunIn(root, Start(
                 "click CIViewPauseOptions.settingInstances[game_combat_damage_numbers].toggleButton",
                 "click CIViewPauseOptions.groupInstances[video].scrollElement.buttonBody",
                 "click CIViewPauseOptions.settingInstances[display_sync].levelButtonLeft",
@@ -42,6 +38,7 @@ namespace Tests.Settings
             Assert.Contains("display_sync: 0", options);
             Assert.Contains("audio_mode_mono: true", options);
             Assert.DoesNotContain("[Exception]", first.output);
+            Assert.DoesNotContain("[Error]", first.output);
 
             // The next start reads the file and applies it before the menu.
             var second = HostRun.RunIn(root, "wait 2", "quit");
@@ -54,7 +51,7 @@ namespace Tests.Settings
         public void TheLanguageSwitchedInTheOptionsLoadsItsLocalizationAndAMissingKeyIsReported()
         {
             string root = HostRun.NewFolder();
-            var first = HostRun.RunIn(root, Start(root,
+            var first = HostRun.RunIn(root, Start(
                 "click CIViewPauseOptions.settingInstances[game_language].levelButtonLeft",
                 "click CIViewPauseOptions.buttonApply"));
             Assert.Contains("Applying language selection | Last value:  | New raw value: Deutsch", first.output);
@@ -62,6 +59,7 @@ namespace Tests.Settings
             // Setting descriptions are not shipped: each is reported once, whichever language is in use.
             Assert.Single(first.output.Split('\n'), line => line.Contains("Can't find text ui_settings/game_language__text"));
             Assert.DoesNotContain("[Exception]", first.output);
+            Assert.DoesNotContain("[Error]", first.output);
 
             var second = HostRun.RunIn(root, "wait 2", "quit");
             Assert.Contains("Loaded localization Deutsch with 3 sectors", second.output);
