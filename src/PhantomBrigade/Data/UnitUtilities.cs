@@ -1229,9 +1229,9 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Enters a unit (which has its combat entity) into the combat: it becomes a participant,
-        /// its stats and stat based combat components are refreshed, and its pilot's current
-        /// health becomes the origin of the pilot's concussion range.
+        /// Enters a unit (which has its combat entity) into the combat: it becomes a participant with
+        /// fresh combat stats, its stats and stat based combat components are refreshed, and its
+        /// pilot's current health becomes the origin of the pilot's concussion range.
         /// </summary>
         public static void RegisterUnitToCombat(PersistentEntity unitPersistent)
         {
@@ -1239,6 +1239,7 @@ namespace PhantomBrigade.Data
                 return;
 
             unitPersistent.isCombatParticipant = true;
+            unitPersistent.ReplaceCombatStats(new Dictionary<string, float>());
             DataHelperStats.RefreshStatCacheForUnit(unitPersistent, false);
             DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent);
 
