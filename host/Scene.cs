@@ -261,6 +261,9 @@ namespace Host
                 if (go.GetComponentInChildren(child, true) == null && depth < depthLimit && !filling.Contains(child))
                     Add(Child(child.Name, go.transform), child, depth + 1);
             Fill(component, component.transform, depth);
+            // A button holds its sprite first among its elements, as the code reads it by index (TryGetSprite(0)).
+            if (component is CIBase button && !button.elements.Exists(e => e?.widget is UISprite))
+                button.elements.Insert(0, new CIElement { widget = (UISprite)Add(Child("sprite", button.transform), typeof(UISprite), depth + 1) });
             if (component is UIHideable)
                 typeof(UIHideable).GetMethod("AutoConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(component, null);
             return component;
