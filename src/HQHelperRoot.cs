@@ -177,7 +177,7 @@ public class HQHelperRoot : MonoBehaviour
         this.helperCameras.SetMovementMode(active, movementModeKeyLast);
         // helperNPC is taken from the vehicle animation's children in Awake and is null if there
         // is none.
-        this.helperNPC.SetMovementMode(active, movementModeKeyLast);
+        this.helperNPC?.SetMovementMode(active, movementModeKeyLast);
 
         if (!active)
         {
