@@ -231,6 +231,14 @@ namespace Host
                 prefabs.Add(view);
             }
 
+            // The unit data panel stands twice, for the target (above) and for the selected unit, each found by its flag.
+            var selectionPanel = new GameObject(nameof(CIViewCombatUnitData) + " selection");
+            selectionPanel.transform.SetParent(prefabHolder.transform, false);
+            var panel = (CIViewCombatUnitData)Add(selectionPanel, typeof(CIViewCombatUnitData), 0);
+            panel.selection = true;
+            panel.permanent = true;
+            prefabs.Add(panel);
+
             var ui = new GameObject("UI Root");
             ui.SetActive(false);
             var loader = (CIViewLoader)Add(ui, typeof(CIViewLoader), 0);
