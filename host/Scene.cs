@@ -239,6 +239,20 @@ namespace Host
             panel.permanent = true;
             prefabs.Add(panel);
 
+            // The tutorial hint stands twice, the main one (above) and the conditional one, each found by its ID.
+            var hintConditional = new GameObject(nameof(CIViewTutorialHint) + " conditional");
+            hintConditional.transform.SetParent(prefabHolder.transform, false);
+            var hint = (CIViewTutorialHint)Add(hintConditional, typeof(CIViewTutorialHint), 0);
+            hint.instanceID = "HintConditional";
+            hint.permanent = true;
+            prefabs.Add(hint);
+
+            // The wind the weather finds in the scene.
+            var wind = new GameObject(nameof(WindZone));
+            wind.SetActive(false);
+            wind.AddComponent<WindZone>();
+            roots.Add(wind);
+
             var ui = new GameObject("UI Root");
             ui.SetActive(false);
             var loader = (CIViewLoader)Add(ui, typeof(CIViewLoader), 0);
