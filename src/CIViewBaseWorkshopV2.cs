@@ -142,12 +142,6 @@ public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
                         spriteIcon.spriteName = categoryData.icon;
                         spriteIcon.MakePixelPerfect();
                     }
-                    else
-                    {
-                        // This branch runs only when TryGetSprite returned null, so it sets a
-                        // property on a null reference.
-                        spriteIcon.enabled = false;
-                    }
 
                     buttonNew.name = categoryData.key;
                     buttonNew.callbackOnClick = new UICallback(OnCategorySelected, categoryKey);
