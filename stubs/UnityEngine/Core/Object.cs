@@ -12,6 +12,8 @@ namespace UnityEngine
         int m_InstanceID = System.Threading.Interlocked.Increment(ref s_NextInstanceID);
         string m_Name = "";
         internal bool m_Destroyed;
+        // Set on the blank placeholders that stand in for the game's missing art.
+        internal bool m_Placeholder;
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
         public HideFlags hideFlags { get; set; }

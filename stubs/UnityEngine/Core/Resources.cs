@@ -64,7 +64,7 @@ namespace UnityEngine
                 return type == typeof(GameObject) ? go : (Object)(go.GetComponent(type) ?? go.AddComponent(type));
             }
             Object asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : New(type);
-            if (asset != null) asset.name = name;
+            if (asset != null) { asset.name = name; asset.m_Placeholder = true; }
             return asset;
         }
 

@@ -62,12 +62,13 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
 
+        /// <summary>The effect of that type; a blank placeholder profile holds a default one of each type asked of it.</summary>
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
             foreach (var s in settings)
                 if (s is T match) { outSetting = match; return true; }
-            outSetting = null;
-            return false;
+            outSetting = m_Placeholder ? (T)AddSettings(CreateInstance<T>()) : null;
+            return outSetting != null;
         }
 
         /// <summary>Adds the effect; a profile holds one effect of each type.</summary>
@@ -97,6 +98,7 @@ namespace UnityEngine.Rendering.PostProcessing
                 {
                     instance = ScriptableObject.CreateInstance<PostProcessProfile>();
                     instance.name = sharedProfile.name;
+                    instance.m_Placeholder = sharedProfile.m_Placeholder;
                     foreach (var s in sharedProfile.settings) instance.settings.Add(s.Copy());
                 }
                 return instance;
