@@ -89,6 +89,37 @@ namespace Host
             return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
         }
 
+        private static Dictionary<FieldInfo, (Type, List<Type>)> prefabs;
+
+        // The prefab fields whose copies a game method makes (UIHelper.CreateUIObject or GetInstanceFromPool of the
+        // field's type): the subclass the method casts its copies to is what the prefab is, and the components it
+        // looks for among a copy's children (GetComponentInChildren<T>()) are under it.
+        private static (Type, List<Type>) Prefab(FieldInfo field)
+        {
+            if (prefabs == null)
+            {
+                prefabs = new Dictionary<FieldInfo, (Type, List<Type>)>();
+                foreach (Type t in GameTypes())
+                    foreach (MethodBase method in Methods(t))
+                    {
+                        var calls = Calls(method, 0x28, 0x6F).Select(c => c.Item2).OfType<MethodInfo>().Where(m => m.IsGenericMethod).ToList();
+                        var copied = calls.Where(m => m.DeclaringType == typeof(UIHelper) && (m.Name == "CreateUIObject" || m.Name == "GetInstanceFromPool")).Select(m => m.GetGenericArguments()[0]).ToList();
+                        if (copied.Count == 0)
+                            continue;
+                        var casts = Calls(method, 0x75, 0x75).Select(c => c.Item2).OfType<Type>().ToList();
+                        var children = calls.Where(m => m.Name == "GetComponentInChildren" && m.GetParameters().Length == 0).Select(m => m.GetGenericArguments()[0]).ToList();
+                        foreach (FieldInfo copiedField in Calls(method, 0x7B, 0x7B).Select(c => c.Item2).OfType<FieldInfo>().Where(f => copied.Contains(f.FieldType)).Distinct())
+                        {
+                            Type cast = casts.FirstOrDefault(c => c.IsSubclassOf(copiedField.FieldType) && !c.IsAbstract);
+                            prefabs.TryGetValue(copiedField, out var known);
+                            if (cast != null || children.Count > 0)
+                                prefabs[copiedField] = (cast ?? known.Item1 ?? copiedField.FieldType, (known.Item2 ?? new List<Type>()).Union(children).ToList());
+                        }
+                    }
+            }
+            return prefabs.TryGetValue(field, out var found) ? found : (field.FieldType, new List<Type>());
+        }
+
         private static HashSet<MemberInfo> firstRead;
 
         // The list fields that the game's code reads entry 0 of (the field, 0, then the list's indexer).
@@ -267,6 +298,24 @@ namespace Host
         private static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
 
         /// <summary>
+        /// A prefab that the code loads is a blank placeholder that holds the components which the loading method
+        /// looks for on it or its copies (GetComponent or GetComponentInChildren of a type), filled as the scene's are.
+        /// </summary>
+        public static void FillPrefab(GameObject prefab)
+        {
+            MethodBase loader = new System.Diagnostics.StackTrace().GetFrames().Select(f => f.GetMethod()).FirstOrDefault(m => m?.DeclaringType?.Assembly == game);
+            if (loader == null)
+                return;
+            var calls = Calls(loader, 0x28, 0x6F).Select(c => c.Item2).OfType<MethodInfo>().Where(m => m.Name.StartsWith("GetComponent")).ToList();
+            IEnumerable<Type> lookedFor = calls.Where(m => m.IsGenericMethod).Select(m => m.GetGenericArguments()[0]);
+            if (calls.Any(m => !m.IsGenericMethod))
+                lookedFor = lookedFor.Concat(Calls(loader, 0xD0, 0xD0).Select(c => c.Item2).OfType<Type>());
+            foreach (Type type in lookedFor.Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface).Distinct())
+                if (prefab.GetComponent(type) == null)
+                    Add(prefab, type, 1);
+        }
+
+        /// <summary>
         /// Adds a component to an object with its references filled, as the scene holds it, beside the components
         /// that its code looks up on its own object. A hideable is set up as its own auto-configuration sets up one
         /// made with nothing but a panel.
@@ -303,7 +352,13 @@ namespace Host
                     // A reference that the owner's code fills by looking up the component beside it is that component.
                     if (value == null && owner is Component && LookedUpInto(field))
                         filled = under.GetComponent(field.FieldType);
-                    filled = Fresh(field.FieldType, field.Name, filled, under, depth);
+                    (Type built, List<Type> children) prefab = Prefab(field);
+                    filled = Fresh(prefab.built, field.Name, filled, under, depth);
+                    // A prefab holds what the code casts its copies to and looks for among their children.
+                    if (filled != value && filled is Component copied)
+                        foreach (Type child in prefab.children)
+                            if (copied.GetComponentInChildren(child, true) == null)
+                                Add(Child(child.Name, copied.transform), child, depth + 1);
                     // The components that the code looks up on the object of a fresh reference are on it.
                     if (filled != value && filled is Component or GameObject)
                         foreach (Type looked in LookedUpOn(field))
