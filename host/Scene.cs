@@ -65,7 +65,8 @@ namespace Host
 
         private static Dictionary<FieldInfo, List<Type>> lookedUpOn;
 
-        // The components that the game's code looks up on the object a field refers to (GetComponent<T>() on it).
+        // The components that the game's code looks up on the object a field refers to (GetComponent<T>() or
+        // GetComponentInChildren<T>() on it).
         private static List<Type> LookedUpOn(FieldInfo field)
         {
             if (lookedUpOn == null)
@@ -76,7 +77,7 @@ namespace Host
                     {
                         byte[] il = Body(method);
                         foreach ((int at, MemberInfo member) in Calls(method, 0x6F, 0x28))
-                            if (member is MethodInfo call && call.IsGenericMethod && call.Name == "GetComponent" && call.GetParameters().Length == 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B
+                            if (member is MethodInfo call && call.IsGenericMethod && call.Name is "GetComponent" or "GetComponentInChildren" && call.GetParameters().Length == 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B
                                 && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)) is FieldInfo on && !call.GetGenericArguments()[0].IsAbstract)
                             {
                                 if (!lookedUpOn.TryGetValue(on, out List<Type> types))

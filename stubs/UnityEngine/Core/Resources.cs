@@ -24,6 +24,9 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), Object> s_Loaded = new Dictionary<(Type, string), Object>();
         static GameObject s_Holder;
 
+        /// <summary>Called with each placeholder prefab as it is made, so the host can give it what the scene's prefabs hold.</summary>
+        public static Action<GameObject> placeholderPrefabMade;
+
         static readonly string[] s_TextExtensions = { ".txt", ".bytes", ".json", ".yaml", ".xml", ".csv" };
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -61,6 +64,8 @@ namespace UnityEngine
                 }
                 var go = new GameObject(name);
                 go.transform.SetParent(s_Holder.transform, false);
+                go.m_Placeholder = true;
+                placeholderPrefabMade?.Invoke(go);
                 return type == typeof(GameObject) ? go : (Object)(go.GetComponent(type) ?? go.AddComponent(type));
             }
             Object asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : New(type);
