@@ -9,7 +9,7 @@ namespace Tests.CampaignStart
     // read back from the quick save the game writes.
     public class CampaignTests
     {
-        private static readonly string[] Menu = { "wait 3" };
+        private static readonly string[] Menu = { "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3" };
 
         /// <summary>A player folder of one who has booted before, so every start of the new game page is offered.</summary>
         private static string Player()
@@ -65,9 +65,13 @@ namespace Tests.CampaignStart
         {
             var run = Run(Player(),
                 "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
                 "click CIViewPauseNew.buttonStartQuick",
+                "wait 1",
                 "click CIViewPauseNew.buttonContextDifficulty",
+                "wait 1",
                 "click CIViewPauseDifficulty.settingInstances[combat_salvage_allows_destroyed].toggleButton",
+                "wait 1",
                 "click CIViewPauseDifficulty.buttonNewStart",
                 "wait 8",
                 "QuickSave",
@@ -85,7 +89,9 @@ namespace Tests.CampaignStart
         {
             var run = Run(Player(),
                 "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
                 "click CIViewPauseNew.buttonStartTutorialOverworld",
+                "wait 1",
                 "click CIViewPauseNew.buttonContextStart",
                 "wait 10");
 
@@ -97,9 +103,11 @@ namespace Tests.CampaignStart
         [Fact]
         public void FullTutorialStartRequestsTheIntroCombatAtTheIntroSite()
         {
-            var run = Run(HostRun.NewFolder(),
+            var run = Run(Player(),
                 "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
                 "click CIViewPauseNew.buttonStartTutorialFull",
+                "wait 1",
                 "click CIViewPauseNew.buttonContextStart",
                 "wait 10");
 
@@ -116,6 +124,7 @@ namespace Tests.CampaignStart
                 "click CIViewOverworldRoot.buttonTime3x",
                 "wait 12",
                 "click CIViewOverworldRoot.buttonTimePause",
+                "wait 1",
                 "QuickSave",
                 "wait 1");
 
@@ -129,7 +138,9 @@ namespace Tests.CampaignStart
         {
             var run = Run(Player(),
                 "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
                 "click CIViewPauseNew.buttonStartQuick",
+                "wait 1",
                 "click CIViewPauseNew.buttonContextStart",
                 "wait 8",
                 "click CIViewOverworldRoot.buttonTime1x",
