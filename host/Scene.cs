@@ -90,16 +90,16 @@ namespace Host
             return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
         }
 
-        private static Dictionary<FieldInfo, (Type, List<Type>)> prefabs;
+        private static Dictionary<FieldInfo, (Type, List<Type>, List<Type>)> prefabs;
 
         // The prefab fields whose copies a game method makes (UIHelper.CreateUIObject or GetInstanceFromPool of the
         // field's type): the subclass the method casts its copies to is what the prefab is, and the components it
-        // looks for among a copy's children (GetComponentInChildren<T>()) are under it.
-        private static (Type, List<Type>) Prefab(FieldInfo field)
+        // looks for among a copy's children (GetComponentInChildren<T>()) are under it, those it looks up on a copy (GetComponent<T>()) on it.
+        private static (Type, List<Type>, List<Type>) Prefab(FieldInfo field)
         {
             if (prefabs == null)
             {
-                prefabs = new Dictionary<FieldInfo, (Type, List<Type>)>();
+                prefabs = new Dictionary<FieldInfo, (Type, List<Type>, List<Type>)>();
                 foreach (Type t in GameTypes())
                     foreach (MethodBase method in Methods(t))
                     {
@@ -109,16 +109,18 @@ namespace Host
                             continue;
                         var casts = Calls(method, 0x75, 0x75).Select(c => c.Item2).OfType<Type>().ToList();
                         var children = calls.Where(m => m.Name == "GetComponentInChildren" && m.GetParameters().Length == 0).Select(m => m.GetGenericArguments()[0]).ToList();
+                        var beside = calls.Where(m => m.Name == "GetComponent" && m.GetParameters().Length == 0 && !m.GetGenericArguments()[0].IsAbstract).Select(m => m.GetGenericArguments()[0]).ToList();
                         foreach (FieldInfo copiedField in Calls(method, 0x7B, 0x7B).Select(c => c.Item2).OfType<FieldInfo>().Where(f => copied.Contains(f.FieldType)).Distinct())
                         {
                             Type cast = casts.FirstOrDefault(c => c.IsSubclassOf(copiedField.FieldType) && !c.IsAbstract);
                             prefabs.TryGetValue(copiedField, out var known);
-                            if (cast != null || children.Count > 0)
-                                prefabs[copiedField] = (cast ?? known.Item1 ?? copiedField.FieldType, (known.Item2 ?? new List<Type>()).Union(children).ToList());
+                            if (cast != null || children.Count > 0 || beside.Count > 0)
+                                prefabs[copiedField] = (cast ?? known.Item1 ?? copiedField.FieldType, (known.Item2 ?? new List<Type>()).Union(children).ToList(),
+                                    (known.Item3 ?? new List<Type>()).Union(beside).ToList());
                         }
                     }
             }
-            return prefabs.TryGetValue(field, out var found) ? found : (field.FieldType, new List<Type>());
+            return prefabs.TryGetValue(field, out var found) ? found : (field.FieldType, new List<Type>(), new List<Type>());
         }
 
         private static HashSet<MemberInfo> firstRead;
@@ -353,13 +355,19 @@ namespace Host
                     // A reference that the owner's code fills by looking up the component beside it is that component.
                     if (value == null && owner is Component && LookedUpInto(field))
                         filled = under.GetComponent(field.FieldType);
-                    (Type built, List<Type> children) prefab = Prefab(field);
+                    (Type built, List<Type> children, List<Type> beside) prefab = Prefab(field);
                     filled = Fresh(prefab.built, field.Name, filled, under, depth);
                     // A prefab holds what the code casts its copies to and looks for among their children.
                     if (filled != value && filled is Component copied)
+                    {
                         foreach (Type child in prefab.children)
                             if (copied.GetComponentInChildren(child, true) == null)
                                 Add(Child(child.Name, copied.transform), child, depth + 1);
+                        // And what it looks up on a copy itself.
+                        foreach (Type sibling in prefab.beside)
+                            if (typeof(Component).IsAssignableFrom(sibling) && copied.GetComponent(sibling) == null)
+                                Add(copied.gameObject, sibling, depth + 1);
+                    }
                     // The components that the code looks up on the object of a fresh reference are on it.
                     if (filled != value && filled is Component or GameObject)
                         foreach (Type looked in LookedUpOn(field))
