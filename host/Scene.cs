@@ -281,6 +281,18 @@ namespace Host
             hint.permanent = true;
             prefabs.Add(hint);
 
+            // The part info panel stands twice, the primary one (above) and the secondary one, each found by its flag.
+            var infoSecondary = new GameObject(nameof(CIViewBaseCustomizationInfo) + " secondary");
+            infoSecondary.transform.SetParent(prefabHolder.transform, false);
+            var info = (CIViewBaseCustomizationInfo)Add(infoSecondary, typeof(CIViewBaseCustomizationInfo), 0);
+            info.primary = false;
+            info.permanent = true;
+            prefabs.Add(info);
+
+            // The base's background strip has its tile to lay out.
+            HQHelperEnvironment environment = roots.Select(r => r.GetComponent<HQHelperRoot>()).FirstOrDefault(r => r != null)?.helperEnvironment;
+            environment?.tilesPrimary.Add(new HQHelperEnvironment.BackgroundTile { prefab = Child("tile", environment.transform) });
+
             // The wind the weather finds in the scene.
             var wind = new GameObject(nameof(WindZone));
             wind.SetActive(false);
