@@ -1,0 +1,67 @@
+using System.IO;
+using System.IO.Compression;
+using System.Text.RegularExpressions;
+using Tests.Game;
+using Xunit;
+
+namespace Tests.Base
+{
+    // The base job runs the start (host/) from the main menu's quick start with typed lines; what the base holds
+    // afterwards is read back from the quick save the game writes.
+    public class BaseTests
+    {
+        [Fact]
+        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
+        {
+            string root = HostRun.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
+            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+
+            var run = HostRun.RunIn(root,
+                "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
+                "click CIViewPauseRoot.buttonNewGame", "wait 1", "click CIViewPauseNew.buttonStartQuick", "wait 1",
+                "click CIViewPauseNew.buttonContextStart", "wait 8",
+                // The unit's body goes out for the inventory's spare and then back to the inventory.
+                "click CIViewOverworldNav.buttonBaseRoot", "wait 3",
+                "click CIViewBaseUnits.buttonEdit", "wait 1",
+                "click CIViewBaseLoadout.helpersSockets[body].buttonBody", "wait 1",
+                "click CIViewBaseCustomizationSelector.equipmentSelectorPool[0].scrollElement.buttonBody long", "wait 1",
+                "click CIViewBaseLoadout.helpersSockets[body].buttonBody right", "wait 1",
+                "click CIViewBaseLoadout.headerButtonExit", "wait 1",
+                // A body is built for 20 supplies while time runs on the world (the event met on the way answered).
+                "click CIViewOverworldNav.buttonBaseWorkshop", "wait 1",
+                "click CIViewBaseWorkshopV2.entriesByBlueprintName[prt_body_elbrus_m].scrollElement.buttonBody", "wait 1",
+                "click CIViewBaseWorkshopV2.detailButtonBuild long", "wait 1",
+                "click CIViewOverworldNav.buttonWorld", "wait 3",
+                "click CIViewOverworldRoot.buttonTime3x", "wait 2",
+                "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
+                "click CIViewOverworldRoot.buttonTime3x", "wait 2",
+                "click CIViewOverworldRoot.buttonTimePause", "wait 1",
+                // One of the three bodies in the inventory is scrapped.
+                "click CIViewOverworldNav.buttonBaseInventory", "wait 3",
+                "click CIViewBaseCustomizationSelector.equipmentSelectorPool[0].scrollElement.buttonBody", "wait 1",
+                "click CIViewBaseCustomizationSelector.buttonSelectionScrapFully long", "wait 1",
+                "click CIViewOverworldNav.buttonWorld", "wait 3",
+                "QuickSave", "wait 1");
+
+            Assert.Equal(0, run.exitCode);
+            Assert.DoesNotContain("[Exception]", run.output);
+            Assert.DoesNotContain("[Error]", run.output);
+            Assert.Contains("Enabling state basecrawler", run.output);
+            Assert.Matches("to attach part part_body_basic to unit unit_00 .* socket body", run.output);
+            Assert.Contains("Action OA-ID 0 is completed", run.output);
+            Assert.Contains("Popping game controller state 'basecrawler'", run.output);
+
+            using var zip = ZipFile.OpenRead(Path.Combine(run.persistent, "Saves", "autosave_quicksave", "data.zip"));
+            string Saved(string entry)
+            {
+                using var reader = new StreamReader(zip.GetEntry(entry).Open());
+                return reader.ReadToEnd();
+            }
+            string baseSaved = Saved("OverworldEntities/squad_mobilebase.yaml");
+            Assert.Matches(@"supplies: 20\s", baseSaved);
+            Assert.Equal(2, Regex.Matches(baseSaved, "preset: body_basic").Count);
+            Assert.DoesNotContain("preset: body_basic", Saved("Units/unit_00.yaml"));
+        }
+    }
+}
