@@ -78,7 +78,8 @@ namespace Host
                         byte[] il = Body(method);
                         foreach ((int at, MemberInfo member) in Calls(method, 0x6F, 0x28))
                             if (member is MethodInfo call && call.IsGenericMethod && call.Name is "GetComponent" or "GetComponentInChildren" && call.GetParameters().Length == 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B
-                                && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)) is FieldInfo on && !call.GetGenericArguments()[0].IsAbstract)
+                                && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)) is FieldInfo on && !call.GetGenericArguments()[0].IsAbstract
+                                && !(call.Name == "GetComponentInChildren" && NullChecked(method, il, at + 5)))
                             {
                                 if (!lookedUpOn.TryGetValue(on, out List<Type> types))
                                     lookedUpOn[on] = types = new List<Type>();
@@ -88,6 +89,17 @@ namespace Host
                     }
             }
             return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
+        }
+
+        // Whether the value just looked up is compared with null within the next few instructions (ldnull, then
+        // the equality operator): a child that the code expects may be missing (a merged mesh put there later) is
+        // not one the scene holds.
+        private static bool NullChecked(MethodBase method, byte[] il, int from)
+        {
+            for (int i = from; i < from + 20 && i + 5 < il.Length; i++)
+                if (il[i] == 0x14 && il[i + 1] == 0x28 && method.Module.ResolveMember(BitConverter.ToInt32(il, i + 2)) is MethodInfo op && op.Name is "op_Equality" or "op_Inequality")
+                    return true;
+            return false;
         }
 
         private static Dictionary<FieldInfo, (Type, List<Type>, List<Type>)> prefabs;
