@@ -11,7 +11,7 @@ namespace Tests.Base
     public class BaseTests
     {
         [Fact]
-        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
+        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAPilotJoinsAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
@@ -28,6 +28,9 @@ namespace Tests.Base
                 "click CIViewBaseCustomizationSelector.equipmentSelectorPool[0].scrollElement.buttonBody long", "wait 1",
                 "click CIViewBaseLoadout.helpersSockets[body].buttonBody right", "wait 1",
                 "click CIViewBaseLoadout.headerButtonExit", "wait 1",
+                // A pilot is taken on.
+                "click CIViewOverworldNav.buttonBasePilots", "wait 1",
+                "click CIViewBasePilots.buttonCreatePilot", "wait 1",
                 // A body is built for 20 supplies while time runs on the world (the event met on the way answered).
                 "click CIViewOverworldNav.buttonBaseWorkshop", "wait 1",
                 "click CIViewBaseWorkshopV2.entriesByBlueprintName[prt_body_elbrus_m].scrollElement.buttonBody", "wait 1",
@@ -62,6 +65,7 @@ namespace Tests.Base
             Assert.Matches(@"supplies: 20\s", baseSaved);
             Assert.Equal(2, Regex.Matches(baseSaved, "preset: body_basic").Count);
             Assert.DoesNotContain("preset: body_basic", Saved("Units/unit_00.yaml"));
+            Assert.Contains("parentEntityName: squad_mobilebase", Saved("Pilots/pilot.yaml"));
         }
     }
 }
