@@ -11,7 +11,7 @@ namespace Tests.Base
     public class BaseTests
     {
         [Fact]
-        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAPilotJoinsAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
+        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAPilotJoinsAndIsSeatedInItAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
@@ -45,6 +45,10 @@ namespace Tests.Base
                 "click CIViewBaseCustomizationSelector.equipmentSelectorPool[0].scrollElement.buttonBody", "wait 1",
                 "click CIViewBaseCustomizationSelector.buttonSelectionScrapFully long", "wait 1",
                 "click CIViewOverworldNav.buttonWorld", "wait 3",
+                // With a fight coming, the briefing seats the new pilot in the unit's squad slot.
+                "ow.load-scenario skirmish", "wait 6",
+                "click CIViewBaseBriefingV2.slotInstances[0].buttonPilotPresent", "wait 1",
+                "click CIViewBaseBriefingListPilots.pool[1].scrollElement.buttonBody long", "wait 1",
                 "QuickSave", "wait 1");
 
             Assert.Equal(0, run.exitCode);
@@ -66,6 +70,7 @@ namespace Tests.Base
             Assert.Equal(2, Regex.Matches(baseSaved, "preset: body_basic").Count);
             Assert.DoesNotContain("preset: body_basic", Saved("Units/unit_00.yaml"));
             Assert.Contains("parentEntityName: squad_mobilebase", Saved("Pilots/pilot.yaml"));
+            Assert.Contains("- unitNameInternal: unit_00\n  pilotNameInternal: pilot\n", Saved("core.yaml"));
         }
     }
 }
