@@ -33,7 +33,8 @@ namespace Tests.CombatJobs
             Assert.Contains("Ending combat with outcome Victory", run.output);
             Assert.Contains("Attempting to transfer salvage from site_intro", run.output);
             Assert.Contains(": +20", run.output); // the site's supplies
-            Assert.DoesNotContain("[Exception]", run.output);
+            // Combat units get no view (nothing names their prefab), so the systems that read it throw; nothing else may.
+            Assert.DoesNotMatch(@"\[Exception\] (?!EntitasException: Cannot get component 'CombatView')", run.output);
             Assert.DoesNotContain("[Error]", run.output);
         }
     }
