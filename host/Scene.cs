@@ -24,14 +24,14 @@ namespace Host
         private static readonly Assembly game = typeof(Heartbeat).Assembly;
 
         /// <summary>The view types the loader's one group instantiates: every non-abstract CIView.</summary>
-        public static IEnumerable<Type> ViewTypes() => GameTypes().Where(t => t.IsSubclassOf(typeof(CIView)) && !t.IsAbstract && !t.ContainsGenericParameters);
+        private static IEnumerable<Type> ViewTypes() => GameTypes().Where(t => t.IsSubclassOf(typeof(CIView)) && !t.IsAbstract && !t.ContainsGenericParameters);
 
         /// <summary>
         /// The other scene objects: behaviours of the game or its libraries that the game's code reaches through a
         /// static instance of their own type (<c>ins</c>, <c>instance</c>, <c>Instance</c>) or through the static
         /// fields that their Awake sets, and that it does not make itself.
         /// </summary>
-        public static IEnumerable<Type> SingletonTypes()
+        private static IEnumerable<Type> SingletonTypes()
         {
             HashSet<MemberInfo> read = StaticsRead();
             return GameTypes().Concat(typeof(QuantumConsole).Assembly.GetTypes())
@@ -236,7 +236,7 @@ namespace Host
         /// Builds the scene's objects inactive, fills their references, then activates them in order, so each
         /// wakes with its references in place: the entry point, the UI, the other scene objects.
         /// </summary>
-        public static GameObject Load()
+        public static void Load()
         {
             var heartbeat = new GameObject("Heartbeat");
             heartbeat.SetActive(false);
@@ -319,7 +319,6 @@ namespace Host
 
             foreach (GameObject root in roots)
                 root.SetActive(true);
-            return heartbeat;
         }
 
         private static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
@@ -347,7 +346,7 @@ namespace Host
         /// that its code looks up on its own object. A hideable is set up as its own auto-configuration sets up one
         /// made with nothing but a panel.
         /// </summary>
-        public static Component Add(GameObject go, Type type, int depth)
+        private static Component Add(GameObject go, Type type, int depth)
         {
             Component component = go.AddComponent(type);
             if (component == null)
