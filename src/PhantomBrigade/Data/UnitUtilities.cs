@@ -1215,6 +1215,8 @@ namespace PhantomBrigade.Data
                 unitCombat.ReplaceAITargetingProfileKey(preset.aiTargetingProcessed);
 
             DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent, unitCombat);
+            if (unitPersistent.hasDataLinkUnitBlueprint && !string.IsNullOrEmpty(unitPersistent.dataLinkUnitBlueprint.data.assetPreview))
+                unitCombat.ReplaceAsset(unitPersistent.dataLinkUnitBlueprint.data.assetPreview);
 
             if (applyEffectTags && preset?.functionsProcessed != null)
             {
