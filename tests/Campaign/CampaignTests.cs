@@ -1,5 +1,6 @@
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using Tests.Game;
 using Xunit;
 
@@ -17,6 +18,23 @@ namespace Tests.CampaignStart
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
             File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+            return root;
+        }
+
+        /// <summary>A player who turned developer mode on the way the game offers: a mod whose library sets it as the mod loads.</summary>
+        private static string Developer()
+        {
+            string root = Player();
+            string mod = Path.Combine(root, "Persistent", "Mods", "devmode");
+            Directory.CreateDirectory(Path.Combine(mod, "Libraries"));
+            File.WriteAllText(Path.Combine(mod, "metadata.yaml"), "id: devmode\nver: 1.0\nincludesLibraries: true\n");
+            string source = Path.Combine(mod, "DevMode.cs"), dll = Path.Combine(mod, "Libraries", "DevMode.dll");
+            File.WriteAllText(source, "public class DevMode : PhantomBrigade.Mods.ModLink { public override void OnLoadStart() => PhantomBrigade.Data.DataShortcuts.debug.developerMode = true; }");
+            string runtime = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
+            string csc = Directory.GetDirectories(Path.Combine(runtime, "..", "..", "..", "sdk")).Select(d => Path.Combine(d, "Roslyn", "bincore", "csc.dll")).Where(File.Exists).Max();
+            var references = Directory.GetFiles(runtime, "*.dll").Concat(new[] { "Assembly-CSharp.dll", "Stubs.dll", "0Harmony.dll" }.Select(f => Path.Combine(System.AppContext.BaseDirectory, f)));
+            using var process = System.Diagnostics.Process.Start("dotnet", new[] { csc, "-nologo", "-t:library", "-out:" + dll }.Concat(references.Select(r => "-r:" + r)).Append(source));
+            process.WaitForExit();
             return root;
         }
 
@@ -83,6 +101,28 @@ namespace Tests.CampaignStart
             Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Units/unit_00.yaml"));
             Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Pilots/pilot_00.yaml"));
             Assert.Contains("combat_salvage_allows_destroyed: true", Saved(run, "difficulty.yaml"));
+        }
+
+        [Fact]
+        public void OverworldTutorialStartShownInDeveloperModeEndsTheIntroInTheOverworldWithTheBaseItsUnitAndPilot()
+        {
+            var run = Run(Developer(),
+                "click CIViewPauseRoot.buttonNewGame",
+                "wait 1",
+                "click CIViewPauseNew.buttonStartTutorialOverworld",
+                "wait 1",
+                "click CIViewPauseNew.buttonContextStart",
+                "wait 10",
+                "QuickSave",
+                "wait 1");
+
+            Assert.Contains("save_internal_newgame", run.output);
+            Assert.Contains("Invoking scenario function OnEndTutorialIntro", run.output);
+            Assert.Contains("state: overworld", Saved(run, "core.yaml"));
+            Assert.Contains("feature_check: 1", Saved(run, "OverworldEntities/squad_mobilebase.yaml"));
+            Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Units/unit_00.yaml"));
+            Assert.Contains("parentEntityName: squad_mobilebase", Saved(run, "Pilots/pilot_00.yaml"));
+            Assert.Contains("faction: Invaders", Saved(run, "OverworldProvinces/province_00.yaml"));
         }
 
         [Fact]
