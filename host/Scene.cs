@@ -87,6 +87,30 @@ namespace Host
                                     types.Add(call.GetGenericArguments()[0]);
                             }
                     }
+                // And on a copy of it that a method makes of its object argument (Instantiate, then GetComponent<T>() on the copy):
+                // the object field loaded last before the call is that argument.
+                var copying = new Dictionary<MethodBase, List<Type>>();
+                foreach (Type t in GameTypes())
+                    foreach (MethodBase method in Methods(t))
+                        if (method.GetParameters().Any(p => p.ParameterType == typeof(GameObject)) && Calls(method, 0x28, 0x6F).Any(c => c.Item2.Name == "Instantiate"))
+                        {
+                            var looked = Calls(method, 0x28, 0x6F).Select(c => c.Item2).OfType<MethodInfo>()
+                                .Where(m => m.IsGenericMethod && m.Name == "GetComponent" && m.GetParameters().Length == 0 && !m.GetGenericArguments()[0].IsAbstract).Select(m => m.GetGenericArguments()[0]).ToList();
+                            if (looked.Count > 0)
+                                copying[method] = looked;
+                        }
+                foreach (Type t in GameTypes())
+                    foreach (MethodBase method in Methods(t))
+                    {
+                        var loads = Calls(method, 0x7B, 0x7B).Where(c => c.Item2 is FieldInfo f && f.FieldType == typeof(GameObject)).ToList();
+                        foreach ((int at, MemberInfo member) in Calls(method, 0x28, 0x6F))
+                            if (member is MethodBase call && copying.TryGetValue(call, out List<Type> looked) && loads.LastOrDefault(l => l.Item1 < at).Item2 is FieldInfo on)
+                            {
+                                if (!lookedUpOn.TryGetValue(on, out List<Type> types))
+                                    lookedUpOn[on] = types = new List<Type>();
+                                types.AddRange(looked.Except(types).ToList());
+                            }
+                    }
             }
             return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
         }
@@ -137,7 +161,7 @@ namespace Host
 
         private static HashSet<MemberInfo> firstRead;
 
-        // The list fields that the game's code reads entry 0 of (the field, 0, then the list's indexer).
+        // The list and array fields that the game's code reads entry 0 of (the field, 0, then the list's indexer or the element).
         private static HashSet<MemberInfo> FirstRead()
         {
             if (firstRead != null)
@@ -149,8 +173,9 @@ namespace Host
                     byte[] il = Body(method);
                     foreach ((int at, MemberInfo member) in Calls(method, 0x7B, 0x7B))
                         if (member is FieldInfo field && field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>)
-                            && at + 10 < il.Length && il[at + 5] == 0x16 && il[at + 6] == 0x6F && method.Module.ResolveMember(BitConverter.ToInt32(il, at + 7)).Name == "get_Item")
-                            firstRead.Add(field);
+                            && at + 10 < il.Length && il[at + 5] == 0x16 && il[at + 6] == 0x6F && method.Module.ResolveMember(BitConverter.ToInt32(il, at + 7)).Name == "get_Item"
+                            || member is FieldInfo array && array.FieldType.IsArray && at + 6 < il.Length && il[at + 5] == 0x16 && (il[at + 6] >= 0x8F && il[at + 6] <= 0x9A || il[at + 6] == 0xA3))
+                            firstRead.Add(member);
                 }
             return firstRead;
         }
@@ -399,10 +424,19 @@ namespace Host
                             if (target.GetComponent(looked) == null)
                                 Add(target, looked, depth + 1);
                         }
-                    // A list that the code reads from its first entry holds one.
+                    // A list or array that the code reads from its first entry holds one.
                     if (filled is IList list && list.Count == 0 && FirstRead().Contains(field) && depth < depthLimit
-                        && Fresh(field.FieldType.GetGenericArguments()[0], field.Name, null, under, depth) is object entry)
-                        list.Add(entry);
+                        && Fresh(field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0], field.Name, null, under, depth) is object entry)
+                    {
+                        if (list.IsFixedSize)
+                        {
+                            var one = Array.CreateInstance(field.FieldType.GetElementType(), 1);
+                            one.SetValue(entry, 0);
+                            filled = one;
+                        }
+                        else
+                            list.Add(entry);
+                    }
                     if (!ReferenceEquals(filled, value))
                         field.SetValue(owner, filled);
                 }
@@ -417,6 +451,9 @@ namespace Host
                 return value ?? Activator.CreateInstance(type);
             if (typeof(Object).IsAssignableFrom(type))
             {
+                // A reference to an object of its own type above it is that object, as in the prefab they are part of.
+                if (value == null && filling.Contains(type) && typeof(Component).IsAssignableFrom(type) && under != null)
+                    return under.gameObject.GetComponentInParent(type, true);
                 if (value is Object existing && existing != null || type.IsAbstract || depth >= depthLimit || filling.Contains(type))
                     return value;
                 if (type == typeof(GameObject))

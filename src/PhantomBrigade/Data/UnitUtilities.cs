@@ -1011,6 +1011,7 @@ namespace PhantomBrigade.Data
             var unit = context.CreateEntity();
             unit.AddNameInternal(nameInternal);
             unit.isUnitTag = true;
+            unit.isFunctional = true;
             unit.ReplaceDataKeyUnitBlueprint(blueprint.key);
             unit.ReplaceDataLinkUnitBlueprint(blueprint);
             if (!string.IsNullOrEmpty(blueprint.classTag))
@@ -1167,7 +1168,7 @@ namespace PhantomBrigade.Data
         #region Combat units
 
         /// <summary>
-        /// Creates the combat side of a persistent unit: a combat unit at the pose, linked both
+        /// Creates the combat side of a persistent unit: a combat unit at rest at the pose, linked both
         /// ways, controlled by the player and/or the AI (with the preset's AI keys), hidden when not
         /// visible, with its stat based components. With applyEffectTags the unit preset's
         /// functions are run on the unit. Returns null for a missing or already linked unit.
@@ -1198,6 +1199,10 @@ namespace PhantomBrigade.Data
             unitCombat.ReplaceHeat(0f);
             unitCombat.ReplaceProjectedPosition(position);
             unitCombat.ReplaceProjectedRotation(rotation);
+            unitCombat.ReplacePositionTarget(position);
+            unitCombat.ReplaceTargetFacing(rotation * Vector3.forward);
+            unitCombat.ReplaceVelocity(Vector3.zero);
+            unitCombat.ReplaceVelocityDirection(rotation * Vector3.forward);
             if (combat.hasSimulationTime)
                 unitCombat.ReplaceCreationTime(combat.simulationTime.f);
 
