@@ -1,6 +1,8 @@
-// Stand-in for the input library's controller devices: a device lists its elements by id; the keyboard and mouse here list none.
+// Stand-in for the input library's controller devices: a device lists its elements by id; the keyboard lists its keys (by the engine's key codes) and reads them from the engine's input; the mouse lists none.
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Rewired
 {
@@ -30,7 +32,7 @@ namespace Rewired
         Split,
     }
 
-    /// <summary>Keys of the keyboard device; with no keyboard attached none is ever read.</summary>
+    /// <summary>Keys of the keyboard device, numbered as the engine's key codes.</summary>
     public enum KeyboardKeyCode
     {
         None,
@@ -89,12 +91,23 @@ namespace Rewired
 
     public class Keyboard : Controller
     {
+        /// <summary>One button element a key, its id the key's code.</summary>
         public Keyboard() : base(0, ControllerType.Keyboard)
         {
+            foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
+            {
+                if (key != KeyCode.None && key < KeyCode.Mouse0)
+                    elements.Add(new Element(ControllerElementType.Button, new ControllerElementIdentifier((int)key, key.ToString())));
+            }
         }
 
-        /// <summary>The key of the element with that id; the device lists no keys.</summary>
-        public KeyboardKeyCode GetKeyCodeById(int elementIdentifierId) => KeyboardKeyCode.None;
+        /// <summary>The key of the element with that id, or None if the keyboard has no such key.</summary>
+        public KeyboardKeyCode GetKeyCodeById(int elementIdentifierId) =>
+            GetElementById(elementIdentifierId) != null ? (KeyboardKeyCode)elementIdentifierId : KeyboardKeyCode.None;
+
+        /// <summary>Whether the key with that id went down this frame.</summary>
+        internal bool GetKeyDownById(int elementIdentifierId) =>
+            GetElementById(elementIdentifierId) != null && Input.GetKeyDown((KeyCode)elementIdentifierId);
     }
 
     /// <summary>One element found pressed while polling a device.</summary>

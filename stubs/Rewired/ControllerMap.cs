@@ -61,6 +61,8 @@ namespace Rewired
         public string elementIdentifierName { get; internal set; } = string.Empty;
         public KeyboardKeyCode keyboardKeyCode { get; internal set; }
         public ControllerMap controllerMap { get; internal set; }
+        /// <summary>The frame the binding was made in: the library works out the actions' states as a frame starts, so it counts from the next.</summary>
+        internal int frameMade { get; } = UnityEngine.Time.frameCount;
     }
 
     public class ControllerMap
@@ -96,7 +98,7 @@ namespace Rewired
                 invert = assignment.invert,
                 elementType = assignment.elementType,
                 elementIdentifierId = assignment.elementIdentifierId,
-                elementIdentifierName = assignment.keyboardKey != KeyboardKeyCode.None ? assignment.keyboardKey.ToString() : assignment.elementIdentifierId.ToString(),
+                elementIdentifierName = ReInput.controllers.GetController(controllerType, controllerId)?.GetElementIdentifierById(assignment.elementIdentifierId)?.name ?? assignment.elementIdentifierId.ToString(),
                 keyboardKeyCode = assignment.keyboardKey,
                 controllerMap = this,
             };
@@ -129,6 +131,9 @@ namespace Rewired
         {
             return elementMaps.FirstOrDefault(x => x.actionId == actionId);
         }
+
+        /// <summary>Every binding of the map.</summary>
+        internal IEnumerable<ActionElementMap> ElementMaps => elementMaps;
 
         public ActionElementMap GetElementMap(int elementMapId)
         {

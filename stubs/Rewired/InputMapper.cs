@@ -1,4 +1,4 @@
-// Stand-in for the input library's binding listener: it waits for a device element to be pressed; with no devices none ever is, so it only starts and stops.
+// Stand-in for the input library's binding listener: it waits for a device element to be pressed; nothing in the game starts it for a binding (the options screen polls the keyboard itself), so it only starts and stops.
 using System;
 
 namespace Rewired

@@ -1,6 +1,7 @@
-// Stand-in for the input library's player: holds its controller maps (the first player has a keyboard and a mouse map, empty until bindings are given); it reports no buttons and no axes.
+// Stand-in for the input library's player: holds its controller maps (the first player has a keyboard and a mouse map, empty until bindings are given); an action's buttons and axis follow the keys bound to it in its enabled keyboard maps; the mouse reports nothing.
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 
 namespace Rewired
 {
@@ -20,12 +21,24 @@ namespace Rewired
             }
         }
 
-        public bool GetButton(int actionId) => false;
-        public bool GetButtonDown(int actionId) => false;
-        public bool GetButtonUp(int actionId) => false;
+        public bool GetButton(int actionId) => KeysOf(actionId).Any(x => Input.GetKey((KeyCode)x.elementIdentifierId));
+        public bool GetButtonDown(int actionId) => KeysOf(actionId).Any(x => Input.GetKeyDown((KeyCode)x.elementIdentifierId));
+        public bool GetButtonUp(int actionId) => KeysOf(actionId).Any(x => Input.GetKeyUp((KeyCode)x.elementIdentifierId));
+
+        /// <summary>A key is held for one frame only, so none is pressed twice in a row.</summary>
         public bool GetButtonDoublePressDown(int actionId) => false;
-        public bool GetAnyButton() => false;
-        public float GetAxis(int actionId) => 0f;
+
+        public bool GetAnyButton() => KeyBindings().Any(x => Input.GetKey((KeyCode)x.elementIdentifierId));
+
+        /// <summary>The held keys bound to the action, each pushing it toward its pole.</summary>
+        public float GetAxis(int actionId) =>
+            Mathf.Clamp(KeysOf(actionId).Where(x => Input.GetKey((KeyCode)x.elementIdentifierId)).Sum(x => x.axisContribution == Pole.Negative ? -1f : 1f), -1f, 1f);
+
+        /// <summary>The bindings of the action in the enabled keyboard maps.</summary>
+        private IEnumerable<ActionElementMap> KeysOf(int actionId) => KeyBindings().Where(x => x.actionId == actionId);
+
+        private IEnumerable<ActionElementMap> KeyBindings() =>
+            controllers.maps.GetAllMaps().Where(map => map.enabled && map.controllerType == ControllerType.Keyboard).SelectMany(map => map.ElementMaps).Where(x => x.frameMade < Time.frameCount);
 
         /// <summary>Seconds the button has been held: none is.</summary>
         public double GetButtonTimePressed(int actionId) => 0.0;
@@ -70,10 +83,19 @@ namespace Rewired
 
             public sealed class PollingHelper
             {
-                /// <summary>The elements pressed this frame on that controller: none.</summary>
+                /// <summary>The elements pressed this frame on that controller: the keys that went down (the mouse reports none).</summary>
                 public IList<ControllerPollingInfo> PollControllerForAllElementsDown(ControllerType controllerType, int controllerId)
                 {
-                    return new List<ControllerPollingInfo>();
+                    var results = new List<ControllerPollingInfo>();
+                    if (ReInput.controllers.GetController(controllerType, controllerId) is Keyboard keyboard)
+                    {
+                        foreach (Controller.Element element in keyboard.elements)
+                        {
+                            if (keyboard.GetKeyDownById(element.elementIdentifier.id))
+                                results.Add(new ControllerPollingInfo { elementType = element.type, elementIdentifierId = element.elementIdentifier.id, elementIdentifierName = element.elementIdentifier.name });
+                        }
+                    }
+                    return results;
                 }
             }
         }

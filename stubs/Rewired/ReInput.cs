@@ -1,4 +1,4 @@
-// Stand-in for the input library's entry point: players exist; the keyboard and mouse are there as the library always has them, no gamepad is attached, and no button or axis is ever active.
+// Stand-in for the input library's entry point: players exist; the keyboard and mouse are there as the library always has them, no gamepad is attached; only the keyboard's keys are ever active.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +47,7 @@ namespace Rewired
             private readonly Keyboard keyboard = new Keyboard();
             private readonly Controller mouse = new Controller(0, ControllerType.Mouse);
 
-            /// <summary>The keyboard device, always there; it lists no keys.</summary>
+            /// <summary>The keyboard device, always there.</summary>
             public Keyboard Keyboard => keyboard;
 
             /// <summary>The device of that type and id: the keyboard or the mouse (id 0); no gamepad is attached.</summary>

@@ -48,6 +48,27 @@ namespace Tests.Settings
         }
 
         [Fact]
+        public void AKeyBoundOnTheInputMappingScreenIsKeptAndDrivesItsActionOnTheNextStart()
+        {
+            string root = HostRun.NewFolder();
+            var first = HostRun.RunIn(root, Start(
+                "click CIViewPauseOptions.groupInstances[controls_mkb].scrollElement.buttonBody",
+                "click CIViewPauseOptions.mapInstances[cancel].buttonKeyboard",
+                "wait 0.5",
+                "key Q",
+                "click CIViewPauseOptions.buttonApply"));
+            Assert.Contains("Changing mapping for action cancel on Keyboard to 113 (Q)", first.output);
+            Assert.Contains("keyboard: 113", File.ReadAllText(Path.Combine(first.persistent, "Settings", "input.yaml")));
+            Assert.DoesNotContain("[Exception]", first.output);
+            Assert.DoesNotContain("[Error]", first.output);
+
+            // The next start reads the binding back onto the keyboard map: Q is now the splash screen's cancel.
+            var second = HostRun.RunIn(root, "wait 3", "key Q", "wait 2", "quit");
+            Assert.Contains("triggering first time boot flow", second.output);
+            Assert.DoesNotContain("[Exception]", second.output);
+        }
+
+        [Fact]
         public void TheLanguageSwitchedInTheOptionsLoadsItsLocalizationAndAMissingKeyIsReported()
         {
             string root = HostRun.NewFolder();

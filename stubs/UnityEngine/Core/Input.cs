@@ -1,5 +1,6 @@
-// Stand-in for the engine's input, screen, cursor, display and gizmos: no device, so no input activity; settings keep what is set.
+// Stand-in for the engine's input, screen, cursor, display and gizmos: the keyboard reports the keys the host presses, no other device; settings keep what is set.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -34,11 +35,16 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key) => false;
+        static readonly Dictionary<KeyCode, int> s_PressFrames = new Dictionary<KeyCode, int>();
+
+        // The host's key press, given between frames: the key is down for the next frame and released on the one after.
+        public static void PressKey(KeyCode key) => s_PressFrames[key] = Time.frameCount + 1;
+
+        public static bool GetKey(KeyCode key) => s_PressFrames.TryGetValue(key, out int frame) && frame == Time.frameCount;
         public static bool GetKey(string name) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => GetKey(key);
         public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => s_PressFrames.TryGetValue(key, out int frame) && frame + 1 == Time.frameCount;
         public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButton(int button) => false;
         public static bool GetButton(string buttonName) => false;
