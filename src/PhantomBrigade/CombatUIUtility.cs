@@ -529,7 +529,7 @@ namespace PhantomBrigade
                     
                     // A weapon tagged type_target_environment aims at positions, and everything
                     // else aims at units. With no equipment data the default is unit targeting.
-                    var mode = targetEnvironment ? CombatUIModes.Marker_Targeting_Position : CombatUIModes.Marker_Targeting_Unit;
+                    var mode = targetEnvironment ? CombatUIModes.Targeting_Locations : CombatUIModes.Targeting_Units;
 
                     // Targeting actions are not created here. The mode only moves on to marker
                     // targeting, and true means "proceed to targeting".

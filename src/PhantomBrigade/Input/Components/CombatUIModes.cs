@@ -13,8 +13,6 @@ namespace PhantomBrigade.Input.Components
         Time_Placement,
         Targeting_Locations,
         Targeting_Units,
-        Marker_Targeting_Unit,
-        Marker_Targeting_Position,
         AI_Planning,
         Simulating,
         Replay,
