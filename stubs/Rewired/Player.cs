@@ -24,10 +24,7 @@ namespace Rewired
         public bool GetButton(int actionId) => KeysOf(actionId).Any(x => Input.GetKey((KeyCode)x.elementIdentifierId));
         public bool GetButtonDown(int actionId) => KeysOf(actionId).Any(x => Input.GetKeyDown((KeyCode)x.elementIdentifierId));
         public bool GetButtonUp(int actionId) => KeysOf(actionId).Any(x => Input.GetKeyUp((KeyCode)x.elementIdentifierId));
-
-        /// <summary>A key is held for one frame only, so none is pressed twice in a row.</summary>
         public bool GetButtonDoublePressDown(int actionId) => false;
-
         public bool GetAnyButton() => KeyBindings().Any(x => Input.GetKey((KeyCode)x.elementIdentifierId));
 
         /// <summary>The held keys bound to the action, each pushing it toward its pole.</summary>
@@ -40,10 +37,10 @@ namespace Rewired
         private IEnumerable<ActionElementMap> KeyBindings() =>
             controllers.maps.GetAllMaps().Where(map => map.enabled && map.controllerType == ControllerType.Keyboard).SelectMany(map => map.ElementMaps).Where(x => x.frameMade < Time.frameCount);
 
-        /// <summary>Seconds the button has been held: none is.</summary>
+        /// <summary>Seconds the button has been held: a key is down for its first frame only, so none.</summary>
         public double GetButtonTimePressed(int actionId) => 0.0;
 
-        /// <summary>Seconds the axis has been away from zero: none is.</summary>
+        /// <summary>Seconds the axis has been away from zero: a key is down for its first frame only, so none.</summary>
         public float GetAxisRawTimeActive(int actionId) => 0f;
 
         public sealed class ControllerHelper
