@@ -1168,7 +1168,7 @@ namespace PhantomBrigade.Data
         #region Combat units
 
         /// <summary>
-        /// Creates the combat side of a persistent unit: a combat unit at rest at the pose, linked both
+        /// Creates the combat side of a persistent unit: a combat unit at rest at the pose with an empty execution history, linked both
         /// ways, controlled by the player and/or the AI (with the preset's AI keys), hidden when not
         /// visible, with its stat based components. With applyEffectTags the unit preset's
         /// functions are run on the unit. Returns null for a missing or already linked unit.
@@ -1203,6 +1203,7 @@ namespace PhantomBrigade.Data
             unitCombat.ReplaceTargetFacing(rotation * Vector3.forward);
             unitCombat.ReplaceVelocity(Vector3.zero);
             unitCombat.ReplaceVelocityDirection(rotation * Vector3.forward);
+            unitCombat.ReplaceExecutionHistory(new ExecutionHistoryFlags(), new ExecutionHistoryValues());
             if (combat.hasSimulationTime)
                 unitCombat.ReplaceCreationTime(combat.simulationTime.f);
 
