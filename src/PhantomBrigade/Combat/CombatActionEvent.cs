@@ -145,6 +145,7 @@ namespace PhantomBrigade.Combat
 
             unitCombat.isHidden = true;
             unitCombat.isRetreated = true;
+            CombatUtilities.AddScenarioStateRefreshContext(ScenarioStateRefreshContext.OnUnitDisabled);
             // The final argument differs from DestroyUnlockedActions, so orders are cleared here
             // regardless of locking.
             ActionUtility.DestroyActionsFromTime(unitCombat, cmb.simulationTime.f, false, true);
