@@ -66,8 +66,7 @@ namespace Tests.CampaignStart
         {
             var run = HostRun.RunIn(root, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Menu, lines)));
             Assert.Equal(0, run.exitCode);
-            // Combat units get no view (nothing names their prefab), so in combat the systems that read it throw; nothing else may.
-            Assert.DoesNotMatch(@"\[Exception\] (?!EntitasException: Cannot get component 'CombatView')", run.output);
+            Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
             return run;
         }
@@ -138,6 +137,8 @@ namespace Tests.CampaignStart
 
             Assert.Contains("save_internal_newgame", run.output);
             Assert.Contains("Regenerated scenario unique_intro with seed 0", run.output);
+            Assert.Contains("Creating units for scenario unique_intro", run.output);
+            Assert.Contains("Enabling state combat", run.output);
         }
 
         [Fact]
