@@ -77,8 +77,11 @@ namespace Host
                     {
                         byte[] il = Body(method);
                         foreach ((int at, MemberInfo member) in Calls(method, 0x6F, 0x28))
-                            if (member is MethodInfo call && call.IsGenericMethod && call.Name is "GetComponent" or "GetComponentInChildren" && call.GetParameters().Length == 0 && at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B
-                                && method.Module.ResolveMember(BitConverter.ToInt32(il, at - 4)) is FieldInfo on && !call.GetGenericArguments()[0].IsAbstract
+                            if (member is MethodInfo call && call.IsGenericMethod && call.Name is "GetComponent" or "GetComponentInChildren" && call.GetParameters().Length == 0
+                                && (at >= 6 && il[at - 6] == 0x02 && il[at - 5] == 0x7B ? Member(method, il, at - 4)
+                                    // or on a copy made of it on the spot: Instantiate(field).GetComponent<T>()
+                                    : at >= 10 && il[at - 10] == 0x7B && il[at - 5] == 0x28 && Member(method, il, at - 4)?.Name == "Instantiate" ? Member(method, il, at - 9) : null) is FieldInfo on
+                                && !call.GetGenericArguments()[0].IsAbstract
                                 && !(call.Name == "GetComponentInChildren" && NullChecked(method, il, at + 5)))
                             {
                                 if (!lookedUpOn.TryGetValue(on, out List<Type> types))
@@ -113,6 +116,13 @@ namespace Host
                     }
             }
             return lookedUpOn.TryGetValue(field, out List<Type> found) ? found : new List<Type>();
+        }
+
+        // The member that the token at this place in the method's instructions names, if it names one.
+        private static MemberInfo Member(MethodBase method, byte[] il, int at)
+        {
+            try { return method.Module.ResolveMember(BitConverter.ToInt32(il, at), method.DeclaringType.GetGenericArguments(), method.IsGenericMethod ? method.GetGenericArguments() : null); }
+            catch (Exception) { return null; }
         }
 
         // Whether the value just looked up is compared with null within the next few instructions (ldnull, then
