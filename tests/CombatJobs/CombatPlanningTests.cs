@@ -21,12 +21,19 @@ namespace Tests.CombatJobs
             "click CIViewDialogConfirmation.buttonConfirm", "wait 16",
         };
 
-        private static HostRun.Result Run(params string[] lines)
+        private static string Player()
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
             File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
-            var run = HostRun.RunIn(root, IntoCombat.Concat(lines).Append("quit").ToArray());
+            return root;
+        }
+
+        private static HostRun.Result Run(params string[] lines) => RunIn(Player(), IntoCombat.Concat(lines).ToArray());
+
+        private static HostRun.Result RunIn(string root, params string[] lines)
+        {
+            var run = HostRun.RunIn(root, lines.Append("quit").ToArray());
             Assert.Equal(0, run.exitCode);
             Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
@@ -49,5 +56,44 @@ namespace Tests.CombatJobs
             Assert.Contains("Processing defeat consequences", run.output);
             Assert.Matches(@"Enabling state overworld[\s\S]*Trying to open debriefing/salvage view for source site_intro", run.output);
         }
+
+        [Fact]
+        public void TheIntroSiteOffersItsCombatOnContactAndTheOfferAcceptedLeadsIntoCombatAndBack()
+        {
+            // The quick start's campaign as its quick save, its base under way to the intro site (no event on time).
+            string root = Player();
+            string save = Path.Combine(root, "Persistent", "Saves", "autosave_quicksave");
+            string source = Path.Combine(Repository(), "data", "Configs", "Saves", "save_internal_quickstart");
+            foreach (string file in Directory.GetFiles(source, "*.yaml", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(save, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            File.AppendAllText(Path.Combine(save, "OverworldEntities", "squad_mobilebase.yaml"), "pathUsed: true\npathDestinationPosition: {x: 150, y: 0, z: -50}\n");
+            File.AppendAllText(Path.Combine(save, "world.yaml"), "eventCooldownShort: 1000\n");
+
+            var run = RunIn(root,
+                "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
+                "QuickLoad", "wait 5",
+                "click CIViewOverworldRoot.buttonTime3x", "wait 16",
+                "click CIViewOverworldEvent.optionInstances[0].button", "wait 4", // attack
+                "click CIViewBaseBriefingNavRight.button", "wait 1",
+                "click CIViewBaseBriefingNavRight.button", "wait 1",
+                "click CIViewDialogConfirmation.buttonConfirm", "wait 12",
+                "cm.scenario.victory", "wait 2",
+                "click CIViewCombatEnd.buttonContinue", "wait 10",
+                "click CIViewDebriefingSalvage.buttonConfirm", "wait 1",
+                "click CIViewDialogConfirmation.buttonConfirm", "wait 3");
+
+            Assert.Contains("Entering event site_attack at step start | Target: site_intro", run.output);
+            Assert.Matches(@"Starting combat from event site_attack, base squad_mobilebase \(P-ID \d+\), target site_intro \(P-ID \d+\) \| Scenario: skirmish", run.output);
+            Assert.Contains("Standard combat loading routine | Scenario skirmish, area area_field", run.output);
+            Assert.Contains("Ending combat with outcome Victory", run.output);
+            Assert.Contains("Attempting to transfer salvage from site_intro", run.output);
+        }
+
+        private static string Repository([System.Runtime.CompilerServices.CallerFilePath] string source = null) =>
+            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
     }
 }

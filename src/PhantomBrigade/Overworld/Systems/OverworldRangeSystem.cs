@@ -519,7 +519,7 @@ namespace PhantomBrigade.Overworld.Systems
                         {
                             eObservable.isInPlayerInteractionRange = true;
 
-                            if (dataObservable.coreProcessed.refreshEventsOnExit)
+                            if (dataObservable.coreProcessed.refreshEventsOnEntry)
                                 eObservable.isEventAvailabilityRefresh = true;
 
                             if (OverworldUtility.IsResupplyAvailableAt(persistentEntity, eObservable))
@@ -532,7 +532,7 @@ namespace PhantomBrigade.Overworld.Systems
                         // Leaving range clears the entity's event entry history.
                         OverworldUtility.ResetEventEntryHistory(eObservable, null);
 
-                        if (dataObservable.coreProcessed.refreshEventsOnEntry)
+                        if (dataObservable.coreProcessed.refreshEventsOnExit)
                             eObservable.isEventAvailabilityRefresh = true;
 
                         if (eObservable.isResupplySite && overworld.hasResupplySiteActive)
