@@ -371,9 +371,44 @@ namespace Host
             IEnumerable<Type> lookedFor = calls.Where(m => m.IsGenericMethod).Select(m => m.GetGenericArguments()[0]);
             if (calls.Any(m => !m.IsGenericMethod))
                 lookedFor = lookedFor.Concat(Calls(loader, 0xD0, 0xD0).Select(c => c.Item2).OfType<Type>());
+            List<Type> moved = MovedOut(loader);
             foreach (Type type in lookedFor.Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface).Distinct())
-                if (prefab.GetComponent(type) == null)
+            {
+                if (prefab.GetComponentInChildren(type, true) != null)
+                    continue;
+                if (!moved.Contains(type))
+                {
                     Add(prefab, type, 1);
+                    continue;
+                }
+                // One that the method takes out of the copy stands on a child of its own, with what its own code looks for
+                // among its children by an interface (the first game type that is one).
+                GameObject own = Child(type.Name, prefab.transform);
+                Add(own, type, 1);
+                foreach (Type looked in Methods(type).SelectMany(m => Calls(m, 0x28, 0x6F)).Select(c => c.Item2).OfType<MethodInfo>()
+                    .Where(m => m.IsGenericMethod && m.Name == "GetComponentInChildren" && m.GetGenericArguments()[0].IsInterface).Select(m => m.GetGenericArguments()[0]).Distinct())
+                    if (GameTypes().Where(t => looked.IsAssignableFrom(t) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name).FirstOrDefault() is Type one)
+                        Add(Child(one.Name, own.transform), one, 2);
+            }
+        }
+
+        // The components whose object the method takes out of its copy (a local's transform given another parent right
+        // after): on the prefab they stand on a child of their own.
+        private static List<Type> MovedOut(MethodBase method)
+        {
+            byte[] il = Body(method);
+            var moved = new List<Type>();
+            if (il == null)
+                return moved;
+            var locals = method.GetMethodBody().LocalVariables;
+            var calls = Calls(method, 0x6F, 0x28).ToList();
+            foreach ((int at, MemberInfo member) in calls)
+            {
+                int local = at >= 2 && il[at - 2] == 0x11 ? il[at - 1] : at >= 1 && il[at - 1] >= 0x06 && il[at - 1] <= 0x09 ? il[at - 1] - 0x06 : -1;
+                if (member.Name == "get_transform" && local >= 0 && local < locals.Count && calls.Any(c => c.Item1 > at && c.Item1 <= at + 20 && c.Item2.Name == "set_parent"))
+                    moved.Add(locals[local].LocalType);
+            }
+            return moved;
         }
 
         /// <summary>

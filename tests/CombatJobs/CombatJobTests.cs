@@ -33,8 +33,33 @@ namespace Tests.CombatJobs
             Assert.Contains("Ending combat with outcome Victory", run.output);
             Assert.Contains("Attempting to transfer salvage from site_intro", run.output);
             Assert.Contains(": +20", run.output); // the site's supplies
-            // Combat units get no view (nothing names their prefab), so the systems that read it throw; nothing else may.
-            Assert.DoesNotMatch(@"\[Exception\] (?!EntitasException: Cannot get component 'CombatView')", run.output);
+            Assert.DoesNotContain("[Exception]", run.output);
+            Assert.DoesNotContain("[Error]", run.output);
+        }
+
+        [Fact]
+        public void TurnRunsOnTheSimulationClockAndTheRaiderOverheatsFromItsOwnFireUntilDestroyed()
+        {
+            string root = HostRun.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
+            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+            var run = HostRun.RunIn(root,
+                "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
+                "click CIViewPauseRoot.buttonNewGame", "click CIViewPauseNew.buttonStartQuick", "click CIViewPauseNew.buttonContextStart", "wait 8",
+                "ow.load-scenario skirmish", "wait 4",
+                "click CIViewBaseBriefingNavRight.button", "wait 1",
+                "click CIViewBaseBriefingNavRight.button", "wait 1",
+                "click CIViewDialogConfirmation.buttonConfirm", "wait 12",
+                "cm.execute_by_turns 1", "wait 8", // the player gives no orders; the AI planned the raider's move and fire
+                "quit");
+
+            Assert.Equal(0, run.exitCode);
+            Assert.Contains("Current turn: 0 | Turns advanced: 1", run.output);
+            // Its gun's heat keeps it over its limit, overheating ticks damage its body until the part is destroyed.
+            Assert.Matches(@"Unit C-ID \d+ automatically ejected pilot", run.output);
+            Assert.Contains("Ending combat with outcome Victory", run.output);
+            Assert.Contains("enemy_units_lost: 1", run.output);
+            Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
         }
     }

@@ -624,7 +624,7 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Creates a bare part from a preset with the given sockets and hardpoints, condition,
+        /// Creates a bare, functional part from a preset with the given sockets and hardpoints, condition,
         /// livery and flags, and the given serial or the next free one. No subsystems, level,
         /// rating or stats: the caller fills those in.
         /// </summary>
@@ -663,6 +663,7 @@ namespace PhantomBrigade.Data
             if (!string.IsNullOrEmpty(livery))
                 part.ReplaceDataKeyEquipmentLivery(livery);
 
+            part.isFunctional = true;
             part.isSalvageable = salvageable;
             part.isInventoryAddition = inventoryAdded;
             return part;
@@ -1170,7 +1171,7 @@ namespace PhantomBrigade.Data
         /// <summary>
         /// Creates the combat side of a persistent unit: a combat unit at rest at the pose with an empty execution history, linked both
         /// ways, controlled by the player and/or the AI (with the preset's AI keys), hidden when not
-        /// visible, with its stat based components. With applyEffectTags the unit preset's
+        /// visible, with its stat based components; the persistent unit takes the hit table of its class. With applyEffectTags the unit preset's
         /// functions are run on the unit. Returns null for a missing or already linked unit.
         /// </summary>
         public static CombatEntity CreateCombatUnit(PersistentEntity unitPersistent, Vector3 position, Quaternion rotation, bool isPlayerUnit,
@@ -1219,6 +1220,11 @@ namespace PhantomBrigade.Data
                 unitCombat.ReplaceAIBehaviorKey(aiBehavior);
             if (!string.IsNullOrEmpty(preset?.aiTargetingProcessed))
                 unitCombat.ReplaceAITargetingProfileKey(preset.aiTargetingProcessed);
+
+            // Hits are spread over the unit's parts by the hit table of its class.
+            var hitTable = unitPersistent.hasDataKeyUnitClass ? DataMultiLinker<DataContainerUnitHitTable>.GetEntry(unitPersistent.dataKeyUnitClass.s, false) : null;
+            if (hitTable != null)
+                unitPersistent.ReplaceDataLinkUnitHitTable(hitTable);
 
             DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent, unitCombat);
             if (unitPersistent.hasDataLinkUnitBlueprint && !string.IsNullOrEmpty(unitPersistent.dataLinkUnitBlueprint.data.assetPreview))
