@@ -41,6 +41,23 @@ namespace Tests.CombatJobs
         }
 
         [Fact]
+        public void TheWeaponsTimeIsPlacedAndItsTargetingLeftByEscLikeTheMovesPathThenTheTurnIsConfirmedAndExecuted()
+        {
+            // The weapon's target and the move's destination are the pointer's (README); Esc steps back from each.
+            var run = Run(
+                "click CIViewCombatAction.dockButtonPool[0].button", "wait 1", // fire
+                "click CIViewCombatTimeline.buttonTimeline", "wait 1", // its time placed: targeting a unit
+                "key Escape", "wait 1", "key Escape", "wait 1", // back to the time, back to the unit
+                "click CIViewCombatAction.dockButtonPool[1].button", "wait 1", // move: painting its path
+                "key Escape", "wait 1",
+                "click CIViewCombatExecution.buttonSimulate", "wait 1",
+                "click CIViewDialogConfirmation.buttonConfirm", "wait 8"); // no orders given: confirmed all the same
+
+            Assert.DoesNotContain("Failed to execute", run.output);
+            Assert.Matches("\"time_combat_rt_execution\":[1-9]", run.output);
+        }
+
+        [Fact]
         public void RetreatPlannedOnTheActionBarAndTimelineEndsTheCombatBackInTheOverworld()
         {
             var run = Run(
