@@ -496,6 +496,10 @@ namespace Host
                 return value ?? Activator.CreateInstance(type);
             if (typeof(Object).IsAssignableFrom(type))
             {
+                // An abstract component type is filled with the first concrete type (by name) derived from it.
+                if (value == null && type.IsAbstract && typeof(Component).IsAssignableFrom(type))
+                    type = type.Assembly.GetTypes().Concat(GameTypes()).Where(t => t.IsSubclassOf(type) && !t.IsAbstract && !t.ContainsGenericParameters)
+                        .OrderBy(t => t.Name, StringComparer.Ordinal).FirstOrDefault() ?? type;
                 // A reference to an object of its own type above it is that object, as in the prefab they are part of.
                 if (value == null && filling.Contains(type) && typeof(Component).IsAssignableFrom(type) && under != null)
                     return under.gameObject.GetComponentInParent(type, true);
