@@ -1,4 +1,4 @@
-// Stand-in for the input library's controller devices: a device lists its elements by id; the keyboard lists its keys (by the engine's key codes) and reads them from the engine's input; the mouse lists none.
+// Stand-in for the input library's controller devices: a device lists its elements by id; the keyboard lists its keys and the mouse its buttons (by the engine's key codes), each read from the engine's input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,6 +76,10 @@ namespace Rewired
             return elements.FirstOrDefault(x => x.elementIdentifier.id == elementIdentifierId);
         }
 
+        /// <summary>Whether the key or button with that id went down this frame.</summary>
+        internal bool GetButtonDownById(int elementIdentifierId) =>
+            GetElementById(elementIdentifierId) != null && Input.GetKeyDown((KeyCode)elementIdentifierId);
+
         public class Element
         {
             public readonly ControllerElementType type;
@@ -104,10 +108,16 @@ namespace Rewired
         /// <summary>The key of the element with that id, or None if the keyboard has no such key.</summary>
         public KeyboardKeyCode GetKeyCodeById(int elementIdentifierId) =>
             GetElementById(elementIdentifierId) != null ? (KeyboardKeyCode)elementIdentifierId : KeyboardKeyCode.None;
+    }
 
-        /// <summary>Whether the key with that id went down this frame.</summary>
-        internal bool GetKeyDownById(int elementIdentifierId) =>
-            GetElementById(elementIdentifierId) != null && Input.GetKeyDown((KeyCode)elementIdentifierId);
+    public class Mouse : Controller
+    {
+        /// <summary>One button element a mouse button, its id the button's key code (Mouse0 the primary); no axis is read.</summary>
+        public Mouse() : base(0, ControllerType.Mouse)
+        {
+            for (KeyCode button = KeyCode.Mouse0; button <= KeyCode.Mouse6; button++)
+                elements.Add(new Element(ControllerElementType.Button, new ControllerElementIdentifier((int)button, button.ToString())));
+        }
     }
 
     /// <summary>One element found pressed while polling a device.</summary>

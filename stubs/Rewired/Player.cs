@@ -1,4 +1,4 @@
-// Stand-in for the input library's player: holds its controller maps (the first player has a keyboard and a mouse map, empty until bindings are given); an action's buttons and axis follow the keys bound to it in its enabled keyboard maps; the mouse reports nothing.
+// Stand-in for the input library's player: holds its controller maps (the first player has a keyboard and a mouse map, empty until bindings are given); an action's buttons and axis follow the keys and mouse buttons bound to it in its enabled keyboard and mouse maps.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -27,17 +27,17 @@ namespace Rewired
         public bool GetButtonDoublePressDown(int actionId) => false;
         public bool GetAnyButton() => KeyBindings().Any(x => Input.GetKey((KeyCode)x.elementIdentifierId));
 
-        /// <summary>The held keys bound to the action, each pushing it toward its pole.</summary>
+        /// <summary>The held keys and buttons bound to the action, each pushing it toward its pole.</summary>
         public float GetAxis(int actionId) =>
             Mathf.Clamp(KeysOf(actionId).Where(x => Input.GetKey((KeyCode)x.elementIdentifierId)).Sum(x => x.axisContribution == Pole.Negative ? -1f : 1f), -1f, 1f);
 
-        /// <summary>The bindings of the action in the enabled keyboard maps.</summary>
+        /// <summary>The bindings of the action in the enabled keyboard and mouse maps.</summary>
         private IEnumerable<ActionElementMap> KeysOf(int actionId) => KeyBindings().Where(x => x.actionId == actionId);
 
         private IEnumerable<ActionElementMap> KeyBindings() =>
-            controllers.maps.GetAllMaps().Where(map => map.enabled && map.controllerType == ControllerType.Keyboard).SelectMany(map => map.ElementMaps).Where(x => x.frameMade < Time.frameCount);
+            controllers.maps.GetAllMaps().Where(map => map.enabled && (map.controllerType == ControllerType.Keyboard || map.controllerType == ControllerType.Mouse)).SelectMany(map => map.ElementMaps).Where(x => x.frameMade < Time.frameCount);
 
-        /// <summary>Seconds the button has been held: a key is down for its first frame only, so none.</summary>
+        /// <summary>Seconds the button has been held: a key or button is down for its first frame only, so none.</summary>
         public double GetButtonTimePressed(int actionId) => 0.0;
 
         /// <summary>Seconds the axis has been away from zero: a key is down for its first frame only, so none.</summary>
@@ -80,15 +80,15 @@ namespace Rewired
 
             public sealed class PollingHelper
             {
-                /// <summary>The elements pressed this frame on that controller: the keys that went down (the mouse reports none).</summary>
+                /// <summary>The elements pressed this frame on that controller: the keys or mouse buttons that went down.</summary>
                 public IList<ControllerPollingInfo> PollControllerForAllElementsDown(ControllerType controllerType, int controllerId)
                 {
                     var results = new List<ControllerPollingInfo>();
-                    if (ReInput.controllers.GetController(controllerType, controllerId) is Keyboard keyboard)
+                    if (ReInput.controllers.GetController(controllerType, controllerId) is Controller controller)
                     {
-                        foreach (Controller.Element element in keyboard.elements)
+                        foreach (Controller.Element element in controller.elements)
                         {
-                            if (keyboard.GetKeyDownById(element.elementIdentifier.id))
+                            if (controller.GetButtonDownById(element.elementIdentifier.id))
                                 results.Add(new ControllerPollingInfo { elementType = element.type, elementIdentifierId = element.elementIdentifier.id, elementIdentifierName = element.elementIdentifier.name });
                         }
                     }

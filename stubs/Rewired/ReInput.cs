@@ -1,4 +1,4 @@
-// Stand-in for the input library's entry point: players exist; the keyboard and mouse are there as the library always has them, no gamepad is attached; only the keyboard's keys are ever active.
+// Stand-in for the input library's entry point: players exist; the keyboard and mouse are there as the library always has them, no gamepad is attached; only the keyboard's keys and the mouse's buttons are ever active.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -45,7 +45,7 @@ namespace Rewired
         public sealed class ControllerHelper
         {
             private readonly Keyboard keyboard = new Keyboard();
-            private readonly Controller mouse = new Controller(0, ControllerType.Mouse);
+            private readonly Mouse mouse = new Mouse();
 
             /// <summary>The keyboard device, always there.</summary>
             public Keyboard Keyboard => keyboard;

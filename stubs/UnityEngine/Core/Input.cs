@@ -1,4 +1,4 @@
-// Stand-in for the engine's input, screen, cursor, display and gizmos: the keyboard reports the keys the host presses, no other device; settings keep what is set.
+// Stand-in for the engine's input, screen, cursor, display and gizmos: the keyboard and the mouse's buttons report the keys the host presses, no other device; settings keep what is set.
 using System;
 using System.Collections.Generic;
 
@@ -37,7 +37,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<KeyCode, int> s_PressFrames = new Dictionary<KeyCode, int>();
 
-        // The host's key press, given between frames: the key is down for the next frame and released on the one after.
+        // The host's key press (a mouse button by its key code, Mouse0 the primary), given between frames: the key is down for the next frame and released on the one after.
         public static void PressKey(KeyCode key) => s_PressFrames[key] = Time.frameCount + 1;
 
         public static bool GetKey(KeyCode key) => s_PressFrames.TryGetValue(key, out int frame) && frame == Time.frameCount;
@@ -46,7 +46,7 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => s_PressFrames.TryGetValue(key, out int frame) && frame + 1 == Time.frameCount;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
