@@ -89,6 +89,24 @@ namespace Host
                                 if (!types.Contains(call.GetGenericArguments()[0]))
                                     types.Add(call.GetGenericArguments()[0]);
                             }
+                        // or on a copy of it kept in a local: var copy = Instantiate(field[.gameObject]); ... copy.GetComponent<T>()
+                        foreach ((int at, MemberInfo member) in Calls(method, 0x28, 0x28))
+                        {
+                            if (member.Name != "Instantiate" || at + 6 >= il.Length
+                                || !((at >= 5 && il[at - 5] == 0x7B ? Member(method, il, at - 4)
+                                    : at >= 10 && il[at - 10] == 0x7B && Member(method, il, at - 4)?.Name == "get_gameObject" ? Member(method, il, at - 9) : null) is FieldInfo on))
+                                continue;
+                            int local = il[at + 5] >= 0x0A && il[at + 5] <= 0x0D ? il[at + 5] - 0x0A : il[at + 5] == 0x13 ? il[at + 6] : -1;
+                            foreach ((int get, MemberInfo looked) in Calls(method, 0x6F, 0x6F))
+                                if (local >= 0 && get > at && looked is MethodInfo call && call.IsGenericMethod && call.Name == "GetComponent" && call.GetParameters().Length == 0
+                                    && !call.GetGenericArguments()[0].IsAbstract && (local < 4 ? il[get - 1] == 0x06 + local : il[get - 2] == 0x11 && il[get - 1] == local))
+                                {
+                                    if (!lookedUpOn.TryGetValue(on, out List<Type> types))
+                                        lookedUpOn[on] = types = new List<Type>();
+                                    if (!types.Contains(call.GetGenericArguments()[0]))
+                                        types.Add(call.GetGenericArguments()[0]);
+                                }
+                        }
                     }
                 // And on a copy of it that a method makes of its object argument (Instantiate, then GetComponent<T>() on the copy):
                 // the object field loaded last before the call is that argument.

@@ -41,19 +41,23 @@ namespace Tests.CombatJobs
         }
 
         [Fact]
-        public void TheWeaponsTimeIsPlacedAndItsTargetingLeftByEscLikeTheMovesPathThenTheTurnIsConfirmedAndExecuted()
+        public void TheWeaponAimedAtTheRaiderWithThePointerFiresWhenTheTurnIsExecutedAndEscStepsBackFromTheMovesPath()
         {
-            // The weapon's target and the move's destination are the pointer's (README); Esc steps back from each.
+            // The weapon's time placed on the timeline, the pointer resting on the raider's overlay and its primary button
+            // pressed: the fire action is planned on the raider. A move's destination is the pointer's spot in the level
+            // (README); Esc steps back from its path.
             var run = Run(
                 "click CIViewCombatAction.dockButtonPool[0].button", "wait 1", // fire
                 "click CIViewCombatTimeline.buttonTimeline", "wait 1", // its time placed: targeting a unit
-                "key Escape", "wait 1", "key Escape", "wait 1", // back to the time, back to the unit
+                "point CIHelperOverlays.overlays[39].button", "wait 1", // the raider's overlay (C-ID 39)
+                "key Mouse0", "wait 1",
                 "click CIViewCombatAction.dockButtonPool[1].button", "wait 1", // move: painting its path
                 "key Escape", "wait 1",
-                "click CIViewCombatExecution.buttonSimulate", "wait 1",
-                "click CIViewDialogConfirmation.buttonConfirm", "wait 8"); // no orders given: confirmed all the same
+                "click CIViewCombatExecution.buttonSimulate", "wait 8");
 
-            Assert.DoesNotContain("Failed to execute", run.output);
+            Assert.Contains("Combat unit created: C-ID 39 for unit_raider", run.output);
+            Assert.Contains("actions_planned: 1,", run.output); // the targeting creates the action only on a unit targeted
+            Assert.Contains("Unit disabled due to heat damage: unit_00", run.output); // its gun heats it as it fires
             Assert.Matches("\"time_combat_rt_execution\":[1-9]", run.output);
         }
 
