@@ -291,6 +291,13 @@ namespace Host
         /// </summary>
         public static void Load()
         {
+            // The project's layer table: the layers the code names (those it also numbers in Constants at their numbers).
+            string[] layers = { "Environment", "Units", "Ground", "ImpactTriggers", "OverlapTrigger", "SimulationProxy", "UnitSelection", "UnitPathEnd", "PuppetRagdoll" };
+            for (int i = 0; i < layers.Length; i++)
+                LayerMask.SetLayerName(8 + i, layers[i]);
+            LayerMask.SetLayerName(Constants.debrisLayer, "Debris");
+            LayerMask.SetLayerName(Constants.propLayer, "Props");
+
             var heartbeat = new GameObject("Heartbeat");
             heartbeat.SetActive(false);
             heartbeat.AddComponent<Heartbeat>();
@@ -408,6 +415,10 @@ namespace Host
                     if (GameTypes().Where(t => looked.IsAssignableFrom(t) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract).OrderBy(t => t.Name).FirstOrDefault() is Type one)
                         Add(Child(one.Name, own.transform), one, 2);
             }
+            // A unit's impact box stands on the layer that projectiles are cast against.
+            foreach (PhantomBrigade.Combat.View.CombatView view in prefab.GetComponentsInChildren<PhantomBrigade.Combat.View.CombatView>(true))
+                if (view.colliderImpact != null)
+                    view.colliderImpact.gameObject.layer = LayerMasks.impactTriggersLayerID;
         }
 
         // The components whose object the method takes out of its copy (a local's transform given another parent right

@@ -55,6 +55,8 @@ namespace Tests.CombatJobs
 
             Assert.Equal(0, run.exitCode);
             Assert.Contains("Current turn: 0 | Turns advanced: 1", run.output);
+            // The raider's shots hit the player's unit (the combat stats' share of its projectiles that hit their target).
+            Assert.Matches(@"enemy_intended_hit_rate: (1|0\.\d+),", run.output);
             // Its gun's heat keeps it over its limit, overheating ticks damage its body until the part is destroyed.
             Assert.Matches(@"Unit C-ID \d+ automatically ejected pilot", run.output);
             Assert.Contains("Ending combat with outcome Victory", run.output);

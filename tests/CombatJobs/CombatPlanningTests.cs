@@ -57,7 +57,7 @@ namespace Tests.CombatJobs
 
             Assert.Contains("Combat unit created: C-ID 39 for unit_raider", run.output);
             Assert.Contains("actions_planned: 1,", run.output); // the targeting creates the action only on a unit targeted
-            Assert.Contains("Unit disabled due to heat damage: unit_00", run.output); // its gun heats it as it fires
+            Assert.Matches(@"friendly_intended_hit_rate: (1|0\.\d+),", run.output); // its gun's shots hit the raider
             Assert.Matches("\"time_combat_rt_execution\":[1-9]", run.output);
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for the engine's physics: no physics world, so queries find nothing; colliders and bodies keep what is set.
+// Stand-in for the engine's physics: no simulation; ray, line and sphere casts are tested against the enabled box and sphere colliders of active objects; bodies keep what is set.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -71,7 +72,11 @@ namespace UnityEngine
             }
         }
         public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            return enabled && Physics.Cast(this, ray.origin, ray.direction.normalized, 0f, maxDistance, out hitInfo);
+        }
     }
 
     public class BoxCollider : Collider
@@ -174,21 +179,128 @@ namespace UnityEngine
         public static void Simulate(float step) { }
         public static void SyncTransforms() { }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<RaycastHit>();
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Array.Empty<RaycastHit>();
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
+        // As the engine by default, queries that do not say otherwise hit triggers.
+        const bool queriesHitTriggers = true;
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, out _);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, out _);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => All(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, results);
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => All(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, results);
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(start, end - start, 0f, (end - start).magnitude, layerMask, queryTriggerInteraction, out _);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(start, end - start, 0f, (end - start).magnitude, layerMask, queryTriggerInteraction, out hitInfo);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+        public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, out _);
+        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Nearest(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Hits(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => Hits(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => All(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, results);
+        public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => All(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, results);
+
+        // Every hit of a sphere of the radius (zero: a ray) moved from the origin along the direction, in no set order.
+        static List<RaycastHit> Hits(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
+        {
+            var hits = new List<RaycastHit>();
+            if (direction.sqrMagnitude <= 0f)
+                return hits;
+            direction = direction.normalized;
+            bool hitTriggers = triggers == QueryTriggerInteraction.Collide || (triggers == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            foreach (GameObject go in GameObject.AllSnapshot())
+            {
+                if (!Object.IsAlive(go) || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
+                    continue;
+                foreach (Component c in go.m_Components)
+                    if (c is Collider collider && Object.IsAlive(collider) && collider.enabled && (hitTriggers || !collider.isTrigger)
+                        && Cast(collider, origin, direction, Math.Max(radius, 0f), maxDistance, out RaycastHit hit))
+                        hits.Add(hit);
+            }
+            return hits;
+        }
+
+        static bool Nearest(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction triggers, out RaycastHit hitInfo)
+        {
+            hitInfo = default;
+            List<RaycastHit> hits = Hits(origin, direction, radius, maxDistance, layerMask, triggers);
+            foreach (RaycastHit hit in hits)
+                if (hitInfo.collider == null || hit.distance < hitInfo.distance)
+                    hitInfo = hit;
+            return hits.Count > 0;
+        }
+
+        static int All(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask, QueryTriggerInteraction triggers, RaycastHit[] results)
+        {
+            List<RaycastHit> hits = Hits(origin, direction, radius, maxDistance, layerMask, triggers);
+            int count = Math.Min(hits.Count, results.Length);
+            hits.CopyTo(0, results, 0, count);
+            return count;
+        }
+
+        // A sphere of the radius moved along the unit direction, against one box or sphere collider; one that it
+        // starts in is not hit, as the engine's casts skip those.
+        internal static bool Cast(Collider collider, Vector3 origin, Vector3 direction, float radius, float maxDistance, out RaycastHit hit)
+        {
+            hit = default;
+            Transform t = collider.transform;
+            Vector3 scale = t.lossyScale;
+            float distance;
+            Vector3 normal;
+            if (collider is SphereCollider sphere)
+            {
+                Vector3 center = t.TransformPoint(sphere.center);
+                float r = sphere.radius * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z))) + radius;
+                Vector3 m = origin - center;
+                float b = Vector3.Dot(m, direction), c = m.sqrMagnitude - r * r;
+                float discriminant = b * b - c;
+                if (c <= 0f || b > 0f || discriminant < 0f)
+                    return false;
+                distance = -b - (float)Math.Sqrt(discriminant);
+                normal = (origin + direction * distance - center).normalized;
+            }
+            else if (collider is BoxCollider box)
+            {
+                // In the box's own space, widened by the radius, the slabs of its three axes.
+                Vector3 from = t.InverseTransformPoint(origin), along = t.InverseTransformPoint(origin + direction) - from;
+                float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
+                int axis = -1;
+                float side = 0f;
+                for (int i = 0; i < 3; i++)
+                {
+                    float half = Math.Abs(box.size[i]) * 0.5f + (scale[i] != 0f ? radius / Math.Abs(scale[i]) : 0f);
+                    float min = box.center[i] - half, max = box.center[i] + half;
+                    if (Math.Abs(along[i]) < 1e-9f)
+                    {
+                        if (from[i] < min || from[i] > max)
+                            return false;
+                        continue;
+                    }
+                    float t0 = (min - from[i]) / along[i], t1 = (max - from[i]) / along[i];
+                    float s = -Math.Sign(along[i]);
+                    if (t0 > t1)
+                        (t0, t1) = (t1, t0);
+                    if (t0 > enter)
+                    {
+                        enter = t0;
+                        axis = i;
+                        side = s;
+                    }
+                    exit = Math.Min(exit, t1);
+                }
+                if (axis < 0 || enter < 0f || enter > exit)
+                    return false;
+                distance = enter;
+                Vector3 local = Vector3.zero;
+                local[axis] = side;
+                normal = t.TransformDirection(local).normalized;
+            }
+            else
+                return false;
+            if (distance > maxDistance)
+                return false;
+            hit = new RaycastHit { point = origin + direction * distance - normal * radius, normal = normal, distance = distance, collider = collider };
+            return true;
+        }
+
         public static int BoxCastNonAlloc(Vector3 center, Vector3 halfExtents, Vector3 direction, RaycastHit[] results, Quaternion orientation = default, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
