@@ -3226,7 +3226,7 @@ namespace PhantomBrigade
 
                 if (pilotResponsible != null)
                 {
-                    Debug.LogWarning("Pilot " + pilotPersistent.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for heat takedown of unit " + unitPersistent.ToLog());
+                    Debug.LogWarning("Pilot " + pilotResponsible.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for heat takedown of unit " + unitPersistent.ToLog());
 
                     OverworldUtility.IncrementMemory(pilotResponsible, "pilot_auto_combat_takedowns");
                 }
@@ -3260,14 +3260,14 @@ namespace PhantomBrigade
 
                     if (pilotResponsible != null)
                     {
-                        Debug.LogWarning("Pilot " + pilotPersistent.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for core detonation kill of pilot in unit " + unitPersistent.ToLog());
+                        Debug.LogWarning("Pilot " + pilotResponsible.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for core detonation kill of pilot in unit " + unitPersistent.ToLog());
                         OverworldUtility.IncrementMemory(pilotResponsible, "pilot_auto_combat_kills");
                     }
                 }
 
                 if (pilotResponsible != null)
                 {
-                    Debug.LogWarning("Pilot " + pilotPersistent.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for core detonation takedown of unit " + unitPersistent.ToLog());
+                    Debug.LogWarning("Pilot " + pilotResponsible.ToLog() + " in unit " + unitResponsiblePersistent.ToLog() + " is responsible for core detonation takedown of unit " + unitPersistent.ToLog());
                     OverworldUtility.IncrementMemory(pilotResponsible, "pilot_auto_combat_takedowns");
 
                     if (!killedUnitFriendly && !killerFriendly)

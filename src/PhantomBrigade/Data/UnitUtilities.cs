@@ -1226,6 +1226,10 @@ namespace PhantomBrigade.Data
             if (hitTable != null)
                 unitPersistent.ReplaceDataLinkUnitHitTable(hitTable);
 
+            // Walkers and tanks lose their footing from stagger (crash); turrets and systems stand fixed.
+            string unitClass = unitPersistent.hasDataKeyUnitClass ? unitPersistent.dataKeyUnitClass.s : null;
+            unitCombat.isCrashable = unitClass == UnitClassKeys.mech || unitClass == UnitClassKeys.tank;
+
             DataHelperStats.RefreshStatBasedCombatComponents(unitPersistent, unitCombat);
             if (unitPersistent.hasDataLinkUnitBlueprint && !string.IsNullOrEmpty(unitPersistent.dataLinkUnitBlueprint.data.assetPreview))
                 unitCombat.ReplaceAsset(unitPersistent.dataLinkUnitBlueprint.data.assetPreview);
