@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Cinemachine;
 using PhantomBrigade;
 using QFSW.QC;
 using UnityEngine;
@@ -370,6 +371,15 @@ namespace Host
             wind.SetActive(false);
             wind.AddComponent<WindZone>();
             roots.Add(wind);
+
+            // The game's camera is in use and is the scene's main camera, driven by the camera brain on its object.
+            GameCameraSystem cameras = roots.Select(r => r.GetComponent<GameCameraSystem>()).FirstOrDefault(c => c != null);
+            if (cameras?.unityCamera != null)
+            {
+                cameras.useCamera = true;
+                cameras.unityCamera.tag = "MainCamera";
+                cameras.cameraBrain = cameras.unityCamera.GetComponent<CinemachineBrain>() ?? cameras.unityCamera.gameObject.AddComponent<CinemachineBrain>();
+            }
 
             var ui = new GameObject("UI Root");
             ui.SetActive(false);

@@ -29,6 +29,14 @@ namespace Area
         private readonly List<int> spotsPending = new List<int>();
 
         /// <summary>
+        /// The level's collision on the environment layer: a box a grid cell wide around each filled point, so the
+        /// surface lies halfway between a filled point and an empty one; a destroyed point's box is off. Null for an
+        /// empty point.
+        /// </summary>
+        private readonly List<BoxCollider> colliders = new List<BoxCollider>();
+        private GameObject collisionHolder;
+
+        /// <summary>
         /// Builds the points from the area's core data; a point not listed as filled is empty.
         /// </summary>
         public void LoadArea(AreaDataCore core)
@@ -47,6 +55,20 @@ namespace Area
                     tileset = core.tilesets != null && i < core.tilesets.Count ? core.tilesets[i] : -1,
                     pointState = full ? AreaVolumePointState.Full : AreaVolumePointState.Empty
                 });
+            }
+
+            collisionHolder = new GameObject("Collision") { layer = PhantomBrigade.LayerMasks.environmentLayerID };
+            collisionHolder.transform.SetParent(transform, false);
+            foreach (var point in points)
+            {
+                BoxCollider box = null;
+                if (point.pointState == AreaVolumePointState.Full)
+                {
+                    box = collisionHolder.AddComponent<BoxCollider>();
+                    box.center = point.pointPositionLocal;
+                    box.size = Vector3.one * Constants.gridSize;
+                }
+                colliders.Add(box);
             }
 
             if (core.integrities != null)
@@ -72,6 +94,9 @@ namespace Area
         {
             points.Clear();
             spotsPending.Clear();
+            colliders.Clear();
+            if (collisionHolder != null)
+                Destroy(collisionHolder);
             boundsFull = Vector3Int.zero;
             destructiblePointCount = 0;
             if (immediate)
@@ -95,6 +120,8 @@ namespace Area
                     present &= index >= 0;
                 }
                 point.spotPresent = present;
+                if (colliders[point.spotIndex] != null)
+                    colliders[point.spotIndex].enabled = point.pointState == AreaVolumePointState.Full;
 
                 int below = AreaUtility.GetIndexFromInternalPosition(point.pointPositionIndex + Vector3Int.down, boundsFull);
                 point.indestructibleIndirect = point.destructible && below >= 0 && points[below].pointState != AreaVolumePointState.Empty && !points[below].destructible;
@@ -204,6 +231,7 @@ namespace Area
                 return false;
             point.pointState = AreaVolumePointState.FullDestroyed;
             point.integrityForDestructionAnimation = 1f;
+            colliders[point.spotIndex].enabled = false;
             return true;
         }
 
@@ -213,6 +241,8 @@ namespace Area
             {
                 if (point.pointState == AreaVolumePointState.FullDestroyed)
                     point.pointState = AreaVolumePointState.Full;
+                if (colliders[point.spotIndex] != null)
+                    colliders[point.spotIndex].enabled = true;
                 point.integrity = 1f;
                 point.integrityForDestructionAnimation = 1f;
             }

@@ -1,4 +1,4 @@
-// Stand-in for Cinemachine's virtual cameras and brain: keeps the settings the game sets and moves no camera.
+// Stand-in for Cinemachine's virtual cameras and brain: keeps the settings the game sets; the brain puts its camera where the live virtual camera is, with its field of view, and blends nothing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -54,7 +54,8 @@ namespace Cinemachine
 
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
-        public LensSettings m_Lens;
+        // The lens as a camera in the scene holds it: the field of view the game resets to.
+        public LensSettings m_Lens = new LensSettings { FieldOfView = 40f, NearClipPlane = 0.1f, FarClipPlane = 5000f };
 
         // The pipeline stages live on this camera's object or below it.
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
@@ -96,6 +97,16 @@ namespace Cinemachine
                 var cameras = CinemachineVirtualCameraBase.enabledCameras;
                 return cameras.Count > 0 ? cameras[cameras.Count - 1] : null;
             }
+        }
+
+        // Each frame while on, after the game has moved its cameras: the output camera cut to the live one.
+        private void LateUpdate()
+        {
+            if (!(ActiveVirtualCamera is CinemachineVirtualCameraBase live))
+                return;
+            transform.SetPositionAndRotation(live.transform.position, live.transform.rotation);
+            if (live is CinemachineVirtualCamera lens && OutputCamera != null)
+                OutputCamera.fieldOfView = lens.m_Lens.FieldOfView;
         }
     }
 }

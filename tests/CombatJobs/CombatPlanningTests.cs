@@ -62,6 +62,21 @@ namespace Tests.CombatJobs
         }
 
         [Fact]
+        public void TheMovesPathPaintedToThePointersSpotInTheLevelIsPlannedAndWalkedWhenTheTurnIsExecuted()
+        {
+            // The combat camera's default preset, the pointer over a spot in the level (the cursor glides there), the
+            // move's path painted from the unit at (6, 3, 3) to it and placed with the primary button.
+            var run = Run(
+                "cm.camera.preset.default", "point 6 3 12", "wait 8",
+                "click CIViewCombatAction.dockButtonPool[1].button", "point 6 3 12", "wait 3", // move: painting its path
+                "key Mouse0", "wait 1",
+                "click CIViewCombatExecution.buttonSimulate", "wait 8");
+
+            Assert.Contains("actions_planned: 1,", run.output);
+            Assert.Contains("move_distance: 9,", run.output); // the path: three cells of the level
+        }
+
+        [Fact]
         public void RetreatPlannedOnTheActionBarAndTimelineEndsTheCombatBackInTheOverworld()
         {
             var run = Run(

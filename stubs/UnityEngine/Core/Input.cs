@@ -1,4 +1,4 @@
-// Stand-in for the engine's input, screen, cursor, display and gizmos: the keyboard and the mouse's buttons report the keys the host presses, no other device; settings keep what is set.
+// Stand-in for the engine's input, screen, cursor, display and gizmos: the keyboard and the mouse's buttons report the keys the host presses, the mouse's position where the host moves it, no other device; settings keep what is set.
 using System;
 using System.Collections.Generic;
 
@@ -51,7 +51,8 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static Vector3 mousePosition => Vector3.zero;
+        // The pointer's place on the screen in pixels, as the host last moved it (the lower left corner until then).
+        public static Vector3 mousePosition { get; set; }
         public static Touch[] touches => Array.Empty<Touch>();
     }
 
