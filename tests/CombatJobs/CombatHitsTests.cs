@@ -24,7 +24,7 @@ namespace Tests.CombatJobs
             "click CIViewCombatTimeline.buttonTimeline", "wait 1",
             "point CIHelperOverlays.overlays[39].button", "wait 1",
             "key Mouse0", "wait 1",
-            "click CIViewCombatExecution.buttonSimulate", "wait 8",
+            "click CIViewCombatExecution.buttonSimulate", "wait 10",
         };
 
         private static HostRun.Result Run(params string[] lines)

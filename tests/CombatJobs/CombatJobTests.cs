@@ -38,7 +38,7 @@ namespace Tests.CombatJobs
         }
 
         [Fact]
-        public void TurnRunsOnTheSimulationClockAndTheRaiderOverheatsFromItsOwnFireUntilDestroyed()
+        public void TurnsRunOnTheSimulationClockAndTheRaidersFireDestroysThePlayersIdleUnit()
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
@@ -50,17 +50,19 @@ namespace Tests.CombatJobs
                 "click CIViewBaseBriefingNavRight.button", "wait 1",
                 "click CIViewBaseBriefingNavRight.button", "wait 1",
                 "click CIViewDialogConfirmation.buttonConfirm", "wait 12",
-                "cm.execute_by_turns 1", "wait 8", // the player gives no orders; the AI planned the raider's move and fire
+                "cm.execute_by_turns 1", "wait 8", // the player gives no orders; the AI plans the raider's move and fire each turn
+                "cm.execute_by_turns 1", "wait 8",
                 "quit");
 
             Assert.Equal(0, run.exitCode);
             Assert.Contains("Current turn: 0 | Turns advanced: 1", run.output);
-            // The raider's shots hit the player's unit (the combat stats' share of its projectiles that hit their target).
+            Assert.Contains("Current turn: 1 | Turns advanced: 1", run.output);
+            // The raider's shots hit the player's unit (the combat stats' share of its projectiles that hit their target),
+            // under its heat limit, until the unit's part is destroyed: the defeat rule (no friendly unit left) is met.
             Assert.Matches(@"enemy_intended_hit_rate: (1|0\.\d+),", run.output);
-            // Its gun's heat keeps it over its limit, overheating ticks damage its body until the part is destroyed.
-            Assert.Matches(@"Unit C-ID \d+ automatically ejected pilot", run.output);
-            Assert.Contains("Ending combat with outcome Victory", run.output);
-            Assert.Contains("enemy_units_lost: 1", run.output);
+            Assert.DoesNotContain("automatically ejected pilot", run.output);
+            Assert.Matches(@"Pilot pilot \(P-ID \d+\) in unit unit_raider \(P-ID \d+\) is responsible for core detonation takedown of unit unit_00", run.output);
+            Assert.Contains("Ending combat with outcome Defeat | Early: False", run.output);
             Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
         }
