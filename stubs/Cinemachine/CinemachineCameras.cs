@@ -55,7 +55,7 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
         // The lens as a camera in the scene holds it: the field of view the game resets to.
-        public LensSettings m_Lens = new LensSettings { FieldOfView = 40f, NearClipPlane = 0.1f, FarClipPlane = 5000f };
+        public LensSettings m_Lens = new LensSettings { FieldOfView = 40f };
 
         // The pipeline stages live on this camera's object or below it.
         public T GetCinemachineComponent<T>() where T : CinemachineComponentBase
