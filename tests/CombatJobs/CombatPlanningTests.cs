@@ -64,11 +64,11 @@ namespace Tests.CombatJobs
         [Fact]
         public void TheMovesPathPaintedToThePointersSpotInTheLevelIsPlannedAndWalkedWhenTheTurnIsExecuted()
         {
-            // The combat camera's default preset, the pointer over a spot in the level (the cursor glides there), the
-            // move's path painted from the unit at (6, 3, 3) to it and placed with the primary button.
+            // The combat camera's default preset, the move's path painted from the unit at (6, 3, 3) to the pointer's spot
+            // in the level (the cursor glides there within a second) and placed with the primary button.
             var run = Run(
-                "cm.camera.preset.default", "point 6 3 12", "wait 8",
-                "click CIViewCombatAction.dockButtonPool[1].button", "point 6 3 12", "wait 3", // move: painting its path
+                "cm.camera.preset.default",
+                "click CIViewCombatAction.dockButtonPool[1].button", "point 6 3 12", "wait 1", // move: painting its path
                 "key Mouse0", "wait 1",
                 "click CIViewCombatExecution.buttonSimulate", "wait 8");
 
@@ -79,7 +79,11 @@ namespace Tests.CombatJobs
         [Fact]
         public void RetreatPlannedOnTheActionBarAndTimelineEndsTheCombatBackInTheOverworld()
         {
+            // A first turn without orders (its confirmation), then the retreat in the second: the skirmish's retreat is a
+            // defeat in every turn, not only before its state was first evaluated.
             var run = Run(
+                "click CIViewCombatExecution.buttonSimulate", "wait 1",
+                "click CIViewDialogConfirmation.buttonConfirm", "wait 8",
                 "click CIViewCombatAction.dockButtonPool[2].button", "wait 1", // retreat (after fire and move)
                 "click CIViewCombatTimeline.buttonTimeline", "wait 1", // its time: the turn's start
                 "click CIViewCombatExecution.buttonSimulate", "wait 8",
@@ -91,6 +95,7 @@ namespace Tests.CombatJobs
             Assert.Contains("Ending combat with outcome Defeat | Early: True", run.output);
             Assert.Contains("Processing defeat consequences", run.output);
             Assert.Matches(@"Enabling state overworld[\s\S]*Trying to open debriefing/salvage view for source site_intro", run.output);
+            Assert.Matches(@"Repair status derived from parts \| Unit unit_00 ", run.output); // the retreated unit kept
         }
 
         [Fact]
