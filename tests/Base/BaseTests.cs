@@ -11,7 +11,7 @@ namespace Tests.Base
     public class BaseTests
     {
         [Fact]
-        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAPilotJoinsAndIsSeatedInItAWorkshopBuildYieldsItsPartAndAPartIsScrapped()
+        public void TheBaseIsEnteredAndLeftAPartGoesIntoASocketAndBackAPilotJoinsAndIsSeatedInItTwoWorkshopBuildsSpendTheLastSuppliesAndYieldTheirPartsAndAScrappedPartGivesSuppliesBack()
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
@@ -31,16 +31,17 @@ namespace Tests.Base
                 // A pilot is taken on.
                 "click CIViewOverworldNav.buttonBasePilots", "wait 1",
                 "click CIViewBasePilots.buttonCreatePilot", "wait 1",
-                // A body is built for 20 supplies while time runs on the world (the event met on the way answered).
+                // Two bodies are built for 20 supplies each, the last supplies spent, while time runs on the world (the event met on the way answered).
                 "click CIViewOverworldNav.buttonBaseWorkshop", "wait 1",
                 "click CIViewBaseWorkshopV2.entriesByBlueprintName[prt_body_elbrus_m].scrollElement.buttonBody", "wait 1",
+                "click CIViewBaseWorkshopV2.detailButtonBuild long", "wait 1",
                 "click CIViewBaseWorkshopV2.detailButtonBuild long", "wait 1",
                 "click CIViewOverworldNav.buttonWorld", "wait 3",
                 "click CIViewOverworldRoot.buttonTime3x", "wait 2",
                 "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
                 "click CIViewOverworldRoot.buttonTime3x", "wait 2",
                 "click CIViewOverworldRoot.buttonTimePause", "wait 1",
-                // One of the three bodies in the inventory is scrapped.
+                // One of the four bodies in the inventory is scrapped, for its hp's supplies (100 x 0.1).
                 "click CIViewOverworldNav.buttonBaseInventory", "wait 3",
                 "click CIViewBaseCustomizationSelector.equipmentSelectorPool[0].scrollElement.buttonBody", "wait 1",
                 "click CIViewBaseCustomizationSelector.buttonSelectionScrapFully long", "wait 1",
@@ -57,6 +58,7 @@ namespace Tests.Base
             Assert.Contains("Enabling state basecrawler", run.output);
             Assert.Matches("to attach part part_body_basic to unit unit_00 .* socket body", run.output);
             Assert.Contains("Action OA-ID 0 is completed", run.output);
+            Assert.Contains("Action OA-ID 1 is completed", run.output);
             Assert.Contains("Popping game controller state 'basecrawler'", run.output);
 
             using var zip = ZipFile.OpenRead(Path.Combine(run.persistent, "Saves", "autosave_quicksave", "data.zip"));
@@ -66,8 +68,8 @@ namespace Tests.Base
                 return reader.ReadToEnd();
             }
             string baseSaved = Saved("OverworldEntities/squad_mobilebase.yaml");
-            Assert.Matches(@"supplies: 20\s", baseSaved);
-            Assert.Equal(2, Regex.Matches(baseSaved, "preset: body_basic").Count);
+            Assert.Matches(@"supplies: 10\s", baseSaved);
+            Assert.Equal(3, Regex.Matches(baseSaved, "preset: body_basic").Count);
             Assert.DoesNotContain("preset: body_basic", Saved("Units/unit_00.yaml"));
             Assert.Contains("parentEntityName: squad_mobilebase", Saved("Pilots/pilot.yaml"));
             Assert.Contains("- unitNameInternal: unit_00\n  pilotNameInternal: pilot\n", Saved("core.yaml"));

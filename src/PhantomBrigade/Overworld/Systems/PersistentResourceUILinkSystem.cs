@@ -46,8 +46,8 @@ namespace PhantomBrigade.Overworld.Systems
 			CIViewOverworldRoot.ins.OnResourceChange();
 
 			// If specific values changed, go update the related UI views
-			var resources = combat.inventoryResources.s;
-			// A missing key leaves the value at 0, so a removed resource reads as a drop to zero.
+			var resources = combat.hasInventoryResources ? combat.inventoryResources.s : new SortedDictionary<string, float>();
+			// A missing key (or a removed component) leaves the value at 0, so a removed resource reads as a drop to zero.
 			resources.TryGetValue("battery", out float batteryValue);
 			if (!UtilityMath.RoughlyEqual(batteryValueLast, batteryValue))
 			{
