@@ -15,6 +15,7 @@ namespace Tests.SavesMods
             Assert.Equal(0, run.exitCode);
             Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
+            Assert.DoesNotContain("Can't find text ui_pause/", run.output);
             return run;
         }
 
@@ -24,6 +25,16 @@ namespace Tests.SavesMods
             using var reader = new StreamReader(zip.GetEntry(entry).Open());
             return reader.ReadToEnd();
         }
+
+        // A mod's command printing the save page's warning, as the player reads it.
+        private const string reader = @"
+public class WarningModLink : PhantomBrigade.Mods.ModLink { }
+
+public static class WarningCommands
+{
+    [QFSW.QC.Command(""testmod.warning"")]
+    public static void Print() => QFSW.QC.QuantumConsole.Instance.LogToConsole(""Save warning: "" + CIViewPauseSave.ins.saveInfoHelper.labelWarning.text);
+}";
 
         // The campaign's time in a save's world.
         private static string Time(string world) => System.Text.RegularExpressions.Regex.Match(world, @"(?m)^time: [^\r\n]*").Value;
@@ -35,15 +46,22 @@ namespace Tests.SavesMods
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
             File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+            string mod = Path.Combine(root, "Persistent", "Mods", "reader");
+            ModsTests.Write(mod, "metadata.yaml", "id: reader\nver: 1.0\nincludesLibraries: true\n");
+            Directory.CreateDirectory(Path.Combine(mod, "Libraries"));
+            ModsTests.Compile(reader, Path.Combine(mod, "Libraries", "Reader.dll"));
 
-            // Saved on the save screen at the start; time then runs, a quick save is made, time runs on and the
-            // quick load brings back the quick save's time, which the typed save keeps.
+            // Saved on the save screen at the start (an empty name refused with its warning); time then runs, a quick save
+            // is made, time runs on and the quick load brings back the quick save's time, which the typed save keeps.
             var first = Run(root,
                 "click CIViewPauseRoot.buttonNewGame", "click CIViewPauseNew.buttonStartQuick", "click CIViewPauseNew.buttonContextStart", "wait 8",
-                "click CIViewOverworldNav.buttonPause", "click CIViewPauseRoot.buttonSave", "wait 1", "type CIViewPauseSave.inputSaveName kept", "wait 1",
+                "click CIViewOverworldNav.buttonPause", "click CIViewPauseRoot.buttonSave", "wait 1",
+                "type CIViewPauseSave.inputSaveName", "click CIViewPauseSave.inputSaveName", "click CIViewPauseSave.saveInfoHelper.buttonConfirm", "wait 1", "testmod.warning",
+                "type CIViewPauseSave.inputSaveName kept", "wait 1",
                 "click CIViewPauseRoot.buttonBack", "click CIViewPauseRoot.buttonBack", "wait 1",
                 "click CIViewOverworldRoot.buttonTime3x", "wait 3", "click CIViewOverworldRoot.buttonTimePause", "QuickSave",
                 "click CIViewOverworldRoot.buttonTime3x", "wait 2", "QuickLoad", "wait 8", "SaveGame typed", "wait 1");
+            Assert.Contains("Save warning: Enter a name for the save", first.output);
             Assert.Contains("using save name autosave_quicksave", first.output);
             Assert.Contains("provinceCurrent: province_00", File.ReadAllText(Path.Combine(first.persistent, "Saves", "kept", "metadata.yaml")));
             string timeQuick = Time(Saved(first.persistent, "autosave_quicksave", "world.yaml"));

@@ -68,22 +68,49 @@ namespace Tests.Settings
             Assert.DoesNotContain("[Exception]", second.output);
         }
 
+        // A mod's command printing the options' group tabs, as the player reads them.
+        private const string reader = @"
+public class TabsModLink : PhantomBrigade.Mods.ModLink { }
+
+public static class TabsCommands
+{
+    [QFSW.QC.Command(""testmod.tabs"")]
+    public static void Print() => QFSW.QC.QuantumConsole.Instance.LogToConsole(""Tabs: "" + string.Join("", "", System.Linq.Enumerable.Select(
+        HarmonyLib.Traverse.Create(CIViewPauseOptions.ins).Field(""groupInstances"").GetValue<System.Collections.Generic.Dictionary<string, CIHelperSettingGroup>>().Values, group => group.labelMain.text)));
+}";
+
         [Fact]
         public void TheLanguageSwitchedInTheOptionsLoadsItsLocalizationAndAMissingKeyIsReported()
         {
             string root = HostRun.NewFolder();
+            string mod = Path.Combine(root, "Persistent", "Mods", "reader");
+            Tests.SavesMods.ModsTests.Write(mod, "metadata.yaml", "id: reader\nver: 1.0\nincludesLibraries: true\n");
+            Directory.CreateDirectory(Path.Combine(mod, "Libraries"));
+            Tests.SavesMods.ModsTests.Compile(reader, Path.Combine(mod, "Libraries", "Reader.dll"));
+
             var first = HostRun.RunIn(root, Start(
+                "testmod.tabs",
                 "click CIViewPauseOptions.settingInstances[game_language].levelButtonLeft",
-                "click CIViewPauseOptions.buttonApply"));
+                "click CIViewPauseOptions.buttonApply", "testmod.tabs"));
             Assert.Contains("Applying language selection | Last value:  | New raw value: Deutsch", first.output);
             Assert.Contains("Loaded localization Deutsch with 3 sectors", first.output);
+            // The group tabs (one-file data's text) follow the live switch.
+            Assert.Contains("Tabs: Game, Video, Audio, Input", first.output);
+            Assert.Contains("Tabs: Spiel, Grafik, Ton, Eingabe", first.output);
             // Setting descriptions are not shipped: each is reported once, whichever language is in use.
             Assert.Single(first.output.Split('\n'), line => line.Contains("Can't find text ui_settings/game_language__text"));
             Assert.DoesNotContain("[Exception]", first.output);
             Assert.DoesNotContain("[Error]", first.output);
 
-            var second = HostRun.RunIn(root, "wait 2", "quit");
+            // The next start is in German, and switched back the tabs read English again.
+            var second = HostRun.RunIn(root, Start(
+                "testmod.tabs",
+                "click CIViewPauseOptions.settingInstances[game_language].levelButtonRight",
+                "click CIViewPauseOptions.buttonApply", "testmod.tabs"));
             Assert.Contains("Loaded localization Deutsch with 3 sectors", second.output);
+            Assert.Matches("Tabs: Spiel, Grafik, Ton, Eingabe(.|\n)*Tabs: Game, Video, Audio, Input", second.output);
+            Assert.DoesNotContain("[Exception]", second.output);
+            Assert.DoesNotContain("[Error]", second.output);
         }
     }
 }

@@ -191,7 +191,8 @@ namespace PhantomBrigade.Mods
 		/// <summary>
 		/// Each file under ConfigOverrides replaces or adds one config entry. Its folder below
 		/// ConfigOverrides is the folder of that config type below the data folder
-		/// (e.g. ConfigOverrides/unit_preset/key.yaml), and its name is the entry key.
+		/// (e.g. ConfigOverrides/unit_preset/key.yaml), and its name is the entry key; a one-file
+		/// container's file sits where it does below the data folder (ConfigOverrides/Settings/simulation.yaml).
 		/// </summary>
 		private static void LoadConfigOverrides(ModMetadataPreloaded preloaded, ModLoadedData loaded)
 		{
@@ -298,7 +299,7 @@ namespace PhantomBrigade.Mods
 			{
 				string pathFull = DataPathHelper.GetCleanPath(file);
 				string folder = Path.GetDirectoryName(pathFull.Substring(root.Length + 1))?.Replace('\\', '/') ?? string.Empty;
-				if (!typesByFolder.TryGetValue(folder, out Type type))
+				if (!typesByFolder.TryGetValue(folder, out Type type) && !typesByFolder.TryGetValue(pathFull.Substring(root.Length + 1), out type))
 				{
 					preloaded.warnings.Add(new ModWarning($"No config type uses the folder of {preloaded.TrimPath(pathFull)}"));
 					continue;
@@ -313,10 +314,10 @@ namespace PhantomBrigade.Mods
 		}
 
 		/// <summary>
-		/// Called by a config library after it loads: applies the loaded mods' overrides and edits of
-		/// its type, in load order, and remembers how to reload the library when mods change.
+		/// Called by a config library (or a one-file linker, its file as the one entry) after it loads: applies the
+		/// loaded mods' overrides and edits of its type, in load order, and remembers how to reload it when mods change.
 		/// </summary>
-		public static void ProcessConfigMods<T>(IDictionary<string, T> data, System.Action reload) where T : DataContainer
+		public static void ProcessConfigMods<T>(IDictionary<string, T> data, System.Action reload) where T : class
 		{
 			reloadActions[typeof(T)] = reload;
 			foreach (var loaded in loadedMods)
@@ -326,7 +327,7 @@ namespace PhantomBrigade.Mods
 					if (entry.type != typeof(T))
 						continue;
 					var container = UtilitiesYAML.CloneThroughYaml((T)entry.containerObject);
-					container.OnAfterDeserialization(entry.key);
+					(container as DataContainer)?.OnAfterDeserialization(entry.key);
 					data[entry.key] = container;
 				}
 

@@ -28,7 +28,8 @@ namespace PhantomBrigade.Mods
 		}
 
 		/// <summary>
-		/// The config types by the name of their folder below the data folder.
+		/// The config types by the name of their folder below the data folder, and the one-file containers by their
+		/// file's path below it ("Settings/simulation.yaml").
 		/// </summary>
 		public static Dictionary<string, Type> GetConfigTypesByFolder()
 		{
@@ -45,6 +46,11 @@ namespace PhantomBrigade.Mods
 				{
 					if (type.IsClass && !type.IsAbstract && typeof(DataContainer).IsAssignableFrom(type))
 						configTypesByFolder[Paths.GetDataName(type)] = type;
+					else if (type.IsClass && !type.IsAbstract && typeof(DataContainerUnique).IsAssignableFrom(type))
+					{
+						Paths.GetLinkerPath(type, out string folder, out string filename);
+						configTypesByFolder[(folder + "/" + filename).Substring(Paths.data.Length + 1)] = type;
+					}
 				}
 			}
 			return configTypesByFolder;
