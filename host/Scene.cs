@@ -338,6 +338,42 @@ namespace Host
                 prefabs.Add(view);
             }
 
+            // The first-run screen's pages: 0 the welcome, then those its Awake keys (1 language, 2 brightness, 3 scaling),
+            // each with its nav buttons; on its page a language button for each language data/ ships (keyed by its raw
+            // value) and a scaling button for each level of the UI scaling setting.
+            var boot = prefabs.OfType<CIViewPauseBoot>().First();
+            for (int i = 0; i < 4; i++)
+                boot.pages.Add(new CIViewPauseBoot.BootPage { holder = Child("page " + i, boot.transform), showNavButtons = true });
+            PhantomBrigade.Data.DataManagerText.RefreshLocalizationListBuiltin();
+            foreach (string language in PhantomBrigade.Data.DataManagerText.optionLevels.Keys)
+                boot.languageButtons.Add(new CIViewPauseBoot.ButtonLinkLanguage { button = (CIButton)Add(Child(language, boot.pages[1].holder.transform), typeof(CIButton), 1), key = language });
+            var scaling = PhantomBrigade.Data.UtilitiesYAML.LoadDataFromFile<PhantomBrigade.Data.DataContainerGameSetting>(
+                PhantomBrigade.Data.Paths.GetMultiLinkerFolder(typeof(PhantomBrigade.Data.DataContainerGameSetting)), "display_ui_scaling.yaml");
+            foreach (string level in scaling?.levels?.Keys ?? Enumerable.Empty<string>())
+                boot.scalingButtons.Add(new CIViewPauseBoot.ButtonLinkScaling { button = (CIButton)Add(Child(level, boot.pages[3].holder.transform), typeof(CIButton), 1), key = level });
+
+            // The main menu's buttons are those whose handlers act without a running campaign: a new one, a save loaded,
+            // options, mods (every data reloaded, not under a campaign), credits, exit to desktop (no campaign to tear down
+            // in the main menu). The pause menu's act on the running campaign: save (its state), load, options,
+            // difficulty (the campaign's own), exit to menu (the campaign shut down), exit to desktop (saved, torn down).
+            var menu = prefabs.OfType<CIViewPauseRoot>().First();
+            menu.buttonsMain.AddRange(new[] { menu.buttonNewGame, menu.buttonLoad, menu.buttonOptions, menu.buttonMods, menu.buttonCredits, menu.buttonExitToDesktop });
+            menu.buttonsPause.AddRange(new[] { menu.buttonSave, menu.buttonLoad, menu.buttonOptions, menu.buttonDifficulty, menu.buttonExitToMenu, menu.buttonExitToDesktop });
+            menu.buttonsAll.AddRange(menu.buttonsMain.Union(menu.buttonsPause));
+
+            // A bar that the code hands an adjustment callback (a bar field loaded in a method that sets one) is a slider the player drags.
+            var sliders = GameTypes().SelectMany(Methods).Where(m => Calls(m, 0x7D, 0x7D).Any(c => c.Item2.Name == nameof(CIBar.callbackOnAdjustment)))
+                .SelectMany(m => Calls(m, 0x7B, 0x7B)).Select(c => c.Item2).OfType<FieldInfo>().Where(f => f.FieldType == typeof(CIBar)).ToList();
+            foreach (MonoBehaviour owner in prefabHolder.GetComponentsInChildren<MonoBehaviour>(true))
+                foreach (FieldInfo field in sliders.Where(f => f.DeclaringType.IsInstanceOfType(owner)))
+                    if (field.GetValue(owner) is CIBar bar)
+                        bar.adjustable = true;
+
+            // The cursor follows the pointer with a short smoothing time.
+            GameCursorSystem cursor = roots.Select(r => r.GetComponent<GameCursorSystem>()).FirstOrDefault(c => c != null);
+            if (cursor != null)
+                cursor.positionDampingTimeForCursor = cursor.rotationDampingTimeForCursor = 0.1f;
+
             // The unit data panel stands twice, for the target (above) and for the selected unit, each found by its flag.
             var selectionPanel = new GameObject(nameof(CIViewCombatUnitData) + " selection");
             selectionPanel.transform.SetParent(prefabHolder.transform, false);
@@ -384,6 +420,9 @@ namespace Host
             var ui = new GameObject("UI Root");
             ui.SetActive(false);
             var loader = (CIViewLoader)Add(ui, typeof(CIViewLoader), 0);
+            // The UI's root is on the loader's own object, above the views, where their elements find it among their parents.
+            Object.DestroyImmediate(loader.root.gameObject);
+            loader.root = ui.AddComponent<UIRoot>();
             loader.groups = new List<CIViewLoader.ViewGroup> { new CIViewLoader.ViewGroup { name = "Views", parent = ui.transform, prefabs = prefabs } };
             roots.Insert(1, ui);
 

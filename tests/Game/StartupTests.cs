@@ -18,6 +18,8 @@ namespace Tests.Game
                 "wait 3",
                 "click CIViewPauseBoot.buttonEscapeToOptions",
                 "wait 3",
+                "click CIViewPauseRoot.buttonSave",
+                "click CIViewPauseRoot.buttonExitToMenu",
                 "click CIViewPauseRoot.buttonNewGame",
                 "wait 1",
                 "click CIViewPauseOptions.buttonApply",
@@ -32,6 +34,9 @@ namespace Tests.Game
             Assert.Equal(0, run.exitCode);
             Assert.Contains("Enabling state mainmenu", run.output);
             Assert.Contains("triggering first time boot flow", run.output);
+            // The main menu holds no button of a running campaign's.
+            Assert.Contains("click CIViewPauseRoot.buttonSave: the button is not shown (buttonSave is hidden)", run.output);
+            Assert.Contains("click CIViewPauseRoot.buttonExitToMenu: the button is not shown (buttonExitToMenu is hidden)", run.output);
             // The options screen is closed by the new game screen, then opened by its button.
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.output, @"click CIViewPauseOptions\.buttonApply: the button is not shown"));
             Assert.Matches(@"\d+ scenarios found", run.output);
