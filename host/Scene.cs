@@ -415,6 +415,13 @@ namespace Host
                 cameras.useCamera = true;
                 cameras.unityCamera.tag = "MainCamera";
                 cameras.cameraBrain = cameras.unityCamera.GetComponent<CinemachineBrain>() ?? cameras.unityCamera.gameObject.AddComponent<CinemachineBrain>();
+                // The overworld camera's zoom range, which the scene holds: from where it starts, far enough back to frame the map.
+                cameras.overworldCameraConfiguration.zoomDistanceMin = 700f;
+                cameras.overworldCameraConfiguration.zoomDistanceMax = 1000f;
+                // The scene's other virtual cameras (the helpers', which their code turns on to show their view) stand off.
+                foreach (CinemachineVirtualCameraBase other in roots.SelectMany(r => r.GetComponentsInChildren<CinemachineVirtualCameraBase>(true)))
+                    if (other != cameras.basicCamera)
+                        other.enabled = false;
             }
 
             var ui = new GameObject("UI Root");
@@ -428,6 +435,18 @@ namespace Host
 
             foreach (GameObject root in roots)
                 root.SetActive(true);
+
+            // The overworld map's ground (art, a terrain under the terrain's holder) is a flat box on the environment layer at
+            // height 0, covering the playable map: the game camera's bounds.
+            if (OverworldSceneHelper.ins?.terrainHolder != null)
+            {
+                GameObject ground = Child("Ground", OverworldSceneHelper.ins.terrainHolder.transform);
+                ground.layer = LayerMasks.environmentLayerID;
+                Bounds map = GameCameraSystem.GetBounds();
+                var box = ground.AddComponent<BoxCollider>();
+                box.center = new Vector3(map.center.x, 0f, map.center.z);
+                box.size = new Vector3(map.size.x, 0f, map.size.z);
+            }
         }
 
         private static readonly HashSet<Type> engineBases = new HashSet<Type> { typeof(object), typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject) };
@@ -468,6 +487,15 @@ namespace Host
             foreach (PhantomBrigade.Combat.View.CombatView view in prefab.GetComponentsInChildren<PhantomBrigade.Combat.View.CombatView>(true))
                 if (view.colliderImpact != null)
                     view.colliderImpact.gameObject.layer = LayerMasks.impactTriggersLayerID;
+            // An overworld entity's view holds its trigger on the layer the map's pointer looks for, with the listener that
+            // takes the id of the entity the view is linked to.
+            foreach (PhantomBrigade.Overworld.View.OverworldView view in prefab.GetComponentsInChildren<PhantomBrigade.Overworld.View.OverworldView>(true))
+            {
+                GameObject trigger = Child("Trigger", view.transform);
+                trigger.layer = LayerMasks.overlapTriggersID;
+                trigger.AddComponent<SphereCollider>().isTrigger = true;
+                trigger.AddComponent<PhantomBrigade.Overworld.OverworldTriggerListener>();
+            }
         }
 
         // The components whose object the method takes out of its copy (a local's transform given another parent right

@@ -38,29 +38,18 @@ namespace Tests.CampaignStart
             return root;
         }
 
-        /// <summary>The quick start's campaign as its quick save, its base under way to the second province.</summary>
-        private static string PlayerUnderWay()
+        /// <summary>
+        /// A quick start, its base ordered by the pointer to the second province's centre (the secondary button on that spot
+        /// of the map), time on at 3x, the event offered on time taken.
+        /// </summary>
+        private static readonly string[] UnderWay =
         {
-            string root = Player();
-            string save = Path.Combine(root, "Persistent", "Saves", "autosave_quicksave");
-            string source = Path.Combine(Repository(), "data", "Configs", "Saves", "save_internal_quickstart");
-            foreach (string file in Directory.GetFiles(source, "*.yaml", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(save, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            File.AppendAllText(Path.Combine(save, "OverworldEntities", "squad_mobilebase.yaml"), "pathUsed: true\npathDestinationPosition: {x: 200, y: 0, z: 0}\n");
-            Directory.CreateDirectory(Path.Combine(save, "OverworldProvinces"));
-            File.WriteAllText(Path.Combine(save, "OverworldProvinces", "province_00.yaml"), "faction: Phantoms\n");
-            File.AppendAllText(Path.Combine(save, "world.yaml"), "eventCooldownShort: 1000\n");
-            return root;
-        }
-
-        private static string Repository([System.Runtime.CompilerServices.CallerFilePath] string source = null)
-        {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
-        }
+            "click CIViewPauseRoot.buttonNewGame", "wait 1", "click CIViewPauseNew.buttonStartQuick", "wait 1", "click CIViewPauseNew.buttonContextStart", "wait 8",
+            "point 200 0 0", "wait 1", "key Mouse1", "wait 1",
+            "click CIViewOverworldRoot.buttonTime3x", "wait 2",
+            "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
+            "click CIViewOverworldRoot.buttonTime3x",
+        };
 
         private static HostRun.Result Run(string root, params string[] lines)
         {
@@ -144,18 +133,16 @@ namespace Tests.CampaignStart
         [Fact]
         public void TimeRunsAndTheBaseTravelsAlongTheNavigationGraphToItsDestination()
         {
-            var run = Run(PlayerUnderWay(),
-                "QuickLoad",
-                "wait 5",
-                "click CIViewOverworldRoot.buttonTime3x",
+            var run = Run(Player(), UnderWay.Concat(new[] {
                 "wait 12",
                 "click CIViewOverworldRoot.buttonTimePause",
                 "wait 1",
                 "QuickSave",
-                "wait 1");
+                "wait 1" }).ToArray());
 
             string baseSaved = Saved(run, "OverworldEntities/squad_mobilebase.yaml");
             Assert.Matches(@"position:\s+x: 19\d\.", baseSaved);
+            Assert.Contains("pathUsed: false", baseSaved);
             Assert.Contains("timeScale: 0", Saved(run, "world.yaml"));
         }
 
@@ -182,13 +169,7 @@ namespace Tests.CampaignStart
         [Fact]
         public void APatrolFromTheEnemyDepotRoamsThenDetectsAndChasesTheBase()
         {
-            var run = Run(PlayerUnderWay(),
-                "QuickLoad",
-                "wait 5",
-                "click CIViewOverworldRoot.buttonTime3x",
-                "wait 12",
-                "QuickSave",
-                "wait 1");
+            var run = Run(Player(), UnderWay.Concat(new[] { "wait 12", "QuickSave", "wait 1" }).ToArray());
 
             string patrol = Saved(run, "OverworldEntities/patrol.yaml");
             Assert.Contains("targetNameInternal: squad_mobilebase", patrol);
@@ -199,11 +180,11 @@ namespace Tests.CampaignStart
         [Fact]
         public void TheWarDeclaredOnArrivalEndsInCaptureOrLoss()
         {
-            var won = Run(PlayerUnderWay(), "QuickLoad", "wait 5", "click CIViewOverworldRoot.buttonTime3x", "wait 10", "ow.war.win", "wait 1");
+            var won = Run(Player(), UnderWay.Concat(new[] { "wait 10", "ow.war.win", "wait 1" }).ToArray());
             Assert.Contains("Attempting to declare province province_01 as contested automatically", won.output);
             Assert.Contains("Province liberated!", won.output);
 
-            var lost = Run(PlayerUnderWay(), "QuickLoad", "wait 5", "click CIViewOverworldRoot.buttonTime3x", "wait 10", "ow.war.lose", "wait 1");
+            var lost = Run(Player(), UnderWay.Concat(new[] { "wait 10", "ow.war.lose", "wait 1" }).ToArray());
             Assert.Contains("Province liberation failed!", lost.output);
         }
     }

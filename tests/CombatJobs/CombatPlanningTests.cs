@@ -101,23 +101,15 @@ namespace Tests.CombatJobs
         [Fact]
         public void TheIntroSiteOffersItsCombatOnContactAndTheOfferAcceptedLeadsIntoCombatAndBack()
         {
-            // The quick start's campaign as its quick save, its base under way to the intro site (no event on time).
-            string root = Player();
-            string save = Path.Combine(root, "Persistent", "Saves", "autosave_quicksave");
-            string source = Path.Combine(Repository(), "data", "Configs", "Saves", "save_internal_quickstart");
-            foreach (string file in Directory.GetFiles(source, "*.yaml", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(save, Path.GetRelativePath(source, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            File.AppendAllText(Path.Combine(save, "OverworldEntities", "squad_mobilebase.yaml"), "pathUsed: true\npathDestinationPosition: {x: 150, y: 0, z: -50}\n");
-            File.AppendAllText(Path.Combine(save, "world.yaml"), "eventCooldownShort: 1000\n");
-
-            var run = RunIn(root,
+            // From a quick start, the base ordered by the pointer on the intro site's spot and the secondary button, time on,
+            // the event offered on time taken.
+            var run = RunIn(Player(),
                 "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
-                "QuickLoad", "wait 5",
-                "click CIViewOverworldRoot.buttonTime3x", "wait 16",
+                "click CIViewPauseRoot.buttonNewGame", "click CIViewPauseNew.buttonStartQuick", "click CIViewPauseNew.buttonContextStart", "wait 8",
+                "point 150 0 -50", "wait 1", "key Mouse1", "wait 1",
+                "click CIViewOverworldRoot.buttonTime3x", "wait 2",
+                "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
+                "click CIViewOverworldRoot.buttonTime3x", "wait 10",
                 "click CIViewOverworldEvent.optionInstances[0].button", "wait 4", // attack
                 "click CIViewBaseBriefingNavRight.button", "wait 1",
                 "click CIViewBaseBriefingNavRight.button", "wait 1",
@@ -133,8 +125,5 @@ namespace Tests.CombatJobs
             Assert.Contains("Ending combat with outcome Victory", run.output);
             Assert.Contains("Attempting to transfer salvage from site_intro", run.output);
         }
-
-        private static string Repository([System.Runtime.CompilerServices.CallerFilePath] string source = null) =>
-            Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", ".."));
     }
 }

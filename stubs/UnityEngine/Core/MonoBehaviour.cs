@@ -18,7 +18,7 @@ namespace UnityEngine
             m_LateUpdate = Bind("LateUpdate");
             m_FixedUpdate = Bind("FixedUpdate");
             var order = (DefaultExecutionOrder)Attribute.GetCustomAttribute(GetType(), typeof(DefaultExecutionOrder), true);
-            m_ExecutionOrder = order?.order ?? 0;
+            m_ExecutionOrder = PlayerLoopRunner.executionOrder.TryGetValue(GetType(), out int set) ? set : order?.order ?? 0;
         }
         Action Bind(string message)
         {

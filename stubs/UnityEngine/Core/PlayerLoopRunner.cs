@@ -21,6 +21,10 @@ namespace UnityEngine
         static readonly Dictionary<Object, Pending> s_Destroys = new Dictionary<Object, Pending>(ReferenceEqualityComparer.Instance);
         static readonly Stopwatch s_FrameClock = new Stopwatch();
 
+        // The project's script execution order, the engine's setting (not the scripts'): a type's order, set before its
+        // behaviours are made; a type not listed keeps its DefaultExecutionOrder, else 0.
+        public static readonly Dictionary<Type, int> executionOrder = new Dictionary<Type, int>();
+
         // Set by Application.Quit; the host stops calling Step.
         public static bool quitRequested { get; internal set; }
         public static int exitCode { get; internal set; }
