@@ -41,18 +41,18 @@ namespace Tests.CombatJobs
         }
 
         [Fact]
-        public void TheWeaponAimedAtTheRaiderWithThePointerFiresWhenTheTurnIsExecutedAndEscStepsBackFromTheMovesPath()
+        public void TheWeaponAimedAtTheRaiderWithThePointerFiresWhenTheTurnIsExecutedAndTheSecondaryButtonStepsBackFromTheMovesPath()
         {
             // The weapon's time placed on the timeline, the pointer resting on the raider's overlay and its primary button
             // pressed: the fire action is planned on the raider. A move's destination is the pointer's spot in the level
-            // (README); Esc steps back from its path.
+            // (README); the secondary button steps back from its path (Esc opens the pause menu: the UI reads input first).
             var run = Run(
                 "click CIViewCombatAction.dockButtonPool[0].button", "wait 1", // fire
                 "click CIViewCombatTimeline.buttonTimeline", "wait 1", // its time placed: targeting a unit
                 "point CIHelperOverlays.overlays[39].button", "wait 1", // the raider's overlay (C-ID 39)
                 "key Mouse0", "wait 1",
                 "click CIViewCombatAction.dockButtonPool[1].button", "wait 1", // move: painting its path
-                "key Escape", "wait 1",
+                "key Mouse1", "wait 1",
                 "click CIViewCombatExecution.buttonSimulate", "wait 8");
 
             Assert.Contains("Combat unit created: C-ID 39 for unit_raider", run.output);
