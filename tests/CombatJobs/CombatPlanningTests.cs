@@ -101,8 +101,8 @@ namespace Tests.CombatJobs
         [Fact]
         public void TheIntroSiteOffersItsCombatOnContactAndTheOfferAcceptedLeadsIntoCombatAndBack()
         {
-            // From a quick start, the base ordered by the pointer on the intro site's spot and the secondary button, time on,
-            // the event offered on time taken.
+            // From a quick start, the base ordered by the pointer on the intro site (known, its view's trigger there) and the
+            // secondary button, time on, the event offered on time taken.
             var run = RunIn(Player(),
                 "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
                 "click CIViewPauseRoot.buttonNewGame", "click CIViewPauseNew.buttonStartQuick", "click CIViewPauseNew.buttonContextStart", "wait 8",
@@ -119,6 +119,7 @@ namespace Tests.CombatJobs
                 "click CIViewDebriefingSalvage.buttonConfirm", "wait 1",
                 "click CIViewDialogConfirmation.buttonConfirm", "wait 3");
 
+            Assert.DoesNotContain("Failed to attach asset to overworld entity site_intro", run.output);
             Assert.Contains("Entering event site_attack at step start | Target: site_intro", run.output);
             Assert.Matches(@"Starting combat from event site_attack, base squad_mobilebase \(P-ID \d+\), target site_intro \(P-ID \d+\) \| Scenario: skirmish", run.output);
             Assert.Contains("Standard combat loading routine | Scenario skirmish, area area_field", run.output);
