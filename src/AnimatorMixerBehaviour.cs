@@ -9,8 +9,8 @@ public class AnimatorMixerBehaviour : PlayableBehaviour
 {
     AnimationClip animation;
     /// <summary>
-    /// These values persist across frames and are never reset. An input takes over only with a
-    /// weight above the highest seen so far.
+    /// The strongest weight is reset every frame, so the input with the highest weight in the
+    /// current frame sets the clip start.
     /// </summary>
     float strongestInputWeight = 0;
     float strongestClipStart = 0;
@@ -26,6 +26,7 @@ public class AnimatorMixerBehaviour : PlayableBehaviour
         // local time.
         var endTime = playable.GetGraph().GetRootPlayable(0).GetTime();
         int inputCount = playable.GetInputCount();
+        strongestInputWeight = 0;
         // Get largest clip value to sample
         for (int i = 0; i < inputCount; i++)
         {
@@ -39,7 +40,7 @@ public class AnimatorMixerBehaviour : PlayableBehaviour
             }
         }
 
-        // Nothing is sampled until some input has had a nonzero weight.
+        // Nothing is sampled unless some input has a nonzero weight this frame.
         if (strongestInputWeight != 0)
         {
 
