@@ -65,7 +65,7 @@ namespace Area
             (
                 typeof(Translation),
                 typeof(Rotation),
-                typeof(Scale)
+                typeof(NonUniformScale)
             );
         }
 
