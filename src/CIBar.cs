@@ -517,12 +517,12 @@ public class CIBar : CIButton
                     }
                 }
 
-                // The sprite is only reassigned when the chosen level differs from the last one
-                // applied.
+                // The sprite is only reassigned when the chosen level's sprite differs from the one
+                // shown.
                 if
                 (
-                    indicatorIndexLast != indexNew &&
-                    UtilityMath.IsValidIndex(indexNew, indicator.levels)
+                    UtilityMath.IsValidIndex(indexNew, indicator.levels) &&
+                    indicator.sprite.spriteName != indicator.levels[indexNew].spriteName
                 )
                 {
                     string spriteName = indicator.levels[indexNew].spriteName;
@@ -550,12 +550,12 @@ public class CIBar : CIButton
                     }
                 }
 
-                // The text is only rewritten on a level change. RefreshLocalization resets
-                // descriptorIndexLast to force a rewrite after reloading.
+                // The text is only rewritten when the chosen level's text differs from the label,
+                // so reloaded text is applied as well.
                 if
                 (
-                    descriptorIndexLast != indexNew &&
-                    UtilityMath.IsValidIndex(indexNew, descriptorSet.levels)
+                    UtilityMath.IsValidIndex(indexNew, descriptorSet.levels) &&
+                    descriptorSet.label.text != descriptorSet.levels[indexNew].text
                 )
                 {
                     string descriptorText = descriptorSet.levels[indexNew].text;
@@ -585,7 +585,6 @@ public class CIBar : CIButton
 
                 if
                 (
-                    tintIndexLast != indexNew &&
                     UtilityMath.IsValidIndex(indexNew, tintSet.levels)
                 )
                 {
