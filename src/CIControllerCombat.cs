@@ -270,7 +270,7 @@ public class CIControllerCombat : MonoBehaviour
                 CIHelperWorldMarkers.OnUnitTargetPainting(unitCombat.id.id, true, "Invaders");
             }
             
-            if (unitCombatTargetLast != null)
+            if (unitCombatTargetLast != null && unitCombatTargetLast != unitCombat)
             {
                 TriggerPopupOnUnit(unitCombatTargetLast, ins.popupOnTargetEnd);
                 CIHelperWorldMarkers.OnUnitTargetPainting(unitCombatTargetLast.id.id, false, "Invaders");
