@@ -80,7 +80,7 @@ public class CIHelperLoadoutPartSubsystems : MonoBehaviour
                 }
                 else
                 {
-                    buttonBlock.callbackOnClick.argumentObject = p.Key;
+                    buttonBlock.callbackOnClick.argumentObject = subsystemHardpoint.key;
                 }
 
                 sb.Clear();
