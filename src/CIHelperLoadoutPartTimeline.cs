@@ -25,19 +25,19 @@ public class CIHelperLoadoutPartTimeline : MonoBehaviour
     public void Redraw()
     {
         actionDuration = Mathf.Clamp(actionDuration, 0.25f, 5f);
-        // The stored interval has the duration added, so it always runs from the end of one action
-        // to the start of the next. Both fields are clamped and written back, so each call shifts
-        // the interval again.
-        actionOptimalInterval = Mathf.Clamp(actionOptimalInterval + actionDuration, actionDuration, 10f);
+        // The interval used has the duration added, so it always runs from the end of one action
+        // to the start of the next. The duration is clamped and written back; the interval is
+        // computed locally, so repeated calls give the same result.
+        float interval = Mathf.Clamp(actionOptimalInterval + actionDuration, actionDuration, 10f);
 
         spriteCollection.Clear();
         // With the defaults, the interval becomes 5 and there is 1 cycle; a 0.25 duration with a 0
         // interval gives 20 cycles.
-        int cycles = Mathf.CeilToInt(5f / actionOptimalInterval);
+        int cycles = Mathf.CeilToInt(5f / interval);
         for (int i = 0; i < cycles; i++)
         {
             // Placed based on time
-            float fractionStarting = Mathf.Clamp01((i * actionOptimalInterval) / 5f);
+            float fractionStarting = Mathf.Clamp01((i * interval) / 5f);
             int xPos = Mathf.RoundToInt(fractionStarting * frameWidth);
 
             // Sized based on time
