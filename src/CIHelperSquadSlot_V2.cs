@@ -138,7 +138,7 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
         // Compact layout shows a generic placeholder instead of the full unit name.
         labelUnitName.text = (expandedLast ? text2 : Txt.Get("ui_base", "briefing_squad_unit"));
         DataHelperStats.GetUnitEHP(unit, out float ehp, out float ehpLimit, out float num2, out int _);
-        labelUnitEHP.text = ehpLimit.ToString();
+        labelUnitEHP.text = Mathf.RoundToInt(ehp).ToString();
         DataHelperStats.GetEquipmentUIData(unit, out var isArmored, out var armorName, out var armorIcon, out var isWeaponry, out var weaponName, out var weaponIcon);
         // Accumulates weapon width minus armor width; e.g. weapon 40 and armor 24 gives 16, halved
         // and negated to -8.
