@@ -257,7 +257,7 @@ public class CIHelperVectorLines : MonoBehaviour
 
             if (smooth)
             {
-                info.line = new VectorLine(settings.name, new List<Vector3>(curveCount + 1), settings.width * widthMultiplier, settings.type);
+                info.line = new VectorLine(settings.name, new List<Vector3>(new Vector3[curveCount + 1]), settings.width * widthMultiplier, settings.type);
             }
             else
             {
@@ -1009,9 +1009,9 @@ public class CIHelperVectorLines : MonoBehaviour
         }
 
         float fromInfoDifferenceTotal = distanceTotal - requestFromScaled;
-        // The factor is measured from the end of the segment back toward the request, as a
+        // The factor is measured from the start of the segment to the request, as a
         // fraction of that segment's length.
-        float fromInfoLerp = fromInfoDifferenceTotal / fromInfoDistance;
+        float fromInfoLerp = 1f - fromInfoDifferenceTotal / fromInfoDistance;
 
         if (log)
         {
@@ -1023,7 +1023,7 @@ public class CIHelperVectorLines : MonoBehaviour
         distanceTotal = toInfoDistance;
         loopsTotal = 0f;
 
-        while (distanceTotal <= requestToScaled)
+        while (distanceTotal <= requestToScaled && toInfoIndex < distancesSource.Count - 1)
         {
             toInfoIndex++;
 
@@ -1044,7 +1044,7 @@ public class CIHelperVectorLines : MonoBehaviour
         }
 
         float toInfoDifferenceTotal = distanceTotal - requestToScaled;
-        float toInfoLerp = toInfoDifferenceTotal / toInfoDistance;
+        float toInfoLerp = 1f - toInfoDifferenceTotal / toInfoDistance;
 
         if (log)
         {
