@@ -169,7 +169,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
 
             if (smooth)
             {
-                li.line = new VectorLine(settings.name, new List<Vector3>(newLineDivision + 1), settings.width * widthMultiplier, settings.type);
+                li.line = new VectorLine(settings.name, new List<Vector3>(new Vector3[newLineDivision + 1]), settings.width * widthMultiplier, settings.type);
             }
             else
             {
@@ -473,23 +473,23 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
 
         if (smooth)
         {
-            // The smooth branch appends to a copy of the offset points. Interior points level in
+            // The smooth branch builds a new list from the offset points. Interior points level in
             // height with both neighbours are pulled toward their neighbours' midpoint by
             // lineSmoothing, so flat runs curve more gently.
             bool useMid = false;
-            List<Vector3> pointsInStraightLines = new List<Vector3>(mulch);
+            List<Vector3> pointsInStraightLines = new List<Vector3>(mulch.Count);
             for (int i = 0, iCount = points.Count; i < iCount; i++)
             {
-                p = points[i];
+                p = mulch[i];
 
                 useMid = false;
                 if (i > 0 && i < iCount - 1)
                 {
-                    pNext = points[i + 1];
+                    pNext = mulch[i + 1];
                     if (pLast.y == p.y && p.y == pNext.y)
                     {
                         useMid = true;
-                        pointsInStraightLines.Add(Vector3.Lerp(p, (pLast + pNext) / 2f, lineSmoothing) + verticalOffset);
+                        pointsInStraightLines.Add(Vector3.Lerp(p, (pLast + pNext) / 2f, lineSmoothing));
                     }
                 }
 
