@@ -125,6 +125,7 @@ public class CIHoverable : CIBase
         statusOverride = true;
         statusOverrideValue = value;
         isHoveredOver = value;
+        timeHovered = value ? animationTime : 0f;
 
         factor = factorLast = (value ? 1f : 0f);
         factorLast = factor;
