@@ -52,7 +52,7 @@ public class CIInputHelper : MonoBehaviour
             CIHoverable hoverable = obstructionsForClicks[i];
             // Inactive panels never obstruct. Hoverables that do not update themselves are queried
             // directly, and the first hit ends the scan.
-            if (!hoverable.gameObject.activeInHierarchy) continue;
+            if (hoverable == null || !hoverable.gameObject.activeInHierarchy) continue;
 
             if (hoverable.statusUpdated)
             {
@@ -74,7 +74,7 @@ public class CIInputHelper : MonoBehaviour
         for (int i = 0; i < obstructionsForSensor.Count; i++)
         {
             CIHoverable hoverable = obstructionsForSensor[i];
-            if (!hoverable.gameObject.activeInHierarchy) continue;
+            if (hoverable == null || !hoverable.gameObject.activeInHierarchy) continue;
 
             if (hoverable.statusUpdated)
             {
