@@ -487,8 +487,8 @@ public class CIScrollView : MonoBehaviour
                 {
                     // The span of the target in clip-offset space, where y grows more negative
                     // further down. Example: index 5 at height 64 covers -320 to -384.
-                    int min = -entryTargetIndex * entryHeight;
-                    int max = -entryTargetIndex * entryHeight - entryHeight;
+                    int min = -finalPosition * entryHeight;
+                    int max = -finalPosition * entryHeight - entryHeight;
                     int visibleMin = Mathf.RoundToInt(panel.clipOffset.y);
                     int visibleMax = Mathf.RoundToInt(panel.clipOffset.y - entryHeight * cells);
                     if ( min <= visibleMin && max >= visibleMax )
