@@ -124,6 +124,11 @@ public class CIViewBaseBriefingListPilots : CIViewBaseBriefingList
 
         // Short click only previews the pilot; assignment needs a long click.
         PersistentEntity entity = IDUtility.GetPersistentEntity(entityName);
+        if (entity == null)
+        {
+            Debug.Log($"Failed to fetch unit entity named {entityName}");
+            return;
+        }
         CIViewBaseBriefingV2.ins.DisplayPilot(entity);
 
         idSelectedLast = entity.id.id;
