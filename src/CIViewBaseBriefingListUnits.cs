@@ -113,6 +113,7 @@ public class CIViewBaseBriefingListUnits : CIViewBaseBriefingList
 
         // Short click only previews the unit; assignment needs a long click.
         PersistentEntity entity = IDUtility.GetPersistentEntity(entityName);
+        if (entity == null) { return; }
         CIViewBaseBriefingV2.ins.DisplayUnit(entity);
 
         idSelectedLast = entity.id.id;
