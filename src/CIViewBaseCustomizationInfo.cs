@@ -1271,8 +1271,10 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
                 string labelMainValue = null;
                 if (canCompareWidth)
                 {
-                    Vector3 meleePartSizeCompared;
-                    majorSubsystem.dataLinkSubsystem.data.TryGetVector("melee_hit_size", out meleePartSizeCompared, DataShortcuts.anim.meleeStandardCollisionSize);
+                    Vector3 meleePartSizeCompared = DataShortcuts.anim.meleeStandardCollisionSize;
+                    var majorSubsystemMeleeCompared = comparedPart != null && comparedPart.hasPrimaryActivationSubsystem ? IDUtility.GetEquipmentEntity(comparedPart.primaryActivationSubsystem.equipmentID) : null;
+                    if (majorSubsystemMeleeCompared != null)
+                        majorSubsystemMeleeCompared.dataLinkSubsystem.data.TryGetVector("melee_hit_size", out meleePartSizeCompared, DataShortcuts.anim.meleeStandardCollisionSize);
                     var widthCompared = meleePartSizeCompared.y;
                     labelMainValue = DataHelperStats.GetComparedValueText(width, widthCompared, 0f, true);
                 }
@@ -2015,9 +2017,12 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         {
             var subsystemComparedTemp = IDUtility.GetEquipmentEntity(subsystemIDPinned);
             subsystemCompared = subsystemComparedTemp;
-            // If the pinned ID no longer resolves, the entity is null and this dereference throws.
-            dcsCompared = subsystemComparedTemp.dataLinkSubsystem.data;
-            dchCompared = EquipmentUtility.GetHardpointInfoForSubsystem(subsystemComparedTemp);
+            // If the pinned ID no longer resolves, the entity is null and no comparison is drawn.
+            if (subsystemComparedTemp != null)
+            {
+                dcsCompared = subsystemComparedTemp.dataLinkSubsystem.data;
+                dchCompared = EquipmentUtility.GetHardpointInfoForSubsystem(subsystemComparedTemp);
+            }
         }
 
         // Comparison needs the same hardpoint and, below, identical group keys in the same order.
