@@ -127,6 +127,7 @@ public class CIViewBasePilotInfo : CIView
         }
 
         cachedNameInternal = pilot.nameInternal.s;
+        inMechLast = inMech;
 
         hideableMissing.SetVisible(false);
 
@@ -275,8 +276,7 @@ public class CIViewBasePilotInfo : CIView
 
         texturePortrait.gameObject.SetActive(false);
         var pilotView = PilotView.Get("combatSelection");
-        // inMechLast is never assigned in this class, so the preview uses whatever value other
-        // code set.
+        // inMechLast holds the in-mech flag last passed to RedrawForPilot.
         pilotView.OnPilotChanged(pilot, appearance, inMechLast);
 
         bool enableDevModeInfo = PhantomBrigade.Data.DataShortcuts.debug.developerMode;
