@@ -179,10 +179,13 @@ public class CIViewBaseStats : CIView, IViewScaled
                     // Part still under the limit, but is the stat relevant
                     if (partCount < partLimit)
                     {
+                        bool statListed = false;
+                        bool statRelevant = false;
+                        
                         // Regular stats are applied to hovered value if not yet installed...
                         if (part.effect != null && part.effect.stats != null && part.effect.stats.Count > 0)
                         {
-                            bool statRelevant = false;
+                            statListed = true;
                             
                             foreach (DataBlockBasePartEffectOnStat statKVP in part.effect.stats)
                             {
@@ -193,8 +196,6 @@ public class CIViewBaseStats : CIView, IViewScaled
                                 }
                             }
                             
-                            if (!statRelevant)
-                                continue;
                         }
                             
                         // Per instance stats are applied to hovered value only if this is the only instance left
@@ -206,6 +207,7 @@ public class CIViewBaseStats : CIView, IViewScaled
                             if (part.effectPerInstance.TryGetValue(partCountIfHovered, out DataBlockBasePartEffect effectPerInstance) && effectPerInstance != null && effectPerInstance.stats != null && effectPerInstance.stats.Count > 0)
                             {
                                 bool statRelevantPerInstance = false;
+                                statListed = true;
                                 
                                 foreach (DataBlockBasePartEffectOnStat statKVP in effectPerInstance.stats)
                                 {
@@ -216,10 +218,13 @@ public class CIViewBaseStats : CIView, IViewScaled
                                     }
                                 }
                                 
-                                if (!statRelevantPerInstance)
-                                    continue;
+                                if (statRelevantPerInstance)
+                                    statRelevant = true;
                             }
                         }
+
+                        if (statListed && !statRelevant)
+                            continue;
                     }
                 }
                     
