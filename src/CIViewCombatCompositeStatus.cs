@@ -455,11 +455,11 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
 
             integrityMaximumRaw += DataHelperStats.GetCachedStatForPart("hp", part);
             integrityMaximumRawBarrier += DataHelperStats.GetCachedStatForPart("barrier", part);
-            // The current value is recomputed from the running maximum each time instead of being
-            // summed. For example, two parts with 100 hp each, the second at 0.5, give a current
-            // value of 200 × 0.5 = 100.
-            integrityCurrentRaw = integrityMaximumRaw * part.integrityNormalized.f;
-            integrityCurrentRawBackBuffer = integrityMaximumRawBarrier * part.barrierNormalized.f;
+            // The current value is summed from each part's own maximum times its ratio. For
+            // example, two parts with 100 hp each, the second at 0.5, give a current value of
+            // 100 + 50 = 150.
+            integrityCurrentRaw += DataHelperStats.GetCachedStatForPart("hp", part) * part.integrityNormalized.f;
+            integrityCurrentRawBackBuffer += DataHelperStats.GetCachedStatForPart("barrier", part) * part.barrierNormalized.f;
         }
 
         // Both bars share one limit, hp plus barrier, so they line up. The barrier bar draws hp
@@ -686,8 +686,8 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
 
             integrityMaximumRaw += DataHelperStats.GetCachedStatForPart("hp", part);
             integrityMaximumRawBarrier += DataHelperStats.GetCachedStatForPart("barrier", part);
-            integrityCurrentRaw = integrityMaximumRaw * part.integrityNormalized.f;
-            integrityCurrentRawBackBuffer = integrityMaximumRawBarrier * part.barrierNormalized.f;
+            integrityCurrentRaw += DataHelperStats.GetCachedStatForPart("hp", part) * part.integrityNormalized.f;
+            integrityCurrentRawBackBuffer += DataHelperStats.GetCachedStatForPart("barrier", part) * part.barrierNormalized.f;
         }
 
         instance.barIntegrity.valueLimit = integrityMaximumRaw + integrityMaximumRawBarrier;
@@ -784,13 +784,17 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
                 displayed = false
             }
         );
+        if (ins.logState == LogState.Arriving)
+            ins.logArrivalIndex++;
     }
 
     public static void OnCompositeClear()
     {
-        // Clearing hides every helper but does not reset the log state. An arrival or departure
-        // that was running stops at its index checks once the list is empty.
+        // Clearing hides every helper and returns the log to the idle state. Helpers are shown
+        // again when a new entry arrives.
         ins.logEntries.Clear();
+        ins.logState = LogState.Idle;
+        ins.logArrivalIndex = -1;
         foreach (var helper in ins.logInstancePool)
         {
             helper.gameObject.SetActive(false);
@@ -892,6 +896,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
                             var log0 = logInstancePool[j];
                             var log1 = logInstancePool[j + 1];
 
+                            log1.gameObject.SetActive(true);
                             log1.label.text = log0.label.text;
                             log1.button.OverrideHue(log0.hueLast);
                             UtilityTransform.SetPositionLocalX(log1.transform, 0);
@@ -899,6 +904,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
                         }
 
                         var helperInstance = logInstancePool[0];
+                        helperInstance.gameObject.SetActive(true);
                         helperInstance.label.text = logEntry.message;
                         helperInstance.button.OverrideHue(logEntry.hue);
                         // The arriving helper starts at full offset and fully transparent. The
