@@ -171,14 +171,15 @@ public class CIViewCombatMode : CIView
             return;
         }
 
-        // Ends up holding the last entry of the list, whatever its mode, and that entry's hideable
-        // is then shown.
+        // Ends up holding the first entry of the list for the current mode, and that entry's
+        // hideable is then shown.
         ModeLink unitTimelineLink = null;
         foreach (ModeLink modeLink in modes)
         {
             if (modeLink.mode != modeLast && modeLink.hideable != null)
                 modeLink.hideable.SetVisible(false);
-            unitTimelineLink = modeLink;
+            if (unitTimelineLink == null && modeLink.mode == modeLast)
+                unitTimelineLink = modeLink;
         }
 
         if (unitTimelineLink != null && unitTimelineLink.hideable != null)
