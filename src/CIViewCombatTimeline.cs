@@ -2196,8 +2196,8 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         int iconCounter = 0;
 
         // Only strikes aimed at the selected unit are drawn, each as three sprites (fill, glow,
-        // icon), so IDs advance in steps of 3. The drawing goes into the heat sprite collection,
-        // which RedrawHeat clears.
+        // icon), so IDs advance in steps of 3. The drawing goes into the strikes sprite collection,
+        // which this method clears.
         foreach (CombatStrikeHelper.StrikeJob strike in strikesPlanned)
         {
             if (strike.unitCombatIDTarget != -99 && strike.unitCombatIDTarget == unitID)
@@ -2207,13 +2207,13 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
                 float offsetLeft = Mathf.Max(0f, startTime * timelineSecondSize);
                 float offsetHorizontal = offsetLeft + width * 0.5f;
 
-                spriteCollectionHeat.AddSprite(iconCounter, strikeSpriteFill, new Vector2(offsetLeft, 112f), width, 96f, strikeColorFill,
+                spriteCollectionStrikes.AddSprite(iconCounter, strikeSpriteFill, new Vector2(offsetLeft, 112f), width, 96f, strikeColorFill,
                     new Vector2(0f, 1f), 0f, UIBasicSprite.Type.Simple, UIBasicSprite.Flip.Vertically, 1f, UIBasicSprite.FillDirection.Horizontal, false);
 
-                spriteCollectionHeat.AddSprite(iconCounter + 1, strikeSpriteGlow, new Vector2(offsetHorizontal, 112f), 128f, width, strikeColorGlow,
+                spriteCollectionStrikes.AddSprite(iconCounter + 1, strikeSpriteGlow, new Vector2(offsetHorizontal, 112f), 128f, width, strikeColorGlow,
                     new Vector2(0.5f, 0.5f), 90f, UIBasicSprite.Type.Filled, UIBasicSprite.Flip.Nothing, 0.5f, UIBasicSprite.FillDirection.Radial360, false);
 
-                spriteCollectionHeat.AddSprite(iconCounter + 2, strikeSpriteIcon, new Vector2(offsetHorizontal, 112f), 16f, 16f, strikeColorIcon,
+                spriteCollectionStrikes.AddSprite(iconCounter + 2, strikeSpriteIcon, new Vector2(offsetHorizontal, 112f), 16f, 16f, strikeColorIcon,
                     new Vector2(0.5f, 0.5f), 90f, UIBasicSprite.Type.Simple, UIBasicSprite.Flip.Nothing);
 
                 iconCounter += 3;
