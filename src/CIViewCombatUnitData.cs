@@ -1050,7 +1050,7 @@ public class CIViewCombatUnitData : CIView
                 coreButtonStatSpeed.tooltipHeader = speedClass == null ? (defaultEntrySpeedClass == null ? "?" : defaultEntrySpeedClass.textName) : speedClass.textName;
                 coreButtonStatSpeed.tooltipContent = speedClass == null || speedClass.textDesc == null ? (defaultEntrySpeedClass == null ? "?" : defaultEntrySpeedClass.textDesc) : speedClass.textDesc.s;
             }
-            coreSpriteStatSpeed.spriteName = speedClass.icon;
+            coreSpriteStatSpeed.spriteName = speedClass != null ? speedClass.icon : "s_icon_l32_cross";
         }
 
         var activeSideWeaponEntity = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_left");
@@ -1211,6 +1211,7 @@ public class CIViewCombatUnitData : CIView
             var barProgress = pilotBarHelperHealth.bar;
             barProgress.valueLimit = Mathf.CeilToInt(healthCurrentVisible);
             barProgress.valueRaw = Mathf.CeilToInt(healthRaw);
+            pilotBarHelperHealth.Refresh();
         }
 
         if (pilotButtonStatus.gameObject.activeSelf != pilotFaded)
