@@ -275,6 +275,7 @@ public class CIViewDebriefingGroupInfo : CIView
     {
         if (group == null)
         {
+            groupLast = null;
             TryExit();
             return;
         }
