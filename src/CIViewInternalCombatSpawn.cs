@@ -476,9 +476,9 @@ public class CIViewInternalCombatSpawn : CIView, IViewScaled
                 OnQualityChange(Input.GetKeyDown(KeyCode.Alpha2));
         }
 
-        // GetKey, not GetKeyDown: holding Space spawns a squad every frame in squad mode. Unit
-        // spawning exits the view first, which stops the repeat.
-        if (Input.GetKey(KeyCode.Space))
+        // GetKeyDown: each press of Space spawns once, a squad in squad mode or a unit otherwise.
+        // Unit spawning also exits the view first.
+        if (Input.GetKeyDown(KeyCode.Space))
         {
             if (squadMode)
                 OnSpawnSquad();
