@@ -312,7 +312,7 @@ public class CIViewLoader : MonoBehaviour
         bool isInOverworld = IDUtility.IsGameState("overworld");
         bool isInCombat = IDUtility.IsGameState("combat");
         bool isMainmenu = IDUtility.IsGameState("mainmenu");
-        bool outsideScenarios = !gameContext.isCutsceneInProgress || !combatContext.isScenarioIntroInProgress;
+        bool outsideScenarios = !gameContext.isCutsceneInProgress && !combatContext.isScenarioIntroInProgress;
         // Visibility needs the stored request, the scenario check and a state other than main
         // menu. In the main menu the gameplay UI is hidden whatever was requested.
         bool visible = gameplayUIVisibleLast && outsideScenarios && !isMainmenu;
