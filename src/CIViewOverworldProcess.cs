@@ -126,7 +126,7 @@ public class CIViewOverworldProcess : CIView
 		{
 			var buttonPosition = detailTargetTransform.position;
 			var buttonPositionLocal = this.transform.InverseTransformPoint(buttonPosition);
-			float detailY = Mathf.Clamp(buttonPositionLocal.y, detailHeightLimits.x, detailHeightLimits.y);
+			float detailY = Mathf.Clamp(buttonPositionLocal.y, detailHeightLimits.y, detailHeightLimits.x);
 			detailPosition = new Vector3(detailPositionBase.x, detailY, 0.0f);
 		}
 
