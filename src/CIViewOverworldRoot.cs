@@ -367,7 +367,7 @@ public class CIViewOverworldRoot : CIView, IViewDeveloperMode, IViewLocalized
         holderProvince.gameObject.SetActive(visibleProvinceEdge);
         holderTimeAndWeather.gameObject.SetActive(true);
         holderTimeControl.gameObject.SetActive(visibleTimeControl);
-        holderProvinceEdge.gameObject.SetActive(true);
+        holderProvinceEdge.gameObject.SetActive(visibleProvinceEdge);
         // This must be stored before RefreshHeaderText, which reads it to choose briefing or
         // province texts.
         inBriefingLast = inBriefing;
