@@ -234,8 +234,8 @@ public class CIViewOverworldState : CIView, IViewLocalized
     }
 
     /// <summary>
-    /// Counts decisive objectives from province data. Only uncleared ones count toward the total,
-    /// and only once the enemy war score has reached 0. Decisive entities are only recorded for
+    /// Counts decisive objectives from province data. Cleared ones always count toward the total,
+    /// uncleared ones only once the enemy war score has reached 0. Decisive entities are only recorded for
     /// camera cycling and get no pooled button.
     /// </summary>
     public void OnWarObjectiveChanges(List<OverworldEntity> entitiesOverworld)
@@ -270,7 +270,7 @@ public class CIViewOverworldState : CIView, IViewLocalized
                         if (cleared)
                             decisiveObjectivesDone += 1;
 
-                        if (autoenabled)
+                        if (cleared || autoenabled)
                             decisiveObjectivesTotal += 1;
                     }
                 }
