@@ -562,6 +562,10 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			int num2 = 0;
 			bool flag5 = false;
 			SortedDictionary<string, OptionLevelDifficulty> levels = entry.levels;
+			if (levels == null)
+			{
+				return;
+			}
 			if (entry.levelsUsedForInput)
 			{
 				foreach (KeyValuePair<string, OptionLevelDifficulty> item in levels)
