@@ -172,7 +172,7 @@ public class CIViewPauseMods : CIViewPausePage
         {
             // The selection is looked up by exact id each time rather than cached, so it reflects
             // the current preload list.
-            if (modHolder.metadata != null && modHolder.metadata.id.Equals(idSelectedLast, System.StringComparison.Ordinal))
+            if (modHolder.metadata != null && string.Equals(modHolder.metadata.id, idSelectedLast, System.StringComparison.Ordinal))
             {
                 modSelected = modHolder;
                 break;
@@ -422,6 +422,7 @@ public class CIViewPauseMods : CIViewPausePage
                 if (config == null)
                 {
                     config = new ModConfig();
+                    ModManager.config = config;
                 }
                 if (config.overrides == null)
                 {
