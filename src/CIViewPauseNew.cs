@@ -49,6 +49,7 @@ public class CIViewPauseNew : CIViewPausePage, IViewDeveloperMode
 
         toggleRandom.UpdateToggle(DataShortcuts.overworld.createNewSeed);
         OnRandomChange(DataShortcuts.overworld.createNewSeed);
+        toggleRandom.callbackOnClick = new UICallback(OnRandomToggle);
 
         buttonStartTutorialFull.callbackOnClick = new UICallback(OnStartTutorialFull);
         buttonStartTutorialOverworld.callbackOnClick = new UICallback(OnStartTutorialOverworld);
@@ -107,6 +108,13 @@ public class CIViewPauseNew : CIViewPausePage, IViewDeveloperMode
     {
         base.UpdateActive();
         UtilityEasing.SmoothOverTime(hideableContext.transform, contextTargetPos, 0.1f, 1f);
+    }
+
+    private void OnRandomToggle()
+    {
+        DataShortcuts.overworld.createNewSeed = !DataShortcuts.overworld.createNewSeed;
+        toggleRandom.UpdateToggle(DataShortcuts.overworld.createNewSeed);
+        OnRandomChange(DataShortcuts.overworld.createNewSeed);
     }
 
     private void OnRandomChange(bool random)
