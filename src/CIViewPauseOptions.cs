@@ -230,10 +230,13 @@ public class CIViewPauseOptions : CIViewPausePage, IViewLocalized
         }
 
         var inputMappings = SettingUtility.GetInputMappings();
-        // An action with no serialized mapping cannot be rebound. Listening stays active until
-        // Escape is pressed, because this return comes before the Escape check.
+        // An action with no serialized mapping cannot be rebound, so listening ends right away
+        // and the prompt is hidden.
         if (!inputMappings.ContainsKey(mapInputTargetKey))
+        {
+            OnInputMapEnd();
             return;
+        }
 
         var inputAction = DataMultiLinker<DataContainerInputAction>.GetEntry(mapInputTargetKey, true);
         // Escape always cancels, even on mouse or gamepad, so Escape itself can never become a
@@ -1140,6 +1143,8 @@ public class CIViewPauseOptions : CIViewPausePage, IViewLocalized
             {
                 levels = DataManagerText.optionLevels;
             }
+            if (levels == null)
+                return;
 
             // With levelsUsedForInput, the stored value is a level key. Otherwise it is a level's
             // valueRaw, and the row position is found by searching the values.
