@@ -67,12 +67,12 @@ public class CIViewPauseSave : CIViewPausePage
     protected override void UpdateActive()
     {
         base.UpdateActive();
-        UpdateInputTimer();
 
         var inst = CIViewDialogConfirmation.ins;
         // While the confirmation dialog is open, Confirm input belongs to the dialog and must not
-        // start another save.
+        // start another save, and the periodic recheck must not re-enable the button.
         if (inst.IsEntered()) return;
+        UpdateInputTimer();
 
         if (saveInfoHelper.buttonConfirm.available)
         {
@@ -92,6 +92,7 @@ public class CIViewPauseSave : CIViewPausePage
         if (timeSinceLastInput < inputRefreshTime) return;
 
         timeSinceLastInput = 0f;
+        saveNameCheckedLast = null;
         RefreshSaveButton();
     }
 
@@ -399,10 +400,9 @@ public class CIViewPauseSave : CIViewPausePage
             return;
         }
 
-        // A fresh name leaves saveAvailableLast false even with the button enabled. After the
-        // confirmation dialog closes, ConfirmSaving and CancelSaving restore the button from this
-        // flag, so only the overwrite path comes back enabled.
-        saveAvailableLast = false;
+        // A fresh name records the button as available. After saving or after the confirmation
+        // dialog closes, ConfirmSaving and CancelSaving restore the button from this flag.
+        saveAvailableLast = true;
         saveInfoHelper.buttonConfirm.available = true;
         saveInfoHelper.SetWarningActive(false, 0, null);
     }
@@ -420,6 +420,7 @@ public class CIViewPauseSave : CIViewPausePage
     {
         // Availability is rechecked first, because the game state may have changed since the last
         // timer tick or hover.
+        saveNameCheckedLast = null;
         RefreshSaveButton();
         if (!saveInfoHelper.buttonConfirm.available) return;
 
