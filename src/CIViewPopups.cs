@@ -416,7 +416,7 @@ public class CIViewPopups : CIView
                         // Uses realtimeSinceStartup, like the timestamps set in AddPopupText.
                         // AnimateAll runs on unscaledTime instead, so the two timers need not line
                         // up exactly.
-                        if (elapsed > thresholdRemove)
+                        if (thresholdRemove >= 0d && elapsed > thresholdRemove)
                         {
                             repeats.RemoveAt(i);
                             if (textRepeatLog)
@@ -1056,7 +1056,7 @@ public class CIViewPopups : CIView
                     }
                     else
                     {
-                        if (!string.Equals(text, repeat.text)) continue;
+                        if (!string.Equals(text, repeat.text) && !string.Equals($"{text}x{repeat.repeats}", repeat.text)) continue;
                     }
                     
                     repeatIndex = i;
@@ -1179,10 +1179,10 @@ public class CIViewPopups : CIView
             var segment = anim.segments[i];
             int spriteIDLocal = spriteIDBase + i;
             var spriteData = typedAtlas.GetSprite(segment.sprite);
+            segments.Add(segment);
             if (spriteData == null) continue;
             spriteCollection.AddSprite(spriteIDLocal, segment.sprite, Vector3.zero, segment.size.x, segment.size.y, segment.color, segment.pivot, 0f, segment.type, segment.flip, 1f, segment.fillDirection, segment.fillInvert);
 
-            segments.Add(segment);
         }
 
         int index = -1;
@@ -1218,6 +1218,7 @@ public class CIViewPopups : CIView
             if (spriteData == null)
             {
                 Debug.LogWarning($"Failed to create sprite for character: \"{character}\"");
+                segments.Add(new PopupNestedSegment { sprite = spriteName, pivot = pivot });
                 // A missing glyph is skipped without moving offsetCurrent, so the next glyph takes
                 // its place. index has already advanced, so its ID is left unused.
                 continue;
