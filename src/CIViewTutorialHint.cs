@@ -734,8 +734,12 @@ public class CIViewTutorialHint : CIView, IViewScaled
             t.setEase(LeanTweenType.easeOutSine);
             // Frame 0 is applied right away so the full-size frame set above does not show for a
             // frame before the first tween update. With instant, the frame stays at full size
-            // while the label keeps its earlier alpha.
+            // and the label is shown at full alpha.
             AnimateReveal(0f);
+        }
+        else
+        {
+            label.alpha = 1f;
         }
     }
 
