@@ -55,7 +55,7 @@ public class CharacterSimpleHairVelocity : MonoBehaviour
 
                     // Uses last minus current, which points opposite to the motion. The length is
                     // capped at 0.1.
-                    velocityVector = Vector3.ClampMagnitude((positionLast - positionCurrent) / Time.deltaTime, velocityMaxMagnitude);
+                    velocityVector = Vector3.ClampMagnitude(positionLast - positionCurrent, velocityMaxMagnitude);
                     // This is the squared length, so the 0.001 threshold is a length of about
                     // 0.032. Below it, the material keeps its previous vector.
                     velocityVectorMagnitude  = velocityVector.sqrMagnitude;
