@@ -59,16 +59,17 @@ public class CIButton : CIBase, IViewLocalized
 		}
 		set
 		{
-			// Setting the override fires a hover event with the new value; OnHoverEvent then drops
-			// any event whose isOver differs from the override.
+			// Setting the override fires a hover event with the override value, or with the real
+			// cursor state when cleared; OnHoverEvent then drops any event whose isOver differs
+			// from the override value.
 			hoverOverride_ = value;
 			if (value)
 			{
-				OnHoverEvent(gameObject, true);
+				OnHoverEvent(gameObject, hoverOverrideValue);
 			}
 			else
 			{
-				OnHoverEvent(gameObject, false);
+				OnHoverEvent(gameObject, col != null ? UICamera.hoveredObject == col.gameObject : false);
 			}
 		}
 	}
@@ -290,6 +291,7 @@ public class CIButton : CIBase, IViewLocalized
 
 		clickAnimationInProgress = false;
 		LeanTween.cancelIfTweening(gameObject);
+		busy = false;
 
 		if (tooltipUsed)
 		{
@@ -369,7 +371,7 @@ public class CIButton : CIBase, IViewLocalized
 		}
 		if (hoverOverride)
 		{
-			if (isOver != hoverOverride)
+			if (isOver != hoverOverrideValue)
 			{
 				return;
 			}
@@ -803,10 +805,10 @@ public class CIButton : CIBase, IViewLocalized
 				}
 			}
 		}
-		// Assigning the property fires another hover event with the override flag itself as
-		// isOver.
-		this.hoverOverride = hoverOverride;
+		// Assigning the property fires another hover event with the override value, or with the
+		// real cursor state when cleared.
 		this.hoverOverrideValue = hoverOverrideValue;
+		this.hoverOverride = hoverOverride;
 	}
 
 	public void LoadTooltipFromLibrary()
