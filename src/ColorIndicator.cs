@@ -15,7 +15,10 @@ public class ColorIndicator : MonoBehaviour {
 
     void ApplyColor ()
     {
-        targetRenderer.material.SetColor("_Color", color.ToColor());
+        if (targetRenderer.material == targetRenderer.defaultMaterial)
+            targetRenderer.color = color.ToColor();
+        else
+            targetRenderer.material.SetColor("_Color", color.ToColor());
     }
 
     public void SetHue (float hue)

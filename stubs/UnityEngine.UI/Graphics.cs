@@ -16,10 +16,15 @@ namespace UnityEngine.UI
             set => m_Color = value;
         }
 
-        /// <summary>The material drawn with.</summary>
+        private static Material s_DefaultMaterial;
+
+        /// <summary>The one material shared by every graphic that has none of its own.</summary>
+        public virtual Material defaultMaterial => s_DefaultMaterial ??= new Material((Shader)null);
+
+        /// <summary>The material drawn with: the one set, else the shared default.</summary>
         public virtual Material material
         {
-            get => m_Material;
+            get => m_Material != null ? m_Material : defaultMaterial;
             set => m_Material = value;
         }
     }
