@@ -653,13 +653,13 @@ public class CombatReplayHelper : MonoBehaviour
 				{
 					Debug.LogWarning("Failed to restore pose for unit ID " + IDUtility.ToLog(combatEntity2) + " - no saved keyframe");
 				}
-				Transform transform = combatEntity2.combatView.view.transform;
-				transform.position = combatEntity2.position.v;
-				transform.rotation = combatEntity2.rotation.q;
 				bool visible = !combatEntity2.isHidden;
 				CombatView combatView2 = (combatEntity2.hasCombatView ? combatEntity2.combatView.view : null);
 				if (combatView2 != null)
 				{
+					Transform transform = combatView2.transform;
+					transform.position = combatEntity2.position.v;
+					transform.rotation = combatEntity2.rotation.q;
 					combatView2.OnVisibility(visible);
 				}
 				ProjectedCombatView projectedCombatView2 = (combatEntity2.hasProjectionView ? combatEntity2.projectionView.view : null);
@@ -860,6 +860,10 @@ public class CombatReplayHelper : MonoBehaviour
 				}
 				PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(combatEntity);
 				if (linkedPersistentEntity == null)
+				{
+					continue;
+				}
+				if (!combatEntity.hasCombatView || combatEntity.combatView.view == null)
 				{
 					continue;
 				}
