@@ -79,8 +79,8 @@ public class CombatStrikeHelper : MonoBehaviour
                 continue;
             }
 
-            // A job with firings left counts as completed only if it has a visual whose clip has
-            // ended; the visual-end check below overrides the firing check.
+            // A job counts as completed once no firings are left and, if it has a visual, its
+            // clip has ended as well.
             bool completed = job.firings == null || job.firings.Count == 0;
             if (!completed && !job.visualUsed)
             {
@@ -90,7 +90,7 @@ public class CombatStrikeHelper : MonoBehaviour
             if (job.visualUsed)
             {
                 float jobTimeEnd = job.startTime + job.visualClip.length;
-                completed = simulationTime >= jobTimeEnd;
+                completed = completed && simulationTime >= jobTimeEnd;
 
                 if (!completed)
                 {
@@ -343,7 +343,12 @@ public class CombatStrikeHelper : MonoBehaviour
 
         StrikeJob job = ins.jobsByActionID[actionID];
         ins.jobsByActionID.Remove(actionID);
-        // The job's visual is not stopped or returned to the pool here.
+        if (job.visualUsed)
+        {
+            job.visualInstance.visualHolder.SetActive(false);
+            job.visualInstance.visualLinker.Stop(false);
+            ins.ReturnVisual(job.visualInstance);
+        }
         ins.jobs.Remove(job);
     }
 
@@ -392,6 +397,22 @@ public class CombatStrikeHelper : MonoBehaviour
         var visualHolder = job.visualInstance.visualHolder;
         visualHolder.transform.rotation = startRotation * Quaternion.Euler(blueprint.visual.startRotationLocal);
         visualHolder.transform.position = startPosition + startRotation * blueprint.visual.startPositionLocal;
+
+        Quaternion rotationDelta = startRotation * Quaternion.Inverse(Quaternion.LookRotation(job.directionOrigin));
+        if (job.firings != null)
+        {
+            foreach (StrikeFiring firing in job.firings)
+            {
+                if (!firing.transformStartUsed)
+                    firing.positionStart = startPosition + rotationDelta * (firing.positionStart - job.positionOrigin);
+                firing.positionTarget = startPosition + rotationDelta * (firing.positionTarget - job.positionOrigin);
+                firing.positionStartPredicted = startPosition + rotationDelta * (firing.positionStartPredicted - job.positionOrigin);
+                firing.positionHitPredicted = startPosition + rotationDelta * (firing.positionHitPredicted - job.positionOrigin);
+                firing.directionStartPredicted = rotationDelta * firing.directionStartPredicted;
+            }
+        }
+        job.positionOrigin = startPosition;
+        job.directionOrigin = startDirection;
     }
 
     public static void AddStrikeFromAction(string blueprintKey, int actionID, float startTime, Vector3 position, Vector3 direction)
