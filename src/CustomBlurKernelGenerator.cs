@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -56,8 +57,8 @@ public class CustomBlurKernelGenerator : MonoBehaviour
 
 				final_pos += random_offset;
 
-				xcor_string += Math.Round(final_pos.x, 3).ToString() + ", ";
-				ycor_string += Math.Round(final_pos.y, 3).ToString() + ", ";
+				xcor_string += Math.Round(final_pos.x, 3).ToString(CultureInfo.InvariantCulture) + ", ";
+				ycor_string += Math.Round(final_pos.y, 3).ToString(CultureInfo.InvariantCulture) + ", ";
 
 				coordsCached.Add(final_pos);
 			}
@@ -85,7 +86,7 @@ public class CustomBlurKernelGenerator : MonoBehaviour
 		for (int x = 0; x < strengthCached.Count; x++)
 		{
 			strengthCached[x] = strengthCached[x] / max;
-			strength_string += Math.Round(strengthCached[x], 3).ToString() + ", ";
+			strength_string += Math.Round(strengthCached[x], 3).ToString(CultureInfo.InvariantCulture) + ", ";
 		}
 
 		// Cuts the trailing ", " after the last element before closing the brace.
