@@ -286,8 +286,9 @@ public class CutsceneService : MonoBehaviour
         WeatherManager.instance.SetOverrideWeather(false);
         VideoHelper.SetOccluder(false);
 
-        callbackOnEnd?.Invoke();
-        // Cleared after invoking so the callback fires at most once.
+        var callbackToInvoke = callbackOnEnd;
+        // Cleared before invoking so the callback fires at most once.
         callbackOnEnd = null;
+        callbackToInvoke?.Invoke();
     }
 }
