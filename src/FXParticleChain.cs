@@ -61,6 +61,7 @@ public class FXParticleChain : MonoBehaviour
                 light.enabled = true;
                 // The tween is tied to the light's GameObject, and its 0..1 value is remapped in
                 // AnimateLight.
+                LeanTween.cancel(light.gameObject);
                 LeanTween.value(light.gameObject, 0, 1, lightDuration)
                     .setOnUpdate(AnimateLight)
                     .setOnComplete(() =>
@@ -88,6 +89,10 @@ public class FXParticleChain : MonoBehaviour
                 if (playTime > duration)
                 {
                     Finish();
+                    if (onComplete != null)
+                    {
+                        onComplete();
+                    }
                 }
             }
         }
@@ -465,9 +470,10 @@ public class FXParticleChain : MonoBehaviour
         {
             // Stopping through here keeps a later Start from running StopAll again.
             stopOnStart = false;
-            // StopAll does not clear playing, so steps that are still waiting can start again on
-            // later frames.
+            // Finish clears playing, so steps that are still waiting do not start on later
+            // frames.
             StopAll();
+            Finish();
         }
     }
 
@@ -498,8 +504,8 @@ public class FXParticleChain : MonoBehaviour
     void OnStepComplete()
     {
         stepsFinished++;
-        // No step invokes this callback in the code here, so playing is only cleared by an
-        // explicit Finish.
+        // Each step invokes this callback when it runs past its duration, so playing is cleared
+        // once every step has completed.
         if (stepsFinished >= steps.Count)
         {
             Finish();
