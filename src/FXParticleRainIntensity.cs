@@ -19,13 +19,20 @@ public class FXParticleRainIntensity : MonoBehaviour
         // compounding.
         originalMultiplier = emissionModule.rateOverTimeMultiplier;
     }
+    void Start()
+    {
+        if (updateOn == UpdateOn.Start)
+        {
+            var emissionModule = ps.emission;
+            emissionModule.rateOverTimeMultiplier = originalMultiplier * WeatherManager.instance.GetPrecipitationIntensity();
+        }
+    }
     void OnEnable()
     {
         if (updateOn == UpdateOn.OnEnable)
         {
             var emissionModule = ps.emission;
-            // The scale is applied only when the object is enabled; Start is listed as an option
-            // but has no handler.
+            // The scale is applied here each time the object is enabled.
             emissionModule.rateOverTimeMultiplier = originalMultiplier * WeatherManager.instance.GetPrecipitationIntensity();
         }
     }
