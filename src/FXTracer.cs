@@ -34,7 +34,7 @@ public class FXTracer : MonoBehaviour
         renderers = gameObject.GetComponentsInChildren<MeshRenderer>();
         systems = gameObject.GetComponentsInChildren<ParticleSystem>();
         lights = gameObject.GetComponentsInChildren<Light>();
-        lightSettings = new List<FXLightSettings>(lights.Length);
+        if (lightSettings == null) lightSettings = new List<FXLightSettings>(lights.Length);
 
         for (i = 0; i < renderers.Length; i++)
         {
