@@ -77,7 +77,7 @@ public class FollowTarget : MonoBehaviour
 
 		if (orbital && target != null)
 		{
-			helper.position = fallbackTransform.TransformPoint(0.0f, fallbackOffset.y, 0.0f);
+			helper.position = (fallbackTransform != null ? fallbackTransform : transform).TransformPoint(0.0f, fallbackOffset.y, 0.0f);
 			Vector3 diff = helper.InverseTransformPoint(target.position);
 			// Yaw to the target in the helper's frame. The turn per frame is scaled by
 			// orbitRotationSpeed and deltaTime.
