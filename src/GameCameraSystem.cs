@@ -131,7 +131,7 @@ public class GameCameraSystem : MonoBehaviour
     {
         if (PhantomBrigade.Data.DataShortcuts.cam.disableCombatCameraHeightSensor)
         {
-            combatHeightChecking.useCameraHeightSensor = PhantomBrigade.Data.DataShortcuts.cam.disableCombatCameraHeightSensor;
+            combatHeightChecking.useCameraHeightSensor = !PhantomBrigade.Data.DataShortcuts.cam.disableCombatCameraHeightSensor;
         }
 
         if (instance == null)
