@@ -29,8 +29,8 @@ public class HQHelperBackground : MonoBehaviour
 			for (int i = 0; i < count; i++)
 			{
 				BackgroundTile tile = tilesPrimary[i];
-				// Tiles without a prefab get no instance list; AddTile can still pick one at
-				// random and would then read its missing list.
+				// Tiles without a prefab get no instance list; AddTile passes over them when it
+				// picks one at random.
 				if (tile.prefab == null) continue;
 
 				tile.instances = new List<GameObject>();
@@ -111,6 +111,10 @@ public class HQHelperBackground : MonoBehaviour
 
 		// Pick a random tile type
 		int randomIndex = Random.Range(0, tilesPrimary.Count);
+		for (int k = 0; k < tilesPrimary.Count && tilesPrimary[randomIndex].prefab == null; k++)
+		{
+			randomIndex = (randomIndex + 1) % tilesPrimary.Count;
+		}
 		BackgroundTile tile = tilesPrimary[randomIndex];
 		
 		// Find the first inactive instance for this tile and use that
