@@ -56,7 +56,7 @@ public class HQHelperRoot : MonoBehaviour
         this.helperVehicleVisuals.SetAlarmStatus(false);
         helperEnvironment.gameObject.SetActive(activeLast && !environmentIsVirtual);
 
-        this.helperNPC = this.helperVehicleAnimation.GetComponentInChildren<CrawlerStateRelay>();
+        this.helperNPC = this.helperVehicleAnimation.GetComponentInChildren<CrawlerStateRelay>(true);
 
         CIViewBaseLoadoutSidebar.ins.OnEnvironmentMode(environmentIsVirtual);
     }
