@@ -191,7 +191,7 @@ public class HQHelperUnitVisualBriefing : MonoBehaviour
 		{
 			UnitLink unitLink = links[i];
 			unitLink.visualManager.ClearAllVisuals();
-			unitLink.mIndex = i;
+			unitLink.mIndex = i % idleCycleOffset.Length;
 		}
 	}
 
