@@ -182,6 +182,7 @@ public class IntermittentWorldSpaceParticleReplayTest : MonoBehaviour
         visual.localPosition = stepZero.position;
         visual.localRotation = stepZero.rotation;
         // Restart clears all particles, so each call replays from zero at step 0's pose.
+        system_emission.enabled = stepZero.emit;
         system.Simulate(0, true, true);
 
         // Replays steps 1 through presimulatedIndexFrom, one interval each, which ends at
