@@ -19,7 +19,7 @@ public class MainCamera : MonoBehaviour
 	public static Camera Instance
     {
         // Falls back to Camera.main when no camera has registered.
-        get { return m_camera ?? Camera.main; }
+        get { return m_camera != null ? m_camera : Camera.main; }
     }
     #endregion
 
