@@ -18,8 +18,8 @@ public static class OverworldTimeUtility
     {
         // Minutes are taken from the full time, then reduced modulo 60: 2.75 hours gives 165 % 60
         // = 45, shown as "02:45".
-        float minutes = time * 60f;
-        int hours = Mathf.FloorToInt(time);
+        float minutes = Mathf.Round(time * 60f);
+        int hours = Mathf.FloorToInt(minutes / 60f);
         minutes %= 60f;
 
         timeBuilder.Clear();
