@@ -136,7 +136,7 @@ namespace Pathfinding
 
                 // A constrained candidate must be closer than the current one, within the distance
                 // limit, and accepted by Suitable.
-                if (constraint == null || dist < minConstDist && dist < maxDistSqr && constraint.Suitable(node))
+                if (dist < minConstDist && dist < maxDistSqr && (constraint == null || constraint.Suitable(node)))
                 {
                     minConstDist = dist;
                     minConstNode = node;
