@@ -76,6 +76,23 @@ namespace Tests.AI
             // A retreat within one step's cost from (1,1,0) ends at the place costliest to reach from the origin.
             table.GetRetreatPath(At(1, 1, 0), service.GetNodeIndexClosestTo(At(1, 1, 0)).GetNodeIndex(), path, 10);
             Assert.Equal(At(0, 1, 0), path.Single().m_toNode.GetPosition());
+
+            // A retreating dash from (2,1,0) climbs the costs step by step to the far corner.
+            Assert.True(table.GetFastForwardPos(At(2, 1, 0), service.GetNodeIndexClosestTo(At(2, 1, 0)).GetNodeIndex(), 0f, 100f, true, out var dashEnd));
+            Assert.Equal(At(0, 1, 1), dashEnd);
+        }
+
+        [Fact]
+        public void CostTableAskedToFinishAtOnceIsCompleteOnALargeArea()
+        {
+            // 150 x 150 places take more than one batch of 10000 queue steps.
+            AIPlanningTests.Floor(150, 150);
+            var service = AINavigationService.ins;
+            service.InvalidateTerrain();
+            var origin = At(0, 1, 0);
+
+            Assert.Equal(AINavigationService.RequestStatus.Success, service.RequestCostGraph(origin, false, true));
+            Assert.Equal(149u * 14u, Cost(service.GetCostGraph(origin, false), At(149, 1, 149)));
         }
     }
 }

@@ -118,7 +118,7 @@ namespace PhantomBrigade.AI
             // as their cost.
             ProcessingComplete = m_queue.Count <= 0;
             
-            return true;
+            return ProcessingComplete;
         }
 
         public void ProcessUntilComplete()
@@ -170,14 +170,14 @@ namespace PhantomBrigade.AI
                     AreaNavLink nextLink = null;
                     // Starting at int.MaxValue means that, when advancing, an unreached neighbour
                     // (uint.MaxValue) is never picked.
-                    uint        nextCost = (uint)int.MaxValue;
+                    uint        nextCost = p_retreat ? 0u : (uint)int.MaxValue;
                     foreach (AreaNavLink link in links)
                     {
                         bool walkable = !m_restrictMovement || link.type == AreaNavLinkType.Horizontal || link.type == AreaNavLinkType.Diagonal;
                         if (walkable)
                         {
                             if (p_retreat == false && m_costs[link.destinationIndex] < nextCost || 
-                                p_retreat == true && m_costs[link.destinationIndex] > nextCost)
+                                p_retreat == true && m_costs[link.destinationIndex] > nextCost && m_costs[link.destinationIndex] != uint.MaxValue)
                             {
                                 nextLink = link;
                                 nextCost = m_costs[link.destinationIndex];
