@@ -174,9 +174,11 @@ namespace Tests.AI
             {
                 systems.Execute();
                 Plan(systems);
-                // One side is off the floor, so it goes to the other, then back across as the bearing turns.
+                // One side is off the floor, so it goes to the other, then back across as the bearing turns, and on
+                // to and fro for the whole turn (each run of the node may swap sides again): 30 metres at its speed of 6.
                 var move = contexts.action.GetEntitiesWithActionOwner(ai.combat.id.id).Single(a => a.dataKeyAction.s == "ai_move");
-                Assert.Equal(new[] { At(0, 0), At(0, 1), At(0, 2), At(0, 1), At(0, 0) }, move.movementPath.points);
+                Assert.Equal(new[] { At(0, 0), At(0, 1), At(0, 2), At(0, 1), At(0, 0), At(0, 1), At(0, 2), At(0, 1), At(0, 0), At(0, 1), At(0, 2) },
+                    move.movementPath.points);
             }
             finally
             {

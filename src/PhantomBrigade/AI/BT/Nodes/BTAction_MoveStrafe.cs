@@ -74,8 +74,8 @@ namespace PhantomBrigade.AI.BT.Nodes
         private Vector3 m_leftTargetPos;
         private Vector3 m_rightTargetPos;
         /// <summary>
-        /// Instance fields rather than per-entity state, so the chosen side and the single-swap
-        /// permission carry over between runs and are shared by every entity using this node.
+        /// Instance fields rather than per-entity state, so the chosen side carries over between
+        /// runs, and both fields are shared by every entity using this node.
         /// </summary>
         private bool canSwapOrientations = true;
         private bool useRight;
@@ -164,6 +164,7 @@ namespace PhantomBrigade.AI.BT.Nodes
             // MaxValue stands for "no limit yet"; the first pass around blockers replaces it with
             // the starting node's cost.
             m_currentState.m_successThreshold = uint.MaxValue;
+            canSwapOrientations = true;
         }
 
         protected override BTStatus OnUpdate(AIEntity p_myEntity)
