@@ -163,8 +163,8 @@ namespace PhantomBrigade.AI
                 targetInfo.stats[(int) StatType.PrimaryAttackFalloff],
                 targetInfo.stats[(int) StatType.SecondaryAttackFalloff]);
 
-            var fromCenterOffset = UnitUtilities.GetCenterOffset(aiCombatEnt);
-            var toCenterOffset = UnitUtilities.GetCenterOffset(tgtCombatEnt);
+            var fromCenterOffset = UnitUtilities.OffsetUsingCenter(aiCombatEnt.position.v, aiCombatEnt);
+            var toCenterOffset = UnitUtilities.OffsetUsingCenter(tgtCombatEnt.position.v, tgtCombatEnt);
             // Linecast returns true when environment geometry blocks the line, so a blocked line
             // scores -1 and a clear one scores 1.
             bool hasLOS = Physics.Linecast(fromCenterOffset, toCenterOffset, LayerMasks.environmentMask);

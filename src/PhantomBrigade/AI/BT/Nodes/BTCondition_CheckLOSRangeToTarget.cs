@@ -55,7 +55,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 
 			m_plannedPositionGroup.GetEntities(m_plannedPositionEnts);
 			var plannedPositionUnit = UnitUtilities.OffsetUsingCenter(AIUtility.GetPlannedPosition(p_myEntity), combat);
-			var target2Offset = UnitUtilities.GetCenterOffset(target);
+			var target2Offset = UnitUtilities.OffsetUsingCenter(target.position.v, target);
 
 			// Unlike the range checks, result.distance is a plain distance, so the threshold is
 			// not squared.
