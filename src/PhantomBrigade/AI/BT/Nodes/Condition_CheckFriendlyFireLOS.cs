@@ -62,7 +62,7 @@ namespace PhantomBrigade.AI.BT.Nodes
 			// Both ends are shifted to unit centres so the line runs body to body rather than
 			// between ground points.
 			var plannedPositionUnit = UnitUtilities.OffsetUsingCenter(AIUtility.GetPlannedPosition(p_myEntity), combat);
-			var target2Offset = UnitUtilities.GetCenterOffset(target);
+			var target2Offset = UnitUtilities.OffsetUsingCenter(target.position.v, target);
 			var declaredFriendlyFireLOSAllyData = AIUtility.TestPlannedPositionLOS(m_plannedPositionEnts, p_myEntity, plannedPositionUnit, target2Offset);
 			// Cleared so the static buffer holds no entity references between ticks.
 			m_plannedPositionEnts.Clear();
