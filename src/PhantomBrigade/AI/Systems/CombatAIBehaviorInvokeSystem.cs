@@ -684,9 +684,8 @@ namespace PhantomBrigade.AI.Systems
                     continue;
 
                 var radius = dataBlueprint.aiCollisionRadius;
-                // The player radius is added to the running minimum distance, so it grows with
-                // each player unit reached in the loop.
-                p_minDist += radius;
+                // The player radius is added to the minimum distance for this unit only.
+                var minDist = p_minDist + radius;
 
                 // Cheap AABB check before doing more calcs
                 var bounds = new Bounds(combatEntity.position.v, Vector3.zero);
@@ -696,9 +695,9 @@ namespace PhantomBrigade.AI.Systems
                     // Delta is all that matters since everything is relative to the unit's start position
                     var deltaFrom = p_plannedMove.m_from - combatEntity.position.v;
                     var deltaTo = p_plannedMove.m_to - combatEntity.position.v;
-                    // Returns the first overlapping player unit's result without checking the
-                    // rest.
-                    return TestDeltasCollide(deltaFrom, deltaTo, p_minDist, p_allowPastCollisions);
+                    // Any colliding player unit ends the search; otherwise the rest are checked.
+                    if (TestDeltasCollide(deltaFrom, deltaTo, minDist, p_allowPastCollisions))
+                        return true;
                 }
             }
 
