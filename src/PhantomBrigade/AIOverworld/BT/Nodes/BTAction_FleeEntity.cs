@@ -41,7 +41,7 @@ namespace PhantomBrigade.AIOverworld.BT.Nodes {
         Vector3 GetFleePosition(Vector3 chaserPosition, Vector3 selfPosition, Dictionary<string, float> floatData, OverworldEntity self) {
             var dataKey = "rotation_direction";
 
-            Vector3 resultDirection = Vector3.zero;
+            Vector3 resultDirection = selfPosition - Utilities.GetDirection(selfPosition, chaserPosition).Flatten() * 20;
             bool hasFoundDirection = false;
 
             bool isNegative = false;
@@ -59,6 +59,7 @@ namespace PhantomBrigade.AIOverworld.BT.Nodes {
             // bounded.
             while (!hasFoundDirection) {
                 if (Mathf.Abs(directionModifier) >= 180) {
+                    directionModifier = 0;
                     break;
                 }
 
@@ -76,9 +77,8 @@ namespace PhantomBrigade.AIOverworld.BT.Nodes {
                     break;
                 }
 
-                // Rotation is applied about the world origin to an absolute position, not to a
-                // direction.
-                resultDirection = Quaternion.Euler(0, directionModifier, 0) * resultDirection;
+                // Rotation is applied to the flee direction, then offset from the unit's position.
+                resultDirection = selfPosition + Quaternion.Euler(0, directionModifier, 0) * (-initialDirection * 20);
                 var provinceKeyAtNewEntity = DataHelperProvince.GetProvinceKeyAtEntity(self);
                 isAbleToMove = !string.Equals(provinceKeyAtNewEntity, "empty");
 
