@@ -150,6 +150,14 @@ namespace PhantomBrigade
                     // Both ends are added here because no earlier point has been written to the
                     // output; later segments add only their end point.
                     outputPoints.Add(p1);
+                    if (lengthEndPreviousSegment > pathLengthAccumulated)
+                    {
+                        Vector3 p2Remaining = Vector3.Lerp(p1, p2, (pathLengthAccumulated - lengthStartCurrentSegment) / stepLength);
+                        outputPoints.Add(p2Remaining);
+                        outputLinks.Add(stepLink);
+                        outputLength += Vector3.Distance(p1, p2Remaining);
+                        break;
+                    }
                     outputPoints.Add(p2);
                     outputLinks.Add(stepLink);
                     outputLength += stepLength;
