@@ -608,8 +608,12 @@ namespace PhantomBrigade
         public static void CombatStart(PersistentEntity combatSitePersistent, OverworldEntity combatSiteOverworld, 
             string scenarioKey, string areaKey)
         {
-            // This has no analytics-enabled check of its own, so all of the gathering below runs
-            // even when analytics is off; only the upload itself is skipped.
+            // When analytics is off, nothing below is gathered or uploaded.
+            if (!IsAnalyticsEnabled())
+            {
+                return;
+            }
+            
             PersistentContext persistentContext = Contexts.sharedInstance.persistent;
             OverworldEntity playerBase = IDUtility.playerBaseOverworld;
 
