@@ -981,7 +981,7 @@ namespace PhantomBrigade.Combat
                     // loops.
                     if (pmcCone.loops == null || pmcCone.loops.Count != 3)
                     {
-                        pmcCone.loops = new List<ProceduralMeshCircular.MeshLoop>(new ProceduralMeshCircular.MeshLoop[3]);
+                        pmcCone.loops = new List<ProceduralMeshCircular.MeshLoop> { new ProceduralMeshCircular.MeshLoop(), new ProceduralMeshCircular.MeshLoop(), new ProceduralMeshCircular.MeshLoop() };
                     }
 
                     bool rebuildNeeded = false;
@@ -1050,7 +1050,7 @@ namespace PhantomBrigade.Combat
                     // The ring uses a single loop spanning only the optimal band.
                     if (pmcRing.loops == null || pmcRing.loops.Count != 1)
                     {
-                        pmcRing.loops = new List<ProceduralMeshCircular.MeshLoop>(new ProceduralMeshCircular.MeshLoop[1]);
+                        pmcRing.loops = new List<ProceduralMeshCircular.MeshLoop> { new ProceduralMeshCircular.MeshLoop() };
                     }
 
                     bool rebuildNeeded = false;
@@ -1152,7 +1152,7 @@ namespace PhantomBrigade.Combat
             var sourcePosFlat = sourcePosition + forwardFlat * 2f;
 
             var target = ins.FilterMarkers(ins.markersUnits, targetUnitID);
-            if (target.Count > 0)
+            if (targetUnitID != -99 && target.Count > 0)
             {
                 for (int i = 0; i < target.Count; i++)
                 {
