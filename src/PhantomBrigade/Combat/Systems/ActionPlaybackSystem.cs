@@ -848,7 +848,7 @@ namespace PhantomBrigade.Combat.Systems
                     }
 
                     var dirPrevFlat = UtilityVector3.FlattenAndNormalize(unitCombat.previousRotation.q * Vector3.forward);
-                    var dirCurrentFlat = UtilityVector3.FlattenAndNormalize(unitCombat.rotation.q * Vector3.forward);
+                    var dirCurrentFlat = UtilityVector3.FlattenAndNormalize(rotationTarget * Vector3.forward);
                     // Yaw rate in degrees per second, taken from the previous and current flat
                     // facing.
                     float angularVelocity = Vector3.SignedAngle(dirPrevFlat, dirCurrentFlat, Vector3.up) / deltaTime;
@@ -1010,7 +1010,7 @@ namespace PhantomBrigade.Combat.Systems
                     continue;
                 
                 var attacker = IDUtility.GetCombatEntity(action.actionOwner.combatID);
-                if (attacker.isCrashing)
+                if (attacker == null || attacker.isCrashing)
                     continue;
 
                 var attackerPersistent = IDUtility.GetLinkedPersistentEntity(attacker);
@@ -1179,7 +1179,7 @@ namespace PhantomBrigade.Combat.Systems
                     continue;
 
                 var attacker = IDUtility.GetCombatEntity(action.actionOwner.combatID);
-                if (attacker.isCrashing)
+                if (attacker == null || attacker.isCrashing)
                     continue;
 
                 var attackerPersistent = IDUtility.GetLinkedPersistentEntity(attacker);
@@ -2224,7 +2224,7 @@ namespace PhantomBrigade.Combat.Systems
                 float transitionOutRemaining = actionTimeEnd - transitionTime - currentTime;
 
                 float lerpIn = Mathf.Clamp01(transitionInFromCurrent / transitionTime);
-                float lerpOut = 1f - Mathf.Clamp01(transitionOutRemaining / transitionTime);
+                float lerpOut = Mathf.Clamp01(transitionOutRemaining / transitionTime);
                 result = lerpIn * lerpOut;
 
                 result = 1f - result;
