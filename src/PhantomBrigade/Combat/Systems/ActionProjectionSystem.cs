@@ -25,6 +25,7 @@ namespace PhantomBrigade.Combat.Systems {
         /// </summary>
         public class ActionProjectionSystem : ReactiveSystem<CombatEntity>, IExecuteSystem {
             readonly HashSet<int> unitsWithAttackUI = new HashSet<int>();
+            readonly HashSet<int> unitsWithVisibleGhost = new HashSet<int>();
             /// <summary>
             /// Set whenever the prediction target is written. It is used to notice that the target
             /// has not been updated for a while.
@@ -199,6 +200,7 @@ namespace PhantomBrigade.Combat.Systems {
                 bool projectedMultipleTurns = timeNew > (turnPassed + turnLength);
                 
                 unitsWithAttackUI.Clear();
+                unitsWithVisibleGhost.Clear();
 
                 if (input.combatUIMode.e == CombatUIModes.Time_Placement)
                 {
@@ -326,6 +328,7 @@ namespace PhantomBrigade.Combat.Systems {
                         var projectionView = entityUnit.projectionView.view;
 
                         projectionView.OnVisibility(visible);
+                        if (visible) unitsWithVisibleGhost.Add(entityUnit.id.id);
 
                         if (visible)
                         {
@@ -707,7 +710,7 @@ namespace PhantomBrigade.Combat.Systems {
                     
                     // Applied after the collision pass so that the collision magnitude tints the
                     // ghost.
-                    view.OnVisibility(true);
+                    view.OnVisibility(unitsWithVisibleGhost.Contains(unit1.id.id));
                     UnitVisualUtility.UpdateProjection(view.visualManager, timeProjectionBase * timeProjectionMagnitude, magnitudeMax);
                 }
 
@@ -872,8 +875,12 @@ namespace PhantomBrigade.Combat.Systems {
 
                 float timeStart = action.startTime.f;
                 // Actions that have not started by the preview time have nothing to draw, and
-                // their previous drawing is left as it is.
-                if (timeStart >= time) return;
+                // their previous drawing is cleared.
+                if (timeStart >= time)
+                {
+                    ShapesDrawer.ClearByID($"act_{action.id.id}");
+                    return;
+                }
 
                 if (subsystemBlueprint.activationProcessed == null) return;
 
