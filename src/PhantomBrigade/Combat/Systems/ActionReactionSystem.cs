@@ -158,14 +158,14 @@ namespace PhantomBrigade.Combat.Systems
 
                 if (r.hasReactionDependencyFunctions)
                 {
-                    // The dependency functions are appended to any timed functions the reaction
+                    // The dependency functions are appended to any timed functions the action
                     // already has, rather than replacing them.
-                    var functionList = r.hasFunctionsTimed ? r.functionsTimed.list : new List<FunctionTimed>(r.reactionDependencyFunctions.list.Count);
+                    var functionList = action.hasFunctionsTimed ? action.functionsTimed.list : new List<FunctionTimed>(r.reactionDependencyFunctions.list.Count);
                     foreach (var function in r.reactionDependencyFunctions.list)
                     {
                         functionList.Add(function);
                     }
-                    r.ReplaceFunctionsTimed(functionList);
+                    action.ReplaceFunctionsTimed(functionList);
                 }
 
                 if (unitRangeCheck != null)
