@@ -90,5 +90,21 @@ namespace Tests.Combat
             Assert.Equal(0.4f, unit.persistent.unitBarrierRepairCharges.amount, 4);
             Assert.True(unit.combat.isBarrierRegenerating);
         }
+
+        [Fact]
+        public void InUnlimitedRepairModeBarrierRegeneratesWithoutRepairCharges()
+        {
+            using var unit = new CombatUnit("mech", new Dictionary<string, float> { ["barrier_regeneration"] = 0.1f }, ("core", 100f, 100f, 1));
+            unit.Simulation("unlimitedRepairMode: true\nrepairCombatBarrierLimit: 1\n");
+            var system = new BarrierRegenerationSystem(CombatUnit.Contexts);
+            var core = unit.parts["core"];
+            unit.persistent.isUnitDeployed = true;
+            core.ReplaceBarrierNormalized(0.5f);
+            unit.combat.isBarrierDamaged = true;
+
+            Step(system, 1f, 1f);
+            Assert.Equal(0.6f, core.barrierNormalized.f, 4);
+            Assert.True(unit.combat.isBarrierRegenerating);
+        }
     }
 }

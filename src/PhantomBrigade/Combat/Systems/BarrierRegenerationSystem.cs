@@ -136,8 +136,11 @@ namespace PhantomBrigade.Combat.Systems
 				// This equals repairAbsolute, so the full possible amount is drained even when
 				// parts needed less.
 				float barrierChargesAfter = barrierRepairCurrent - repairValue * repairNeeded;
-				var charges = personEntity.unitBarrierRepairCharges;
-				personEntity.ReplaceUnitBarrierRepairCharges (barrierChargesAfter, charges.max, charges.costMultiplier);
+				if (personEntity.hasUnitBarrierRepairCharges)
+				{
+					var charges = personEntity.unitBarrierRepairCharges;
+					personEntity.ReplaceUnitBarrierRepairCharges (barrierChargesAfter, charges.max, charges.costMultiplier);
+				}
 
 				if (partsWithBarrierDamaged.Count == 0)
 				{
