@@ -265,7 +265,7 @@ namespace PhantomBrigade.Combat.Systems
                         // Units in the same composite as the owner are passed through without
                         // damage.
                         bool sameCompositeAsOwner = 
-                            eligibleForPersistentDamage && ownerEnt.hasUnitCompositeLink && 
+                            eligibleForPersistentDamage && ownerEnt != null && ownerEnt.hasUnitCompositeLink && 
                             ownerEnt.unitCompositeLink.compositeInstanceKey == hitEnt.unitCompositeLink.compositeInstanceKey;
 
                         if (sameCompositeAsOwner)
@@ -282,7 +282,7 @@ namespace PhantomBrigade.Combat.Systems
                             bool isCollidedEntityFriendly = CombatUIUtility.IsUnitFriendly(IDUtility.GetLinkedPersistentEntity(hitEnt));
                             // The faction of the first unit hit is recorded once per beam and
                             // later read by the achievement check.
-                            beamEnt.AddUnitHit(ownerPersistentEnt.id.id, isCollidedEntityFriendly);
+                            beamEnt.AddUnitHit(ownerPersistentEnt != null ? ownerPersistentEnt.id.id : -99, isCollidedEntityFriendly);
                         }
 
                         // Process deflection and reflection for this hit event
@@ -396,7 +396,7 @@ namespace PhantomBrigade.Combat.Systems
 
                                 var oldQuat = Quaternion.LookRotation((targetPos - hitPoint).normalized);
                                 var newQuat = Quaternion.LookRotation(beamHitVector);
-                                float limitDegrees = beamEnt.beamStats.reflectionAngleLimit;
+                                float limitDegrees = beamEnt.hasBeamStats ? beamEnt.beamStats.reflectionAngleLimit : beamStatsDefault.reflectionAngleLimit;
                                 // The redirect turns from the incoming direction toward the target
                                 // by at most limitDegrees.
                                 var resultQuat = Quaternion.RotateTowards(newQuat, oldQuat, limitDegrees);
