@@ -106,10 +106,11 @@ namespace PhantomBrigade.Combat.Systems
                         instance.fxHelperBeam.SetScale(scaleLocal);
 
                         float finishTime = (projection.endPt - projection.startPt).magnitude / beamEnt.beamStats.weaponProjectileSpeed;
-                        // Time alive minus the time needed to travel the full length, clamped to
-                        // 0..1. Example: length 50 at speed 500 gives 0.1 s, so at 0.6 s alive the
+                        // Time alive divided by the time needed to travel the full length, clamped to
+                        // 0..1. Example: length 50 at speed 500 gives 0.1 s, so at 0.05 s alive the
                         // extension is 0.5. With no creation time it is fully extended.
-                        float currentExtension = Mathf.Clamp01((beamEnt.hasCreationTime ? currentTime - beamEnt.creationTime.f : float.MaxValue) - finishTime);
+                        float timeAlive = beamEnt.hasCreationTime ? currentTime - beamEnt.creationTime.f : float.MaxValue;
+                        float currentExtension = finishTime > 0f ? Mathf.Clamp01(timeAlive / finishTime) : 1f;
                         instance.fxHelperBeam.SetExtension(currentExtension);
 
                         // A start point at the origin is taken as not yet set, so the replay is
