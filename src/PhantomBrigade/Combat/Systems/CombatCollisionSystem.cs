@@ -107,10 +107,12 @@ namespace PhantomBrigade.Combat.Systems {
 
             if (collisionEvent.hasSourceEntity) {
                 var sourceUnit = IDUtility.GetLinkedPersistentEntity(IDUtility.GetCombatEntity(collisionEvent.sourceEntity.combatID));
-                bool sourceUnitFriendly = CombatUIUtility.IsUnitFriendly(unitPersistentEntity);
-                // The unit-hit record is written before the self-hit checks below, so it is set
-                // even when the hit is then ignored.
-                projectile.ReplaceUnitHit(sourceUnit.id.id, sourceUnitFriendly);
+                if (sourceUnit != null) {
+                    bool sourceUnitFriendly = CombatUIUtility.IsUnitFriendly(unitPersistentEntity);
+                    // The unit-hit record is written before the self-hit checks below, so it is set
+                    // even when the hit is then ignored.
+                    projectile.ReplaceUnitHit(sourceUnit.id.id, sourceUnitFriendly);
+                }
             }
 
             // Prevent self-destructing projectiles
@@ -527,8 +529,8 @@ namespace PhantomBrigade.Combat.Systems {
 
         /// <summary>
         /// Builds a contact damage event for the hit entity. Concussion, heat, stagger and buildup
-        /// are scaled by falloff. Ricochet events also use the ricochet scalar for concussion, heat
-        /// and stagger. Direct damage instead uses the collision damage scale and falloff and is
+        /// are scaled by falloff. Ricochet events also use the ricochet scalar for concussion, heat,
+        /// stagger and direct damage. Direct damage also uses the collision damage scale and falloff and is
         /// never negative.
         /// </summary>
         private CombatEntity CreateDamageEventFromProjectile(CombatEntity collisionEvent, CombatEntity projectile, CombatEntity damagedEntity, float damageFalloff, bool ricochet, bool normalized) {
@@ -564,7 +566,7 @@ namespace PhantomBrigade.Combat.Systems {
             if (projectile.hasInflictedDamage) {
                 float damageScale = collisionEvent.hasCollisionDamageScale ? collisionEvent.collisionDamageScale.f : 1f;
 
-                float inflictedDamage = Mathf.Max(0f, projectile.inflictedDamage.f * damageScale * damageFalloff);
+                float inflictedDamage = Mathf.Max(0f, projectile.inflictedDamage.f * damageScale * damageFalloff * ricochetRescale);
                 damageEvent.AddInflictedDamage(inflictedDamage);
             }
 
