@@ -118,12 +118,15 @@ namespace PhantomBrigade.Combat.Systems
                                         entity.ReplaceVelocity(addtional2);
                                     }
                                     entity.ReplaceAngularVelocity(Vector3.zero);
+                                    lastAngularVelocity = Vector3.zero;
                                     targetPosition = Vector3.MoveTowards( entity.position.v,groundPoint,entity.velocity.v.magnitude * deltaTime);
                                 }
                                 else
                                 {
                                     entity.ReplaceVelocity(Vector3.zero);
                                     entity.ReplaceAngularVelocity(Vector3.zero);
+                                    addtionalVelocity = Vector3.zero;
+                                    lastAngularVelocity = Vector3.zero;
                                     targetPosition = entity.position.v;
                                 }
                             }
