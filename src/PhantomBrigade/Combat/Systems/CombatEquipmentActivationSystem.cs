@@ -41,7 +41,7 @@ namespace PhantomBrigade.Combat.Systems
                 CombatEntity unitCombat = IDUtility.GetLinkedCombatEntity(unit);
                 // Units without a combat view have no transform to attach sound to, so they are
                 // skipped.
-                if (!unitCombat.hasCombatView)
+                if (unitCombat == null || !unitCombat.hasCombatView)
                     continue;
 
                 // The sound data comes from the subsystem referenced by
