@@ -112,7 +112,7 @@ namespace PhantomBrigade.Combat.Systems
                         Debug.Log("\nhitForce: " + hitForce);
                     }
 
-                    if (!hitVectorInterpolatedMech.magnitude.RoughlyEqual(0f))
+                    if (av.hitReaction != null && !hitVectorInterpolatedMech.magnitude.RoughlyEqual(0f))
                     {
                         // Physical hit reaction is only triggered while some hit vector remains.
                         av.hitReaction.Hit(av.damageCollider, av.hitDirection * hitForce, av.hitPosition);
