@@ -528,6 +528,7 @@ namespace PhantomBrigade.Combat.Systems
             Time.timeScale = combat.hasSimulationTimeScale ? combat.simulationTimeScale.f : DataShortcuts.sim.timeScaleMain;
             AudioUtility.CreateAudioSyncUpdate("time_scale", Time.timeScale);
             coroutine = null;
+            shotCurrent = null;
             combat.isScenarioIntroInProgress = false;
 
             if (CIViewCombatComms.AreCommsScheduled())
