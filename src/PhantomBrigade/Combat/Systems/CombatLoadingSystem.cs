@@ -45,7 +45,7 @@ namespace PhantomBrigade.Combat.Systems
             var scenario = ScenarioUtility.GetCurrentScenario(true);
             var area = DataMultiLinker<DataContainerCombatArea>.GetEntry(persistent.combatAreaKey.s, true);
 
-            Debug.Log("Standard combat loading routine | Scenario " + scenario.key + ", area " + area.key);
+            Debug.Log("Standard combat loading routine | Scenario " + scenario?.key + ", area " + area?.key);
 
             CIViewPauseRoot.ins.TryExit();
 
@@ -142,7 +142,7 @@ namespace PhantomBrigade.Combat.Systems
             var scenario = ScenarioUtility.GetCurrentScenario(true);
             var area = DataMultiLinker<DataContainerCombatArea>.GetEntry(persistentContext.combatAreaKey.s, true);
 
-            Debug.Log("Forced combat loading routine | Scenario " + scenario.key + ", area " + area.key);
+            Debug.Log("Forced combat loading routine | Scenario " + scenario?.key + ", area " + area?.key);
 
             LoadEnvironment(scenario, area, false, out var success);
             if (!success)
