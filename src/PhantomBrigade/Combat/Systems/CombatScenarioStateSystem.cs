@@ -170,7 +170,7 @@ namespace PhantomBrigade.Combat.Systems
             {
                 // The linked list is static and outlives this call: it is handed to
                 // TryTriggeringState in Execute, so it must reflect only the state being
-                // evaluated. It is cleared only when this state has a linked check.
+                // evaluated. Execute also clears it before each state is evaluated.
                 unitsCombatLinked.Clear();
                 var unitCheckLinked = stateDefinition.unitCheckLinked;
                 if (unitCheckLinked.locationOccupied != null && location == null)
@@ -384,6 +384,7 @@ namespace PhantomBrigade.Combat.Systems
                     // Check if previous state value corresponds to new state value
 
                     bool valueCurrent = stateValues[key];
+                    unitsCombatLinked.Clear();
                     // Later states in the evaluation order see values already updated above, so
                     // evaluation order affects results.
                     var statePass = IsStateTrue(key, state, scopeMetadata, stateValues);
