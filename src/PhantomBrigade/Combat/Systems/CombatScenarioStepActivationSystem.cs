@@ -44,6 +44,8 @@ namespace PhantomBrigade.Combat.Systems
 			Debug.LogWarning ("Responding to current step changing to " + combat.scenarioStepCurrent.s);
 
 			ScenarioUtility.GetCurrentScenarioAndStep (out var step);
+			if (step == null)
+				return;
 
 			// A step whose outcome is instant, or that has no outcome, may play its start cutscene
 			// first, with activation run as the video's callback. A step with a non-instant
@@ -144,8 +146,9 @@ namespace PhantomBrigade.Combat.Systems
 			if (step.retreat != null)
 			{
 				Debug.Log (step.retreat.GetReport ());
-				// Every retreat state key in the scenario is marked out of scope here, but the
-				// Clear below discards those entries before they are applied.
+				// Every retreat state key in the scenario is marked out of scope here, and these
+				// entries are applied together with the current step's retreat state below.
+				stateScopeChangesRetreat.Clear ();
 				foreach (var kvpStepKey in scenario.stepsProc)
 				{
 					var stepSync = kvpStepKey.Value;
@@ -158,7 +161,6 @@ namespace PhantomBrigade.Combat.Systems
 					}
 				}
 
-				stateScopeChangesRetreat.Clear ();
 				// Only the current step's retreat state ends up in scope, together with its value
 				// when the step sets one.
 				stateScopeChangesRetreat[step.retreat.stateKey] = true;
