@@ -56,14 +56,13 @@ namespace PhantomBrigade.Combat.Systems
                     continue;
                 
                 CombatEntity combatEntity = IDUtility.GetLinkedCombatEntity(eventEntity);
-                // Hidden units and units with no view get no effects, since debris needs a visible
+                // Hidden units and units with no view get no debris, since debris needs a visible
                 // core position to spawn from.
-                if (combatEntity == null || combatEntity.isDestroyed || !combatEntity.hasCombatView || combatEntity.isHidden)
+                if (combatEntity == null || combatEntity.isDestroyed)
                     continue;
 
-                var combatView = combatEntity.combatView.view;
-                if (combatView == null || combatView.gameObject == null)
-                    continue;
+                var combatView = !combatEntity.hasCombatView || combatEntity.isHidden ? null : combatEntity.combatView.view;
+                bool viewValid = combatView != null && combatView.gameObject != null;
                 
                 DataContainerUnitBlueprint dataBP = eventEntity.hasDataLinkUnitBlueprint ? eventEntity.dataLinkUnitBlueprint.data : null;
                 if (dataBP != null)
@@ -71,7 +70,7 @@ namespace PhantomBrigade.Combat.Systems
                     DataBlockUnitDestructionFragments destructionFragmentData = dataBP.destructionFragments;
                     // Fragments need a positive count, a positive lifetime and a subsystem key.
                     // Any one missing skips the debris but not the destruction functions.
-                    if (destructionFragmentData != null && destructionFragmentData.count > 0 && destructionFragmentData.lifetime > 0f && !string.IsNullOrEmpty(destructionFragmentData.key))
+                    if (viewValid && destructionFragmentData != null && destructionFragmentData.count > 0 && destructionFragmentData.lifetime > 0f && !string.IsNullOrEmpty(destructionFragmentData.key))
                     {
                         DataContainerSubsystem fragmentContainerData = DataMultiLinker<DataContainerSubsystem>.GetEntry(destructionFragmentData.key);
                         if (fragmentContainerData != null && fragmentContainerData.projectileProcessed != null)
