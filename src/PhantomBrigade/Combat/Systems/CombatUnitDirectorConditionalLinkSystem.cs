@@ -57,9 +57,9 @@ namespace PhantomBrigade.Combat.Systems
 
         protected override bool Filter(CombatEntity entity)
         {
-            // Every collected entity is processed, including ones destroyed since collection;
-            // Execute guards on the persistent link and blueprint instead.
-            return true;
+            // Only entities still flagged, not destroyed, and still holding their composite link
+            // and root are processed.
+            return entity.isUnitCompositeLinkRefresh && !entity.isDestroyed && entity.hasUnitCompositeLink && entity.hasUnitCompositeRoot;
         }
         #endregion
 
