@@ -194,11 +194,13 @@ namespace PhantomBrigade.Combat.Systems
             var pointList = points;
             int pointCount = pointList.Count;
 
-            // An out-of-range stored index returns before the state write at the end, so the
-            // stored index stays unchanged and this check repeats next turn.
+            // An out-of-range stored index is reset to 0 and stored before returning, so the
+            // unit resumes navigation from the start of the path next turn.
             if (waypointIndex < 0 || waypointIndex >= pointCount)
             {
                 waypointIndex = 0;
+                state.directorNavigationOptionIndex = optionIndex;
+                state.directorNavigationPointIndex = waypointIndex;
                 return;
             }
 
