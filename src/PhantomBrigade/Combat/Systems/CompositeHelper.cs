@@ -84,9 +84,8 @@ namespace PhantomBrigade.Combat.Systems
             {
                 if (entityChild == null || entityChild.isDestroyed || !entityChild.isEnabled || !entityChild.hasUnitCompositeChild || !entityChild.hasPosition || !entityChild.hasRotation)
                 {
-                    // Returns instead of skipping, so one invalid child stops placement of all
-                    // children listed after it.
-                    return;
+                    // Skips this child so the remaining children are still placed.
+                    continue;
                 }
 
                 var compositeChild = entityChild.unitCompositeChild;
