@@ -1666,8 +1666,8 @@ namespace PhantomBrigade.Combat.Systems
 
             var a = Data.DataShortcuts.anim;
 
-            // This reads gameObject on the view before the null check below.
-            if(actor.mechAnimationView.view.gameObject == null)
+            // The view itself is checked before its gameObject is read.
+            if(actor.mechAnimationView.view == null || actor.mechAnimationView.view.gameObject == null)
             {
                 return;
             }
@@ -1681,6 +1681,8 @@ namespace PhantomBrigade.Combat.Systems
                 return;
 
             var person = actor.GetLinkedPersistentEntity();
+            if (person == null)
+                return;
 
             if (av.debugCrashing)
             {
