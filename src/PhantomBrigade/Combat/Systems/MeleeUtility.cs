@@ -571,8 +571,8 @@ namespace PhantomBrigade.Combat.Systems
                 directionVerticalUsed = overlapCubeRotation * Vector3.up;
                 directionSidewaysUsed = overlapCubeRotation * Vector3.right;
 
-                // The x and y half extents are swapped into the box size here.
-                overlapCubeSize = new Vector3(overlapCubeHalfSize.y, overlapCubeHalfSize.x, overlapCubeSizeReposition);
+                // The x and y half extents are carried into the box size here.
+                overlapCubeSize = new Vector3(overlapCubeHalfSize.x, overlapCubeHalfSize.y, overlapCubeSizeReposition);
 
                 // The stretched box is centered halfway between the last and current centers.
                 overlapCubeCenterUsed = overlapCubeCenter - positionDiff * 0.5f;
