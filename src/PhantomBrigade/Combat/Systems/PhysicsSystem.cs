@@ -71,12 +71,14 @@ namespace PhantomBrigade.Combat.Systems
                 }
                 else
                 {
-                    // Fixed mode steps only once a full default step has accumulated, and leftover
-                    // time carries over.
-                    if (accumulatedDelta < physicsStepLengthDefault)
-                        return;
-                    accumulatedDelta -= physicsStepLengthDefault;
-                    Physics.Simulate(physicsStepLengthDefault);
+                    // Fixed mode steps once for each full default step accumulated, and leftover
+                    // time carries over. A step length of 0 would never use up the time, so no
+                    // step runs then.
+                    while (physicsStepLengthDefault > 0f && accumulatedDelta >= physicsStepLengthDefault)
+                    {
+                        accumulatedDelta -= physicsStepLengthDefault;
+                        Physics.Simulate(physicsStepLengthDefault);
+                    }
                 }
             }
         }
