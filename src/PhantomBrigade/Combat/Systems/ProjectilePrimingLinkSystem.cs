@@ -37,7 +37,7 @@ namespace PhantomBrigade.Combat.Systems
         /// </summary>
         protected override bool Filter(CombatEntity entity)
         {
-            return entity.hasDataLinkSubsystemProjectile;
+            return entity.hasDataLinkSubsystemProjectile && entity.hasAssetLink;
         }
 
         protected override void Execute(List<CombatEntity> entities)
@@ -48,8 +48,7 @@ namespace PhantomBrigade.Combat.Systems
             for (int i = 0; i < buffer.Count; i++)
             {
                 CombatEntity projectile = buffer[i];
-                // Assumes every collected projectile has an asset link; the group declared above
-                // does not filter these entities.
+                // The filter passes only projectiles that still have an asset link.
                 AssetLinker a = projectile.assetLink.instance;
                 if (a.fxHelperProjectile != null) a.fxHelperProjectile.OnPrimed(projectile.isProjectilePrimed);
             }
