@@ -100,13 +100,11 @@ namespace PhantomBrigade.Combat.Systems
                             if (activationData == null)
                             {
                                 Debug.LogWarning("Skipping scheduled attack on action " + IDUtility.ToLog(action) + " | Couldn't find activation block on subsystem blueprint " + subsystemBlueprint.key);
-                                // This returns from the whole Execute, not just this attack, so
-                                // every later attack in the list waits for the next tick, and this
-                                // one is neither disposed nor completed.
-                                return;
+                                // This attack is disposed without firing; later attacks in the
+                                // list are still processed.
+                                disposeAction = true;
                             }
-
-                            if (!DataHelperAction.IsValid(action, true))
+                            else if (!DataHelperAction.IsValid(action, true))
                             {
                                 disposeAction = true;
 
@@ -493,9 +491,10 @@ namespace PhantomBrigade.Combat.Systems
                 var estimatedTargetDistance = Vector3.Distance(finalTargetPoint, firingPointPosition);
                 var finalDirection = Utilities.GetDirection(firingPointPosition, finalTargetPoint);
                 // The beam turns at most 5 degrees per tick from the firing transform's forward
-                // toward the target, so it sweeps rather than snapping. This uses firingTransform
-                // directly, which GetFiringPoint can return as null.
-                var estimatedFinalDirection = Quaternion.RotateTowards(Quaternion.LookRotation(firingTransform.forward), Quaternion.LookRotation(finalDirection), 5f) * Vector3.forward;
+                // toward the target, so it sweeps rather than snapping. Without a firing transform
+                // the direction to the target is used as the starting forward.
+                var firingForward = firingTransform != null ? firingTransform.forward : finalDirection;
+                var estimatedFinalDirection = Quaternion.RotateTowards(Quaternion.LookRotation(firingForward), Quaternion.LookRotation(finalDirection), 5f) * Vector3.forward;
                 // The end point stays at the true target distance but lies along the rate-limited
                 // direction.
                 Vector3 estimatedEffectOrigin = firingPointPosition + estimatedFinalDirection * estimatedTargetDistance;
