@@ -157,7 +157,7 @@ namespace PhantomBrigade.Combat.Systems
                 // take none.
                 if (!linkTarget.hasTakenEnvironmentalCrashDamage && !linkTarget.hasEnvironmentalCrashDamageCooldown && ScenarioUtility.IsUnitActive(linkPersistent, linkTarget))
                 {
-                    eventEntity.hasTakenEnvironmentalCrashDamage = true;
+                    linkTarget.hasTakenEnvironmentalCrashDamage = true;
                     linkTarget.ReplaceEnvironmentalCrashDamageCooldown(DataShortcuts.sim.environmentalDamageCooldown);
                     
                     AudioUtility.CreateAudioEvent("impact_mech_ground", unitPos);
