@@ -374,7 +374,7 @@ namespace PhantomBrigade
 
                         Quaternion towardsTarget = Quaternion.LookRotation((targetPos - ownerPos).normalized);
                         Vector3 local0 = offsetData.from;
-                        Vector3 local1 = offsetData.from;
+                        Vector3 local1 = offsetData.to;
                         if (offsetData.interpolationLinear)
                         {
                             Vector3 local = Vector3.Lerp(local0, local1, T);
