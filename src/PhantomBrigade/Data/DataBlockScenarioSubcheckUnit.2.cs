@@ -173,6 +173,12 @@ namespace PhantomBrigade.Data
         /// <param name="repeats">Determines if targets can repeat when limit is in use or not, if set to true will return same target repeatedly</param>
         public List<CombatEntity> GetFilteredUnitsWithLimit(TargetSortMode sort, int limit, bool repeats = true, Vector3 originPosition = default(Vector3), Vector3 originDirection = default(Vector3), int desiredFactionOverride = -1)
         {
+            // A zero direction gives equal dot values for every unit, so forward is used instead.
+            if (UtilityMath.RoughlyEqual(originDirection.sqrMagnitude, 0f))
+            {
+                originDirection = Vector3.forward;
+            }
+
             // Fills unitTargetsFiltered and also runs the memory and blackboard exports, whatever
             // limit is used.
             GetFilteredUnits(originPosition, originDirection, desiredFactionOverride);
