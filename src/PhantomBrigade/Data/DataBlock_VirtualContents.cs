@@ -37,10 +37,13 @@ namespace PhantomBrigade.Data
         public DataBlockVirtualPilots() { }
 
         /// <summary>
-        /// Only the faction is taken from the source, so the count fields keep their defaults of 1.
+        /// The faction and the count fields are taken from the source.
         /// </summary>
         public DataBlockVirtualPilots(DataBlockVirtualPilots source)
         {
+            countMin = source.countMin;
+            countMax = source.countMax;
+            countRandom = source.countRandom;
             this.faction = source.faction;
         }
     }
