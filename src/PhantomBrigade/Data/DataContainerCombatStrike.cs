@@ -52,11 +52,11 @@ namespace PhantomBrigade.Data
         }
 
         /// <summary>
-        /// Runs only in play mode with a game loaded and outside the "combat" state.
+        /// Runs only in play mode with a game loaded and in the "combat" state.
         /// </summary>
         public void Test()
         {
-            if (!Application.isPlaying || !IDUtility.IsGameLoaded() || IDUtility.IsGameState("combat"))
+            if (!Application.isPlaying || !IDUtility.IsGameLoaded() || !IDUtility.IsGameState("combat"))
             {
                 return;
             }
