@@ -50,6 +50,29 @@ namespace Tests.Equipment
         }
 
         [Fact]
+        public void EhpAndCrossStatBoundsComeFromTheTotalsBeingBuilt()
+        {
+            MechLibrary();
+            Write("unit_stat", "hp", "derived: false\n");
+            Write("unit_stat", "barrier", "derived: false\n");
+            Write("unit_stat", "drv_ehp", "derived: true\n");
+            Write("unit_stat", "eq_heat_floor", "derived: false\n");
+            Write("unit_stat", "eq_heat_cap", "derived: false\n");
+            Write("unit_stat", "eq_heat", "minFromStat: eq_heat_floor\nmaxFromStat: eq_heat_cap\n");
+            Write("subsystem", "eq_hull", "hardpoints: [eq_frame]\nstats:\n  hp: {value: 100}\n  eq_heat: {value: 5}\n  eq_heat_floor: {value: 8}\n  eq_heat_cap: {value: 20}\n");
+            Write("subsystem", "eq_shield", "hardpoints: [eq_frame]\nstats:\n  barrier: {value: 40}\n");
+            DataMultiLinker<DataContainerUnitStat>.LoadData();
+            DataMultiLinker<DataContainerSubsystem>.LoadData();
+
+            // The shield fitted last counts at once: 100 hp + 40 barrier.
+            var unit = Mech("eq_tank", "eq_hull", "eq_shield");
+            Assert.Equal(140f, DataHelperStats.GetCachedStatForUnit("drv_ehp", unit), 3);
+
+            // Heat 5 is raised to its floor 8, which the cap 20 leaves as it is.
+            Assert.Equal(8f, DataHelperStats.GetCachedStatForUnit("eq_heat", unit), 3);
+        }
+
+        [Fact]
         public void ModifiersLevelsInheritanceAndVisualHardpointsShapeAPartStat()
         {
             Write("subsystem_hardpoint", "eq_core", "exposed: true\neditable: true\n");

@@ -390,8 +390,8 @@ namespace PhantomBrigade.Data
 		}
 
 		/// <summary>
-		/// This reads the unit's cached totals rather than the statCache passed in, so during a
-		/// baseline rebuild it sees the previous refresh's hp and barrier.
+		/// This reads hp and barrier from the statCache passed in, so during a baseline rebuild it
+		/// sees the baseline being built.
 		/// </summary>
 		public static float DeriveEHP(PersistentEntity unit, Dictionary<string, float> statCache)
 		{
@@ -402,8 +402,8 @@ namespace PhantomBrigade.Data
 			if (unit == null || statData == null)
 				return ehp;
 
-			float hp = GetCachedStatForUnit("hp", unit);
-			float barrier = GetCachedStatForUnit("barrier", unit);
+			float hp = GetCachedStatForUnit("hp", statCache);
+			float barrier = GetCachedStatForUnit("barrier", statCache);
 
 			ehp = hp + barrier;
 
@@ -2511,14 +2511,12 @@ namespace PhantomBrigade.Data
 						foreach (var stat in stats)
 						{
 							var key = stat.key;
-							// The min and max checks both clamp the value read before either runs.
-							// If a stat has both bounds and the min bound raises it, the max check
-							// can still overwrite that result using the original value.
+							// The min check runs first and the max check clamps its result.
 							float value = partCatalog[key];
 
 							if (!string.IsNullOrEmpty(stat.minFromStat) && partCatalog.TryGetValue(stat.minFromStat, out var min))
 							{
-								partCatalog[key] = Mathf.Max(min, value);
+								partCatalog[key] = value = Mathf.Max(min, value);
 							}
 
 							if (!string.IsNullOrEmpty(stat.maxFromStat) && partCatalog.TryGetValue(stat.maxFromStat, out var max))
@@ -2601,7 +2599,7 @@ namespace PhantomBrigade.Data
 					{
 						if (!string.IsNullOrEmpty(stat.minFromStat) && statCache.totalsBaseline.TryGetValue(stat.minFromStat, out var min))
 						{
-							statCache.totalsBaseline[key] = Mathf.Max(min, value);
+							statCache.totalsBaseline[key] = value = Mathf.Max(min, value);
 						}
 
 						if (!string.IsNullOrEmpty(stat.maxFromStat) && statCache.totalsBaseline.TryGetValue(stat.maxFromStat, out var max))
