@@ -183,7 +183,7 @@ namespace PhantomBrigade.Data
                                         // although FirstOrDefault alone would also yield the
                                         // default pair. With the default pair, Value is null and
                                         // the "no subsystems" message is chosen.
-                                        var subsystemRef = part.systems.Count > 0 ? part.systems.FirstOrDefault() : default;
+                                        var subsystemRef = part.systems != null && part.systems.Count > 0 ? part.systems.FirstOrDefault() : default;
                                         var subsystemKey = subsystemRef.Key;
                                         var subsystem = subsystemRef.Value;
                                         if (subsystem != null)
@@ -284,7 +284,7 @@ namespace PhantomBrigade.Data
                                                 // This lookup uses the blueprint already upgraded by
                                                 // UpgradeKeysInSubsystems, so only keys that are
                                                 // missing even after renaming are removed.
-                                                if (DataMultiLinker<DataContainerSubsystem>.GetEntry(subsystem.blueprint, false) == null)
+                                                if (subsystem != null && DataMultiLinker<DataContainerSubsystem>.GetEntry(subsystem.blueprint, false) == null)
                                                 {
                                                     Debug.LogWarning("Deleting subsystem in hardpoint " + key + " from part " + part.preset + " - no subsystem blueprint " + subsystem.blueprint + " found");
                                                     keysToRemove.Add(key);
@@ -416,7 +416,7 @@ namespace PhantomBrigade.Data
                                             }
 
                                             var subsystem = kvpSystem.Value;
-                                            if (DataMultiLinker<DataContainerSubsystem>.GetEntry(subsystem.blueprint, false) == null)
+                                            if (subsystem != null && DataMultiLinker<DataContainerSubsystem>.GetEntry(subsystem.blueprint, false) == null)
                                             {
                                                 Debug.LogWarning("Deleting subsystem in hardpoint " + key + " from part " + part.preset + " - no subsystem blueprint " + subsystem.blueprint + " found");
                                                 keysToRemove.Add(key);
