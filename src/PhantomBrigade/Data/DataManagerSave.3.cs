@@ -33,6 +33,11 @@ namespace PhantomBrigade.Data
         {
             var name = saveName;
             var save = data;
+            if (save == null)
+            {
+                return false;
+            }
+
             var metadata = save.metadata;
 
             // year/month/day parsed from the build string drive the legacy upgrade branches below
@@ -1565,9 +1570,12 @@ namespace PhantomBrigade.Data
                     Debug.LogError("Unable to locate critical event : generation_notification_reset Check for renaming");
                 }
 
-                // These two calls dereference baseOverworld before the null check that follows.
-                o.ReplaceCameraFocusRequest(baseOverworld.position.v);
-                o.ReplaceSelectedEntity(baseOverworld.id.id);
+                // Focus and selection are applied only when a player base exists.
+                if (baseOverworld != null)
+                {
+                    o.ReplaceCameraFocusRequest(baseOverworld.position.v);
+                    o.ReplaceSelectedEntity(baseOverworld.id.id);
+                }
 
                 if (baseOverworld != null && baseProvinceDataLink != null)
                 {
