@@ -413,11 +413,10 @@ namespace PhantomBrigade.Data
                     var timeRealWritten = kvp.Value.timeReal;
                     var timeRealActual = Time.realtimeSinceStartupAsDouble;
                     // Converts each stamp into an offset relative to now, so it can be re-based on
-                    // load against a fresh realtime clock. Math.Min(0, written) clamps any
-                    // non-negative written time to 0. Example: written 120.4 at now 500.7 gives 0
-                    // - 500.7 = -500.7, floored to -501. A written -30 at now 500.7 gives -530.7,
-                    // floored to -531.
-                    var delta = Math.Min(0d, timeRealWritten) - timeRealActual;
+                    // load against a fresh realtime clock. Example: written 120.4 at now 500.7
+                    // gives 120.4 - 500.7 = -380.3, floored to -381. A written -30 at now 500.7
+                    // gives -530.7, floored to -531.
+                    var delta = timeRealWritten - timeRealActual;
                     delta = Math.Floor(delta);
                     dTimeStamps.Add(kvp.Key, new TimeStamp() { timeReal = delta, timeSimulation = kvp.Value.timeSimulation });
                 }
