@@ -179,6 +179,7 @@ namespace PhantomBrigade.Data
             if (radius < 1f)
                 radius = 1f;
 
+            unitCombatHits.Clear();
             unitCombatHitsSorted.Clear();
             
             int overlaps = PhysicsService.CheckOverlapSphereNonAlloc<PhantomBrigade.Combat.View.CombatView>(LayerMasks.impactTriggersMask, position, radius, overlapColliders, overlapViews);
@@ -257,6 +258,7 @@ namespace PhantomBrigade.Data
             if (radius < 1f)
                 radius = 1f;
 
+            unitCombatHits.Clear();
             unitCombatHitsSorted.Clear();
 
             int overlaps = PhysicsService.CheckOverlapSphereNonAlloc<PhantomBrigade.Combat.View.CombatView>(LayerMasks.impactTriggersMask, position, radius, overlapColliders, overlapViews);
