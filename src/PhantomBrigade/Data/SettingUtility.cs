@@ -403,9 +403,9 @@ namespace PhantomBrigade.Data
                         }
 
                         Debug.LogWarning("Successfully upgraded old selection with key " + optionsOldKey + " - level key " + optionsOldValueRaw + " maps to new raw value " + implementationSettingValueNew);
-                        // Add would throw on a key that already exists. This is possible only if
-                        // resolution auto-detection already added the same key.
-                        selections.Add(optionsOldKey, implementationSettingValueNew);
+                        // The indexer replaces a key that resolution auto-detection may already
+                        // have added.
+                        selections[optionsOldKey] = implementationSettingValueNew;
                     }
                 }
             }
@@ -677,6 +677,9 @@ namespace PhantomBrigade.Data
             var mouseMap = (mouseMapOriginal != null && mouseMapOriginal.Count > 0) ? mouseMapOriginal[0] : null;
             var gamepadMapOriginal = InputHelper.player.controllers.maps.GetMaps(ControllerType.Joystick, 0);
             var gamepadMap = (gamepadMapOriginal != null && gamepadMapOriginal.Count > 0) ? gamepadMapOriginal[0] : null;
+            
+            if (inputMappings == null)
+                ResetInputMappings();
             
             // Remove mappings for actions that are no longer defined in the database
             keysToRemove.Clear();
