@@ -799,9 +799,8 @@ namespace PhantomBrigade.Data
 
             if (definition.audio != null && !string.IsNullOrEmpty(definition.audio.audioOnStart))
             {
-                // Unlike the removal path, this does not check hasCombatView before reading the
-                // view.
-                CombatView view = unitCombat.combatView.view;
+                // Like the removal path, this checks hasCombatView before reading the view.
+                CombatView view = unitCombat.hasCombatView ? unitCombat.combatView.view : null;
                 if (view != null)
                 {
                     AudioUtility.CreateLinkedAudioEvent(definition.audio.audioOnStart, view.transform);
@@ -1046,8 +1045,8 @@ namespace PhantomBrigade.Data
                     bool headerCreated = false;
                     string header = null;
                     DataContainerAction actionDefinition = null;
-                    // The first action with UI data names the header. The header code reads
-                    // actionDefinition.dataUI without a null check.
+                    // The first action with UI data names the header. Without such an action no
+                    // header is built.
                     foreach (string actionKey in block.actionKeys)
                     {
                         DataContainerAction actionCandidate = DataMultiLinker<DataContainerAction>.GetEntry(actionKey);
@@ -1095,7 +1094,7 @@ namespace PhantomBrigade.Data
                         if (definition == null)
                             continue;
 
-                        if (!headerCreated)
+                        if (!headerCreated && actionDefinition != null)
                         {
                             sb.Clear();
                             sb.Append("[-][cc]");
