@@ -158,7 +158,7 @@ namespace PhantomBrigade.DebugConsole
             if (!String.IsNullOrEmpty(combatRequestLast?.areaOverrideKey)) areaKeyOverride = combatRequestLast?.areaOverrideKey;
             // The modifier set is copied so that later toggles on combatRequestLast don't change
             // the set already given to the new request.
-            var modifierKeys = combatRequestLast != null ? new HashSet<string>(combatRequestLast.modifiersActive) : null;
+            var modifierKeys = combatRequestLast != null && combatRequestLast.modifiersActive != null ? new HashSet<string>(combatRequestLast.modifiersActive) : null;
             bool createCombatSite = combatRequestLast != null ? combatRequestLast.createCombatSite : false;
             bool optional = combatRequestLast != null ? combatRequestLast.optional : false;
 
@@ -1772,9 +1772,10 @@ namespace PhantomBrigade.DebugConsole
                         var color = colors[i];
                         colors[i] = color.WithAlpha(1f);
                     }
-                    // SetPixels changes only the CPU copy; no Apply follows, so CropTexture's Blit
-                    // reads the GPU data, while EncodeToPNG/JPG read the CPU pixels.
+                    // SetPixels changes only the CPU copy; Apply uploads it so CropTexture's Blit
+                    // reads the same opaque pixels that EncodeToPNG/JPG read.
                     tex.SetPixels(0, 0, tex.width, tex.height, colors);
+                    tex.Apply();
                 }
 
                 if (cropList)
@@ -1785,7 +1786,11 @@ namespace PhantomBrigade.DebugConsole
                     var texCrop = CropTexture(tex, new Vector4(0.6666f, 1f, 1f, 0f));
                     // If cropping fails the uncropped screenshot is kept, so one item still yields
                     // one file.
-                    if (texCrop != null) tex = texCrop;
+                    if (texCrop != null)
+                    {
+                        UnityEngine.Object.Destroy(tex);
+                        tex = texCrop;
+                    }
                 }
 
                 // More frame waits come before writing, which spreads the encode and disk work out
@@ -1824,6 +1829,8 @@ namespace PhantomBrigade.DebugConsole
                 {
                     DebugHelper.LogWarning($"Encountered an exception: {e}");
                 }
+
+                if (tex != null) UnityEngine.Object.Destroy(tex);
             }
 
             EquipmentVisualHelper.StartRotation();
