@@ -720,9 +720,9 @@ namespace PhantomBrigade.DebugConsole
                 }
             }
 
-            // Whole-unit destruction needs a value of zero and no socket filter. Given the clamp
-            // above, only the barrier path can reach zero.
-            if (valueNormalized <= 0f && !hasSocketFilter)
+            // Whole-unit destruction needs an integrity value of zero, no socket filter and a
+            // combat unit. Given the clamp above, only the barrier path can reach zero.
+            if (valueNormalized <= 0f && !hasSocketFilter && !barrier && entityCombat != null)
             {
                 CombatActionEvent.OnDestruction(entityCombat, null, true);
             }
