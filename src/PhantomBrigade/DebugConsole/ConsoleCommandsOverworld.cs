@@ -1570,7 +1570,7 @@ namespace PhantomBrigade.DebugConsole
             CaptureProvince(IDUtility.GetPersistentEntity(entityOWBase.provinceCurrent.persistentID).nameInternal.s);
         }
 
-        [Command("ow.capture", "Toggle province located at cursor position as captured by the player.")]
+        [Command("ow.capture-cursor", "Toggle province located at cursor position as captured by the player.")]
         public static void ProvinceCaptureAtCursor()
         {
             if (!OverworldStateCheck()) return;
