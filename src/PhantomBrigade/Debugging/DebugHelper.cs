@@ -140,8 +140,8 @@ namespace PhantomBrigade.Debugging
 
         public void Awake()
         {
-            // Defaults to true, so it is removed unless the flag is cleared on the component.
-            if (m_deactivateOutsideOfEditor)
+            // Defaults to true, so outside the editor it is removed unless the flag is cleared on the component.
+            if (m_deactivateOutsideOfEditor && !Application.isEditor)
             {
                 Destroy(gameObject);
                 return;
