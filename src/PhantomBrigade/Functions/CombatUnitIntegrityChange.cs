@@ -56,12 +56,8 @@ namespace PhantomBrigade.Functions
                 float partHP = DataHelperStats.GetCachedStatForPart("hp", part);
                 float partBarrier = DataHelperStats.GetCachedStatForPart("barrier", part);
 
-                // Example: hp 100 and barrier 25 give 0.25, a 0.75/0.25 split. Value 0.5 stores
-                // 0.375 integrity and 0.125 barrier. With no hp everything goes to barrier.
-                float partTotal = partHP <= 0f ? 1f : Mathf.Clamp01(partBarrier / partHP);
-
-                float partIntegrityPercentage = 1f - partTotal;
-                float partBarrierPercentage = partTotal;
+                // Both stats take the combined fraction, so it reads back unchanged: value 0.5
+                // stores 0.5 integrity and 0.5 barrier. With no hp everything goes to barrier.
                 float valueCurrentIntegrity = part.integrityNormalized.f;
                 float valueCurrentBarrier = part.barrierNormalized.f;
                 float valueCurrentTotal = (valueCurrentIntegrity * partHP + valueCurrentBarrier * partBarrier) / (partHP + partBarrier);
@@ -71,8 +67,8 @@ namespace PhantomBrigade.Functions
                 else
                     valueCurrentTotal = Mathf.Clamp01(value);
 
-                valueCurrentIntegrity = valueCurrentTotal * partIntegrityPercentage;
-                valueCurrentBarrier = valueCurrentTotal * partBarrierPercentage;
+                valueCurrentIntegrity = partHP <= 0f ? 0f : valueCurrentTotal;
+                valueCurrentBarrier = valueCurrentTotal;
 
                 part.ReplaceIntegrityNormalized(valueCurrentIntegrity);
                 part.ReplaceBarrierNormalized(valueCurrentBarrier);
