@@ -480,7 +480,7 @@ namespace PhantomBrigade
                         // avoid dividing by zero. Example: entry turn 2, referenced turn 6,
                         // absolute check, current turn 4, GreaterEqual: 2 turns left out of 4, so
                         // progress is 0.5.
-                        int turnsTotalMax = Mathf.Max(1, referencedValue - scopeStateData.entryTurn);
+                        int turnsTotalMax = Mathf.Max(1, stateData.turn.relative ? referencedValue : referencedValue - scopeStateData.entryTurn);
                         float progressRatio = 1f - Mathf.Clamp01((float)turnsLeft / turnsTotalMax);
 
                         // While turns remain, the header shows only the countdown, without "/
