@@ -43,7 +43,7 @@ namespace PhantomBrigade.Game.Systems
                     {
                         case Axis.X:
                             angleAxis = Vector3.right;
-                            deltaAngle = Mathf.Atan2(dirOut.z, dirOut.y) * Mathf.Rad2Deg;
+                            deltaAngle = Mathf.Atan2(-dirOut.y, dirOut.z) * Mathf.Rad2Deg;
                             break;
                         case Axis.Y:
                             angleAxis = Vector3.up;
