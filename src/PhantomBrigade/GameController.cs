@@ -273,7 +273,7 @@ namespace PhantomBrigade
                 return;
             }
             
-            bool flagFoundState = false;
+            bool flagFoundState = stateName.Length == 0;
             foreach (var state in m_stateStack)
             {
                 if (state.Name == stateName)
