@@ -170,7 +170,7 @@ namespace PhantomBrigade.Input.Systems
             if (dataCore.paintingType != PaintingType.Path)
                 return;
 
-            if (!input.hasPathPaintOrigin && !input.hasPathPaintTarget)
+            if (!input.hasPathPaintOrigin || !input.hasPathPaintTarget)
                 return;
 
             // Skips a new request if neither endpoint moved since the last one.
@@ -289,7 +289,7 @@ namespace PhantomBrigade.Input.Systems
                 reusedPathDirections.Add(iDirectionFlat);
             }
 
-            float timeWalk = points_pathLength / (speedCurrentFixed * speedScalar);
+            float timeWalk = points_pathLength / speedCurrentFixed;
             float predictionEnd = validPredictionStart + timeWalk;
 
             var allyMove = CombatUIUtility.IsUnitFriendly(combatEntity);
