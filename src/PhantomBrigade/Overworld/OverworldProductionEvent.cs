@@ -20,11 +20,16 @@ namespace PhantomBrigade.Overworld
             }
             
             PersistentEntity persistent = IDUtility.GetLinkedPersistentEntity(producer);
+            if (persistent == null)
+            {
+                Debug.LogWarning("Failed to create a pilot due to no persistent entity being linked to the producer overworld entity");
+                return;
+            }
             
             DataBlockVirtualPilots description = new DataBlockVirtualPilots();
             description.countRandom = false;
             description.countMin = description.countMax = 1;
-            // This assumes the producer has a linked persistent entity with a faction.
+            // This assumes the linked persistent entity has a faction.
             description.faction = persistent.faction.s;
             
             if (persistent.hasVirtualPilotGroup)
