@@ -269,7 +269,7 @@ namespace PhantomBrigade.Overworld
 
             var dataMemory = entity.eventMemory.s;
             if (!dataMemory.ContainsKey(key))
-				dataMemory.Add(key, 1f);
+				dataMemory.Add(key, multiplier);
 			else
 				dataMemory[key] *= multiplier;
 
@@ -879,10 +879,11 @@ namespace PhantomBrigade.Overworld
 					bool isUnitCombatReady = !entity.isWrecked && (!entity.hasUnitIssues || entity.unitIssues.keys.Count == 0 || entity.unitIssues.severity < 2);
 					float unitAverageLevel =  DataHelperStats.GetAverageUnitLevel(entity);
 
-					unitLevelsAverage.Add(unitAverageLevel);
-
                     if (isUnitCombatReady)
+                    {
+						unitLevelsAverage.Add(unitAverageLevel);
 						countReadyUnits++;
+                    }
                     
 					var entityPilot = IDUtility.GetLinkedPilot(entity);
 					if (entityPilot != null)
