@@ -52,8 +52,8 @@ namespace PhantomBrigade.Overworld.Systems
                     entity.hasPlayerDetectionStatus ? 
                         entity.playerDetectionStatus.state : 
                         PlayerDetectionStatus.DetectionState.None;
-                // The loop stops at the first entity that is Alerted or investigating, and the
-                // level set there is the result.
+                // The loop stops at the first entity that is Alerted; an investigating entity
+                // sets level 1 and the scan goes on.
                 if (stateAI == AgentAIState.StateDescription.Alerted)
                 {
                     dangerLevel = 2;
@@ -65,7 +65,7 @@ namespace PhantomBrigade.Overworld.Systems
                 if (isInvestigating)
                 {
                     dangerLevel = 1;
-                    break;
+                    continue;
                 }
             }
 
