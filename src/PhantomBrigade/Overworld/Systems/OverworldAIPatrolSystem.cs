@@ -118,7 +118,7 @@ namespace PhantomBrigade.Overworld.Systems
             }
 
             // Fallback list of blueprint keys for filtering patrols (only fills on first use per run)
-            if (DataShortcuts.overworld.aiConvoyRework && patrolBlueprintKeysFallback == null)
+            if (DataShortcuts.overworld.aiPatrolRework && patrolBlueprintKeysFallback == null)
             {
                 patrolBlueprintKeysFallback = new List<string>();
                 SortedDictionary<string, bool> tags = DataShortcuts.overworld.aiPatrolReworkFallbackTags;
@@ -392,7 +392,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                         // Weight comes from the profile's per-level table; a missing level leaves
                         // the weight at zero.
-                        int provinceLevel = originProvince.provinceEscalationLevel.level;
+                        int provinceLevel = originProvince.hasProvinceEscalationLevel ? originProvince.provinceEscalationLevel.level : 0;
                         profile.selectionWeightPerLevel.TryGetValue(provinceLevel, out float weight);
                         validPatrolRequests[patrolRequest] = weight;
                     }
