@@ -65,9 +65,8 @@ namespace PhantomBrigade.Overworld.Systems
                 if (prefab == null)
                 {
                     Debug.LogWarning("Unable to find asset at " + entity.asset.s + " for entity " + entity.ToLog());
-                    // This return leaves the whole batch, so later entities in the list get no
-                    // view this pass.
-                    return;
+                    // Only this entity is skipped; later entities in the list are still processed.
+                    continue;
                 }
 			
 	            var go = Object.Instantiate(prefab, viewParent);
