@@ -79,9 +79,9 @@ namespace PhantomBrigade.Overworld.Systems
             }
             else
             {
-                // The delay restarts on every expiry, so decay is applied once per delay period
-                // rather than every frame.
-                overworld.ReplaceAlliedScoreDecayTimer(DataShortcuts.escalation.playerWarScoreDecayDelay);
+                // Once expired, the delay stays at zero, so decay is applied every frame, scaled by
+                // elapsed time.
+                overworld.ReplaceAlliedScoreDecayTimer(0f);
 
                 // Once the grace period is over, we can begin slowly draining points
 
@@ -94,7 +94,7 @@ namespace PhantomBrigade.Overworld.Systems
                     // The score never drops below a floor: zero if the province allows full decay,
                     // otherwise 10% of the maximum (e.g. max 100 keeps at least 10). A score
                     // already under the floor is raised to it.
-                    playerWarScore = Mathf.Max(data.warDefeatScoreDecay ? 0f : playerScoreMax * 0.1f, playerWarScore - playerWarScoreDecayRate);
+                    playerWarScore = Mathf.Max(data.warDefeatScoreDecay ? 0f : playerScoreMax * 0.1f, playerWarScore - playerWarScoreDecayRate * deltaTime);
 
                     float enemyWarScore = overworld.hasWarScores ? overworld.warScores.enemyWarScore : 0f;
                     overworld.ReplaceWarScores(playerWarScore, enemyWarScore);
