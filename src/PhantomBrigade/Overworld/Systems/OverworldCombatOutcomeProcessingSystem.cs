@@ -330,7 +330,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                 // > Update record of highest escalation level beaten by the player
 
-                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_level_record", out int levelRecord))
+                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_level_record", out int levelRecord) || levelRecord < scenarioLevels)
                 {
                     if (levelRecord < scenarioLevels)
                     {
@@ -343,7 +343,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                 int threatRating = combatSitePersistent.hasThreatRatingEscalated ? Mathf.RoundToInt(combatSitePersistent.threatRatingEscalated.f) : 0;
 
-                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_threat_record", out int threatRecord))
+                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_threat_record", out int threatRecord) || threatRecord < threatRating)
                 {
                     if (threatRecord < threatRating)
                     {
@@ -356,7 +356,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                 int threatRatingScaled = Mathf.RoundToInt(threatRating * (1.0f + 0.25f * scenarioLevels));
 
-                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_threat_scaled_record", out int threatRecordScaled))
+                if (!OverworldUtility.TryGetMemoryRounded(playerBasePersistent, "world_auto_combat_victory_threat_scaled_record", out int threatRecordScaled) || threatRecordScaled < threatRatingScaled)
                 {
                     if (threatRecordScaled < threatRatingScaled)
                     {
@@ -827,8 +827,6 @@ namespace PhantomBrigade.Overworld.Systems
                     playerWarScoreOffset = -battleSiteWarScoreLossRaw;
 
                     Debug.Log($"Defeat: Player war score should be offset by {playerWarScoreOffset:F1} (battle site defeat)");
-
-                    OverworldUtility.IncrementWorldMemory("world_auto_province_war_battles_lost");
                 }
 
                 if (playerUnitsLost > 0 && !provinceData.escalationDisabled)
