@@ -140,6 +140,23 @@ namespace Tests.Overworld
         }
 
         [Fact]
+        public void ASiteInInteractionRangeListsTheContactEventsThatQualifyAndEntersOne()
+        {
+            Campaign.Config("overworld_event", "outpost_hail", "evaluationGroup: OnContact\nstepOnStart: start\nsteps:\n  start: {}\n");
+            DataMultiLinker<DataContainerOverworldEvent>.LoadData();
+            Campaign.Start().GetLinkedOverworldEntity().ReplaceProvinceResidentStatic("province_north");
+            var site = Campaign.Site("outpost", "Invaders").GetLinkedOverworldEntity();
+            site.AddEventsAvailable(new List<string>());
+            site.isInPlayerInteractionRange = true;
+            var system = new PhantomBrigade.Overworld.Systems.OverworldEventAvailabilityRefreshSystem(Contexts.sharedInstance);
+
+            site.isEventAvailabilityRefresh = true;
+            system.Execute();
+            Assert.Equal(new[] { "outpost_hail" }, site.eventsAvailable.keys);
+            Assert.Equal(("outpost_hail", site.id.id), (Contexts.sharedInstance.overworld.eventInProgress.key, Contexts.sharedInstance.overworld.eventInProgress.targetOverworldID));
+        }
+
+        [Fact]
         public void EventTargetChecksFollowTagsHostilityAndTheTargetsPresence()
         {
             Campaign.Start();

@@ -185,6 +185,9 @@ namespace PhantomBrigade.Overworld.Systems
                         eventGroupsRemoved
                     );
                 }
+
+                foreach ( var eventAvailable in eventsAvailable )
+                    keysAvailable.Add( eventAvailable.key );
                 
                 // Takes the first event in filter order that is not yet in this entity's entry
                 // history. The break runs whether or not entering succeeds, so one attempt is made
