@@ -89,9 +89,10 @@ namespace PhantomBrigade.Overworld.Systems
 
                     Debug.Log($"Destroying entity {entity.ToLog()} due to it reaching its expiration timer after {durationExpiration:0.##}");
                     var persistentEntity = IDUtility.GetLinkedPersistentEntity(entity);
-                    // The linked persistent entity is destroyed as well. A null link would throw
+                    // The linked persistent entity is destroyed as well. A null link is skipped
                     // here.
-                    persistentEntity.isDestroyed = true;
+                    if (persistentEntity != null)
+                        persistentEntity.isDestroyed = true;
                     entity.isDestroyed = true;
                 }
             }
