@@ -67,7 +67,8 @@ namespace PhantomBrigade.Combat.Systems
             {
                 listener = GameObject.FindWithTag("AudioListener");
                 // Kept alive across scene loads so the reference found once stays valid.
-                GameObject.DontDestroyOnLoad(listener);
+                if (listener != null)
+                    GameObject.DontDestroyOnLoad(listener);
             }
         }
     }

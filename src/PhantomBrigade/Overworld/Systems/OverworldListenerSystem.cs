@@ -63,7 +63,8 @@ namespace PhantomBrigade.Overworld.Systems
             if (listener == null)
             {
                 listener = GameObject.FindWithTag("AudioListener");
-                Object.DontDestroyOnLoad(listener);
+                if (listener != null)
+                    Object.DontDestroyOnLoad(listener);
             }
         }
     }
@@ -482,7 +483,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                     if (nextNodeId < walker.path.points.Count)
                     {
-                        int prevNodeId = walker.destinationNodeId.i;
+                        int prevNodeId = walker.hasDestinationNodeId ? walker.destinationNodeId.i : -1;
                         // If the next two nodes lie in opposite directions from the walker, the
                         // nearer one is skipped to avoid a sharp reversal.
                         if (nextNodeId + 1 < walker.path.points.Count)
