@@ -85,8 +85,8 @@ namespace PhantomBrigade.Overworld.Systems
 
             OverworldContext overworld = Contexts.sharedInstance.overworld;
             DataContainerMovementMode movementMode = overworld.hasActiveMovementMode ? DataMultiLinker<DataContainerMovementMode>.GetEntry(overworld.activeMovementMode.key) : null;
-            // Movement modes flagged with haltBaseActions stop repairs but still let
-            // already-repaired units count as complete.
+            // Movement modes flagged with haltBaseActions stop repairs, so no unit completes
+            // repair while they are active.
             bool haltBaseActions = movementMode?.haltBaseActions ?? false;
 
             // Get all units
@@ -107,7 +107,8 @@ namespace PhantomBrigade.Overworld.Systems
                 bool unitPaused = p.repairStatus.paused;
                 // Jobs are consumed in group order, so with 2 jobs only the first 2 eligible units
                 // are repaired this tick.
-                bool unitRepairable = repairJobsConducted < repairJobs;
+                bool unitRepairable = repairJobsConducted < repairJobs && p.repairStatus.ehpNormalized < 1f;
+                bool unitRepairCompleted = false;
                 if (resourceAvailableAtStart && !unitPaused && unitRepairable && !haltBaseActions)
                 {
                     float ehp = p.repairStatus.ehpNormalized;
@@ -134,14 +135,15 @@ namespace PhantomBrigade.Overworld.Systems
 
                     // Apply repair
                     p.ReplaceRepairStatus(false, ehpModified);
-                    // Counted as a job even when the unit needed no repair, since ehpRepaired may
-                    // be zero for a unit already at full eHP.
+                    unitRepairCompleted = ehpModified >= 1f;
+                    // Counted as a job only for units below full eHP, since units already at full
+                    // eHP are not repairable.
                     repairJobsConducted += 1;
                     CIViewOverworldRoster.ins.OnUnitStateChange(p.id.id);
                 }
 
                 // Handle full repair on the unit
-                if (p.repairStatus.ehpNormalized >= 1f)
+                if (unitRepairCompleted)
                 {
                     unitsFullyRepaired += 1;
 
@@ -151,8 +153,7 @@ namespace PhantomBrigade.Overworld.Systems
                         AudioUtility.CreateAudioEvent(AudioEventUIOverworld.UIMapRepairComplete);
                     }
 
-                    // Runs every tick for every fully repaired unit, not only on the tick it
-                    // reaches full eHP.
+                    // Runs only on the tick the unit reaches full eHP.
                     SquadValidation.RunUnitChecks(p);
                     Contexts.sharedInstance.persistent.isPlayerCombatReadinessChecked = true;
                 }
