@@ -17,6 +17,7 @@ namespace PhantomBrigade.Overworld.Systems
         /// holding it is gone.
         /// </summary>
         static readonly Dictionary<int, Seeker> seekerLookup = new Dictionary<int, Seeker>();
+        static readonly Dictionary<OverworldEntity, int> seekerIds = new Dictionary<OverworldEntity, int>();
 
         public OverworldSeekerManagementSystem(Contexts contexts) : base(contexts.overworld) { }
 
@@ -41,6 +42,7 @@ namespace PhantomBrigade.Overworld.Systems
                 }
             }
             seekerLookup.Clear();
+            seekerIds.Clear();
             if (seekerParent != null)
             {
                 // The parent reference stays non-null until Unity finishes the destroy, so
@@ -56,7 +58,7 @@ namespace PhantomBrigade.Overworld.Systems
 
         protected override bool Filter(OverworldEntity entity)
         {
-            return entity.isEnabled;
+            return true;
         }
 
         protected override void Execute(List<OverworldEntity> entities)
@@ -84,6 +86,7 @@ namespace PhantomBrigade.Overworld.Systems
                         // Throws if the id is already in the lookup, so an entity must not be
                         // given a second fresh seeker before the first is removed.
                         seekerLookup.Add(e.id.id, seeker);
+                        seekerIds[e] = e.id.id;
 
                         // Path smoothing uses both graph raycasts and 2D physics raycasts.
                         RaycastModifier raycastModifier = go.AddComponent<RaycastModifier>();
@@ -96,14 +99,16 @@ namespace PhantomBrigade.Overworld.Systems
                 {
                     // Removal reaches here because the component is gone; the lookup is the only
                     // remaining link to the GameObject.
-                    if (seekerLookup.ContainsKey(e.id.id))
+                    int seekerId;
+                    if (seekerIds.TryGetValue(e, out seekerId) && seekerLookup.ContainsKey(seekerId))
                     {
-                        Seeker seeker = seekerLookup[e.id.id];
+                        Seeker seeker = seekerLookup[seekerId];
                         if (seeker != null)
                         {
                             Object.Destroy(seeker.gameObject);
                         }
-                        seekerLookup.Remove(e.id.id);
+                        seekerLookup.Remove(seekerId);
+                        seekerIds.Remove(e);
                     }
                 }
             }
