@@ -149,8 +149,8 @@ namespace PhantomBrigade.Overworld.Systems
 						return;
 					else
 					{
-						deltaTimeAccumulated = Mathf.Max (0f, deltaTimeAccumulated - deltaTimeMinimum);
 						deltaTime = deltaTimeAccumulated;
+						deltaTimeAccumulated = 0f;
 					}
 				}
 				else if (deltaTime > deltaTimeMaximum)
