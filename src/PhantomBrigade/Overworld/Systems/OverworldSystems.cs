@@ -250,7 +250,7 @@ namespace PhantomBrigade.Overworld.Systems
         {
             // Only overworld entities with a province of origin are handled, because that province
             // is needed to compute the escalated rating.
-            return entity.isEnabled && !entity.isDestroyed && entity.hasThreatRatingBase && entity.isOverworldTag && entity.hasProvinceOfOrigin;
+            return entity.isEnabled && !entity.isDestroyed && entity.isOverworldTag && entity.hasProvinceOfOrigin;
         }
 
         protected override void Execute(List<PersistentEntity> entities)
