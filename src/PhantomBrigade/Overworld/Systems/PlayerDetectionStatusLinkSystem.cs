@@ -47,7 +47,7 @@ namespace PhantomBrigade.Overworld.Systems
                 // Skipped with no player base, whose position is then left at default.
                 if (hasPlayerBase)
                 {
-                    WorldUIOverworld.OnReinforcementChange(e, e.position.v, playerBasePosition);
+                    WorldUIOverworld.OnReinforcementChange(e, e.hasPosition ? e.position.v : UnityEngine.Vector3.zero, playerBasePosition);
                 }
 
                 // The sound plays on every collected change while the state is InProgress, not
