@@ -343,7 +343,7 @@ namespace PhantomBrigade
                     }
 
                     // Retrieve latest direction-based result
-                    if (timeEnd >= actionThatWillFinishLast)
+                    if (action.startTime.f < time && timeEnd >= actionThatWillFinishLast)
                     {
 
                         if (action.hasTargetedDirection)
@@ -707,8 +707,8 @@ namespace PhantomBrigade
             var dirVector = posEnd - posStart;
             var dirLength = Vector3.Distance(posStart, posEnd);
             // Example: a 10-unit dash rounds 3.33 to 3 points; any dash shorter than 4.5 units
-            // gets a single point.
-            var pointCount = Mathf.Max(1, Mathf.RoundToInt(dirLength / 3f));
+            // gets just its start and end points.
+            var pointCount = Mathf.Max(2, Mathf.RoundToInt(dirLength / 3f));
             var dir = UtilityVector3.FlattenAndNormalize(dirVector.normalized);
             var dirLengthInPlane = UtilityVector3.Flatten(dirVector).magnitude;
             var dirLengthFinal = dirLength;
@@ -728,8 +728,8 @@ namespace PhantomBrigade
 
             if (curve != null)
             {
-                // The first and last samples are pinned to the exact start and end. With one point
-                // only posStart is added.
+                // The first and last samples are pinned to the exact start and end. With two points
+                // only posStart and posEnd are added.
                 for (int i = 0; i < pointCount; i++)
                 {
                     if (i == 0)
