@@ -121,14 +121,14 @@ namespace PhantomBrigade
                 bool foundUpgrade = false;
                 minGrade = -1;
 
-                // Picks the promotable group with the highest current baseGrade, not the lowest.
+                // Picks the promotable group with the lowest current baseGrade.
                 // On equal grades the earliest index wins. Home army groups are never promoted.
                 for (int i = 0; i < unitGroups.Count; i++)
                 {
                     var unitGroup = unitGroups[i];
                     if (unitGroup.baseGrade < unitGroup.maxGrade && !IsGroupHomeArmy(unitGroup))
                     {
-                        if (minGrade == -1 || minGrade < unitGroup.baseGrade)
+                        if (minGrade == -1 || minGrade > unitGroup.baseGrade)
                         {
                             minGrade = unitGroup.baseGrade;
                             unitGroupIndex = i;
