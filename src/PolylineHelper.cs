@@ -38,6 +38,17 @@ public class PolylineHelper : MonoBehaviour
         Fetch();
     }
 
+    private void OnDisable()
+    {
+        // Put the full line back so the next Fetch reads the original points, not the animated fill.
+        if (updateOverTime && polyline != null && points != null && points.Count >= 2)
+        {
+            polyline.SetPoints(points);
+            fillFromAppliedLast = -1f;
+            fillToAppliedLast = -1f;
+        }
+    }
+
     private void Update()
     {
         // Fill animation needs at least two original points. It reapplies only when fillFrom or
