@@ -156,7 +156,7 @@ public class PostprocessingHelper : MonoBehaviour
         profileFogHeavyFallback.TryGetSettings(out heavyFogProfile);
         // This reads from whatever profile the war state volume holds at Start, before any state
         // change reassigns it.
-        volumeWarState.profile.TryGetSettings(out warFogProfile);
+        volumeWarState.sharedProfile.TryGetSettings(out warFogProfile);
         // Start runs after Awake, so the normal volume begins disabled even though Awake already
         // set targets.
         SetNormalVolumeActive(false);
@@ -225,7 +225,7 @@ public class PostprocessingHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Builds a new profile holding the same settings objects as the input. Returns null for null
+    /// Builds a new profile holding copies of the settings objects of the input. Returns null for null
     /// input, so callers may pass unassigned fields.
     /// </summary>
     private PostProcessProfile GetProfileCopy(PostProcessProfile input)
@@ -240,7 +240,7 @@ public class PostprocessingHelper : MonoBehaviour
 
         foreach (var setting in input.settings)
         {
-            profileCopy.AddSettings(setting);
+            profileCopy.AddSettings(Instantiate(setting));
         }
 
         return profileCopy;
