@@ -540,13 +540,15 @@ public class ProceduralAreaIsolines : MonoBehaviour
         for (int i = 0; i < mainBoundsY; i++)
         {
             int mainIndexOffset = mainPointsPerSlice * i;
+            linePointsOccupied.Clear();
+            linePointsEnds.Clear();
 
             for (int j = 0; j < linePointsPerSlice; j++)
             {
                 // Only directions 0 to 2 are tried from each point.
                 for (int k = 0; k < 3; k++)
                 {
-                    TryGenerateLine(j, k, i, mainIndexOffset, lineBoundsX, lineBoundsZ);
+                    TryGenerateLine(j, k, mainIndexOffset, linePointsPerSlice * i, lineBoundsX, lineBoundsZ);
                 }
             }
         }
