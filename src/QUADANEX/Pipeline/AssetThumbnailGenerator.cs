@@ -258,12 +258,15 @@ namespace QUADANEX.Pipeline
                 }
             }
 
+            Directory.CreateDirectory(Path.GetDirectoryName(pathFile));
             File.WriteAllBytes(pathFile, data);
 
             RenderTexture.active = null;
 
             cameraComponent.targetTexture = null;
             rt.DiscardContents();
+            rt.Release();
+            DestroyImmediate(rt);
         }
 
         // handles zooming

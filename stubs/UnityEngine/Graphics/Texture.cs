@@ -243,6 +243,12 @@ namespace UnityEngine
 
         /// <summary>Nothing is held on a GPU, so there are no contents to discard.</summary>
         public void DiscardContents() { }
+
+        /// <summary>Nothing is held on a GPU; a released texture is no longer the active target.</summary>
+        public void Release()
+        {
+            if (active == this) active = null;
+        }
     }
 
     public class CustomRenderTexture : RenderTexture
