@@ -717,7 +717,8 @@ public class ReplayAdvancedParticleBlock
 
         //Force the start and endpoints of simulation
 
-        keyframesActivation[0].time = 0f;
+        if (keyframeCountActivation > 0)
+            keyframesActivation[0].time = 0f;
 
         // First and last transform keyframes are pinned to 0 and 5, so every step from 0 to 5
         // falls between two keyframes instead of holding an endpoint.
