@@ -145,7 +145,7 @@ public class ShotController : MonoBehaviour
         if (!firstRun && currentShot != null)
         {
             // if new shot is same as last shot, re-run and skip
-            if (newShot.id == currentShot.id)
+            if (newShot.id == currentShot.id && potentialShots.Count > 0)
             {
                 // A duplicate of the current shot goes to the back of the pool and the draw is
                 // retried.
@@ -276,13 +276,13 @@ public class ShotController : MonoBehaviour
             currentShot = GetNextShot(newDuration);
             UpdateTweens();
 
-            musicCurrentCue++;
+            musicCurrentCue = (musicCurrentCue + 1) % musicTrack.cues.Count;
         }
     }
 
     public float TimeUntilNextCue(float currentTime)
     {
-        // Uses the stored cue duration; currentTime is unused. Running past the last cue throws.
+        // Uses the stored cue duration; currentTime is unused.
         return musicTrack.cues[musicCurrentCue].duration;
     }
 
