@@ -145,10 +145,9 @@ public class SteamHelper
 
   public static void UpdateStats(string statName, int amount)
   {
-    // The passed amount is overwritten by the stored stat, so the stat always grows by exactly
-    // one.
-    SteamUserStats.GetStat(statName, out amount);
-    amount++;
+    // The passed amount is added to the stored stat.
+    SteamUserStats.GetStat(statName, out int current);
+    amount += current;
     SteamUserStats.SetStat(statName, amount);
     SteamUserStats.StoreStats();
   }
