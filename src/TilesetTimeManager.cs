@@ -48,6 +48,10 @@ public class TilesetTimeManager : MonoBehaviour
                 
                 materialEmissionValues.Add (new Vector4 (col.r, col.g, col.b, intense));
             }
+            else
+            {
+                materialEmissionValues.Add (Vector4.zero);
+            }
         }
         
         GameObject[] lightObjs = GameObject.FindGameObjectsWithTag (lightTagName);
@@ -79,6 +83,8 @@ public class TilesetTimeManager : MonoBehaviour
         
         for (int i = 0; i < materials.Count; i++)
         {
+            if (materials[i] == null)
+                continue;
             materials[i].SetFloat (materialEmissionIntensityName, 0f);
         }
     }
@@ -94,6 +100,8 @@ public class TilesetTimeManager : MonoBehaviour
         
         for (int i = 0; i < materials.Count; i++)
         {
+            if (materials[i] == null)
+                continue;
             Vector4 value = materialEmissionValues[i];
             
             materials[i].SetColor (materialEmissionColorName, new Color (value.x, value.y, value.z));
@@ -112,6 +120,8 @@ public class TilesetTimeManager : MonoBehaviour
         
         for (int i = 0; i < materials.Count; i++)
         {
+            if (materials[i] == null)
+                continue;
             Vector4 value = materialEmissionValues[i];
             
             materials[i].SetColor (materialEmissionColorName, new Color (value.x, value.y, value.z));
