@@ -167,6 +167,12 @@ public class UIPopupGroup : MonoBehaviour
 			textData.ld.label.depth = 0;
 		}
 		db.RemoveAt(0);
+		if (db.Count == 0)
+		{
+			Debug.Log("Removed last line");
+			linesAbsent = true;
+			callbackOnLastRemoval?.Invoke();
+		}
 	}
 
 	private void RenderData(TextData td)
@@ -260,7 +266,7 @@ public class UIPopupGroup : MonoBehaviour
 				for (int k = 0; k < labels.Count; k++)
 				{
 					LabelData labelData2 = labels[k];
-					if (labelData2 != labelData && labelData.highPriority == textData.highPriority)
+					if (labelData2 != labelData && labelData2.highPriority == textData.highPriority)
 					{
 						int depth = labelData2.label.depth;
 						if (num2 < depth)
