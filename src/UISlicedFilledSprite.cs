@@ -111,6 +111,14 @@ public class UISlicedFilledSprite : UISprite
 	    }
     }
     
+    /// <summary>
+    /// Filled fraction of a section; a zero-sized section counts as full once reached.
+    /// </summary>
+    static float FillFraction(float amount, float size)
+    {
+	    return size != 0f ? Mathf.Clamp01(amount / size) : (amount > 0f ? 1f : 0f);
+    }
+
     void SlicedFill (List<Vector3>    verts, 
                     List<Vector2>    uvs, 
                     List<Color>        cols, 
@@ -132,9 +140,9 @@ public class UISlicedFilledSprite : UISprite
 	    {
 		    vertexFillUpper = new[]
 		    {
-			    Mathf.Clamp01(currentFillAmount / pctBorderLeft),
-			    Mathf.Clamp01((currentFillAmount - pctBorderLeft) / pctCenter),
-			    Mathf.Clamp01((currentFillAmount - pctBorderLeft - pctCenter) / pctBorderRight),
+			    FillFraction(currentFillAmount, pctBorderLeft),
+			    FillFraction(currentFillAmount - pctBorderLeft, pctCenter),
+			    FillFraction(currentFillAmount - pctBorderLeft - pctCenter, pctBorderRight),
 		    };
 		    UIBasicSprite.mTempPos[0].x = v.x;
 		    UIBasicSprite.mTempPos[1].x = v.x + borderScaled.x * vertexFillUpper[0];
@@ -151,9 +159,9 @@ public class UISlicedFilledSprite : UISprite
 	    {
 		    vertexFillUpper = new[]
 		    {
-			    Mathf.Clamp01((currentFillAmount - pctBorderRight - pctCenter) / pctBorderLeft),
-			    Mathf.Clamp01((currentFillAmount - pctBorderRight) / pctCenter),
-			    Mathf.Clamp01(currentFillAmount / pctBorderRight),
+			    FillFraction(currentFillAmount - pctBorderRight - pctCenter, pctBorderLeft),
+			    FillFraction(currentFillAmount - pctBorderRight, pctCenter),
+			    FillFraction(currentFillAmount, pctBorderRight),
 		    };
 		    UIBasicSprite.mTempPos[3].x = v.z;
 		    UIBasicSprite.mTempPos[2].x = v.z - borderScaled.z * vertexFillUpper[2];
