@@ -159,8 +159,6 @@ public class UITextListSimple : MonoBehaviour
 	{
 		if (db.Count == 0)
 		{
-			Debug.Log("Removed last line");
-			callbackOnLastRemoval?.Invoke();
 			return;
 		}
 		string key = db[0].id;
@@ -168,6 +166,11 @@ public class UITextListSimple : MonoBehaviour
 		if (dbLookup.Count > 0 && !string.IsNullOrEmpty(key) && dbLookup.ContainsKey(key))
 		{
 			dbLookup.Remove(key);
+		}
+		if (db.Count == 0)
+		{
+			Debug.Log("Removed last line");
+			callbackOnLastRemoval?.Invoke();
 		}
 	}
 
