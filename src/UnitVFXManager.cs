@@ -482,6 +482,15 @@ public class UnitVFXManager : UnitVFXManagerBase
             return;
         }
 
+        if (rightFoot)
+        {
+            footfallPosRightLast = position2;
+        }
+        else
+        {
+            footfallPosLeftLast = position2;
+        }
+
         AssetPoolUtility.ActivateInstance(m_MovementStepAsset, position2, transform.forward.Flatten().normalized, null, true, true);
     }
 
@@ -587,8 +596,9 @@ public class UnitVFXManager : UnitVFXManagerBase
 
         if (!meleeWeaponLeft)
         {
-            if (m_MeleeWeaponPrimaryVFXTransform == null)
+            if (m_MeleeWeaponPrimaryVFXTransform == null || meleeWeaponPrimaryObject == null)
             {
+                currentMeleeVFXStage = meleeVFXStage.None;
                 return;
             }
 
@@ -597,8 +607,9 @@ public class UnitVFXManager : UnitVFXManagerBase
         }
         else
         {
-            if (m_MeleeWeaponSecondaryVFXTransform == null)
+            if (m_MeleeWeaponSecondaryVFXTransform == null || meleeWeaponSecondaryObject == null)
             {
+                currentMeleeVFXStage = meleeVFXStage.None;
                 return;
             }
 
