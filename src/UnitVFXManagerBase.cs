@@ -551,7 +551,10 @@ using Sirenix.OdinInspector;
                     m_OverheatVFXCurrent = Mathf.Lerp(m_OverheatVFXCurrent, m_OverheatVFXTarget, Time.deltaTime * m_OverheatLerpSpeed * 2);
                 }
                 var col = m_OverheatGrad.Evaluate(m_OverheatVFXCurrent) * m_OverheatColorMultiplier;
-                visualManagerSimple.OnHeatChange(col);
+                if (visualManagerSimple != null)
+                {
+                    visualManagerSimple.OnHeatChange(col);
+                }
             }
             else
             {
@@ -559,7 +562,10 @@ using Sirenix.OdinInspector;
                 // glow fade out first.
                 if (isOverheating && m_OverheatVFXTarget < 0.1f)
                 {
-                    visualManagerSimple.OnHeatChange(Color.black);
+                    if (visualManagerSimple != null)
+                    {
+                        visualManagerSimple.OnHeatChange(Color.black);
+                    }
                     isOverheating = false;
                     OnOverheatEnd();
                 }
