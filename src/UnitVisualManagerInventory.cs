@@ -105,7 +105,7 @@ public class UnitVisualManagerInventory : MonoBehaviour
 
         // The key must exist in both maps. Since Initialize fills them from the same keys, they
         // only disagree if linksSerialized changes after the first call.
-        if (!hardpointLinks.ContainsKey(socketKey) || !socketLinks.ContainsKey(socketKey))
+        if (socketKey == null || !hardpointLinks.ContainsKey(socketKey) || !socketLinks.ContainsKey(socketKey))
         {
             Debug.LogWarning($"UVI | Failed to find socket link {socketKey}");
             return;
@@ -153,10 +153,10 @@ public class UnitVisualManagerInventory : MonoBehaviour
                     {
                         Debug.LogWarning($"UVI | Failed to get holders (null or empty collection) for subsystem {subsystemDL.key} meant for hardpoint {socketKey}/{hardpointKey}");
                     }
-                    // This return leaves the whole part, so subsystems after this one get no
-                    // visuals at all. The warning shows only for non-internal hardpoints, because
+                    // This skips only the current subsystem, so subsystems after this one are
+                    // still visualized. The warning shows only for non-internal hardpoints, because
                     // internal ones are expected to have no holders.
-                    return;
+                    continue;
                 }
 
                 var visuals = subsystemDL.visualsProcessed;
@@ -195,9 +195,8 @@ public class UnitVisualManagerInventory : MonoBehaviour
                     // Every attachment goes on the first holder. The check above only guarantees
                     // that at least one holder exists.
                     var holder = link.holders[0];
-                    // A null first holder ends the whole part, not just this subsystem's
-                    // attachments.
-                    if (holder == null) return;
+                    // A null first holder skips only this subsystem's attachments.
+                    if (holder == null) continue;
 
                     foreach (var kvpAtt in attachments)
                     {
