@@ -333,9 +333,9 @@ public class VFXProfiler : MonoBehaviour
         {
             profiler.Stop();
         }
-        // Needs the asset's pool entry. Length reads n/a unless the pool lifetime was used, and
+        // Length reads n/a unless the asset has a pool entry whose lifetime was used, and
         // the render column matches the on-screen 99th percentile.
-        string line = setName + ", " + (pool.lifetimeUsed ? secondsToTest.ToString() : "n/a") +  ", ";
+        string line = setName + ", " + (pool != null && pool.lifetimeUsed ? secondsToTest.ToString() : "n/a") +  ", ";
         line += (Percentile(cachedValues, 0.99f) / 1000000f).ToString();
         line += "\n";
         if(saveCSV)
