@@ -183,6 +183,11 @@ public class VPLabel : VPBase
 
 	public void Flash()
 	{
+		if (highlight == null)
+		{
+			return;
+		}
+		highlight.gameObject.SetActive(true);
 		highlight.invert = false;
 		LeanTween.cancelIfTweening(gameObject);
 		LeanTween.value(this.gameObject, 0f, 1f, 0.25f).setEase(LeanTweenType.easeInQuad).setIgnoreTimeScale(true).setOnUpdate(AnimateTextApplication)
