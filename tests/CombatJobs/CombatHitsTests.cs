@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -27,12 +28,14 @@ namespace Tests.CombatJobs
             "click CIViewCombatExecution.buttonSimulate", "wait 10",
         };
 
-        private static HostRun.Result Run(params string[] lines)
+        private static HostRun.Result Run(params string[] lines) => RunPlanned(FireOnTheRaider.Concat(lines));
+
+        private static HostRun.Result RunPlanned(IEnumerable<string> lines)
         {
             string root = HostRun.NewFolder();
             Directory.CreateDirectory(Path.Combine(root, "Persistent"));
             File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
-            var run = HostRun.RunIn(root, FireOnTheRaider.Concat(lines).Append("quit").ToArray());
+            var run = HostRun.RunIn(root, lines.Append("quit").ToArray());
             Assert.Equal(0, run.exitCode);
             Assert.DoesNotContain("[Exception]", run.output);
             Assert.DoesNotContain("[Error]", run.output);
@@ -42,7 +45,9 @@ namespace Tests.CombatJobs
         [Fact]
         public void ThePlayersGunDestroysTheRaiderAndTheRaidersHitsStaggerThePlayersUnit()
         {
-            var run = Run("cm.stagger.apply 0"); // reads the selected (player's) unit's stagger, adding none
+            // Friendly damage blocked before the turn runs, so that enough stagger keeps the unit from crashing (a crash
+            // clears the stagger) however many of the raider's shots land; then the selected (player's) unit's stagger read.
+            var run = RunPlanned(FireOnTheRaider.SkipLast(2).Append("cm.player.godmode true").Concat(FireOnTheRaider.TakeLast(2)).Append("cm.stagger.apply 0"));
 
             Assert.Matches(@"Pilot pilot_00 \(P-ID \d+\) in unit unit_00 \(P-ID \d+\) is responsible for core detonation takedown of unit unit_raider", run.output);
             Assert.DoesNotContain("automatically ejected pilot", run.output); // not its own heat
