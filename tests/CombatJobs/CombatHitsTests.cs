@@ -45,8 +45,8 @@ namespace Tests.CombatJobs
         [Fact]
         public void ThePlayersGunDestroysTheRaiderAndTheRaidersHitsStaggerThePlayersUnit()
         {
-            // Friendly damage blocked before the turn runs, so that enough stagger keeps the unit from crashing (a crash
-            // clears the stagger) however many of the raider's shots land; then the selected (player's) unit's stagger read.
+            // Friendly damage blocked before the turn runs, so that no amount of stagger crashes the unit (a crash clears
+            // the stagger) however many of the raider's shots land; then the selected (player's) unit's stagger read.
             var run = RunPlanned(FireOnTheRaider.SkipLast(2).Append("cm.player.godmode true").Concat(FireOnTheRaider.TakeLast(2)).Append("cm.stagger.apply 0"));
 
             Assert.Matches(@"Pilot pilot_00 \(P-ID \d+\) in unit unit_00 \(P-ID \d+\) is responsible for core detonation takedown of unit unit_raider", run.output);
