@@ -169,7 +169,7 @@ public class WorldUICombat : MonoBehaviour
 
 		int countPoints = trajectoryPointsIn.Count;
 		// N points give N - 1 quads. With fewer than 2 points there are no quads, and the
-		// first/last indexing inside the rebuild block would then fail.
+		// first/last indexing inside the rebuild block is skipped.
 		int countQuads = countPoints - 1;
 
 		// Quads are rebuilt only when the segment count changes. Otherwise the existing ones are
@@ -191,13 +191,16 @@ public class WorldUICombat : MonoBehaviour
 			// The open ends of the ribbon fade out. Only the A/D edge of the first quad and the
 			// B/C edge of the last quad are made transparent. These alpha edits are made once, at
 			// rebuild time, so they persist across later position updates.
-			Quad quadFirst = link.quadInstances[0];
-			quadFirst.ColorA = quadFirst.ColorA.WithAlpha(0f);
-			quadFirst.ColorD = quadFirst.ColorD.WithAlpha(0f);
+			if (countQuads > 0)
+			{
+				Quad quadFirst = link.quadInstances[0];
+				quadFirst.ColorA = quadFirst.ColorA.WithAlpha(0f);
+				quadFirst.ColorD = quadFirst.ColorD.WithAlpha(0f);
 
-			Quad quadLast = link.quadInstances[countQuads - 1];
-			quadLast.ColorB = quadLast.ColorB.WithAlpha(0f);
-			quadLast.ColorC = quadLast.ColorC.WithAlpha(0f);
+				Quad quadLast = link.quadInstances[countQuads - 1];
+				quadLast.ColorB = quadLast.ColorB.WithAlpha(0f);
+				quadLast.ColorC = quadLast.ColorC.WithAlpha(0f);
+			}
 		}
 
 		for (int i = 0; i < countQuads; i++)
@@ -1266,9 +1269,9 @@ public class WorldUICombat : MonoBehaviour
 						float worldRadius = 4.5f;
 
 						var inst = Instantiate(link.prefabStateDisc, link.holder.transform);
-						// Each unit check adds under the same state key, so a state with more than
-						// one drawable check makes this Add throw.
-						link.instancesStateDisc.Add(key, inst);
+						// Each unit check writes under the same state key, so the last drawable
+						// check keeps the marker.
+						link.instancesStateDisc[key] = inst;
 						ConfigureScenarioCircle(inst, link.colorFalse.WithAlpha(0.5f), worldPosition, link.offset, worldRadius, link.dashSpacingFalse, 1f);
 					}
 				}
@@ -1278,7 +1281,7 @@ public class WorldUICombat : MonoBehaviour
 					float worldRadius = action.targetPosition.radius;
 
 					var inst = Instantiate(link.prefabStateDisc, link.holder.transform);
-					link.instancesStateDisc.Add(key, inst);
+					link.instancesStateDisc[key] = inst;
 					ConfigureScenarioCircle(inst, link.colorFalse.WithAlpha(0.5f), worldPosition, link.offset, worldRadius, link.dashSpacingFalse, 1f);
 				}
 			}
