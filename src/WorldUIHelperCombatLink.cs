@@ -46,6 +46,7 @@ public class WorldUICombatLinkMelee : WorldUILink
     void UpdateColors()
     {
         polylineTrajectoryStart.Color = polylineTrajectoryColor;
+        polylineTrajectoryMid.Color = polylineTrajectoryColor;
         polylineTrajectoryEnd.Color = polylineTrajectoryColor;
 
         polylineHighlightStart.Color = polylineHighlightColor;
