@@ -11,7 +11,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	/// a half-filled position and direction pair.
 	/// </summary>
 	public void ReplaceCurrentMovementActionOutput(UnityEngine.Vector3 newPosition, UnityEngine.Vector3 newDirection) {
-		var index = CombatComponentIDs.CurrentMovementActionOutput;
+		var index = CombatComponentsLookup.CurrentMovementActionOutput;
 		var component = (CurrentMovementActionOutput)CreateComponent(index, typeof(CurrentMovementActionOutput));
 		component.position = newPosition;
 		component.direction = newDirection;
@@ -21,23 +21,23 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveCurrentMovementActionOutput() {
-		RemoveComponent(CombatComponentIDs.CurrentMovementActionOutput);
+		RemoveComponent(CombatComponentsLookup.CurrentMovementActionOutput);
 	}
 
 	/// <summary>
 	/// Reading this getter when hasCurrentTurn is false gives no valid component, so check
 	/// hasCurrentTurn first.
 	/// </summary>
-	public CurrentTurn currentTurn { get { return (CurrentTurn)GetComponent(CombatComponentIDs.CurrentTurn); } }
+	public CurrentTurn currentTurn { get { return (CurrentTurn)GetComponent(CombatComponentsLookup.CurrentTurn); } }
 
-	public bool hasCurrentTurn { get { return HasComponent(CombatComponentIDs.CurrentTurn); } }
+	public bool hasCurrentTurn { get { return HasComponent(CombatComponentsLookup.CurrentTurn); } }
 
 	/// <summary>
 	/// Add is for an entity that does not hold CurrentTurn yet; use ReplaceCurrentTurn when it may
 	/// already be there.
 	/// </summary>
 	public void AddCurrentTurn(int newI) {
-		var index = CombatComponentIDs.CurrentTurn;
+		var index = CombatComponentsLookup.CurrentTurn;
 		var component = (CurrentTurn)CreateComponent(index, typeof(CurrentTurn));
 		component.i = newI;
 		AddComponent(index, component);
@@ -47,48 +47,48 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	/// Replace writes the turn number whether or not the component already exists.
 	/// </summary>
 	public void ReplaceCurrentTurn(int newI) {
-		var index = CombatComponentIDs.CurrentTurn;
+		var index = CombatComponentsLookup.CurrentTurn;
 		var component = (CurrentTurn)CreateComponent(index, typeof(CurrentTurn));
 		component.i = newI;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveCurrentTurn() {
-		RemoveComponent(CombatComponentIDs.CurrentTurn);
+		RemoveComponent(CombatComponentsLookup.CurrentTurn);
 	}
 
 	/// <summary>
 	/// Check hasCurrentWaitAction first; the getter has no fallback when the component is absent.
 	/// </summary>
-	public CurrentWaitAction currentWaitAction { get { return (CurrentWaitAction)GetComponent(CombatComponentIDs.CurrentWaitAction); } }
+	public CurrentWaitAction currentWaitAction { get { return (CurrentWaitAction)GetComponent(CombatComponentsLookup.CurrentWaitAction); } }
 
-	public bool hasCurrentWaitAction { get { return HasComponent(CombatComponentIDs.CurrentWaitAction); } }
+	public bool hasCurrentWaitAction { get { return HasComponent(CombatComponentsLookup.CurrentWaitAction); } }
 
 	public void AddCurrentWaitAction(int newActionID) {
-		var index = CombatComponentIDs.CurrentWaitAction;
+		var index = CombatComponentsLookup.CurrentWaitAction;
 		var component = (CurrentWaitAction)CreateComponent(index, typeof(CurrentWaitAction));
 		component.actionID = newActionID;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceCurrentWaitAction(int newActionID) {
-		var index = CombatComponentIDs.CurrentWaitAction;
+		var index = CombatComponentsLookup.CurrentWaitAction;
 		var component = (CurrentWaitAction)CreateComponent(index, typeof(CurrentWaitAction));
 		component.actionID = newActionID;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveCurrentWaitAction() {
-		RemoveComponent(CombatComponentIDs.CurrentWaitAction);
+		RemoveComponent(CombatComponentsLookup.CurrentWaitAction);
 	}
 
 	public bool isDamageDispersed {
-		get { return HasComponent(CombatComponentIDs.DamageDispersed); }
+		get { return HasComponent(CombatComponentsLookup.DamageDispersed); }
 		set {
 			// Setting the flag to the state it already has is a no-op, so no duplicate add and no
 			// removal of an absent component ever reaches the entity.
 			if (value != isDamageDispersed) {
-				var index = CombatComponentIDs.DamageDispersed;
+				var index = CombatComponentsLookup.DamageDispersed;
 				if (value) {
 					// A flag component carries no fields, so any instance will do: a pooled one is
 					// reused first, and the shared damageDispersedComponent instance is used only
@@ -109,12 +109,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageEvent {
-		get { return HasComponent(CombatComponentIDs.DamageEvent); }
+		get { return HasComponent(CombatComponentsLookup.DamageEvent); }
 		set {
 			// Same guarded toggle as isDamageDispersed: only a real change adds or removes the
 			// component.
 			if (value != isDamageEvent) {
-				var index = CombatComponentIDs.DamageEvent;
+				var index = CombatComponentsLookup.DamageEvent;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -130,11 +130,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageEventInternal {
-		get { return HasComponent(CombatComponentIDs.DamageEventInternal); }
+		get { return HasComponent(CombatComponentsLookup.DamageEventInternal); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageEventInternal) {
-				var index = CombatComponentIDs.DamageEventInternal;
+				var index = CombatComponentsLookup.DamageEventInternal;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -150,11 +150,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageEventShielded {
-		get { return HasComponent(CombatComponentIDs.DamageEventShielded); }
+		get { return HasComponent(CombatComponentsLookup.DamageEventShielded); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageEventShielded) {
-				var index = CombatComponentIDs.DamageEventShielded;
+				var index = CombatComponentsLookup.DamageEventShielded;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -170,11 +170,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageFromRicochet {
-		get { return HasComponent(CombatComponentIDs.DamageFromRicochet); }
+		get { return HasComponent(CombatComponentsLookup.DamageFromRicochet); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageFromRicochet) {
-				var index = CombatComponentIDs.DamageFromRicochet;
+				var index = CombatComponentsLookup.DamageFromRicochet;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -192,37 +192,37 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	/// <summary>
 	/// Check hasDamageGroup first; the getter has no fallback when the component is absent.
 	/// </summary>
-	public DamageGroup damageGroup { get { return (DamageGroup)GetComponent(CombatComponentIDs.DamageGroup); } }
+	public DamageGroup damageGroup { get { return (DamageGroup)GetComponent(CombatComponentsLookup.DamageGroup); } }
 
-	public bool hasDamageGroup { get { return HasComponent(CombatComponentIDs.DamageGroup); } }
+	public bool hasDamageGroup { get { return HasComponent(CombatComponentsLookup.DamageGroup); } }
 
 	/// <summary>
 	/// The group object is stored as given, with no null check.
 	/// </summary>
 	public void AddDamageGroup(DamageEventGroup newE) {
-		var index = CombatComponentIDs.DamageGroup;
+		var index = CombatComponentsLookup.DamageGroup;
 		var component = (DamageGroup)CreateComponent(index, typeof(DamageGroup));
 		component.e = newE;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDamageGroup(DamageEventGroup newE) {
-		var index = CombatComponentIDs.DamageGroup;
+		var index = CombatComponentsLookup.DamageGroup;
 		var component = (DamageGroup)CreateComponent(index, typeof(DamageGroup));
 		component.e = newE;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDamageGroup() {
-		RemoveComponent(CombatComponentIDs.DamageGroup);
+		RemoveComponent(CombatComponentsLookup.DamageGroup);
 	}
 
 	public bool isDamageHeat {
-		get { return HasComponent(CombatComponentIDs.DamageHeat); }
+		get { return HasComponent(CombatComponentsLookup.DamageHeat); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageHeat) {
-				var index = CombatComponentIDs.DamageHeat;
+				var index = CombatComponentsLookup.DamageHeat;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -238,11 +238,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageOptimal {
-		get { return HasComponent(CombatComponentIDs.DamageOptimal); }
+		get { return HasComponent(CombatComponentsLookup.DamageOptimal); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageOptimal) {
-				var index = CombatComponentIDs.DamageOptimal;
+				var index = CombatComponentsLookup.DamageOptimal;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -258,11 +258,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public bool isDamageSplash {
-		get { return HasComponent(CombatComponentIDs.DamageSplash); }
+		get { return HasComponent(CombatComponentsLookup.DamageSplash); }
 		set {
 			// Guarded toggle; an unchanged value never touches the entity.
 			if (value != isDamageSplash) {
-				var index = CombatComponentIDs.DamageSplash;
+				var index = CombatComponentsLookup.DamageSplash;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -277,89 +277,89 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 		}
 	}
 
-	public DataLinkSubsystemProjectile dataLinkSubsystemProjectile { get { return (DataLinkSubsystemProjectile)GetComponent(CombatComponentIDs.DataLinkSubsystemProjectile); } }
+	public DataLinkSubsystemProjectile dataLinkSubsystemProjectile { get { return (DataLinkSubsystemProjectile)GetComponent(CombatComponentsLookup.DataLinkSubsystemProjectile); } }
 
-	public bool hasDataLinkSubsystemProjectile { get { return HasComponent(CombatComponentIDs.DataLinkSubsystemProjectile); } }
+	public bool hasDataLinkSubsystemProjectile { get { return HasComponent(CombatComponentsLookup.DataLinkSubsystemProjectile); } }
 
 	/// <summary>
 	/// The data block is stored as given, with no null check.
 	/// </summary>
 	public void AddDataLinkSubsystemProjectile(DataBlockSubsystemProjectile_V2 newData) {
-		var index = CombatComponentIDs.DataLinkSubsystemProjectile;
+		var index = CombatComponentsLookup.DataLinkSubsystemProjectile;
 		var component = (DataLinkSubsystemProjectile)CreateComponent(index, typeof(DataLinkSubsystemProjectile));
 		component.data = newData;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDataLinkSubsystemProjectile(DataBlockSubsystemProjectile_V2 newData) {
-		var index = CombatComponentIDs.DataLinkSubsystemProjectile;
+		var index = CombatComponentsLookup.DataLinkSubsystemProjectile;
 		var component = (DataLinkSubsystemProjectile)CreateComponent(index, typeof(DataLinkSubsystemProjectile));
 		component.data = newData;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDataLinkSubsystemProjectile() {
-		RemoveComponent(CombatComponentIDs.DataLinkSubsystemProjectile);
+		RemoveComponent(CombatComponentsLookup.DataLinkSubsystemProjectile);
 	}
 
-	public Delay delay { get { return (Delay)GetComponent(CombatComponentIDs.Delay); } }
+	public Delay delay { get { return (Delay)GetComponent(CombatComponentsLookup.Delay); } }
 
-	public bool hasDelay { get { return HasComponent(CombatComponentIDs.Delay); } }
+	public bool hasDelay { get { return HasComponent(CombatComponentsLookup.Delay); } }
 
 	/// <summary>
 	/// The float is stored unchecked, so zero and negative delays are accepted.
 	/// </summary>
 	public void AddDelay(float newF) {
-		var index = CombatComponentIDs.Delay;
+		var index = CombatComponentsLookup.Delay;
 		var component = (Delay)CreateComponent(index, typeof(Delay));
 		component.f = newF;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDelay(float newF) {
-		var index = CombatComponentIDs.Delay;
+		var index = CombatComponentsLookup.Delay;
 		var component = (Delay)CreateComponent(index, typeof(Delay));
 		component.f = newF;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDelay() {
-		RemoveComponent(CombatComponentIDs.Delay);
+		RemoveComponent(CombatComponentsLookup.Delay);
 	}
 
-	public DependentRigidbody dependentRigidbody { get { return (DependentRigidbody)GetComponent(CombatComponentIDs.DependentRigidbody); } }
+	public DependentRigidbody dependentRigidbody { get { return (DependentRigidbody)GetComponent(CombatComponentsLookup.DependentRigidbody); } }
 
-	public bool hasDependentRigidbody { get { return HasComponent(CombatComponentIDs.DependentRigidbody); } }
+	public bool hasDependentRigidbody { get { return HasComponent(CombatComponentsLookup.DependentRigidbody); } }
 
 	/// <summary>
 	/// The rigidbody reference is stored unchecked, so a null or already destroyed rigidbody is
 	/// accepted.
 	/// </summary>
 	public void AddDependentRigidbody(UnityEngine.Rigidbody newRb) {
-		var index = CombatComponentIDs.DependentRigidbody;
+		var index = CombatComponentsLookup.DependentRigidbody;
 		var component = (DependentRigidbody)CreateComponent(index, typeof(DependentRigidbody));
 		component.rb = newRb;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDependentRigidbody(UnityEngine.Rigidbody newRb) {
-		var index = CombatComponentIDs.DependentRigidbody;
+		var index = CombatComponentsLookup.DependentRigidbody;
 		var component = (DependentRigidbody)CreateComponent(index, typeof(DependentRigidbody));
 		component.rb = newRb;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDependentRigidbody() {
-		RemoveComponent(CombatComponentIDs.DependentRigidbody);
+		RemoveComponent(CombatComponentsLookup.DependentRigidbody);
 	}
 
 	public bool isDestroyed {
-		get { return HasComponent(CombatComponentIDs.DestroyedComponent); }
+		get { return HasComponent(CombatComponentsLookup.Destroyed); }
 		set {
 			// Destroyed is stored under index 274 rather than the run of 53 to 80, but it toggles
 			// the same way as the damage flags.
 			if (value != isDestroyed) {
-				var index = CombatComponentIDs.DestroyedComponent;
+				var index = CombatComponentsLookup.Destroyed;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -374,82 +374,82 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 		}
 	}
 
-	public DestructionCount destructionCount { get { return (DestructionCount)GetComponent(CombatComponentIDs.DestructionCount); } }
+	public DestructionCount destructionCount { get { return (DestructionCount)GetComponent(CombatComponentsLookup.DestructionCount); } }
 
-	public bool hasDestructionCount { get { return HasComponent(CombatComponentIDs.DestructionCount); } }
+	public bool hasDestructionCount { get { return HasComponent(CombatComponentsLookup.DestructionCount); } }
 
 	public void AddDestructionCount(int newI) {
-		var index = CombatComponentIDs.DestructionCount;
+		var index = CombatComponentsLookup.DestructionCount;
 		var component = (DestructionCount)CreateComponent(index, typeof(DestructionCount));
 		component.i = newI;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDestructionCount(int newI) {
-		var index = CombatComponentIDs.DestructionCount;
+		var index = CombatComponentsLookup.DestructionCount;
 		var component = (DestructionCount)CreateComponent(index, typeof(DestructionCount));
 		component.i = newI;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDestructionCount() {
-		RemoveComponent(CombatComponentIDs.DestructionCount);
+		RemoveComponent(CombatComponentsLookup.DestructionCount);
 	}
 
-	public DirectionActionPrimary directionActionPrimary { get { return (DirectionActionPrimary)GetComponent(CombatComponentIDs.DirectionActionPrimary); } }
+	public DirectionActionPrimary directionActionPrimary { get { return (DirectionActionPrimary)GetComponent(CombatComponentsLookup.DirectionActionPrimary); } }
 
-	public bool hasDirectionActionPrimary { get { return HasComponent(CombatComponentIDs.DirectionActionPrimary); } }
+	public bool hasDirectionActionPrimary { get { return HasComponent(CombatComponentsLookup.DirectionActionPrimary); } }
 
 	public void AddDirectionActionPrimary(UnityEngine.Vector3 newV) {
-		var index = CombatComponentIDs.DirectionActionPrimary;
+		var index = CombatComponentsLookup.DirectionActionPrimary;
 		var component = (DirectionActionPrimary)CreateComponent(index, typeof(DirectionActionPrimary));
 		component.v = newV;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDirectionActionPrimary(UnityEngine.Vector3 newV) {
-		var index = CombatComponentIDs.DirectionActionPrimary;
+		var index = CombatComponentsLookup.DirectionActionPrimary;
 		var component = (DirectionActionPrimary)CreateComponent(index, typeof(DirectionActionPrimary));
 		component.v = newV;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDirectionActionPrimary() {
-		RemoveComponent(CombatComponentIDs.DirectionActionPrimary);
+		RemoveComponent(CombatComponentsLookup.DirectionActionPrimary);
 	}
 
-	public DirectionActionSecondary directionActionSecondary { get { return (DirectionActionSecondary)GetComponent(CombatComponentIDs.DirectionActionSecondary); } }
+	public DirectionActionSecondary directionActionSecondary { get { return (DirectionActionSecondary)GetComponent(CombatComponentsLookup.DirectionActionSecondary); } }
 
-	public bool hasDirectionActionSecondary { get { return HasComponent(CombatComponentIDs.DirectionActionSecondary); } }
+	public bool hasDirectionActionSecondary { get { return HasComponent(CombatComponentsLookup.DirectionActionSecondary); } }
 
 	public void AddDirectionActionSecondary(UnityEngine.Vector3 newV) {
-		var index = CombatComponentIDs.DirectionActionSecondary;
+		var index = CombatComponentsLookup.DirectionActionSecondary;
 		var component = (DirectionActionSecondary)CreateComponent(index, typeof(DirectionActionSecondary));
 		component.v = newV;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDirectionActionSecondary(UnityEngine.Vector3 newV) {
-		var index = CombatComponentIDs.DirectionActionSecondary;
+		var index = CombatComponentsLookup.DirectionActionSecondary;
 		var component = (DirectionActionSecondary)CreateComponent(index, typeof(DirectionActionSecondary));
 		component.v = newV;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDirectionActionSecondary() {
-		RemoveComponent(CombatComponentIDs.DirectionActionSecondary);
+		RemoveComponent(CombatComponentsLookup.DirectionActionSecondary);
 	}
 
-	public DirectionTargetPrimary directionTargetPrimary { get { return (DirectionTargetPrimary)GetComponent(CombatComponentIDs.DirectionTargetPrimary); } }
+	public DirectionTargetPrimary directionTargetPrimary { get { return (DirectionTargetPrimary)GetComponent(CombatComponentsLookup.DirectionTargetPrimary); } }
 
-	public bool hasDirectionTargetPrimary { get { return HasComponent(CombatComponentIDs.DirectionTargetPrimary); } }
+	public bool hasDirectionTargetPrimary { get { return HasComponent(CombatComponentsLookup.DirectionTargetPrimary); } }
 
 	/// <summary>
 	/// The direction and its countdown are set together in one component, so replacing one always
 	/// means supplying both.
 	/// </summary>
 	public void AddDirectionTargetPrimary(UnityEngine.Vector3 newV, float newCountdown) {
-		var index = CombatComponentIDs.DirectionTargetPrimary;
+		var index = CombatComponentsLookup.DirectionTargetPrimary;
 		var component = (DirectionTargetPrimary)CreateComponent(index, typeof(DirectionTargetPrimary));
 		component.v = newV;
 		component.countdown = newCountdown;
@@ -457,7 +457,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void ReplaceDirectionTargetPrimary(UnityEngine.Vector3 newV, float newCountdown) {
-		var index = CombatComponentIDs.DirectionTargetPrimary;
+		var index = CombatComponentsLookup.DirectionTargetPrimary;
 		var component = (DirectionTargetPrimary)CreateComponent(index, typeof(DirectionTargetPrimary));
 		component.v = newV;
 		component.countdown = newCountdown;
@@ -465,18 +465,18 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveDirectionTargetPrimary() {
-		RemoveComponent(CombatComponentIDs.DirectionTargetPrimary);
+		RemoveComponent(CombatComponentsLookup.DirectionTargetPrimary);
 	}
 
-	public DirectionTargetSecondary directionTargetSecondary { get { return (DirectionTargetSecondary)GetComponent(CombatComponentIDs.DirectionTargetSecondary); } }
+	public DirectionTargetSecondary directionTargetSecondary { get { return (DirectionTargetSecondary)GetComponent(CombatComponentsLookup.DirectionTargetSecondary); } }
 
-	public bool hasDirectionTargetSecondary { get { return HasComponent(CombatComponentIDs.DirectionTargetSecondary); } }
+	public bool hasDirectionTargetSecondary { get { return HasComponent(CombatComponentsLookup.DirectionTargetSecondary); } }
 
 	/// <summary>
 	/// Direction and countdown are always written together, the same as the primary target.
 	/// </summary>
 	public void AddDirectionTargetSecondary(UnityEngine.Vector3 newV, float newCountdown) {
-		var index = CombatComponentIDs.DirectionTargetSecondary;
+		var index = CombatComponentsLookup.DirectionTargetSecondary;
 		var component = (DirectionTargetSecondary)CreateComponent(index, typeof(DirectionTargetSecondary));
 		component.v = newV;
 		component.countdown = newCountdown;
@@ -484,7 +484,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void ReplaceDirectionTargetSecondary(UnityEngine.Vector3 newV, float newCountdown) {
-		var index = CombatComponentIDs.DirectionTargetSecondary;
+		var index = CombatComponentsLookup.DirectionTargetSecondary;
 		var component = (DirectionTargetSecondary)CreateComponent(index, typeof(DirectionTargetSecondary));
 		component.v = newV;
 		component.countdown = newCountdown;
@@ -492,19 +492,19 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveDirectionTargetSecondary() {
-		RemoveComponent(CombatComponentIDs.DirectionTargetSecondary);
+		RemoveComponent(CombatComponentsLookup.DirectionTargetSecondary);
 	}
 
-	public DirectionTargetSource directionTargetSource { get { return (DirectionTargetSource)GetComponent(CombatComponentIDs.DirectionTargetSource); } }
+	public DirectionTargetSource directionTargetSource { get { return (DirectionTargetSource)GetComponent(CombatComponentsLookup.DirectionTargetSource); } }
 
-	public bool hasDirectionTargetSource { get { return HasComponent(CombatComponentIDs.DirectionTargetSource); } }
+	public bool hasDirectionTargetSource { get { return HasComponent(CombatComponentsLookup.DirectionTargetSource); } }
 
 	/// <summary>
 	/// The target is held both as a world position and as a combat ID, and the two are not checked
 	/// against each other.
 	/// </summary>
 	public void AddDirectionTargetSource(UnityEngine.Vector3 newTargetPosition, int newTargetEntityCombatID) {
-		var index = CombatComponentIDs.DirectionTargetSource;
+		var index = CombatComponentsLookup.DirectionTargetSource;
 		var component = (DirectionTargetSource)CreateComponent(index, typeof(DirectionTargetSource));
 		component.targetPosition = newTargetPosition;
 		component.targetEntityCombatID = newTargetEntityCombatID;
@@ -512,7 +512,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void ReplaceDirectionTargetSource(UnityEngine.Vector3 newTargetPosition, int newTargetEntityCombatID) {
-		var index = CombatComponentIDs.DirectionTargetSource;
+		var index = CombatComponentsLookup.DirectionTargetSource;
 		var component = (DirectionTargetSource)CreateComponent(index, typeof(DirectionTargetSource));
 		component.targetPosition = newTargetPosition;
 		component.targetEntityCombatID = newTargetEntityCombatID;
@@ -520,69 +520,69 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveDirectionTargetSource() {
-		RemoveComponent(CombatComponentIDs.DirectionTargetSource);
+		RemoveComponent(CombatComponentsLookup.DirectionTargetSource);
 	}
 
-	public DisposalTime disposalTime { get { return (DisposalTime)GetComponent(CombatComponentIDs.DisposalTime); } }
+	public DisposalTime disposalTime { get { return (DisposalTime)GetComponent(CombatComponentsLookup.DisposalTime); } }
 
-	public bool hasDisposalTime { get { return HasComponent(CombatComponentIDs.DisposalTime); } }
+	public bool hasDisposalTime { get { return HasComponent(CombatComponentsLookup.DisposalTime); } }
 
 	/// <summary>
 	/// The float is stored unchecked; any range rule is up to the caller.
 	/// </summary>
 	public void AddDisposalTime(float newF) {
-		var index = CombatComponentIDs.DisposalTime;
+		var index = CombatComponentsLookup.DisposalTime;
 		var component = (DisposalTime)CreateComponent(index, typeof(DisposalTime));
 		component.f = newF;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDisposalTime(float newF) {
-		var index = CombatComponentIDs.DisposalTime;
+		var index = CombatComponentsLookup.DisposalTime;
 		var component = (DisposalTime)CreateComponent(index, typeof(DisposalTime));
 		component.f = newF;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDisposalTime() {
-		RemoveComponent(CombatComponentIDs.DisposalTime);
+		RemoveComponent(CombatComponentsLookup.DisposalTime);
 	}
 
 	/// <summary>
 	/// This uses the Duration type from the action namespace, under the combat index 7.
 	/// </summary>
-	public PhantomBrigade.Action.Components.Duration duration { get { return (PhantomBrigade.Action.Components.Duration)GetComponent(CombatComponentIDs.Duration); } }
+	public PhantomBrigade.Action.Components.Duration duration { get { return (PhantomBrigade.Action.Components.Duration)GetComponent(CombatComponentsLookup.Duration); } }
 
-	public bool hasDuration { get { return HasComponent(CombatComponentIDs.Duration); } }
+	public bool hasDuration { get { return HasComponent(CombatComponentsLookup.Duration); } }
 
 	/// <summary>
 	/// The float is stored unchecked; zero and negative durations are accepted.
 	/// </summary>
 	public void AddDuration(float newF) {
-		var index = CombatComponentIDs.Duration;
+		var index = CombatComponentsLookup.Duration;
 		var component = (PhantomBrigade.Action.Components.Duration)CreateComponent(index, typeof(PhantomBrigade.Action.Components.Duration));
 		component.f = newF;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceDuration(float newF) {
-		var index = CombatComponentIDs.Duration;
+		var index = CombatComponentsLookup.Duration;
 		var component = (PhantomBrigade.Action.Components.Duration)CreateComponent(index, typeof(PhantomBrigade.Action.Components.Duration));
 		component.f = newF;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveDuration() {
-		RemoveComponent(CombatComponentIDs.Duration);
+		RemoveComponent(CombatComponentsLookup.Duration);
 	}
 
 	public bool isEmergencyVenting {
-		get { return HasComponent(CombatComponentIDs.EmergencyVenting); }
+		get { return HasComponent(CombatComponentsLookup.EmergencyVenting); }
 		set {
 			// Guarded toggle; the shared emergencyVentingComponent instance is used only when the
 			// pool for this index is empty.
 			if (value != isEmergencyVenting) {
-				var index = CombatComponentIDs.EmergencyVenting;
+				var index = CombatComponentsLookup.EmergencyVenting;
 				if (value) {
 					var componentPool = GetComponentPool(index);
 					var component = (componentPool.Count > 0)
@@ -597,16 +597,16 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 		}
 	}
 
-	public EnergyBeamEmission energyBeamEmission { get { return (EnergyBeamEmission)GetComponent(CombatComponentIDs.EnergyBeamEmission); } }
+	public EnergyBeamEmission energyBeamEmission { get { return (EnergyBeamEmission)GetComponent(CombatComponentsLookup.EnergyBeamEmission); } }
 
-	public bool hasEnergyBeamEmission { get { return HasComponent(CombatComponentIDs.EnergyBeamEmission); } }
+	public bool hasEnergyBeamEmission { get { return HasComponent(CombatComponentsLookup.EnergyBeamEmission); } }
 
 	/// <summary>
 	/// Start and target points are written together so the beam never holds one new point beside
 	/// one old point.
 	/// </summary>
 	public void AddEnergyBeamEmission(UnityEngine.Vector3 newStartPt, UnityEngine.Vector3 newTgtPt) {
-		var index = CombatComponentIDs.EnergyBeamEmission;
+		var index = CombatComponentsLookup.EnergyBeamEmission;
 		var component = (EnergyBeamEmission)CreateComponent(index, typeof(EnergyBeamEmission));
 		component.startPt = newStartPt;
 		component.tgtPt = newTgtPt;
@@ -614,7 +614,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void ReplaceEnergyBeamEmission(UnityEngine.Vector3 newStartPt, UnityEngine.Vector3 newTgtPt) {
-		var index = CombatComponentIDs.EnergyBeamEmission;
+		var index = CombatComponentsLookup.EnergyBeamEmission;
 		var component = (EnergyBeamEmission)CreateComponent(index, typeof(EnergyBeamEmission));
 		component.startPt = newStartPt;
 		component.tgtPt = newTgtPt;
@@ -622,19 +622,19 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveEnergyBeamEmission() {
-		RemoveComponent(CombatComponentIDs.EnergyBeamEmission);
+		RemoveComponent(CombatComponentsLookup.EnergyBeamEmission);
 	}
 
-	public EnergyBeamProjection energyBeamProjection { get { return (EnergyBeamProjection)GetComponent(CombatComponentIDs.EnergyBeamProjection); } }
+	public EnergyBeamProjection energyBeamProjection { get { return (EnergyBeamProjection)GetComponent(CombatComponentsLookup.EnergyBeamProjection); } }
 
-	public bool hasEnergyBeamProjection { get { return HasComponent(CombatComponentIDs.EnergyBeamProjection); } }
+	public bool hasEnergyBeamProjection { get { return HasComponent(CombatComponentsLookup.EnergyBeamProjection); } }
 
 	/// <summary>
 	/// Start and end points are written together so the projection never holds one new point beside
 	/// one old point.
 	/// </summary>
 	public void AddEnergyBeamProjection(UnityEngine.Vector3 newStartPt, UnityEngine.Vector3 newEndPt) {
-		var index = CombatComponentIDs.EnergyBeamProjection;
+		var index = CombatComponentsLookup.EnergyBeamProjection;
 		var component = (EnergyBeamProjection)CreateComponent(index, typeof(EnergyBeamProjection));
 		component.startPt = newStartPt;
 		component.endPt = newEndPt;
@@ -642,7 +642,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void ReplaceEnergyBeamProjection(UnityEngine.Vector3 newStartPt, UnityEngine.Vector3 newEndPt) {
-		var index = CombatComponentIDs.EnergyBeamProjection;
+		var index = CombatComponentsLookup.EnergyBeamProjection;
 		var component = (EnergyBeamProjection)CreateComponent(index, typeof(EnergyBeamProjection));
 		component.startPt = newStartPt;
 		component.endPt = newEndPt;
@@ -650,90 +650,90 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
 	}
 
 	public void RemoveEnergyBeamProjection() {
-		RemoveComponent(CombatComponentIDs.EnergyBeamProjection);
+		RemoveComponent(CombatComponentsLookup.EnergyBeamProjection);
 	}
 
-	public EnvironmentalCrashDamageCooldown environmentalCrashDamageCooldown { get { return (EnvironmentalCrashDamageCooldown)GetComponent(CombatComponentIDs.EnvironmentalCrashDamageCooldown); } }
+	public EnvironmentalCrashDamageCooldown environmentalCrashDamageCooldown { get { return (EnvironmentalCrashDamageCooldown)GetComponent(CombatComponentsLookup.EnvironmentalCrashDamageCooldown); } }
 
-	public bool hasEnvironmentalCrashDamageCooldown { get { return HasComponent(CombatComponentIDs.EnvironmentalCrashDamageCooldown); } }
+	public bool hasEnvironmentalCrashDamageCooldown { get { return HasComponent(CombatComponentsLookup.EnvironmentalCrashDamageCooldown); } }
 
 	/// <summary>
 	/// The cooldown value is stored unchecked; zero and negative values are accepted.
 	/// </summary>
 	public void AddEnvironmentalCrashDamageCooldown(float newF) {
-		var index = CombatComponentIDs.EnvironmentalCrashDamageCooldown;
+		var index = CombatComponentsLookup.EnvironmentalCrashDamageCooldown;
 		var component = (EnvironmentalCrashDamageCooldown)CreateComponent(index, typeof(EnvironmentalCrashDamageCooldown));
 		component.f = newF;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceEnvironmentalCrashDamageCooldown(float newF) {
-		var index = CombatComponentIDs.EnvironmentalCrashDamageCooldown;
+		var index = CombatComponentsLookup.EnvironmentalCrashDamageCooldown;
 		var component = (EnvironmentalCrashDamageCooldown)CreateComponent(index, typeof(EnvironmentalCrashDamageCooldown));
 		component.f = newF;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveEnvironmentalCrashDamageCooldown() {
-		RemoveComponent(CombatComponentIDs.EnvironmentalCrashDamageCooldown);
+		RemoveComponent(CombatComponentsLookup.EnvironmentalCrashDamageCooldown);
 	}
 
-	public EventSourceEntity eventSourceEntity { get { return (EventSourceEntity)GetComponent(CombatComponentIDs.EventSourceEntity); } }
+	public EventSourceEntity eventSourceEntity { get { return (EventSourceEntity)GetComponent(CombatComponentsLookup.EventSourceEntity); } }
 
-	public bool hasEventSourceEntity { get { return HasComponent(CombatComponentIDs.EventSourceEntity); } }
+	public bool hasEventSourceEntity { get { return HasComponent(CombatComponentsLookup.EventSourceEntity); } }
 
 	/// <summary>
 	/// The source is kept as a combat ID, not an entity reference, so a later lookup can fail once
 	/// that entity is gone.
 	/// </summary>
 	public void AddEventSourceEntity(int newCombatID) {
-		var index = CombatComponentIDs.EventSourceEntity;
+		var index = CombatComponentsLookup.EventSourceEntity;
 		var component = (EventSourceEntity)CreateComponent(index, typeof(EventSourceEntity));
 		component.combatID = newCombatID;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceEventSourceEntity(int newCombatID) {
-		var index = CombatComponentIDs.EventSourceEntity;
+		var index = CombatComponentsLookup.EventSourceEntity;
 		var component = (EventSourceEntity)CreateComponent(index, typeof(EventSourceEntity));
 		component.combatID = newCombatID;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveEventSourceEntity() {
-		RemoveComponent(CombatComponentIDs.EventSourceEntity);
+		RemoveComponent(CombatComponentsLookup.EventSourceEntity);
 	}
 
-	public EventTargetEntity eventTargetEntity { get { return (EventTargetEntity)GetComponent(CombatComponentIDs.EventTargetEntity); } }
+	public EventTargetEntity eventTargetEntity { get { return (EventTargetEntity)GetComponent(CombatComponentsLookup.EventTargetEntity); } }
 
-	public bool hasEventTargetEntity { get { return HasComponent(CombatComponentIDs.EventTargetEntity); } }
+	public bool hasEventTargetEntity { get { return HasComponent(CombatComponentsLookup.EventTargetEntity); } }
 
 	/// <summary>
 	/// The target is kept as a combat ID, not an entity reference, so a later lookup can fail once
 	/// that entity is gone.
 	/// </summary>
 	public void AddEventTargetEntity(int newCombatID) {
-		var index = CombatComponentIDs.EventTargetEntity;
+		var index = CombatComponentsLookup.EventTargetEntity;
 		var component = (EventTargetEntity)CreateComponent(index, typeof(EventTargetEntity));
 		component.combatID = newCombatID;
 		AddComponent(index, component);
 	}
 
 	public void ReplaceEventTargetEntity(int newCombatID) {
-		var index = CombatComponentIDs.EventTargetEntity;
+		var index = CombatComponentsLookup.EventTargetEntity;
 		var component = (EventTargetEntity)CreateComponent(index, typeof(EventTargetEntity));
 		component.combatID = newCombatID;
 		ReplaceComponent(index, component);
 	}
 
 	public void RemoveEventTargetEntity() {
-		RemoveComponent(CombatComponentIDs.EventTargetEntity);
+		RemoveComponent(CombatComponentsLookup.EventTargetEntity);
 	}
 
 	/// <summary>
 	/// This type offers only read and has-check accessors here, with no add, replace or remove.
 	/// </summary>
-	public ExecutionHistory executionHistory { get { return (ExecutionHistory)GetComponent(CombatComponentIDs.ExecutionHistory); } }
+	public ExecutionHistory executionHistory { get { return (ExecutionHistory)GetComponent(CombatComponentsLookup.ExecutionHistory); } }
 
-	public bool hasExecutionHistory { get { return HasComponent(CombatComponentIDs.ExecutionHistory); } }
+	public bool hasExecutionHistory { get { return HasComponent(CombatComponentsLookup.ExecutionHistory); } }
 }

@@ -1,8 +1,9 @@
 namespace PhantomBrigade.Combat.Components
 {
     /// <summary>
-    /// Each constant is the slot index that CombatEntity passes to the Entitas component calls, so
-    /// one value must never be shared by two components here.
+    /// Each constant is the slot index of the same component in CombatComponentsLookup, which
+    /// CombatEntity passes to the Entitas component calls, so one value must never be shared by two
+    /// components here.
     /// </summary>
     public static class CombatComponentIDs
     {
