@@ -105,7 +105,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> AIAction {
         get {
             if (_matcherAIAction == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(3);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.AIAction);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherAIAction = matcher;
             }
@@ -117,7 +117,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> AIActionRefID {
         get {
             if (_matcherAIActionRefID == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(4);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.AIActionRefID);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherAIActionRefID = matcher;
             }
@@ -129,7 +129,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ActionOwner {
         get {
             if (_matcherActionOwner == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(0);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ActionOwner);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherActionOwner = matcher;
             }
@@ -141,7 +141,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ActivationSound {
         get {
             if (_matcherActivationSound == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(1);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ActivationSound);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherActivationSound = matcher;
             }
@@ -153,7 +153,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ActiveEquipmentPart {
         get {
             if (_matcherActiveEquipmentPart == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(2);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ActiveEquipmentPart);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherActiveEquipmentPart = matcher;
             }
@@ -165,7 +165,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ChangeHeat {
         get {
             if (_matcherChangeHeat == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(5);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ChangeHeat);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherChangeHeat = matcher;
             }
@@ -177,7 +177,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> CompletedAction {
         get {
             if (_matcherCompletedAction == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(6);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.CompletedAction);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherCompletedAction = matcher;
             }
@@ -189,7 +189,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataKeyAction {
         get {
             if (_matcherDataKeyAction == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(69);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataKeyAction);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataKeyAction = matcher;
             }
@@ -201,7 +201,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkAction {
         get {
             if (_matcherDataLinkAction == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(70);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkAction);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkAction = matcher;
             }
@@ -213,7 +213,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkActionCore {
         get {
             if (_matcherDataLinkActionCore == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(71);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkActionCore);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkActionCore = matcher;
             }
@@ -225,7 +225,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkActionCustom {
         get {
             if (_matcherDataLinkActionCustom == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(72);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkActionCustom);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkActionCustom = matcher;
             }
@@ -237,7 +237,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkActionEquipment {
         get {
             if (_matcherDataLinkActionEquipment == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(73);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkActionEquipment);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkActionEquipment = matcher;
             }
@@ -249,7 +249,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkActionMovement {
         get {
             if (_matcherDataLinkActionMovement == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(74);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkActionMovement);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkActionMovement = matcher;
             }
@@ -261,7 +261,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> DataLinkActionUI {
         get {
             if (_matcherDataLinkActionUI == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(75);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.DataLinkActionUI);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDataLinkActionUI = matcher;
             }
@@ -273,7 +273,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Destroyed {
         get {
             if (_matcherDestroyed == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(67);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Destroyed);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDestroyed = matcher;
             }
@@ -285,7 +285,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Disposed {
         get {
             if (_matcherDisposed == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(7);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Disposed);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDisposed = matcher;
             }
@@ -297,7 +297,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Duration {
         get {
             if (_matcherDuration == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(8);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Duration);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherDuration = matcher;
             }
@@ -309,7 +309,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Ended {
         get {
             if (_matcherEnded == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(9);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Ended);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherEnded = matcher;
             }
@@ -321,7 +321,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> EventsOnDispose {
         get {
             if (_matcherEventsOnDispose == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(10);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.EventsOnDispose);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherEventsOnDispose = matcher;
             }
@@ -333,7 +333,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> EventsOnEnd {
         get {
             if (_matcherEventsOnEnd == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(11);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.EventsOnEnd);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherEventsOnEnd = matcher;
             }
@@ -345,7 +345,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> EventsOnStart {
         get {
             if (_matcherEventsOnStart == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(12);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.EventsOnStart);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherEventsOnStart = matcher;
             }
@@ -357,7 +357,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ExecutionStage {
         get {
             if (_matcherExecutionStage == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(13);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ExecutionStage);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherExecutionStage = matcher;
             }
@@ -369,7 +369,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> FXTarget {
         get {
             if (_matcherFXTarget == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(15);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.FXTarget);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherFXTarget = matcher;
             }
@@ -381,7 +381,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> FunctionsTimed {
         get {
             if (_matcherFunctionsTimed == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(14);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.FunctionsTimed);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherFunctionsTimed = matcher;
             }
@@ -393,7 +393,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> HitPredictions {
         get {
             if (_matcherHitPredictions == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(16);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.HitPredictions);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherHitPredictions = matcher;
             }
@@ -405,7 +405,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Id {
         get {
             if (_matcherId == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(68);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Id);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherId = matcher;
             }
@@ -417,7 +417,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Locked {
         get {
             if (_matcherLocked == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(17);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Locked);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherLocked = matcher;
             }
@@ -429,7 +429,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementDash {
         get {
             if (_matcherMovementDash == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(18);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementDash);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementDash = matcher;
             }
@@ -441,7 +441,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementExtrapolated {
         get {
             if (_matcherMovementExtrapolated == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(19);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementExtrapolated);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementExtrapolated = matcher;
             }
@@ -453,7 +453,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeAttacker {
         get {
             if (_matcherMovementMeleeAttacker == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(20);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeAttacker);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeAttacker = matcher;
             }
@@ -465,7 +465,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeCollision {
         get {
             if (_matcherMovementMeleeCollision == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(21);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeCollision);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeCollision = matcher;
             }
@@ -477,7 +477,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeContacts {
         get {
             if (_matcherMovementMeleeContacts == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(22);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeContacts);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeContacts = matcher;
             }
@@ -489,7 +489,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeDirectionInterpolant {
         get {
             if (_matcherMovementMeleeDirectionInterpolant == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(23);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeDirectionInterpolant);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeDirectionInterpolant = matcher;
             }
@@ -501,7 +501,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeInvalid {
         get {
             if (_matcherMovementMeleeInvalid == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(24);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeInvalid);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeInvalid = matcher;
             }
@@ -513,7 +513,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeOffsetInterpolant {
         get {
             if (_matcherMovementMeleeOffsetInterpolant == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(25);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeOffsetInterpolant);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeOffsetInterpolant = matcher;
             }
@@ -525,7 +525,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeTransformLink {
         get {
             if (_matcherMovementMeleeTransformLink == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(26);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeTransformLink);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeTransformLink = matcher;
             }
@@ -537,7 +537,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementMeleeTransformPositionLast {
         get {
             if (_matcherMovementMeleeTransformPositionLast == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(27);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementMeleeTransformPositionLast);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementMeleeTransformPositionLast = matcher;
             }
@@ -549,7 +549,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementPathChanged {
         get {
             if (_matcherMovementPathChanged == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(29);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementPathChanged);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementPathChanged = matcher;
             }
@@ -561,7 +561,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementPath {
         get {
             if (_matcherMovementPath == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(28);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementPath);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementPath = matcher;
             }
@@ -573,7 +573,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> MovementPathProcessed {
         get {
             if (_matcherMovementPathProcessed == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(30);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.MovementPathProcessed);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherMovementPathProcessed = matcher;
             }
@@ -585,7 +585,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> OnPrimaryTrack {
         get {
             if (_matcherOnPrimaryTrack == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(31);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.OnPrimaryTrack);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherOnPrimaryTrack = matcher;
             }
@@ -597,7 +597,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> OnSecondaryTrack {
         get {
             if (_matcherOnSecondaryTrack == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(32);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.OnSecondaryTrack);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherOnSecondaryTrack = matcher;
             }
@@ -609,7 +609,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> OwnedCombatEntity {
         get {
             if (_matcherOwnedCombatEntity == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(33);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.OwnedCombatEntity);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherOwnedCombatEntity = matcher;
             }
@@ -621,7 +621,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> PreviousAttackPoint {
         get {
             if (_matcherPreviousAttackPoint == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(34);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.PreviousAttackPoint);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherPreviousAttackPoint = matcher;
             }
@@ -633,7 +633,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> RailgunPenetrateContacts {
         get {
             if (_matcherRailgunPenetrateContacts == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(35);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.RailgunPenetrateContacts);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherRailgunPenetrateContacts = matcher;
             }
@@ -645,7 +645,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionChecks {
         get {
             if (_matcherReactionChecks == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(37);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionChecks);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionChecks = matcher;
             }
@@ -657,7 +657,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Reaction {
         get {
             if (_matcherReaction == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(36);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Reaction);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReaction = matcher;
             }
@@ -669,7 +669,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionDependencyData {
         get {
             if (_matcherReactionDependencyData == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(38);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionDependencyData);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionDependencyData = matcher;
             }
@@ -681,7 +681,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionDependencyFunctions {
         get {
             if (_matcherReactionDependencyFunctions == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(39);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionDependencyFunctions);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionDependencyFunctions = matcher;
             }
@@ -693,7 +693,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionDependencyKey {
         get {
             if (_matcherReactionDependencyKey == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(40);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionDependencyKey);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionDependencyKey = matcher;
             }
@@ -705,7 +705,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionDependencyRange {
         get {
             if (_matcherReactionDependencyRange == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(41);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionDependencyRange);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionDependencyRange = matcher;
             }
@@ -717,7 +717,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionDependencyTiming {
         get {
             if (_matcherReactionDependencyTiming == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(42);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionDependencyTiming);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionDependencyTiming = matcher;
             }
@@ -729,7 +729,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionExitTriggered {
         get {
             if (_matcherReactionExitTriggered == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(43);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionExitTriggered);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionExitTriggered = matcher;
             }
@@ -741,7 +741,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ReactionRotationTargets {
         get {
             if (_matcherReactionRotationTargets == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(44);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ReactionRotationTargets);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherReactionRotationTargets = matcher;
             }
@@ -753,7 +753,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> RequiredEquipment {
         get {
             if (_matcherRequiredEquipment == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(45);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.RequiredEquipment);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherRequiredEquipment = matcher;
             }
@@ -765,7 +765,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> RetreatAirliftData {
         get {
             if (_matcherRetreatAirliftData == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(46);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.RetreatAirliftData);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherRetreatAirliftData = matcher;
             }
@@ -777,7 +777,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ScheduledAttack {
         get {
             if (_matcherScheduledAttack == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(47);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ScheduledAttack);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherScheduledAttack = matcher;
             }
@@ -789,7 +789,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ScheduledAttackEnd {
         get {
             if (_matcherScheduledAttackEnd == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(48);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ScheduledAttackEnd);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherScheduledAttackEnd = matcher;
             }
@@ -801,7 +801,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ScheduledAttackPersistent {
         get {
             if (_matcherScheduledAttackPersistent == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(49);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ScheduledAttackPersistent);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherScheduledAttackPersistent = matcher;
             }
@@ -813,7 +813,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> ScheduledAttackStart {
         get {
             if (_matcherScheduledAttackStart == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(50);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.ScheduledAttackStart);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherScheduledAttackStart = matcher;
             }
@@ -825,7 +825,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> SequenceRestricted {
         get {
             if (_matcherSequenceRestricted == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(51);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.SequenceRestricted);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherSequenceRestricted = matcher;
             }
@@ -837,7 +837,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> StartTime {
         get {
             if (_matcherStartTime == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(53);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.StartTime);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherStartTime = matcher;
             }
@@ -849,7 +849,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> Started {
         get {
             if (_matcherStarted == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(52);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.Started);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherStarted = matcher;
             }
@@ -861,7 +861,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> StrikeAttached {
         get {
             if (_matcherStrikeAttached == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(54);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.StrikeAttached);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherStrikeAttached = matcher;
             }
@@ -873,7 +873,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> SubActionIndex {
         get {
             if (_matcherSubActionIndex == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(55);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.SubActionIndex);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherSubActionIndex = matcher;
             }
@@ -885,7 +885,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetWarningUsed {
         get {
             if (_matcherTargetWarningUsed == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(65);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetWarningUsed);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetWarningUsed = matcher;
             }
@@ -897,7 +897,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedDirection {
         get {
             if (_matcherTargetedDirection == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(56);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedDirection);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedDirection = matcher;
             }
@@ -909,7 +909,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedEntity {
         get {
             if (_matcherTargetedEntity == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(57);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedEntity);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedEntity = matcher;
             }
@@ -921,7 +921,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedEntityLocalOffsets {
         get {
             if (_matcherTargetedEntityLocalOffsets == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(58);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedEntityLocalOffsets);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedEntityLocalOffsets = matcher;
             }
@@ -933,7 +933,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedPart {
         get {
             if (_matcherTargetedPart == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(59);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedPart);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedPart = matcher;
             }
@@ -945,7 +945,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedPoint {
         get {
             if (_matcherTargetedPoint == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(60);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedPoint);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedPoint = matcher;
             }
@@ -957,7 +957,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedPointFinal {
         get {
             if (_matcherTargetedPointFinal == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(61);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedPointFinal);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedPointFinal = matcher;
             }
@@ -969,7 +969,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedPointLocal {
         get {
             if (_matcherTargetedPointLocal == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(62);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedPointLocal);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedPointLocal = matcher;
             }
@@ -981,7 +981,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedPointSecondary {
         get {
             if (_matcherTargetedPointSecondary == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(63);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedPointSecondary);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedPointSecondary = matcher;
             }
@@ -993,7 +993,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> TargetedSystem {
         get {
             if (_matcherTargetedSystem == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(64);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.TargetedSystem);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherTargetedSystem = matcher;
             }
@@ -1005,7 +1005,7 @@ public sealed class ActionMatcher {
     public static Entitas.IMatcher<ActionEntity> VisualsOnStart {
         get {
             if (_matcherVisualsOnStart == null) {
-                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(66);
+                var matcher = (Entitas.Matcher<ActionEntity>)Entitas.Matcher<ActionEntity>.AllOf(ActionComponentsLookup.VisualsOnStart);
                 matcher.componentNames = ActionComponentsLookup.componentNames;
                 _matcherVisualsOnStart = matcher;
             }

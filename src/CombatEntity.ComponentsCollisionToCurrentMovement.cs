@@ -11,7 +11,7 @@ public sealed partial class CombatEntity
     /// is written before the call so replace observers see the new scale.
     /// </summary>
     public void ReplaceCollisionDamageScale(float newF) {
-        var index = 33;
+        var index = CombatComponentsLookup.CollisionDamageScale;
         // CreateComponent may hand back a pooled instance that still holds an old value, so every
         // field must be assigned before the component is attached.
         var component = (CollisionDamageScale)CreateComponent(index, typeof(CollisionDamageScale));
@@ -24,7 +24,7 @@ public sealed partial class CombatEntity
     /// uncertain.
     /// </summary>
     public void RemoveCollisionDamageScale() {
-        RemoveComponent(33);
+        RemoveComponent(CombatComponentsLookup.CollisionDamageScale);
     }
 
     /// <summary>
@@ -32,13 +32,13 @@ public sealed partial class CombatEntity
     /// index 34.
     /// </summary>
     public bool CollisionEnter {
-        get { return HasComponent(34); }
+        get { return HasComponent(CombatComponentsLookup.CollisionEnter); }
         set {
             // Only a real change does anything. Without this guard, setting true twice would call
             // AddComponent on an occupied index, which Entitas rejects, and setting false twice
             // would remove a missing component.
             if (value != CollisionEnter) {
-                var index = 34;
+                var index = CombatComponentsLookup.CollisionEnter;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // Reuses a pooled instance when one exists and otherwise falls back to
@@ -57,11 +57,11 @@ public sealed partial class CombatEntity
     /// GetComponent throws when index 35 is absent, so read hasCollisionImpactVector first.
     /// </summary>
     public CollisionImpactVector collisionImpactVector {
-        get { return (CollisionImpactVector)GetComponent(35); }
+        get { return (CollisionImpactVector)GetComponent(CombatComponentsLookup.CollisionImpactVector); }
     }
 
     public bool hasCollisionImpactVector {
-        get { return HasComponent(35); }
+        get { return HasComponent(CombatComponentsLookup.CollisionImpactVector); }
     }
 
     /// <summary>
@@ -69,83 +69,83 @@ public sealed partial class CombatEntity
     /// already be set.
     /// </summary>
     public void AddCollisionImpactVector(UnityEngine.Vector3 newV) {
-        var index = 35;
+        var index = CombatComponentsLookup.CollisionImpactVector;
         var component = (CollisionImpactVector)CreateComponent(index, typeof(CollisionImpactVector));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceCollisionImpactVector(UnityEngine.Vector3 newV) {
-        var index = 35;
+        var index = CombatComponentsLookup.CollisionImpactVector;
         var component = (CollisionImpactVector)CreateComponent(index, typeof(CollisionImpactVector));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCollisionImpactVector() {
-        RemoveComponent(35);
+        RemoveComponent(CombatComponentsLookup.CollisionImpactVector);
     }
 
     public CollisionImpulse collisionImpulse {
-        get { return (CollisionImpulse)GetComponent(36); }
+        get { return (CollisionImpulse)GetComponent(CombatComponentsLookup.CollisionImpulse); }
     }
 
     public bool hasCollisionImpulse {
-        get { return HasComponent(36); }
+        get { return HasComponent(CombatComponentsLookup.CollisionImpulse); }
     }
 
     public void AddCollisionImpulse(UnityEngine.Vector3 newV) {
-        var index = 36;
+        var index = CombatComponentsLookup.CollisionImpulse;
         var component = (CollisionImpulse)CreateComponent(index, typeof(CollisionImpulse));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceCollisionImpulse(UnityEngine.Vector3 newV) {
-        var index = 36;
+        var index = CombatComponentsLookup.CollisionImpulse;
         var component = (CollisionImpulse)CreateComponent(index, typeof(CollisionImpulse));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCollisionImpulse() {
-        RemoveComponent(36);
+        RemoveComponent(CombatComponentsLookup.CollisionImpulse);
     }
 
     public CollisionOther collisionOther {
-        get { return (CollisionOther)GetComponent(37); }
+        get { return (CollisionOther)GetComponent(CombatComponentsLookup.CollisionOther); }
     }
 
     public bool hasCollisionOther {
-        get { return HasComponent(37); }
+        get { return HasComponent(CombatComponentsLookup.CollisionOther); }
     }
 
     public void AddCollisionOther(UnityEngine.Transform newT) {
-        var index = 37;
+        var index = CombatComponentsLookup.CollisionOther;
         var component = (CollisionOther)CreateComponent(index, typeof(CollisionOther));
         component.t = newT;
         AddComponent(index, component);
     }
 
     public void ReplaceCollisionOther(UnityEngine.Transform newT) {
-        var index = 37;
+        var index = CombatComponentsLookup.CollisionOther;
         var component = (CollisionOther)CreateComponent(index, typeof(CollisionOther));
         component.t = newT;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCollisionOther() {
-        RemoveComponent(37);
+        RemoveComponent(CombatComponentsLookup.CollisionOther);
     }
 
     /// <summary>
     /// Same guarded toggle as CollisionEnter, on index 38.
     /// </summary>
     public bool isCollisionPenetrating {
-        get { return HasComponent(38); }
+        get { return HasComponent(CombatComponentsLookup.CollisionPenetrating); }
         set {
             if (value != isCollisionPenetrating) {
-                var index = 38;
+                var index = CombatComponentsLookup.CollisionPenetrating;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : collisionPenetratingComponent;
@@ -159,63 +159,63 @@ public sealed partial class CombatEntity
     }
 
     public CollisionRelativeVelocity collisionRelativeVelocity {
-        get { return (CollisionRelativeVelocity)GetComponent(39); }
+        get { return (CollisionRelativeVelocity)GetComponent(CombatComponentsLookup.CollisionRelativeVelocity); }
     }
 
     public bool hasCollisionRelativeVelocity {
-        get { return HasComponent(39); }
+        get { return HasComponent(CombatComponentsLookup.CollisionRelativeVelocity); }
     }
 
     public void AddCollisionRelativeVelocity(UnityEngine.Vector3 newV) {
-        var index = 39;
+        var index = CombatComponentsLookup.CollisionRelativeVelocity;
         var component = (CollisionRelativeVelocity)CreateComponent(index, typeof(CollisionRelativeVelocity));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceCollisionRelativeVelocity(UnityEngine.Vector3 newV) {
-        var index = 39;
+        var index = CombatComponentsLookup.CollisionRelativeVelocity;
         var component = (CollisionRelativeVelocity)CreateComponent(index, typeof(CollisionRelativeVelocity));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCollisionRelativeVelocity() {
-        RemoveComponent(39);
+        RemoveComponent(CombatComponentsLookup.CollisionRelativeVelocity);
     }
 
     public CollisionSource collisionSource {
-        get { return (CollisionSource)GetComponent(40); }
+        get { return (CollisionSource)GetComponent(CombatComponentsLookup.CollisionSource); }
     }
 
     public bool hasCollisionSource {
-        get { return HasComponent(40); }
+        get { return HasComponent(CombatComponentsLookup.CollisionSource); }
     }
 
     public void AddCollisionSource(int newCombatID) {
-        var index = 40;
+        var index = CombatComponentsLookup.CollisionSource;
         var component = (CollisionSource)CreateComponent(index, typeof(CollisionSource));
         component.combatID = newCombatID;
         AddComponent(index, component);
     }
 
     public void ReplaceCollisionSource(int newCombatID) {
-        var index = 40;
+        var index = CombatComponentsLookup.CollisionSource;
         var component = (CollisionSource)CreateComponent(index, typeof(CollisionSource));
         component.combatID = newCombatID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCollisionSource() {
-        RemoveComponent(40);
+        RemoveComponent(CombatComponentsLookup.CollisionSource);
     }
 
     public CombatAnyAssetListenerComponent combatAnyAssetListener {
-        get { return (CombatAnyAssetListenerComponent)GetComponent(2); }
+        get { return (CombatAnyAssetListenerComponent)GetComponent(CombatComponentsLookup.CombatAnyAssetListener); }
     }
 
     public bool hasCombatAnyAssetListener {
-        get { return HasComponent(2); }
+        get { return HasComponent(CombatComponentsLookup.CombatAnyAssetListener); }
     }
 
     /// <summary>
@@ -223,21 +223,21 @@ public sealed partial class CombatEntity
     /// same list object, so the caller sees those changes too.
     /// </summary>
     public void AddCombatAnyAssetListener(System.Collections.Generic.List<ICombatAnyAssetListener> newValue) {
-        var index = 2;
+        var index = CombatComponentsLookup.CombatAnyAssetListener;
         var component = (CombatAnyAssetListenerComponent)CreateComponent(index, typeof(CombatAnyAssetListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatAnyAssetListener(System.Collections.Generic.List<ICombatAnyAssetListener> newValue) {
-        var index = 2;
+        var index = CombatComponentsLookup.CombatAnyAssetListener;
         var component = (CombatAnyAssetListenerComponent)CreateComponent(index, typeof(CombatAnyAssetListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatAnyAssetListener() {
-        RemoveComponent(2);
+        RemoveComponent(CombatComponentsLookup.CombatAnyAssetListener);
     }
 
     /// <summary>
@@ -278,29 +278,29 @@ public sealed partial class CombatEntity
     }
 
     public CombatFacingListenerComponent combatFacingListener {
-        get { return (CombatFacingListenerComponent)GetComponent(3); }
+        get { return (CombatFacingListenerComponent)GetComponent(CombatComponentsLookup.CombatFacingListener); }
     }
 
     public bool hasCombatFacingListener {
-        get { return HasComponent(3); }
+        get { return HasComponent(CombatComponentsLookup.CombatFacingListener); }
     }
 
     public void AddCombatFacingListener(System.Collections.Generic.List<ICombatFacingListener> newValue) {
-        var index = 3;
+        var index = CombatComponentsLookup.CombatFacingListener;
         var component = (CombatFacingListenerComponent)CreateComponent(index, typeof(CombatFacingListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatFacingListener(System.Collections.Generic.List<ICombatFacingListener> newValue) {
-        var index = 3;
+        var index = CombatComponentsLookup.CombatFacingListener;
         var component = (CombatFacingListenerComponent)CreateComponent(index, typeof(CombatFacingListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatFacingListener() {
-        RemoveComponent(3);
+        RemoveComponent(CombatComponentsLookup.CombatFacingListener);
     }
 
     /// <summary>
@@ -333,10 +333,10 @@ public sealed partial class CombatEntity
     /// Same guarded toggle as the other flags, on index 41.
     /// </summary>
     public bool isCombatFinishRequest {
-        get { return HasComponent(41); }
+        get { return HasComponent(CombatComponentsLookup.CombatFinishRequest); }
         set {
             if (value != isCombatFinishRequest) {
-                var index = 41;
+                var index = CombatComponentsLookup.CombatFinishRequest;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : combatFinishRequestComponent;
@@ -354,55 +354,55 @@ public sealed partial class CombatEntity
     /// like the Combat*Listener components.
     /// </summary>
     public PhantomBrigade.Combat.Components.CombatListener combatListener {
-        get { return (PhantomBrigade.Combat.Components.CombatListener)GetComponent(42); }
+        get { return (PhantomBrigade.Combat.Components.CombatListener)GetComponent(CombatComponentsLookup.CombatListener); }
     }
 
     public bool hasCombatListener {
-        get { return HasComponent(42); }
+        get { return HasComponent(CombatComponentsLookup.CombatListener); }
     }
 
     public void AddCombatListener(UnityEngine.Vector3 newPosition) {
-        var index = 42;
+        var index = CombatComponentsLookup.CombatListener;
         var component = (PhantomBrigade.Combat.Components.CombatListener)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.CombatListener));
         component.position = newPosition;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatListener(UnityEngine.Vector3 newPosition) {
-        var index = 42;
+        var index = CombatComponentsLookup.CombatListener;
         var component = (PhantomBrigade.Combat.Components.CombatListener)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.CombatListener));
         component.position = newPosition;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatListener() {
-        RemoveComponent(42);
+        RemoveComponent(CombatComponentsLookup.CombatListener);
     }
 
     public CombatPositionListenerComponent combatPositionListener {
-        get { return (CombatPositionListenerComponent)GetComponent(4); }
+        get { return (CombatPositionListenerComponent)GetComponent(CombatComponentsLookup.CombatPositionListener); }
     }
 
     public bool hasCombatPositionListener {
-        get { return HasComponent(4); }
+        get { return HasComponent(CombatComponentsLookup.CombatPositionListener); }
     }
 
     public void AddCombatPositionListener(System.Collections.Generic.List<ICombatPositionListener> newValue) {
-        var index = 4;
+        var index = CombatComponentsLookup.CombatPositionListener;
         var component = (CombatPositionListenerComponent)CreateComponent(index, typeof(CombatPositionListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatPositionListener(System.Collections.Generic.List<ICombatPositionListener> newValue) {
-        var index = 4;
+        var index = CombatComponentsLookup.CombatPositionListener;
         var component = (CombatPositionListenerComponent)CreateComponent(index, typeof(CombatPositionListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatPositionListener() {
-        RemoveComponent(4);
+        RemoveComponent(CombatComponentsLookup.CombatPositionListener);
     }
 
     /// <summary>
@@ -431,29 +431,29 @@ public sealed partial class CombatEntity
     }
 
     public CombatRotationListenerComponent combatRotationListener {
-        get { return (CombatRotationListenerComponent)GetComponent(5); }
+        get { return (CombatRotationListenerComponent)GetComponent(CombatComponentsLookup.CombatRotationListener); }
     }
 
     public bool hasCombatRotationListener {
-        get { return HasComponent(5); }
+        get { return HasComponent(CombatComponentsLookup.CombatRotationListener); }
     }
 
     public void AddCombatRotationListener(System.Collections.Generic.List<ICombatRotationListener> newValue) {
-        var index = 5;
+        var index = CombatComponentsLookup.CombatRotationListener;
         var component = (CombatRotationListenerComponent)CreateComponent(index, typeof(CombatRotationListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatRotationListener(System.Collections.Generic.List<ICombatRotationListener> newValue) {
-        var index = 5;
+        var index = CombatComponentsLookup.CombatRotationListener;
         var component = (CombatRotationListenerComponent)CreateComponent(index, typeof(CombatRotationListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatRotationListener() {
-        RemoveComponent(5);
+        RemoveComponent(CombatComponentsLookup.CombatRotationListener);
     }
 
     /// <summary>
@@ -481,29 +481,29 @@ public sealed partial class CombatEntity
     }
 
     public CombatScaleListenerComponent combatScaleListener {
-        get { return (CombatScaleListenerComponent)GetComponent(6); }
+        get { return (CombatScaleListenerComponent)GetComponent(CombatComponentsLookup.CombatScaleListener); }
     }
 
     public bool hasCombatScaleListener {
-        get { return HasComponent(6); }
+        get { return HasComponent(CombatComponentsLookup.CombatScaleListener); }
     }
 
     public void AddCombatScaleListener(System.Collections.Generic.List<ICombatScaleListener> newValue) {
-        var index = 6;
+        var index = CombatComponentsLookup.CombatScaleListener;
         var component = (CombatScaleListenerComponent)CreateComponent(index, typeof(CombatScaleListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatScaleListener(System.Collections.Generic.List<ICombatScaleListener> newValue) {
-        var index = 6;
+        var index = CombatComponentsLookup.CombatScaleListener;
         var component = (CombatScaleListenerComponent)CreateComponent(index, typeof(CombatScaleListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatScaleListener() {
-        RemoveComponent(6);
+        RemoveComponent(CombatComponentsLookup.CombatScaleListener);
     }
 
     /// <summary>
@@ -531,39 +531,39 @@ public sealed partial class CombatEntity
     }
 
     public PhantomBrigade.Combat.Components.CombatViewComponent combatView {
-        get { return (PhantomBrigade.Combat.Components.CombatViewComponent)GetComponent(43); }
+        get { return (PhantomBrigade.Combat.Components.CombatViewComponent)GetComponent(CombatComponentsLookup.CombatView); }
     }
 
     public bool hasCombatView {
-        get { return HasComponent(43); }
+        get { return HasComponent(CombatComponentsLookup.CombatView); }
     }
 
     public void AddCombatView(PhantomBrigade.Combat.View.CombatView newView) {
-        var index = 43;
+        var index = CombatComponentsLookup.CombatView;
         var component = (PhantomBrigade.Combat.Components.CombatViewComponent)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.CombatViewComponent));
         component.view = newView;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatView(PhantomBrigade.Combat.View.CombatView newView) {
-        var index = 43;
+        var index = CombatComponentsLookup.CombatView;
         var component = (PhantomBrigade.Combat.Components.CombatViewComponent)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.CombatViewComponent));
         component.view = newView;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatView() {
-        RemoveComponent(43);
+        RemoveComponent(CombatComponentsLookup.CombatView);
     }
 
     /// <summary>
     /// Same guarded toggle as the other flags, on index 44.
     /// </summary>
     public bool isConcussed {
-        get { return HasComponent(44); }
+        get { return HasComponent(CombatComponentsLookup.Concussed); }
         set {
             if (value != isConcussed) {
-                var index = 44;
+                var index = CombatComponentsLookup.Concussed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : concussedComponent;
@@ -582,29 +582,29 @@ public sealed partial class CombatEntity
     /// GetComponent read a different slot, and the cast in the getter fails.
     /// </summary>
     public PhantomBrigade.Components.ContextLinkPersistent contextLinkPersistent {
-        get { return (PhantomBrigade.Components.ContextLinkPersistent)GetComponent(273); }
+        get { return (PhantomBrigade.Components.ContextLinkPersistent)GetComponent(CombatComponentsLookup.ContextLinkPersistent); }
     }
 
     public bool hasContextLinkPersistent {
-        get { return HasComponent(273); }
+        get { return HasComponent(CombatComponentsLookup.ContextLinkPersistent); }
     }
 
     public void AddContextLinkPersistent(int newId) {
-        var index = 273;
+        var index = CombatComponentsLookup.ContextLinkPersistent;
         var component = (PhantomBrigade.Components.ContextLinkPersistent)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkPersistent));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceContextLinkPersistent(int newId) {
-        var index = 273;
+        var index = CombatComponentsLookup.ContextLinkPersistent;
         var component = (PhantomBrigade.Components.ContextLinkPersistent)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkPersistent));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveContextLinkPersistent() {
-        RemoveComponent(273);
+        RemoveComponent(CombatComponentsLookup.ContextLinkPersistent);
     }
 
     /// <summary>
@@ -612,10 +612,10 @@ public sealed partial class CombatEntity
     /// index 46, so both can be set at once.
     /// </summary>
     public bool isCrashable {
-        get { return HasComponent(45); }
+        get { return HasComponent(CombatComponentsLookup.Crashable); }
         set {
             if (value != isCrashable) {
-                var index = 45;
+                var index = CombatComponentsLookup.Crashable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : crashableComponent;
@@ -629,10 +629,10 @@ public sealed partial class CombatEntity
     }
 
     public bool isCrashing {
-        get { return HasComponent(46); }
+        get { return HasComponent(CombatComponentsLookup.Crashing); }
         set {
             if (value != isCrashing) {
-                var index = 46;
+                var index = CombatComponentsLookup.Crashing;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : crashingComponent;
@@ -646,29 +646,29 @@ public sealed partial class CombatEntity
     }
 
     public CreationTime creationTime {
-        get { return (CreationTime)GetComponent(47); }
+        get { return (CreationTime)GetComponent(CombatComponentsLookup.CreationTime); }
     }
 
     public bool hasCreationTime {
-        get { return HasComponent(47); }
+        get { return HasComponent(CombatComponentsLookup.CreationTime); }
     }
 
     public void AddCreationTime(float newF) {
-        var index = 47;
+        var index = CombatComponentsLookup.CreationTime;
         var component = (CreationTime)CreateComponent(index, typeof(CreationTime));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceCreationTime(float newF) {
-        var index = 47;
+        var index = CombatComponentsLookup.CreationTime;
         var component = (CreationTime)CreateComponent(index, typeof(CreationTime));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCreationTime() {
-        RemoveComponent(47);
+        RemoveComponent(CombatComponentsLookup.CreationTime);
     }
 
     /// <summary>
@@ -676,141 +676,141 @@ public sealed partial class CombatEntity
     /// nothing about the others, so each must be added and removed on its own.
     /// </summary>
     public CurrentDashAction currentDashAction {
-        get { return (CurrentDashAction)GetComponent(48); }
+        get { return (CurrentDashAction)GetComponent(CombatComponentsLookup.CurrentDashAction); }
     }
 
     public bool hasCurrentDashAction {
-        get { return HasComponent(48); }
+        get { return HasComponent(CombatComponentsLookup.CurrentDashAction); }
     }
 
     public void AddCurrentDashAction(int newActionID) {
-        var index = 48;
+        var index = CombatComponentsLookup.CurrentDashAction;
         var component = (CurrentDashAction)CreateComponent(index, typeof(CurrentDashAction));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentDashAction(int newActionID) {
-        var index = 48;
+        var index = CombatComponentsLookup.CurrentDashAction;
         var component = (CurrentDashAction)CreateComponent(index, typeof(CurrentDashAction));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentDashAction() {
-        RemoveComponent(48);
+        RemoveComponent(CombatComponentsLookup.CurrentDashAction);
     }
 
     public CurrentEquipmentAction currentEquipmentAction {
-        get { return (CurrentEquipmentAction)GetComponent(49); }
+        get { return (CurrentEquipmentAction)GetComponent(CombatComponentsLookup.CurrentEquipmentAction); }
     }
 
     public bool hasCurrentEquipmentAction {
-        get { return HasComponent(49); }
+        get { return HasComponent(CombatComponentsLookup.CurrentEquipmentAction); }
     }
 
     public void AddCurrentEquipmentAction(int newActionID) {
-        var index = 49;
+        var index = CombatComponentsLookup.CurrentEquipmentAction;
         var component = (CurrentEquipmentAction)CreateComponent(index, typeof(CurrentEquipmentAction));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentEquipmentAction(int newActionID) {
-        var index = 49;
+        var index = CombatComponentsLookup.CurrentEquipmentAction;
         var component = (CurrentEquipmentAction)CreateComponent(index, typeof(CurrentEquipmentAction));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentEquipmentAction() {
-        RemoveComponent(49);
+        RemoveComponent(CombatComponentsLookup.CurrentEquipmentAction);
     }
 
     public CurrentEquipmentActionGeneral currentEquipmentActionGeneral {
-        get { return (CurrentEquipmentActionGeneral)GetComponent(50); }
+        get { return (CurrentEquipmentActionGeneral)GetComponent(CombatComponentsLookup.CurrentEquipmentActionGeneral); }
     }
 
     public bool hasCurrentEquipmentActionGeneral {
-        get { return HasComponent(50); }
+        get { return HasComponent(CombatComponentsLookup.CurrentEquipmentActionGeneral); }
     }
 
     public void AddCurrentEquipmentActionGeneral(int newActionID) {
-        var index = 50;
+        var index = CombatComponentsLookup.CurrentEquipmentActionGeneral;
         var component = (CurrentEquipmentActionGeneral)CreateComponent(index, typeof(CurrentEquipmentActionGeneral));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentEquipmentActionGeneral(int newActionID) {
-        var index = 50;
+        var index = CombatComponentsLookup.CurrentEquipmentActionGeneral;
         var component = (CurrentEquipmentActionGeneral)CreateComponent(index, typeof(CurrentEquipmentActionGeneral));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentEquipmentActionGeneral() {
-        RemoveComponent(50);
+        RemoveComponent(CombatComponentsLookup.CurrentEquipmentActionGeneral);
     }
 
     public CurrentMeleeAction currentMeleeAction {
-        get { return (CurrentMeleeAction)GetComponent(51); }
+        get { return (CurrentMeleeAction)GetComponent(CombatComponentsLookup.CurrentMeleeAction); }
     }
 
     public bool hasCurrentMeleeAction {
-        get { return HasComponent(51); }
+        get { return HasComponent(CombatComponentsLookup.CurrentMeleeAction); }
     }
 
     public void AddCurrentMeleeAction(int newActionID) {
-        var index = 51;
+        var index = CombatComponentsLookup.CurrentMeleeAction;
         var component = (CurrentMeleeAction)CreateComponent(index, typeof(CurrentMeleeAction));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentMeleeAction(int newActionID) {
-        var index = 51;
+        var index = CombatComponentsLookup.CurrentMeleeAction;
         var component = (CurrentMeleeAction)CreateComponent(index, typeof(CurrentMeleeAction));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentMeleeAction() {
-        RemoveComponent(51);
+        RemoveComponent(CombatComponentsLookup.CurrentMeleeAction);
     }
 
     public CurrentMovementAction currentMovementAction {
-        get { return (CurrentMovementAction)GetComponent(52); }
+        get { return (CurrentMovementAction)GetComponent(CombatComponentsLookup.CurrentMovementAction); }
     }
 
     public bool hasCurrentMovementAction {
-        get { return HasComponent(52); }
+        get { return HasComponent(CombatComponentsLookup.CurrentMovementAction); }
     }
 
     public void AddCurrentMovementAction(int newActionID) {
-        var index = 52;
+        var index = CombatComponentsLookup.CurrentMovementAction;
         var component = (CurrentMovementAction)CreateComponent(index, typeof(CurrentMovementAction));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentMovementAction(int newActionID) {
-        var index = 52;
+        var index = CombatComponentsLookup.CurrentMovementAction;
         var component = (CurrentMovementAction)CreateComponent(index, typeof(CurrentMovementAction));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentMovementAction() {
-        RemoveComponent(52);
+        RemoveComponent(CombatComponentsLookup.CurrentMovementAction);
     }
 
     public CurrentMovementActionOutput currentMovementActionOutput {
-        get { return (CurrentMovementActionOutput)GetComponent(53); }
+        get { return (CurrentMovementActionOutput)GetComponent(CombatComponentsLookup.CurrentMovementActionOutput); }
     }
 
     public bool hasCurrentMovementActionOutput {
-        get { return HasComponent(53); }
+        get { return HasComponent(CombatComponentsLookup.CurrentMovementActionOutput); }
     }
 
     /// <summary>
@@ -818,7 +818,7 @@ public sealed partial class CombatEntity
     /// and direction together and never a half-filled component.
     /// </summary>
     public void AddCurrentMovementActionOutput(UnityEngine.Vector3 newPosition, UnityEngine.Vector3 newDirection) {
-        var index = 53;
+        var index = CombatComponentsLookup.CurrentMovementActionOutput;
         var component = (CurrentMovementActionOutput)CreateComponent(index, typeof(CurrentMovementActionOutput));
         component.position = newPosition;
         component.direction = newDirection;

@@ -24,16 +24,16 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// hasProjectileRigidbodyDriverInput before removing.
     /// </summary>
     public void RemoveProjectileRigidbodyDriverInput() {
-        RemoveComponent(159);
+        RemoveComponent(CombatComponentsLookup.ProjectileRigidbodyDriverInput);
     }
 
     //Entity.ProjectileStartPosition
-    public PhantomBrigade.Combat.Components.ProjectileStartPosition projectileStartPosition { get { return (PhantomBrigade.Combat.Components.ProjectileStartPosition)GetComponent(160); } }
+    public PhantomBrigade.Combat.Components.ProjectileStartPosition projectileStartPosition { get { return (PhantomBrigade.Combat.Components.ProjectileStartPosition)GetComponent(CombatComponentsLookup.ProjectileStartPosition); } }
     /// <summary>
     /// The getters cast the result of GetComponent, which throws when the component is absent. Test
     /// the matching has flag before reading.
     /// </summary>
-    public bool hasProjectileStartPosition { get { return HasComponent(160); } }
+    public bool hasProjectileStartPosition { get { return HasComponent(CombatComponentsLookup.ProjectileStartPosition); } }
 
     /// <summary>
     /// Add throws if index 160 is already present. Use Replace when a start position may already be
@@ -58,12 +58,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileStartPosition() {
-        RemoveComponent(160);
+        RemoveComponent(CombatComponentsLookup.ProjectileStartPosition);
     }
 
     //Entity.ProjectileTargetEntity
-    public PhantomBrigade.Combat.Components.ProjectileTargetEntity projectileTargetEntity { get { return (PhantomBrigade.Combat.Components.ProjectileTargetEntity)GetComponent(161); } }
-    public bool hasProjectileTargetEntity { get { return HasComponent(161); } }
+    public PhantomBrigade.Combat.Components.ProjectileTargetEntity projectileTargetEntity { get { return (PhantomBrigade.Combat.Components.ProjectileTargetEntity)GetComponent(CombatComponentsLookup.ProjectileTargetEntity); } }
+    public bool hasProjectileTargetEntity { get { return HasComponent(CombatComponentsLookup.ProjectileTargetEntity); } }
 
     /// <summary>
     /// Only the combat id is kept, not an entity reference. Nothing here checks that an entity with
@@ -84,12 +84,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileTargetEntity() {
-        RemoveComponent(161);
+        RemoveComponent(CombatComponentsLookup.ProjectileTargetEntity);
     }
 
     //Entity.ProjectileTargetFollowFactors
-    public PhantomBrigade.Combat.Components.ProjectileTargetFollowFactors projectileTargetFollowFactors { get { return (PhantomBrigade.Combat.Components.ProjectileTargetFollowFactors)GetComponent(162); } }
-    public bool hasProjectileTargetFollowFactors { get { return HasComponent(162); } }
+    public PhantomBrigade.Combat.Components.ProjectileTargetFollowFactors projectileTargetFollowFactors { get { return (PhantomBrigade.Combat.Components.ProjectileTargetFollowFactors)GetComponent(CombatComponentsLookup.ProjectileTargetFollowFactors); } }
+    public bool hasProjectileTargetFollowFactors { get { return HasComponent(CombatComponentsLookup.ProjectileTargetFollowFactors); } }
 
     /// <summary>
     /// The two factors are stored as given, with no clamping or range check.
@@ -111,12 +111,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileTargetFollowFactors() {
-        RemoveComponent(162);
+        RemoveComponent(CombatComponentsLookup.ProjectileTargetFollowFactors);
     }
 
     //Entity.ProjectileTargetPosition
-    public PhantomBrigade.Combat.Components.ProjectileTargetPosition projectileTargetPosition { get { return (PhantomBrigade.Combat.Components.ProjectileTargetPosition)GetComponent(163); } }
-    public bool hasProjectileTargetPosition { get { return HasComponent(163); } }
+    public PhantomBrigade.Combat.Components.ProjectileTargetPosition projectileTargetPosition { get { return (PhantomBrigade.Combat.Components.ProjectileTargetPosition)GetComponent(CombatComponentsLookup.ProjectileTargetPosition); } }
+    public bool hasProjectileTargetPosition { get { return HasComponent(CombatComponentsLookup.ProjectileTargetPosition); } }
 
     public void AddProjectileTargetPosition(UnityEngine.Vector3 newV) {
         int index = 163;
@@ -133,12 +133,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectileTargetPosition() {
-        RemoveComponent(163);
+        RemoveComponent(CombatComponentsLookup.ProjectileTargetPosition);
     }
 
     //Entity.ProjectionViewComponent
-    public PhantomBrigade.Combat.Components.ProjectionViewComponent projectionView { get { return (PhantomBrigade.Combat.Components.ProjectionViewComponent)GetComponent(164); } }
-    public bool hasProjectionView { get { return HasComponent(164); } }
+    public PhantomBrigade.Combat.Components.ProjectionViewComponent projectionView { get { return (PhantomBrigade.Combat.Components.ProjectionViewComponent)GetComponent(CombatComponentsLookup.ProjectionView); } }
+    public bool hasProjectionView { get { return HasComponent(CombatComponentsLookup.ProjectionView); } }
 
     /// <summary>
     /// The view is stored by reference. Removing the component only unlinks it from the entity and
@@ -159,12 +159,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveProjectionView() {
-        RemoveComponent(164);
+        RemoveComponent(CombatComponentsLookup.ProjectionView);
     }
 
     //Entity.PuppetViewComponent
-    public PhantomBrigade.Combat.Components.PuppetViewComponent puppetView { get { return (PhantomBrigade.Combat.Components.PuppetViewComponent)GetComponent(165); } }
-    public bool hasPuppetView { get { return HasComponent(165); } }
+    public PhantomBrigade.Combat.Components.PuppetViewComponent puppetView { get { return (PhantomBrigade.Combat.Components.PuppetViewComponent)GetComponent(CombatComponentsLookup.PuppetView); } }
+    public bool hasPuppetView { get { return HasComponent(CombatComponentsLookup.PuppetView); } }
 
     /// <summary>
     /// Same as the projection view: the puppet view object is shared by reference, and removal
@@ -185,12 +185,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemovePuppetView() {
-        RemoveComponent(165);
+        RemoveComponent(CombatComponentsLookup.PuppetView);
     }
 
     //Entity.RealTimeAtStepStart
-    public PhantomBrigade.Combat.Components.RealTimeAtStepStart realTimeAtStepStart { get { return (PhantomBrigade.Combat.Components.RealTimeAtStepStart)GetComponent(166); } }
-    public bool hasRealTimeAtStepStart { get { return HasComponent(166); } }
+    public PhantomBrigade.Combat.Components.RealTimeAtStepStart realTimeAtStepStart { get { return (PhantomBrigade.Combat.Components.RealTimeAtStepStart)GetComponent(CombatComponentsLookup.RealTimeAtStepStart); } }
+    public bool hasRealTimeAtStepStart { get { return HasComponent(CombatComponentsLookup.RealTimeAtStepStart); } }
 
     /// <summary>
     /// Nothing here sets the time unit or clock source; the float is stored unchanged.
@@ -210,12 +210,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRealTimeAtStepStart() {
-        RemoveComponent(166);
+        RemoveComponent(CombatComponentsLookup.RealTimeAtStepStart);
     }
 
     //Entity.RealTimeAtTurnStart
-    public PhantomBrigade.Combat.Components.RealTimeAtTurnStart realTimeAtTurnStart { get { return (PhantomBrigade.Combat.Components.RealTimeAtTurnStart)GetComponent(167); } }
-    public bool hasRealTimeAtTurnStart { get { return HasComponent(167); } }
+    public PhantomBrigade.Combat.Components.RealTimeAtTurnStart realTimeAtTurnStart { get { return (PhantomBrigade.Combat.Components.RealTimeAtTurnStart)GetComponent(CombatComponentsLookup.RealTimeAtTurnStart); } }
+    public bool hasRealTimeAtTurnStart { get { return HasComponent(CombatComponentsLookup.RealTimeAtTurnStart); } }
 
     public void AddRealTimeAtTurnStart(float newF) {
         int index = 167;
@@ -232,7 +232,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRealTimeAtTurnStart() {
-        RemoveComponent(167);
+        RemoveComponent(CombatComponentsLookup.RealTimeAtTurnStart);
     }
 
     /// <summary>
@@ -240,12 +240,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// serve every entity.
     /// </summary>
     public bool isRetreated {
-        get { return HasComponent(168); }
+        get { return HasComponent(CombatComponentsLookup.Retreated); }
         set {
             // Redundant sets are skipped. Setting true twice never reaches AddComponent, which
             // would throw, and setting false twice never reaches RemoveComponent.
             if (value != isRetreated) {
-                var index = 168;
+                var index = CombatComponentsLookup.Retreated;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // A pooled instance is used when one is available. retreatedComponent is used
@@ -263,8 +263,8 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     //Entity.RicochetChance
-    public PhantomBrigade.Combat.Components.RicochetChance ricochetChance { get { return (PhantomBrigade.Combat.Components.RicochetChance)GetComponent(169); } }
-    public bool hasRicochetChance { get { return HasComponent(169); } }
+    public PhantomBrigade.Combat.Components.RicochetChance ricochetChance { get { return (PhantomBrigade.Combat.Components.RicochetChance)GetComponent(CombatComponentsLookup.RicochetChance); } }
+    public bool hasRicochetChance { get { return HasComponent(CombatComponentsLookup.RicochetChance); } }
 
     /// <summary>
     /// Stored as given. Nothing here clamps the chance to 0..1.
@@ -284,16 +284,16 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRicochetChance() {
-        RemoveComponent(169);
+        RemoveComponent(CombatComponentsLookup.RicochetChance);
     }
 
     //Entity.RotationComponent
-    public PhantomBrigade.Components.RotationComponent rotation { get { return (PhantomBrigade.Components.RotationComponent)GetComponent(280); } }
+    public PhantomBrigade.Components.RotationComponent rotation { get { return (PhantomBrigade.Components.RotationComponent)GetComponent(CombatComponentsLookup.Rotation); } }
     /// <summary>
     /// Indices 280 and 281 sit outside the 159–182 run of the other accessors here. The getter, has
     /// flag, Add, Replace and Remove must all use the same number.
     /// </summary>
-    public bool hasRotation { get { return HasComponent(280); } }
+    public bool hasRotation { get { return HasComponent(CombatComponentsLookup.Rotation); } }
 
     public void AddRotation(UnityEngine.Quaternion newQ) {
         int index = 280;
@@ -312,12 +312,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRotation() {
-        RemoveComponent(280);
+        RemoveComponent(CombatComponentsLookup.Rotation);
     }
 
     //Entity.RotationFilterVelocity
-    public PhantomBrigade.Combat.Components.RotationFilterVelocity rotationFilterVelocity { get { return (PhantomBrigade.Combat.Components.RotationFilterVelocity)GetComponent(170); } }
-    public bool hasRotationFilterVelocity { get { return HasComponent(170); } }
+    public PhantomBrigade.Combat.Components.RotationFilterVelocity rotationFilterVelocity { get { return (PhantomBrigade.Combat.Components.RotationFilterVelocity)GetComponent(CombatComponentsLookup.RotationFilterVelocity); } }
+    public bool hasRotationFilterVelocity { get { return HasComponent(CombatComponentsLookup.RotationFilterVelocity); } }
 
     /// <summary>
     /// The quaternion is stored unchanged. It is not normalized here.
@@ -337,12 +337,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRotationFilterVelocity() {
-        RemoveComponent(170);
+        RemoveComponent(CombatComponentsLookup.RotationFilterVelocity);
     }
 
     //Entity.RotationSpeedCurrent
-    public PhantomBrigade.Combat.Components.RotationSpeedCurrent rotationSpeedCurrent { get { return (PhantomBrigade.Combat.Components.RotationSpeedCurrent)GetComponent(171); } }
-    public bool hasRotationSpeedCurrent { get { return HasComponent(171); } }
+    public PhantomBrigade.Combat.Components.RotationSpeedCurrent rotationSpeedCurrent { get { return (PhantomBrigade.Combat.Components.RotationSpeedCurrent)GetComponent(CombatComponentsLookup.RotationSpeedCurrent); } }
+    public bool hasRotationSpeedCurrent { get { return HasComponent(CombatComponentsLookup.RotationSpeedCurrent); } }
 
     public void AddRotationSpeedCurrent(float newF) {
         int index = 171;
@@ -359,12 +359,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRotationSpeedCurrent() {
-        RemoveComponent(171);
+        RemoveComponent(CombatComponentsLookup.RotationSpeedCurrent);
     }
 
     //Entity.RotationSpeedPrimaryOverride
-    public PhantomBrigade.Combat.Components.RotationSpeedPrimaryOverride rotationSpeedPrimaryOverride { get { return (PhantomBrigade.Combat.Components.RotationSpeedPrimaryOverride)GetComponent(172); } }
-    public bool hasRotationSpeedPrimaryOverride { get { return HasComponent(172); } }
+    public PhantomBrigade.Combat.Components.RotationSpeedPrimaryOverride rotationSpeedPrimaryOverride { get { return (PhantomBrigade.Combat.Components.RotationSpeedPrimaryOverride)GetComponent(CombatComponentsLookup.RotationSpeedPrimaryOverride); } }
+    public bool hasRotationSpeedPrimaryOverride { get { return HasComponent(CombatComponentsLookup.RotationSpeedPrimaryOverride); } }
 
     /// <summary>
     /// Like every accessor here, Add throws if index 172 is already present, so a second override
@@ -385,12 +385,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveRotationSpeedPrimaryOverride() {
-        RemoveComponent(172);
+        RemoveComponent(CombatComponentsLookup.RotationSpeedPrimaryOverride);
     }
 
     //Entity.SavedAnimationState
-    public PhantomBrigade.Combat.Components.SavedAnimationState savedAnimationState { get { return (PhantomBrigade.Combat.Components.SavedAnimationState)GetComponent(173); } }
-    public bool hasSavedAnimationState { get { return HasComponent(173); } }
+    public PhantomBrigade.Combat.Components.SavedAnimationState savedAnimationState { get { return (PhantomBrigade.Combat.Components.SavedAnimationState)GetComponent(CombatComponentsLookup.SavedAnimationState); } }
+    public bool hasSavedAnimationState { get { return HasComponent(CombatComponentsLookup.SavedAnimationState); } }
 
     /// <summary>
     /// State hash, layer and time are written together. A replace overwrites all three, so pass the
@@ -415,12 +415,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveSavedAnimationState() {
-        RemoveComponent(173);
+        RemoveComponent(CombatComponentsLookup.SavedAnimationState);
     }
 
     //Entity.ScaleComponent
-    public PhantomBrigade.Components.ScaleComponent scale { get { return (PhantomBrigade.Components.ScaleComponent)GetComponent(281); } }
-    public bool hasScale { get { return HasComponent(281); } }
+    public PhantomBrigade.Components.ScaleComponent scale { get { return (PhantomBrigade.Components.ScaleComponent)GetComponent(CombatComponentsLookup.Scale); } }
+    public bool hasScale { get { return HasComponent(CombatComponentsLookup.Scale); } }
 
     /// <summary>
     /// The scale vector is stored unchanged. A zero or negative component is not rejected here.
@@ -440,7 +440,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScale() {
-        RemoveComponent(281);
+        RemoveComponent(CombatComponentsLookup.Scale);
     }
 
     /// <summary>
@@ -448,10 +448,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// before falling back to scenarioActivatedComponent.
     /// </summary>
     public bool isScenarioActivated {
-        get { return HasComponent(174); }
+        get { return HasComponent(CombatComponentsLookup.ScenarioActivated); }
         set {
             if (value != isScenarioActivated) {
-                var index = 174;
+                var index = CombatComponentsLookup.ScenarioActivated;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -470,10 +470,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag for index 175. Assigning the value it already has does nothing and fires no event.
     /// </summary>
     public bool isScenarioAllowingExecution {
-        get { return HasComponent(175); }
+        get { return HasComponent(CombatComponentsLookup.ScenarioAllowingExecution); }
         set {
             if (value != isScenarioAllowingExecution) {
-                var index = 175;
+                var index = CombatComponentsLookup.ScenarioAllowingExecution;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -492,10 +492,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag for index 176. Setting false when it is already absent is a no-op rather than a throw.
     /// </summary>
     public bool isScenarioIntroInProgress {
-        get { return HasComponent(176); }
+        get { return HasComponent(CombatComponentsLookup.ScenarioIntroInProgress); }
         set {
             if (value != isScenarioIntroInProgress) {
-                var index = 176;
+                var index = CombatComponentsLookup.ScenarioIntroInProgress;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -511,8 +511,8 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     //Entity.ScenarioMemoryDisplayed
-    public PhantomBrigade.Combat.Components.ScenarioMemoryDisplayed scenarioMemoryDisplayed { get { return (PhantomBrigade.Combat.Components.ScenarioMemoryDisplayed)GetComponent(177); } }
-    public bool hasScenarioMemoryDisplayed { get { return HasComponent(177); } }
+    public PhantomBrigade.Combat.Components.ScenarioMemoryDisplayed scenarioMemoryDisplayed { get { return (PhantomBrigade.Combat.Components.ScenarioMemoryDisplayed)GetComponent(CombatComponentsLookup.ScenarioMemoryDisplayed); } }
+    public bool hasScenarioMemoryDisplayed { get { return HasComponent(CombatComponentsLookup.ScenarioMemoryDisplayed); } }
 
     /// <summary>
     /// The set is stored by reference, not copied. Adding strings to it afterwards changes the
@@ -538,12 +538,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScenarioMemoryDisplayed() {
-        RemoveComponent(177);
+        RemoveComponent(CombatComponentsLookup.ScenarioMemoryDisplayed);
     }
 
     //Entity.ScenarioPlaybackQueueAudioEvent
-    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioEvent scenarioPlaybackQueueAudioEvent { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioEvent)GetComponent(178); } }
-    public bool hasScenarioPlaybackQueueAudioEvent { get { return HasComponent(178); } }
+    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioEvent scenarioPlaybackQueueAudioEvent { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioEvent)GetComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioEvent); } }
+    public bool hasScenarioPlaybackQueueAudioEvent { get { return HasComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioEvent); } }
 
     /// <summary>
     /// The list is kept by reference, so the caller and the component share one queue. Items taken
@@ -568,12 +568,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScenarioPlaybackQueueAudioEvent() {
-        RemoveComponent(178);
+        RemoveComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioEvent);
     }
 
     //Entity.ScenarioPlaybackQueueAudioState
-    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioState scenarioPlaybackQueueAudioState { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioState)GetComponent(179); } }
-    public bool hasScenarioPlaybackQueueAudioState { get { return HasComponent(179); } }
+    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioState scenarioPlaybackQueueAudioState { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioState)GetComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioState); } }
+    public bool hasScenarioPlaybackQueueAudioState { get { return HasComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioState); } }
 
     /// <summary>
     /// Same sharing rule as the audio event queue. An empty list is valid and is stored as is, as
@@ -594,12 +594,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScenarioPlaybackQueueAudioState() {
-        RemoveComponent(179);
+        RemoveComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioState);
     }
 
     //Entity.ScenarioPlaybackQueueAudioSync
-    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioSync scenarioPlaybackQueueAudioSync { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioSync)GetComponent(180); } }
-    public bool hasScenarioPlaybackQueueAudioSync { get { return HasComponent(180); } }
+    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioSync scenarioPlaybackQueueAudioSync { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueAudioSync)GetComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioSync); } }
+    public bool hasScenarioPlaybackQueueAudioSync { get { return HasComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioSync); } }
 
     /// <summary>
     /// The sync queue shares its list with the caller. Changes made through either reference show
@@ -620,12 +620,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScenarioPlaybackQueueAudioSync() {
-        RemoveComponent(180);
+        RemoveComponent(CombatComponentsLookup.ScenarioPlaybackQueueAudioSync);
     }
 
     //Entity.ScenarioPlaybackQueueComms
-    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueComms scenarioPlaybackQueueComms { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueComms)GetComponent(181); } }
-    public bool hasScenarioPlaybackQueueComms { get { return HasComponent(181); } }
+    public PhantomBrigade.Combat.Components.ScenarioPlaybackQueueComms scenarioPlaybackQueueComms { get { return (PhantomBrigade.Combat.Components.ScenarioPlaybackQueueComms)GetComponent(CombatComponentsLookup.ScenarioPlaybackQueueComms); } }
+    public bool hasScenarioPlaybackQueueComms { get { return HasComponent(CombatComponentsLookup.ScenarioPlaybackQueueComms); } }
 
     /// <summary>
     /// The queued items are ScenarioScheduledComms from the components namespace, not data blocks.
@@ -646,12 +646,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveScenarioPlaybackQueueComms() {
-        RemoveComponent(181);
+        RemoveComponent(CombatComponentsLookup.ScenarioPlaybackQueueComms);
     }
 
     //Entity.ScenarioStateLocations
-    public PhantomBrigade.Combat.Components.ScenarioStateLocations scenarioStateLocations { get { return (PhantomBrigade.Combat.Components.ScenarioStateLocations)GetComponent(182); } }
-    public bool hasScenarioStateLocations { get { return HasComponent(182); } }
+    public PhantomBrigade.Combat.Components.ScenarioStateLocations scenarioStateLocations { get { return (PhantomBrigade.Combat.Components.ScenarioStateLocations)GetComponent(CombatComponentsLookup.ScenarioStateLocations); } }
+    public bool hasScenarioStateLocations { get { return HasComponent(CombatComponentsLookup.ScenarioStateLocations); } }
 
     /// <summary>
     /// The SortedDictionary is stored by reference, not copied, and keeps its keys in sorted order

@@ -9,32 +9,32 @@
 
 public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetKeyEntity, IAssetLinkEntity, IContextLinkPersistentEntity, IDestroyedEntity, IDurationEntity, IFacingEntity, IHiddenEntity, IIdEntity, IPositionEntity, IRotationEntity, IScaleEntity, IStartTimeEntity, ITransformLinkEntity, IUnitTagEntity {
 
-    public bool hasUnitAnimationOverrideFixedPitch { get { return HasComponent(235); } }
+    public bool hasUnitAnimationOverrideFixedPitch { get { return HasComponent(CombatComponentsLookup.UnitAnimationOverrideFixedPitch); } }
 
     public void AddUnitAnimationOverrideFixedPitch(float newAngle) {
-        var index = 235;
+        var index = CombatComponentsLookup.UnitAnimationOverrideFixedPitch;
         var component = (PhantomBrigade.Combat.Components.UnitAnimationOverrideFixedPitch)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitAnimationOverrideFixedPitch));
         component.angle = newAngle;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitAnimationOverrideFixedPitch(float newAngle) {
-        var index = 235;
+        var index = CombatComponentsLookup.UnitAnimationOverrideFixedPitch;
         var component = (PhantomBrigade.Combat.Components.UnitAnimationOverrideFixedPitch)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitAnimationOverrideFixedPitch));
         component.angle = newAngle;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitAnimationOverrideFixedPitch() {
-        RemoveComponent(235);
+        RemoveComponent(CombatComponentsLookup.UnitAnimationOverrideFixedPitch);
     }
 
-    public PhantomBrigade.Combat.Components.UnitAnimationOverrides unitAnimationOverrides { get { return (PhantomBrigade.Combat.Components.UnitAnimationOverrides)GetComponent(236); } }
+    public PhantomBrigade.Combat.Components.UnitAnimationOverrides unitAnimationOverrides { get { return (PhantomBrigade.Combat.Components.UnitAnimationOverrides)GetComponent(CombatComponentsLookup.UnitAnimationOverrides); } }
 
-    public bool hasUnitAnimationOverrides { get { return HasComponent(236); } }
+    public bool hasUnitAnimationOverrides { get { return HasComponent(CombatComponentsLookup.UnitAnimationOverrides); } }
 
     public void AddUnitAnimationOverrides(float newPrimaryRotationSpeed, float newSecondaryRotationSpeed, float newSecondaryYawLimit, float newSecondaryPitchLimit) {
-        var index = 236;
+        var index = CombatComponentsLookup.UnitAnimationOverrides;
         var component = (PhantomBrigade.Combat.Components.UnitAnimationOverrides)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitAnimationOverrides));
         component.primaryRotationSpeed = newPrimaryRotationSpeed;
         component.secondaryRotationSpeed = newSecondaryRotationSpeed;
@@ -44,7 +44,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitAnimationOverrides(float newPrimaryRotationSpeed, float newSecondaryRotationSpeed, float newSecondaryYawLimit, float newSecondaryPitchLimit) {
-        var index = 236;
+        var index = CombatComponentsLookup.UnitAnimationOverrides;
         var component = (PhantomBrigade.Combat.Components.UnitAnimationOverrides)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitAnimationOverrides));
         component.primaryRotationSpeed = newPrimaryRotationSpeed;
         component.secondaryRotationSpeed = newSecondaryRotationSpeed;
@@ -54,37 +54,37 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitAnimationOverrides() {
-        RemoveComponent(236);
+        RemoveComponent(CombatComponentsLookup.UnitAnimationOverrides);
     }
 
-    public PhantomBrigade.Combat.Components.UnitBlackboardEntities unitBlackboardEntities { get { return (PhantomBrigade.Combat.Components.UnitBlackboardEntities)GetComponent(237); } }
+    public PhantomBrigade.Combat.Components.UnitBlackboardEntities unitBlackboardEntities { get { return (PhantomBrigade.Combat.Components.UnitBlackboardEntities)GetComponent(CombatComponentsLookup.UnitBlackboardEntities); } }
 
-    public bool hasUnitBlackboardEntities { get { return HasComponent(237); } }
+    public bool hasUnitBlackboardEntities { get { return HasComponent(CombatComponentsLookup.UnitBlackboardEntities); } }
 
     public void AddUnitBlackboardEntities(System.Collections.Generic.Dictionary<string, int> newS) {
-        var index = 237;
+        var index = CombatComponentsLookup.UnitBlackboardEntities;
         var component = (PhantomBrigade.Combat.Components.UnitBlackboardEntities)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitBlackboardEntities));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitBlackboardEntities(System.Collections.Generic.Dictionary<string, int> newS) {
-        var index = 237;
+        var index = CombatComponentsLookup.UnitBlackboardEntities;
         var component = (PhantomBrigade.Combat.Components.UnitBlackboardEntities)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitBlackboardEntities));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitBlackboardEntities() {
-        RemoveComponent(237);
+        RemoveComponent(CombatComponentsLookup.UnitBlackboardEntities);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeChildAnimation unitCompositeChildAnimation { get { return (PhantomBrigade.Combat.Components.UnitCompositeChildAnimation)GetComponent(239); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeChildAnimation unitCompositeChildAnimation { get { return (PhantomBrigade.Combat.Components.UnitCompositeChildAnimation)GetComponent(CombatComponentsLookup.UnitCompositeChildAnimation); } }
 
-    public bool hasUnitCompositeChildAnimation { get { return HasComponent(239); } }
+    public bool hasUnitCompositeChildAnimation { get { return HasComponent(CombatComponentsLookup.UnitCompositeChildAnimation); } }
 
     public void AddUnitCompositeChildAnimation(float newStartTime, float newDuration, UnityEngine.Vector3 newPositionTarget, UnityEngine.Quaternion newRotationTarget) {
-        var index = 239;
+        var index = CombatComponentsLookup.UnitCompositeChildAnimation;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeChildAnimation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeChildAnimation));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -94,7 +94,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitCompositeChildAnimation(float newStartTime, float newDuration, UnityEngine.Vector3 newPositionTarget, UnityEngine.Quaternion newRotationTarget) {
-        var index = 239;
+        var index = CombatComponentsLookup.UnitCompositeChildAnimation;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeChildAnimation)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeChildAnimation));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -104,15 +104,15 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitCompositeChildAnimation() {
-        RemoveComponent(239);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeChildAnimation);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeChild unitCompositeChild { get { return (PhantomBrigade.Combat.Components.UnitCompositeChild)GetComponent(238); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeChild unitCompositeChild { get { return (PhantomBrigade.Combat.Components.UnitCompositeChild)GetComponent(CombatComponentsLookup.UnitCompositeChild); } }
 
-    public bool hasUnitCompositeChild { get { return HasComponent(238); } }
+    public bool hasUnitCompositeChild { get { return HasComponent(CombatComponentsLookup.UnitCompositeChild); } }
 
     public void AddUnitCompositeChild(int newCombatID, UnityEngine.Vector3 newPosition, UnityEngine.Quaternion newRotation) {
-        var index = 238;
+        var index = CombatComponentsLookup.UnitCompositeChild;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeChild)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeChild));
         component.combatID = newCombatID;
         component.position = newPosition;
@@ -121,7 +121,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitCompositeChild(int newCombatID, UnityEngine.Vector3 newPosition, UnityEngine.Quaternion newRotation) {
-        var index = 238;
+        var index = CombatComponentsLookup.UnitCompositeChild;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeChild)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeChild));
         component.combatID = newCombatID;
         component.position = newPosition;
@@ -130,59 +130,59 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitCompositeChild() {
-        RemoveComponent(238);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeChild);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeDamageSender unitCompositeDamageSender { get { return (PhantomBrigade.Combat.Components.UnitCompositeDamageSender)GetComponent(240); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeDamageSender unitCompositeDamageSender { get { return (PhantomBrigade.Combat.Components.UnitCompositeDamageSender)GetComponent(CombatComponentsLookup.UnitCompositeDamageSender); } }
 
-    public bool hasUnitCompositeDamageSender { get { return HasComponent(240); } }
+    public bool hasUnitCompositeDamageSender { get { return HasComponent(CombatComponentsLookup.UnitCompositeDamageSender); } }
 
     public void AddUnitCompositeDamageSender(int newCombatIDReceiver) {
-        var index = 240;
+        var index = CombatComponentsLookup.UnitCompositeDamageSender;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeDamageSender)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeDamageSender));
         component.combatIDReceiver = newCombatIDReceiver;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitCompositeDamageSender(int newCombatIDReceiver) {
-        var index = 240;
+        var index = CombatComponentsLookup.UnitCompositeDamageSender;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeDamageSender)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeDamageSender));
         component.combatIDReceiver = newCombatIDReceiver;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitCompositeDamageSender() {
-        RemoveComponent(240);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeDamageSender);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath unitCompositeEventsAssignedDeath { get { return (PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath)GetComponent(241); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath unitCompositeEventsAssignedDeath { get { return (PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath)GetComponent(CombatComponentsLookup.UnitCompositeEventsAssignedDeath); } }
 
-    public bool hasUnitCompositeEventsAssignedDeath { get { return HasComponent(241); } }
+    public bool hasUnitCompositeEventsAssignedDeath { get { return HasComponent(CombatComponentsLookup.UnitCompositeEventsAssignedDeath); } }
 
     public void AddUnitCompositeEventsAssignedDeath(System.Collections.Generic.HashSet<string> newS) {
-        var index = 241;
+        var index = CombatComponentsLookup.UnitCompositeEventsAssignedDeath;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitCompositeEventsAssignedDeath(System.Collections.Generic.HashSet<string> newS) {
-        var index = 241;
+        var index = CombatComponentsLookup.UnitCompositeEventsAssignedDeath;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeEventsAssignedDeath));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitCompositeEventsAssignedDeath() {
-        RemoveComponent(241);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeEventsAssignedDeath);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeLink unitCompositeLink { get { return (PhantomBrigade.Combat.Components.UnitCompositeLink)GetComponent(242); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeLink unitCompositeLink { get { return (PhantomBrigade.Combat.Components.UnitCompositeLink)GetComponent(CombatComponentsLookup.UnitCompositeLink); } }
 
-    public bool hasUnitCompositeLink { get { return HasComponent(242); } }
+    public bool hasUnitCompositeLink { get { return HasComponent(CombatComponentsLookup.UnitCompositeLink); } }
 
     public void AddUnitCompositeLink(string newCompositeInstanceKey, string newBlueprintKey, string newUnitKey) {
-        var index = 242;
+        var index = CombatComponentsLookup.UnitCompositeLink;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeLink)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeLink));
         component.compositeInstanceKey = newCompositeInstanceKey;
         component.blueprintKey = newBlueprintKey;
@@ -191,7 +191,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitCompositeLink(string newCompositeInstanceKey, string newBlueprintKey, string newUnitKey) {
-        var index = 242;
+        var index = CombatComponentsLookup.UnitCompositeLink;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeLink)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeLink));
         component.compositeInstanceKey = newCompositeInstanceKey;
         component.blueprintKey = newBlueprintKey;
@@ -200,14 +200,14 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitCompositeLink() {
-        RemoveComponent(242);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeLink);
     }
 
     public bool isUnitCompositeLinkRefresh {
-        get { return HasComponent(243); }
+        get { return HasComponent(CombatComponentsLookup.UnitCompositeLinkRefresh); }
         set {
             if (value != isUnitCompositeLinkRefresh) {
-                var index = 243;
+                var index = CombatComponentsLookup.UnitCompositeLinkRefresh;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -223,10 +223,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public bool isUnitCompositeParent {
-        get { return HasComponent(244); }
+        get { return HasComponent(CombatComponentsLookup.UnitCompositeParent); }
         set {
             if (value != isUnitCompositeParent) {
-                var index = 244;
+                var index = CombatComponentsLookup.UnitCompositeParent;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -241,12 +241,12 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
         }
     }
 
-    public PhantomBrigade.Combat.Components.UnitCompositeRoot unitCompositeRoot { get { return (PhantomBrigade.Combat.Components.UnitCompositeRoot)GetComponent(245); } }
+    public PhantomBrigade.Combat.Components.UnitCompositeRoot unitCompositeRoot { get { return (PhantomBrigade.Combat.Components.UnitCompositeRoot)GetComponent(CombatComponentsLookup.UnitCompositeRoot); } }
 
-    public bool hasUnitCompositeRoot { get { return HasComponent(245); } }
+    public bool hasUnitCompositeRoot { get { return HasComponent(CombatComponentsLookup.UnitCompositeRoot); } }
 
     public void AddUnitCompositeRoot(int newIdentificationIndex, int newDirectorNavigationOptionIndex, int newDirectorNavigationPointIndex, System.Collections.Generic.List<PhantomBrigade.Combat.Components.UnitDirectorNodeState> newDirectorNodeStates, System.Collections.Generic.Dictionary<string, int[]> newConditionalLinkActivations) {
-        var index = 245;
+        var index = CombatComponentsLookup.UnitCompositeRoot;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeRoot)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeRoot));
         component.identificationIndex = newIdentificationIndex;
         component.directorNavigationOptionIndex = newDirectorNavigationOptionIndex;
@@ -257,7 +257,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitCompositeRoot(int newIdentificationIndex, int newDirectorNavigationOptionIndex, int newDirectorNavigationPointIndex, System.Collections.Generic.List<PhantomBrigade.Combat.Components.UnitDirectorNodeState> newDirectorNodeStates, System.Collections.Generic.Dictionary<string, int[]> newConditionalLinkActivations) {
-        var index = 245;
+        var index = CombatComponentsLookup.UnitCompositeRoot;
         var component = (PhantomBrigade.Combat.Components.UnitCompositeRoot)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCompositeRoot));
         component.identificationIndex = newIdentificationIndex;
         component.directorNavigationOptionIndex = newDirectorNavigationOptionIndex;
@@ -268,37 +268,37 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitCompositeRoot() {
-        RemoveComponent(245);
+        RemoveComponent(CombatComponentsLookup.UnitCompositeRoot);
     }
 
-    public PhantomBrigade.Combat.Components.UnitCrashDamageCooldown unitCrashDamageCooldown { get { return (PhantomBrigade.Combat.Components.UnitCrashDamageCooldown)GetComponent(246); } }
+    public PhantomBrigade.Combat.Components.UnitCrashDamageCooldown unitCrashDamageCooldown { get { return (PhantomBrigade.Combat.Components.UnitCrashDamageCooldown)GetComponent(CombatComponentsLookup.UnitCrashDamageCooldown); } }
 
-    public bool hasUnitCrashDamageCooldown { get { return HasComponent(246); } }
+    public bool hasUnitCrashDamageCooldown { get { return HasComponent(CombatComponentsLookup.UnitCrashDamageCooldown); } }
 
     public void AddUnitCrashDamageCooldown(float newF) {
-        var index = 246;
+        var index = CombatComponentsLookup.UnitCrashDamageCooldown;
         var component = (PhantomBrigade.Combat.Components.UnitCrashDamageCooldown)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCrashDamageCooldown));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitCrashDamageCooldown(float newF) {
-        var index = 246;
+        var index = CombatComponentsLookup.UnitCrashDamageCooldown;
         var component = (PhantomBrigade.Combat.Components.UnitCrashDamageCooldown)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitCrashDamageCooldown));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitCrashDamageCooldown() {
-        RemoveComponent(246);
+        RemoveComponent(CombatComponentsLookup.UnitCrashDamageCooldown);
     }
 
-    public PhantomBrigade.Combat.Components.UnitHit unitHit { get { return (PhantomBrigade.Combat.Components.UnitHit)GetComponent(247); } }
+    public PhantomBrigade.Combat.Components.UnitHit unitHit { get { return (PhantomBrigade.Combat.Components.UnitHit)GetComponent(CombatComponentsLookup.UnitHit); } }
 
-    public bool hasUnitHit { get { return HasComponent(247); } }
+    public bool hasUnitHit { get { return HasComponent(CombatComponentsLookup.UnitHit); } }
 
     public void AddUnitHit(int newSourcePersistentEntityId, bool newIsCollidedEntityFriendly) {
-        var index = 247;
+        var index = CombatComponentsLookup.UnitHit;
         var component = (PhantomBrigade.Combat.Components.UnitHit)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitHit));
         component.sourcePersistentEntityId = newSourcePersistentEntityId;
         component.isCollidedEntityFriendly = newIsCollidedEntityFriendly;
@@ -306,7 +306,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUnitHit(int newSourcePersistentEntityId, bool newIsCollidedEntityFriendly) {
-        var index = 247;
+        var index = CombatComponentsLookup.UnitHit;
         var component = (PhantomBrigade.Combat.Components.UnitHit)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitHit));
         component.sourcePersistentEntityId = newSourcePersistentEntityId;
         component.isCollidedEntityFriendly = newIsCollidedEntityFriendly;
@@ -314,102 +314,102 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUnitHit() {
-        RemoveComponent(247);
+        RemoveComponent(CombatComponentsLookup.UnitHit);
     }
 
-    public PhantomBrigade.Combat.Components.UnitScenarioTags unitScenarioTags { get { return (PhantomBrigade.Combat.Components.UnitScenarioTags)GetComponent(248); } }
+    public PhantomBrigade.Combat.Components.UnitScenarioTags unitScenarioTags { get { return (PhantomBrigade.Combat.Components.UnitScenarioTags)GetComponent(CombatComponentsLookup.UnitScenarioTags); } }
 
-    public bool hasUnitScenarioTags { get { return HasComponent(248); } }
+    public bool hasUnitScenarioTags { get { return HasComponent(CombatComponentsLookup.UnitScenarioTags); } }
 
     public void AddUnitScenarioTags(System.Collections.Generic.HashSet<string> newTags) {
-        var index = 248;
+        var index = CombatComponentsLookup.UnitScenarioTags;
         var component = (PhantomBrigade.Combat.Components.UnitScenarioTags)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitScenarioTags));
         component.tags = newTags;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitScenarioTags(System.Collections.Generic.HashSet<string> newTags) {
-        var index = 248;
+        var index = CombatComponentsLookup.UnitScenarioTags;
         var component = (PhantomBrigade.Combat.Components.UnitScenarioTags)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitScenarioTags));
         component.tags = newTags;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitScenarioTags() {
-        RemoveComponent(248);
+        RemoveComponent(CombatComponentsLookup.UnitScenarioTags);
     }
 
-    public PhantomBrigade.Combat.Components.UnitSelected unitSelected { get { return (PhantomBrigade.Combat.Components.UnitSelected)GetComponent(249); } }
+    public PhantomBrigade.Combat.Components.UnitSelected unitSelected { get { return (PhantomBrigade.Combat.Components.UnitSelected)GetComponent(CombatComponentsLookup.UnitSelected); } }
 
-    public bool hasUnitSelected { get { return HasComponent(249); } }
+    public bool hasUnitSelected { get { return HasComponent(CombatComponentsLookup.UnitSelected); } }
 
     public void AddUnitSelected(int newId) {
-        var index = 249;
+        var index = CombatComponentsLookup.UnitSelected;
         var component = (PhantomBrigade.Combat.Components.UnitSelected)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitSelected));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitSelected(int newId) {
-        var index = 249;
+        var index = CombatComponentsLookup.UnitSelected;
         var component = (PhantomBrigade.Combat.Components.UnitSelected)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitSelected));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitSelected() {
-        RemoveComponent(249);
+        RemoveComponent(CombatComponentsLookup.UnitSelected);
     }
 
-    public PhantomBrigade.Combat.Components.UnitStatusBuildups unitStatusBuildups { get { return (PhantomBrigade.Combat.Components.UnitStatusBuildups)GetComponent(250); } }
+    public PhantomBrigade.Combat.Components.UnitStatusBuildups unitStatusBuildups { get { return (PhantomBrigade.Combat.Components.UnitStatusBuildups)GetComponent(CombatComponentsLookup.UnitStatusBuildups); } }
 
-    public bool hasUnitStatusBuildups { get { return HasComponent(250); } }
+    public bool hasUnitStatusBuildups { get { return HasComponent(CombatComponentsLookup.UnitStatusBuildups); } }
 
     public void AddUnitStatusBuildups(System.Collections.Generic.Dictionary<string, PhantomBrigade.Combat.Components.UnitStatusBuildup> newS) {
-        var index = 250;
+        var index = CombatComponentsLookup.UnitStatusBuildups;
         var component = (PhantomBrigade.Combat.Components.UnitStatusBuildups)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitStatusBuildups));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitStatusBuildups(System.Collections.Generic.Dictionary<string, PhantomBrigade.Combat.Components.UnitStatusBuildup> newS) {
-        var index = 250;
+        var index = CombatComponentsLookup.UnitStatusBuildups;
         var component = (PhantomBrigade.Combat.Components.UnitStatusBuildups)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitStatusBuildups));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitStatusBuildups() {
-        RemoveComponent(250);
+        RemoveComponent(CombatComponentsLookup.UnitStatusBuildups);
     }
 
-    public PhantomBrigade.Combat.Components.UnitStatusStates unitStatusStates { get { return (PhantomBrigade.Combat.Components.UnitStatusStates)GetComponent(251); } }
+    public PhantomBrigade.Combat.Components.UnitStatusStates unitStatusStates { get { return (PhantomBrigade.Combat.Components.UnitStatusStates)GetComponent(CombatComponentsLookup.UnitStatusStates); } }
 
-    public bool hasUnitStatusStates { get { return HasComponent(251); } }
+    public bool hasUnitStatusStates { get { return HasComponent(CombatComponentsLookup.UnitStatusStates); } }
 
     public void AddUnitStatusStates(System.Collections.Generic.List<PhantomBrigade.Combat.Components.UnitStatusState> newS) {
-        var index = 251;
+        var index = CombatComponentsLookup.UnitStatusStates;
         var component = (PhantomBrigade.Combat.Components.UnitStatusStates)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitStatusStates));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitStatusStates(System.Collections.Generic.List<PhantomBrigade.Combat.Components.UnitStatusState> newS) {
-        var index = 251;
+        var index = CombatComponentsLookup.UnitStatusStates;
         var component = (PhantomBrigade.Combat.Components.UnitStatusStates)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitStatusStates));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitStatusStates() {
-        RemoveComponent(251);
+        RemoveComponent(CombatComponentsLookup.UnitStatusStates);
     }
 
     public bool isUnitTag {
-        get { return HasComponent(284); }
+        get { return HasComponent(CombatComponentsLookup.UnitTag); }
         set {
             if (value != isUnitTag) {
-                var index = 284;
+                var index = CombatComponentsLookup.UnitTag;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -425,10 +425,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public bool isUnitTargetCandidate {
-        get { return HasComponent(252); }
+        get { return HasComponent(CombatComponentsLookup.UnitTargetCandidate); }
         set {
             if (value != isUnitTargetCandidate) {
-                var index = 252;
+                var index = CombatComponentsLookup.UnitTargetCandidate;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -443,33 +443,33 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
         }
     }
 
-    public PhantomBrigade.Combat.Components.UnitTargeted unitTargeted { get { return (PhantomBrigade.Combat.Components.UnitTargeted)GetComponent(253); } }
+    public PhantomBrigade.Combat.Components.UnitTargeted unitTargeted { get { return (PhantomBrigade.Combat.Components.UnitTargeted)GetComponent(CombatComponentsLookup.UnitTargeted); } }
 
-    public bool hasUnitTargeted { get { return HasComponent(253); } }
+    public bool hasUnitTargeted { get { return HasComponent(CombatComponentsLookup.UnitTargeted); } }
 
     public void AddUnitTargeted(int newId) {
-        var index = 253;
+        var index = CombatComponentsLookup.UnitTargeted;
         var component = (PhantomBrigade.Combat.Components.UnitTargeted)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitTargeted));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitTargeted(int newId) {
-        var index = 253;
+        var index = CombatComponentsLookup.UnitTargeted;
         var component = (PhantomBrigade.Combat.Components.UnitTargeted)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnitTargeted));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitTargeted() {
-        RemoveComponent(253);
+        RemoveComponent(CombatComponentsLookup.UnitTargeted);
     }
 
     public bool isUnitUncrewed {
-        get { return HasComponent(254); }
+        get { return HasComponent(CombatComponentsLookup.UnitUncrewed); }
         set {
             if (value != isUnitUncrewed) {
-                var index = 254;
+                var index = CombatComponentsLookup.UnitUncrewed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -484,34 +484,34 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
         }
     }
 
-    public PhantomBrigade.Combat.Components.UnlockAchievementCombat unlockAchievementCombat { get { return (PhantomBrigade.Combat.Components.UnlockAchievementCombat)GetComponent(255); } }
+    public PhantomBrigade.Combat.Components.UnlockAchievementCombat unlockAchievementCombat { get { return (PhantomBrigade.Combat.Components.UnlockAchievementCombat)GetComponent(CombatComponentsLookup.UnlockAchievementCombat); } }
 
-    public bool hasUnlockAchievementCombat { get { return HasComponent(255); } }
+    public bool hasUnlockAchievementCombat { get { return HasComponent(CombatComponentsLookup.UnlockAchievementCombat); } }
 
     public void AddUnlockAchievementCombat(System.Collections.Generic.List<string> newUnlockAchievements) {
-        var index = 255;
+        var index = CombatComponentsLookup.UnlockAchievementCombat;
         var component = (PhantomBrigade.Combat.Components.UnlockAchievementCombat)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnlockAchievementCombat));
         component.unlockAchievements = newUnlockAchievements;
         AddComponent(index, component);
     }
 
     public void ReplaceUnlockAchievementCombat(System.Collections.Generic.List<string> newUnlockAchievements) {
-        var index = 255;
+        var index = CombatComponentsLookup.UnlockAchievementCombat;
         var component = (PhantomBrigade.Combat.Components.UnlockAchievementCombat)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UnlockAchievementCombat));
         component.unlockAchievements = newUnlockAchievements;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnlockAchievementCombat() {
-        RemoveComponent(255);
+        RemoveComponent(CombatComponentsLookup.UnlockAchievementCombat);
     }
 
-    public PhantomBrigade.Combat.Components.UpcomingDashAction upcomingDashAction { get { return (PhantomBrigade.Combat.Components.UpcomingDashAction)GetComponent(256); } }
+    public PhantomBrigade.Combat.Components.UpcomingDashAction upcomingDashAction { get { return (PhantomBrigade.Combat.Components.UpcomingDashAction)GetComponent(CombatComponentsLookup.UpcomingDashAction); } }
 
-    public bool hasUpcomingDashAction { get { return HasComponent(256); } }
+    public bool hasUpcomingDashAction { get { return HasComponent(CombatComponentsLookup.UpcomingDashAction); } }
 
     public void AddUpcomingDashAction(int newActionID, float newCountdown) {
-        var index = 256;
+        var index = CombatComponentsLookup.UpcomingDashAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingDashAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingDashAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -519,7 +519,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingDashAction(int newActionID, float newCountdown) {
-        var index = 256;
+        var index = CombatComponentsLookup.UpcomingDashAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingDashAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingDashAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -527,15 +527,15 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingDashAction() {
-        RemoveComponent(256);
+        RemoveComponent(CombatComponentsLookup.UpcomingDashAction);
     }
 
-    public PhantomBrigade.Combat.Components.UpcomingEquipmentAction upcomingEquipmentAction { get { return (PhantomBrigade.Combat.Components.UpcomingEquipmentAction)GetComponent(257); } }
+    public PhantomBrigade.Combat.Components.UpcomingEquipmentAction upcomingEquipmentAction { get { return (PhantomBrigade.Combat.Components.UpcomingEquipmentAction)GetComponent(CombatComponentsLookup.UpcomingEquipmentAction); } }
 
-    public bool hasUpcomingEquipmentAction { get { return HasComponent(257); } }
+    public bool hasUpcomingEquipmentAction { get { return HasComponent(CombatComponentsLookup.UpcomingEquipmentAction); } }
 
     public void AddUpcomingEquipmentAction(int newActionID, float newCountdown) {
-        var index = 257;
+        var index = CombatComponentsLookup.UpcomingEquipmentAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingEquipmentAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingEquipmentAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -543,7 +543,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingEquipmentAction(int newActionID, float newCountdown) {
-        var index = 257;
+        var index = CombatComponentsLookup.UpcomingEquipmentAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingEquipmentAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingEquipmentAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -551,6 +551,6 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingEquipmentAction() {
-        RemoveComponent(257);
+        RemoveComponent(CombatComponentsLookup.UpcomingEquipmentAction);
     }
 }

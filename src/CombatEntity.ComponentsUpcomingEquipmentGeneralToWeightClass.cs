@@ -13,14 +13,14 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// The cast assumes index 258 always maps to this component type. Read this only after
     /// hasUpcomingEquipmentActionGeneral returns true.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral upcomingEquipmentActionGeneral { get { return (PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral)GetComponent(258); } }
-    public bool hasUpcomingEquipmentActionGeneral { get { return HasComponent(258); } }
+    public PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral upcomingEquipmentActionGeneral { get { return (PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral)GetComponent(CombatComponentsLookup.UpcomingEquipmentActionGeneral); } }
+    public bool hasUpcomingEquipmentActionGeneral { get { return HasComponent(CombatComponentsLookup.UpcomingEquipmentActionGeneral); } }
 
     public void AddUpcomingEquipmentActionGeneral(int newActionID, float newCountdown) {
         // Index 258 must match the position of this type in the combat context's component list;
         // the getter, has-check, add, replace and remove all use the same number and must change
         // together.
-        var index = 258;
+        var index = CombatComponentsLookup.UpcomingEquipmentActionGeneral;
         // CreateComponent may hand back a recycled instance from the pool for this index, still
         // holding old values. Every field must be assigned before AddComponent, or stale data from
         // an earlier entity leaks through.
@@ -38,7 +38,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// old one, so that replace-driven groups and reactive systems see the change.
     /// </summary>
     public void ReplaceUpcomingEquipmentActionGeneral(int newActionID, float newCountdown) {
-        var index = 258;
+        var index = CombatComponentsLookup.UpcomingEquipmentActionGeneral;
         var component = (PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingEquipmentActionGeneral));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -48,18 +48,18 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     public void RemoveUpcomingEquipmentActionGeneral() {
         // Entitas throws if the component is not present; check hasUpcomingEquipmentActionGeneral
         // first when unsure.
-        RemoveComponent(258);
+        RemoveComponent(CombatComponentsLookup.UpcomingEquipmentActionGeneral);
     }
 
     /// <summary>
     /// Index 259; same rules as the general equipment action: check hasUpcomingMeleeAction before
     /// reading, Add throws if present, Remove throws if absent.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingMeleeAction upcomingMeleeAction { get { return (PhantomBrigade.Combat.Components.UpcomingMeleeAction)GetComponent(259); } }
-    public bool hasUpcomingMeleeAction { get { return HasComponent(259); } }
+    public PhantomBrigade.Combat.Components.UpcomingMeleeAction upcomingMeleeAction { get { return (PhantomBrigade.Combat.Components.UpcomingMeleeAction)GetComponent(CombatComponentsLookup.UpcomingMeleeAction); } }
+    public bool hasUpcomingMeleeAction { get { return HasComponent(CombatComponentsLookup.UpcomingMeleeAction); } }
 
     public void AddUpcomingMeleeAction(int newActionID, float newCountdown) {
-        var index = 259;
+        var index = CombatComponentsLookup.UpcomingMeleeAction;
         // Recycled instance: both actionID and countdown must be set.
         var component = (PhantomBrigade.Combat.Components.UpcomingMeleeAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingMeleeAction));
         component.actionID = newActionID;
@@ -68,7 +68,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingMeleeAction(int newActionID, float newCountdown) {
-        var index = 259;
+        var index = CombatComponentsLookup.UpcomingMeleeAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingMeleeAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingMeleeAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -76,17 +76,17 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingMeleeAction() {
-        RemoveComponent(259);
+        RemoveComponent(CombatComponentsLookup.UpcomingMeleeAction);
     }
 
     /// <summary>
     /// Index 260, shared by all five movement-action accessors below.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingMovementAction upcomingMovementAction { get { return (PhantomBrigade.Combat.Components.UpcomingMovementAction)GetComponent(260); } }
-    public bool hasUpcomingMovementAction { get { return HasComponent(260); } }
+    public PhantomBrigade.Combat.Components.UpcomingMovementAction upcomingMovementAction { get { return (PhantomBrigade.Combat.Components.UpcomingMovementAction)GetComponent(CombatComponentsLookup.UpcomingMovementAction); } }
+    public bool hasUpcomingMovementAction { get { return HasComponent(CombatComponentsLookup.UpcomingMovementAction); } }
 
     public void AddUpcomingMovementAction(int newActionID, float newCountdown) {
-        var index = 260;
+        var index = CombatComponentsLookup.UpcomingMovementAction;
         // Both fields are written because the instance may come from the pool.
         var component = (PhantomBrigade.Combat.Components.UpcomingMovementAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingMovementAction));
         component.actionID = newActionID;
@@ -95,7 +95,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingMovementAction(int newActionID, float newCountdown) {
-        var index = 260;
+        var index = CombatComponentsLookup.UpcomingMovementAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingMovementAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingMovementAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -103,18 +103,18 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingMovementAction() {
-        RemoveComponent(260);
+        RemoveComponent(CombatComponentsLookup.UpcomingMovementAction);
     }
 
     /// <summary>
     /// Index 261. Unlike the action components, this one carries a direction vector instead of an
     /// action ID.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingStart upcomingStart { get { return (PhantomBrigade.Combat.Components.UpcomingStart)GetComponent(261); } }
-    public bool hasUpcomingStart { get { return HasComponent(261); } }
+    public PhantomBrigade.Combat.Components.UpcomingStart upcomingStart { get { return (PhantomBrigade.Combat.Components.UpcomingStart)GetComponent(CombatComponentsLookup.UpcomingStart); } }
+    public bool hasUpcomingStart { get { return HasComponent(CombatComponentsLookup.UpcomingStart); } }
 
     public void AddUpcomingStart(float newCountdown, UnityEngine.Vector3 newDirection) {
-        var index = 261;
+        var index = CombatComponentsLookup.UpcomingStart;
         // Countdown and direction are both assigned so no value survives from a pooled instance.
         var component = (PhantomBrigade.Combat.Components.UpcomingStart)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingStart));
         component.countdown = newCountdown;
@@ -123,7 +123,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingStart(float newCountdown, UnityEngine.Vector3 newDirection) {
-        var index = 261;
+        var index = CombatComponentsLookup.UpcomingStart;
         var component = (PhantomBrigade.Combat.Components.UpcomingStart)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingStart));
         component.countdown = newCountdown;
         component.direction = newDirection;
@@ -131,17 +131,17 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingStart() {
-        RemoveComponent(261);
+        RemoveComponent(CombatComponentsLookup.UpcomingStart);
     }
 
     /// <summary>
     /// Index 262, mirroring UpcomingStart with the same two fields.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingStop upcomingStop { get { return (PhantomBrigade.Combat.Components.UpcomingStop)GetComponent(262); } }
-    public bool hasUpcomingStop { get { return HasComponent(262); } }
+    public PhantomBrigade.Combat.Components.UpcomingStop upcomingStop { get { return (PhantomBrigade.Combat.Components.UpcomingStop)GetComponent(CombatComponentsLookup.UpcomingStop); } }
+    public bool hasUpcomingStop { get { return HasComponent(CombatComponentsLookup.UpcomingStop); } }
 
     public void AddUpcomingStop(float newCountdown, UnityEngine.Vector3 newDirection) {
-        var index = 262;
+        var index = CombatComponentsLookup.UpcomingStop;
         var component = (PhantomBrigade.Combat.Components.UpcomingStop)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingStop));
         component.countdown = newCountdown;
         component.direction = newDirection;
@@ -149,7 +149,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingStop(float newCountdown, UnityEngine.Vector3 newDirection) {
-        var index = 262;
+        var index = CombatComponentsLookup.UpcomingStop;
         var component = (PhantomBrigade.Combat.Components.UpcomingStop)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingStop));
         component.countdown = newCountdown;
         component.direction = newDirection;
@@ -157,17 +157,17 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingStop() {
-        RemoveComponent(262);
+        RemoveComponent(CombatComponentsLookup.UpcomingStop);
     }
 
     /// <summary>
     /// Index 263, same shape as the other upcoming-action components.
     /// </summary>
-    public PhantomBrigade.Combat.Components.UpcomingWaitAction upcomingWaitAction { get { return (PhantomBrigade.Combat.Components.UpcomingWaitAction)GetComponent(263); } }
-    public bool hasUpcomingWaitAction { get { return HasComponent(263); } }
+    public PhantomBrigade.Combat.Components.UpcomingWaitAction upcomingWaitAction { get { return (PhantomBrigade.Combat.Components.UpcomingWaitAction)GetComponent(CombatComponentsLookup.UpcomingWaitAction); } }
+    public bool hasUpcomingWaitAction { get { return HasComponent(CombatComponentsLookup.UpcomingWaitAction); } }
 
     public void AddUpcomingWaitAction(int newActionID, float newCountdown) {
-        var index = 263;
+        var index = CombatComponentsLookup.UpcomingWaitAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingWaitAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingWaitAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -175,7 +175,7 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceUpcomingWaitAction(int newActionID, float newCountdown) {
-        var index = 263;
+        var index = CombatComponentsLookup.UpcomingWaitAction;
         var component = (PhantomBrigade.Combat.Components.UpcomingWaitAction)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.UpcomingWaitAction));
         component.actionID = newActionID;
         component.countdown = newCountdown;
@@ -183,21 +183,21 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void RemoveUpcomingWaitAction() {
-        RemoveComponent(263);
+        RemoveComponent(CombatComponentsLookup.UpcomingWaitAction);
     }
 
     /// <summary>
     /// Flag component at index 264: presence alone is the value, so the getter is just a has-check.
     /// </summary>
     public bool isUpdateAmbient {
-        get { return HasComponent(264); }
+        get { return HasComponent(CombatComponentsLookup.UpdateAmbient); }
         set {
             // Setting a flag to the value it already has does nothing. Without this check, setting
             // true twice would call AddComponent on an index that is already present, which
             // Entitas rejects with an exception, and setting false twice would remove a missing
             // component.
             if (value != isUpdateAmbient) {
-                var index = 264;
+                var index = CombatComponentsLookup.UpdateAmbient;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // The flag carries no data, so one shared instance can stand for it on every
@@ -219,10 +219,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag component at index 265; follows the same pooled-or-shared pattern as isUpdateAmbient.
     /// </summary>
     public bool isUpdateReflection {
-        get { return HasComponent(265); }
+        get { return HasComponent(CombatComponentsLookup.UpdateReflection); }
         set {
             if (value != isUpdateReflection) {
-                var index = 265;
+                var index = CombatComponentsLookup.UpdateReflection;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -241,10 +241,10 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// Flag component at index 266; same pattern as the other update flags.
     /// </summary>
     public bool isUpdateSettings {
-        get { return HasComponent(266); }
+        get { return HasComponent(CombatComponentsLookup.UpdateSettings); }
         set {
             if (value != isUpdateSettings) {
-                var index = 266;
+                var index = CombatComponentsLookup.UpdateSettings;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -262,11 +262,11 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     /// <summary>
     /// Index 267. The field name v holds the full velocity vector.
     /// </summary>
-    public PhantomBrigade.Combat.Components.Velocity velocity { get { return (PhantomBrigade.Combat.Components.Velocity)GetComponent(267); } }
-    public bool hasVelocity { get { return HasComponent(267); } }
+    public PhantomBrigade.Combat.Components.Velocity velocity { get { return (PhantomBrigade.Combat.Components.Velocity)GetComponent(CombatComponentsLookup.Velocity); } }
+    public bool hasVelocity { get { return HasComponent(CombatComponentsLookup.Velocity); } }
 
     public void AddVelocity(UnityEngine.Vector3 newV) {
-        var index = 267;
+        var index = CombatComponentsLookup.Velocity;
         // Pooled instance; v is always overwritten before adding.
         var component = (PhantomBrigade.Combat.Components.Velocity)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.Velocity));
         component.v = newV;
@@ -274,74 +274,74 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceVelocity(UnityEngine.Vector3 newV) {
-        var index = 267;
+        var index = CombatComponentsLookup.Velocity;
         var component = (PhantomBrigade.Combat.Components.Velocity)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.Velocity));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveVelocity() {
-        RemoveComponent(267);
+        RemoveComponent(CombatComponentsLookup.Velocity);
     }
 
     /// <summary>
     /// Index 268. Stored separately from velocity at 267, so updating one does not update the
     /// other.
     /// </summary>
-    public PhantomBrigade.Combat.Components.VelocityDirection velocityDirection { get { return (PhantomBrigade.Combat.Components.VelocityDirection)GetComponent(268); } }
-    public bool hasVelocityDirection { get { return HasComponent(268); } }
+    public PhantomBrigade.Combat.Components.VelocityDirection velocityDirection { get { return (PhantomBrigade.Combat.Components.VelocityDirection)GetComponent(CombatComponentsLookup.VelocityDirection); } }
+    public bool hasVelocityDirection { get { return HasComponent(CombatComponentsLookup.VelocityDirection); } }
 
     public void AddVelocityDirection(UnityEngine.Vector3 newV) {
-        var index = 268;
+        var index = CombatComponentsLookup.VelocityDirection;
         var component = (PhantomBrigade.Combat.Components.VelocityDirection)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.VelocityDirection));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceVelocityDirection(UnityEngine.Vector3 newV) {
-        var index = 268;
+        var index = CombatComponentsLookup.VelocityDirection;
         var component = (PhantomBrigade.Combat.Components.VelocityDirection)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.VelocityDirection));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveVelocityDirection() {
-        RemoveComponent(268);
+        RemoveComponent(CombatComponentsLookup.VelocityDirection);
     }
 
     /// <summary>
     /// Index 269, holding a single float.
     /// </summary>
-    public PhantomBrigade.Combat.Components.VelocityVertical velocityVertical { get { return (PhantomBrigade.Combat.Components.VelocityVertical)GetComponent(269); } }
-    public bool hasVelocityVertical { get { return HasComponent(269); } }
+    public PhantomBrigade.Combat.Components.VelocityVertical velocityVertical { get { return (PhantomBrigade.Combat.Components.VelocityVertical)GetComponent(CombatComponentsLookup.VelocityVertical); } }
+    public bool hasVelocityVertical { get { return HasComponent(CombatComponentsLookup.VelocityVertical); } }
 
     public void AddVelocityVertical(float newF) {
-        var index = 269;
+        var index = CombatComponentsLookup.VelocityVertical;
         var component = (PhantomBrigade.Combat.Components.VelocityVertical)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.VelocityVertical));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceVelocityVertical(float newF) {
-        var index = 269;
+        var index = CombatComponentsLookup.VelocityVertical;
         var component = (PhantomBrigade.Combat.Components.VelocityVertical)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.VelocityVertical));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveVelocityVertical() {
-        RemoveComponent(269);
+        RemoveComponent(CombatComponentsLookup.VelocityVertical);
     }
 
     /// <summary>
     /// Index 271 appears here before 270; order in this file does not follow index order, so match
     /// members by the number, not by position.
     /// </summary>
-    public PhantomBrigade.Combat.Components.WeightClassIndexBody weightClassIndexBody { get { return (PhantomBrigade.Combat.Components.WeightClassIndexBody)GetComponent(271); } }
-    public bool hasWeightClassIndexBody { get { return HasComponent(271); } }
+    public PhantomBrigade.Combat.Components.WeightClassIndexBody weightClassIndexBody { get { return (PhantomBrigade.Combat.Components.WeightClassIndexBody)GetComponent(CombatComponentsLookup.WeightClassIndexBody); } }
+    public bool hasWeightClassIndexBody { get { return HasComponent(CombatComponentsLookup.WeightClassIndexBody); } }
 
     public void AddWeightClassIndexBody(int newI) {
-        var index = 271;
+        var index = CombatComponentsLookup.WeightClassIndexBody;
         // The single field i is set before adding so no pooled value remains.
         var component = (PhantomBrigade.Combat.Components.WeightClassIndexBody)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.WeightClassIndexBody));
         component.i = newI;
@@ -349,25 +349,25 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceWeightClassIndexBody(int newI) {
-        var index = 271;
+        var index = CombatComponentsLookup.WeightClassIndexBody;
         var component = (PhantomBrigade.Combat.Components.WeightClassIndexBody)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.WeightClassIndexBody));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWeightClassIndexBody() {
-        RemoveComponent(271);
+        RemoveComponent(CombatComponentsLookup.WeightClassIndexBody);
     }
 
     /// <summary>
     /// Index 270. Kept separate from the body variant at 271; the two can be present, changed or
     /// removed independently.
     /// </summary>
-    public PhantomBrigade.Combat.Components.WeightClassIndex weightClassIndex { get { return (PhantomBrigade.Combat.Components.WeightClassIndex)GetComponent(270); } }
-    public bool hasWeightClassIndex { get { return HasComponent(270); } }
+    public PhantomBrigade.Combat.Components.WeightClassIndex weightClassIndex { get { return (PhantomBrigade.Combat.Components.WeightClassIndex)GetComponent(CombatComponentsLookup.WeightClassIndex); } }
+    public bool hasWeightClassIndex { get { return HasComponent(CombatComponentsLookup.WeightClassIndex); } }
 
     public void AddWeightClassIndex(int newI) {
-        var index = 270;
+        var index = CombatComponentsLookup.WeightClassIndex;
         // Pooled instance; i is always assigned.
         var component = (PhantomBrigade.Combat.Components.WeightClassIndex)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.WeightClassIndex));
         component.i = newI;
@@ -375,14 +375,14 @@ public sealed partial class CombatEntity : Entitas.Entity, IAssetEntity, IAssetK
     }
 
     public void ReplaceWeightClassIndex(int newI) {
-        var index = 270;
+        var index = CombatComponentsLookup.WeightClassIndex;
         var component = (PhantomBrigade.Combat.Components.WeightClassIndex)CreateComponent(index, typeof(PhantomBrigade.Combat.Components.WeightClassIndex));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWeightClassIndex() {
-        RemoveComponent(270);
+        RemoveComponent(CombatComponentsLookup.WeightClassIndex);
     }
 
     /// <summary>

@@ -10,19 +10,19 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 {
     // AIBehaviorKey
 
-    public AIBehaviorKey aIBehaviorKey { get { return (AIBehaviorKey)GetComponent(9); } }
+    public AIBehaviorKey aIBehaviorKey { get { return (AIBehaviorKey)GetComponent(CombatComponentsLookup.AIBehaviorKey); } }
     /// <summary>
     /// The typed getter above throws when the component is absent. Callers that can't be sure
     /// should check this first.
     /// </summary>
-    public bool hasAIBehaviorKey { get { return HasComponent(9); } }
+    public bool hasAIBehaviorKey { get { return HasComponent(CombatComponentsLookup.AIBehaviorKey); } }
 
     public void AddAIBehaviorKey(string newKey)
     {
         // This index selects the component slot. The getter, has-check, Add, Replace and Remove
         // for one component must all use the same number (9 here), or they read and write
         // different slots.
-        var index = 9;
+        var index = CombatComponentsLookup.AIBehaviorKey;
         // CreateComponent returns a pooled instance for this index when one is available, so it
         // may still hold an earlier key. Every field must be assigned before the component is
         // added, or old data ends up on this entity.
@@ -35,7 +35,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAIBehaviorKey(string newKey)
     {
-        var index = 9;
+        var index = CombatComponentsLookup.AIBehaviorKey;
         var component = (AIBehaviorKey)CreateComponent(index, typeof(AIBehaviorKey));
         component.key = newKey;
         // If the component is absent, ReplaceComponent adds it. Otherwise it swaps in this new
@@ -47,7 +47,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
     public void RemoveAIBehaviorKey()
     {
         // Throws if the component is absent.
-        RemoveComponent(9);
+        RemoveComponent(CombatComponentsLookup.AIBehaviorKey);
     }
 
     // AIControllable
@@ -55,7 +55,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
     public bool isAIControllable
     {
         // The flag's state is presence alone; there is no stored value.
-        get { return HasComponent(10); }
+        get { return HasComponent(CombatComponentsLookup.AIControllable); }
         set
         {
             // Comparing with the current state first makes the setter idempotent. Entitas
@@ -64,7 +64,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
             // entity without the flag, would fail.
             if (value != isAIControllable)
             {
-                var index = 10;
+                var index = CombatComponentsLookup.AIControllable;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -90,14 +90,14 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
     {
         // Presence alone is the state, independent of isAIControllable. Both flags may be set at
         // once.
-        get { return HasComponent(11); }
+        get { return HasComponent(CombatComponentsLookup.AIControllableNextTurn); }
         set
         {
             // Same guard as isAIControllable: it avoids the throw from a double add or a missing
             // remove.
             if (value != isAIControllableNextTurn)
             {
-                var index = 11;
+                var index = CombatComponentsLookup.AIControllableNextTurn;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -114,12 +114,12 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     // AITargetingProfileKey
 
-    public AITargetingProfileKey aITargetingProfileKey { get { return (AITargetingProfileKey)GetComponent(13); } }
-    public bool hasAITargetingProfileKey { get { return HasComponent(13); } }
+    public AITargetingProfileKey aITargetingProfileKey { get { return (AITargetingProfileKey)GetComponent(CombatComponentsLookup.AITargetingProfileKey); } }
+    public bool hasAITargetingProfileKey { get { return HasComponent(CombatComponentsLookup.AITargetingProfileKey); } }
 
     public void AddAITargetingProfileKey(string newKey)
     {
-        var index = 13;
+        var index = CombatComponentsLookup.AITargetingProfileKey;
         // The instance may come from the pool with an earlier key, so key must be set before
         // adding.
         var component = (AITargetingProfileKey)CreateComponent(index, typeof(AITargetingProfileKey));
@@ -129,7 +129,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAITargetingProfileKey(string newKey)
     {
-        var index = 13;
+        var index = CombatComponentsLookup.AITargetingProfileKey;
         // The old instance is returned to the pool when this one replaces it.
         var component = (AITargetingProfileKey)CreateComponent(index, typeof(AITargetingProfileKey));
         component.key = newKey;
@@ -138,17 +138,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAITargetingProfileKey()
     {
-        RemoveComponent(13);
+        RemoveComponent(CombatComponentsLookup.AITargetingProfileKey);
     }
 
     // AirliftData
 
-    public AirliftData airliftData { get { return (AirliftData)GetComponent(12); } }
-    public bool hasAirliftData { get { return HasComponent(12); } }
+    public AirliftData airliftData { get { return (AirliftData)GetComponent(CombatComponentsLookup.AirliftData); } }
+    public bool hasAirliftData { get { return HasComponent(CombatComponentsLookup.AirliftData); } }
 
     public void AddAirliftData(Vector3 newPositionStart, Vector3 newDirectionStart)
     {
-        var index = 12;
+        var index = CombatComponentsLookup.AirliftData;
         var component = (AirliftData)CreateComponent(index, typeof(AirliftData));
         component.positionStart = newPositionStart;
         component.directionStart = newDirectionStart;
@@ -157,7 +157,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAirliftData(Vector3 newPositionStart, Vector3 newDirectionStart)
     {
-        var index = 12;
+        var index = CombatComponentsLookup.AirliftData;
         var component = (AirliftData)CreateComponent(index, typeof(AirliftData));
         component.positionStart = newPositionStart;
         // Both fields are overwritten. To change only directionStart, pass
@@ -168,20 +168,20 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAirliftData()
     {
-        RemoveComponent(12);
+        RemoveComponent(CombatComponentsLookup.AirliftData);
     }
 
     // AlliesOverheat
 
     public bool isAlliesOverheat
     {
-        get { return HasComponent(14); }
+        get { return HasComponent(CombatComponentsLookup.AlliesOverheat); }
         set
         {
             // The guard avoids the throw from adding twice or removing an absent flag.
             if (value != isAlliesOverheat)
             {
-                var index = 14;
+                var index = CombatComponentsLookup.AlliesOverheat;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -198,12 +198,12 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     // AngularVelocity
 
-    public AngularVelocity angularVelocity { get { return (AngularVelocity)GetComponent(15); } }
-    public bool hasAngularVelocity { get { return HasComponent(15); } }
+    public AngularVelocity angularVelocity { get { return (AngularVelocity)GetComponent(CombatComponentsLookup.AngularVelocity); } }
+    public bool hasAngularVelocity { get { return HasComponent(CombatComponentsLookup.AngularVelocity); } }
 
     public void AddAngularVelocity(Vector3 newV)
     {
-        var index = 15;
+        var index = CombatComponentsLookup.AngularVelocity;
         var component = (AngularVelocity)CreateComponent(index, typeof(AngularVelocity));
         component.v = newV;
         AddComponent(index, component);
@@ -211,7 +211,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAngularVelocity(Vector3 newV)
     {
-        var index = 15;
+        var index = CombatComponentsLookup.AngularVelocity;
         var component = (AngularVelocity)CreateComponent(index, typeof(AngularVelocity));
         component.v = newV;
         // ReplaceComponent raises the replaced event that groups and reactive systems listen to.
@@ -222,17 +222,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAngularVelocity()
     {
-        RemoveComponent(15);
+        RemoveComponent(CombatComponentsLookup.AngularVelocity);
     }
 
     // AngularVelocityHistory
 
-    public AngularVelocityHistory angularVelocityHistory { get { return (AngularVelocityHistory)GetComponent(16); } }
-    public bool hasAngularVelocityHistory { get { return HasComponent(16); } }
+    public AngularVelocityHistory angularVelocityHistory { get { return (AngularVelocityHistory)GetComponent(CombatComponentsLookup.AngularVelocityHistory); } }
+    public bool hasAngularVelocityHistory { get { return HasComponent(CombatComponentsLookup.AngularVelocityHistory); } }
 
     public void AddAngularVelocityHistory(Vector2 newRange)
     {
-        var index = 16;
+        var index = CombatComponentsLookup.AngularVelocityHistory;
         var component = (AngularVelocityHistory)CreateComponent(index, typeof(AngularVelocityHistory));
         component.range = newRange;
         AddComponent(index, component);
@@ -240,7 +240,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAngularVelocityHistory(Vector2 newRange)
     {
-        var index = 16;
+        var index = CombatComponentsLookup.AngularVelocityHistory;
         var component = (AngularVelocityHistory)CreateComponent(index, typeof(AngularVelocityHistory));
         component.range = newRange;
         ReplaceComponent(index, component);
@@ -248,17 +248,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAngularVelocityHistory()
     {
-        RemoveComponent(16);
+        RemoveComponent(CombatComponentsLookup.AngularVelocityHistory);
     }
 
     // AnimationTimer
 
-    public AnimationTimer animationTimer { get { return (AnimationTimer)GetComponent(17); } }
-    public bool hasAnimationTimer { get { return HasComponent(17); } }
+    public AnimationTimer animationTimer { get { return (AnimationTimer)GetComponent(CombatComponentsLookup.AnimationTimer); } }
+    public bool hasAnimationTimer { get { return HasComponent(CombatComponentsLookup.AnimationTimer); } }
 
     public void AddAnimationTimer(float newF)
     {
-        var index = 17;
+        var index = CombatComponentsLookup.AnimationTimer;
         var component = (AnimationTimer)CreateComponent(index, typeof(AnimationTimer));
         component.f = newF;
         AddComponent(index, component);
@@ -266,7 +266,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAnimationTimer(float newF)
     {
-        var index = 17;
+        var index = CombatComponentsLookup.AnimationTimer;
         var component = (AnimationTimer)CreateComponent(index, typeof(AnimationTimer));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -274,17 +274,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAnimationTimer()
     {
-        RemoveComponent(17);
+        RemoveComponent(CombatComponentsLookup.AnimationTimer);
     }
 
     // ArrivalTime
 
-    public ArrivalTime arrivalTime { get { return (ArrivalTime)GetComponent(18); } }
-    public bool hasArrivalTime { get { return HasComponent(18); } }
+    public ArrivalTime arrivalTime { get { return (ArrivalTime)GetComponent(CombatComponentsLookup.ArrivalTime); } }
+    public bool hasArrivalTime { get { return HasComponent(CombatComponentsLookup.ArrivalTime); } }
 
     public void AddArrivalTime(float newF)
     {
-        var index = 18;
+        var index = CombatComponentsLookup.ArrivalTime;
         var component = (ArrivalTime)CreateComponent(index, typeof(ArrivalTime));
         component.f = newF;
         AddComponent(index, component);
@@ -292,7 +292,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceArrivalTime(float newF)
     {
-        var index = 18;
+        var index = CombatComponentsLookup.ArrivalTime;
         var component = (ArrivalTime)CreateComponent(index, typeof(ArrivalTime));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -300,20 +300,20 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveArrivalTime()
     {
-        RemoveComponent(18);
+        RemoveComponent(CombatComponentsLookup.ArrivalTime);
     }
 
     // Asset
 
-    public AssetComponent asset { get { return (AssetComponent)GetComponent(272); } }
-    public bool hasAsset { get { return HasComponent(272); } }
+    public AssetComponent asset { get { return (AssetComponent)GetComponent(CombatComponentsLookup.Asset); } }
+    public bool hasAsset { get { return HasComponent(CombatComponentsLookup.Asset); } }
 
     public void AddAsset(string newS)
     {
         // The indices do not follow the order of the sections in this file: Asset is 272, AssetKey
         // 0 and AssetLink 1. The number can't be inferred from neighbours and must equal the one
         // used by asset and hasAsset.
-        var index = 272;
+        var index = CombatComponentsLookup.Asset;
         var component = (AssetComponent)CreateComponent(index, typeof(AssetComponent));
         component.s = newS;
         AddComponent(index, component);
@@ -321,7 +321,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAsset(string newS)
     {
-        var index = 272;
+        var index = CombatComponentsLookup.Asset;
         var component = (AssetComponent)CreateComponent(index, typeof(AssetComponent));
         component.s = newS;
         ReplaceComponent(index, component);
@@ -329,18 +329,18 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAsset()
     {
-        RemoveComponent(272);
+        RemoveComponent(CombatComponentsLookup.Asset);
     }
 
     // AssetKey
 
-    public AssetKey assetKey { get { return (AssetKey)GetComponent(0); } }
-    public bool hasAssetKey { get { return HasComponent(0); } }
+    public AssetKey assetKey { get { return (AssetKey)GetComponent(CombatComponentsLookup.AssetKey); } }
+    public bool hasAssetKey { get { return HasComponent(CombatComponentsLookup.AssetKey); } }
 
     public void AddAssetKey(string newKey)
     {
         // AssetKey sits at index 0. It must stay equal to the index in assetKey and hasAssetKey.
-        var index = 0;
+        var index = CombatComponentsLookup.AssetKey;
         var component = (AssetKey)CreateComponent(index, typeof(AssetKey));
         component.key = newKey;
         AddComponent(index, component);
@@ -348,7 +348,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAssetKey(string newKey)
     {
-        var index = 0;
+        var index = CombatComponentsLookup.AssetKey;
         var component = (AssetKey)CreateComponent(index, typeof(AssetKey));
         component.key = newKey;
         ReplaceComponent(index, component);
@@ -356,18 +356,18 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAssetKey()
     {
-        RemoveComponent(0);
+        RemoveComponent(CombatComponentsLookup.AssetKey);
     }
 
     // AssetLink
 
-    public AssetLink assetLink { get { return (AssetLink)GetComponent(1); } }
-    public bool hasAssetLink { get { return HasComponent(1); } }
+    public AssetLink assetLink { get { return (AssetLink)GetComponent(CombatComponentsLookup.AssetLink); } }
+    public bool hasAssetLink { get { return HasComponent(CombatComponentsLookup.AssetLink); } }
 
     public void AddAssetLink(string newKey, AssetLinker newInstance)
     {
         // AssetLink is at index 1, which must match the getter and has-check above.
-        var index = 1;
+        var index = CombatComponentsLookup.AssetLink;
         var component = (AssetLink)CreateComponent(index, typeof(AssetLink));
         component.key = newKey;
         component.instance = newInstance;
@@ -376,7 +376,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAssetLink(string newKey, AssetLinker newInstance)
     {
-        var index = 1;
+        var index = CombatComponentsLookup.AssetLink;
         var component = (AssetLink)CreateComponent(index, typeof(AssetLink));
         component.key = newKey;
         // Key and instance are always written together. Changing only the instance still needs the
@@ -387,17 +387,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAssetLink()
     {
-        RemoveComponent(1);
+        RemoveComponent(CombatComponentsLookup.AssetLink);
     }
 
     // AuthoritativeRigidbody
 
-    public AuthoritativeRigidbody authoritativeRigidbody { get { return (AuthoritativeRigidbody)GetComponent(19); } }
-    public bool hasAuthoritativeRigidbody { get { return HasComponent(19); } }
+    public AuthoritativeRigidbody authoritativeRigidbody { get { return (AuthoritativeRigidbody)GetComponent(CombatComponentsLookup.AuthoritativeRigidbody); } }
+    public bool hasAuthoritativeRigidbody { get { return HasComponent(CombatComponentsLookup.AuthoritativeRigidbody); } }
 
     public void AddAuthoritativeRigidbody(RigidbodyObjectPooled newRb)
     {
-        var index = 19;
+        var index = CombatComponentsLookup.AuthoritativeRigidbody;
         var component = (AuthoritativeRigidbody)CreateComponent(index, typeof(AuthoritativeRigidbody));
         // The rigidbody object is stored by reference. The component keeps no copy of its state.
         component.rb = newRb;
@@ -406,7 +406,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceAuthoritativeRigidbody(RigidbodyObjectPooled newRb)
     {
-        var index = 19;
+        var index = CombatComponentsLookup.AuthoritativeRigidbody;
         var component = (AuthoritativeRigidbody)CreateComponent(index, typeof(AuthoritativeRigidbody));
         component.rb = newRb;
         ReplaceComponent(index, component);
@@ -414,21 +414,21 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveAuthoritativeRigidbody()
     {
-        RemoveComponent(19);
+        RemoveComponent(CombatComponentsLookup.AuthoritativeRigidbody);
     }
 
     // BarrierDamaged
 
     public bool isBarrierDamaged
     {
-        get { return HasComponent(20); }
+        get { return HasComponent(CombatComponentsLookup.BarrierDamaged); }
         set
         {
             // The guard keeps repeated sets harmless; without it AddComponent or RemoveComponent
             // would throw.
             if (value != isBarrierDamaged)
             {
-                var index = 20;
+                var index = CombatComponentsLookup.BarrierDamaged;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -449,13 +449,13 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
     {
         // Independent of isBarrierDamaged. Each flag has its own index and pool, so both may be
         // present together.
-        get { return HasComponent(21); }
+        get { return HasComponent(CombatComponentsLookup.BarrierRegenerating); }
         set
         {
             // The guard keeps repeated sets harmless.
             if (value != isBarrierRegenerating)
             {
-                var index = 21;
+                var index = CombatComponentsLookup.BarrierRegenerating;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -472,12 +472,12 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     // BeamChild
 
-    public BeamChild beamChild { get { return (BeamChild)GetComponent(22); } }
-    public bool hasBeamChild { get { return HasComponent(22); } }
+    public BeamChild beamChild { get { return (BeamChild)GetComponent(CombatComponentsLookup.BeamChild); } }
+    public bool hasBeamChild { get { return HasComponent(CombatComponentsLookup.BeamChild); } }
 
     public void AddBeamChild(int newEntId)
     {
-        var index = 22;
+        var index = CombatComponentsLookup.BeamChild;
         var component = (BeamChild)CreateComponent(index, typeof(BeamChild));
         // Only an integer id is stored, not the entity. Nothing here checks that the referenced
         // entity exists.
@@ -487,7 +487,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamChild(int newEntId)
     {
-        var index = 22;
+        var index = CombatComponentsLookup.BeamChild;
         var component = (BeamChild)CreateComponent(index, typeof(BeamChild));
         component.entId = newEntId;
         ReplaceComponent(index, component);
@@ -495,17 +495,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamChild()
     {
-        RemoveComponent(22);
+        RemoveComponent(CombatComponentsLookup.BeamChild);
     }
 
     // BeamDamageTickAccumulator
 
-    public BeamDamageTickAccumulator beamDamageTickAccumulator { get { return (BeamDamageTickAccumulator)GetComponent(23); } }
-    public bool hasBeamDamageTickAccumulator { get { return HasComponent(23); } }
+    public BeamDamageTickAccumulator beamDamageTickAccumulator { get { return (BeamDamageTickAccumulator)GetComponent(CombatComponentsLookup.BeamDamageTickAccumulator); } }
+    public bool hasBeamDamageTickAccumulator { get { return HasComponent(CombatComponentsLookup.BeamDamageTickAccumulator); } }
 
     public void AddBeamDamageTickAccumulator(float newF)
     {
-        var index = 23;
+        var index = CombatComponentsLookup.BeamDamageTickAccumulator;
         var component = (BeamDamageTickAccumulator)CreateComponent(index, typeof(BeamDamageTickAccumulator));
         component.f = newF;
         AddComponent(index, component);
@@ -513,7 +513,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamDamageTickAccumulator(float newF)
     {
-        var index = 23;
+        var index = CombatComponentsLookup.BeamDamageTickAccumulator;
         var component = (BeamDamageTickAccumulator)CreateComponent(index, typeof(BeamDamageTickAccumulator));
         // Each call takes a pooled instance and raises the replaced event, even when the value is
         // unchanged.
@@ -523,17 +523,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamDamageTickAccumulator()
     {
-        RemoveComponent(23);
+        RemoveComponent(CombatComponentsLookup.BeamDamageTickAccumulator);
     }
 
     // BeamDamageVulnerability
 
-    public BeamDamageVulnerability beamDamageVulnerability { get { return (BeamDamageVulnerability)GetComponent(24); } }
-    public bool hasBeamDamageVulnerability { get { return HasComponent(24); } }
+    public BeamDamageVulnerability beamDamageVulnerability { get { return (BeamDamageVulnerability)GetComponent(CombatComponentsLookup.BeamDamageVulnerability); } }
+    public bool hasBeamDamageVulnerability { get { return HasComponent(CombatComponentsLookup.BeamDamageVulnerability); } }
 
     public void AddBeamDamageVulnerability(float newMultiplier, float newDecayPause)
     {
-        var index = 24;
+        var index = CombatComponentsLookup.BeamDamageVulnerability;
         var component = (BeamDamageVulnerability)CreateComponent(index, typeof(BeamDamageVulnerability));
         // multiplier and decayPause are both floats, so a swapped argument order compiles without
         // complaint.
@@ -544,7 +544,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamDamageVulnerability(float newMultiplier, float newDecayPause)
     {
-        var index = 24;
+        var index = CombatComponentsLookup.BeamDamageVulnerability;
         var component = (BeamDamageVulnerability)CreateComponent(index, typeof(BeamDamageVulnerability));
         component.multiplier = newMultiplier;
         component.decayPause = newDecayPause;
@@ -553,17 +553,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamDamageVulnerability()
     {
-        RemoveComponent(24);
+        RemoveComponent(CombatComponentsLookup.BeamDamageVulnerability);
     }
 
     // BeamEmitter
 
-    public BeamEmitter beamEmitter { get { return (BeamEmitter)GetComponent(25); } }
-    public bool hasBeamEmitter { get { return HasComponent(25); } }
+    public BeamEmitter beamEmitter { get { return (BeamEmitter)GetComponent(CombatComponentsLookup.BeamEmitter); } }
+    public bool hasBeamEmitter { get { return HasComponent(CombatComponentsLookup.BeamEmitter); } }
 
     public void AddBeamEmitter(int newCombatID)
     {
-        var index = 25;
+        var index = CombatComponentsLookup.BeamEmitter;
         var component = (BeamEmitter)CreateComponent(index, typeof(BeamEmitter));
         // Stores an integer id only. Resolving it to an entity, and handling the case where that
         // entity is gone, is up to the reader.
@@ -573,7 +573,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamEmitter(int newCombatID)
     {
-        var index = 25;
+        var index = CombatComponentsLookup.BeamEmitter;
         var component = (BeamEmitter)CreateComponent(index, typeof(BeamEmitter));
         component.combatID = newCombatID;
         ReplaceComponent(index, component);
@@ -581,17 +581,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamEmitter()
     {
-        RemoveComponent(25);
+        RemoveComponent(CombatComponentsLookup.BeamEmitter);
     }
 
     // BeamParent
 
-    public BeamParent beamParent { get { return (BeamParent)GetComponent(26); } }
-    public bool hasBeamParent { get { return HasComponent(26); } }
+    public BeamParent beamParent { get { return (BeamParent)GetComponent(CombatComponentsLookup.BeamParent); } }
+    public bool hasBeamParent { get { return HasComponent(CombatComponentsLookup.BeamParent); } }
 
     public void AddBeamParent(int newGenerationId, int newEntId)
     {
-        var index = 26;
+        var index = CombatComponentsLookup.BeamParent;
         var component = (BeamParent)CreateComponent(index, typeof(BeamParent));
         component.generationId = newGenerationId;
         component.entId = newEntId;
@@ -600,7 +600,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamParent(int newGenerationId, int newEntId)
     {
-        var index = 26;
+        var index = CombatComponentsLookup.BeamParent;
         var component = (BeamParent)CreateComponent(index, typeof(BeamParent));
         // Both ids are written together. Replacing one requires passing the other back from
         // beamParent, or it is lost.
@@ -611,17 +611,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamParent()
     {
-        RemoveComponent(26);
+        RemoveComponent(CombatComponentsLookup.BeamParent);
     }
 
     // BeamReflector
 
-    public BeamReflector beamReflector { get { return (BeamReflector)GetComponent(27); } }
-    public bool hasBeamReflector { get { return HasComponent(27); } }
+    public BeamReflector beamReflector { get { return (BeamReflector)GetComponent(CombatComponentsLookup.BeamReflector); } }
+    public bool hasBeamReflector { get { return HasComponent(CombatComponentsLookup.BeamReflector); } }
 
     public void AddBeamReflector(int newTargetEntId, Vector3 newTargetPos, float newAngleDot, int newOwnerId)
     {
-        var index = 27;
+        var index = CombatComponentsLookup.BeamReflector;
         var component = (BeamReflector)CreateComponent(index, typeof(BeamReflector));
         component.targetEntId = newTargetEntId;
         component.targetPos = newTargetPos;
@@ -632,7 +632,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamReflector(int newTargetEntId, Vector3 newTargetPos, float newAngleDot, int newOwnerId)
     {
-        var index = 27;
+        var index = CombatComponentsLookup.BeamReflector;
         var component = (BeamReflector)CreateComponent(index, typeof(BeamReflector));
         // All four fields are written on every replace. Unchanged ones must be read from
         // beamReflector and passed back in.
@@ -645,17 +645,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamReflector()
     {
-        RemoveComponent(27);
+        RemoveComponent(CombatComponentsLookup.BeamReflector);
     }
 
     // BeamStats
 
-    public BeamStats beamStats { get { return (BeamStats)GetComponent(28); } }
-    public bool hasBeamStats { get { return HasComponent(28); } }
+    public BeamStats beamStats { get { return (BeamStats)GetComponent(CombatComponentsLookup.BeamStats); } }
+    public bool hasBeamStats { get { return HasComponent(CombatComponentsLookup.BeamStats); } }
 
     public void AddBeamStats(float newWeaponRangeMax, float newWeaponDamageRadius, float newWeaponDamageBuildup, float newWeaponProjectileSpeed, float newReflectionAngleLimit)
     {
-        var index = 28;
+        var index = CombatComponentsLookup.BeamStats;
         var component = (BeamStats)CreateComponent(index, typeof(BeamStats));
         // All five arguments are floats, so the compiler cannot catch a swapped order. They are
         // stored in the order range, radius, buildup, speed, reflection angle limit.
@@ -669,7 +669,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBeamStats(float newWeaponRangeMax, float newWeaponDamageRadius, float newWeaponDamageBuildup, float newWeaponProjectileSpeed, float newReflectionAngleLimit)
     {
-        var index = 28;
+        var index = CombatComponentsLookup.BeamStats;
         var component = (BeamStats)CreateComponent(index, typeof(BeamStats));
         // Replace takes every field again. Changing only the range still needs the other four
         // passed back from beamStats.
@@ -683,17 +683,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBeamStats()
     {
-        RemoveComponent(28);
+        RemoveComponent(CombatComponentsLookup.BeamStats);
     }
 
     // BoxCollision
 
-    public BoxCollision boxCollision { get { return (BoxCollision)GetComponent(29); } }
-    public bool hasBoxCollision { get { return HasComponent(29); } }
+    public BoxCollision boxCollision { get { return (BoxCollision)GetComponent(CombatComponentsLookup.BoxCollision); } }
+    public bool hasBoxCollision { get { return HasComponent(CombatComponentsLookup.BoxCollision); } }
 
     public void AddBoxCollision(Vector3 newHalfSize, Vector3 newCenter)
     {
-        var index = 29;
+        var index = CombatComponentsLookup.BoxCollision;
         var component = (BoxCollision)CreateComponent(index, typeof(BoxCollision));
         // halfSize and center are both Vector3, so swapping them compiles silently. They are
         // stored in that order.
@@ -704,7 +704,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceBoxCollision(Vector3 newHalfSize, Vector3 newCenter)
     {
-        var index = 29;
+        var index = CombatComponentsLookup.BoxCollision;
         var component = (BoxCollision)CreateComponent(index, typeof(BoxCollision));
         component.halfSize = newHalfSize;
         component.center = newCenter;
@@ -713,17 +713,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveBoxCollision()
     {
-        RemoveComponent(29);
+        RemoveComponent(CombatComponentsLookup.BoxCollision);
     }
 
     // ChildEntityLink
 
-    public ChildEntityLink childEntityLink { get { return (ChildEntityLink)GetComponent(30); } }
-    public bool hasChildEntityLink { get { return HasComponent(30); } }
+    public ChildEntityLink childEntityLink { get { return (ChildEntityLink)GetComponent(CombatComponentsLookup.ChildEntityLink); } }
+    public bool hasChildEntityLink { get { return HasComponent(CombatComponentsLookup.ChildEntityLink); } }
 
     public void AddChildEntityLink(int newCombatID)
     {
-        var index = 30;
+        var index = CombatComponentsLookup.ChildEntityLink;
         var component = (ChildEntityLink)CreateComponent(index, typeof(ChildEntityLink));
         // Stores an integer id only, with no check that a matching entity exists.
         component.combatID = newCombatID;
@@ -732,7 +732,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceChildEntityLink(int newCombatID)
     {
-        var index = 30;
+        var index = CombatComponentsLookup.ChildEntityLink;
         var component = (ChildEntityLink)CreateComponent(index, typeof(ChildEntityLink));
         component.combatID = newCombatID;
         ReplaceComponent(index, component);
@@ -740,17 +740,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveChildEntityLink()
     {
-        RemoveComponent(30);
+        RemoveComponent(CombatComponentsLookup.ChildEntityLink);
     }
 
     // CollidedEntity
 
-    public CollidedEntity collidedEntity { get { return (CollidedEntity)GetComponent(31); } }
-    public bool hasCollidedEntity { get { return HasComponent(31); } }
+    public CollidedEntity collidedEntity { get { return (CollidedEntity)GetComponent(CombatComponentsLookup.CollidedEntity); } }
+    public bool hasCollidedEntity { get { return HasComponent(CombatComponentsLookup.CollidedEntity); } }
 
     public void AddCollidedEntity(int newCombatID)
     {
-        var index = 31;
+        var index = CombatComponentsLookup.CollidedEntity;
         var component = (CollidedEntity)CreateComponent(index, typeof(CollidedEntity));
         // Stores an integer id only. Adding this component while it is already present throws, so
         // repeated collisions need ReplaceCollidedEntity.
@@ -760,7 +760,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceCollidedEntity(int newCombatID)
     {
-        var index = 31;
+        var index = CombatComponentsLookup.CollidedEntity;
         var component = (CollidedEntity)CreateComponent(index, typeof(CollidedEntity));
         component.combatID = newCombatID;
         ReplaceComponent(index, component);
@@ -768,17 +768,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveCollidedEntity()
     {
-        RemoveComponent(31);
+        RemoveComponent(CombatComponentsLookup.CollidedEntity);
     }
 
     // CollisionContactPoint
 
-    public CollisionContactPoint collisionContactPoint { get { return (CollisionContactPoint)GetComponent(32); } }
-    public bool hasCollisionContactPoint { get { return HasComponent(32); } }
+    public CollisionContactPoint collisionContactPoint { get { return (CollisionContactPoint)GetComponent(CombatComponentsLookup.CollisionContactPoint); } }
+    public bool hasCollisionContactPoint { get { return HasComponent(CombatComponentsLookup.CollisionContactPoint); } }
 
     public void AddCollisionContactPoint(Vector3 newPosition, Vector3 newNormal)
     {
-        var index = 32;
+        var index = CombatComponentsLookup.CollisionContactPoint;
         var component = (CollisionContactPoint)CreateComponent(index, typeof(CollisionContactPoint));
         // position and normal are both Vector3; keep the argument order as written.
         component.position = newPosition;
@@ -788,7 +788,7 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void ReplaceCollisionContactPoint(Vector3 newPosition, Vector3 newNormal)
     {
-        var index = 32;
+        var index = CombatComponentsLookup.CollisionContactPoint;
         var component = (CollisionContactPoint)CreateComponent(index, typeof(CollisionContactPoint));
         component.position = newPosition;
         component.normal = newNormal;
@@ -797,17 +797,17 @@ public sealed partial class CombatEntity : Entity, IAssetEntity, IAssetKeyEntity
 
     public void RemoveCollisionContactPoint()
     {
-        RemoveComponent(32);
+        RemoveComponent(CombatComponentsLookup.CollisionContactPoint);
     }
 
     // CollisionDamageScale
 
-    public CollisionDamageScale collisionDamageScale { get { return (CollisionDamageScale)GetComponent(33); } }
-    public bool hasCollisionDamageScale { get { return HasComponent(33); } }
+    public CollisionDamageScale collisionDamageScale { get { return (CollisionDamageScale)GetComponent(CombatComponentsLookup.CollisionDamageScale); } }
+    public bool hasCollisionDamageScale { get { return HasComponent(CombatComponentsLookup.CollisionDamageScale); } }
 
     public void AddCollisionDamageScale(float newF)
     {
-        var index = 33;
+        var index = CombatComponentsLookup.CollisionDamageScale;
         var component = (CollisionDamageScale)CreateComponent(index, typeof(CollisionDamageScale));
         // Throws if a scale is already present. This section offers only Add, so there is no
         // in-place update here.

@@ -25,15 +25,15 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     private static readonly Subsystem subsystemComponent = new Subsystem();
     private static readonly Wrecked wreckedComponent = new Wrecked();
 
-    public AcquisitionInfo acquisitionInfo { get { return (AcquisitionInfo)GetComponent(10); } }
-    public bool hasAcquisitionInfo { get { return HasComponent(10); } }
+    public AcquisitionInfo acquisitionInfo { get { return (AcquisitionInfo)GetComponent(EquipmentComponentsLookup.AcquisitionInfo); } }
+    public bool hasAcquisitionInfo { get { return HasComponent(EquipmentComponentsLookup.AcquisitionInfo); } }
 
     /// <summary>
     /// Add requires that the entity does not already hold this component. Entitas throws if it
     /// does. Use ReplaceAcquisitionInfo when the component may already exist.
     /// </summary>
     public void AddAcquisitionInfo(double newTime, string newSource) {
-        var index = 10;
+        var index = EquipmentComponentsLookup.AcquisitionInfo;
         // CreateComponent may return a recycled instance from the index's pool, so every field is
         // written here before the component is attached. A field left unset could keep a value
         // from an earlier owner.
@@ -48,7 +48,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// and swaps it when present, raising the replace event either way.
     /// </summary>
     public void ReplaceAcquisitionInfo(double newTime, string newSource) {
-        var index = 10;
+        var index = EquipmentComponentsLookup.AcquisitionInfo;
         var component = (AcquisitionInfo)CreateComponent(index, typeof(AcquisitionInfo));
         component.time = newTime;
         component.source = newSource;
@@ -60,18 +60,18 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// hasAcquisitionInfo first when its presence is not certain.
     /// </summary>
     public void RemoveAcquisitionInfo() {
-        RemoveComponent(10);
+        RemoveComponent(EquipmentComponentsLookup.AcquisitionInfo);
     }
 
     public bool isActive {
-        get { return HasComponent(11); }
+        get { return HasComponent(EquipmentComponentsLookup.Active); }
         set {
             // The setter does nothing when the flag already has the requested value. This guard
             // matters because Entitas AddComponent throws if the index is already present and
             // RemoveComponent throws if it is absent. Assigning true twice, or false to an unset
             // flag, is therefore harmless.
             if (value != isActive) {
-                var index = 11;
+                var index = EquipmentComponentsLookup.Active;
                 if (value) {
                     // A pooled instance is reused first, so toggling the flag on and off
                     // repeatedly does not allocate. The static shared instance is used only when
@@ -89,235 +89,235 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public BarrierLimitUnscaled barrierLimitUnscaled { get { return (BarrierLimitUnscaled)GetComponent(12); } }
-    public bool hasBarrierLimitUnscaled { get { return HasComponent(12); } }
+    public BarrierLimitUnscaled barrierLimitUnscaled { get { return (BarrierLimitUnscaled)GetComponent(EquipmentComponentsLookup.BarrierLimitUnscaled); } }
+    public bool hasBarrierLimitUnscaled { get { return HasComponent(EquipmentComponentsLookup.BarrierLimitUnscaled); } }
 
     /// <summary>
     /// Stores the unscaled barrier limit. No scaling is applied here.
     /// </summary>
     public void AddBarrierLimitUnscaled(float newF) {
-        var index = 12;
+        var index = EquipmentComponentsLookup.BarrierLimitUnscaled;
         var component = (BarrierLimitUnscaled)CreateComponent(index, typeof(BarrierLimitUnscaled));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceBarrierLimitUnscaled(float newF) {
-        var index = 12;
+        var index = EquipmentComponentsLookup.BarrierLimitUnscaled;
         var component = (BarrierLimitUnscaled)CreateComponent(index, typeof(BarrierLimitUnscaled));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBarrierLimitUnscaled() {
-        RemoveComponent(12);
+        RemoveComponent(EquipmentComponentsLookup.BarrierLimitUnscaled);
     }
 
-    public BarrierNormalized barrierNormalized { get { return (BarrierNormalized)GetComponent(13); } }
-    public bool hasBarrierNormalized { get { return HasComponent(13); } }
+    public BarrierNormalized barrierNormalized { get { return (BarrierNormalized)GetComponent(EquipmentComponentsLookup.BarrierNormalized); } }
+    public bool hasBarrierNormalized { get { return HasComponent(EquipmentComponentsLookup.BarrierNormalized); } }
 
     /// <summary>
     /// The normalized value is stored as given. Nothing here clamps it to 0..1.
     /// </summary>
     public void AddBarrierNormalized(float newF) {
-        var index = 13;
+        var index = EquipmentComponentsLookup.BarrierNormalized;
         var component = (BarrierNormalized)CreateComponent(index, typeof(BarrierNormalized));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceBarrierNormalized(float newF) {
-        var index = 13;
+        var index = EquipmentComponentsLookup.BarrierNormalized;
         var component = (BarrierNormalized)CreateComponent(index, typeof(BarrierNormalized));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBarrierNormalized() {
-        RemoveComponent(13);
+        RemoveComponent(EquipmentComponentsLookup.BarrierNormalized);
     }
 
-    public ChargeCount chargeCount { get { return (ChargeCount)GetComponent(14); } }
-    public bool hasChargeCount { get { return HasComponent(14); } }
+    public ChargeCount chargeCount { get { return (ChargeCount)GetComponent(EquipmentComponentsLookup.ChargeCount); } }
+    public bool hasChargeCount { get { return HasComponent(EquipmentComponentsLookup.ChargeCount); } }
 
     /// <summary>
     /// The charge count is stored without bounds, so negative values are accepted.
     /// </summary>
     public void AddChargeCount(int newI) {
-        var index = 14;
+        var index = EquipmentComponentsLookup.ChargeCount;
         var component = (ChargeCount)CreateComponent(index, typeof(ChargeCount));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceChargeCount(int newI) {
-        var index = 14;
+        var index = EquipmentComponentsLookup.ChargeCount;
         var component = (ChargeCount)CreateComponent(index, typeof(ChargeCount));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveChargeCount() {
-        RemoveComponent(14);
+        RemoveComponent(EquipmentComponentsLookup.ChargeCount);
     }
 
-    public PhantomBrigade.Data.DataKeyEquipmentLivery dataKeyEquipmentLivery { get { return (PhantomBrigade.Data.DataKeyEquipmentLivery)GetComponent(3); } }
-    public bool hasDataKeyEquipmentLivery { get { return HasComponent(3); } }
+    public PhantomBrigade.Data.DataKeyEquipmentLivery dataKeyEquipmentLivery { get { return (PhantomBrigade.Data.DataKeyEquipmentLivery)GetComponent(EquipmentComponentsLookup.DataKeyEquipmentLivery); } }
+    public bool hasDataKeyEquipmentLivery { get { return HasComponent(EquipmentComponentsLookup.DataKeyEquipmentLivery); } }
 
     /// <summary>
     /// Stores the livery key string as passed. No lookup or validation happens here.
     /// </summary>
     public void AddDataKeyEquipmentLivery(string newS) {
-        var index = 3;
+        var index = EquipmentComponentsLookup.DataKeyEquipmentLivery;
         var component = (PhantomBrigade.Data.DataKeyEquipmentLivery)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyEquipmentLivery));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyEquipmentLivery(string newS) {
-        var index = 3;
+        var index = EquipmentComponentsLookup.DataKeyEquipmentLivery;
         var component = (PhantomBrigade.Data.DataKeyEquipmentLivery)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyEquipmentLivery));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyEquipmentLivery() {
-        RemoveComponent(3);
+        RemoveComponent(EquipmentComponentsLookup.DataKeyEquipmentLivery);
     }
 
-    public PhantomBrigade.Data.DataKeyPartPreset dataKeyPartPreset { get { return (PhantomBrigade.Data.DataKeyPartPreset)GetComponent(4); } }
-    public bool hasDataKeyPartPreset { get { return HasComponent(4); } }
+    public PhantomBrigade.Data.DataKeyPartPreset dataKeyPartPreset { get { return (PhantomBrigade.Data.DataKeyPartPreset)GetComponent(EquipmentComponentsLookup.DataKeyPartPreset); } }
+    public bool hasDataKeyPartPreset { get { return HasComponent(EquipmentComponentsLookup.DataKeyPartPreset); } }
 
     /// <summary>
     /// Stores the part preset key string as passed. The linked container at index 7 is not updated
     /// with it.
     /// </summary>
     public void AddDataKeyPartPreset(string newS) {
-        var index = 4;
+        var index = EquipmentComponentsLookup.DataKeyPartPreset;
         var component = (PhantomBrigade.Data.DataKeyPartPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyPartPreset));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyPartPreset(string newS) {
-        var index = 4;
+        var index = EquipmentComponentsLookup.DataKeyPartPreset;
         var component = (PhantomBrigade.Data.DataKeyPartPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyPartPreset));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyPartPreset() {
-        RemoveComponent(4);
+        RemoveComponent(EquipmentComponentsLookup.DataKeyPartPreset);
     }
 
-    public PhantomBrigade.Data.DataKeySubsystem dataKeySubsystem { get { return (PhantomBrigade.Data.DataKeySubsystem)GetComponent(5); } }
-    public bool hasDataKeySubsystem { get { return HasComponent(5); } }
+    public PhantomBrigade.Data.DataKeySubsystem dataKeySubsystem { get { return (PhantomBrigade.Data.DataKeySubsystem)GetComponent(EquipmentComponentsLookup.DataKeySubsystem); } }
+    public bool hasDataKeySubsystem { get { return HasComponent(EquipmentComponentsLookup.DataKeySubsystem); } }
 
     /// <summary>
     /// Stores the subsystem key string as passed. The linked container at index 8 is not updated
     /// with it.
     /// </summary>
     public void AddDataKeySubsystem(string newS) {
-        var index = 5;
+        var index = EquipmentComponentsLookup.DataKeySubsystem;
         var component = (PhantomBrigade.Data.DataKeySubsystem)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeySubsystem));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeySubsystem(string newS) {
-        var index = 5;
+        var index = EquipmentComponentsLookup.DataKeySubsystem;
         var component = (PhantomBrigade.Data.DataKeySubsystem)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeySubsystem));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeySubsystem() {
-        RemoveComponent(5);
+        RemoveComponent(EquipmentComponentsLookup.DataKeySubsystem);
     }
 
-    public PhantomBrigade.Data.DataLinkEquipmentRecoil dataLinkEquipmentRecoil { get { return (PhantomBrigade.Data.DataLinkEquipmentRecoil)GetComponent(6); } }
-    public bool hasDataLinkEquipmentRecoil { get { return HasComponent(6); } }
+    public PhantomBrigade.Data.DataLinkEquipmentRecoil dataLinkEquipmentRecoil { get { return (PhantomBrigade.Data.DataLinkEquipmentRecoil)GetComponent(EquipmentComponentsLookup.DataLinkEquipmentRecoil); } }
+    public bool hasDataLinkEquipmentRecoil { get { return HasComponent(EquipmentComponentsLookup.DataLinkEquipmentRecoil); } }
 
     /// <summary>
     /// Holds a reference to the recoil data container. The container itself is not copied.
     /// </summary>
     public void AddDataLinkEquipmentRecoil(PhantomBrigade.Data.DataContainerEquipmentRecoil newData) {
-        var index = 6;
+        var index = EquipmentComponentsLookup.DataLinkEquipmentRecoil;
         var component = (PhantomBrigade.Data.DataLinkEquipmentRecoil)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkEquipmentRecoil));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkEquipmentRecoil(PhantomBrigade.Data.DataContainerEquipmentRecoil newData) {
-        var index = 6;
+        var index = EquipmentComponentsLookup.DataLinkEquipmentRecoil;
         var component = (PhantomBrigade.Data.DataLinkEquipmentRecoil)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkEquipmentRecoil));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkEquipmentRecoil() {
-        RemoveComponent(6);
+        RemoveComponent(EquipmentComponentsLookup.DataLinkEquipmentRecoil);
     }
 
-    public PhantomBrigade.Data.DataLinkPartPreset dataLinkPartPreset { get { return (PhantomBrigade.Data.DataLinkPartPreset)GetComponent(7); } }
-    public bool hasDataLinkPartPreset { get { return HasComponent(7); } }
+    public PhantomBrigade.Data.DataLinkPartPreset dataLinkPartPreset { get { return (PhantomBrigade.Data.DataLinkPartPreset)GetComponent(EquipmentComponentsLookup.DataLinkPartPreset); } }
+    public bool hasDataLinkPartPreset { get { return HasComponent(EquipmentComponentsLookup.DataLinkPartPreset); } }
 
     /// <summary>
     /// Links the preset data container by reference. It is kept apart from the preset key at index
     /// 4, so the two can drift if only one is replaced.
     /// </summary>
     public void AddDataLinkPartPreset(PhantomBrigade.Data.DataContainerPartPreset newData) {
-        var index = 7;
+        var index = EquipmentComponentsLookup.DataLinkPartPreset;
         var component = (PhantomBrigade.Data.DataLinkPartPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkPartPreset));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkPartPreset(PhantomBrigade.Data.DataContainerPartPreset newData) {
-        var index = 7;
+        var index = EquipmentComponentsLookup.DataLinkPartPreset;
         var component = (PhantomBrigade.Data.DataLinkPartPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkPartPreset));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkPartPreset() {
-        RemoveComponent(7);
+        RemoveComponent(EquipmentComponentsLookup.DataLinkPartPreset);
     }
 
-    public PhantomBrigade.Data.DataLinkSubsystem dataLinkSubsystem { get { return (PhantomBrigade.Data.DataLinkSubsystem)GetComponent(8); } }
-    public bool hasDataLinkSubsystem { get { return HasComponent(8); } }
+    public PhantomBrigade.Data.DataLinkSubsystem dataLinkSubsystem { get { return (PhantomBrigade.Data.DataLinkSubsystem)GetComponent(EquipmentComponentsLookup.DataLinkSubsystem); } }
+    public bool hasDataLinkSubsystem { get { return HasComponent(EquipmentComponentsLookup.DataLinkSubsystem); } }
 
     /// <summary>
     /// The subsystem data container is linked by reference, separately from the subsystem key at
     /// index 5.
     /// </summary>
     public void AddDataLinkSubsystem(PhantomBrigade.Data.DataContainerSubsystem newData) {
-        var index = 8;
+        var index = EquipmentComponentsLookup.DataLinkSubsystem;
         var component = (PhantomBrigade.Data.DataLinkSubsystem)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkSubsystem));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkSubsystem(PhantomBrigade.Data.DataContainerSubsystem newData) {
-        var index = 8;
+        var index = EquipmentComponentsLookup.DataLinkSubsystem;
         var component = (PhantomBrigade.Data.DataLinkSubsystem)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkSubsystem));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkSubsystem() {
-        RemoveComponent(8);
+        RemoveComponent(EquipmentComponentsLookup.DataLinkSubsystem);
     }
 
-    public PhantomBrigade.Data.DataLinkSubsystemsInPart dataLinkSubsystemsInPart { get { return (PhantomBrigade.Data.DataLinkSubsystemsInPart)GetComponent(9); } }
-    public bool hasDataLinkSubsystemsInPart { get { return HasComponent(9); } }
+    public PhantomBrigade.Data.DataLinkSubsystemsInPart dataLinkSubsystemsInPart { get { return (PhantomBrigade.Data.DataLinkSubsystemsInPart)GetComponent(EquipmentComponentsLookup.DataLinkSubsystemsInPart); } }
+    public bool hasDataLinkSubsystemsInPart { get { return HasComponent(EquipmentComponentsLookup.DataLinkSubsystemsInPart); } }
 
     /// <summary>
     /// The list is stored by reference, not copied. Later changes to the caller's list show up in
     /// this component without any replace event firing.
     /// </summary>
     public void AddDataLinkSubsystemsInPart(List<PhantomBrigade.Data.DataContainerSubsystem> newS) {
-        var index = 9;
+        var index = EquipmentComponentsLookup.DataLinkSubsystemsInPart;
         var component = (PhantomBrigade.Data.DataLinkSubsystemsInPart)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkSubsystemsInPart));
         component.s = newS;
         AddComponent(index, component);
@@ -328,14 +328,14 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// notifies listeners, so this is the way to signal in-place edits to the list.
     /// </summary>
     public void ReplaceDataLinkSubsystemsInPart(List<PhantomBrigade.Data.DataContainerSubsystem> newS) {
-        var index = 9;
+        var index = EquipmentComponentsLookup.DataLinkSubsystemsInPart;
         var component = (PhantomBrigade.Data.DataLinkSubsystemsInPart)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkSubsystemsInPart));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkSubsystemsInPart() {
-        RemoveComponent(9);
+        RemoveComponent(EquipmentComponentsLookup.DataLinkSubsystemsInPart);
     }
 
     /// <summary>
@@ -343,10 +343,10 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// to its current value fires no add or remove event.
     /// </summary>
     public bool isDestroyed {
-        get { return HasComponent(0); }
+        get { return HasComponent(EquipmentComponentsLookup.Destroyed); }
         set {
             if (value != isDestroyed) {
-                var index = 0;
+                var index = EquipmentComponentsLookup.Destroyed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -361,63 +361,63 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public DestructionProgress destructionProgress { get { return (DestructionProgress)GetComponent(15); } }
-    public bool hasDestructionProgress { get { return HasComponent(15); } }
+    public DestructionProgress destructionProgress { get { return (DestructionProgress)GetComponent(EquipmentComponentsLookup.DestructionProgress); } }
+    public bool hasDestructionProgress { get { return HasComponent(EquipmentComponentsLookup.DestructionProgress); } }
 
     /// <summary>
     /// Progress is stored as a raw float. No clamping is applied here.
     /// </summary>
     public void AddDestructionProgress(float newF) {
-        var index = 15;
+        var index = EquipmentComponentsLookup.DestructionProgress;
         var component = (DestructionProgress)CreateComponent(index, typeof(DestructionProgress));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceDestructionProgress(float newF) {
-        var index = 15;
+        var index = EquipmentComponentsLookup.DestructionProgress;
         var component = (DestructionProgress)CreateComponent(index, typeof(DestructionProgress));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDestructionProgress() {
-        RemoveComponent(15);
+        RemoveComponent(EquipmentComponentsLookup.DestructionProgress);
     }
 
-    public DestructionTime destructionTime { get { return (DestructionTime)GetComponent(16); } }
-    public bool hasDestructionTime { get { return HasComponent(16); } }
+    public DestructionTime destructionTime { get { return (DestructionTime)GetComponent(EquipmentComponentsLookup.DestructionTime); } }
+    public bool hasDestructionTime { get { return HasComponent(EquipmentComponentsLookup.DestructionTime); } }
 
     /// <summary>
     /// The destruction time is stored as passed, with no range check.
     /// </summary>
     public void AddDestructionTime(float newF) {
-        var index = 16;
+        var index = EquipmentComponentsLookup.DestructionTime;
         var component = (DestructionTime)CreateComponent(index, typeof(DestructionTime));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceDestructionTime(float newF) {
-        var index = 16;
+        var index = EquipmentComponentsLookup.DestructionTime;
         var component = (DestructionTime)CreateComponent(index, typeof(DestructionTime));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDestructionTime() {
-        RemoveComponent(16);
+        RemoveComponent(EquipmentComponentsLookup.DestructionTime);
     }
 
-    public EffectivenessData effectivenessData { get { return (EffectivenessData)GetComponent(17); } }
-    public bool hasEffectivenessData { get { return HasComponent(17); } }
+    public EffectivenessData effectivenessData { get { return (EffectivenessData)GetComponent(EquipmentComponentsLookup.EffectivenessData); } }
+    public bool hasEffectivenessData { get { return HasComponent(EquipmentComponentsLookup.EffectivenessData); } }
 
     /// <summary>
     /// All five values are written before attaching, because the component may come from the pool.
     /// ranges and coverageStats are copied into the component, since Vector4 is a struct.
     /// </summary>
     public void AddEffectivenessData(float newPeakValue, float newPeakDistance, UnityEngine.Vector4 newRanges, float newUiMultiplier, UnityEngine.Vector4 newCoverageStats) {
-        var index = 17;
+        var index = EquipmentComponentsLookup.EffectivenessData;
         var component = (EffectivenessData)CreateComponent(index, typeof(EffectivenessData));
         component.peakValue = newPeakValue;
         component.peakDistance = newPeakDistance;
@@ -432,7 +432,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// callers must read the current ones and resend those they keep.
     /// </summary>
     public void ReplaceEffectivenessData(float newPeakValue, float newPeakDistance, UnityEngine.Vector4 newRanges, float newUiMultiplier, UnityEngine.Vector4 newCoverageStats) {
-        var index = 17;
+        var index = EquipmentComponentsLookup.EffectivenessData;
         var component = (EffectivenessData)CreateComponent(index, typeof(EffectivenessData));
         component.peakValue = newPeakValue;
         component.peakDistance = newPeakDistance;
@@ -443,14 +443,14 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemoveEffectivenessData() {
-        RemoveComponent(17);
+        RemoveComponent(EquipmentComponentsLookup.EffectivenessData);
     }
 
     public bool isFavorite {
-        get { return HasComponent(18); }
+        get { return HasComponent(EquipmentComponentsLookup.Favorite); }
         set {
             if (value != isFavorite) {
-                var index = 18;
+                var index = EquipmentComponentsLookup.Favorite;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -466,10 +466,10 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public bool isFunctional {
-        get { return HasComponent(19); }
+        get { return HasComponent(EquipmentComponentsLookup.Functional); }
         set {
             if (value != isFunctional) {
-                var index = 19;
+                var index = EquipmentComponentsLookup.Functional;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -485,10 +485,10 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public bool isFused {
-        get { return HasComponent(20); }
+        get { return HasComponent(EquipmentComponentsLookup.Fused); }
         set {
             if (value != isFused) {
-                var index = 20;
+                var index = EquipmentComponentsLookup.Fused;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -503,60 +503,60 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(1); } }
-    public bool hasId { get { return HasComponent(1); } }
+    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(EquipmentComponentsLookup.Id); } }
+    public bool hasId { get { return HasComponent(EquipmentComponentsLookup.Id); } }
 
     /// <summary>
     /// Sets the entity's ID at index 1. Use ReplaceId to change it, because AddId throws when an ID
     /// already exists.
     /// </summary>
     public void AddId(int newId) {
-        var index = 1;
+        var index = EquipmentComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceId(int newId) {
-        var index = 1;
+        var index = EquipmentComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveId() {
-        RemoveComponent(1);
+        RemoveComponent(EquipmentComponentsLookup.Id);
     }
 
-    public IntegrityNormalized integrityNormalized { get { return (IntegrityNormalized)GetComponent(21); } }
-    public bool hasIntegrityNormalized { get { return HasComponent(21); } }
+    public IntegrityNormalized integrityNormalized { get { return (IntegrityNormalized)GetComponent(EquipmentComponentsLookup.IntegrityNormalized); } }
+    public bool hasIntegrityNormalized { get { return HasComponent(EquipmentComponentsLookup.IntegrityNormalized); } }
 
     /// <summary>
     /// The integrity value is stored as given. Nothing here clamps it to 0..1.
     /// </summary>
     public void AddIntegrityNormalized(float newF) {
-        var index = 21;
+        var index = EquipmentComponentsLookup.IntegrityNormalized;
         var component = (IntegrityNormalized)CreateComponent(index, typeof(IntegrityNormalized));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceIntegrityNormalized(float newF) {
-        var index = 21;
+        var index = EquipmentComponentsLookup.IntegrityNormalized;
         var component = (IntegrityNormalized)CreateComponent(index, typeof(IntegrityNormalized));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveIntegrityNormalized() {
-        RemoveComponent(21);
+        RemoveComponent(EquipmentComponentsLookup.IntegrityNormalized);
     }
 
     public bool isInventoryAddition {
-        get { return HasComponent(22); }
+        get { return HasComponent(EquipmentComponentsLookup.InventoryAddition); }
         set {
             if (value != isInventoryAddition) {
-                var index = 22;
+                var index = EquipmentComponentsLookup.InventoryAddition;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -571,89 +571,89 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public Level level { get { return (Level)GetComponent(23); } }
-    public bool hasLevel { get { return HasComponent(23); } }
+    public Level level { get { return (Level)GetComponent(EquipmentComponentsLookup.Level); } }
+    public bool hasLevel { get { return HasComponent(EquipmentComponentsLookup.Level); } }
 
     /// <summary>
     /// The current level is held separately from levelOriginal at index 24. Changing one never
     /// updates the other.
     /// </summary>
     public void AddLevel(int newI) {
-        var index = 23;
+        var index = EquipmentComponentsLookup.Level;
         var component = (Level)CreateComponent(index, typeof(Level));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceLevel(int newI) {
-        var index = 23;
+        var index = EquipmentComponentsLookup.Level;
         var component = (Level)CreateComponent(index, typeof(Level));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveLevel() {
-        RemoveComponent(23);
+        RemoveComponent(EquipmentComponentsLookup.Level);
     }
 
-    public LevelOriginal levelOriginal { get { return (LevelOriginal)GetComponent(24); } }
-    public bool hasLevelOriginal { get { return HasComponent(24); } }
+    public LevelOriginal levelOriginal { get { return (LevelOriginal)GetComponent(EquipmentComponentsLookup.LevelOriginal); } }
+    public bool hasLevelOriginal { get { return HasComponent(EquipmentComponentsLookup.LevelOriginal); } }
 
     /// <summary>
     /// Records the starting level so it can be compared with level at index 23. Replacing level
     /// leaves this value as it was.
     /// </summary>
     public void AddLevelOriginal(int newI) {
-        var index = 24;
+        var index = EquipmentComponentsLookup.LevelOriginal;
         var component = (LevelOriginal)CreateComponent(index, typeof(LevelOriginal));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceLevelOriginal(int newI) {
-        var index = 24;
+        var index = EquipmentComponentsLookup.LevelOriginal;
         var component = (LevelOriginal)CreateComponent(index, typeof(LevelOriginal));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveLevelOriginal() {
-        RemoveComponent(24);
+        RemoveComponent(EquipmentComponentsLookup.LevelOriginal);
     }
 
-    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(2); } }
-    public bool hasNameInternal { get { return HasComponent(2); } }
+    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(EquipmentComponentsLookup.NameInternal); } }
+    public bool hasNameInternal { get { return HasComponent(EquipmentComponentsLookup.NameInternal); } }
 
     /// <summary>
     /// The internal name is stored as given. Null is not rejected here.
     /// </summary>
     public void AddNameInternal(string newS) {
-        var index = 2;
+        var index = EquipmentComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceNameInternal(string newS) {
-        var index = 2;
+        var index = EquipmentComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveNameInternal() {
-        RemoveComponent(2);
+        RemoveComponent(EquipmentComponentsLookup.NameInternal);
     }
 
-    public PartBlueprint partBlueprint { get { return (PartBlueprint)GetComponent(26); } }
-    public bool hasPartBlueprint { get { return HasComponent(26); } }
+    public PartBlueprint partBlueprint { get { return (PartBlueprint)GetComponent(EquipmentComponentsLookup.PartBlueprint); } }
+    public bool hasPartBlueprint { get { return HasComponent(EquipmentComponentsLookup.PartBlueprint); } }
 
     /// <summary>
     /// Both sets are kept by reference. Sharing one HashSet between entities means that editing one
     /// entity's sockets or hardpoints changes the other's too.
     /// </summary>
     public void AddPartBlueprint(HashSet<string> newSockets, HashSet<string> newHardpoints) {
-        var index = 26;
+        var index = EquipmentComponentsLookup.PartBlueprint;
         var component = (PartBlueprint)CreateComponent(index, typeof(PartBlueprint));
         component.sockets = newSockets;
         component.hardpoints = newHardpoints;
@@ -661,7 +661,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void ReplacePartBlueprint(HashSet<string> newSockets, HashSet<string> newHardpoints) {
-        var index = 26;
+        var index = EquipmentComponentsLookup.PartBlueprint;
         var component = (PartBlueprint)CreateComponent(index, typeof(PartBlueprint));
         component.sockets = newSockets;
         component.hardpoints = newHardpoints;
@@ -669,14 +669,14 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemovePartBlueprint() {
-        RemoveComponent(26);
+        RemoveComponent(EquipmentComponentsLookup.PartBlueprint);
     }
 
     public bool isPart {
-        get { return HasComponent(25); }
+        get { return HasComponent(EquipmentComponentsLookup.Part); }
         set {
             if (value != isPart) {
-                var index = 25;
+                var index = EquipmentComponentsLookup.Part;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -691,40 +691,40 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public PartParentInventory partParentInventory { get { return (PartParentInventory)GetComponent(27); } }
-    public bool hasPartParentInventory { get { return HasComponent(27); } }
+    public PartParentInventory partParentInventory { get { return (PartParentInventory)GetComponent(EquipmentComponentsLookup.PartParentInventory); } }
+    public bool hasPartParentInventory { get { return HasComponent(EquipmentComponentsLookup.PartParentInventory); } }
 
     /// <summary>
     /// The inventory parent is kept only as a persistent ID. It does not remove PartParentUnit, so
     /// both parents can coexist unless callers remove the other one.
     /// </summary>
     public void AddPartParentInventory(int newPersistentID) {
-        var index = 27;
+        var index = EquipmentComponentsLookup.PartParentInventory;
         var component = (PartParentInventory)CreateComponent(index, typeof(PartParentInventory));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplacePartParentInventory(int newPersistentID) {
-        var index = 27;
+        var index = EquipmentComponentsLookup.PartParentInventory;
         var component = (PartParentInventory)CreateComponent(index, typeof(PartParentInventory));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemovePartParentInventory() {
-        RemoveComponent(27);
+        RemoveComponent(EquipmentComponentsLookup.PartParentInventory);
     }
 
-    public PartParentUnit partParentUnit { get { return (PartParentUnit)GetComponent(28); } }
-    public bool hasPartParentUnit { get { return HasComponent(28); } }
+    public PartParentUnit partParentUnit { get { return (PartParentUnit)GetComponent(EquipmentComponentsLookup.PartParentUnit); } }
+    public bool hasPartParentUnit { get { return HasComponent(EquipmentComponentsLookup.PartParentUnit); } }
 
     /// <summary>
     /// The parent unit is stored as its persistent ID plus the socket name. The socket string is
     /// taken as given, and no check here ties it to the unit's sockets.
     /// </summary>
     public void AddPartParentUnit(int newPersistentID, string newSocket) {
-        var index = 28;
+        var index = EquipmentComponentsLookup.PartParentUnit;
         var component = (PartParentUnit)CreateComponent(index, typeof(PartParentUnit));
         component.persistentID = newPersistentID;
         component.socket = newSocket;
@@ -736,7 +736,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// adding would fire two events and briefly leave the part without a parent.
     /// </summary>
     public void ReplacePartParentUnit(int newPersistentID, string newSocket) {
-        var index = 28;
+        var index = EquipmentComponentsLookup.PartParentUnit;
         var component = (PartParentUnit)CreateComponent(index, typeof(PartParentUnit));
         component.persistentID = newPersistentID;
         component.socket = newSocket;
@@ -744,43 +744,43 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemovePartParentUnit() {
-        RemoveComponent(28);
+        RemoveComponent(EquipmentComponentsLookup.PartParentUnit);
     }
 
-    public PartStateCache partStateCache { get { return (PartStateCache)GetComponent(29); } }
-    public bool hasPartStateCache { get { return HasComponent(29); } }
+    public PartStateCache partStateCache { get { return (PartStateCache)GetComponent(EquipmentComponentsLookup.PartStateCache); } }
+    public bool hasPartStateCache { get { return HasComponent(EquipmentComponentsLookup.PartStateCache); } }
 
     /// <summary>
     /// The per-socket dictionary is attached as given, not copied. Mutating it later bypasses
     /// change notification unless ReplacePartStateCache is called again.
     /// </summary>
     public void AddPartStateCache(Dictionary<string,float> newStatePerSocket) {
-        var index = 29;
+        var index = EquipmentComponentsLookup.PartStateCache;
         var component = (PartStateCache)CreateComponent(index, typeof(PartStateCache));
         component.statePerSocket = newStatePerSocket;
         AddComponent(index, component);
     }
 
     public void ReplacePartStateCache(Dictionary<string,float> newStatePerSocket) {
-        var index = 29;
+        var index = EquipmentComponentsLookup.PartStateCache;
         var component = (PartStateCache)CreateComponent(index, typeof(PartStateCache));
         component.statePerSocket = newStatePerSocket;
         ReplaceComponent(index, component);
     }
 
     public void RemovePartStateCache() {
-        RemoveComponent(29);
+        RemoveComponent(EquipmentComponentsLookup.PartStateCache);
     }
 
-    public PartUsage partUsage { get { return (PartUsage)GetComponent(30); } }
-    public bool hasPartUsage { get { return HasComponent(30); } }
+    public PartUsage partUsage { get { return (PartUsage)GetComponent(EquipmentComponentsLookup.PartUsage); } }
+    public bool hasPartUsage { get { return HasComponent(EquipmentComponentsLookup.PartUsage); } }
 
     /// <summary>
     /// Turns and activations are separate counters that are always written together. To bump one,
     /// callers must pass the other's current value.
     /// </summary>
     public void AddPartUsage(int newTurns, int newActivations) {
-        var index = 30;
+        var index = EquipmentComponentsLookup.PartUsage;
         var component = (PartUsage)CreateComponent(index, typeof(PartUsage));
         component.turns = newTurns;
         component.activations = newActivations;
@@ -792,7 +792,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// this method with the results.
     /// </summary>
     public void ReplacePartUsage(int newTurns, int newActivations) {
-        var index = 30;
+        var index = EquipmentComponentsLookup.PartUsage;
         var component = (PartUsage)CreateComponent(index, typeof(PartUsage));
         component.turns = newTurns;
         component.activations = newActivations;
@@ -800,88 +800,88 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemovePartUsage() {
-        RemoveComponent(30);
+        RemoveComponent(EquipmentComponentsLookup.PartUsage);
     }
 
-    public PrimaryActivationSubsystem primaryActivationSubsystem { get { return (PrimaryActivationSubsystem)GetComponent(31); } }
-    public bool hasPrimaryActivationSubsystem { get { return HasComponent(31); } }
+    public PrimaryActivationSubsystem primaryActivationSubsystem { get { return (PrimaryActivationSubsystem)GetComponent(EquipmentComponentsLookup.PrimaryActivationSubsystem); } }
+    public bool hasPrimaryActivationSubsystem { get { return HasComponent(EquipmentComponentsLookup.PrimaryActivationSubsystem); } }
 
     /// <summary>
     /// Holds the equipment ID of the subsystem that is primary for activation, not a reference to
     /// that entity.
     /// </summary>
     public void AddPrimaryActivationSubsystem(int newEquipmentID) {
-        var index = 31;
+        var index = EquipmentComponentsLookup.PrimaryActivationSubsystem;
         var component = (PrimaryActivationSubsystem)CreateComponent(index, typeof(PrimaryActivationSubsystem));
         component.equipmentID = newEquipmentID;
         AddComponent(index, component);
     }
 
     public void ReplacePrimaryActivationSubsystem(int newEquipmentID) {
-        var index = 31;
+        var index = EquipmentComponentsLookup.PrimaryActivationSubsystem;
         var component = (PrimaryActivationSubsystem)CreateComponent(index, typeof(PrimaryActivationSubsystem));
         component.equipmentID = newEquipmentID;
         ReplaceComponent(index, component);
     }
 
     public void RemovePrimaryActivationSubsystem() {
-        RemoveComponent(31);
+        RemoveComponent(EquipmentComponentsLookup.PrimaryActivationSubsystem);
     }
 
-    public Rating rating { get { return (Rating)GetComponent(32); } }
-    public bool hasRating { get { return HasComponent(32); } }
+    public Rating rating { get { return (Rating)GetComponent(EquipmentComponentsLookup.Rating); } }
+    public bool hasRating { get { return HasComponent(EquipmentComponentsLookup.Rating); } }
 
     /// <summary>
     /// The rating is stored without bounds.
     /// </summary>
     public void AddRating(int newI) {
-        var index = 32;
+        var index = EquipmentComponentsLookup.Rating;
         var component = (Rating)CreateComponent(index, typeof(Rating));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceRating(int newI) {
-        var index = 32;
+        var index = EquipmentComponentsLookup.Rating;
         var component = (Rating)CreateComponent(index, typeof(Rating));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveRating() {
-        RemoveComponent(32);
+        RemoveComponent(EquipmentComponentsLookup.Rating);
     }
 
-    public SalvageSelection salvageSelection { get { return (SalvageSelection)GetComponent(34); } }
-    public bool hasSalvageSelection { get { return HasComponent(34); } }
+    public SalvageSelection salvageSelection { get { return (SalvageSelection)GetComponent(EquipmentComponentsLookup.SalvageSelection); } }
+    public bool hasSalvageSelection { get { return HasComponent(EquipmentComponentsLookup.SalvageSelection); } }
 
     /// <summary>
     /// The only field records whether the salvage choice is to dismantle. Holding this component at
     /// all marks the item as selected.
     /// </summary>
     public void AddSalvageSelection(bool newDismantle) {
-        var index = 34;
+        var index = EquipmentComponentsLookup.SalvageSelection;
         var component = (SalvageSelection)CreateComponent(index, typeof(SalvageSelection));
         component.dismantle = newDismantle;
         AddComponent(index, component);
     }
 
     public void ReplaceSalvageSelection(bool newDismantle) {
-        var index = 34;
+        var index = EquipmentComponentsLookup.SalvageSelection;
         var component = (SalvageSelection)CreateComponent(index, typeof(SalvageSelection));
         component.dismantle = newDismantle;
         ReplaceComponent(index, component);
     }
 
     public void RemoveSalvageSelection() {
-        RemoveComponent(34);
+        RemoveComponent(EquipmentComponentsLookup.SalvageSelection);
     }
 
     public bool isSalvageable {
-        get { return HasComponent(33); }
+        get { return HasComponent(EquipmentComponentsLookup.Salvageable); }
         set {
             if (value != isSalvageable) {
-                var index = 33;
+                var index = EquipmentComponentsLookup.Salvageable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -896,60 +896,60 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public Serial serial { get { return (Serial)GetComponent(35); } }
-    public bool hasSerial { get { return HasComponent(35); } }
+    public Serial serial { get { return (Serial)GetComponent(EquipmentComponentsLookup.Serial); } }
+    public bool hasSerial { get { return HasComponent(EquipmentComponentsLookup.Serial); } }
 
     /// <summary>
     /// The serial number is stored as given. Uniqueness is not checked here.
     /// </summary>
     public void AddSerial(int newI) {
-        var index = 35;
+        var index = EquipmentComponentsLookup.Serial;
         var component = (Serial)CreateComponent(index, typeof(Serial));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceSerial(int newI) {
-        var index = 35;
+        var index = EquipmentComponentsLookup.Serial;
         var component = (Serial)CreateComponent(index, typeof(Serial));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveSerial() {
-        RemoveComponent(35);
+        RemoveComponent(EquipmentComponentsLookup.Serial);
     }
 
-    public StatCache statCache { get { return (StatCache)GetComponent(36); } }
-    public bool hasStatCache { get { return HasComponent(36); } }
+    public StatCache statCache { get { return (StatCache)GetComponent(EquipmentComponentsLookup.StatCache); } }
+    public bool hasStatCache { get { return HasComponent(EquipmentComponentsLookup.StatCache); } }
 
     /// <summary>
     /// The totals dictionary is attached as given. Code that edits it in place must call
     /// ReplaceStatCache for groups and reactive systems to see the change.
     /// </summary>
     public void AddStatCache(Dictionary<string,float> newTotals) {
-        var index = 36;
+        var index = EquipmentComponentsLookup.StatCache;
         var component = (StatCache)CreateComponent(index, typeof(StatCache));
         component.totals = newTotals;
         AddComponent(index, component);
     }
 
     public void ReplaceStatCache(Dictionary<string,float> newTotals) {
-        var index = 36;
+        var index = EquipmentComponentsLookup.StatCache;
         var component = (StatCache)CreateComponent(index, typeof(StatCache));
         component.totals = newTotals;
         ReplaceComponent(index, component);
     }
 
     public void RemoveStatCache() {
-        RemoveComponent(36);
+        RemoveComponent(EquipmentComponentsLookup.StatCache);
     }
 
     public bool isSubsystem {
-        get { return HasComponent(37); }
+        get { return HasComponent(EquipmentComponentsLookup.Subsystem); }
         set {
             if (value != isSubsystem) {
-                var index = 37;
+                var index = EquipmentComponentsLookup.Subsystem;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -964,39 +964,39 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
         }
     }
 
-    public SubsystemParentInventory subsystemParentInventory { get { return (SubsystemParentInventory)GetComponent(38); } }
-    public bool hasSubsystemParentInventory { get { return HasComponent(38); } }
+    public SubsystemParentInventory subsystemParentInventory { get { return (SubsystemParentInventory)GetComponent(EquipmentComponentsLookup.SubsystemParentInventory); } }
+    public bool hasSubsystemParentInventory { get { return HasComponent(EquipmentComponentsLookup.SubsystemParentInventory); } }
 
     /// <summary>
     /// The subsystem's inventory parent is kept only as a persistent ID. SubsystemParentPart and
     /// SubsystemParentUnit are left untouched when it is set.
     /// </summary>
     public void AddSubsystemParentInventory(int newPersistentID) {
-        var index = 38;
+        var index = EquipmentComponentsLookup.SubsystemParentInventory;
         var component = (SubsystemParentInventory)CreateComponent(index, typeof(SubsystemParentInventory));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplaceSubsystemParentInventory(int newPersistentID) {
-        var index = 38;
+        var index = EquipmentComponentsLookup.SubsystemParentInventory;
         var component = (SubsystemParentInventory)CreateComponent(index, typeof(SubsystemParentInventory));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveSubsystemParentInventory() {
-        RemoveComponent(38);
+        RemoveComponent(EquipmentComponentsLookup.SubsystemParentInventory);
     }
 
-    public SubsystemParentPart subsystemParentPart { get { return (SubsystemParentPart)GetComponent(39); } }
-    public bool hasSubsystemParentPart { get { return HasComponent(39); } }
+    public SubsystemParentPart subsystemParentPart { get { return (SubsystemParentPart)GetComponent(EquipmentComponentsLookup.SubsystemParentPart); } }
+    public bool hasSubsystemParentPart { get { return HasComponent(EquipmentComponentsLookup.SubsystemParentPart); } }
 
     /// <summary>
     /// The parent part is referenced by equipment ID together with the hardpoint name on that part.
     /// </summary>
     public void AddSubsystemParentPart(int newEquipmentID, string newHardpoint) {
-        var index = 39;
+        var index = EquipmentComponentsLookup.SubsystemParentPart;
         var component = (SubsystemParentPart)CreateComponent(index, typeof(SubsystemParentPart));
         component.equipmentID = newEquipmentID;
         component.hardpoint = newHardpoint;
@@ -1008,7 +1008,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// set together.
     /// </summary>
     public void ReplaceSubsystemParentPart(int newEquipmentID, string newHardpoint) {
-        var index = 39;
+        var index = EquipmentComponentsLookup.SubsystemParentPart;
         var component = (SubsystemParentPart)CreateComponent(index, typeof(SubsystemParentPart));
         component.equipmentID = newEquipmentID;
         component.hardpoint = newHardpoint;
@@ -1016,18 +1016,18 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemoveSubsystemParentPart() {
-        RemoveComponent(39);
+        RemoveComponent(EquipmentComponentsLookup.SubsystemParentPart);
     }
 
-    public SubsystemParentUnit subsystemParentUnit { get { return (SubsystemParentUnit)GetComponent(40); } }
-    public bool hasSubsystemParentUnit { get { return HasComponent(40); } }
+    public SubsystemParentUnit subsystemParentUnit { get { return (SubsystemParentUnit)GetComponent(EquipmentComponentsLookup.SubsystemParentUnit); } }
+    public bool hasSubsystemParentUnit { get { return HasComponent(EquipmentComponentsLookup.SubsystemParentUnit); } }
 
     /// <summary>
     /// The subsystem's unit link holds a persistent ID and a socket. It is independent of
     /// SubsystemParentPart, so both can be present at once.
     /// </summary>
     public void AddSubsystemParentUnit(int newPersistentID, string newSocket) {
-        var index = 40;
+        var index = EquipmentComponentsLookup.SubsystemParentUnit;
         var component = (SubsystemParentUnit)CreateComponent(index, typeof(SubsystemParentUnit));
         component.persistentID = newPersistentID;
         component.socket = newSocket;
@@ -1035,7 +1035,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void ReplaceSubsystemParentUnit(int newPersistentID, string newSocket) {
-        var index = 40;
+        var index = EquipmentComponentsLookup.SubsystemParentUnit;
         var component = (SubsystemParentUnit)CreateComponent(index, typeof(SubsystemParentUnit));
         component.persistentID = newPersistentID;
         component.socket = newSocket;
@@ -1043,18 +1043,18 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemoveSubsystemParentUnit() {
-        RemoveComponent(40);
+        RemoveComponent(EquipmentComponentsLookup.SubsystemParentUnit);
     }
 
-    public SubsystemTargeted subsystemTargeted { get { return (SubsystemTargeted)GetComponent(41); } }
-    public bool hasSubsystemTargeted { get { return HasComponent(41); } }
+    public SubsystemTargeted subsystemTargeted { get { return (SubsystemTargeted)GetComponent(EquipmentComponentsLookup.SubsystemTargeted); } }
+    public bool hasSubsystemTargeted { get { return HasComponent(EquipmentComponentsLookup.SubsystemTargeted); } }
 
     /// <summary>
     /// Records the socket and hardpoint pair being targeted. Both strings are stored exactly as
     /// passed.
     /// </summary>
     public void AddSubsystemTargeted(string newSocket, string newHardpoint) {
-        var index = 41;
+        var index = EquipmentComponentsLookup.SubsystemTargeted;
         var component = (SubsystemTargeted)CreateComponent(index, typeof(SubsystemTargeted));
         component.socket = newSocket;
         component.hardpoint = newHardpoint;
@@ -1062,7 +1062,7 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void ReplaceSubsystemTargeted(string newSocket, string newHardpoint) {
-        var index = 41;
+        var index = EquipmentComponentsLookup.SubsystemTargeted;
         var component = (SubsystemTargeted)CreateComponent(index, typeof(SubsystemTargeted));
         component.socket = newSocket;
         component.hardpoint = newHardpoint;
@@ -1070,18 +1070,18 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     }
 
     public void RemoveSubsystemTargeted() {
-        RemoveComponent(41);
+        RemoveComponent(EquipmentComponentsLookup.SubsystemTargeted);
     }
 
-    public PhantomBrigade.Game.TagCache tagCache { get { return (PhantomBrigade.Game.TagCache)GetComponent(42); } }
-    public bool hasTagCache { get { return HasComponent(42); } }
+    public PhantomBrigade.Game.TagCache tagCache { get { return (PhantomBrigade.Game.TagCache)GetComponent(EquipmentComponentsLookup.TagCache); } }
+    public bool hasTagCache { get { return HasComponent(EquipmentComponentsLookup.TagCache); } }
 
     /// <summary>
     /// The tag set is stored by reference. Passing one shared set to several entities links their
     /// tags.
     /// </summary>
     public void AddTagCache(HashSet<string> newTags) {
-        var index = 42;
+        var index = EquipmentComponentsLookup.TagCache;
         var component = (PhantomBrigade.Game.TagCache)CreateComponent(index, typeof(PhantomBrigade.Game.TagCache));
         component.tags = newTags;
         AddComponent(index, component);
@@ -1092,21 +1092,21 @@ public sealed class EquipmentEntity : Entity, IDataKeyEquipmentLiveryEntity, IDe
     /// other holder.
     /// </summary>
     public void ReplaceTagCache(HashSet<string> newTags) {
-        var index = 42;
+        var index = EquipmentComponentsLookup.TagCache;
         var component = (PhantomBrigade.Game.TagCache)CreateComponent(index, typeof(PhantomBrigade.Game.TagCache));
         component.tags = newTags;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTagCache() {
-        RemoveComponent(42);
+        RemoveComponent(EquipmentComponentsLookup.TagCache);
     }
 
     public bool isWrecked {
-        get { return HasComponent(43); }
+        get { return HasComponent(EquipmentComponentsLookup.Wrecked); }
         set {
             if (value != isWrecked) {
-                var index = 43;
+                var index = EquipmentComponentsLookup.Wrecked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0

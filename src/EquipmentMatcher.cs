@@ -61,7 +61,7 @@ public sealed class EquipmentMatcher {
                 // The number is the component's index in the Equipment context, and it must stay
                 // equal to the index EquipmentComponentsLookup assigns. The cast to the concrete
                 // Matcher type is what exposes the writable componentNames field.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(10);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.AcquisitionInfo);
                 // Names are attached only so the matcher's text form can print component names
                 // instead of bare indices. Matching itself uses the index alone.
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
@@ -78,7 +78,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Active {
         get {
             if (_matcherActive == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(11);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Active);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherActive = matcher;
             }
@@ -90,7 +90,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> BarrierLimitUnscaled {
         get {
             if (_matcherBarrierLimitUnscaled == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(12);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.BarrierLimitUnscaled);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherBarrierLimitUnscaled = matcher;
             }
@@ -102,7 +102,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> BarrierNormalized {
         get {
             if (_matcherBarrierNormalized == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(13);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.BarrierNormalized);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherBarrierNormalized = matcher;
             }
@@ -114,7 +114,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> ChargeCount {
         get {
             if (_matcherChargeCount == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(14);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.ChargeCount);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherChargeCount = matcher;
             }
@@ -129,7 +129,7 @@ public sealed class EquipmentMatcher {
                 // Indices are not in alphabetical order: the DataKey and DataLink properties use 3
                 // to 9, while AcquisitionInfo above uses 10. The property order tells nothing
                 // about the numbering.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(3);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataKeyEquipmentLivery);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataKeyEquipmentLivery = matcher;
             }
@@ -141,7 +141,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataKeyPartPreset {
         get {
             if (_matcherDataKeyPartPreset == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(4);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataKeyPartPreset);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataKeyPartPreset = matcher;
             }
@@ -153,7 +153,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataKeySubsystem {
         get {
             if (_matcherDataKeySubsystem == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(5);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataKeySubsystem);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataKeySubsystem = matcher;
             }
@@ -165,7 +165,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataLinkEquipmentRecoil {
         get {
             if (_matcherDataLinkEquipmentRecoil == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(6);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataLinkEquipmentRecoil);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataLinkEquipmentRecoil = matcher;
             }
@@ -177,7 +177,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataLinkPartPreset {
         get {
             if (_matcherDataLinkPartPreset == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(7);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataLinkPartPreset);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataLinkPartPreset = matcher;
             }
@@ -189,7 +189,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataLinkSubsystem {
         get {
             if (_matcherDataLinkSubsystem == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(8);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataLinkSubsystem);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataLinkSubsystem = matcher;
             }
@@ -201,7 +201,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DataLinkSubsystemsInPart {
         get {
             if (_matcherDataLinkSubsystemsInPart == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(9);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DataLinkSubsystemsInPart);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDataLinkSubsystemsInPart = matcher;
             }
@@ -215,7 +215,7 @@ public sealed class EquipmentMatcher {
             if (_matcherDestroyed == null) {
                 // Destroyed uses index 0. The cleanup step removes entities that carry this
                 // component.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(0);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Destroyed);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDestroyed = matcher;
             }
@@ -227,7 +227,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DestructionProgress {
         get {
             if (_matcherDestructionProgress == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(15);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DestructionProgress);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDestructionProgress = matcher;
             }
@@ -239,7 +239,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> DestructionTime {
         get {
             if (_matcherDestructionTime == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(16);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.DestructionTime);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherDestructionTime = matcher;
             }
@@ -251,7 +251,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> EffectivenessData {
         get {
             if (_matcherEffectivenessData == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(17);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.EffectivenessData);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherEffectivenessData = matcher;
             }
@@ -263,7 +263,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Favorite {
         get {
             if (_matcherFavorite == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(18);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Favorite);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherFavorite = matcher;
             }
@@ -275,7 +275,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Functional {
         get {
             if (_matcherFunctional == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(19);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Functional);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherFunctional = matcher;
             }
@@ -287,7 +287,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Fused {
         get {
             if (_matcherFused == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(20);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Fused);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherFused = matcher;
             }
@@ -301,7 +301,7 @@ public sealed class EquipmentMatcher {
             if (_matcherId == null) {
                 // Id uses index 1 and NameInternal uses 2. Together with Destroyed these fill the
                 // low indices, ahead of the alphabetical run.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(1);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Id);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherId = matcher;
             }
@@ -313,7 +313,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> IntegrityNormalized {
         get {
             if (_matcherIntegrityNormalized == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(21);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.IntegrityNormalized);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherIntegrityNormalized = matcher;
             }
@@ -325,7 +325,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> InventoryAddition {
         get {
             if (_matcherInventoryAddition == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(22);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.InventoryAddition);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherInventoryAddition = matcher;
             }
@@ -337,7 +337,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Level {
         get {
             if (_matcherLevel == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(23);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Level);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherLevel = matcher;
             }
@@ -349,7 +349,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> LevelOriginal {
         get {
             if (_matcherLevelOriginal == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(24);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.LevelOriginal);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherLevelOriginal = matcher;
             }
@@ -361,7 +361,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> NameInternal {
         get {
             if (_matcherNameInternal == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(2);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.NameInternal);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherNameInternal = matcher;
             }
@@ -376,7 +376,7 @@ public sealed class EquipmentMatcher {
                 // PartBlueprint uses 26 and Part uses 25, which is the reverse of their order in
                 // the code. Keep each literal tied to its component, not to where it sits in the
                 // file.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(26);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PartBlueprint);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPartBlueprint = matcher;
             }
@@ -388,7 +388,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Part {
         get {
             if (_matcherPart == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(25);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Part);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPart = matcher;
             }
@@ -400,7 +400,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> PartParentInventory {
         get {
             if (_matcherPartParentInventory == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(27);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PartParentInventory);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPartParentInventory = matcher;
             }
@@ -412,7 +412,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> PartParentUnit {
         get {
             if (_matcherPartParentUnit == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(28);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PartParentUnit);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPartParentUnit = matcher;
             }
@@ -424,7 +424,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> PartStateCache {
         get {
             if (_matcherPartStateCache == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(29);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PartStateCache);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPartStateCache = matcher;
             }
@@ -436,7 +436,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> PartUsage {
         get {
             if (_matcherPartUsage == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(30);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PartUsage);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPartUsage = matcher;
             }
@@ -448,7 +448,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> PrimaryActivationSubsystem {
         get {
             if (_matcherPrimaryActivationSubsystem == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(31);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.PrimaryActivationSubsystem);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherPrimaryActivationSubsystem = matcher;
             }
@@ -460,7 +460,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Rating {
         get {
             if (_matcherRating == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(32);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Rating);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherRating = matcher;
             }
@@ -474,7 +474,7 @@ public sealed class EquipmentMatcher {
             if (_matcherSalvageSelection == null) {
                 // SalvageSelection uses 34 and Salvageable uses 33, another pair that is swapped
                 // against the declaration order.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(34);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.SalvageSelection);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSalvageSelection = matcher;
             }
@@ -486,7 +486,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Salvageable {
         get {
             if (_matcherSalvageable == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(33);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Salvageable);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSalvageable = matcher;
             }
@@ -498,7 +498,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Serial {
         get {
             if (_matcherSerial == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(35);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Serial);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSerial = matcher;
             }
@@ -510,7 +510,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> StatCache {
         get {
             if (_matcherStatCache == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(36);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.StatCache);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherStatCache = matcher;
             }
@@ -522,7 +522,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> Subsystem {
         get {
             if (_matcherSubsystem == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(37);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Subsystem);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSubsystem = matcher;
             }
@@ -534,7 +534,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> SubsystemParentInventory {
         get {
             if (_matcherSubsystemParentInventory == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(38);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.SubsystemParentInventory);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSubsystemParentInventory = matcher;
             }
@@ -546,7 +546,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> SubsystemParentPart {
         get {
             if (_matcherSubsystemParentPart == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(39);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.SubsystemParentPart);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSubsystemParentPart = matcher;
             }
@@ -558,7 +558,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> SubsystemParentUnit {
         get {
             if (_matcherSubsystemParentUnit == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(40);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.SubsystemParentUnit);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSubsystemParentUnit = matcher;
             }
@@ -570,7 +570,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> SubsystemTargeted {
         get {
             if (_matcherSubsystemTargeted == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(41);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.SubsystemTargeted);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherSubsystemTargeted = matcher;
             }
@@ -582,7 +582,7 @@ public sealed class EquipmentMatcher {
     public static Entitas.IMatcher<EquipmentEntity> TagCache {
         get {
             if (_matcherTagCache == null) {
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(42);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.TagCache);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherTagCache = matcher;
             }
@@ -596,7 +596,7 @@ public sealed class EquipmentMatcher {
             if (_matcherWrecked == null) {
                 // Wrecked uses 43, the highest index listed here, so the context must define at
                 // least 44 component indices for all of these matchers to be valid.
-                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(43);
+                var matcher = (Entitas.Matcher<EquipmentEntity>)Entitas.Matcher<EquipmentEntity>.AllOf(EquipmentComponentsLookup.Wrecked);
                 matcher.componentNames = EquipmentComponentsLookup.componentNames;
                 _matcherWrecked = matcher;
             }

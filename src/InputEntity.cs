@@ -18,14 +18,14 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool isActionCameraMove
     {
-        get { return HasComponent(5); }
+        get { return HasComponent(InputComponentsLookup.ActionCameraMove); }
         set
         {
             // Setting the value it already has does nothing. Without this guard, AddComponent
             // would throw on a second true and RemoveComponent would throw on a second false.
             if (value != isActionCameraMove)
             {
-                var index = 5;
+                var index = InputComponentsLookup.ActionCameraMove;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -47,12 +47,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public bool isActionCancel
     {
-        get { return HasComponent(6); }
+        get { return HasComponent(InputComponentsLookup.ActionCancel); }
         set
         {
             if (value != isActionCancel)
             {
-                var index = 6;
+                var index = InputComponentsLookup.ActionCancel;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -69,12 +69,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public bool isActionConfirm
     {
-        get { return HasComponent(7); }
+        get { return HasComponent(InputComponentsLookup.ActionConfirm); }
         set
         {
             if (value != isActionConfirm)
             {
-                var index = 7;
+                var index = InputComponentsLookup.ActionConfirm;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -91,12 +91,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public bool isActionSelect
     {
-        get { return HasComponent(8); }
+        get { return HasComponent(InputComponentsLookup.ActionSelect); }
         set
         {
             if (value != isActionSelect)
             {
-                var index = 8;
+                var index = InputComponentsLookup.ActionSelect;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -116,12 +116,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool isActionValidated
     {
-        get { return HasComponent(9); }
+        get { return HasComponent(InputComponentsLookup.ActionValidated); }
         set
         {
             if (value != isActionValidated)
             {
-                var index = 9;
+                var index = InputComponentsLookup.ActionValidated;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -140,15 +140,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// The component holds the listener list itself. The helper overloads below change that list in
     /// place.
     /// </summary>
-    public AnyPaintedPathListenerComponent anyPaintedPathListener { get { return (AnyPaintedPathListenerComponent)GetComponent(0); } }
-    public bool hasAnyPaintedPathListener { get { return HasComponent(0); } }
+    public AnyPaintedPathListenerComponent anyPaintedPathListener { get { return (AnyPaintedPathListenerComponent)GetComponent(InputComponentsLookup.AnyPaintedPathListener); } }
+    public bool hasAnyPaintedPathListener { get { return HasComponent(InputComponentsLookup.AnyPaintedPathListener); } }
 
     /// <summary>
     /// Throws if a list is already attached. The given list is stored by reference, not copied.
     /// </summary>
     public void AddAnyPaintedPathListener(List<IAnyPaintedPathListener> newValue)
     {
-        var index = 0;
+        var index = InputComponentsLookup.AnyPaintedPathListener;
         var component = (AnyPaintedPathListenerComponent)CreateComponent(index, typeof(AnyPaintedPathListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
@@ -161,7 +161,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public void ReplaceAnyPaintedPathListener(List<IAnyPaintedPathListener> newValue)
     {
-        var index = 0;
+        var index = InputComponentsLookup.AnyPaintedPathListener;
         var component = (AnyPaintedPathListenerComponent)CreateComponent(index, typeof(AnyPaintedPathListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
@@ -169,7 +169,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveAnyPaintedPathListener()
     {
-        RemoveComponent(0);
+        RemoveComponent(InputComponentsLookup.AnyPaintedPathListener);
     }
 
     /// <summary>
@@ -213,12 +213,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// <summary>
     /// Same listener pattern as slot 0, on slot 1.
     /// </summary>
-    public AnyShowProjectionsListenerComponent anyShowProjectionsListener { get { return (AnyShowProjectionsListenerComponent)GetComponent(1); } }
-    public bool hasAnyShowProjectionsListener { get { return HasComponent(1); } }
+    public AnyShowProjectionsListenerComponent anyShowProjectionsListener { get { return (AnyShowProjectionsListenerComponent)GetComponent(InputComponentsLookup.AnyShowProjectionsListener); } }
+    public bool hasAnyShowProjectionsListener { get { return HasComponent(InputComponentsLookup.AnyShowProjectionsListener); } }
 
     public void AddAnyShowProjectionsListener(List<IAnyShowProjectionsListener> newValue)
     {
-        var index = 1;
+        var index = InputComponentsLookup.AnyShowProjectionsListener;
         var component = (AnyShowProjectionsListenerComponent)CreateComponent(index, typeof(AnyShowProjectionsListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
@@ -226,7 +226,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceAnyShowProjectionsListener(List<IAnyShowProjectionsListener> newValue)
     {
-        var index = 1;
+        var index = InputComponentsLookup.AnyShowProjectionsListener;
         var component = (AnyShowProjectionsListenerComponent)CreateComponent(index, typeof(AnyShowProjectionsListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
@@ -234,7 +234,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveAnyShowProjectionsListener()
     {
-        RemoveComponent(1);
+        RemoveComponent(InputComponentsLookup.AnyShowProjectionsListener);
     }
 
     public void AddAnyShowProjectionsListener(IAnyShowProjectionsListener value)
@@ -265,12 +265,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// <summary>
     /// Same listener pattern on slot 2.
     /// </summary>
-    public AnyShowProjectionsRemovedListenerComponent anyShowProjectionsRemovedListener { get { return (AnyShowProjectionsRemovedListenerComponent)GetComponent(2); } }
-    public bool hasAnyShowProjectionsRemovedListener { get { return HasComponent(2); } }
+    public AnyShowProjectionsRemovedListenerComponent anyShowProjectionsRemovedListener { get { return (AnyShowProjectionsRemovedListenerComponent)GetComponent(InputComponentsLookup.AnyShowProjectionsRemovedListener); } }
+    public bool hasAnyShowProjectionsRemovedListener { get { return HasComponent(InputComponentsLookup.AnyShowProjectionsRemovedListener); } }
 
     public void AddAnyShowProjectionsRemovedListener(List<IAnyShowProjectionsRemovedListener> newValue)
     {
-        var index = 2;
+        var index = InputComponentsLookup.AnyShowProjectionsRemovedListener;
         var component = (AnyShowProjectionsRemovedListenerComponent)CreateComponent(index, typeof(AnyShowProjectionsRemovedListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
@@ -278,7 +278,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceAnyShowProjectionsRemovedListener(List<IAnyShowProjectionsRemovedListener> newValue)
     {
-        var index = 2;
+        var index = InputComponentsLookup.AnyShowProjectionsRemovedListener;
         var component = (AnyShowProjectionsRemovedListenerComponent)CreateComponent(index, typeof(AnyShowProjectionsRemovedListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
@@ -286,7 +286,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveAnyShowProjectionsRemovedListener()
     {
-        RemoveComponent(2);
+        RemoveComponent(InputComponentsLookup.AnyShowProjectionsRemovedListener);
     }
 
     public void AddAnyShowProjectionsRemovedListener(IAnyShowProjectionsRemovedListener value)
@@ -318,8 +318,8 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// Getter, Add, Replace and Remove below follow the usual rules: Add throws if the component is
     /// present, Replace also adds, and Remove throws if it is absent.
     /// </summary>
-    public CombatUIMode combatUIMode { get { return (CombatUIMode)GetComponent(10); } }
-    public bool hasCombatUIMode { get { return HasComponent(10); } }
+    public CombatUIMode combatUIMode { get { return (CombatUIMode)GetComponent(InputComponentsLookup.CombatUIMode); } }
+    public bool hasCombatUIMode { get { return HasComponent(InputComponentsLookup.CombatUIMode); } }
 
     /// <summary>
     /// Add throws if slot 10 already has a component. Use ReplaceCombatUIMode to change a mode that
@@ -327,7 +327,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public void AddCombatUIMode(CombatUIModes newE)
     {
-        var index = 10;
+        var index = InputComponentsLookup.CombatUIMode;
         var component = (CombatUIMode)CreateComponent(index, typeof(CombatUIMode));
         component.e = newE;
         AddComponent(index, component);
@@ -335,7 +335,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceCombatUIMode(CombatUIModes newE)
     {
-        var index = 10;
+        var index = InputComponentsLookup.CombatUIMode;
         var component = (CombatUIMode)CreateComponent(index, typeof(CombatUIMode));
         component.e = newE;
         ReplaceComponent(index, component);
@@ -343,15 +343,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveCombatUIMode()
     {
-        RemoveComponent(10);
+        RemoveComponent(InputComponentsLookup.CombatUIMode);
     }
 
-    public CurrentDirectionInterpolant currentDirectionInterpolant { get { return (CurrentDirectionInterpolant)GetComponent(11); } }
-    public bool hasCurrentDirectionInterpolant { get { return HasComponent(11); } }
+    public CurrentDirectionInterpolant currentDirectionInterpolant { get { return (CurrentDirectionInterpolant)GetComponent(InputComponentsLookup.CurrentDirectionInterpolant); } }
+    public bool hasCurrentDirectionInterpolant { get { return HasComponent(InputComponentsLookup.CurrentDirectionInterpolant); } }
 
     public void AddCurrentDirectionInterpolant(float newF)
     {
-        var index = 11;
+        var index = InputComponentsLookup.CurrentDirectionInterpolant;
         var component = (CurrentDirectionInterpolant)CreateComponent(index, typeof(CurrentDirectionInterpolant));
         component.f = newF;
         AddComponent(index, component);
@@ -359,7 +359,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceCurrentDirectionInterpolant(float newF)
     {
-        var index = 11;
+        var index = InputComponentsLookup.CurrentDirectionInterpolant;
         var component = (CurrentDirectionInterpolant)CreateComponent(index, typeof(CurrentDirectionInterpolant));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -367,15 +367,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveCurrentDirectionInterpolant()
     {
-        RemoveComponent(11);
+        RemoveComponent(InputComponentsLookup.CurrentDirectionInterpolant);
     }
 
-    public EquipmentSelection equipmentSelection { get { return (EquipmentSelection)GetComponent(12); } }
-    public bool hasEquipmentSelection { get { return HasComponent(12); } }
+    public EquipmentSelection equipmentSelection { get { return (EquipmentSelection)GetComponent(InputComponentsLookup.EquipmentSelection); } }
+    public bool hasEquipmentSelection { get { return HasComponent(InputComponentsLookup.EquipmentSelection); } }
 
     public void AddEquipmentSelection(int newId)
     {
-        var index = 12;
+        var index = InputComponentsLookup.EquipmentSelection;
         var component = (EquipmentSelection)CreateComponent(index, typeof(EquipmentSelection));
         component.id = newId;
         AddComponent(index, component);
@@ -383,7 +383,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceEquipmentSelection(int newId)
     {
-        var index = 12;
+        var index = InputComponentsLookup.EquipmentSelection;
         var component = (EquipmentSelection)CreateComponent(index, typeof(EquipmentSelection));
         component.id = newId;
         ReplaceComponent(index, component);
@@ -391,7 +391,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveEquipmentSelection()
     {
-        RemoveComponent(12);
+        RemoveComponent(InputComponentsLookup.EquipmentSelection);
     }
 
     /// <summary>
@@ -399,12 +399,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool isHidden
     {
-        get { return HasComponent(3); }
+        get { return HasComponent(InputComponentsLookup.Hidden); }
         set
         {
             if (value != isHidden)
             {
-                var index = 3;
+                var index = InputComponentsLookup.Hidden;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -422,12 +422,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// <summary>
     /// Slot 4.
     /// </summary>
-    public Id id { get { return (Id)GetComponent(4); } }
-    public bool hasId { get { return HasComponent(4); } }
+    public Id id { get { return (Id)GetComponent(InputComponentsLookup.Id); } }
+    public bool hasId { get { return HasComponent(InputComponentsLookup.Id); } }
 
     public void AddId(int newId)
     {
-        var index = 4;
+        var index = InputComponentsLookup.Id;
         var component = (Id)CreateComponent(index, typeof(Id));
         component.id = newId;
         AddComponent(index, component);
@@ -435,7 +435,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceId(int newId)
     {
-        var index = 4;
+        var index = InputComponentsLookup.Id;
         var component = (Id)CreateComponent(index, typeof(Id));
         component.id = newId;
         ReplaceComponent(index, component);
@@ -443,7 +443,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveId()
     {
-        RemoveComponent(4);
+        RemoveComponent(InputComponentsLookup.Id);
     }
 
     /// <summary>
@@ -451,12 +451,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool isModifierUsed
     {
-        get { return HasComponent(13); }
+        get { return HasComponent(InputComponentsLookup.ModifierUsed); }
         set
         {
             if (value != isModifierUsed)
             {
-                var index = 13;
+                var index = InputComponentsLookup.ModifierUsed;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -471,12 +471,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
         }
     }
 
-    public PaintedDataDash paintedDataDash { get { return (PaintedDataDash)GetComponent(14); } }
-    public bool hasPaintedDataDash { get { return HasComponent(14); } }
+    public PaintedDataDash paintedDataDash { get { return (PaintedDataDash)GetComponent(InputComponentsLookup.PaintedDataDash); } }
+    public bool hasPaintedDataDash { get { return HasComponent(InputComponentsLookup.PaintedDataDash); } }
 
     public void AddPaintedDataDash(float newDurationDashOut, float newDurationDashAlign)
     {
-        var index = 14;
+        var index = InputComponentsLookup.PaintedDataDash;
         var component = (PaintedDataDash)CreateComponent(index, typeof(PaintedDataDash));
         component.durationDashOut = newDurationDashOut;
         component.durationDashAlign = newDurationDashAlign;
@@ -485,7 +485,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePaintedDataDash(float newDurationDashOut, float newDurationDashAlign)
     {
-        var index = 14;
+        var index = InputComponentsLookup.PaintedDataDash;
         var component = (PaintedDataDash)CreateComponent(index, typeof(PaintedDataDash));
         component.durationDashOut = newDurationDashOut;
         component.durationDashAlign = newDurationDashAlign;
@@ -494,18 +494,18 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePaintedDataDash()
     {
-        RemoveComponent(14);
+        RemoveComponent(InputComponentsLookup.PaintedDataDash);
     }
 
-    public PaintedDataMelee paintedDataMelee { get { return (PaintedDataMelee)GetComponent(15); } }
-    public bool hasPaintedDataMelee { get { return HasComponent(15); } }
+    public PaintedDataMelee paintedDataMelee { get { return (PaintedDataMelee)GetComponent(InputComponentsLookup.PaintedDataMelee); } }
+    public bool hasPaintedDataMelee { get { return HasComponent(InputComponentsLookup.PaintedDataMelee); } }
 
     /// <summary>
     /// shockwaveKey is stored as given, and null is not rejected here.
     /// </summary>
     public void AddPaintedDataMelee(bool newIsOffsetRight, string newShockwaveKey, bool newPartUsed)
     {
-        var index = 15;
+        var index = InputComponentsLookup.PaintedDataMelee;
         var component = (PaintedDataMelee)CreateComponent(index, typeof(PaintedDataMelee));
         component.isOffsetRight = newIsOffsetRight;
         component.shockwaveKey = newShockwaveKey;
@@ -515,7 +515,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePaintedDataMelee(bool newIsOffsetRight, string newShockwaveKey, bool newPartUsed)
     {
-        var index = 15;
+        var index = InputComponentsLookup.PaintedDataMelee;
         var component = (PaintedDataMelee)CreateComponent(index, typeof(PaintedDataMelee));
         component.isOffsetRight = newIsOffsetRight;
         component.shockwaveKey = newShockwaveKey;
@@ -525,15 +525,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePaintedDataMelee()
     {
-        RemoveComponent(15);
+        RemoveComponent(InputComponentsLookup.PaintedDataMelee);
     }
 
-    public PaintedDuration paintedDuration { get { return (PaintedDuration)GetComponent(16); } }
-    public bool hasPaintedDuration { get { return HasComponent(16); } }
+    public PaintedDuration paintedDuration { get { return (PaintedDuration)GetComponent(InputComponentsLookup.PaintedDuration); } }
+    public bool hasPaintedDuration { get { return HasComponent(InputComponentsLookup.PaintedDuration); } }
 
     public void AddPaintedDuration(float newF)
     {
-        var index = 16;
+        var index = InputComponentsLookup.PaintedDuration;
         var component = (PaintedDuration)CreateComponent(index, typeof(PaintedDuration));
         component.f = newF;
         AddComponent(index, component);
@@ -541,7 +541,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePaintedDuration(float newF)
     {
-        var index = 16;
+        var index = InputComponentsLookup.PaintedDuration;
         var component = (PaintedDuration)CreateComponent(index, typeof(PaintedDuration));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -549,11 +549,11 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePaintedDuration()
     {
-        RemoveComponent(16);
+        RemoveComponent(InputComponentsLookup.PaintedDuration);
     }
 
-    public PaintedPath paintedPath { get { return (PaintedPath)GetComponent(17); } }
-    public bool hasPaintedPath { get { return HasComponent(17); } }
+    public PaintedPath paintedPath { get { return (PaintedPath)GetComponent(InputComponentsLookup.PaintedPath); } }
+    public bool hasPaintedPath { get { return HasComponent(InputComponentsLookup.PaintedPath); } }
 
     /// <summary>
     /// All three lists and the curve are stored by reference. Changing them afterwards alters the
@@ -562,7 +562,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public void AddPaintedPath(List<Vector3> newPoints, List<Vector3> newDirections, List<Area.AreaNavLink> newLinks, AnimationCurve newTimeRemapCurve, float newLength)
     {
-        var index = 17;
+        var index = InputComponentsLookup.PaintedPath;
         var component = (PaintedPath)CreateComponent(index, typeof(PaintedPath));
         component.points = newPoints;
         component.directions = newDirections;
@@ -578,7 +578,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public void ReplacePaintedPath(List<Vector3> newPoints, List<Vector3> newDirections, List<Area.AreaNavLink> newLinks, AnimationCurve newTimeRemapCurve, float newLength)
     {
-        var index = 17;
+        var index = InputComponentsLookup.PaintedPath;
         var component = (PaintedPath)CreateComponent(index, typeof(PaintedPath));
         component.points = newPoints;
         component.directions = newDirections;
@@ -590,15 +590,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePaintedPath()
     {
-        RemoveComponent(17);
+        RemoveComponent(InputComponentsLookup.PaintedPath);
     }
 
-    public PaintedStartTime paintedStartTime { get { return (PaintedStartTime)GetComponent(18); } }
-    public bool hasPaintedStartTime { get { return HasComponent(18); } }
+    public PaintedStartTime paintedStartTime { get { return (PaintedStartTime)GetComponent(InputComponentsLookup.PaintedStartTime); } }
+    public bool hasPaintedStartTime { get { return HasComponent(InputComponentsLookup.PaintedStartTime); } }
 
     public void AddPaintedStartTime(float newF)
     {
-        var index = 18;
+        var index = InputComponentsLookup.PaintedStartTime;
         var component = (PaintedStartTime)CreateComponent(index, typeof(PaintedStartTime));
         component.f = newF;
         AddComponent(index, component);
@@ -606,7 +606,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePaintedStartTime(float newF)
     {
-        var index = 18;
+        var index = InputComponentsLookup.PaintedStartTime;
         var component = (PaintedStartTime)CreateComponent(index, typeof(PaintedStartTime));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -614,15 +614,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePaintedStartTime()
     {
-        RemoveComponent(18);
+        RemoveComponent(InputComponentsLookup.PaintedStartTime);
     }
 
-    public PathPaintOrigin pathPaintOrigin { get { return (PathPaintOrigin)GetComponent(19); } }
-    public bool hasPathPaintOrigin { get { return HasComponent(19); } }
+    public PathPaintOrigin pathPaintOrigin { get { return (PathPaintOrigin)GetComponent(InputComponentsLookup.PathPaintOrigin); } }
+    public bool hasPathPaintOrigin { get { return HasComponent(InputComponentsLookup.PathPaintOrigin); } }
 
     public void AddPathPaintOrigin(Vector3 newV)
     {
-        var index = 19;
+        var index = InputComponentsLookup.PathPaintOrigin;
         var component = (PathPaintOrigin)CreateComponent(index, typeof(PathPaintOrigin));
         component.v = newV;
         AddComponent(index, component);
@@ -630,7 +630,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePathPaintOrigin(Vector3 newV)
     {
-        var index = 19;
+        var index = InputComponentsLookup.PathPaintOrigin;
         var component = (PathPaintOrigin)CreateComponent(index, typeof(PathPaintOrigin));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -638,15 +638,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePathPaintOrigin()
     {
-        RemoveComponent(19);
+        RemoveComponent(InputComponentsLookup.PathPaintOrigin);
     }
 
-    public PathPaintTarget pathPaintTarget { get { return (PathPaintTarget)GetComponent(20); } }
-    public bool hasPathPaintTarget { get { return HasComponent(20); } }
+    public PathPaintTarget pathPaintTarget { get { return (PathPaintTarget)GetComponent(InputComponentsLookup.PathPaintTarget); } }
+    public bool hasPathPaintTarget { get { return HasComponent(InputComponentsLookup.PathPaintTarget); } }
 
     public void AddPathPaintTarget(Vector3 newV)
     {
-        var index = 20;
+        var index = InputComponentsLookup.PathPaintTarget;
         var component = (PathPaintTarget)CreateComponent(index, typeof(PathPaintTarget));
         component.v = newV;
         AddComponent(index, component);
@@ -654,7 +654,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplacePathPaintTarget(Vector3 newV)
     {
-        var index = 20;
+        var index = InputComponentsLookup.PathPaintTarget;
         var component = (PathPaintTarget)CreateComponent(index, typeof(PathPaintTarget));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -662,15 +662,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemovePathPaintTarget()
     {
-        RemoveComponent(20);
+        RemoveComponent(InputComponentsLookup.PathPaintTarget);
     }
 
-    public SelectedAction selectedAction { get { return (SelectedAction)GetComponent(21); } }
-    public bool hasSelectedAction { get { return HasComponent(21); } }
+    public SelectedAction selectedAction { get { return (SelectedAction)GetComponent(InputComponentsLookup.SelectedAction); } }
+    public bool hasSelectedAction { get { return HasComponent(InputComponentsLookup.SelectedAction); } }
 
     public void AddSelectedAction(string newLookupKey)
     {
-        var index = 21;
+        var index = InputComponentsLookup.SelectedAction;
         var component = (SelectedAction)CreateComponent(index, typeof(SelectedAction));
         component.lookupKey = newLookupKey;
         AddComponent(index, component);
@@ -678,7 +678,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceSelectedAction(string newLookupKey)
     {
-        var index = 21;
+        var index = InputComponentsLookup.SelectedAction;
         var component = (SelectedAction)CreateComponent(index, typeof(SelectedAction));
         component.lookupKey = newLookupKey;
         ReplaceComponent(index, component);
@@ -686,15 +686,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveSelectedAction()
     {
-        RemoveComponent(21);
+        RemoveComponent(InputComponentsLookup.SelectedAction);
     }
 
-    public SelectedDirectionInterpolant selectedDirectionInterpolant { get { return (SelectedDirectionInterpolant)GetComponent(22); } }
-    public bool hasSelectedDirectionInterpolant { get { return HasComponent(22); } }
+    public SelectedDirectionInterpolant selectedDirectionInterpolant { get { return (SelectedDirectionInterpolant)GetComponent(InputComponentsLookup.SelectedDirectionInterpolant); } }
+    public bool hasSelectedDirectionInterpolant { get { return HasComponent(InputComponentsLookup.SelectedDirectionInterpolant); } }
 
     public void AddSelectedDirectionInterpolant(float newF)
     {
-        var index = 22;
+        var index = InputComponentsLookup.SelectedDirectionInterpolant;
         var component = (SelectedDirectionInterpolant)CreateComponent(index, typeof(SelectedDirectionInterpolant));
         component.f = newF;
         AddComponent(index, component);
@@ -702,7 +702,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceSelectedDirectionInterpolant(float newF)
     {
-        var index = 22;
+        var index = InputComponentsLookup.SelectedDirectionInterpolant;
         var component = (SelectedDirectionInterpolant)CreateComponent(index, typeof(SelectedDirectionInterpolant));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -710,15 +710,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveSelectedDirectionInterpolant()
     {
-        RemoveComponent(22);
+        RemoveComponent(InputComponentsLookup.SelectedDirectionInterpolant);
     }
 
-    public SelectorLocation selectorLocation { get { return (SelectorLocation)GetComponent(23); } }
-    public bool hasSelectorLocation { get { return HasComponent(23); } }
+    public SelectorLocation selectorLocation { get { return (SelectorLocation)GetComponent(InputComponentsLookup.SelectorLocation); } }
+    public bool hasSelectorLocation { get { return HasComponent(InputComponentsLookup.SelectorLocation); } }
 
     public void AddSelectorLocation(Vector3 newV)
     {
-        var index = 23;
+        var index = InputComponentsLookup.SelectorLocation;
         var component = (SelectorLocation)CreateComponent(index, typeof(SelectorLocation));
         component.v = newV;
         AddComponent(index, component);
@@ -726,7 +726,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceSelectorLocation(Vector3 newV)
     {
-        var index = 23;
+        var index = InputComponentsLookup.SelectorLocation;
         var component = (SelectorLocation)CreateComponent(index, typeof(SelectorLocation));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -734,15 +734,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveSelectorLocation()
     {
-        RemoveComponent(23);
+        RemoveComponent(InputComponentsLookup.SelectorLocation);
     }
 
-    public SelectorSize selectorSize { get { return (SelectorSize)GetComponent(24); } }
-    public bool hasSelectorSize { get { return HasComponent(24); } }
+    public SelectorSize selectorSize { get { return (SelectorSize)GetComponent(InputComponentsLookup.SelectorSize); } }
+    public bool hasSelectorSize { get { return HasComponent(InputComponentsLookup.SelectorSize); } }
 
     public void AddSelectorSize(Vector3 newV)
     {
-        var index = 24;
+        var index = InputComponentsLookup.SelectorSize;
         var component = (SelectorSize)CreateComponent(index, typeof(SelectorSize));
         component.v = newV;
         AddComponent(index, component);
@@ -750,7 +750,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceSelectorSize(Vector3 newV)
     {
-        var index = 24;
+        var index = InputComponentsLookup.SelectorSize;
         var component = (SelectorSize)CreateComponent(index, typeof(SelectorSize));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -758,7 +758,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveSelectorSize()
     {
-        RemoveComponent(24);
+        RemoveComponent(InputComponentsLookup.SelectorSize);
     }
 
     /// <summary>
@@ -767,12 +767,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool ShowPaths
     {
-        get { return HasComponent(25); }
+        get { return HasComponent(InputComponentsLookup.ShowPaths); }
         set
         {
             if (value != ShowPaths)
             {
-                var index = 25;
+                var index = InputComponentsLookup.ShowPaths;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -793,12 +793,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool ShowProjections
     {
-        get { return HasComponent(26); }
+        get { return HasComponent(InputComponentsLookup.ShowProjections); }
         set
         {
             if (value != ShowProjections)
             {
-                var index = 26;
+                var index = InputComponentsLookup.ShowProjections;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -813,12 +813,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
         }
     }
 
-    public TargetPaintPoint targetPaintPoint { get { return (TargetPaintPoint)GetComponent(27); } }
-    public bool hasTargetPaintPoint { get { return HasComponent(27); } }
+    public TargetPaintPoint targetPaintPoint { get { return (TargetPaintPoint)GetComponent(InputComponentsLookup.TargetPaintPoint); } }
+    public bool hasTargetPaintPoint { get { return HasComponent(InputComponentsLookup.TargetPaintPoint); } }
 
     public void AddTargetPaintPoint(Vector3 newV)
     {
-        var index = 27;
+        var index = InputComponentsLookup.TargetPaintPoint;
         var component = (TargetPaintPoint)CreateComponent(index, typeof(TargetPaintPoint));
         component.v = newV;
         AddComponent(index, component);
@@ -826,7 +826,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceTargetPaintPoint(Vector3 newV)
     {
-        var index = 27;
+        var index = InputComponentsLookup.TargetPaintPoint;
         var component = (TargetPaintPoint)CreateComponent(index, typeof(TargetPaintPoint));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -834,15 +834,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveTargetPaintPoint()
     {
-        RemoveComponent(27);
+        RemoveComponent(InputComponentsLookup.TargetPaintPoint);
     }
 
-    public TargetPart targetPart { get { return (TargetPart)GetComponent(28); } }
-    public bool hasTargetPart { get { return HasComponent(28); } }
+    public TargetPart targetPart { get { return (TargetPart)GetComponent(InputComponentsLookup.TargetPart); } }
+    public bool hasTargetPart { get { return HasComponent(InputComponentsLookup.TargetPart); } }
 
     public void AddTargetPart(int newId)
     {
-        var index = 28;
+        var index = InputComponentsLookup.TargetPart;
         var component = (TargetPart)CreateComponent(index, typeof(TargetPart));
         component.id = newId;
         AddComponent(index, component);
@@ -850,7 +850,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceTargetPart(int newId)
     {
-        var index = 28;
+        var index = InputComponentsLookup.TargetPart;
         var component = (TargetPart)CreateComponent(index, typeof(TargetPart));
         component.id = newId;
         ReplaceComponent(index, component);
@@ -858,15 +858,15 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveTargetPart()
     {
-        RemoveComponent(28);
+        RemoveComponent(InputComponentsLookup.TargetPart);
     }
 
-    public TargetPosition targetPosition { get { return (TargetPosition)GetComponent(29); } }
-    public bool hasTargetPosition { get { return HasComponent(29); } }
+    public TargetPosition targetPosition { get { return (TargetPosition)GetComponent(InputComponentsLookup.TargetPosition); } }
+    public bool hasTargetPosition { get { return HasComponent(InputComponentsLookup.TargetPosition); } }
 
     public void AddTargetPosition(Vector3 newV)
     {
-        var index = 29;
+        var index = InputComponentsLookup.TargetPosition;
         var component = (TargetPosition)CreateComponent(index, typeof(TargetPosition));
         component.v = newV;
         AddComponent(index, component);
@@ -874,7 +874,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceTargetPosition(Vector3 newV)
     {
-        var index = 29;
+        var index = InputComponentsLookup.TargetPosition;
         var component = (TargetPosition)CreateComponent(index, typeof(TargetPosition));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -882,19 +882,19 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveTargetPosition()
     {
-        RemoveComponent(29);
+        RemoveComponent(InputComponentsLookup.TargetPosition);
     }
 
     /// <summary>
     /// Uses slot 31, while isTimelineFocused below uses 30. Declaration order here does not follow
     /// the slot numbers, so read each index from its own line.
     /// </summary>
-    public TimeWithoutInput timeWithoutInput { get { return (TimeWithoutInput)GetComponent(31); } }
-    public bool hasTimeWithoutInput { get { return HasComponent(31); } }
+    public TimeWithoutInput timeWithoutInput { get { return (TimeWithoutInput)GetComponent(InputComponentsLookup.TimeWithoutInput); } }
+    public bool hasTimeWithoutInput { get { return HasComponent(InputComponentsLookup.TimeWithoutInput); } }
 
     public void AddTimeWithoutInput(float newF)
     {
-        var index = 31;
+        var index = InputComponentsLookup.TimeWithoutInput;
         var component = (TimeWithoutInput)CreateComponent(index, typeof(TimeWithoutInput));
         component.f = newF;
         AddComponent(index, component);
@@ -902,7 +902,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceTimeWithoutInput(float newF)
     {
-        var index = 31;
+        var index = InputComponentsLookup.TimeWithoutInput;
         var component = (TimeWithoutInput)CreateComponent(index, typeof(TimeWithoutInput));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -910,7 +910,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveTimeWithoutInput()
     {
-        RemoveComponent(31);
+        RemoveComponent(InputComponentsLookup.TimeWithoutInput);
     }
 
     /// <summary>
@@ -918,12 +918,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
     /// </summary>
     public bool isTimelineFocused
     {
-        get { return HasComponent(30); }
+        get { return HasComponent(InputComponentsLookup.TimelineFocused); }
         set
         {
             if (value != isTimelineFocused)
             {
-                var index = 30;
+                var index = InputComponentsLookup.TimelineFocused;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -938,12 +938,12 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
         }
     }
 
-    public UnitToFollow unitToFollow { get { return (UnitToFollow)GetComponent(32); } }
-    public bool hasUnitToFollow { get { return HasComponent(32); } }
+    public UnitToFollow unitToFollow { get { return (UnitToFollow)GetComponent(InputComponentsLookup.UnitToFollow); } }
+    public bool hasUnitToFollow { get { return HasComponent(InputComponentsLookup.UnitToFollow); } }
 
     public void AddUnitToFollow(int newId)
     {
-        var index = 32;
+        var index = InputComponentsLookup.UnitToFollow;
         var component = (UnitToFollow)CreateComponent(index, typeof(UnitToFollow));
         component.id = newId;
         AddComponent(index, component);
@@ -951,7 +951,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceUnitToFollow(int newId)
     {
-        var index = 32;
+        var index = InputComponentsLookup.UnitToFollow;
         var component = (UnitToFollow)CreateComponent(index, typeof(UnitToFollow));
         component.id = newId;
         ReplaceComponent(index, component);
@@ -959,18 +959,18 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveUnitToFollow()
     {
-        RemoveComponent(32);
+        RemoveComponent(InputComponentsLookup.UnitToFollow);
     }
 
-    public UnitToSensorProximity unitToSensorProximity { get { return (UnitToSensorProximity)GetComponent(33); } }
-    public bool hasUnitToSensorProximity { get { return HasComponent(33); } }
+    public UnitToSensorProximity unitToSensorProximity { get { return (UnitToSensorProximity)GetComponent(InputComponentsLookup.UnitToSensorProximity); } }
+    public bool hasUnitToSensorProximity { get { return HasComponent(InputComponentsLookup.UnitToSensorProximity); } }
 
     /// <summary>
     /// Both values go into one component, so they are always replaced together.
     /// </summary>
     public void AddUnitToSensorProximity(int newId, Vector3 newV)
     {
-        var index = 33;
+        var index = InputComponentsLookup.UnitToSensorProximity;
         var component = (UnitToSensorProximity)CreateComponent(index, typeof(UnitToSensorProximity));
         component.id = newId;
         component.v = newV;
@@ -979,7 +979,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void ReplaceUnitToSensorProximity(int newId, Vector3 newV)
     {
-        var index = 33;
+        var index = InputComponentsLookup.UnitToSensorProximity;
         var component = (UnitToSensorProximity)CreateComponent(index, typeof(UnitToSensorProximity));
         component.id = newId;
         component.v = newV;
@@ -988,7 +988,7 @@ public sealed class InputEntity : Entity, IHiddenEntity, IIdEntity
 
     public void RemoveUnitToSensorProximity()
     {
-        RemoveComponent(33);
+        RemoveComponent(InputComponentsLookup.UnitToSensorProximity);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public bool isActive
     {
-        get { return HasComponent(4); }
+        get { return HasComponent(OverworldActionComponentsLookup.Active); }
         set
         {
             // Setting the flag to the value it already has does nothing. Without this check,
@@ -29,7 +29,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
             // and clearing it twice would call RemoveComponent on an empty slot.
             if (value != isActive)
             {
-                var index = 4;
+                var index = OverworldActionComponentsLookup.Active;
                 if (value)
                 {
                     // A pooled instance is reused when one is available. The shared static
@@ -56,14 +56,14 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public bool isCancelled
     {
-        get { return HasComponent(5); }
+        get { return HasComponent(OverworldActionComponentsLookup.Cancelled); }
         set
         {
             // The setter only acts on a real change, which keeps Add and Remove from seeing a slot
             // in the wrong state.
             if (value != isCancelled)
             {
-                var index = 5;
+                var index = OverworldActionComponentsLookup.Cancelled;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -88,14 +88,14 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public bool isCompleted
     {
-        get { return HasComponent(6); }
+        get { return HasComponent(OverworldActionComponentsLookup.Completed); }
         set
         {
             // The setter only acts on a real change, so repeating a value is a no-op rather than
             // an error.
             if (value != isCompleted)
             {
-                var index = 6;
+                var index = OverworldActionComponentsLookup.Completed;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -113,15 +113,15 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
         }
     }
 
-    public PhantomBrigade.Data.DataKeyOverworldAction dataKeyOverworldAction { get { return (PhantomBrigade.Data.DataKeyOverworldAction)GetComponent(2); } }
-    public bool hasDataKeyOverworldAction { get { return HasComponent(2); } }
+    public PhantomBrigade.Data.DataKeyOverworldAction dataKeyOverworldAction { get { return (PhantomBrigade.Data.DataKeyOverworldAction)GetComponent(OverworldActionComponentsLookup.DataKeyOverworldAction); } }
+    public bool hasDataKeyOverworldAction { get { return HasComponent(OverworldActionComponentsLookup.DataKeyOverworldAction); } }
 
     /// <summary>
     /// Add expects slot 2 to be empty. Use Replace when the key may already be set.
     /// </summary>
     public void AddDataKeyOverworldAction(string newS)
     {
-        var index = 2;
+        var index = OverworldActionComponentsLookup.DataKeyOverworldAction;
         // CreateComponent hands back a pooled or fresh instance. Every field is written before the
         // component is attached, so stale values from an earlier owner never become visible.
         var component = (PhantomBrigade.Data.DataKeyOverworldAction)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldAction));
@@ -135,7 +135,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void ReplaceDataKeyOverworldAction(string newS)
     {
-        var index = 2;
+        var index = OverworldActionComponentsLookup.DataKeyOverworldAction;
         var component = (PhantomBrigade.Data.DataKeyOverworldAction)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldAction));
         component.s = newS;
         ReplaceComponent(index, component);
@@ -143,18 +143,18 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveDataKeyOverworldAction()
     {
-        RemoveComponent(2);
+        RemoveComponent(OverworldActionComponentsLookup.DataKeyOverworldAction);
     }
 
-    public PhantomBrigade.Data.DataLinkOverworldAction dataLinkOverworldAction { get { return (PhantomBrigade.Data.DataLinkOverworldAction)GetComponent(3); } }
-    public bool hasDataLinkOverworldAction { get { return HasComponent(3); } }
+    public PhantomBrigade.Data.DataLinkOverworldAction dataLinkOverworldAction { get { return (PhantomBrigade.Data.DataLinkOverworldAction)GetComponent(OverworldActionComponentsLookup.DataLinkOverworldAction); } }
+    public bool hasDataLinkOverworldAction { get { return HasComponent(OverworldActionComponentsLookup.DataLinkOverworldAction); } }
 
     /// <summary>
     /// Only the reference to the container is stored here; the container is not copied.
     /// </summary>
     public void AddDataLinkOverworldAction(PhantomBrigade.Data.DataContainerOverworldAction newData)
     {
-        var index = 3;
+        var index = OverworldActionComponentsLookup.DataLinkOverworldAction;
         var component = (PhantomBrigade.Data.DataLinkOverworldAction)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldAction));
         component.data = newData;
         AddComponent(index, component);
@@ -162,7 +162,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceDataLinkOverworldAction(PhantomBrigade.Data.DataContainerOverworldAction newData)
     {
-        var index = 3;
+        var index = OverworldActionComponentsLookup.DataLinkOverworldAction;
         var component = (PhantomBrigade.Data.DataLinkOverworldAction)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldAction));
         component.data = newData;
         ReplaceComponent(index, component);
@@ -170,7 +170,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveDataLinkOverworldAction()
     {
-        RemoveComponent(3);
+        RemoveComponent(OverworldActionComponentsLookup.DataLinkOverworldAction);
     }
 
     /// <summary>
@@ -181,14 +181,14 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public bool isDestroyed
     {
-        get { return HasComponent(0); }
+        get { return HasComponent(OverworldActionComponentsLookup.Destroyed); }
         set
         {
             // The setter only acts on a real change, so marking an entity destroyed twice is
             // harmless.
             if (value != isDestroyed)
             {
-                var index = 0;
+                var index = OverworldActionComponentsLookup.Destroyed;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -206,8 +206,8 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
         }
     }
 
-    public PhantomBrigade.Overworld.Components.Duration duration { get { return (PhantomBrigade.Overworld.Components.Duration)GetComponent(7); } }
-    public bool hasDuration { get { return HasComponent(7); } }
+    public PhantomBrigade.Overworld.Components.Duration duration { get { return (PhantomBrigade.Overworld.Components.Duration)GetComponent(OverworldActionComponentsLookup.Duration); } }
+    public bool hasDuration { get { return HasComponent(OverworldActionComponentsLookup.Duration); } }
 
     /// <summary>
     /// The duration is a plain float. No range is checked here, so zero or negative values are
@@ -215,7 +215,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddDuration(float newF)
     {
-        var index = 7;
+        var index = OverworldActionComponentsLookup.Duration;
         var component = (PhantomBrigade.Overworld.Components.Duration)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Duration));
         component.f = newF;
         AddComponent(index, component);
@@ -223,7 +223,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceDuration(float newF)
     {
-        var index = 7;
+        var index = OverworldActionComponentsLookup.Duration;
         var component = (PhantomBrigade.Overworld.Components.Duration)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Duration));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -231,18 +231,18 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveDuration()
     {
-        RemoveComponent(7);
+        RemoveComponent(OverworldActionComponentsLookup.Duration);
     }
 
-    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(1); } }
-    public bool hasId { get { return HasComponent(1); } }
+    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(OverworldActionComponentsLookup.Id); } }
+    public bool hasId { get { return HasComponent(OverworldActionComponentsLookup.Id); } }
 
     /// <summary>
     /// The id sits in slot 1 and backs IIdEntity. Add fails if an id is already present.
     /// </summary>
     public void AddId(int newId)
     {
-        var index = 1;
+        var index = OverworldActionComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         AddComponent(index, component);
@@ -250,7 +250,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceId(int newId)
     {
-        var index = 1;
+        var index = OverworldActionComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         ReplaceComponent(index, component);
@@ -258,7 +258,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveId()
     {
-        RemoveComponent(1);
+        RemoveComponent(OverworldActionComponentsLookup.Id);
     }
 
     /// <summary>
@@ -268,13 +268,13 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public bool isInteractionEvent
     {
-        get { return HasComponent(8); }
+        get { return HasComponent(OverworldActionComponentsLookup.InteractionEvent); }
         set
         {
             // The setter only acts on a real change, so repeating a value is a no-op.
             if (value != isInteractionEvent)
             {
-                var index = 8;
+                var index = OverworldActionComponentsLookup.InteractionEvent;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -303,13 +303,13 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public bool InteractionRangeEvent
     {
-        get { return HasComponent(9); }
+        get { return HasComponent(OverworldActionComponentsLookup.InteractionRangeEvent); }
         set
         {
             // The setter only acts on a real change, so repeating a value is a no-op.
             if (value != InteractionRangeEvent)
             {
-                var index = 9;
+                var index = OverworldActionComponentsLookup.InteractionRangeEvent;
                 if (value)
                 {
                     var componentPool = GetComponentPool(index);
@@ -327,8 +327,8 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
         }
     }
 
-    public PhantomBrigade.Overworld.Components.InvestedCharges investedCharges { get { return (PhantomBrigade.Overworld.Components.InvestedCharges)GetComponent(10); } }
-    public bool hasInvestedCharges { get { return HasComponent(10); } }
+    public PhantomBrigade.Overworld.Components.InvestedCharges investedCharges { get { return (PhantomBrigade.Overworld.Components.InvestedCharges)GetComponent(OverworldActionComponentsLookup.InvestedCharges); } }
+    public bool hasInvestedCharges { get { return HasComponent(OverworldActionComponentsLookup.InvestedCharges); } }
 
     /// <summary>
     /// The dictionary is stored by reference, not copied. If the caller mutates it later, the
@@ -336,7 +336,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddInvestedCharges(Dictionary<string, int> newS)
     {
-        var index = 10;
+        var index = OverworldActionComponentsLookup.InvestedCharges;
         var component = (PhantomBrigade.Overworld.Components.InvestedCharges)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.InvestedCharges));
         component.s = newS;
         AddComponent(index, component);
@@ -344,7 +344,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceInvestedCharges(Dictionary<string, int> newS)
     {
-        var index = 10;
+        var index = OverworldActionComponentsLookup.InvestedCharges;
         var component = (PhantomBrigade.Overworld.Components.InvestedCharges)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.InvestedCharges));
         component.s = newS;
         ReplaceComponent(index, component);
@@ -352,11 +352,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveInvestedCharges()
     {
-        RemoveComponent(10);
+        RemoveComponent(OverworldActionComponentsLookup.InvestedCharges);
     }
 
-    public PhantomBrigade.Overworld.Components.InvestedResources investedResources { get { return (PhantomBrigade.Overworld.Components.InvestedResources)GetComponent(11); } }
-    public bool hasInvestedResources { get { return HasComponent(11); } }
+    public PhantomBrigade.Overworld.Components.InvestedResources investedResources { get { return (PhantomBrigade.Overworld.Components.InvestedResources)GetComponent(OverworldActionComponentsLookup.InvestedResources); } }
+    public bool hasInvestedResources { get { return HasComponent(OverworldActionComponentsLookup.InvestedResources); } }
 
     /// <summary>
     /// The dictionary is stored by reference, not copied. Later edits by the caller bypass Replace
@@ -364,7 +364,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddInvestedResources(Dictionary<string, int> newS)
     {
-        var index = 11;
+        var index = OverworldActionComponentsLookup.InvestedResources;
         var component = (PhantomBrigade.Overworld.Components.InvestedResources)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.InvestedResources));
         component.s = newS;
         AddComponent(index, component);
@@ -372,7 +372,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceInvestedResources(Dictionary<string, int> newS)
     {
-        var index = 11;
+        var index = OverworldActionComponentsLookup.InvestedResources;
         var component = (PhantomBrigade.Overworld.Components.InvestedResources)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.InvestedResources));
         component.s = newS;
         ReplaceComponent(index, component);
@@ -380,11 +380,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveInvestedResources()
     {
-        RemoveComponent(11);
+        RemoveComponent(OverworldActionComponentsLookup.InvestedResources);
     }
 
-    public PhantomBrigade.Overworld.Components.OverworldOwner overworldOwner { get { return (PhantomBrigade.Overworld.Components.OverworldOwner)GetComponent(12); } }
-    public bool hasOverworldOwner { get { return HasComponent(12); } }
+    public PhantomBrigade.Overworld.Components.OverworldOwner overworldOwner { get { return (PhantomBrigade.Overworld.Components.OverworldOwner)GetComponent(OverworldActionComponentsLookup.OverworldOwner); } }
+    public bool hasOverworldOwner { get { return HasComponent(OverworldActionComponentsLookup.OverworldOwner); } }
 
     /// <summary>
     /// The owner is held as an id number rather than an entity reference, so the id may still be
@@ -392,7 +392,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddOverworldOwner(int newOverworldID)
     {
-        var index = 12;
+        var index = OverworldActionComponentsLookup.OverworldOwner;
         var component = (PhantomBrigade.Overworld.Components.OverworldOwner)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldOwner));
         component.overworldID = newOverworldID;
         AddComponent(index, component);
@@ -400,7 +400,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceOverworldOwner(int newOverworldID)
     {
-        var index = 12;
+        var index = OverworldActionComponentsLookup.OverworldOwner;
         var component = (PhantomBrigade.Overworld.Components.OverworldOwner)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldOwner));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
@@ -408,18 +408,18 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveOverworldOwner()
     {
-        RemoveComponent(12);
+        RemoveComponent(OverworldActionComponentsLookup.OverworldOwner);
     }
 
-    public PhantomBrigade.Overworld.Components.OverworldOwnerEventReset overworldOwnerEventReset { get { return (PhantomBrigade.Overworld.Components.OverworldOwnerEventReset)GetComponent(13); } }
-    public bool hasOverworldOwnerEventReset { get { return HasComponent(13); } }
+    public PhantomBrigade.Overworld.Components.OverworldOwnerEventReset overworldOwnerEventReset { get { return (PhantomBrigade.Overworld.Components.OverworldOwnerEventReset)GetComponent(OverworldActionComponentsLookup.OverworldOwnerEventReset); } }
+    public bool hasOverworldOwnerEventReset { get { return HasComponent(OverworldActionComponentsLookup.OverworldOwnerEventReset); } }
 
     /// <summary>
     /// This takes a string key, unlike AddOverworldOwner, which takes an id number.
     /// </summary>
     public void AddOverworldOwnerEventReset(string newKey)
     {
-        var index = 13;
+        var index = OverworldActionComponentsLookup.OverworldOwnerEventReset;
         var component = (PhantomBrigade.Overworld.Components.OverworldOwnerEventReset)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldOwnerEventReset));
         component.key = newKey;
         AddComponent(index, component);
@@ -427,7 +427,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceOverworldOwnerEventReset(string newKey)
     {
-        var index = 13;
+        var index = OverworldActionComponentsLookup.OverworldOwnerEventReset;
         var component = (PhantomBrigade.Overworld.Components.OverworldOwnerEventReset)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldOwnerEventReset));
         component.key = newKey;
         ReplaceComponent(index, component);
@@ -435,11 +435,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveOverworldOwnerEventReset()
     {
-        RemoveComponent(13);
+        RemoveComponent(OverworldActionComponentsLookup.OverworldOwnerEventReset);
     }
 
-    public PhantomBrigade.Overworld.Components.OverworldTarget overworldTarget { get { return (PhantomBrigade.Overworld.Components.OverworldTarget)GetComponent(14); } }
-    public bool hasOverworldTarget { get { return HasComponent(14); } }
+    public PhantomBrigade.Overworld.Components.OverworldTarget overworldTarget { get { return (PhantomBrigade.Overworld.Components.OverworldTarget)GetComponent(OverworldActionComponentsLookup.OverworldTarget); } }
+    public bool hasOverworldTarget { get { return HasComponent(OverworldActionComponentsLookup.OverworldTarget); } }
 
     /// <summary>
     /// The target is held as an id number rather than an entity reference, so the id may still be
@@ -447,7 +447,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddOverworldTarget(int newOverworldID)
     {
-        var index = 14;
+        var index = OverworldActionComponentsLookup.OverworldTarget;
         var component = (PhantomBrigade.Overworld.Components.OverworldTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldTarget));
         component.overworldID = newOverworldID;
         AddComponent(index, component);
@@ -455,7 +455,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceOverworldTarget(int newOverworldID)
     {
-        var index = 14;
+        var index = OverworldActionComponentsLookup.OverworldTarget;
         var component = (PhantomBrigade.Overworld.Components.OverworldTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldTarget));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
@@ -463,15 +463,15 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveOverworldTarget()
     {
-        RemoveComponent(14);
+        RemoveComponent(OverworldActionComponentsLookup.OverworldTarget);
     }
 
-    public PhantomBrigade.Overworld.Components.OverworldTargetEventReset overworldTargetEventReset { get { return (PhantomBrigade.Overworld.Components.OverworldTargetEventReset)GetComponent(15); } }
-    public bool hasOverworldTargetEventReset { get { return HasComponent(15); } }
+    public PhantomBrigade.Overworld.Components.OverworldTargetEventReset overworldTargetEventReset { get { return (PhantomBrigade.Overworld.Components.OverworldTargetEventReset)GetComponent(OverworldActionComponentsLookup.OverworldTargetEventReset); } }
+    public bool hasOverworldTargetEventReset { get { return HasComponent(OverworldActionComponentsLookup.OverworldTargetEventReset); } }
 
     public void AddOverworldTargetEventReset(string newKey)
     {
-        var index = 15;
+        var index = OverworldActionComponentsLookup.OverworldTargetEventReset;
         var component = (PhantomBrigade.Overworld.Components.OverworldTargetEventReset)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldTargetEventReset));
         component.key = newKey;
         AddComponent(index, component);
@@ -479,7 +479,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceOverworldTargetEventReset(string newKey)
     {
-        var index = 15;
+        var index = OverworldActionComponentsLookup.OverworldTargetEventReset;
         var component = (PhantomBrigade.Overworld.Components.OverworldTargetEventReset)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.OverworldTargetEventReset));
         component.key = newKey;
         ReplaceComponent(index, component);
@@ -487,18 +487,18 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveOverworldTargetEventReset()
     {
-        RemoveComponent(15);
+        RemoveComponent(OverworldActionComponentsLookup.OverworldTargetEventReset);
     }
 
-    public PhantomBrigade.Overworld.Components.PayloadWorkshopProject payloadWorkshopProject { get { return (PhantomBrigade.Overworld.Components.PayloadWorkshopProject)GetComponent(16); } }
-    public bool hasPayloadWorkshopProject { get { return HasComponent(16); } }
+    public PhantomBrigade.Overworld.Components.PayloadWorkshopProject payloadWorkshopProject { get { return (PhantomBrigade.Overworld.Components.PayloadWorkshopProject)GetComponent(OverworldActionComponentsLookup.PayloadWorkshopProject); } }
+    public bool hasPayloadWorkshopProject { get { return HasComponent(OverworldActionComponentsLookup.PayloadWorkshopProject); } }
 
     /// <summary>
     /// All three keys are set together. Null or empty variant keys are stored as given.
     /// </summary>
     public void AddPayloadWorkshopProject(string newProjectKey, string newVariantPrimaryKey, string newVariantSecondaryKey)
     {
-        var index = 16;
+        var index = OverworldActionComponentsLookup.PayloadWorkshopProject;
         var component = (PhantomBrigade.Overworld.Components.PayloadWorkshopProject)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.PayloadWorkshopProject));
         component.projectKey = newProjectKey;
         component.variantPrimaryKey = newVariantPrimaryKey;
@@ -508,7 +508,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplacePayloadWorkshopProject(string newProjectKey, string newVariantPrimaryKey, string newVariantSecondaryKey)
     {
-        var index = 16;
+        var index = OverworldActionComponentsLookup.PayloadWorkshopProject;
         var component = (PhantomBrigade.Overworld.Components.PayloadWorkshopProject)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.PayloadWorkshopProject));
         component.projectKey = newProjectKey;
         component.variantPrimaryKey = newVariantPrimaryKey;
@@ -518,11 +518,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemovePayloadWorkshopProject()
     {
-        RemoveComponent(16);
+        RemoveComponent(OverworldActionComponentsLookup.PayloadWorkshopProject);
     }
 
-    public PhantomBrigade.Overworld.Components.PersistentTarget persistentTarget { get { return (PhantomBrigade.Overworld.Components.PersistentTarget)GetComponent(17); } }
-    public bool hasPersistentTarget { get { return HasComponent(17); } }
+    public PhantomBrigade.Overworld.Components.PersistentTarget persistentTarget { get { return (PhantomBrigade.Overworld.Components.PersistentTarget)GetComponent(OverworldActionComponentsLookup.PersistentTarget); } }
+    public bool hasPersistentTarget { get { return HasComponent(OverworldActionComponentsLookup.PersistentTarget); } }
 
     /// <summary>
     /// The persistent id is a separate number from the overworld id used by AddOverworldTarget. The
@@ -530,7 +530,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddPersistentTarget(int newPersistentID)
     {
-        var index = 17;
+        var index = OverworldActionComponentsLookup.PersistentTarget;
         var component = (PhantomBrigade.Overworld.Components.PersistentTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.PersistentTarget));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
@@ -538,7 +538,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplacePersistentTarget(int newPersistentID)
     {
-        var index = 17;
+        var index = OverworldActionComponentsLookup.PersistentTarget;
         var component = (PhantomBrigade.Overworld.Components.PersistentTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.PersistentTarget));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
@@ -546,15 +546,15 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemovePersistentTarget()
     {
-        RemoveComponent(17);
+        RemoveComponent(OverworldActionComponentsLookup.PersistentTarget);
     }
 
-    public PhantomBrigade.Overworld.Components.Position position { get { return (PhantomBrigade.Overworld.Components.Position)GetComponent(18); } }
-    public bool hasPosition { get { return HasComponent(18); } }
+    public PhantomBrigade.Overworld.Components.Position position { get { return (PhantomBrigade.Overworld.Components.Position)GetComponent(OverworldActionComponentsLookup.Position); } }
+    public bool hasPosition { get { return HasComponent(OverworldActionComponentsLookup.Position); } }
 
     public void AddPosition(Vector3 newV)
     {
-        var index = 18;
+        var index = OverworldActionComponentsLookup.Position;
         var component = (PhantomBrigade.Overworld.Components.Position)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Position));
         component.v = newV;
         AddComponent(index, component);
@@ -566,7 +566,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void ReplacePosition(Vector3 newV)
     {
-        var index = 18;
+        var index = OverworldActionComponentsLookup.Position;
         var component = (PhantomBrigade.Overworld.Components.Position)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Position));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -574,11 +574,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemovePosition()
     {
-        RemoveComponent(18);
+        RemoveComponent(OverworldActionComponentsLookup.Position);
     }
 
-    public PhantomBrigade.Overworld.Components.Progress progress { get { return (PhantomBrigade.Overworld.Components.Progress)GetComponent(19); } }
-    public bool hasProgress { get { return HasComponent(19); } }
+    public PhantomBrigade.Overworld.Components.Progress progress { get { return (PhantomBrigade.Overworld.Components.Progress)GetComponent(OverworldActionComponentsLookup.Progress); } }
+    public bool hasProgress { get { return HasComponent(OverworldActionComponentsLookup.Progress); } }
 
     /// <summary>
     /// Progress is stored as given, with no clamping. Whatever scale callers use, such as 0 to 1,
@@ -586,7 +586,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddProgress(float newF)
     {
-        var index = 19;
+        var index = OverworldActionComponentsLookup.Progress;
         var component = (PhantomBrigade.Overworld.Components.Progress)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Progress));
         component.f = newF;
         AddComponent(index, component);
@@ -594,7 +594,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceProgress(float newF)
     {
-        var index = 19;
+        var index = OverworldActionComponentsLookup.Progress;
         var component = (PhantomBrigade.Overworld.Components.Progress)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.Progress));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -602,11 +602,11 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveProgress()
     {
-        RemoveComponent(19);
+        RemoveComponent(OverworldActionComponentsLookup.Progress);
     }
 
-    public PhantomBrigade.Overworld.Components.StartTime startTime { get { return (PhantomBrigade.Overworld.Components.StartTime)GetComponent(20); } }
-    public bool hasStartTime { get { return HasComponent(20); } }
+    public PhantomBrigade.Overworld.Components.StartTime startTime { get { return (PhantomBrigade.Overworld.Components.StartTime)GetComponent(OverworldActionComponentsLookup.StartTime); } }
+    public bool hasStartTime { get { return HasComponent(OverworldActionComponentsLookup.StartTime); } }
 
     /// <summary>
     /// The start time is a raw float with no unit conversion. Together with the duration it fixes
@@ -614,7 +614,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
     /// </summary>
     public void AddStartTime(float newF)
     {
-        var index = 20;
+        var index = OverworldActionComponentsLookup.StartTime;
         var component = (PhantomBrigade.Overworld.Components.StartTime)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.StartTime));
         component.f = newF;
         AddComponent(index, component);
@@ -622,7 +622,7 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void ReplaceStartTime(float newF)
     {
-        var index = 20;
+        var index = OverworldActionComponentsLookup.StartTime;
         var component = (PhantomBrigade.Overworld.Components.StartTime)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.StartTime));
         component.f = newF;
         ReplaceComponent(index, component);
@@ -630,6 +630,6 @@ public sealed class OverworldActionEntity : Entitas.Entity, IDestroyedEntity, II
 
     public void RemoveStartTime()
     {
-        RemoveComponent(20);
+        RemoveComponent(OverworldActionComponentsLookup.StartTime);
     }
 }

@@ -9,16 +9,16 @@ public sealed partial class OverworldEntity
     {
         // Index 45 is the base stats slot. It must stay the same index the matching Add and getter
         // use, or removal would clear a different component.
-        RemoveComponent(45);
+        RemoveComponent(OverworldComponentsLookup.BaseStats);
     }
 
     /// <summary>
     /// The getter casts whatever sits at index 46, so it should be guarded by hasBattleSite. Index
     /// 46 must match the context's component table and be unique per component type.
     /// </summary>
-    public BattleSite battleSite { get { return (BattleSite)GetComponent(46); } }
+    public BattleSite battleSite { get { return (BattleSite)GetComponent(OverworldComponentsLookup.BattleSite); } }
 
-    public bool hasBattleSite { get { return HasComponent(46); } }
+    public bool hasBattleSite { get { return HasComponent(OverworldComponentsLookup.BattleSite); } }
 
     /// <summary>
     /// Each Add and Replace method follows the same order: fetch an instance through
@@ -27,7 +27,7 @@ public sealed partial class OverworldEntity
     /// rather than a leftover value from a reused instance.
     /// </summary>
     public void AddBattleSite(float newTimeRemaining) {
-        var index = 46;
+        var index = OverworldComponentsLookup.BattleSite;
         var component = (BattleSite)CreateComponent(index, typeof(BattleSite));
         component.timeRemaining = newTimeRemaining;
         AddComponent(index, component);
@@ -38,110 +38,110 @@ public sealed partial class OverworldEntity
     /// hasBattleSite check. Add is the call for when the component is known to be absent.
     /// </summary>
     public void ReplaceBattleSite(float newTimeRemaining) {
-        var index = 46;
+        var index = OverworldComponentsLookup.BattleSite;
         var component = (BattleSite)CreateComponent(index, typeof(BattleSite));
         component.timeRemaining = newTimeRemaining;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBattleSite() {
-        RemoveComponent(46);
+        RemoveComponent(OverworldComponentsLookup.BattleSite);
     }
 
-    public BattleSiteSpawningTimer battleSiteSpawningTimer { get { return (BattleSiteSpawningTimer)GetComponent(47); } }
+    public BattleSiteSpawningTimer battleSiteSpawningTimer { get { return (BattleSiteSpawningTimer)GetComponent(OverworldComponentsLookup.BattleSiteSpawningTimer); } }
 
-    public bool hasBattleSiteSpawningTimer { get { return HasComponent(47); } }
+    public bool hasBattleSiteSpawningTimer { get { return HasComponent(OverworldComponentsLookup.BattleSiteSpawningTimer); } }
 
     public void AddBattleSiteSpawningTimer(float newTimerLeft) {
-        var index = 47;
+        var index = OverworldComponentsLookup.BattleSiteSpawningTimer;
         var component = (BattleSiteSpawningTimer)CreateComponent(index, typeof(BattleSiteSpawningTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplaceBattleSiteSpawningTimer(float newTimerLeft) {
-        var index = 47;
+        var index = OverworldComponentsLookup.BattleSiteSpawningTimer;
         var component = (BattleSiteSpawningTimer)CreateComponent(index, typeof(BattleSiteSpawningTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBattleSiteSpawningTimer() {
-        RemoveComponent(47);
+        RemoveComponent(OverworldComponentsLookup.BattleSiteSpawningTimer);
     }
 
-    public Blip blip { get { return (Blip)GetComponent(48); } }
+    public Blip blip { get { return (Blip)GetComponent(OverworldComponentsLookup.Blip); } }
 
-    public bool hasBlip { get { return HasComponent(48); } }
+    public bool hasBlip { get { return HasComponent(OverworldComponentsLookup.Blip); } }
 
     public void AddBlip(float newSize) {
-        var index = 48;
+        var index = OverworldComponentsLookup.Blip;
         var component = (Blip)CreateComponent(index, typeof(Blip));
         component.size = newSize;
         AddComponent(index, component);
     }
 
     public void ReplaceBlip(float newSize) {
-        var index = 48;
+        var index = OverworldComponentsLookup.Blip;
         var component = (Blip)CreateComponent(index, typeof(Blip));
         component.size = newSize;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBlip() {
-        RemoveComponent(48);
+        RemoveComponent(OverworldComponentsLookup.Blip);
     }
 
-    public CameraFocusRequest cameraFocusRequest { get { return (CameraFocusRequest)GetComponent(49); } }
+    public CameraFocusRequest cameraFocusRequest { get { return (CameraFocusRequest)GetComponent(OverworldComponentsLookup.CameraFocusRequest); } }
 
-    public bool hasCameraFocusRequest { get { return HasComponent(49); } }
+    public bool hasCameraFocusRequest { get { return HasComponent(OverworldComponentsLookup.CameraFocusRequest); } }
 
     /// <summary>
     /// The focus point is copied in because Vector3 is a value type, so later changes to the
     /// caller's vector do not move the camera request.
     /// </summary>
     public void AddCameraFocusRequest(Vector3 newV) {
-        var index = 49;
+        var index = OverworldComponentsLookup.CameraFocusRequest;
         var component = (CameraFocusRequest)CreateComponent(index, typeof(CameraFocusRequest));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceCameraFocusRequest(Vector3 newV) {
-        var index = 49;
+        var index = OverworldComponentsLookup.CameraFocusRequest;
         var component = (CameraFocusRequest)CreateComponent(index, typeof(CameraFocusRequest));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCameraFocusRequest() {
-        RemoveComponent(49);
+        RemoveComponent(OverworldComponentsLookup.CameraFocusRequest);
     }
 
-    public CameraFollowTarget cameraFollowTarget { get { return (CameraFollowTarget)GetComponent(50); } }
+    public CameraFollowTarget cameraFollowTarget { get { return (CameraFollowTarget)GetComponent(OverworldComponentsLookup.CameraFollowTarget); } }
 
-    public bool hasCameraFollowTarget { get { return HasComponent(50); } }
+    public bool hasCameraFollowTarget { get { return HasComponent(OverworldComponentsLookup.CameraFollowTarget); } }
 
     /// <summary>
     /// The id is a plain int naming another entity. Nothing here checks that such an entity exists
     /// or is still alive.
     /// </summary>
     public void AddCameraFollowTarget(int newId) {
-        var index = 50;
+        var index = OverworldComponentsLookup.CameraFollowTarget;
         var component = (CameraFollowTarget)CreateComponent(index, typeof(CameraFollowTarget));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceCameraFollowTarget(int newId) {
-        var index = 50;
+        var index = OverworldComponentsLookup.CameraFollowTarget;
         var component = (CameraFollowTarget)CreateComponent(index, typeof(CameraFollowTarget));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCameraFollowTarget() {
-        RemoveComponent(50);
+        RemoveComponent(OverworldComponentsLookup.CameraFollowTarget);
     }
 
     /// <summary>
@@ -149,13 +149,13 @@ public sealed partial class OverworldEntity
     /// whether index 51 is set, and the setter adds or removes the component.
     /// </summary>
     public bool isCloaked {
-        get { return HasComponent(51); }
+        get { return HasComponent(OverworldComponentsLookup.Cloaked); }
         set {
             // Only a real change touches the entity. Setting true when already cloaked would
             // otherwise add index 51 twice, and setting false when absent would remove a component
             // that is not there.
             if (value != isCloaked) {
-                var index = 51;
+                var index = OverworldComponentsLookup.Cloaked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // A pooled instance is reused when the pool for this index has one. Otherwise
@@ -178,48 +178,48 @@ public sealed partial class OverworldEntity
     /// other contexts, unlike the overworld-only components from 45 up. Renumbering it here alone
     /// would split it from those contexts.
     /// </summary>
-    public PhantomBrigade.Components.ContextLinkPersistent contextLinkPersistent { get { return (PhantomBrigade.Components.ContextLinkPersistent)GetComponent(8); } }
+    public PhantomBrigade.Components.ContextLinkPersistent contextLinkPersistent { get { return (PhantomBrigade.Components.ContextLinkPersistent)GetComponent(OverworldComponentsLookup.ContextLinkPersistent); } }
 
-    public bool hasContextLinkPersistent { get { return HasComponent(8); } }
+    public bool hasContextLinkPersistent { get { return HasComponent(OverworldComponentsLookup.ContextLinkPersistent); } }
 
     public void AddContextLinkPersistent(int newId) {
-        var index = 8;
+        var index = OverworldComponentsLookup.ContextLinkPersistent;
         var component = (PhantomBrigade.Components.ContextLinkPersistent)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkPersistent));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceContextLinkPersistent(int newId) {
-        var index = 8;
+        var index = OverworldComponentsLookup.ContextLinkPersistent;
         var component = (PhantomBrigade.Components.ContextLinkPersistent)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkPersistent));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveContextLinkPersistent() {
-        RemoveComponent(8);
+        RemoveComponent(OverworldComponentsLookup.ContextLinkPersistent);
     }
 
-    public ConvoySpawningTimer convoySpawningTimer { get { return (ConvoySpawningTimer)GetComponent(52); } }
+    public ConvoySpawningTimer convoySpawningTimer { get { return (ConvoySpawningTimer)GetComponent(OverworldComponentsLookup.ConvoySpawningTimer); } }
 
-    public bool hasConvoySpawningTimer { get { return HasComponent(52); } }
+    public bool hasConvoySpawningTimer { get { return HasComponent(OverworldComponentsLookup.ConvoySpawningTimer); } }
 
     public void AddConvoySpawningTimer(float newTimerLeft) {
-        var index = 52;
+        var index = OverworldComponentsLookup.ConvoySpawningTimer;
         var component = (ConvoySpawningTimer)CreateComponent(index, typeof(ConvoySpawningTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplaceConvoySpawningTimer(float newTimerLeft) {
-        var index = 52;
+        var index = OverworldComponentsLookup.ConvoySpawningTimer;
         var component = (ConvoySpawningTimer)CreateComponent(index, typeof(ConvoySpawningTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemoveConvoySpawningTimer() {
-        RemoveComponent(52);
+        RemoveComponent(OverworldComponentsLookup.ConvoySpawningTimer);
     }
 
     /// <summary>
@@ -228,10 +228,10 @@ public sealed partial class OverworldEntity
     /// per-entity state.
     /// </summary>
     public bool isConvoySquad {
-        get { return HasComponent(53); }
+        get { return HasComponent(OverworldComponentsLookup.ConvoySquad); }
         set {
             if (value != isConvoySquad) {
-                var index = 53;
+                var index = OverworldComponentsLookup.ConvoySquad;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -246,26 +246,26 @@ public sealed partial class OverworldEntity
         }
     }
 
-    public CurrentAIOrder currentAIOrder { get { return (CurrentAIOrder)GetComponent(54); } }
+    public CurrentAIOrder currentAIOrder { get { return (CurrentAIOrder)GetComponent(OverworldComponentsLookup.CurrentAIOrder); } }
 
-    public bool hasCurrentAIOrder { get { return HasComponent(54); } }
+    public bool hasCurrentAIOrder { get { return HasComponent(OverworldComponentsLookup.CurrentAIOrder); } }
 
     public void AddCurrentAIOrder(string newBehaviorKey) {
-        var index = 54;
+        var index = OverworldComponentsLookup.CurrentAIOrder;
         var component = (CurrentAIOrder)CreateComponent(index, typeof(CurrentAIOrder));
         component.behaviorKey = newBehaviorKey;
         AddComponent(index, component);
     }
 
     public void ReplaceCurrentAIOrder(string newBehaviorKey) {
-        var index = 54;
+        var index = OverworldComponentsLookup.CurrentAIOrder;
         var component = (CurrentAIOrder)CreateComponent(index, typeof(CurrentAIOrder));
         component.behaviorKey = newBehaviorKey;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCurrentAIOrder() {
-        RemoveComponent(54);
+        RemoveComponent(OverworldComponentsLookup.CurrentAIOrder);
     }
 
     /// <summary>
@@ -273,96 +273,96 @@ public sealed partial class OverworldEntity
     /// resolved container. The two are set separately and nothing here keeps them in step, so
     /// changing the key does not refresh the link.
     /// </summary>
-    public PhantomBrigade.Data.DataKeyOverworldEntityBlueprint dataKeyOverworldEntityBlueprint { get { return (PhantomBrigade.Data.DataKeyOverworldEntityBlueprint)GetComponent(18); } }
+    public PhantomBrigade.Data.DataKeyOverworldEntityBlueprint dataKeyOverworldEntityBlueprint { get { return (PhantomBrigade.Data.DataKeyOverworldEntityBlueprint)GetComponent(OverworldComponentsLookup.DataKeyOverworldEntityBlueprint); } }
 
-    public bool hasDataKeyOverworldEntityBlueprint { get { return HasComponent(18); } }
+    public bool hasDataKeyOverworldEntityBlueprint { get { return HasComponent(OverworldComponentsLookup.DataKeyOverworldEntityBlueprint); } }
 
     public void AddDataKeyOverworldEntityBlueprint(string newS) {
-        var index = 18;
+        var index = OverworldComponentsLookup.DataKeyOverworldEntityBlueprint;
         var component = (PhantomBrigade.Data.DataKeyOverworldEntityBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldEntityBlueprint));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyOverworldEntityBlueprint(string newS) {
-        var index = 18;
+        var index = OverworldComponentsLookup.DataKeyOverworldEntityBlueprint;
         var component = (PhantomBrigade.Data.DataKeyOverworldEntityBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldEntityBlueprint));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyOverworldEntityBlueprint() {
-        RemoveComponent(18);
+        RemoveComponent(OverworldComponentsLookup.DataKeyOverworldEntityBlueprint);
     }
 
-    public PhantomBrigade.Data.DataKeyOverworldProvince dataKeyOverworldProvince { get { return (PhantomBrigade.Data.DataKeyOverworldProvince)GetComponent(19); } }
+    public PhantomBrigade.Data.DataKeyOverworldProvince dataKeyOverworldProvince { get { return (PhantomBrigade.Data.DataKeyOverworldProvince)GetComponent(OverworldComponentsLookup.DataKeyOverworldProvince); } }
 
-    public bool hasDataKeyOverworldProvince { get { return HasComponent(19); } }
+    public bool hasDataKeyOverworldProvince { get { return HasComponent(OverworldComponentsLookup.DataKeyOverworldProvince); } }
 
     public void AddDataKeyOverworldProvince(string newS) {
-        var index = 19;
+        var index = OverworldComponentsLookup.DataKeyOverworldProvince;
         var component = (PhantomBrigade.Data.DataKeyOverworldProvince)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldProvince));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyOverworldProvince(string newS) {
-        var index = 19;
+        var index = OverworldComponentsLookup.DataKeyOverworldProvince;
         var component = (PhantomBrigade.Data.DataKeyOverworldProvince)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyOverworldProvince));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyOverworldProvince() {
-        RemoveComponent(19);
+        RemoveComponent(OverworldComponentsLookup.DataKeyOverworldProvince);
     }
 
-    public PhantomBrigade.Data.DataLinkOverworldEntityBlueprint dataLinkOverworldEntityBlueprint { get { return (PhantomBrigade.Data.DataLinkOverworldEntityBlueprint)GetComponent(20); } }
+    public PhantomBrigade.Data.DataLinkOverworldEntityBlueprint dataLinkOverworldEntityBlueprint { get { return (PhantomBrigade.Data.DataLinkOverworldEntityBlueprint)GetComponent(OverworldComponentsLookup.DataLinkOverworldEntityBlueprint); } }
 
-    public bool hasDataLinkOverworldEntityBlueprint { get { return HasComponent(20); } }
+    public bool hasDataLinkOverworldEntityBlueprint { get { return HasComponent(OverworldComponentsLookup.DataLinkOverworldEntityBlueprint); } }
 
     /// <summary>
     /// Only the reference to newData is stored; the container is not copied. Every entity linked to
     /// the same blueprint therefore sees edits made to it.
     /// </summary>
     public void AddDataLinkOverworldEntityBlueprint(PhantomBrigade.Data.DataContainerOverworldEntityBlueprint newData) {
-        var index = 20;
+        var index = OverworldComponentsLookup.DataLinkOverworldEntityBlueprint;
         var component = (PhantomBrigade.Data.DataLinkOverworldEntityBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldEntityBlueprint));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkOverworldEntityBlueprint(PhantomBrigade.Data.DataContainerOverworldEntityBlueprint newData) {
-        var index = 20;
+        var index = OverworldComponentsLookup.DataLinkOverworldEntityBlueprint;
         var component = (PhantomBrigade.Data.DataLinkOverworldEntityBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldEntityBlueprint));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkOverworldEntityBlueprint() {
-        RemoveComponent(20);
+        RemoveComponent(OverworldComponentsLookup.DataLinkOverworldEntityBlueprint);
     }
 
-    public PhantomBrigade.Data.DataLinkOverworldProvince dataLinkOverworldProvince { get { return (PhantomBrigade.Data.DataLinkOverworldProvince)GetComponent(21); } }
+    public PhantomBrigade.Data.DataLinkOverworldProvince dataLinkOverworldProvince { get { return (PhantomBrigade.Data.DataLinkOverworldProvince)GetComponent(OverworldComponentsLookup.DataLinkOverworldProvince); } }
 
-    public bool hasDataLinkOverworldProvince { get { return HasComponent(21); } }
+    public bool hasDataLinkOverworldProvince { get { return HasComponent(OverworldComponentsLookup.DataLinkOverworldProvince); } }
 
     public void AddDataLinkOverworldProvince(PhantomBrigade.Data.DataContainerOverworldProvinceBlueprint newData) {
-        var index = 21;
+        var index = OverworldComponentsLookup.DataLinkOverworldProvince;
         var component = (PhantomBrigade.Data.DataLinkOverworldProvince)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldProvince));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkOverworldProvince(PhantomBrigade.Data.DataContainerOverworldProvinceBlueprint newData) {
-        var index = 21;
+        var index = OverworldComponentsLookup.DataLinkOverworldProvince;
         var component = (PhantomBrigade.Data.DataLinkOverworldProvince)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkOverworldProvince));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkOverworldProvince() {
-        RemoveComponent(21);
+        RemoveComponent(OverworldComponentsLookup.DataLinkOverworldProvince);
     }
 
     /// <summary>
@@ -370,10 +370,10 @@ public sealed partial class OverworldEntity
     /// assignments in a loop cause no add or remove traffic.
     /// </summary>
     public bool isDeployed {
-        get { return HasComponent(55); }
+        get { return HasComponent(OverworldComponentsLookup.Deployed); }
         set {
             if (value != isDeployed) {
-                var index = 55;
+                var index = OverworldComponentsLookup.Deployed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -388,74 +388,74 @@ public sealed partial class OverworldEntity
         }
     }
 
-    public DestinationEntity destinationEntity { get { return (DestinationEntity)GetComponent(56); } }
+    public DestinationEntity destinationEntity { get { return (DestinationEntity)GetComponent(OverworldComponentsLookup.DestinationEntity); } }
 
-    public bool hasDestinationEntity { get { return HasComponent(56); } }
+    public bool hasDestinationEntity { get { return HasComponent(OverworldComponentsLookup.DestinationEntity); } }
 
     public void AddDestinationEntity(int newId) {
-        var index = 56;
+        var index = OverworldComponentsLookup.DestinationEntity;
         var component = (DestinationEntity)CreateComponent(index, typeof(DestinationEntity));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceDestinationEntity(int newId) {
-        var index = 56;
+        var index = OverworldComponentsLookup.DestinationEntity;
         var component = (DestinationEntity)CreateComponent(index, typeof(DestinationEntity));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDestinationEntity() {
-        RemoveComponent(56);
+        RemoveComponent(OverworldComponentsLookup.DestinationEntity);
     }
 
-    public DestinationNodeId destinationNodeId { get { return (DestinationNodeId)GetComponent(57); } }
+    public DestinationNodeId destinationNodeId { get { return (DestinationNodeId)GetComponent(OverworldComponentsLookup.DestinationNodeId); } }
 
-    public bool hasDestinationNodeId { get { return HasComponent(57); } }
+    public bool hasDestinationNodeId { get { return HasComponent(OverworldComponentsLookup.DestinationNodeId); } }
 
     /// <summary>
     /// The node id is stored as given. No range check is made, so a negative or out-of-range value
     /// is kept unchanged.
     /// </summary>
     public void AddDestinationNodeId(int newI) {
-        var index = 57;
+        var index = OverworldComponentsLookup.DestinationNodeId;
         var component = (DestinationNodeId)CreateComponent(index, typeof(DestinationNodeId));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceDestinationNodeId(int newI) {
-        var index = 57;
+        var index = OverworldComponentsLookup.DestinationNodeId;
         var component = (DestinationNodeId)CreateComponent(index, typeof(DestinationNodeId));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDestinationNodeId() {
-        RemoveComponent(57);
+        RemoveComponent(OverworldComponentsLookup.DestinationNodeId);
     }
 
-    public DestinationPosition destinationPosition { get { return (DestinationPosition)GetComponent(58); } }
+    public DestinationPosition destinationPosition { get { return (DestinationPosition)GetComponent(OverworldComponentsLookup.DestinationPosition); } }
 
-    public bool hasDestinationPosition { get { return HasComponent(58); } }
+    public bool hasDestinationPosition { get { return HasComponent(OverworldComponentsLookup.DestinationPosition); } }
 
     public void AddDestinationPosition(Vector3 newV) {
-        var index = 58;
+        var index = OverworldComponentsLookup.DestinationPosition;
         var component = (DestinationPosition)CreateComponent(index, typeof(DestinationPosition));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceDestinationPosition(Vector3 newV) {
-        var index = 58;
+        var index = OverworldComponentsLookup.DestinationPosition;
         var component = (DestinationPosition)CreateComponent(index, typeof(DestinationPosition));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDestinationPosition() {
-        RemoveComponent(58);
+        RemoveComponent(OverworldComponentsLookup.DestinationPosition);
     }
 
     /// <summary>
@@ -463,10 +463,10 @@ public sealed partial class OverworldEntity
     /// Clearing a destination does not clear this flag; callers must reset it themselves.
     /// </summary>
     public bool isDestinationReached {
-        get { return HasComponent(59); }
+        get { return HasComponent(OverworldComponentsLookup.DestinationReached); }
         set {
             if (value != isDestinationReached) {
-                var index = 59;
+                var index = OverworldComponentsLookup.DestinationReached;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -486,10 +486,10 @@ public sealed partial class OverworldEntity
     /// entity and does not tear it down here; whatever watches this component must act on it.
     /// </summary>
     public bool isDestroyed {
-        get { return HasComponent(9); }
+        get { return HasComponent(OverworldComponentsLookup.Destroyed); }
         set {
             if (value != isDestroyed) {
-                var index = 9;
+                var index = OverworldComponentsLookup.Destroyed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -509,10 +509,10 @@ public sealed partial class OverworldEntity
     /// entity can carry both, and setting one does not set the other.
     /// </summary>
     public bool isDestroyedLater {
-        get { return HasComponent(60); }
+        get { return HasComponent(OverworldComponentsLookup.DestroyedLater); }
         set {
             if (value != isDestroyedLater) {
-                var index = 60;
+                var index = OverworldComponentsLookup.DestroyedLater;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -528,10 +528,10 @@ public sealed partial class OverworldEntity
     }
 
     public bool isDetectable {
-        get { return HasComponent(61); }
+        get { return HasComponent(OverworldComponentsLookup.Detectable); }
         set {
             if (value != isDetectable) {
-                var index = 61;
+                var index = OverworldComponentsLookup.Detectable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -546,31 +546,31 @@ public sealed partial class OverworldEntity
         }
     }
 
-    public DirectionTarget directionTarget { get { return (DirectionTarget)GetComponent(62); } }
+    public DirectionTarget directionTarget { get { return (DirectionTarget)GetComponent(OverworldComponentsLookup.DirectionTarget); } }
 
-    public bool hasDirectionTarget { get { return HasComponent(62); } }
+    public bool hasDirectionTarget { get { return HasComponent(OverworldComponentsLookup.DirectionTarget); } }
 
     public void AddDirectionTarget(Vector3 newV) {
-        var index = 62;
+        var index = OverworldComponentsLookup.DirectionTarget;
         var component = (DirectionTarget)CreateComponent(index, typeof(DirectionTarget));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceDirectionTarget(Vector3 newV) {
-        var index = 62;
+        var index = OverworldComponentsLookup.DirectionTarget;
         var component = (DirectionTarget)CreateComponent(index, typeof(DirectionTarget));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDirectionTarget() {
-        RemoveComponent(62);
+        RemoveComponent(OverworldComponentsLookup.DirectionTarget);
     }
 
-    public EntitySpawningManager entitySpawningManager { get { return (EntitySpawningManager)GetComponent(63); } }
+    public EntitySpawningManager entitySpawningManager { get { return (EntitySpawningManager)GetComponent(OverworldComponentsLookup.EntitySpawningManager); } }
 
-    public bool hasEntitySpawningManager { get { return HasComponent(63); } }
+    public bool hasEntitySpawningManager { get { return HasComponent(OverworldComponentsLookup.EntitySpawningManager); } }
 
     /// <summary>
     /// The queue is stored by reference. Requests enqueued on the caller's queue after this call
@@ -578,21 +578,21 @@ public sealed partial class OverworldEntity
     /// new data.
     /// </summary>
     public void AddEntitySpawningManager(Queue<EntitySpawningManager.SpawnRequest> newRequestQueue) {
-        var index = 63;
+        var index = OverworldComponentsLookup.EntitySpawningManager;
         var component = (EntitySpawningManager)CreateComponent(index, typeof(EntitySpawningManager));
         component.requestQueue = newRequestQueue;
         AddComponent(index, component);
     }
 
     public void ReplaceEntitySpawningManager(Queue<EntitySpawningManager.SpawnRequest> newRequestQueue) {
-        var index = 63;
+        var index = OverworldComponentsLookup.EntitySpawningManager;
         var component = (EntitySpawningManager)CreateComponent(index, typeof(EntitySpawningManager));
         component.requestQueue = newRequestQueue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEntitySpawningManager() {
-        RemoveComponent(63);
+        RemoveComponent(OverworldComponentsLookup.EntitySpawningManager);
     }
 
     /// <summary>
@@ -600,10 +600,10 @@ public sealed partial class OverworldEntity
     /// set and cleared by presence only, with no payload.
     /// </summary>
     public bool isEventAvailabilityRefresh {
-        get { return HasComponent(64); }
+        get { return HasComponent(OverworldComponentsLookup.EventAvailabilityRefresh); }
         set {
             if (value != isEventAvailabilityRefresh) {
-                var index = 64;
+                var index = OverworldComponentsLookup.EventAvailabilityRefresh;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -622,82 +622,82 @@ public sealed partial class OverworldEntity
     /// The long, medium and short cooldowns are three independent components at 65, 66 and 67. Each
     /// holds its own float, and nothing here orders or links their values.
     /// </summary>
-    public EventEvaluationCooldownLong eventEvaluationCooldownLong { get { return (EventEvaluationCooldownLong)GetComponent(65); } }
+    public EventEvaluationCooldownLong eventEvaluationCooldownLong { get { return (EventEvaluationCooldownLong)GetComponent(OverworldComponentsLookup.EventEvaluationCooldownLong); } }
 
-    public bool hasEventEvaluationCooldownLong { get { return HasComponent(65); } }
+    public bool hasEventEvaluationCooldownLong { get { return HasComponent(OverworldComponentsLookup.EventEvaluationCooldownLong); } }
 
     public void AddEventEvaluationCooldownLong(float newF) {
-        var index = 65;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownLong;
         var component = (EventEvaluationCooldownLong)CreateComponent(index, typeof(EventEvaluationCooldownLong));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceEventEvaluationCooldownLong(float newF) {
-        var index = 65;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownLong;
         var component = (EventEvaluationCooldownLong)CreateComponent(index, typeof(EventEvaluationCooldownLong));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventEvaluationCooldownLong() {
-        RemoveComponent(65);
+        RemoveComponent(OverworldComponentsLookup.EventEvaluationCooldownLong);
     }
 
-    public EventEvaluationCooldownMedium eventEvaluationCooldownMedium { get { return (EventEvaluationCooldownMedium)GetComponent(66); } }
+    public EventEvaluationCooldownMedium eventEvaluationCooldownMedium { get { return (EventEvaluationCooldownMedium)GetComponent(OverworldComponentsLookup.EventEvaluationCooldownMedium); } }
 
-    public bool hasEventEvaluationCooldownMedium { get { return HasComponent(66); } }
+    public bool hasEventEvaluationCooldownMedium { get { return HasComponent(OverworldComponentsLookup.EventEvaluationCooldownMedium); } }
 
     public void AddEventEvaluationCooldownMedium(float newF) {
-        var index = 66;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownMedium;
         var component = (EventEvaluationCooldownMedium)CreateComponent(index, typeof(EventEvaluationCooldownMedium));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceEventEvaluationCooldownMedium(float newF) {
-        var index = 66;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownMedium;
         var component = (EventEvaluationCooldownMedium)CreateComponent(index, typeof(EventEvaluationCooldownMedium));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventEvaluationCooldownMedium() {
-        RemoveComponent(66);
+        RemoveComponent(OverworldComponentsLookup.EventEvaluationCooldownMedium);
     }
 
-    public EventEvaluationCooldownShort eventEvaluationCooldownShort { get { return (EventEvaluationCooldownShort)GetComponent(67); } }
+    public EventEvaluationCooldownShort eventEvaluationCooldownShort { get { return (EventEvaluationCooldownShort)GetComponent(OverworldComponentsLookup.EventEvaluationCooldownShort); } }
 
-    public bool hasEventEvaluationCooldownShort { get { return HasComponent(67); } }
+    public bool hasEventEvaluationCooldownShort { get { return HasComponent(OverworldComponentsLookup.EventEvaluationCooldownShort); } }
 
     public void AddEventEvaluationCooldownShort(float newF) {
-        var index = 67;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownShort;
         var component = (EventEvaluationCooldownShort)CreateComponent(index, typeof(EventEvaluationCooldownShort));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceEventEvaluationCooldownShort(float newF) {
-        var index = 67;
+        var index = OverworldComponentsLookup.EventEvaluationCooldownShort;
         var component = (EventEvaluationCooldownShort)CreateComponent(index, typeof(EventEvaluationCooldownShort));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventEvaluationCooldownShort() {
-        RemoveComponent(67);
+        RemoveComponent(OverworldComponentsLookup.EventEvaluationCooldownShort);
     }
 
-    public EventHistory eventHistory { get { return (EventHistory)GetComponent(68); } }
+    public EventHistory eventHistory { get { return (EventHistory)GetComponent(OverworldComponentsLookup.EventHistory); } }
 
-    public bool hasEventHistory { get { return HasComponent(68); } }
+    public bool hasEventHistory { get { return HasComponent(OverworldComponentsLookup.EventHistory); } }
 
     /// <summary>
     /// The list is stored by reference, so records appended to it later by the caller appear in the
     /// component. Passing null stores null, and readers of records must allow for that.
     /// </summary>
     public void AddEventHistory(List<EventHistory.Record> newRecords) {
-        var index = 68;
+        var index = OverworldComponentsLookup.EventHistory;
         var component = (EventHistory)CreateComponent(index, typeof(EventHistory));
         component.records = newRecords;
         AddComponent(index, component);

@@ -2,7 +2,7 @@ using PhantomBrigade.Overworld.Components;
 
 public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAssetKeyEntity, IAssetLinkEntity, IContextLinkPersistentEntity, IDestroyedEntity, IFacingEntity, IHiddenEntity, IIdEntity, INameInternalEntity, IPositionEntity, IRotationEntity, IScaleEntity, ITransformLinkEntity {
     public void ReplaceEventHistory(System.Collections.Generic.List<PhantomBrigade.Overworld.Components.EventHistory.Record> newRecords) {
-        var index = 68;
+        var index = OverworldComponentsLookup.EventHistory;
         // CreateComponent may hand back a pooled instance that still holds an earlier entity's
         // values, so every field has to be assigned before the component is attached.
         var component = (EventHistory)CreateComponent(index, typeof(EventHistory));
@@ -17,22 +17,22 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     public void RemoveEventHistory() {
         // In Entitas, removing a component the entity does not have throws, so check
         // hasEventHistory first when the state is uncertain.
-        RemoveComponent(68);
+        RemoveComponent(OverworldComponentsLookup.EventHistory);
     }
 
     /// <summary>
     /// Every accessor for this component must use index 70. Changing the number in one place only
     /// would make reads and writes target different components.
     /// </summary>
-    public PhantomBrigade.Overworld.Components.EventInProgressActorPilots eventInProgressActorPilots { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorPilots)GetComponent(70); } }
-    public bool hasEventInProgressActorPilots { get { return HasComponent(70); } }
+    public PhantomBrigade.Overworld.Components.EventInProgressActorPilots eventInProgressActorPilots { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorPilots)GetComponent(OverworldComponentsLookup.EventInProgressActorPilots); } }
+    public bool hasEventInProgressActorPilots { get { return HasComponent(OverworldComponentsLookup.EventInProgressActorPilots); } }
 
     /// <summary>
     /// Add throws in Entitas if the component is already present. Use Replace when the entity may
     /// already track pilots for an event.
     /// </summary>
     public void AddEventInProgressActorPilots(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 70;
+        var index = OverworldComponentsLookup.EventInProgressActorPilots;
         var component = (EventInProgressActorPilots)CreateComponent(index, typeof(EventInProgressActorPilots));
         // The dictionary is attached as given. The actor, unit, world and spawn components each
         // keep their own reference, so passing one dictionary to several of them makes them share
@@ -42,67 +42,67 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceEventInProgressActorPilots(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 70;
+        var index = OverworldComponentsLookup.EventInProgressActorPilots;
         var component = (EventInProgressActorPilots)CreateComponent(index, typeof(EventInProgressActorPilots));
         component.persistentIDs = newPersistentIDs;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventInProgressActorPilots() {
-        RemoveComponent(70);
+        RemoveComponent(OverworldComponentsLookup.EventInProgressActorPilots);
     }
 
-    public PhantomBrigade.Overworld.Components.EventInProgressActorUnits eventInProgressActorUnits { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorUnits)GetComponent(71); } }
-    public bool hasEventInProgressActorUnits { get { return HasComponent(71); } }
+    public PhantomBrigade.Overworld.Components.EventInProgressActorUnits eventInProgressActorUnits { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorUnits)GetComponent(OverworldComponentsLookup.EventInProgressActorUnits); } }
+    public bool hasEventInProgressActorUnits { get { return HasComponent(OverworldComponentsLookup.EventInProgressActorUnits); } }
 
     public void AddEventInProgressActorUnits(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 71;
+        var index = OverworldComponentsLookup.EventInProgressActorUnits;
         var component = (EventInProgressActorUnits)CreateComponent(index, typeof(EventInProgressActorUnits));
         component.persistentIDs = newPersistentIDs;
         AddComponent(index, component);
     }
 
     public void ReplaceEventInProgressActorUnits(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 71;
+        var index = OverworldComponentsLookup.EventInProgressActorUnits;
         var component = (EventInProgressActorUnits)CreateComponent(index, typeof(EventInProgressActorUnits));
         component.persistentIDs = newPersistentIDs;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventInProgressActorUnits() {
-        RemoveComponent(71);
+        RemoveComponent(OverworldComponentsLookup.EventInProgressActorUnits);
     }
 
-    public PhantomBrigade.Overworld.Components.EventInProgressActorWorld eventInProgressActorWorld { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorWorld)GetComponent(72); } }
-    public bool hasEventInProgressActorWorld { get { return HasComponent(72); } }
+    public PhantomBrigade.Overworld.Components.EventInProgressActorWorld eventInProgressActorWorld { get { return (PhantomBrigade.Overworld.Components.EventInProgressActorWorld)GetComponent(OverworldComponentsLookup.EventInProgressActorWorld); } }
+    public bool hasEventInProgressActorWorld { get { return HasComponent(OverworldComponentsLookup.EventInProgressActorWorld); } }
 
     public void AddEventInProgressActorWorld(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 72;
+        var index = OverworldComponentsLookup.EventInProgressActorWorld;
         var component = (EventInProgressActorWorld)CreateComponent(index, typeof(EventInProgressActorWorld));
         component.persistentIDs = newPersistentIDs;
         AddComponent(index, component);
     }
 
     public void ReplaceEventInProgressActorWorld(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 72;
+        var index = OverworldComponentsLookup.EventInProgressActorWorld;
         var component = (EventInProgressActorWorld)CreateComponent(index, typeof(EventInProgressActorWorld));
         component.persistentIDs = newPersistentIDs;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventInProgressActorWorld() {
-        RemoveComponent(72);
+        RemoveComponent(OverworldComponentsLookup.EventInProgressActorWorld);
     }
 
-    public PhantomBrigade.Overworld.Components.EventInProgress eventInProgress { get { return (PhantomBrigade.Overworld.Components.EventInProgress)GetComponent(69); } }
-    public bool hasEventInProgress { get { return HasComponent(69); } }
+    public PhantomBrigade.Overworld.Components.EventInProgress eventInProgress { get { return (PhantomBrigade.Overworld.Components.EventInProgress)GetComponent(OverworldComponentsLookup.EventInProgress); } }
+    public bool hasEventInProgress { get { return HasComponent(OverworldComponentsLookup.EventInProgress); } }
 
     /// <summary>
     /// The key, step and target id are always set together. A partial update still needs all three
     /// values, taken from eventInProgress.
     /// </summary>
     public void AddEventInProgress(string newKey, string newStep, int newTargetOverworldID) {
-        var index = 69;
+        var index = OverworldComponentsLookup.EventInProgress;
         var component = (EventInProgress)CreateComponent(index, typeof(EventInProgress));
         component.key = newKey;
         component.step = newStep;
@@ -113,7 +113,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceEventInProgress(string newKey, string newStep, int newTargetOverworldID) {
-        var index = 69;
+        var index = OverworldComponentsLookup.EventInProgress;
         var component = (EventInProgress)CreateComponent(index, typeof(EventInProgress));
         component.key = newKey;
         component.step = newStep;
@@ -124,60 +124,60 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveEventInProgress() {
-        RemoveComponent(69);
+        RemoveComponent(OverworldComponentsLookup.EventInProgress);
     }
 
-    public PhantomBrigade.Overworld.Components.EventInProgressPersistentLookup eventInProgressPersistentLookup { get { return (PhantomBrigade.Overworld.Components.EventInProgressPersistentLookup)GetComponent(73); } }
-    public bool hasEventInProgressPersistentLookup { get { return HasComponent(73); } }
+    public PhantomBrigade.Overworld.Components.EventInProgressPersistentLookup eventInProgressPersistentLookup { get { return (PhantomBrigade.Overworld.Components.EventInProgressPersistentLookup)GetComponent(OverworldComponentsLookup.EventInProgressPersistentLookup); } }
+    public bool hasEventInProgressPersistentLookup { get { return HasComponent(OverworldComponentsLookup.EventInProgressPersistentLookup); } }
 
     /// <summary>
     /// Unlike the other event lookups, this one maps int to int, so it is keyed by id rather than
     /// by string name.
     /// </summary>
     public void AddEventInProgressPersistentLookup(System.Collections.Generic.Dictionary<int, int> newPersistentIDs) {
-        var index = 73;
+        var index = OverworldComponentsLookup.EventInProgressPersistentLookup;
         var component = (EventInProgressPersistentLookup)CreateComponent(index, typeof(EventInProgressPersistentLookup));
         component.persistentIDs = newPersistentIDs;
         AddComponent(index, component);
     }
 
     public void ReplaceEventInProgressPersistentLookup(System.Collections.Generic.Dictionary<int, int> newPersistentIDs) {
-        var index = 73;
+        var index = OverworldComponentsLookup.EventInProgressPersistentLookup;
         var component = (EventInProgressPersistentLookup)CreateComponent(index, typeof(EventInProgressPersistentLookup));
         component.persistentIDs = newPersistentIDs;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventInProgressPersistentLookup() {
-        RemoveComponent(73);
+        RemoveComponent(OverworldComponentsLookup.EventInProgressPersistentLookup);
     }
 
-    public PhantomBrigade.Overworld.Components.EventInProgressSpawns eventInProgressSpawns { get { return (PhantomBrigade.Overworld.Components.EventInProgressSpawns)GetComponent(74); } }
-    public bool hasEventInProgressSpawns { get { return HasComponent(74); } }
+    public PhantomBrigade.Overworld.Components.EventInProgressSpawns eventInProgressSpawns { get { return (PhantomBrigade.Overworld.Components.EventInProgressSpawns)GetComponent(OverworldComponentsLookup.EventInProgressSpawns); } }
+    public bool hasEventInProgressSpawns { get { return HasComponent(OverworldComponentsLookup.EventInProgressSpawns); } }
 
     public void AddEventInProgressSpawns(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 74;
+        var index = OverworldComponentsLookup.EventInProgressSpawns;
         var component = (EventInProgressSpawns)CreateComponent(index, typeof(EventInProgressSpawns));
         component.persistentIDs = newPersistentIDs;
         AddComponent(index, component);
     }
 
     public void ReplaceEventInProgressSpawns(System.Collections.Generic.Dictionary<string, int> newPersistentIDs) {
-        var index = 74;
+        var index = OverworldComponentsLookup.EventInProgressSpawns;
         var component = (EventInProgressSpawns)CreateComponent(index, typeof(EventInProgressSpawns));
         component.persistentIDs = newPersistentIDs;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventInProgressSpawns() {
-        RemoveComponent(74);
+        RemoveComponent(OverworldComponentsLookup.EventInProgressSpawns);
     }
 
-    public PhantomBrigade.Overworld.Components.EventsAvailable eventsAvailable { get { return (PhantomBrigade.Overworld.Components.EventsAvailable)GetComponent(75); } }
-    public bool hasEventsAvailable { get { return HasComponent(75); } }
+    public PhantomBrigade.Overworld.Components.EventsAvailable eventsAvailable { get { return (PhantomBrigade.Overworld.Components.EventsAvailable)GetComponent(OverworldComponentsLookup.EventsAvailable); } }
+    public bool hasEventsAvailable { get { return HasComponent(OverworldComponentsLookup.EventsAvailable); } }
 
     public void AddEventsAvailable(System.Collections.Generic.List<string> newKeys) {
-        var index = 75;
+        var index = OverworldComponentsLookup.EventsAvailable;
         var component = (EventsAvailable)CreateComponent(index, typeof(EventsAvailable));
         // This is a List, so duplicate keys are kept, and order is whatever the caller built.
         component.keys = newKeys;
@@ -185,21 +185,21 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceEventsAvailable(System.Collections.Generic.List<string> newKeys) {
-        var index = 75;
+        var index = OverworldComponentsLookup.EventsAvailable;
         var component = (EventsAvailable)CreateComponent(index, typeof(EventsAvailable));
         component.keys = newKeys;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventsAvailable() {
-        RemoveComponent(75);
+        RemoveComponent(OverworldComponentsLookup.EventsAvailable);
     }
 
-    public PhantomBrigade.Overworld.Components.EventsCompleted eventsCompleted { get { return (PhantomBrigade.Overworld.Components.EventsCompleted)GetComponent(76); } }
-    public bool hasEventsCompleted { get { return HasComponent(76); } }
+    public PhantomBrigade.Overworld.Components.EventsCompleted eventsCompleted { get { return (PhantomBrigade.Overworld.Components.EventsCompleted)GetComponent(OverworldComponentsLookup.EventsCompleted); } }
+    public bool hasEventsCompleted { get { return HasComponent(OverworldComponentsLookup.EventsCompleted); } }
 
     public void AddEventsCompleted(System.Collections.Generic.HashSet<string> newKeys) {
-        var index = 76;
+        var index = OverworldComponentsLookup.EventsCompleted;
         var component = (EventsCompleted)CreateComponent(index, typeof(EventsCompleted));
         // This is a HashSet, so a key recorded twice is held once.
         component.keys = newKeys;
@@ -207,46 +207,46 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceEventsCompleted(System.Collections.Generic.HashSet<string> newKeys) {
-        var index = 76;
+        var index = OverworldComponentsLookup.EventsCompleted;
         var component = (EventsCompleted)CreateComponent(index, typeof(EventsCompleted));
         component.keys = newKeys;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventsCompleted() {
-        RemoveComponent(76);
+        RemoveComponent(OverworldComponentsLookup.EventsCompleted);
     }
 
-    public PhantomBrigade.Overworld.Components.EventsEntered eventsEntered { get { return (PhantomBrigade.Overworld.Components.EventsEntered)GetComponent(77); } }
-    public bool hasEventsEntered { get { return HasComponent(77); } }
+    public PhantomBrigade.Overworld.Components.EventsEntered eventsEntered { get { return (PhantomBrigade.Overworld.Components.EventsEntered)GetComponent(OverworldComponentsLookup.EventsEntered); } }
+    public bool hasEventsEntered { get { return HasComponent(OverworldComponentsLookup.EventsEntered); } }
 
     public void AddEventsEntered(System.Collections.Generic.HashSet<string> newKeys) {
-        var index = 77;
+        var index = OverworldComponentsLookup.EventsEntered;
         var component = (EventsEntered)CreateComponent(index, typeof(EventsEntered));
         component.keys = newKeys;
         AddComponent(index, component);
     }
 
     public void ReplaceEventsEntered(System.Collections.Generic.HashSet<string> newKeys) {
-        var index = 77;
+        var index = OverworldComponentsLookup.EventsEntered;
         var component = (EventsEntered)CreateComponent(index, typeof(EventsEntered));
         component.keys = newKeys;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventsEntered() {
-        RemoveComponent(77);
+        RemoveComponent(OverworldComponentsLookup.EventsEntered);
     }
 
-    public PhantomBrigade.Overworld.Components.ExpirationTimer expirationTimer { get { return (PhantomBrigade.Overworld.Components.ExpirationTimer)GetComponent(78); } }
-    public bool hasExpirationTimer { get { return HasComponent(78); } }
+    public PhantomBrigade.Overworld.Components.ExpirationTimer expirationTimer { get { return (PhantomBrigade.Overworld.Components.ExpirationTimer)GetComponent(OverworldComponentsLookup.ExpirationTimer); } }
+    public bool hasExpirationTimer { get { return HasComponent(OverworldComponentsLookup.ExpirationTimer); } }
 
     /// <summary>
     /// The timer stores only the start and the length. Whatever tests for expiry compares the
     /// current time against startTime + duration, for example 12.5 + 3 gives expiry at 15.5.
     /// </summary>
     public void AddExpirationTimer(float newStartTime, float newDuration) {
-        var index = 78;
+        var index = OverworldComponentsLookup.ExpirationTimer;
         var component = (ExpirationTimer)CreateComponent(index, typeof(ExpirationTimer));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -254,7 +254,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceExpirationTimer(float newStartTime, float newDuration) {
-        var index = 78;
+        var index = OverworldComponentsLookup.ExpirationTimer;
         var component = (ExpirationTimer)CreateComponent(index, typeof(ExpirationTimer));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -262,43 +262,43 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveExpirationTimer() {
-        RemoveComponent(78);
+        RemoveComponent(OverworldComponentsLookup.ExpirationTimer);
     }
 
-    public PhantomBrigade.Components.FacingComponent facing { get { return (PhantomBrigade.Components.FacingComponent)GetComponent(10); } }
-    public bool hasFacing { get { return HasComponent(10); } }
+    public PhantomBrigade.Components.FacingComponent facing { get { return (PhantomBrigade.Components.FacingComponent)GetComponent(OverworldComponentsLookup.Facing); } }
+    public bool hasFacing { get { return HasComponent(OverworldComponentsLookup.Facing); } }
 
     /// <summary>
     /// The facing vector is stored as passed. Nothing here normalizes it or rejects a zero vector.
     /// </summary>
     public void AddFacing(UnityEngine.Vector3 newV) {
-        var index = 10;
+        var index = OverworldComponentsLookup.Facing;
         var component = (PhantomBrigade.Components.FacingComponent)CreateComponent(index, typeof(PhantomBrigade.Components.FacingComponent));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplaceFacing(UnityEngine.Vector3 newV) {
-        var index = 10;
+        var index = OverworldComponentsLookup.Facing;
         var component = (PhantomBrigade.Components.FacingComponent)CreateComponent(index, typeof(PhantomBrigade.Components.FacingComponent));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemoveFacing() {
-        RemoveComponent(10);
+        RemoveComponent(OverworldComponentsLookup.Facing);
     }
 
     /// <summary>
     /// This is a flag component with no data: presence alone means true.
     /// </summary>
     public bool isGeneratedSite {
-        get { return HasComponent(79); }
+        get { return HasComponent(OverworldComponentsLookup.GeneratedSite); }
         set {
             // Setting the same value again does nothing. No add or remove happens, so no group
             // events fire.
             if (value != isGeneratedSite) {
-                var index = 79;
+                var index = OverworldComponentsLookup.GeneratedSite;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // An instance is reused from the pool when one exists. Otherwise a single
@@ -319,25 +319,25 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.GraphLoadRequest graphLoadRequest { get { return (PhantomBrigade.Overworld.Components.GraphLoadRequest)GetComponent(80); } }
-    public bool hasGraphLoadRequest { get { return HasComponent(80); } }
+    public PhantomBrigade.Overworld.Components.GraphLoadRequest graphLoadRequest { get { return (PhantomBrigade.Overworld.Components.GraphLoadRequest)GetComponent(OverworldComponentsLookup.GraphLoadRequest); } }
+    public bool hasGraphLoadRequest { get { return HasComponent(OverworldComponentsLookup.GraphLoadRequest); } }
 
     public void AddGraphLoadRequest(string newS) {
-        var index = 80;
+        var index = OverworldComponentsLookup.GraphLoadRequest;
         var component = (GraphLoadRequest)CreateComponent(index, typeof(GraphLoadRequest));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceGraphLoadRequest(string newS) {
-        var index = 80;
+        var index = OverworldComponentsLookup.GraphLoadRequest;
         var component = (GraphLoadRequest)CreateComponent(index, typeof(GraphLoadRequest));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveGraphLoadRequest() {
-        RemoveComponent(80);
+        RemoveComponent(OverworldComponentsLookup.GraphLoadRequest);
     }
 
     /// <summary>
@@ -346,10 +346,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// component list.
     /// </summary>
     public bool isHidden {
-        get { return HasComponent(11); }
+        get { return HasComponent(OverworldComponentsLookup.Hidden); }
         set {
             if (value != isHidden) {
-                var index = 11;
+                var index = OverworldComponentsLookup.Hidden;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -365,78 +365,78 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.Hope hope { get { return (PhantomBrigade.Overworld.Components.Hope)GetComponent(81); } }
-    public bool hasHope { get { return HasComponent(81); } }
+    public PhantomBrigade.Overworld.Components.Hope hope { get { return (PhantomBrigade.Overworld.Components.Hope)GetComponent(OverworldComponentsLookup.Hope); } }
+    public bool hasHope { get { return HasComponent(OverworldComponentsLookup.Hope); } }
 
     /// <summary>
     /// The value is stored unchecked, so negative or overflowed counts pass through unchanged.
     /// </summary>
     public void AddHope(int newI) {
-        var index = 81;
+        var index = OverworldComponentsLookup.Hope;
         var component = (Hope)CreateComponent(index, typeof(Hope));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceHope(int newI) {
-        var index = 81;
+        var index = OverworldComponentsLookup.Hope;
         var component = (Hope)CreateComponent(index, typeof(Hope));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveHope() {
-        RemoveComponent(81);
+        RemoveComponent(OverworldComponentsLookup.Hope);
     }
 
-    public PhantomBrigade.Overworld.Components.HoveredEntity hoveredEntity { get { return (PhantomBrigade.Overworld.Components.HoveredEntity)GetComponent(82); } }
-    public bool hasHoveredEntity { get { return HasComponent(82); } }
+    public PhantomBrigade.Overworld.Components.HoveredEntity hoveredEntity { get { return (PhantomBrigade.Overworld.Components.HoveredEntity)GetComponent(OverworldComponentsLookup.HoveredEntity); } }
+    public bool hasHoveredEntity { get { return HasComponent(OverworldComponentsLookup.HoveredEntity); } }
 
     /// <summary>
     /// This holds an entity id, not the entity itself. Readers must look it up and handle an id
     /// whose entity no longer exists.
     /// </summary>
     public void AddHoveredEntity(int newId) {
-        var index = 82;
+        var index = OverworldComponentsLookup.HoveredEntity;
         var component = (HoveredEntity)CreateComponent(index, typeof(HoveredEntity));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceHoveredEntity(int newId) {
-        var index = 82;
+        var index = OverworldComponentsLookup.HoveredEntity;
         var component = (HoveredEntity)CreateComponent(index, typeof(HoveredEntity));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveHoveredEntity() {
-        RemoveComponent(82);
+        RemoveComponent(OverworldComponentsLookup.HoveredEntity);
     }
 
-    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(12); } }
-    public bool hasId { get { return HasComponent(12); } }
+    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(OverworldComponentsLookup.Id); } }
+    public bool hasId { get { return HasComponent(OverworldComponentsLookup.Id); } }
 
     /// <summary>
     /// Index 12 is the id that other components, such as hoveredEntity and targetOverworldID, refer
     /// to. Replacing it breaks those references unless they are updated too.
     /// </summary>
     public void AddId(int newId) {
-        var index = 12;
+        var index = OverworldComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceId(int newId) {
-        var index = 12;
+        var index = OverworldComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveId() {
-        RemoveComponent(12);
+        RemoveComponent(OverworldComponentsLookup.Id);
     }
 
     /// <summary>
@@ -444,10 +444,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// other.
     /// </summary>
     public bool isInPlayerInteractionRange {
-        get { return HasComponent(83); }
+        get { return HasComponent(OverworldComponentsLookup.InPlayerInteractionRange); }
         set {
             if (value != isInPlayerInteractionRange) {
-                var index = 83;
+                var index = OverworldComponentsLookup.InPlayerInteractionRange;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -464,10 +464,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public bool isInPlayerVisionRange {
-        get { return HasComponent(84); }
+        get { return HasComponent(OverworldComponentsLookup.InPlayerVisionRange); }
         set {
             if (value != isInPlayerVisionRange) {
-                var index = 84;
+                var index = OverworldComponentsLookup.InPlayerVisionRange;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -488,10 +488,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// run on each real change only.
     /// </summary>
     public bool isInSecondaryInteraction {
-        get { return HasComponent(85); }
+        get { return HasComponent(OverworldComponentsLookup.InSecondaryInteraction); }
         set {
             if (value != isInSecondaryInteraction) {
-                var index = 85;
+                var index = OverworldComponentsLookup.InSecondaryInteraction;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -508,10 +508,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public bool isIntelLocked {
-        get { return HasComponent(86); }
+        get { return HasComponent(OverworldComponentsLookup.IntelLocked); }
         set {
             if (value != isIntelLocked) {
-                var index = 86;
+                var index = OverworldComponentsLookup.IntelLocked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -528,10 +528,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public bool isInteractable {
-        get { return HasComponent(87); }
+        get { return HasComponent(OverworldComponentsLookup.Interactable); }
         set {
             if (value != isInteractable) {
-                var index = 87;
+                var index = OverworldComponentsLookup.Interactable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -548,10 +548,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public bool isInteractingCurrently {
-        get { return HasComponent(88); }
+        get { return HasComponent(OverworldComponentsLookup.InteractingCurrently); }
         set {
             if (value != isInteractingCurrently) {
-                var index = 88;
+                var index = OverworldComponentsLookup.InteractingCurrently;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -567,36 +567,36 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.InteractionCooldown interactionCooldown { get { return (PhantomBrigade.Overworld.Components.InteractionCooldown)GetComponent(89); } }
-    public bool hasInteractionCooldown { get { return HasComponent(89); } }
+    public PhantomBrigade.Overworld.Components.InteractionCooldown interactionCooldown { get { return (PhantomBrigade.Overworld.Components.InteractionCooldown)GetComponent(OverworldComponentsLookup.InteractionCooldown); } }
+    public bool hasInteractionCooldown { get { return HasComponent(OverworldComponentsLookup.InteractionCooldown); } }
 
     /// <summary>
     /// A bare float with no unit or clock shown. Whether it counts down or holds a timestamp
     /// depends on the systems that read it.
     /// </summary>
     public void AddInteractionCooldown(float newF) {
-        var index = 89;
+        var index = OverworldComponentsLookup.InteractionCooldown;
         var component = (InteractionCooldown)CreateComponent(index, typeof(InteractionCooldown));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceInteractionCooldown(float newF) {
-        var index = 89;
+        var index = OverworldComponentsLookup.InteractionCooldown;
         var component = (InteractionCooldown)CreateComponent(index, typeof(InteractionCooldown));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveInteractionCooldown() {
-        RemoveComponent(89);
+        RemoveComponent(OverworldComponentsLookup.InteractionCooldown);
     }
 
     public bool isInteractionEventLock {
-        get { return HasComponent(90); }
+        get { return HasComponent(OverworldComponentsLookup.InteractionEventLock); }
         set {
             if (value != isInteractionEventLock) {
-                var index = 90;
+                var index = OverworldComponentsLookup.InteractionEventLock;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -612,15 +612,15 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.LastKnownPlayerLocation lastKnownPlayerLocation { get { return (PhantomBrigade.Overworld.Components.LastKnownPlayerLocation)GetComponent(91); } }
-    public bool hasLastKnownPlayerLocation { get { return HasComponent(91); } }
+    public PhantomBrigade.Overworld.Components.LastKnownPlayerLocation lastKnownPlayerLocation { get { return (PhantomBrigade.Overworld.Components.LastKnownPlayerLocation)GetComponent(OverworldComponentsLookup.LastKnownPlayerLocation); } }
+    public bool hasLastKnownPlayerLocation { get { return HasComponent(OverworldComponentsLookup.LastKnownPlayerLocation); } }
 
     /// <summary>
     /// The position is paired with the time it was recorded, so staleness can be judged as the
     /// current time minus time.
     /// </summary>
     public void AddLastKnownPlayerLocation(UnityEngine.Vector3 newV, float newTime) {
-        var index = 91;
+        var index = OverworldComponentsLookup.LastKnownPlayerLocation;
         var component = (LastKnownPlayerLocation)CreateComponent(index, typeof(LastKnownPlayerLocation));
         component.v = newV;
         component.time = newTime;
@@ -628,7 +628,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceLastKnownPlayerLocation(UnityEngine.Vector3 newV, float newTime) {
-        var index = 91;
+        var index = OverworldComponentsLookup.LastKnownPlayerLocation;
         var component = (LastKnownPlayerLocation)CreateComponent(index, typeof(LastKnownPlayerLocation));
         component.v = newV;
         component.time = newTime;
@@ -636,14 +636,14 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveLastKnownPlayerLocation() {
-        RemoveComponent(91);
+        RemoveComponent(OverworldComponentsLookup.LastKnownPlayerLocation);
     }
 
     public bool isMovable {
-        get { return HasComponent(92); }
+        get { return HasComponent(OverworldComponentsLookup.Movable); }
         set {
             if (value != isMovable) {
-                var index = 92;
+                var index = OverworldComponentsLookup.Movable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -664,10 +664,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// set fires no new event.
     /// </summary>
     public bool isMovementAttemptRequest {
-        get { return HasComponent(93); }
+        get { return HasComponent(OverworldComponentsLookup.MovementAttemptRequest); }
         set {
             if (value != isMovementAttemptRequest) {
-                var index = 93;
+                var index = OverworldComponentsLookup.MovementAttemptRequest;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -683,53 +683,53 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.MovementSpeedCurrent movementSpeedCurrent { get { return (PhantomBrigade.Overworld.Components.MovementSpeedCurrent)GetComponent(94); } }
-    public bool hasMovementSpeedCurrent { get { return HasComponent(94); } }
+    public PhantomBrigade.Overworld.Components.MovementSpeedCurrent movementSpeedCurrent { get { return (PhantomBrigade.Overworld.Components.MovementSpeedCurrent)GetComponent(OverworldComponentsLookup.MovementSpeedCurrent); } }
+    public bool hasMovementSpeedCurrent { get { return HasComponent(OverworldComponentsLookup.MovementSpeedCurrent); } }
 
     /// <summary>
     /// The current speed is stored without being clamped to movementSpeedLimit. Any clamping has to
     /// happen where the value is computed.
     /// </summary>
     public void AddMovementSpeedCurrent(float newF) {
-        var index = 94;
+        var index = OverworldComponentsLookup.MovementSpeedCurrent;
         var component = (MovementSpeedCurrent)CreateComponent(index, typeof(MovementSpeedCurrent));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceMovementSpeedCurrent(float newF) {
-        var index = 94;
+        var index = OverworldComponentsLookup.MovementSpeedCurrent;
         var component = (MovementSpeedCurrent)CreateComponent(index, typeof(MovementSpeedCurrent));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveMovementSpeedCurrent() {
-        RemoveComponent(94);
+        RemoveComponent(OverworldComponentsLookup.MovementSpeedCurrent);
     }
 
-    public PhantomBrigade.Overworld.Components.MovementSpeedLimit movementSpeedLimit { get { return (PhantomBrigade.Overworld.Components.MovementSpeedLimit)GetComponent(95); } }
-    public bool hasMovementSpeedLimit { get { return HasComponent(95); } }
+    public PhantomBrigade.Overworld.Components.MovementSpeedLimit movementSpeedLimit { get { return (PhantomBrigade.Overworld.Components.MovementSpeedLimit)GetComponent(OverworldComponentsLookup.MovementSpeedLimit); } }
+    public bool hasMovementSpeedLimit { get { return HasComponent(OverworldComponentsLookup.MovementSpeedLimit); } }
 
     /// <summary>
     /// The limit can be absent. Readers should check hasMovementSpeedLimit before reading it,
     /// because GetComponent on a missing index throws in Entitas.
     /// </summary>
     public void AddMovementSpeedLimit(float newF) {
-        var index = 95;
+        var index = OverworldComponentsLookup.MovementSpeedLimit;
         var component = (MovementSpeedLimit)CreateComponent(index, typeof(MovementSpeedLimit));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceMovementSpeedLimit(float newF) {
-        var index = 95;
+        var index = OverworldComponentsLookup.MovementSpeedLimit;
         var component = (MovementSpeedLimit)CreateComponent(index, typeof(MovementSpeedLimit));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveMovementSpeedLimit() {
-        RemoveComponent(95);
+        RemoveComponent(OverworldComponentsLookup.MovementSpeedLimit);
     }
 }

@@ -8,9 +8,9 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     /// Entitas GetComponent throws when the component is absent, so check the matching has property
     /// first. This applies to every getter in this class.
     /// </summary>
-    public MovementSpeedMultiplier movementSpeedMultiplier { get { return (MovementSpeedMultiplier)GetComponent(96); } }
+    public MovementSpeedMultiplier movementSpeedMultiplier { get { return (MovementSpeedMultiplier)GetComponent(OverworldComponentsLookup.MovementSpeedMultiplier); } }
 
-    public bool hasMovementSpeedMultiplier { get { return HasComponent(96); } }
+    public bool hasMovementSpeedMultiplier { get { return HasComponent(OverworldComponentsLookup.MovementSpeedMultiplier); } }
 
     /// <summary>
     /// The value is stored as given, with no range check; zero and negative multipliers pass
@@ -20,7 +20,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
         // The index is this component type's slot in the context's component lookup. It must match
         // that lookup, and every accessor for the type must use the same number, or reads and
         // writes land in another component's slot.
-        var index = 96;
+        var index = OverworldComponentsLookup.MovementSpeedMultiplier;
         // CreateComponent may hand back a pooled instance that still holds values from its
         // previous owner, so every field must be assigned before the component is attached.
         var component = (MovementSpeedMultiplier)CreateComponent(index, typeof(MovementSpeedMultiplier));
@@ -31,7 +31,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void ReplaceMovementSpeedMultiplier(float newF) {
-        var index = 96;
+        var index = OverworldComponentsLookup.MovementSpeedMultiplier;
         var component = (MovementSpeedMultiplier)CreateComponent(index, typeof(MovementSpeedMultiplier));
         component.f = newF;
         // ReplaceComponent adds the component when it is absent and overwrites it otherwise.
@@ -41,14 +41,14 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
 
     public void RemoveMovementSpeedMultiplier() {
         // Entitas throws when the component is absent; check hasMovementSpeedMultiplier first.
-        RemoveComponent(96);
+        RemoveComponent(OverworldComponentsLookup.MovementSpeedMultiplier);
     }
-    public MovementSpeedMultiplierTween movementSpeedMultiplierTween { get { return (MovementSpeedMultiplierTween)GetComponent(97); } }
+    public MovementSpeedMultiplierTween movementSpeedMultiplierTween { get { return (MovementSpeedMultiplierTween)GetComponent(OverworldComponentsLookup.MovementSpeedMultiplierTween); } }
 
-    public bool hasMovementSpeedMultiplierTween { get { return HasComponent(97); } }
+    public bool hasMovementSpeedMultiplierTween { get { return HasComponent(OverworldComponentsLookup.MovementSpeedMultiplierTween); } }
 
     public void AddMovementSpeedMultiplierTween(float newFromVal, float newToVal, float newHoldTime, float newRampTime, float newTimer) {
-        var index = 97;
+        var index = OverworldComponentsLookup.MovementSpeedMultiplierTween;
         // All five fields are assigned from the arguments, including the timer, so a pooled
         // instance never carries over an old timer.
         var component = (MovementSpeedMultiplierTween)CreateComponent(index, typeof(MovementSpeedMultiplierTween));
@@ -61,7 +61,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void ReplaceMovementSpeedMultiplierTween(float newFromVal, float newToVal, float newHoldTime, float newRampTime, float newTimer) {
-        var index = 97;
+        var index = OverworldComponentsLookup.MovementSpeedMultiplierTween;
         var component = (MovementSpeedMultiplierTween)CreateComponent(index, typeof(MovementSpeedMultiplierTween));
         component.fromVal = newFromVal;
         component.toVal = newToVal;
@@ -72,41 +72,41 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void RemoveMovementSpeedMultiplierTween() {
-        RemoveComponent(97);
+        RemoveComponent(OverworldComponentsLookup.MovementSpeedMultiplierTween);
     }
-    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(13); } }
+    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(OverworldComponentsLookup.NameInternal); } }
 
-    public bool hasNameInternal { get { return HasComponent(13); } }
+    public bool hasNameInternal { get { return HasComponent(OverworldComponentsLookup.NameInternal); } }
 
     /// <summary>
     /// The string is stored as given; null and empty values are not rejected here.
     /// </summary>
     public void AddNameInternal(string newS) {
-        var index = 13;
+        var index = OverworldComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceNameInternal(string newS) {
-        var index = 13;
+        var index = OverworldComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveNameInternal() {
-        RemoveComponent(13);
+        RemoveComponent(OverworldComponentsLookup.NameInternal);
     }
-    public ObjectIdentification objectIdentification { get { return (ObjectIdentification)GetComponent(98); } }
+    public ObjectIdentification objectIdentification { get { return (ObjectIdentification)GetComponent(OverworldComponentsLookup.ObjectIdentification); } }
 
-    public bool hasObjectIdentification { get { return HasComponent(98); } }
+    public bool hasObjectIdentification { get { return HasComponent(OverworldComponentsLookup.ObjectIdentification); } }
 
     /// <summary>
     /// Both ints are stored as given; nothing here checks that the pair is unique across entities.
     /// </summary>
     public void AddObjectIdentification(int newNameIndex, int newNameSerial) {
-        var index = 98;
+        var index = OverworldComponentsLookup.ObjectIdentification;
         var component = (ObjectIdentification)CreateComponent(index, typeof(ObjectIdentification));
         component.nameIndex = newNameIndex;
         component.nameSerial = newNameSerial;
@@ -114,7 +114,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void ReplaceObjectIdentification(int newNameIndex, int newNameSerial) {
-        var index = 98;
+        var index = OverworldComponentsLookup.ObjectIdentification;
         var component = (ObjectIdentification)CreateComponent(index, typeof(ObjectIdentification));
         component.nameIndex = newNameIndex;
         component.nameSerial = newNameSerial;
@@ -122,7 +122,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void RemoveObjectIdentification() {
-        RemoveComponent(98);
+        RemoveComponent(OverworldComponentsLookup.ObjectIdentification);
     }
     /// <summary>
     /// Flag component: the presence of the component is the value. The equality check makes
@@ -130,10 +130,10 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     /// removing one that is absent.
     /// </summary>
     public bool isObservable {
-        get { return HasComponent(99); }
+        get { return HasComponent(OverworldComponentsLookup.Observable); }
         set {
             if (value != isObservable) {
-                var index = 99;
+                var index = OverworldComponentsLookup.Observable;
                 if (value) {
                     // Reuses a pooled instance when one exists, otherwise the shared
                     // observableComponent instance. The flag holds no data, so one instance can
@@ -155,10 +155,10 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     /// Same flag pattern as isObservable; the equality check keeps repeated sets from throwing.
     /// </summary>
     public bool isObserver {
-        get { return HasComponent(100); }
+        get { return HasComponent(OverworldComponentsLookup.Observer); }
         set {
             if (value != isObserver) {
-                var index = 100;
+                var index = OverworldComponentsLookup.Observer;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -173,15 +173,15 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
         }
     }
 
-    public ObserverVisionRangeMultiplier observerVisionRangeMultiplier { get { return (ObserverVisionRangeMultiplier)GetComponent(101); } }
+    public ObserverVisionRangeMultiplier observerVisionRangeMultiplier { get { return (ObserverVisionRangeMultiplier)GetComponent(OverworldComponentsLookup.ObserverVisionRangeMultiplier); } }
 
-    public bool hasObserverVisionRangeMultiplier { get { return HasComponent(101); } }
+    public bool hasObserverVisionRangeMultiplier { get { return HasComponent(OverworldComponentsLookup.ObserverVisionRangeMultiplier); } }
 
     /// <summary>
     /// Both current and target are stored as given, with no clamping or ordering between them.
     /// </summary>
     public void AddObserverVisionRangeMultiplier(float newCurrent, float newTarget) {
-        var index = 101;
+        var index = OverworldComponentsLookup.ObserverVisionRangeMultiplier;
         var component = (ObserverVisionRangeMultiplier)CreateComponent(index, typeof(ObserverVisionRangeMultiplier));
         component.current = newCurrent;
         component.target = newTarget;
@@ -189,7 +189,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void ReplaceObserverVisionRangeMultiplier(float newCurrent, float newTarget) {
-        var index = 101;
+        var index = OverworldComponentsLookup.ObserverVisionRangeMultiplier;
         var component = (ObserverVisionRangeMultiplier)CreateComponent(index, typeof(ObserverVisionRangeMultiplier));
         component.current = newCurrent;
         component.target = newTarget;
@@ -197,32 +197,32 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void RemoveObserverVisionRangeMultiplier() {
-        RemoveComponent(101);
+        RemoveComponent(OverworldComponentsLookup.ObserverVisionRangeMultiplier);
     }
-    public OverworldAnyAssetListenerComponent overworldAnyAssetListener { get { return (OverworldAnyAssetListenerComponent)GetComponent(2); } }
+    public OverworldAnyAssetListenerComponent overworldAnyAssetListener { get { return (OverworldAnyAssetListenerComponent)GetComponent(OverworldComponentsLookup.OverworldAnyAssetListener); } }
 
-    public bool hasOverworldAnyAssetListener { get { return HasComponent(2); } }
+    public bool hasOverworldAnyAssetListener { get { return HasComponent(OverworldComponentsLookup.OverworldAnyAssetListener); } }
 
     /// <summary>
     /// The list is stored by reference and not copied. Changes made through it later are visible in
     /// the component, but they raise no events until a Replace call.
     /// </summary>
     public void AddOverworldAnyAssetListener(System.Collections.Generic.List<IOverworldAnyAssetListener> newValue) {
-        var index = 2;
+        var index = OverworldComponentsLookup.OverworldAnyAssetListener;
         var component = (OverworldAnyAssetListenerComponent)CreateComponent(index, typeof(OverworldAnyAssetListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldAnyAssetListener(System.Collections.Generic.List<IOverworldAnyAssetListener> newValue) {
-        var index = 2;
+        var index = OverworldComponentsLookup.OverworldAnyAssetListener;
         var component = (OverworldAnyAssetListenerComponent)CreateComponent(index, typeof(OverworldAnyAssetListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldAnyAssetListener() {
-        RemoveComponent(2);
+        RemoveComponent(OverworldComponentsLookup.OverworldAnyAssetListener);
     }
 
     /// <summary>
@@ -258,26 +258,26 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             ReplaceOverworldAnyAssetListener(list);
         }
     }
-    public OverworldFacingListenerComponent overworldFacingListener { get { return (OverworldFacingListenerComponent)GetComponent(3); } }
+    public OverworldFacingListenerComponent overworldFacingListener { get { return (OverworldFacingListenerComponent)GetComponent(OverworldComponentsLookup.OverworldFacingListener); } }
 
-    public bool hasOverworldFacingListener { get { return HasComponent(3); } }
+    public bool hasOverworldFacingListener { get { return HasComponent(OverworldComponentsLookup.OverworldFacingListener); } }
 
     public void AddOverworldFacingListener(System.Collections.Generic.List<IOverworldFacingListener> newValue) {
-        var index = 3;
+        var index = OverworldComponentsLookup.OverworldFacingListener;
         var component = (OverworldFacingListenerComponent)CreateComponent(index, typeof(OverworldFacingListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldFacingListener(System.Collections.Generic.List<IOverworldFacingListener> newValue) {
-        var index = 3;
+        var index = OverworldComponentsLookup.OverworldFacingListener;
         var component = (OverworldFacingListenerComponent)CreateComponent(index, typeof(OverworldFacingListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldFacingListener() {
-        RemoveComponent(3);
+        RemoveComponent(OverworldComponentsLookup.OverworldFacingListener);
     }
 
     public void AddOverworldFacingListener(IOverworldFacingListener value) {
@@ -297,26 +297,26 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             ReplaceOverworldFacingListener(list);
         }
     }
-    public OverworldPositionListenerComponent overworldPositionListener { get { return (OverworldPositionListenerComponent)GetComponent(4); } }
+    public OverworldPositionListenerComponent overworldPositionListener { get { return (OverworldPositionListenerComponent)GetComponent(OverworldComponentsLookup.OverworldPositionListener); } }
 
-    public bool hasOverworldPositionListener { get { return HasComponent(4); } }
+    public bool hasOverworldPositionListener { get { return HasComponent(OverworldComponentsLookup.OverworldPositionListener); } }
 
     public void AddOverworldPositionListener(System.Collections.Generic.List<IOverworldPositionListener> newValue) {
-        var index = 4;
+        var index = OverworldComponentsLookup.OverworldPositionListener;
         var component = (OverworldPositionListenerComponent)CreateComponent(index, typeof(OverworldPositionListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldPositionListener(System.Collections.Generic.List<IOverworldPositionListener> newValue) {
-        var index = 4;
+        var index = OverworldComponentsLookup.OverworldPositionListener;
         var component = (OverworldPositionListenerComponent)CreateComponent(index, typeof(OverworldPositionListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldPositionListener() {
-        RemoveComponent(4);
+        RemoveComponent(OverworldComponentsLookup.OverworldPositionListener);
     }
 
     public void AddOverworldPositionListener(IOverworldPositionListener value) {
@@ -336,26 +336,26 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             ReplaceOverworldPositionListener(list);
         }
     }
-    public OverworldRotationListenerComponent overworldRotationListener { get { return (OverworldRotationListenerComponent)GetComponent(5); } }
+    public OverworldRotationListenerComponent overworldRotationListener { get { return (OverworldRotationListenerComponent)GetComponent(OverworldComponentsLookup.OverworldRotationListener); } }
 
-    public bool hasOverworldRotationListener { get { return HasComponent(5); } }
+    public bool hasOverworldRotationListener { get { return HasComponent(OverworldComponentsLookup.OverworldRotationListener); } }
 
     public void AddOverworldRotationListener(System.Collections.Generic.List<IOverworldRotationListener> newValue) {
-        var index = 5;
+        var index = OverworldComponentsLookup.OverworldRotationListener;
         var component = (OverworldRotationListenerComponent)CreateComponent(index, typeof(OverworldRotationListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldRotationListener(System.Collections.Generic.List<IOverworldRotationListener> newValue) {
-        var index = 5;
+        var index = OverworldComponentsLookup.OverworldRotationListener;
         var component = (OverworldRotationListenerComponent)CreateComponent(index, typeof(OverworldRotationListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldRotationListener() {
-        RemoveComponent(5);
+        RemoveComponent(OverworldComponentsLookup.OverworldRotationListener);
     }
 
     public void AddOverworldRotationListener(IOverworldRotationListener value) {
@@ -375,26 +375,26 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             ReplaceOverworldRotationListener(list);
         }
     }
-    public OverworldScaleListenerComponent overworldScaleListener { get { return (OverworldScaleListenerComponent)GetComponent(6); } }
+    public OverworldScaleListenerComponent overworldScaleListener { get { return (OverworldScaleListenerComponent)GetComponent(OverworldComponentsLookup.OverworldScaleListener); } }
 
-    public bool hasOverworldScaleListener { get { return HasComponent(6); } }
+    public bool hasOverworldScaleListener { get { return HasComponent(OverworldComponentsLookup.OverworldScaleListener); } }
 
     public void AddOverworldScaleListener(System.Collections.Generic.List<IOverworldScaleListener> newValue) {
-        var index = 6;
+        var index = OverworldComponentsLookup.OverworldScaleListener;
         var component = (OverworldScaleListenerComponent)CreateComponent(index, typeof(OverworldScaleListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldScaleListener(System.Collections.Generic.List<IOverworldScaleListener> newValue) {
-        var index = 6;
+        var index = OverworldComponentsLookup.OverworldScaleListener;
         var component = (OverworldScaleListenerComponent)CreateComponent(index, typeof(OverworldScaleListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldScaleListener() {
-        RemoveComponent(6);
+        RemoveComponent(OverworldComponentsLookup.OverworldScaleListener);
     }
 
     public void AddOverworldScaleListener(IOverworldScaleListener value) {
@@ -414,40 +414,40 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             ReplaceOverworldScaleListener(list);
         }
     }
-    public OverworldViewComponent overworldView { get { return (OverworldViewComponent)GetComponent(102); } }
+    public OverworldViewComponent overworldView { get { return (OverworldViewComponent)GetComponent(OverworldComponentsLookup.OverworldView); } }
 
-    public bool hasOverworldView { get { return HasComponent(102); } }
+    public bool hasOverworldView { get { return HasComponent(OverworldComponentsLookup.OverworldView); } }
 
     /// <summary>
     /// Stores the view reference only. Removing the component detaches it from the entity; nothing
     /// in this accessor touches the view object itself.
     /// </summary>
     public void AddOverworldView(PhantomBrigade.Overworld.View.OverworldView newView) {
-        var index = 102;
+        var index = OverworldComponentsLookup.OverworldView;
         var component = (OverworldViewComponent)CreateComponent(index, typeof(OverworldViewComponent));
         component.view = newView;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldView(PhantomBrigade.Overworld.View.OverworldView newView) {
-        var index = 102;
+        var index = OverworldComponentsLookup.OverworldView;
         var component = (OverworldViewComponent)CreateComponent(index, typeof(OverworldViewComponent));
         component.view = newView;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldView() {
-        RemoveComponent(102);
+        RemoveComponent(OverworldComponentsLookup.OverworldView);
     }
 
     /// <summary>
     /// Same flag pattern as isObservable; the equality check keeps repeated sets from throwing.
     /// </summary>
     public bool isOverworldViewFromSquad {
-        get { return HasComponent(103); }
+        get { return HasComponent(OverworldComponentsLookup.OverworldViewFromSquad); }
         set {
             if (value != isOverworldViewFromSquad) {
-                var index = 103;
+                var index = OverworldComponentsLookup.OverworldViewFromSquad;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -461,108 +461,108 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
             }
         }
     }
-    public OverworldViewVariantIndex overworldViewVariantIndex { get { return (OverworldViewVariantIndex)GetComponent(104); } }
+    public OverworldViewVariantIndex overworldViewVariantIndex { get { return (OverworldViewVariantIndex)GetComponent(OverworldComponentsLookup.OverworldViewVariantIndex); } }
 
-    public bool hasOverworldViewVariantIndex { get { return HasComponent(104); } }
+    public bool hasOverworldViewVariantIndex { get { return HasComponent(OverworldComponentsLookup.OverworldViewVariantIndex); } }
 
     /// <summary>
     /// The index value is stored as given, with no bounds check.
     /// </summary>
     public void AddOverworldViewVariantIndex(int newI) {
-        var index = 104;
+        var index = OverworldComponentsLookup.OverworldViewVariantIndex;
         var component = (OverworldViewVariantIndex)CreateComponent(index, typeof(OverworldViewVariantIndex));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceOverworldViewVariantIndex(int newI) {
-        var index = 104;
+        var index = OverworldComponentsLookup.OverworldViewVariantIndex;
         var component = (OverworldViewVariantIndex)CreateComponent(index, typeof(OverworldViewVariantIndex));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveOverworldViewVariantIndex() {
-        RemoveComponent(104);
+        RemoveComponent(OverworldComponentsLookup.OverworldViewVariantIndex);
     }
-    public PaintedAbilityTarget paintedAbilityTarget { get { return (PaintedAbilityTarget)GetComponent(105); } }
+    public PaintedAbilityTarget paintedAbilityTarget { get { return (PaintedAbilityTarget)GetComponent(OverworldComponentsLookup.PaintedAbilityTarget); } }
 
-    public bool hasPaintedAbilityTarget { get { return HasComponent(105); } }
+    public bool hasPaintedAbilityTarget { get { return HasComponent(OverworldComponentsLookup.PaintedAbilityTarget); } }
 
     /// <summary>
     /// The Vector3 is copied by value, so later changes to the caller's vector do not affect the
     /// component.
     /// </summary>
     public void AddPaintedAbilityTarget(Vector3 newV) {
-        var index = 105;
+        var index = OverworldComponentsLookup.PaintedAbilityTarget;
         var component = (PaintedAbilityTarget)CreateComponent(index, typeof(PaintedAbilityTarget));
         component.v = newV;
         AddComponent(index, component);
     }
 
     public void ReplacePaintedAbilityTarget(Vector3 newV) {
-        var index = 105;
+        var index = OverworldComponentsLookup.PaintedAbilityTarget;
         var component = (PaintedAbilityTarget)CreateComponent(index, typeof(PaintedAbilityTarget));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemovePaintedAbilityTarget() {
-        RemoveComponent(105);
+        RemoveComponent(OverworldComponentsLookup.PaintedAbilityTarget);
     }
-    public Parent parent { get { return (Parent)GetComponent(106); } }
+    public Parent parent { get { return (Parent)GetComponent(OverworldComponentsLookup.Parent); } }
 
-    public bool hasParent { get { return HasComponent(106); } }
+    public bool hasParent { get { return HasComponent(OverworldComponentsLookup.Parent); } }
 
     /// <summary>
     /// Stores the parent's overworldID rather than an entity reference. Nothing here checks that an
     /// entity with that ID exists.
     /// </summary>
     public void AddParent(int newOverworldID) {
-        var index = 106;
+        var index = OverworldComponentsLookup.Parent;
         var component = (Parent)CreateComponent(index, typeof(Parent));
         component.overworldID = newOverworldID;
         AddComponent(index, component);
     }
 
     public void ReplaceParent(int newOverworldID) {
-        var index = 106;
+        var index = OverworldComponentsLookup.Parent;
         var component = (Parent)CreateComponent(index, typeof(Parent));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveParent() {
-        RemoveComponent(106);
+        RemoveComponent(OverworldComponentsLookup.Parent);
     }
-    public PathComplete pathComplete { get { return (PathComplete)GetComponent(108); } }
+    public PathComplete pathComplete { get { return (PathComplete)GetComponent(OverworldComponentsLookup.PathComplete); } }
 
-    public bool hasPathComplete { get { return HasComponent(108); } }
+    public bool hasPathComplete { get { return HasComponent(OverworldComponentsLookup.PathComplete); } }
 
     /// <summary>
     /// Carries a requestUID field, as do PathfindingRequest, Path and PathRequestFailed; the value
     /// is stored as given.
     /// </summary>
     public void AddPathComplete(int newRequestUID) {
-        var index = 108;
+        var index = OverworldComponentsLookup.PathComplete;
         var component = (PathComplete)CreateComponent(index, typeof(PathComplete));
         component.requestUID = newRequestUID;
         AddComponent(index, component);
     }
 
     public void ReplacePathComplete(int newRequestUID) {
-        var index = 108;
+        var index = OverworldComponentsLookup.PathComplete;
         var component = (PathComplete)CreateComponent(index, typeof(PathComplete));
         component.requestUID = newRequestUID;
         ReplaceComponent(index, component);
     }
 
     public void RemovePathComplete() {
-        RemoveComponent(108);
+        RemoveComponent(OverworldComponentsLookup.PathComplete);
     }
-    public Path path { get { return (Path)GetComponent(107); } }
+    public Path path { get { return (Path)GetComponent(OverworldComponentsLookup.Path); } }
 
-    public bool hasPath { get { return HasComponent(107); } }
+    public bool hasPath { get { return HasComponent(OverworldComponentsLookup.Path); } }
 
     /// <summary>
     /// Both lists are stored by reference and not copied. A caller that reuses or clears them after
@@ -570,7 +570,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     /// from lengthsPerSegment.
     /// </summary>
     public void AddPath(System.Collections.Generic.List<Vector3> newPoints, System.Collections.Generic.List<float> newLengthsPerSegment, float newLengthTotal, int newRequestUID) {
-        var index = 107;
+        var index = OverworldComponentsLookup.Path;
         var component = (Path)CreateComponent(index, typeof(Path));
         component.points = newPoints;
         component.lengthsPerSegment = newLengthsPerSegment;
@@ -583,7 +583,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     /// Replacing installs the new list references; the previous lists are not cleared here.
     /// </summary>
     public void ReplacePath(System.Collections.Generic.List<Vector3> newPoints, System.Collections.Generic.List<float> newLengthsPerSegment, float newLengthTotal, int newRequestUID) {
-        var index = 107;
+        var index = OverworldComponentsLookup.Path;
         var component = (Path)CreateComponent(index, typeof(Path));
         component.points = newPoints;
         component.lengthsPerSegment = newLengthsPerSegment;
@@ -593,88 +593,88 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void RemovePath() {
-        RemoveComponent(107);
+        RemoveComponent(OverworldComponentsLookup.Path);
     }
-    public PathLength pathLength { get { return (PathLength)GetComponent(112); } }
+    public PathLength pathLength { get { return (PathLength)GetComponent(OverworldComponentsLookup.PathLength); } }
 
-    public bool hasPathLength { get { return HasComponent(112); } }
+    public bool hasPathLength { get { return HasComponent(OverworldComponentsLookup.PathLength); } }
 
     public void AddPathLength(float newF) {
-        var index = 112;
+        var index = OverworldComponentsLookup.PathLength;
         var component = (PathLength)CreateComponent(index, typeof(PathLength));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplacePathLength(float newF) {
-        var index = 112;
+        var index = OverworldComponentsLookup.PathLength;
         var component = (PathLength)CreateComponent(index, typeof(PathLength));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemovePathLength() {
-        RemoveComponent(112);
+        RemoveComponent(OverworldComponentsLookup.PathLength);
     }
-    public PathRequestFailed pathRequestFailed { get { return (PathRequestFailed)GetComponent(113); } }
+    public PathRequestFailed pathRequestFailed { get { return (PathRequestFailed)GetComponent(OverworldComponentsLookup.PathRequestFailed); } }
 
-    public bool hasPathRequestFailed { get { return HasComponent(113); } }
+    public bool hasPathRequestFailed { get { return HasComponent(OverworldComponentsLookup.PathRequestFailed); } }
 
     /// <summary>
     /// Holds only the requestUID, with no path data; the value is stored as given.
     /// </summary>
     public void AddPathRequestFailed(int newRequestUID) {
-        var index = 113;
+        var index = OverworldComponentsLookup.PathRequestFailed;
         var component = (PathRequestFailed)CreateComponent(index, typeof(PathRequestFailed));
         component.requestUID = newRequestUID;
         AddComponent(index, component);
     }
 
     public void ReplacePathRequestFailed(int newRequestUID) {
-        var index = 113;
+        var index = OverworldComponentsLookup.PathRequestFailed;
         var component = (PathRequestFailed)CreateComponent(index, typeof(PathRequestFailed));
         component.requestUID = newRequestUID;
         ReplaceComponent(index, component);
     }
 
     public void RemovePathRequestFailed() {
-        RemoveComponent(113);
+        RemoveComponent(OverworldComponentsLookup.PathRequestFailed);
     }
-    public PathfindingLink pathfindingLink { get { return (PathfindingLink)GetComponent(109); } }
+    public PathfindingLink pathfindingLink { get { return (PathfindingLink)GetComponent(OverworldComponentsLookup.PathfindingLink); } }
 
-    public bool hasPathfindingLink { get { return HasComponent(109); } }
+    public bool hasPathfindingLink { get { return HasComponent(OverworldComponentsLookup.PathfindingLink); } }
 
     /// <summary>
     /// Holds a reference to the A* Pathfinding Project's AstarPath object. Null is not rejected
     /// here.
     /// </summary>
     public void AddPathfindingLink(AstarPath newPathfinder) {
-        var index = 109;
+        var index = OverworldComponentsLookup.PathfindingLink;
         var component = (PathfindingLink)CreateComponent(index, typeof(PathfindingLink));
         component.pathfinder = newPathfinder;
         AddComponent(index, component);
     }
 
     public void ReplacePathfindingLink(AstarPath newPathfinder) {
-        var index = 109;
+        var index = OverworldComponentsLookup.PathfindingLink;
         var component = (PathfindingLink)CreateComponent(index, typeof(PathfindingLink));
         component.pathfinder = newPathfinder;
         ReplaceComponent(index, component);
     }
 
     public void RemovePathfindingLink() {
-        RemoveComponent(109);
+        RemoveComponent(OverworldComponentsLookup.PathfindingLink);
     }
-    public PathfindingRequest pathfindingRequest { get { return (PathfindingRequest)GetComponent(110); } }
+    public PathfindingRequest pathfindingRequest { get { return (PathfindingRequest)GetComponent(OverworldComponentsLookup.PathfindingRequest); } }
 
-    public bool hasPathfindingRequest { get { return HasComponent(110); } }
+    public bool hasPathfindingRequest { get { return HasComponent(OverworldComponentsLookup.PathfindingRequest); } }
 
     /// <summary>
     /// The start point, end point and requestUID are stored as given. Replacing overwrites all
     /// three, so only one pending request per entity fits in this component.
     /// </summary>
     public void AddPathfindingRequest(Vector3 newStartPoint, Vector3 newEndPoint, int newRequestUID) {
-        var index = 110;
+        var index = OverworldComponentsLookup.PathfindingRequest;
         var component = (PathfindingRequest)CreateComponent(index, typeof(PathfindingRequest));
         component.startPoint = newStartPoint;
         component.endPoint = newEndPoint;
@@ -683,7 +683,7 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void ReplacePathfindingRequest(Vector3 newStartPoint, Vector3 newEndPoint, int newRequestUID) {
-        var index = 110;
+        var index = OverworldComponentsLookup.PathfindingRequest;
         var component = (PathfindingRequest)CreateComponent(index, typeof(PathfindingRequest));
         component.startPoint = newStartPoint;
         component.endPoint = newEndPoint;
@@ -692,9 +692,9 @@ public sealed partial class OverworldEntity : Entity, IAssetEntity, IAssetKeyEnt
     }
 
     public void RemovePathfindingRequest() {
-        RemoveComponent(110);
+        RemoveComponent(OverworldComponentsLookup.PathfindingRequest);
     }
-    public PathfindingSeeker pathfindingSeeker { get { return (PathfindingSeeker)GetComponent(111); } }
+    public PathfindingSeeker pathfindingSeeker { get { return (PathfindingSeeker)GetComponent(OverworldComponentsLookup.PathfindingSeeker); } }
 
-    public bool hasPathfindingSeeker { get { return HasComponent(111); } }
+    public bool hasPathfindingSeeker { get { return HasComponent(OverworldComponentsLookup.PathfindingSeeker); } }
 }

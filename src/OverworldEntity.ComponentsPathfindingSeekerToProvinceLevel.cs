@@ -6,7 +6,7 @@ public partial class OverworldEntity {
         // The index must match this component's slot in the context's component lookup. Every
         // accessor for the same component uses the same number, so changing it in one place only
         // would read and write different slots.
-        var index = 111;
+        var index = OverworldComponentsLookup.PathfindingSeeker;
         // CreateComponent reuses a pooled instance when one exists, so every field is assigned
         // here before the component is attached. Fields left unset could keep values from a
         // previous owner.
@@ -18,7 +18,7 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePathfindingSeeker(Pathfinding.Seeker newSeeker) {
-        var index = 111;
+        var index = OverworldComponentsLookup.PathfindingSeeker;
         var component = (PathfindingSeeker)CreateComponent(index, typeof(PathfindingSeeker));
         component.seeker = newSeeker;
         // ReplaceComponent adds the component if it is absent and swaps it in if present. A fresh
@@ -30,7 +30,7 @@ public partial class OverworldEntity {
     public void RemovePathfindingSeeker() {
         // RemoveComponent throws if the entity lacks this component. Check the matching has
         // property first when presence is uncertain.
-        RemoveComponent(111);
+        RemoveComponent(OverworldComponentsLookup.PathfindingSeeker);
     }
 }
 
@@ -39,37 +39,37 @@ public partial class OverworldEntity {
     /// The getter casts whatever sits in slot 114. When the entity lacks the component, nothing is
     /// returned to use, so guard reads with hasPatrolSpawningTimer.
     /// </summary>
-    public PatrolSpawningTimer patrolSpawningTimer { get { return (PatrolSpawningTimer)GetComponent(114); } }
-    public bool hasPatrolSpawningTimer { get { return HasComponent(114); } }
+    public PatrolSpawningTimer patrolSpawningTimer { get { return (PatrolSpawningTimer)GetComponent(OverworldComponentsLookup.PatrolSpawningTimer); } }
+    public bool hasPatrolSpawningTimer { get { return HasComponent(OverworldComponentsLookup.PatrolSpawningTimer); } }
 
     public void AddPatrolSpawningTimer(float newTimerLeft) {
-        var index = 114;
+        var index = OverworldComponentsLookup.PatrolSpawningTimer;
         var component = (PatrolSpawningTimer)CreateComponent(index, typeof(PatrolSpawningTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplacePatrolSpawningTimer(float newTimerLeft) {
-        var index = 114;
+        var index = OverworldComponentsLookup.PatrolSpawningTimer;
         var component = (PatrolSpawningTimer)CreateComponent(index, typeof(PatrolSpawningTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemovePatrolSpawningTimer() {
-        RemoveComponent(114);
+        RemoveComponent(OverworldComponentsLookup.PatrolSpawningTimer);
     }
 }
 
 public partial class OverworldEntity {
     public bool isPatrolSquad {
-        get { return HasComponent(115); }
+        get { return HasComponent(OverworldComponentsLookup.PatrolSquad); }
         set {
             // The setter compares against the current state first, so setting a flag to the value
             // it already has does nothing. This matters because Entitas throws when adding a
             // component that is already present or removing one that is absent.
             if (value != isPatrolSquad) {
-                var index = 115;
+                var index = OverworldComponentsLookup.PatrolSquad;
                 if (value) {
                     // Flag components carry no data, so any instance will do. A pooled instance is
                     // reused when there is one; otherwise the shared instance is attached, so no
@@ -92,12 +92,12 @@ public partial class OverworldEntity {
 
 public partial class OverworldEntity {
     public bool isPermanent {
-        get { return HasComponent(116); }
+        get { return HasComponent(OverworldComponentsLookup.Permanent); }
         set {
             // Same pattern as the other flags: adding only on a false-to-true change and removing
             // only on true-to-false keeps the setter from throwing on repeat assignments.
             if (value != isPermanent) {
-                var index = 116;
+                var index = OverworldComponentsLookup.Permanent;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -115,10 +115,10 @@ public partial class OverworldEntity {
 
 public partial class OverworldEntity {
     public bool isPlayerControllable {
-        get { return HasComponent(117); }
+        get { return HasComponent(OverworldComponentsLookup.PlayerControllable); }
         set {
             if (value != isPlayerControllable) {
-                var index = 117;
+                var index = OverworldComponentsLookup.PlayerControllable;
                 // A true value attaches a pooled or shared marker instance. The component holds no
                 // state, so sharing one instance across entities is harmless.
                 if (value) {
@@ -135,11 +135,11 @@ public partial class OverworldEntity {
         }
     }
 
-    public PlayerDetectionMeter playerDetectionMeter { get { return (PlayerDetectionMeter)GetComponent(118); } }
-    public bool hasPlayerDetectionMeter { get { return HasComponent(118); } }
+    public PlayerDetectionMeter playerDetectionMeter { get { return (PlayerDetectionMeter)GetComponent(OverworldComponentsLookup.PlayerDetectionMeter); } }
+    public bool hasPlayerDetectionMeter { get { return HasComponent(OverworldComponentsLookup.PlayerDetectionMeter); } }
 
     public void AddPlayerDetectionMeter(int newIdOverworld, float newDetectionAmount, float newTickTimer) {
-        var index = 118;
+        var index = OverworldComponentsLookup.PlayerDetectionMeter;
         // All three fields are written before AddComponent, because a pooled instance may still
         // hold another entity's id, amount and timer.
         var component = (PlayerDetectionMeter)CreateComponent(index, typeof(PlayerDetectionMeter));
@@ -150,7 +150,7 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePlayerDetectionMeter(int newIdOverworld, float newDetectionAmount, float newTickTimer) {
-        var index = 118;
+        var index = OverworldComponentsLookup.PlayerDetectionMeter;
         // Replacing with the same values still produces a fresh component and a replace event.
         // Callers that update every tick trigger reactive systems every tick.
         var component = (PlayerDetectionMeter)CreateComponent(index, typeof(PlayerDetectionMeter));
@@ -161,45 +161,45 @@ public partial class OverworldEntity {
     }
 
     public void RemovePlayerDetectionMeter() {
-        RemoveComponent(118);
+        RemoveComponent(OverworldComponentsLookup.PlayerDetectionMeter);
     }
 }
 
 public partial class OverworldEntity {
-    public PlayerDetectionStatus playerDetectionStatus { get { return (PlayerDetectionStatus)GetComponent(119); } }
-    public bool hasPlayerDetectionStatus { get { return HasComponent(119); } }
+    public PlayerDetectionStatus playerDetectionStatus { get { return (PlayerDetectionStatus)GetComponent(OverworldComponentsLookup.PlayerDetectionStatus); } }
+    public bool hasPlayerDetectionStatus { get { return HasComponent(OverworldComponentsLookup.PlayerDetectionStatus); } }
 
     /// <summary>
     /// Takes the nested DetectionState enum of PlayerDetectionStatus, so the status is stored as a
     /// single enum value rather than separate flags.
     /// </summary>
     public void AddPlayerDetectionStatus(PlayerDetectionStatus.DetectionState newState) {
-        var index = 119;
+        var index = OverworldComponentsLookup.PlayerDetectionStatus;
         var component = (PlayerDetectionStatus)CreateComponent(index, typeof(PlayerDetectionStatus));
         component.state = newState;
         AddComponent(index, component);
     }
 
     public void ReplacePlayerDetectionStatus(PlayerDetectionStatus.DetectionState newState) {
-        var index = 119;
+        var index = OverworldComponentsLookup.PlayerDetectionStatus;
         var component = (PlayerDetectionStatus)CreateComponent(index, typeof(PlayerDetectionStatus));
         component.state = newState;
         ReplaceComponent(index, component);
     }
 
     public void RemovePlayerDetectionStatus() {
-        RemoveComponent(119);
+        RemoveComponent(OverworldComponentsLookup.PlayerDetectionStatus);
     }
 }
 
 public partial class OverworldEntity {
     public bool isPlayerKnown {
-        get { return HasComponent(120); }
+        get { return HasComponent(OverworldComponentsLookup.PlayerKnown); }
         set {
             // The flag is represented purely by presence of the component at index 120. Reading it
             // is just a presence check, with no stored boolean.
             if (value != isPlayerKnown) {
-                var index = 120;
+                var index = OverworldComponentsLookup.PlayerKnown;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -217,12 +217,12 @@ public partial class OverworldEntity {
 
 public partial class OverworldEntity {
     public bool isPlayerRecognized {
-        get { return HasComponent(121); }
+        get { return HasComponent(OverworldComponentsLookup.PlayerRecognized); }
         set {
             // Same guarded add/remove as the other flags; the shared fallback instance is only
             // used when the pool for index 121 is empty.
             if (value != isPlayerRecognized) {
-                var index = 121;
+                var index = OverworldComponentsLookup.PlayerRecognized;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -237,11 +237,11 @@ public partial class OverworldEntity {
         }
     }
 
-    public PlayerSensorContactTimestamp playerSensorContactTimestamp { get { return (PlayerSensorContactTimestamp)GetComponent(122); } }
-    public bool hasPlayerSensorContactTimestamp { get { return HasComponent(122); } }
+    public PlayerSensorContactTimestamp playerSensorContactTimestamp { get { return (PlayerSensorContactTimestamp)GetComponent(OverworldComponentsLookup.PlayerSensorContactTimestamp); } }
+    public bool hasPlayerSensorContactTimestamp { get { return HasComponent(OverworldComponentsLookup.PlayerSensorContactTimestamp); } }
 
     public void AddPlayerSensorContactTimestamp(float newTimeStamp) {
-        var index = 122;
+        var index = OverworldComponentsLookup.PlayerSensorContactTimestamp;
         // The timestamp is stored as given. This accessor does no conversion or validation of the
         // float.
         var component = (PlayerSensorContactTimestamp)CreateComponent(index, typeof(PlayerSensorContactTimestamp));
@@ -250,21 +250,21 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePlayerSensorContactTimestamp(float newTimeStamp) {
-        var index = 122;
+        var index = OverworldComponentsLookup.PlayerSensorContactTimestamp;
         var component = (PlayerSensorContactTimestamp)CreateComponent(index, typeof(PlayerSensorContactTimestamp));
         component.timeStamp = newTimeStamp;
         ReplaceComponent(index, component);
     }
 
     public void RemovePlayerSensorContactTimestamp() {
-        RemoveComponent(122);
+        RemoveComponent(OverworldComponentsLookup.PlayerSensorContactTimestamp);
     }
 
-    public PlayerWeather playerWeather { get { return (PlayerWeather)GetComponent(123); } }
-    public bool hasPlayerWeather { get { return HasComponent(123); } }
+    public PlayerWeather playerWeather { get { return (PlayerWeather)GetComponent(OverworldComponentsLookup.PlayerWeather); } }
+    public bool hasPlayerWeather { get { return HasComponent(OverworldComponentsLookup.PlayerWeather); } }
 
     public void AddPlayerWeather(UnityEngine.Color newC) {
-        var index = 123;
+        var index = OverworldComponentsLookup.PlayerWeather;
         var component = (PlayerWeather)CreateComponent(index, typeof(PlayerWeather));
         // Color is a value type, so the component holds its own copy of the passed color.
         component.c = newC;
@@ -272,14 +272,14 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePlayerWeather(UnityEngine.Color newC) {
-        var index = 123;
+        var index = OverworldComponentsLookup.PlayerWeather;
         var component = (PlayerWeather)CreateComponent(index, typeof(PlayerWeather));
         component.c = newC;
         ReplaceComponent(index, component);
     }
 
     public void RemovePlayerWeather() {
-        RemoveComponent(123);
+        RemoveComponent(OverworldComponentsLookup.PlayerWeather);
     }
 }
 
@@ -289,11 +289,11 @@ public partial class OverworldEntity {
     /// the overworld-specific ones in the 111 to 140 range. Its slot number must still match this
     /// context's lookup.
     /// </summary>
-    public PhantomBrigade.Components.PositionComponent position { get { return (PhantomBrigade.Components.PositionComponent)GetComponent(14); } }
-    public bool hasPosition { get { return HasComponent(14); } }
+    public PhantomBrigade.Components.PositionComponent position { get { return (PhantomBrigade.Components.PositionComponent)GetComponent(OverworldComponentsLookup.Position); } }
+    public bool hasPosition { get { return HasComponent(OverworldComponentsLookup.Position); } }
 
     public void AddPosition(UnityEngine.Vector3 newV) {
-        var index = 14;
+        var index = OverworldComponentsLookup.Position;
         var component = (PhantomBrigade.Components.PositionComponent)CreateComponent(index, typeof(PhantomBrigade.Components.PositionComponent));
         // Vector3 is a value type, so later changes to the caller's vector do not affect the
         // stored position. Use ReplacePosition to move the entity.
@@ -302,23 +302,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePosition(UnityEngine.Vector3 newV) {
-        var index = 14;
+        var index = OverworldComponentsLookup.Position;
         var component = (PhantomBrigade.Components.PositionComponent)CreateComponent(index, typeof(PhantomBrigade.Components.PositionComponent));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemovePosition() {
-        RemoveComponent(14);
+        RemoveComponent(OverworldComponentsLookup.Position);
     }
 }
 
 public partial class OverworldEntity {
-    public PositionDetectedLast positionDetectedLast { get { return (PositionDetectedLast)GetComponent(124); } }
-    public bool hasPositionDetectedLast { get { return HasComponent(124); } }
+    public PositionDetectedLast positionDetectedLast { get { return (PositionDetectedLast)GetComponent(OverworldComponentsLookup.PositionDetectedLast); } }
+    public bool hasPositionDetectedLast { get { return HasComponent(OverworldComponentsLookup.PositionDetectedLast); } }
 
     public void AddPositionDetectedLast(UnityEngine.Vector3 newV) {
-        var index = 124;
+        var index = OverworldComponentsLookup.PositionDetectedLast;
         // Stored separately from the live position at index 14, so the two can hold different
         // vectors at the same time.
         var component = (PositionDetectedLast)CreateComponent(index, typeof(PositionDetectedLast));
@@ -327,23 +327,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePositionDetectedLast(UnityEngine.Vector3 newV) {
-        var index = 124;
+        var index = OverworldComponentsLookup.PositionDetectedLast;
         var component = (PositionDetectedLast)CreateComponent(index, typeof(PositionDetectedLast));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemovePositionDetectedLast() {
-        RemoveComponent(124);
+        RemoveComponent(OverworldComponentsLookup.PositionDetectedLast);
     }
 }
 
 public partial class OverworldEntity {
-    public PositionTarget positionTarget { get { return (PositionTarget)GetComponent(125); } }
-    public bool hasPositionTarget { get { return HasComponent(125); } }
+    public PositionTarget positionTarget { get { return (PositionTarget)GetComponent(OverworldComponentsLookup.PositionTarget); } }
+    public bool hasPositionTarget { get { return HasComponent(OverworldComponentsLookup.PositionTarget); } }
 
     public void AddPositionTarget(UnityEngine.Vector3 newV) {
-        var index = 125;
+        var index = OverworldComponentsLookup.PositionTarget;
         // Like the other vector slots, the target is copied by value into a newly created or
         // pooled component.
         var component = (PositionTarget)CreateComponent(index, typeof(PositionTarget));
@@ -352,24 +352,24 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePositionTarget(UnityEngine.Vector3 newV) {
-        var index = 125;
+        var index = OverworldComponentsLookup.PositionTarget;
         var component = (PositionTarget)CreateComponent(index, typeof(PositionTarget));
         component.v = newV;
         ReplaceComponent(index, component);
     }
 
     public void RemovePositionTarget() {
-        RemoveComponent(125);
+        RemoveComponent(OverworldComponentsLookup.PositionTarget);
     }
 }
 
 public partial class OverworldEntity {
     public bool isPositionUnchecked {
-        get { return HasComponent(126); }
+        get { return HasComponent(OverworldComponentsLookup.PositionUnchecked); }
         set {
             // Same guarded add/remove as the other flags, so repeated assignments do not throw.
             if (value != isPositionUnchecked) {
-                var index = 126;
+                var index = OverworldComponentsLookup.PositionUnchecked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -386,11 +386,11 @@ public partial class OverworldEntity {
 }
 
 public partial class OverworldEntity {
-    public PostCombatOverworldEntityID postCombatOverworldEntityID { get { return (PostCombatOverworldEntityID)GetComponent(127); } }
-    public bool hasPostCombatOverworldEntityID { get { return HasComponent(127); } }
+    public PostCombatOverworldEntityID postCombatOverworldEntityID { get { return (PostCombatOverworldEntityID)GetComponent(OverworldComponentsLookup.PostCombatOverworldEntityID); } }
+    public bool hasPostCombatOverworldEntityID { get { return HasComponent(OverworldComponentsLookup.PostCombatOverworldEntityID); } }
 
     public void AddPostCombatOverworldEntityID(int newCombatSiteEntityID) {
-        var index = 127;
+        var index = OverworldComponentsLookup.PostCombatOverworldEntityID;
         var component = (PostCombatOverworldEntityID)CreateComponent(index, typeof(PostCombatOverworldEntityID));
         // Only the one int field is assigned, and the field name keeps its capitalised form as
         // declared on the component.
@@ -399,23 +399,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePostCombatOverworldEntityID(int newCombatSiteEntityID) {
-        var index = 127;
+        var index = OverworldComponentsLookup.PostCombatOverworldEntityID;
         var component = (PostCombatOverworldEntityID)CreateComponent(index, typeof(PostCombatOverworldEntityID));
         component.CombatSiteEntityID = newCombatSiteEntityID;
         ReplaceComponent(index, component);
     }
 
     public void RemovePostCombatOverworldEntityID() {
-        RemoveComponent(127);
+        RemoveComponent(OverworldComponentsLookup.PostCombatOverworldEntityID);
     }
 }
 
 public partial class OverworldEntity {
-    public PreviousAIOrder previousAIOrder { get { return (PreviousAIOrder)GetComponent(128); } }
-    public bool hasPreviousAIOrder { get { return HasComponent(128); } }
+    public PreviousAIOrder previousAIOrder { get { return (PreviousAIOrder)GetComponent(OverworldComponentsLookup.PreviousAIOrder); } }
+    public bool hasPreviousAIOrder { get { return HasComponent(OverworldComponentsLookup.PreviousAIOrder); } }
 
     public void AddPreviousAIOrder(string newBehaviorKey) {
-        var index = 128;
+        var index = OverworldComponentsLookup.PreviousAIOrder;
         var component = (PreviousAIOrder)CreateComponent(index, typeof(PreviousAIOrder));
         // The string reference is stored as given. Null or empty keys are not rejected here.
         component.behaviorKey = newBehaviorKey;
@@ -423,23 +423,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplacePreviousAIOrder(string newBehaviorKey) {
-        var index = 128;
+        var index = OverworldComponentsLookup.PreviousAIOrder;
         var component = (PreviousAIOrder)CreateComponent(index, typeof(PreviousAIOrder));
         component.behaviorKey = newBehaviorKey;
         ReplaceComponent(index, component);
     }
 
     public void RemovePreviousAIOrder() {
-        RemoveComponent(128);
+        RemoveComponent(OverworldComponentsLookup.PreviousAIOrder);
     }
 }
 
 public partial class OverworldEntity {
     public bool isProducer {
-        get { return HasComponent(129); }
+        get { return HasComponent(OverworldComponentsLookup.Producer); }
         set {
             if (value != isProducer) {
-                var index = 129;
+                var index = OverworldComponentsLookup.Producer;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // Falls back to the shared instance only when no pooled marker exists for
@@ -459,10 +459,10 @@ public partial class OverworldEntity {
 
 public partial class OverworldEntity {
     public bool isProductionActive {
-        get { return HasComponent(130); }
+        get { return HasComponent(OverworldComponentsLookup.ProductionActive); }
         set {
             if (value != isProductionActive) {
-                var index = 130;
+                var index = OverworldComponentsLookup.ProductionActive;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // The flag at index 130 is independent of isProducer at index 129. Setting one
@@ -479,11 +479,11 @@ public partial class OverworldEntity {
         }
     }
 
-    public ProductionCountdown productionCountdown { get { return (ProductionCountdown)GetComponent(131); } }
-    public bool hasProductionCountdown { get { return HasComponent(131); } }
+    public ProductionCountdown productionCountdown { get { return (ProductionCountdown)GetComponent(OverworldComponentsLookup.ProductionCountdown); } }
+    public bool hasProductionCountdown { get { return HasComponent(OverworldComponentsLookup.ProductionCountdown); } }
 
     public void AddProductionCountdown(float newF) {
-        var index = 131;
+        var index = OverworldComponentsLookup.ProductionCountdown;
         var component = (ProductionCountdown)CreateComponent(index, typeof(ProductionCountdown));
         // The float is stored without clamping, so negative or zero countdown values are kept as
         // passed.
@@ -492,21 +492,21 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProductionCountdown(float newF) {
-        var index = 131;
+        var index = OverworldComponentsLookup.ProductionCountdown;
         var component = (ProductionCountdown)CreateComponent(index, typeof(ProductionCountdown));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProductionCountdown() {
-        RemoveComponent(131);
+        RemoveComponent(OverworldComponentsLookup.ProductionCountdown);
     }
 
-    public ProductionOutputStored productionOutputStored { get { return (ProductionOutputStored)GetComponent(132); } }
-    public bool hasProductionOutputStored { get { return HasComponent(132); } }
+    public ProductionOutputStored productionOutputStored { get { return (ProductionOutputStored)GetComponent(OverworldComponentsLookup.ProductionOutputStored); } }
+    public bool hasProductionOutputStored { get { return HasComponent(OverworldComponentsLookup.ProductionOutputStored); } }
 
     public void AddProductionOutputStored(int newI) {
-        var index = 132;
+        var index = OverworldComponentsLookup.ProductionOutputStored;
         var component = (ProductionOutputStored)CreateComponent(index, typeof(ProductionOutputStored));
         // The int is stored as passed. No range check is made here.
         component.i = newI;
@@ -514,23 +514,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProductionOutputStored(int newI) {
-        var index = 132;
+        var index = OverworldComponentsLookup.ProductionOutputStored;
         var component = (ProductionOutputStored)CreateComponent(index, typeof(ProductionOutputStored));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProductionOutputStored() {
-        RemoveComponent(132);
+        RemoveComponent(OverworldComponentsLookup.ProductionOutputStored);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceAtWar provinceAtWar { get { return (ProvinceAtWar)GetComponent(133); } }
-    public bool hasProvinceAtWar { get { return HasComponent(133); } }
+    public ProvinceAtWar provinceAtWar { get { return (ProvinceAtWar)GetComponent(OverworldComponentsLookup.ProvinceAtWar); } }
+    public bool hasProvinceAtWar { get { return HasComponent(OverworldComponentsLookup.ProvinceAtWar); } }
 
     public void AddProvinceAtWar(int newPersistentID) {
-        var index = 133;
+        var index = OverworldComponentsLookup.ProvinceAtWar;
         var component = (ProvinceAtWar)CreateComponent(index, typeof(ProvinceAtWar));
         // Holds only the persistent id, not a reference to the province entity.
         component.persistentID = newPersistentID;
@@ -538,23 +538,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceAtWar(int newPersistentID) {
-        var index = 133;
+        var index = OverworldComponentsLookup.ProvinceAtWar;
         var component = (ProvinceAtWar)CreateComponent(index, typeof(ProvinceAtWar));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceAtWar() {
-        RemoveComponent(133);
+        RemoveComponent(OverworldComponentsLookup.ProvinceAtWar);
     }
 }
 
 public partial class OverworldEntity {
     public bool isProvinceAtWarCandidate {
-        get { return HasComponent(134); }
+        get { return HasComponent(OverworldComponentsLookup.ProvinceAtWarCandidate); }
         set {
             if (value != isProvinceAtWarCandidate) {
-                var index = 134;
+                var index = OverworldComponentsLookup.ProvinceAtWarCandidate;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // Same pooled-or-shared marker pattern as the other flags.
@@ -570,11 +570,11 @@ public partial class OverworldEntity {
         }
     }
 
-    public ProvinceCurrent provinceCurrent { get { return (ProvinceCurrent)GetComponent(135); } }
-    public bool hasProvinceCurrent { get { return HasComponent(135); } }
+    public ProvinceCurrent provinceCurrent { get { return (ProvinceCurrent)GetComponent(OverworldComponentsLookup.ProvinceCurrent); } }
+    public bool hasProvinceCurrent { get { return HasComponent(OverworldComponentsLookup.ProvinceCurrent); } }
 
     public void AddProvinceCurrent(int newPersistentID) {
-        var index = 135;
+        var index = OverworldComponentsLookup.ProvinceCurrent;
         var component = (ProvinceCurrent)CreateComponent(index, typeof(ProvinceCurrent));
         // Stores the persistent id as an int, matching the id type used for index 133.
         component.persistentID = newPersistentID;
@@ -582,23 +582,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceCurrent(int newPersistentID) {
-        var index = 135;
+        var index = OverworldComponentsLookup.ProvinceCurrent;
         var component = (ProvinceCurrent)CreateComponent(index, typeof(ProvinceCurrent));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceCurrent() {
-        RemoveComponent(135);
+        RemoveComponent(OverworldComponentsLookup.ProvinceCurrent);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceDistances provinceDistances { get { return (ProvinceDistances)GetComponent(136); } }
-    public bool hasProvinceDistances { get { return HasComponent(136); } }
+    public ProvinceDistances provinceDistances { get { return (ProvinceDistances)GetComponent(OverworldComponentsLookup.ProvinceDistances); } }
+    public bool hasProvinceDistances { get { return HasComponent(OverworldComponentsLookup.ProvinceDistances); } }
 
     public void AddProvinceDistances(System.Collections.Generic.Dictionary<string, int> newDistanceDict) {
-        var index = 136;
+        var index = OverworldComponentsLookup.ProvinceDistances;
         var component = (ProvinceDistances)CreateComponent(index, typeof(ProvinceDistances));
         // The dictionary reference itself is stored, not a copy, so later changes made through the
         // caller's dictionary show up in the component. To make a change visible to reactive
@@ -608,7 +608,7 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceDistances(System.Collections.Generic.Dictionary<string, int> newDistanceDict) {
-        var index = 136;
+        var index = OverworldComponentsLookup.ProvinceDistances;
         var component = (ProvinceDistances)CreateComponent(index, typeof(ProvinceDistances));
         // Passing the same dictionary instance still produces a replace event, because a new
         // component wrapper is created each time.
@@ -617,16 +617,16 @@ public partial class OverworldEntity {
     }
 
     public void RemoveProvinceDistances() {
-        RemoveComponent(136);
+        RemoveComponent(OverworldComponentsLookup.ProvinceDistances);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceEscalation provinceEscalation { get { return (ProvinceEscalation)GetComponent(137); } }
-    public bool hasProvinceEscalation { get { return HasComponent(137); } }
+    public ProvinceEscalation provinceEscalation { get { return (ProvinceEscalation)GetComponent(OverworldComponentsLookup.ProvinceEscalation); } }
+    public bool hasProvinceEscalation { get { return HasComponent(OverworldComponentsLookup.ProvinceEscalation); } }
 
     public void AddProvinceEscalation(float newEscalation) {
-        var index = 137;
+        var index = OverworldComponentsLookup.ProvinceEscalation;
         var component = (ProvinceEscalation)CreateComponent(index, typeof(ProvinceEscalation));
         // The float escalation value is stored without clamping.
         component.escalation = newEscalation;
@@ -634,23 +634,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceEscalation(float newEscalation) {
-        var index = 137;
+        var index = OverworldComponentsLookup.ProvinceEscalation;
         var component = (ProvinceEscalation)CreateComponent(index, typeof(ProvinceEscalation));
         component.escalation = newEscalation;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceEscalation() {
-        RemoveComponent(137);
+        RemoveComponent(OverworldComponentsLookup.ProvinceEscalation);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceEscalationLevel provinceEscalationLevel { get { return (ProvinceEscalationLevel)GetComponent(138); } }
-    public bool hasProvinceEscalationLevel { get { return HasComponent(138); } }
+    public ProvinceEscalationLevel provinceEscalationLevel { get { return (ProvinceEscalationLevel)GetComponent(OverworldComponentsLookup.ProvinceEscalationLevel); } }
+    public bool hasProvinceEscalationLevel { get { return HasComponent(OverworldComponentsLookup.ProvinceEscalationLevel); } }
 
     public void AddProvinceEscalationLevel(int newLevel) {
-        var index = 138;
+        var index = OverworldComponentsLookup.ProvinceEscalationLevel;
         var component = (ProvinceEscalationLevel)CreateComponent(index, typeof(ProvinceEscalationLevel));
         // The int level at index 138 is separate from the float escalation at index 137. Neither
         // setter updates the other.
@@ -659,23 +659,23 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceEscalationLevel(int newLevel) {
-        var index = 138;
+        var index = OverworldComponentsLookup.ProvinceEscalationLevel;
         var component = (ProvinceEscalationLevel)CreateComponent(index, typeof(ProvinceEscalationLevel));
         component.level = newLevel;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceEscalationLevel() {
-        RemoveComponent(138);
+        RemoveComponent(OverworldComponentsLookup.ProvinceEscalationLevel);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceFactionApplicationRequest provinceFactionApplicationRequest { get { return (ProvinceFactionApplicationRequest)GetComponent(139); } }
-    public bool hasProvinceFactionApplicationRequest { get { return HasComponent(139); } }
+    public ProvinceFactionApplicationRequest provinceFactionApplicationRequest { get { return (ProvinceFactionApplicationRequest)GetComponent(OverworldComponentsLookup.ProvinceFactionApplicationRequest); } }
+    public bool hasProvinceFactionApplicationRequest { get { return HasComponent(OverworldComponentsLookup.ProvinceFactionApplicationRequest); } }
 
     public void AddProvinceFactionApplicationRequest(string newFaction, bool newComplete, bool newLog) {
-        var index = 139;
+        var index = OverworldComponentsLookup.ProvinceFactionApplicationRequest;
         var component = (ProvinceFactionApplicationRequest)CreateComponent(index, typeof(ProvinceFactionApplicationRequest));
         // All three fields are set on every add and replace, so a pooled instance never carries
         // over a previous faction or previous bool values.
@@ -686,7 +686,7 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceFactionApplicationRequest(string newFaction, bool newComplete, bool newLog) {
-        var index = 139;
+        var index = OverworldComponentsLookup.ProvinceFactionApplicationRequest;
         var component = (ProvinceFactionApplicationRequest)CreateComponent(index, typeof(ProvinceFactionApplicationRequest));
         component.faction = newFaction;
         component.complete = newComplete;
@@ -695,16 +695,16 @@ public partial class OverworldEntity {
     }
 
     public void RemoveProvinceFactionApplicationRequest() {
-        RemoveComponent(139);
+        RemoveComponent(OverworldComponentsLookup.ProvinceFactionApplicationRequest);
     }
 }
 
 public partial class OverworldEntity {
-    public ProvinceLevel provinceLevel { get { return (ProvinceLevel)GetComponent(140); } }
-    public bool hasProvinceLevel { get { return HasComponent(140); } }
+    public ProvinceLevel provinceLevel { get { return (ProvinceLevel)GetComponent(OverworldComponentsLookup.ProvinceLevel); } }
+    public bool hasProvinceLevel { get { return HasComponent(OverworldComponentsLookup.ProvinceLevel); } }
 
     public void AddProvinceLevel(int newLevel) {
-        var index = 140;
+        var index = OverworldComponentsLookup.ProvinceLevel;
         var component = (ProvinceLevel)CreateComponent(index, typeof(ProvinceLevel));
         // Index 140 is distinct from the escalation level at 138, even though both store an int
         // named level.
@@ -713,13 +713,13 @@ public partial class OverworldEntity {
     }
 
     public void ReplaceProvinceLevel(int newLevel) {
-        var index = 140;
+        var index = OverworldComponentsLookup.ProvinceLevel;
         var component = (ProvinceLevel)CreateComponent(index, typeof(ProvinceLevel));
         component.level = newLevel;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceLevel() {
-        RemoveComponent(140);
+        RemoveComponent(OverworldComponentsLookup.ProvinceLevel);
     }
 }

@@ -12,7 +12,7 @@ using Entitas.CodeGeneration.Attributes;
 public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAssetKeyEntity, IAssetLinkEntity, IContextLinkPersistentEntity, IDestroyedEntity, IFacingEntity, IHiddenEntity, IIdEntity, INameInternalEntity, IPositionEntity, IRotationEntity, IScaleEntity, ITransformLinkEntity {
 
     public void AddStateMachineMessages(System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesToAdd, System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesInstant, System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesTimed) {
-        var index = 169;
+        var index = OverworldComponentsLookup.StateMachineMessages;
         var component = (PhantomBrigade.Overworld.Components.StateMachineMessages)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.StateMachineMessages));
         component.messagesToAdd = newMessagesToAdd;
         component.messagesInstant = newMessagesInstant;
@@ -21,7 +21,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceStateMachineMessages(System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesToAdd, System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesInstant, System.Collections.Generic.List<PhantomBrigade.Overworld.Components.StateMachineMessages.MessageInfo> newMessagesTimed) {
-        var index = 169;
+        var index = OverworldComponentsLookup.StateMachineMessages;
         var component = (PhantomBrigade.Overworld.Components.StateMachineMessages)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.StateMachineMessages));
         component.messagesToAdd = newMessagesToAdd;
         component.messagesInstant = newMessagesInstant;
@@ -30,37 +30,37 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveStateMachineMessages() {
-        RemoveComponent(169);
+        RemoveComponent(OverworldComponentsLookup.StateMachineMessages);
     }
 
-    public PhantomBrigade.Overworld.Components.TargetedBy targetedBy { get { return (PhantomBrigade.Overworld.Components.TargetedBy)GetComponent(170); } }
-    public bool hasTargetedBy { get { return HasComponent(170); } }
+    public PhantomBrigade.Overworld.Components.TargetedBy targetedBy { get { return (PhantomBrigade.Overworld.Components.TargetedBy)GetComponent(OverworldComponentsLookup.TargetedBy); } }
+    public bool hasTargetedBy { get { return HasComponent(OverworldComponentsLookup.TargetedBy); } }
 
     public void AddTargetedBy(System.Collections.Generic.List<int> newId) {
-        var index = 170;
+        var index = OverworldComponentsLookup.TargetedBy;
         var component = (PhantomBrigade.Overworld.Components.TargetedBy)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TargetedBy));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceTargetedBy(System.Collections.Generic.List<int> newId) {
-        var index = 170;
+        var index = OverworldComponentsLookup.TargetedBy;
         var component = (PhantomBrigade.Overworld.Components.TargetedBy)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TargetedBy));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTargetedBy() {
-        RemoveComponent(170);
+        RemoveComponent(OverworldComponentsLookup.TargetedBy);
     }
 
     static readonly PhantomBrigade.Overworld.Components.TargetingAttemptRequest targetingAttemptRequestComponent = new PhantomBrigade.Overworld.Components.TargetingAttemptRequest();
 
     public bool isTargetingAttemptRequest {
-        get { return HasComponent(171); }
+        get { return HasComponent(OverworldComponentsLookup.TargetingAttemptRequest); }
         set {
             if (value != isTargetingAttemptRequest) {
-                var index = 171;
+                var index = OverworldComponentsLookup.TargetingAttemptRequest;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -75,34 +75,34 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.TimeOfDay timeOfDay { get { return (PhantomBrigade.Overworld.Components.TimeOfDay)GetComponent(172); } }
-    public bool hasTimeOfDay { get { return HasComponent(172); } }
+    public PhantomBrigade.Overworld.Components.TimeOfDay timeOfDay { get { return (PhantomBrigade.Overworld.Components.TimeOfDay)GetComponent(OverworldComponentsLookup.TimeOfDay); } }
+    public bool hasTimeOfDay { get { return HasComponent(OverworldComponentsLookup.TimeOfDay); } }
 
     public void AddTimeOfDay(float newF) {
-        var index = 172;
+        var index = OverworldComponentsLookup.TimeOfDay;
         var component = (PhantomBrigade.Overworld.Components.TimeOfDay)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfDay));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceTimeOfDay(float newF) {
-        var index = 172;
+        var index = OverworldComponentsLookup.TimeOfDay;
         var component = (PhantomBrigade.Overworld.Components.TimeOfDay)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfDay));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTimeOfDay() {
-        RemoveComponent(172);
+        RemoveComponent(OverworldComponentsLookup.TimeOfDay);
     }
 
     static readonly PhantomBrigade.Overworld.Components.TimeOfDayNight timeOfDayNightComponent = new PhantomBrigade.Overworld.Components.TimeOfDayNight();
 
     public bool isTimeOfDayNight {
-        get { return HasComponent(173); }
+        get { return HasComponent(OverworldComponentsLookup.TimeOfDayNight); }
         set {
             if (value != isTimeOfDayNight) {
-                var index = 173;
+                var index = OverworldComponentsLookup.TimeOfDayNight;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -117,55 +117,55 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast timeOfDayRenderedLast { get { return (PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast)GetComponent(174); } }
-    public bool hasTimeOfDayRenderedLast { get { return HasComponent(174); } }
+    public PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast timeOfDayRenderedLast { get { return (PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast)GetComponent(OverworldComponentsLookup.TimeOfDayRenderedLast); } }
+    public bool hasTimeOfDayRenderedLast { get { return HasComponent(OverworldComponentsLookup.TimeOfDayRenderedLast); } }
 
     public void AddTimeOfDayRenderedLast(float newF) {
-        var index = 174;
+        var index = OverworldComponentsLookup.TimeOfDayRenderedLast;
         var component = (PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceTimeOfDayRenderedLast(float newF) {
-        var index = 174;
+        var index = OverworldComponentsLookup.TimeOfDayRenderedLast;
         var component = (PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfDayRenderedLast));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTimeOfDayRenderedLast() {
-        RemoveComponent(174);
+        RemoveComponent(OverworldComponentsLookup.TimeOfDayRenderedLast);
     }
 
-    public PhantomBrigade.Overworld.Components.TimeOfLastUpkeep timeOfLastUpkeep { get { return (PhantomBrigade.Overworld.Components.TimeOfLastUpkeep)GetComponent(175); } }
-    public bool hasTimeOfLastUpkeep { get { return HasComponent(175); } }
+    public PhantomBrigade.Overworld.Components.TimeOfLastUpkeep timeOfLastUpkeep { get { return (PhantomBrigade.Overworld.Components.TimeOfLastUpkeep)GetComponent(OverworldComponentsLookup.TimeOfLastUpkeep); } }
+    public bool hasTimeOfLastUpkeep { get { return HasComponent(OverworldComponentsLookup.TimeOfLastUpkeep); } }
 
     public void AddTimeOfLastUpkeep(float newF) {
-        var index = 175;
+        var index = OverworldComponentsLookup.TimeOfLastUpkeep;
         var component = (PhantomBrigade.Overworld.Components.TimeOfLastUpkeep)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfLastUpkeep));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceTimeOfLastUpkeep(float newF) {
-        var index = 175;
+        var index = OverworldComponentsLookup.TimeOfLastUpkeep;
         var component = (PhantomBrigade.Overworld.Components.TimeOfLastUpkeep)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TimeOfLastUpkeep));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTimeOfLastUpkeep() {
-        RemoveComponent(175);
+        RemoveComponent(OverworldComponentsLookup.TimeOfLastUpkeep);
     }
 
     static readonly PhantomBrigade.Overworld.Components.Trackable trackableComponent = new PhantomBrigade.Overworld.Components.Trackable();
 
     public bool isTrackable {
-        get { return HasComponent(176); }
+        get { return HasComponent(OverworldComponentsLookup.Trackable); }
         set {
             if (value != isTrackable) {
-                var index = 176;
+                var index = OverworldComponentsLookup.Trackable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -180,34 +180,34 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Components.TransformLink transformLink { get { return (PhantomBrigade.Components.TransformLink)GetComponent(17); } }
-    public bool hasTransformLink { get { return HasComponent(17); } }
+    public PhantomBrigade.Components.TransformLink transformLink { get { return (PhantomBrigade.Components.TransformLink)GetComponent(OverworldComponentsLookup.TransformLink); } }
+    public bool hasTransformLink { get { return HasComponent(OverworldComponentsLookup.TransformLink); } }
 
     public void AddTransformLink(UnityEngine.Transform newT) {
-        var index = 17;
+        var index = OverworldComponentsLookup.TransformLink;
         var component = (PhantomBrigade.Components.TransformLink)CreateComponent(index, typeof(PhantomBrigade.Components.TransformLink));
         component.t = newT;
         AddComponent(index, component);
     }
 
     public void ReplaceTransformLink(UnityEngine.Transform newT) {
-        var index = 17;
+        var index = OverworldComponentsLookup.TransformLink;
         var component = (PhantomBrigade.Components.TransformLink)CreateComponent(index, typeof(PhantomBrigade.Components.TransformLink));
         component.t = newT;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTransformLink() {
-        RemoveComponent(17);
+        RemoveComponent(OverworldComponentsLookup.TransformLink);
     }
 
     static readonly PhantomBrigade.Overworld.Components.TriggerEnter triggerEnterComponent = new PhantomBrigade.Overworld.Components.TriggerEnter();
 
     public bool TriggerEnter {
-        get { return HasComponent(177); }
+        get { return HasComponent(OverworldComponentsLookup.TriggerEnter); }
         set {
             if (value != TriggerEnter) {
-                var index = 177;
+                var index = OverworldComponentsLookup.TriggerEnter;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -222,55 +222,55 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.TriggerEventOtherEntity triggerEventOtherEntity { get { return (PhantomBrigade.Overworld.Components.TriggerEventOtherEntity)GetComponent(178); } }
-    public bool hasTriggerEventOtherEntity { get { return HasComponent(178); } }
+    public PhantomBrigade.Overworld.Components.TriggerEventOtherEntity triggerEventOtherEntity { get { return (PhantomBrigade.Overworld.Components.TriggerEventOtherEntity)GetComponent(OverworldComponentsLookup.TriggerEventOtherEntity); } }
+    public bool hasTriggerEventOtherEntity { get { return HasComponent(OverworldComponentsLookup.TriggerEventOtherEntity); } }
 
     public void AddTriggerEventOtherEntity(int newId) {
-        var index = 178;
+        var index = OverworldComponentsLookup.TriggerEventOtherEntity;
         var component = (PhantomBrigade.Overworld.Components.TriggerEventOtherEntity)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TriggerEventOtherEntity));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceTriggerEventOtherEntity(int newId) {
-        var index = 178;
+        var index = OverworldComponentsLookup.TriggerEventOtherEntity;
         var component = (PhantomBrigade.Overworld.Components.TriggerEventOtherEntity)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TriggerEventOtherEntity));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTriggerEventOtherEntity() {
-        RemoveComponent(178);
+        RemoveComponent(OverworldComponentsLookup.TriggerEventOtherEntity);
     }
 
-    public PhantomBrigade.Overworld.Components.TriggerEventParentEntity triggerEventParentEntity { get { return (PhantomBrigade.Overworld.Components.TriggerEventParentEntity)GetComponent(179); } }
-    public bool hasTriggerEventParentEntity { get { return HasComponent(179); } }
+    public PhantomBrigade.Overworld.Components.TriggerEventParentEntity triggerEventParentEntity { get { return (PhantomBrigade.Overworld.Components.TriggerEventParentEntity)GetComponent(OverworldComponentsLookup.TriggerEventParentEntity); } }
+    public bool hasTriggerEventParentEntity { get { return HasComponent(OverworldComponentsLookup.TriggerEventParentEntity); } }
 
     public void AddTriggerEventParentEntity(int newId) {
-        var index = 179;
+        var index = OverworldComponentsLookup.TriggerEventParentEntity;
         var component = (PhantomBrigade.Overworld.Components.TriggerEventParentEntity)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TriggerEventParentEntity));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceTriggerEventParentEntity(int newId) {
-        var index = 179;
+        var index = OverworldComponentsLookup.TriggerEventParentEntity;
         var component = (PhantomBrigade.Overworld.Components.TriggerEventParentEntity)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.TriggerEventParentEntity));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTriggerEventParentEntity() {
-        RemoveComponent(179);
+        RemoveComponent(OverworldComponentsLookup.TriggerEventParentEntity);
     }
 
     static readonly PhantomBrigade.Overworld.Components.TriggerExit triggerExitComponent = new PhantomBrigade.Overworld.Components.TriggerExit();
 
     public bool TriggerExit {
-        get { return HasComponent(180); }
+        get { return HasComponent(OverworldComponentsLookup.TriggerExit); }
         set {
             if (value != TriggerExit) {
-                var index = 180;
+                var index = OverworldComponentsLookup.TriggerExit;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -285,34 +285,34 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.WarBaseSpawningTimer warBaseSpawningTimer { get { return (PhantomBrigade.Overworld.Components.WarBaseSpawningTimer)GetComponent(181); } }
-    public bool hasWarBaseSpawningTimer { get { return HasComponent(181); } }
+    public PhantomBrigade.Overworld.Components.WarBaseSpawningTimer warBaseSpawningTimer { get { return (PhantomBrigade.Overworld.Components.WarBaseSpawningTimer)GetComponent(OverworldComponentsLookup.WarBaseSpawningTimer); } }
+    public bool hasWarBaseSpawningTimer { get { return HasComponent(OverworldComponentsLookup.WarBaseSpawningTimer); } }
 
     public void AddWarBaseSpawningTimer(float newTimerLeft) {
-        var index = 181;
+        var index = OverworldComponentsLookup.WarBaseSpawningTimer;
         var component = (PhantomBrigade.Overworld.Components.WarBaseSpawningTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarBaseSpawningTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplaceWarBaseSpawningTimer(float newTimerLeft) {
-        var index = 181;
+        var index = OverworldComponentsLookup.WarBaseSpawningTimer;
         var component = (PhantomBrigade.Overworld.Components.WarBaseSpawningTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarBaseSpawningTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWarBaseSpawningTimer() {
-        RemoveComponent(181);
+        RemoveComponent(OverworldComponentsLookup.WarBaseSpawningTimer);
     }
 
     static readonly PhantomBrigade.Overworld.Components.WarObjective warObjectiveComponent = new PhantomBrigade.Overworld.Components.WarObjective();
 
     public bool isWarObjective {
-        get { return HasComponent(182); }
+        get { return HasComponent(OverworldComponentsLookup.WarObjective); }
         set {
             if (value != isWarObjective) {
-                var index = 182;
+                var index = OverworldComponentsLookup.WarObjective;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -330,10 +330,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     static readonly PhantomBrigade.Overworld.Components.WarObjectiveDecisive warObjectiveDecisiveComponent = new PhantomBrigade.Overworld.Components.WarObjectiveDecisive();
 
     public bool isWarObjectiveDecisive {
-        get { return HasComponent(183); }
+        get { return HasComponent(OverworldComponentsLookup.WarObjectiveDecisive); }
         set {
             if (value != isWarObjectiveDecisive) {
-                var index = 183;
+                var index = OverworldComponentsLookup.WarObjectiveDecisive;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0
@@ -348,32 +348,32 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.WarObjectiveTimer warObjectiveTimer { get { return (PhantomBrigade.Overworld.Components.WarObjectiveTimer)GetComponent(184); } }
-    public bool hasWarObjectiveTimer { get { return HasComponent(184); } }
+    public PhantomBrigade.Overworld.Components.WarObjectiveTimer warObjectiveTimer { get { return (PhantomBrigade.Overworld.Components.WarObjectiveTimer)GetComponent(OverworldComponentsLookup.WarObjectiveTimer); } }
+    public bool hasWarObjectiveTimer { get { return HasComponent(OverworldComponentsLookup.WarObjectiveTimer); } }
 
     public void AddWarObjectiveTimer(float newTimerLeft) {
-        var index = 184;
+        var index = OverworldComponentsLookup.WarObjectiveTimer;
         var component = (PhantomBrigade.Overworld.Components.WarObjectiveTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarObjectiveTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplaceWarObjectiveTimer(float newTimerLeft) {
-        var index = 184;
+        var index = OverworldComponentsLookup.WarObjectiveTimer;
         var component = (PhantomBrigade.Overworld.Components.WarObjectiveTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarObjectiveTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWarObjectiveTimer() {
-        RemoveComponent(184);
+        RemoveComponent(OverworldComponentsLookup.WarObjectiveTimer);
     }
 
-    public PhantomBrigade.Overworld.Components.WarScores warScores { get { return (PhantomBrigade.Overworld.Components.WarScores)GetComponent(185); } }
-    public bool hasWarScores { get { return HasComponent(185); } }
+    public PhantomBrigade.Overworld.Components.WarScores warScores { get { return (PhantomBrigade.Overworld.Components.WarScores)GetComponent(OverworldComponentsLookup.WarScores); } }
+    public bool hasWarScores { get { return HasComponent(OverworldComponentsLookup.WarScores); } }
 
     public void AddWarScores(float newPlayerWarScore, float newEnemyWarScore) {
-        var index = 185;
+        var index = OverworldComponentsLookup.WarScores;
         var component = (PhantomBrigade.Overworld.Components.WarScores)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarScores));
         component.playerWarScore = newPlayerWarScore;
         component.enemyWarScore = newEnemyWarScore;
@@ -381,7 +381,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceWarScores(float newPlayerWarScore, float newEnemyWarScore) {
-        var index = 185;
+        var index = OverworldComponentsLookup.WarScores;
         var component = (PhantomBrigade.Overworld.Components.WarScores)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.WarScores));
         component.playerWarScore = newPlayerWarScore;
         component.enemyWarScore = newEnemyWarScore;
@@ -389,7 +389,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveWarScores() {
-        RemoveComponent(185);
+        RemoveComponent(OverworldComponentsLookup.WarScores);
     }
 
     static readonly PhantomBrigade.Overworld.Components.AIAgent aIAgentComponent = new PhantomBrigade.Overworld.Components.AIAgent();

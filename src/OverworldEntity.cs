@@ -13,13 +13,13 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// whether slot 29 is filled.
     /// </summary>
     public bool isAIAgent {
-        get { return HasComponent(29); }
+        get { return HasComponent(OverworldComponentsLookup.AIAgent); }
         set {
             // This guard is what makes setting the flag twice harmless. Entitas throws when adding
             // to an occupied slot or removing from an empty one, so assigning the current value
             // must do nothing.
             if (value != isAIAgent) {
-                var index = 29;
+                var index = OverworldComponentsLookup.AIAgent;
                 if (value) {
                     // A pooled instance is reused when one is waiting. Otherwise the shared
                     // aIAgentComponent instance is used. A flag has no fields, so reusing either
@@ -45,11 +45,11 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// Index 30 must match the slot used by the has, add, replace and remove members below. Reading
     /// while the component is absent is not guarded here, so check hasAIAgentTestPosition first.
     /// </summary>
-    public PhantomBrigade.Overworld.Components.AIAgentTestPosition aIAgentTestPosition { get { return (PhantomBrigade.Overworld.Components.AIAgentTestPosition)GetComponent(30); } }
-    public bool hasAIAgentTestPosition { get { return HasComponent(30); } }
+    public PhantomBrigade.Overworld.Components.AIAgentTestPosition aIAgentTestPosition { get { return (PhantomBrigade.Overworld.Components.AIAgentTestPosition)GetComponent(OverworldComponentsLookup.AIAgentTestPosition); } }
+    public bool hasAIAgentTestPosition { get { return HasComponent(OverworldComponentsLookup.AIAgentTestPosition); } }
 
     public void AddAIAgentTestPosition(UnityEngine.Vector3 newV) {
-        var index = 30;
+        var index = OverworldComponentsLookup.AIAgentTestPosition;
         // CreateComponent may hand back a pooled instance that still holds values from its last
         // use. Every field must therefore be assigned before the component is added.
         var component = (PhantomBrigade.Overworld.Components.AIAgentTestPosition)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIAgentTestPosition));
@@ -64,7 +64,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// know whether the component is present.
     /// </summary>
     public void ReplaceAIAgentTestPosition(UnityEngine.Vector3 newV) {
-        var index = 30;
+        var index = OverworldComponentsLookup.AIAgentTestPosition;
         var component = (PhantomBrigade.Overworld.Components.AIAgentTestPosition)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIAgentTestPosition));
         component.v = newV;
         ReplaceComponent(index, component);
@@ -73,14 +73,14 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     public void RemoveAIAgentTestPosition() {
         // The slot should be filled before this is called. Entitas throws when asked to remove a
         // component the entity does not have.
-        RemoveComponent(30);
+        RemoveComponent(OverworldComponentsLookup.AIAgentTestPosition);
     }
 
-    public PhantomBrigade.Overworld.Components.AICommanderNotification aICommanderNotification { get { return (PhantomBrigade.Overworld.Components.AICommanderNotification)GetComponent(31); } }
-    public bool hasAICommanderNotification { get { return HasComponent(31); } }
+    public PhantomBrigade.Overworld.Components.AICommanderNotification aICommanderNotification { get { return (PhantomBrigade.Overworld.Components.AICommanderNotification)GetComponent(OverworldComponentsLookup.AICommanderNotification); } }
+    public bool hasAICommanderNotification { get { return HasComponent(OverworldComponentsLookup.AICommanderNotification); } }
 
     public void AddAICommanderNotification(string newMessage) {
-        var index = 31;
+        var index = OverworldComponentsLookup.AICommanderNotification;
         // The message string is stored as given. A null or empty message is not rejected here.
         var component = (PhantomBrigade.Overworld.Components.AICommanderNotification)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AICommanderNotification));
         component.message = newMessage;
@@ -88,21 +88,21 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAICommanderNotification(string newMessage) {
-        var index = 31;
+        var index = OverworldComponentsLookup.AICommanderNotification;
         var component = (PhantomBrigade.Overworld.Components.AICommanderNotification)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AICommanderNotification));
         component.message = newMessage;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAICommanderNotification() {
-        RemoveComponent(31);
+        RemoveComponent(OverworldComponentsLookup.AICommanderNotification);
     }
 
-    public PhantomBrigade.Overworld.Components.AIIntelSource aIIntelSource { get { return (PhantomBrigade.Overworld.Components.AIIntelSource)GetComponent(33); } }
-    public bool hasAIIntelSource { get { return HasComponent(33); } }
+    public PhantomBrigade.Overworld.Components.AIIntelSource aIIntelSource { get { return (PhantomBrigade.Overworld.Components.AIIntelSource)GetComponent(OverworldComponentsLookup.AIIntelSource); } }
+    public bool hasAIIntelSource { get { return HasComponent(OverworldComponentsLookup.AIIntelSource); } }
 
     public void AddAIIntelSource(int newOverworldID) {
-        var index = 33;
+        var index = OverworldComponentsLookup.AIIntelSource;
         // Only the integer ID is stored, not a reference to the other entity. The ID can therefore
         // outlive the entity it names, and readers must cope with a lookup that finds nothing.
         var component = (PhantomBrigade.Overworld.Components.AIIntelSource)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIIntelSource));
@@ -111,71 +111,71 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAIIntelSource(int newOverworldID) {
-        var index = 33;
+        var index = OverworldComponentsLookup.AIIntelSource;
         var component = (PhantomBrigade.Overworld.Components.AIIntelSource)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIIntelSource));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAIIntelSource() {
-        RemoveComponent(33);
+        RemoveComponent(OverworldComponentsLookup.AIIntelSource);
     }
 
-    public PhantomBrigade.Overworld.Components.AIIntelTarget aIIntelTarget { get { return (PhantomBrigade.Overworld.Components.AIIntelTarget)GetComponent(34); } }
-    public bool hasAIIntelTarget { get { return HasComponent(34); } }
+    public PhantomBrigade.Overworld.Components.AIIntelTarget aIIntelTarget { get { return (PhantomBrigade.Overworld.Components.AIIntelTarget)GetComponent(OverworldComponentsLookup.AIIntelTarget); } }
+    public bool hasAIIntelTarget { get { return HasComponent(OverworldComponentsLookup.AIIntelTarget); } }
 
     /// <summary>
     /// Source and target use separate slots, 33 and 34. The two can be present, replaced and
     /// removed independently of each other.
     /// </summary>
     public void AddAIIntelTarget(int newOverworldID) {
-        var index = 34;
+        var index = OverworldComponentsLookup.AIIntelTarget;
         var component = (PhantomBrigade.Overworld.Components.AIIntelTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIIntelTarget));
         component.overworldID = newOverworldID;
         AddComponent(index, component);
     }
 
     public void ReplaceAIIntelTarget(int newOverworldID) {
-        var index = 34;
+        var index = OverworldComponentsLookup.AIIntelTarget;
         var component = (PhantomBrigade.Overworld.Components.AIIntelTarget)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AIIntelTarget));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAIIntelTarget() {
-        RemoveComponent(34);
+        RemoveComponent(OverworldComponentsLookup.AIIntelTarget);
     }
 
-    public PhantomBrigade.Overworld.Components.AITargetable aITargetable { get { return (PhantomBrigade.Overworld.Components.AITargetable)GetComponent(35); } }
-    public bool hasAITargetable { get { return HasComponent(35); } }
+    public PhantomBrigade.Overworld.Components.AITargetable aITargetable { get { return (PhantomBrigade.Overworld.Components.AITargetable)GetComponent(OverworldComponentsLookup.AITargetable); } }
+    public bool hasAITargetable { get { return HasComponent(OverworldComponentsLookup.AITargetable); } }
 
     public void AddAITargetable(int newPriority) {
-        var index = 35;
+        var index = OverworldComponentsLookup.AITargetable;
         var component = (PhantomBrigade.Overworld.Components.AITargetable)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AITargetable));
         component.priority = newPriority;
         AddComponent(index, component);
     }
 
     public void ReplaceAITargetable(int newPriority) {
-        var index = 35;
+        var index = OverworldComponentsLookup.AITargetable;
         var component = (PhantomBrigade.Overworld.Components.AITargetable)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AITargetable));
         component.priority = newPriority;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAITargetable() {
-        RemoveComponent(35);
+        RemoveComponent(OverworldComponentsLookup.AITargetable);
     }
 
-    public PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier aITargetableVisibilityMultiplier { get { return (PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier)GetComponent(36); } }
-    public bool hasAITargetableVisibilityMultiplier { get { return HasComponent(36); } }
+    public PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier aITargetableVisibilityMultiplier { get { return (PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier)GetComponent(OverworldComponentsLookup.AITargetableVisibilityMultiplier); } }
+    public bool hasAITargetableVisibilityMultiplier { get { return HasComponent(OverworldComponentsLookup.AITargetableVisibilityMultiplier); } }
 
     /// <summary>
     /// Both values are written on every add and replace. A later change to one of them still has to
     /// pass the other one along, or the pooled instance keeps whatever value it had before.
     /// </summary>
     public void AddAITargetableVisibilityMultiplier(float newCurrent, float newTarget) {
-        var index = 36;
+        var index = OverworldComponentsLookup.AITargetableVisibilityMultiplier;
         var component = (PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier));
         component.current = newCurrent;
         component.target = newTarget;
@@ -183,7 +183,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAITargetableVisibilityMultiplier(float newCurrent, float newTarget) {
-        var index = 36;
+        var index = OverworldComponentsLookup.AITargetableVisibilityMultiplier;
         var component = (PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AITargetableVisibilityMultiplier));
         component.current = newCurrent;
         component.target = newTarget;
@@ -191,18 +191,18 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveAITargetableVisibilityMultiplier() {
-        RemoveComponent(36);
+        RemoveComponent(OverworldComponentsLookup.AITargetableVisibilityMultiplier);
     }
 
-    public PhantomBrigade.Overworld.Components.AbilityRainSensorTime abilityRainSensorTime { get { return (PhantomBrigade.Overworld.Components.AbilityRainSensorTime)GetComponent(22); } }
-    public bool hasAbilityRainSensorTime { get { return HasComponent(22); } }
+    public PhantomBrigade.Overworld.Components.AbilityRainSensorTime abilityRainSensorTime { get { return (PhantomBrigade.Overworld.Components.AbilityRainSensorTime)GetComponent(OverworldComponentsLookup.AbilityRainSensorTime); } }
+    public bool hasAbilityRainSensorTime { get { return HasComponent(OverworldComponentsLookup.AbilityRainSensorTime); } }
 
     /// <summary>
     /// Start time and duration are written together as one pair. Neither value is checked, so a
     /// zero or negative duration is stored exactly as given.
     /// </summary>
     public void AddAbilityRainSensorTime(float newStartTime, float newDuration) {
-        var index = 22;
+        var index = OverworldComponentsLookup.AbilityRainSensorTime;
         var component = (PhantomBrigade.Overworld.Components.AbilityRainSensorTime)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AbilityRainSensorTime));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -210,7 +210,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAbilityRainSensorTime(float newStartTime, float newDuration) {
-        var index = 22;
+        var index = OverworldComponentsLookup.AbilityRainSensorTime;
         var component = (PhantomBrigade.Overworld.Components.AbilityRainSensorTime)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AbilityRainSensorTime));
         component.startTime = newStartTime;
         component.duration = newDuration;
@@ -218,60 +218,60 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveAbilityRainSensorTime() {
-        RemoveComponent(22);
+        RemoveComponent(OverworldComponentsLookup.AbilityRainSensorTime);
     }
 
-    public PhantomBrigade.Overworld.Components.ActiveMovementMode activeMovementMode { get { return (PhantomBrigade.Overworld.Components.ActiveMovementMode)GetComponent(23); } }
-    public bool hasActiveMovementMode { get { return HasComponent(23); } }
+    public PhantomBrigade.Overworld.Components.ActiveMovementMode activeMovementMode { get { return (PhantomBrigade.Overworld.Components.ActiveMovementMode)GetComponent(OverworldComponentsLookup.ActiveMovementMode); } }
+    public bool hasActiveMovementMode { get { return HasComponent(OverworldComponentsLookup.ActiveMovementMode); } }
 
     public void AddActiveMovementMode(string newKey) {
-        var index = 23;
+        var index = OverworldComponentsLookup.ActiveMovementMode;
         var component = (PhantomBrigade.Overworld.Components.ActiveMovementMode)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.ActiveMovementMode));
         component.key = newKey;
         AddComponent(index, component);
     }
 
     public void ReplaceActiveMovementMode(string newKey) {
-        var index = 23;
+        var index = OverworldComponentsLookup.ActiveMovementMode;
         var component = (PhantomBrigade.Overworld.Components.ActiveMovementMode)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.ActiveMovementMode));
         component.key = newKey;
         ReplaceComponent(index, component);
     }
 
     public void RemoveActiveMovementMode() {
-        RemoveComponent(23);
+        RemoveComponent(OverworldComponentsLookup.ActiveMovementMode);
     }
 
-    public PhantomBrigade.Overworld.Components.AgentAIState agentAIState { get { return (PhantomBrigade.Overworld.Components.AgentAIState)GetComponent(24); } }
-    public bool hasAgentAIState { get { return HasComponent(24); } }
+    public PhantomBrigade.Overworld.Components.AgentAIState agentAIState { get { return (PhantomBrigade.Overworld.Components.AgentAIState)GetComponent(OverworldComponentsLookup.AgentAIState); } }
+    public bool hasAgentAIState { get { return HasComponent(OverworldComponentsLookup.AgentAIState); } }
 
     /// <summary>
     /// The state description is assigned straight into the component. It is not checked here for
     /// null.
     /// </summary>
     public void AddAgentAIState(PhantomBrigade.Overworld.Components.AgentAIState.StateDescription newState) {
-        var index = 24;
+        var index = OverworldComponentsLookup.AgentAIState;
         var component = (PhantomBrigade.Overworld.Components.AgentAIState)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentAIState));
         component.state = newState;
         AddComponent(index, component);
     }
 
     public void ReplaceAgentAIState(PhantomBrigade.Overworld.Components.AgentAIState.StateDescription newState) {
-        var index = 24;
+        var index = OverworldComponentsLookup.AgentAIState;
         var component = (PhantomBrigade.Overworld.Components.AgentAIState)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentAIState));
         component.state = newState;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAgentAIState() {
-        RemoveComponent(24);
+        RemoveComponent(OverworldComponentsLookup.AgentAIState);
     }
 
-    public PhantomBrigade.Overworld.Components.AgentBehavior agentBehavior { get { return (PhantomBrigade.Overworld.Components.AgentBehavior)GetComponent(25); } }
-    public bool hasAgentBehavior { get { return HasComponent(25); } }
+    public PhantomBrigade.Overworld.Components.AgentBehavior agentBehavior { get { return (PhantomBrigade.Overworld.Components.AgentBehavior)GetComponent(OverworldComponentsLookup.AgentBehavior); } }
+    public bool hasAgentBehavior { get { return HasComponent(OverworldComponentsLookup.AgentBehavior); } }
 
     public void AddAgentBehavior(PhantomBrigade.AIOverworld.BT.BehaviorTree newTree) {
-        var index = 25;
+        var index = OverworldComponentsLookup.AgentBehavior;
         var component = (PhantomBrigade.Overworld.Components.AgentBehavior)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentBehavior));
         // The behaviour tree reference is stored as is, so two entities given the same tree object
         // will share it.
@@ -280,18 +280,18 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAgentBehavior(PhantomBrigade.AIOverworld.BT.BehaviorTree newTree) {
-        var index = 25;
+        var index = OverworldComponentsLookup.AgentBehavior;
         var component = (PhantomBrigade.Overworld.Components.AgentBehavior)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentBehavior));
         component.Tree = newTree;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAgentBehavior() {
-        RemoveComponent(25);
+        RemoveComponent(OverworldComponentsLookup.AgentBehavior);
     }
 
-    public PhantomBrigade.Overworld.Components.AgentDataBlackboard agentDataBlackboard { get { return (PhantomBrigade.Overworld.Components.AgentDataBlackboard)GetComponent(26); } }
-    public bool hasAgentDataBlackboard { get { return HasComponent(26); } }
+    public PhantomBrigade.Overworld.Components.AgentDataBlackboard agentDataBlackboard { get { return (PhantomBrigade.Overworld.Components.AgentDataBlackboard)GetComponent(OverworldComponentsLookup.AgentDataBlackboard); } }
+    public bool hasAgentDataBlackboard { get { return HasComponent(OverworldComponentsLookup.AgentDataBlackboard); } }
 
     /// <summary>
     /// Both dictionaries are stored by reference. Mutating either one afterwards changes the
@@ -299,7 +299,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// see the change.
     /// </summary>
     public void AddAgentDataBlackboard(System.Collections.Generic.Dictionary<string, float> newFloatData, System.Collections.Generic.Dictionary<string, UnityEngine.Vector3> newVectorData) {
-        var index = 26;
+        var index = OverworldComponentsLookup.AgentDataBlackboard;
         var component = (PhantomBrigade.Overworld.Components.AgentDataBlackboard)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentDataBlackboard));
         component.floatData = newFloatData;
         component.vectorData = newVectorData;
@@ -307,7 +307,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAgentDataBlackboard(System.Collections.Generic.Dictionary<string, float> newFloatData, System.Collections.Generic.Dictionary<string, UnityEngine.Vector3> newVectorData) {
-        var index = 26;
+        var index = OverworldComponentsLookup.AgentDataBlackboard;
         var component = (PhantomBrigade.Overworld.Components.AgentDataBlackboard)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentDataBlackboard));
         component.floatData = newFloatData;
         component.vectorData = newVectorData;
@@ -315,11 +315,11 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveAgentDataBlackboard() {
-        RemoveComponent(26);
+        RemoveComponent(OverworldComponentsLookup.AgentDataBlackboard);
     }
 
-    public PhantomBrigade.Overworld.Components.AgentEntityBlackboard agentEntityBlackboard { get { return (PhantomBrigade.Overworld.Components.AgentEntityBlackboard)GetComponent(27); } }
-    public bool hasAgentEntityBlackboard { get { return HasComponent(27); } }
+    public PhantomBrigade.Overworld.Components.AgentEntityBlackboard agentEntityBlackboard { get { return (PhantomBrigade.Overworld.Components.AgentEntityBlackboard)GetComponent(OverworldComponentsLookup.AgentEntityBlackboard); } }
+    public bool hasAgentEntityBlackboard { get { return HasComponent(OverworldComponentsLookup.AgentEntityBlackboard); } }
 
     /// <summary>
     /// The dictionary values are integers, in the same style as the ID fields elsewhere, so they
@@ -327,32 +327,32 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// blackboard.
     /// </summary>
     public void AddAgentEntityBlackboard(System.Collections.Generic.Dictionary<string, int> newEntityData) {
-        var index = 27;
+        var index = OverworldComponentsLookup.AgentEntityBlackboard;
         var component = (PhantomBrigade.Overworld.Components.AgentEntityBlackboard)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentEntityBlackboard));
         component.entityData = newEntityData;
         AddComponent(index, component);
     }
 
     public void ReplaceAgentEntityBlackboard(System.Collections.Generic.Dictionary<string, int> newEntityData) {
-        var index = 27;
+        var index = OverworldComponentsLookup.AgentEntityBlackboard;
         var component = (PhantomBrigade.Overworld.Components.AgentEntityBlackboard)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentEntityBlackboard));
         component.entityData = newEntityData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAgentEntityBlackboard() {
-        RemoveComponent(27);
+        RemoveComponent(OverworldComponentsLookup.AgentEntityBlackboard);
     }
 
-    public PhantomBrigade.Overworld.Components.AgentStateMachine agentStateMachine { get { return (PhantomBrigade.Overworld.Components.AgentStateMachine)GetComponent(28); } }
-    public bool hasAgentStateMachine { get { return HasComponent(28); } }
+    public PhantomBrigade.Overworld.Components.AgentStateMachine agentStateMachine { get { return (PhantomBrigade.Overworld.Components.AgentStateMachine)GetComponent(OverworldComponentsLookup.AgentStateMachine); } }
+    public bool hasAgentStateMachine { get { return HasComponent(OverworldComponentsLookup.AgentStateMachine); } }
 
     /// <summary>
     /// The machine, the current state ID and the generation ID are set together in one call.
     /// Passing values that do not belong together is not caught here.
     /// </summary>
     public void AddAgentStateMachine(PhantomBrigade.AI.FastFSM<PhantomBrigade.AIOverworld.OverworldFSMData> newStateMachine, int newCurrentStateId, int newStateGenId) {
-        var index = 28;
+        var index = OverworldComponentsLookup.AgentStateMachine;
         var component = (PhantomBrigade.Overworld.Components.AgentStateMachine)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentStateMachine));
         component.stateMachine = newStateMachine;
         component.currentStateId = newCurrentStateId;
@@ -365,7 +365,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// machine or the generation ID would be reset to whatever the pooled instance held.
     /// </summary>
     public void ReplaceAgentStateMachine(PhantomBrigade.AI.FastFSM<PhantomBrigade.AIOverworld.OverworldFSMData> newStateMachine, int newCurrentStateId, int newStateGenId) {
-        var index = 28;
+        var index = OverworldComponentsLookup.AgentStateMachine;
         var component = (PhantomBrigade.Overworld.Components.AgentStateMachine)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AgentStateMachine));
         component.stateMachine = newStateMachine;
         component.currentStateId = newCurrentStateId;
@@ -374,16 +374,16 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveAgentStateMachine() {
-        RemoveComponent(28);
+        RemoveComponent(OverworldComponentsLookup.AgentStateMachine);
     }
 
     public bool isAiControllable {
-        get { return HasComponent(32); }
+        get { return HasComponent(OverworldComponentsLookup.AiControllable); }
         set {
             // This uses the same guard as isAIAgent, here on slot 32, to avoid Entitas exceptions
             // on a repeated add or remove.
             if (value != isAiControllable) {
-                var index = 32;
+                var index = OverworldComponentsLookup.AiControllable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = (componentPool.Count > 0)
@@ -398,25 +398,25 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer alliedScoreDecayTimer { get { return (PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer)GetComponent(37); } }
-    public bool hasAlliedScoreDecayTimer { get { return HasComponent(37); } }
+    public PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer alliedScoreDecayTimer { get { return (PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer)GetComponent(OverworldComponentsLookup.AlliedScoreDecayTimer); } }
+    public bool hasAlliedScoreDecayTimer { get { return HasComponent(OverworldComponentsLookup.AlliedScoreDecayTimer); } }
 
     public void AddAlliedScoreDecayTimer(float newTimerLeft) {
-        var index = 37;
+        var index = OverworldComponentsLookup.AlliedScoreDecayTimer;
         var component = (PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer));
         component.timerLeft = newTimerLeft;
         AddComponent(index, component);
     }
 
     public void ReplaceAlliedScoreDecayTimer(float newTimerLeft) {
-        var index = 37;
+        var index = OverworldComponentsLookup.AlliedScoreDecayTimer;
         var component = (PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.AlliedScoreDecayTimer));
         component.timerLeft = newTimerLeft;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAlliedScoreDecayTimer() {
-        RemoveComponent(37);
+        RemoveComponent(OverworldComponentsLookup.AlliedScoreDecayTimer);
     }
 
     /// <summary>
@@ -424,10 +424,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// is already true is a no-op.
     /// </summary>
     public bool isAssaultSquad {
-        get { return HasComponent(38); }
+        get { return HasComponent(OverworldComponentsLookup.AssaultSquad); }
         set {
             if (value != isAssaultSquad) {
-                var index = 38;
+                var index = OverworldComponentsLookup.AssaultSquad;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = (componentPool.Count > 0)
@@ -447,61 +447,61 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// overworld-specific components start at 22. Slot numbers must stay unique within this entity
     /// type.
     /// </summary>
-    public PhantomBrigade.Components.AssetComponent asset { get { return (PhantomBrigade.Components.AssetComponent)GetComponent(7); } }
-    public bool hasAsset { get { return HasComponent(7); } }
+    public PhantomBrigade.Components.AssetComponent asset { get { return (PhantomBrigade.Components.AssetComponent)GetComponent(OverworldComponentsLookup.Asset); } }
+    public bool hasAsset { get { return HasComponent(OverworldComponentsLookup.Asset); } }
 
     public void AddAsset(string newS) {
-        var index = 7;
+        var index = OverworldComponentsLookup.Asset;
         var component = (PhantomBrigade.Components.AssetComponent)CreateComponent(index, typeof(PhantomBrigade.Components.AssetComponent));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceAsset(string newS) {
-        var index = 7;
+        var index = OverworldComponentsLookup.Asset;
         var component = (PhantomBrigade.Components.AssetComponent)CreateComponent(index, typeof(PhantomBrigade.Components.AssetComponent));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAsset() {
-        RemoveComponent(7);
+        RemoveComponent(OverworldComponentsLookup.Asset);
     }
 
     /// <summary>
     /// Slots 0 and 1 belong to the asset key and asset link, which back the IAssetKeyEntity and
     /// IAssetLinkEntity interfaces this class implements.
     /// </summary>
-    public AssetKey assetKey { get { return (AssetKey)GetComponent(0); } }
-    public bool hasAssetKey { get { return HasComponent(0); } }
+    public AssetKey assetKey { get { return (AssetKey)GetComponent(OverworldComponentsLookup.AssetKey); } }
+    public bool hasAssetKey { get { return HasComponent(OverworldComponentsLookup.AssetKey); } }
 
     public void AddAssetKey(string newKey) {
-        var index = 0;
+        var index = OverworldComponentsLookup.AssetKey;
         var component = (AssetKey)CreateComponent(index, typeof(AssetKey));
         component.key = newKey;
         AddComponent(index, component);
     }
 
     public void ReplaceAssetKey(string newKey) {
-        var index = 0;
+        var index = OverworldComponentsLookup.AssetKey;
         var component = (AssetKey)CreateComponent(index, typeof(AssetKey));
         component.key = newKey;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAssetKey() {
-        RemoveComponent(0);
+        RemoveComponent(OverworldComponentsLookup.AssetKey);
     }
 
-    public AssetLink assetLink { get { return (AssetLink)GetComponent(1); } }
-    public bool hasAssetLink { get { return HasComponent(1); } }
+    public AssetLink assetLink { get { return (AssetLink)GetComponent(OverworldComponentsLookup.AssetLink); } }
+    public bool hasAssetLink { get { return HasComponent(OverworldComponentsLookup.AssetLink); } }
 
     /// <summary>
     /// The link stores both a key and an instance. Replacing only the key in practice still means
     /// passing the instance again.
     /// </summary>
     public void AddAssetLink(string newKey, AssetLinker newInstance) {
-        var index = 1;
+        var index = OverworldComponentsLookup.AssetLink;
         var component = (AssetLink)CreateComponent(index, typeof(AssetLink));
         component.key = newKey;
         component.instance = newInstance;
@@ -509,7 +509,7 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void ReplaceAssetLink(string newKey, AssetLinker newInstance) {
-        var index = 1;
+        var index = OverworldComponentsLookup.AssetLink;
         var component = (AssetLink)CreateComponent(index, typeof(AssetLink));
         component.key = newKey;
         component.instance = newInstance;
@@ -517,53 +517,53 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     }
 
     public void RemoveAssetLink() {
-        RemoveComponent(1);
+        RemoveComponent(OverworldComponentsLookup.AssetLink);
     }
 
-    public PhantomBrigade.Overworld.Components.BaseAbilitiesActive baseAbilitiesActive { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesActive)GetComponent(39); } }
-    public bool hasBaseAbilitiesActive { get { return HasComponent(39); } }
+    public PhantomBrigade.Overworld.Components.BaseAbilitiesActive baseAbilitiesActive { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesActive)GetComponent(OverworldComponentsLookup.BaseAbilitiesActive); } }
+    public bool hasBaseAbilitiesActive { get { return HasComponent(OverworldComponentsLookup.BaseAbilitiesActive); } }
 
     /// <summary>
     /// The active, available and unlocked ability sets each live in their own slot. Each set is
     /// stored by reference, so passing the same HashSet to two of them would tie them together.
     /// </summary>
     public void AddBaseAbilitiesActive(System.Collections.Generic.HashSet<string> newS) {
-        var index = 39;
+        var index = OverworldComponentsLookup.BaseAbilitiesActive;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesActive)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesActive));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceBaseAbilitiesActive(System.Collections.Generic.HashSet<string> newS) {
-        var index = 39;
+        var index = OverworldComponentsLookup.BaseAbilitiesActive;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesActive)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesActive));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBaseAbilitiesActive() {
-        RemoveComponent(39);
+        RemoveComponent(OverworldComponentsLookup.BaseAbilitiesActive);
     }
 
-    public PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable baseAbilitiesAvailable { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable)GetComponent(40); } }
-    public bool hasBaseAbilitiesAvailable { get { return HasComponent(40); } }
+    public PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable baseAbilitiesAvailable { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable)GetComponent(OverworldComponentsLookup.BaseAbilitiesAvailable); } }
+    public bool hasBaseAbilitiesAvailable { get { return HasComponent(OverworldComponentsLookup.BaseAbilitiesAvailable); } }
 
     public void AddBaseAbilitiesAvailable(System.Collections.Generic.HashSet<string> newS) {
-        var index = 40;
+        var index = OverworldComponentsLookup.BaseAbilitiesAvailable;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceBaseAbilitiesAvailable(System.Collections.Generic.HashSet<string> newS) {
-        var index = 40;
+        var index = OverworldComponentsLookup.BaseAbilitiesAvailable;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesAvailable));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBaseAbilitiesAvailable() {
-        RemoveComponent(40);
+        RemoveComponent(OverworldComponentsLookup.BaseAbilitiesAvailable);
     }
 
     /// <summary>
@@ -571,10 +571,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// it again while it is still set adds nothing.
     /// </summary>
     public bool isBaseAbilitiesAvailableRefresh {
-        get { return HasComponent(41); }
+        get { return HasComponent(OverworldComponentsLookup.BaseAbilitiesAvailableRefresh); }
         set {
             if (value != isBaseAbilitiesAvailableRefresh) {
-                var index = 41;
+                var index = OverworldComponentsLookup.BaseAbilitiesAvailableRefresh;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = (componentPool.Count > 0)
@@ -589,25 +589,25 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked baseAbilitiesUnlocked { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked)GetComponent(42); } }
-    public bool hasBaseAbilitiesUnlocked { get { return HasComponent(42); } }
+    public PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked baseAbilitiesUnlocked { get { return (PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked)GetComponent(OverworldComponentsLookup.BaseAbilitiesUnlocked); } }
+    public bool hasBaseAbilitiesUnlocked { get { return HasComponent(OverworldComponentsLookup.BaseAbilitiesUnlocked); } }
 
     public void AddBaseAbilitiesUnlocked(System.Collections.Generic.HashSet<string> newS) {
-        var index = 42;
+        var index = OverworldComponentsLookup.BaseAbilitiesUnlocked;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceBaseAbilitiesUnlocked(System.Collections.Generic.HashSet<string> newS) {
-        var index = 42;
+        var index = OverworldComponentsLookup.BaseAbilitiesUnlocked;
         var component = (PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseAbilitiesUnlocked));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBaseAbilitiesUnlocked() {
-        RemoveComponent(42);
+        RemoveComponent(OverworldComponentsLookup.BaseAbilitiesUnlocked);
     }
 
     /// <summary>
@@ -615,10 +615,10 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
     /// the available set in slot 41.
     /// </summary>
     public bool isBaseAbilitiesUnlockedRefresh {
-        get { return HasComponent(43); }
+        get { return HasComponent(OverworldComponentsLookup.BaseAbilitiesUnlockedRefresh); }
         set {
             if (value != isBaseAbilitiesUnlockedRefresh) {
-                var index = 43;
+                var index = OverworldComponentsLookup.BaseAbilitiesUnlockedRefresh;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = (componentPool.Count > 0)
@@ -633,47 +633,47 @@ public sealed partial class OverworldEntity : Entitas.Entity, IAssetEntity, IAss
         }
     }
 
-    public PhantomBrigade.Overworld.Components.BasePartsInstalled basePartsInstalled { get { return (PhantomBrigade.Overworld.Components.BasePartsInstalled)GetComponent(44); } }
-    public bool hasBasePartsInstalled { get { return HasComponent(44); } }
+    public PhantomBrigade.Overworld.Components.BasePartsInstalled basePartsInstalled { get { return (PhantomBrigade.Overworld.Components.BasePartsInstalled)GetComponent(OverworldComponentsLookup.BasePartsInstalled); } }
+    public bool hasBasePartsInstalled { get { return HasComponent(OverworldComponentsLookup.BasePartsInstalled); } }
 
     /// <summary>
     /// SortedDictionary keeps the part keys in ordinal key order, so iterating over the installed
     /// parts gives the same order every time.
     /// </summary>
     public void AddBasePartsInstalled(System.Collections.Generic.SortedDictionary<string, int> newS) {
-        var index = 44;
+        var index = OverworldComponentsLookup.BasePartsInstalled;
         var component = (PhantomBrigade.Overworld.Components.BasePartsInstalled)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BasePartsInstalled));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceBasePartsInstalled(System.Collections.Generic.SortedDictionary<string, int> newS) {
-        var index = 44;
+        var index = OverworldComponentsLookup.BasePartsInstalled;
         var component = (PhantomBrigade.Overworld.Components.BasePartsInstalled)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BasePartsInstalled));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBasePartsInstalled() {
-        RemoveComponent(44);
+        RemoveComponent(OverworldComponentsLookup.BasePartsInstalled);
     }
 
-    public PhantomBrigade.Overworld.Components.BaseStats baseStats { get { return (PhantomBrigade.Overworld.Components.BaseStats)GetComponent(45); } }
-    public bool hasBaseStats { get { return HasComponent(45); } }
+    public PhantomBrigade.Overworld.Components.BaseStats baseStats { get { return (PhantomBrigade.Overworld.Components.BaseStats)GetComponent(OverworldComponentsLookup.BaseStats); } }
+    public bool hasBaseStats { get { return HasComponent(OverworldComponentsLookup.BaseStats); } }
 
     /// <summary>
     /// Stats are keyed by name in a SortedDictionary, so they enumerate in sorted key order. The
     /// float values are stored without any range check.
     /// </summary>
     public void AddBaseStats(System.Collections.Generic.SortedDictionary<string, float> newS) {
-        var index = 45;
+        var index = OverworldComponentsLookup.BaseStats;
         var component = (PhantomBrigade.Overworld.Components.BaseStats)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseStats));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceBaseStats(System.Collections.Generic.SortedDictionary<string, float> newS) {
-        var index = 45;
+        var index = OverworldComponentsLookup.BaseStats;
         var component = (PhantomBrigade.Overworld.Components.BaseStats)CreateComponent(index, typeof(PhantomBrigade.Overworld.Components.BaseStats));
         component.s = newS;
         ReplaceComponent(index, component);

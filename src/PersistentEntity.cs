@@ -12,15 +12,15 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     /// <summary>
     /// Entitas throws when the component is absent, so check hasAccessStatus before reading.
     /// </summary>
-    public PhantomBrigade.Game.AccessStatus accessStatus { get { return (PhantomBrigade.Game.AccessStatus)GetComponent(16); } }
-    public bool hasAccessStatus { get { return HasComponent(16); } }
+    public PhantomBrigade.Game.AccessStatus accessStatus { get { return (PhantomBrigade.Game.AccessStatus)GetComponent(PersistentComponentsLookup.AccessStatus); } }
+    public bool hasAccessStatus { get { return HasComponent(PersistentComponentsLookup.AccessStatus); } }
 
     /// <summary>
     /// Entitas AddComponent throws if the entity already has this component. Use
     /// ReplaceAccessStatus when the component may already be present.
     /// </summary>
     public void AddAccessStatus(int newI) {
-        var index = 16;
+        var index = PersistentComponentsLookup.AccessStatus;
         // CreateComponent reuses a pooled instance when one is available, so every field must be
         // set before the component is added.
         var component = (PhantomBrigade.Game.AccessStatus)CreateComponent(index, typeof(PhantomBrigade.Game.AccessStatus));
@@ -33,7 +33,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     /// replace event either way.
     /// </summary>
     public void ReplaceAccessStatus(int newI) {
-        var index = 16;
+        var index = PersistentComponentsLookup.AccessStatus;
         var component = (PhantomBrigade.Game.AccessStatus)CreateComponent(index, typeof(PhantomBrigade.Game.AccessStatus));
         component.i = newI;
         ReplaceComponent(index, component);
@@ -43,112 +43,112 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     /// Entitas RemoveComponent throws when the component is absent.
     /// </summary>
     public void RemoveAccessStatus() {
-        RemoveComponent(16);
+        RemoveComponent(PersistentComponentsLookup.AccessStatus);
     }
 
-    public PhantomBrigade.Components.AssetComponent asset { get { return (PhantomBrigade.Components.AssetComponent)GetComponent(1); } }
-    public bool hasAsset { get { return HasComponent(1); } }
+    public PhantomBrigade.Components.AssetComponent asset { get { return (PhantomBrigade.Components.AssetComponent)GetComponent(PersistentComponentsLookup.Asset); } }
+    public bool hasAsset { get { return HasComponent(PersistentComponentsLookup.Asset); } }
 
     public void AddAsset(string newS) {
-        var index = 1;
+        var index = PersistentComponentsLookup.Asset;
         var component = (PhantomBrigade.Components.AssetComponent)CreateComponent(index, typeof(PhantomBrigade.Components.AssetComponent));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceAsset(string newS) {
-        var index = 1;
+        var index = PersistentComponentsLookup.Asset;
         var component = (PhantomBrigade.Components.AssetComponent)CreateComponent(index, typeof(PhantomBrigade.Components.AssetComponent));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveAsset() {
-        RemoveComponent(1);
+        RemoveComponent(PersistentComponentsLookup.Asset);
     }
 
-    public PhantomBrigade.Game.BaseProvinceLevel baseProvinceLevel { get { return (PhantomBrigade.Game.BaseProvinceLevel)GetComponent(17); } }
-    public bool hasBaseProvinceLevel { get { return HasComponent(17); } }
+    public PhantomBrigade.Game.BaseProvinceLevel baseProvinceLevel { get { return (PhantomBrigade.Game.BaseProvinceLevel)GetComponent(PersistentComponentsLookup.BaseProvinceLevel); } }
+    public bool hasBaseProvinceLevel { get { return HasComponent(PersistentComponentsLookup.BaseProvinceLevel); } }
 
     public void AddBaseProvinceLevel(int newLevel) {
-        var index = 17;
+        var index = PersistentComponentsLookup.BaseProvinceLevel;
         var component = (PhantomBrigade.Game.BaseProvinceLevel)CreateComponent(index, typeof(PhantomBrigade.Game.BaseProvinceLevel));
         component.level = newLevel;
         AddComponent(index, component);
     }
 
     public void ReplaceBaseProvinceLevel(int newLevel) {
-        var index = 17;
+        var index = PersistentComponentsLookup.BaseProvinceLevel;
         var component = (PhantomBrigade.Game.BaseProvinceLevel)CreateComponent(index, typeof(PhantomBrigade.Game.BaseProvinceLevel));
         component.level = newLevel;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBaseProvinceLevel() {
-        RemoveComponent(17);
+        RemoveComponent(PersistentComponentsLookup.BaseProvinceLevel);
     }
 
-    public PhantomBrigade.Game.BatteryLastUsed batteryLastUsed { get { return (PhantomBrigade.Game.BatteryLastUsed)GetComponent(18); } }
-    public bool hasBatteryLastUsed { get { return HasComponent(18); } }
+    public PhantomBrigade.Game.BatteryLastUsed batteryLastUsed { get { return (PhantomBrigade.Game.BatteryLastUsed)GetComponent(PersistentComponentsLookup.BatteryLastUsed); } }
+    public bool hasBatteryLastUsed { get { return HasComponent(PersistentComponentsLookup.BatteryLastUsed); } }
 
     public void AddBatteryLastUsed(float newTimestamp) {
-        var index = 18;
+        var index = PersistentComponentsLookup.BatteryLastUsed;
         var component = (PhantomBrigade.Game.BatteryLastUsed)CreateComponent(index, typeof(PhantomBrigade.Game.BatteryLastUsed));
         component.timestamp = newTimestamp;
         AddComponent(index, component);
     }
 
     public void ReplaceBatteryLastUsed(float newTimestamp) {
-        var index = 18;
+        var index = PersistentComponentsLookup.BatteryLastUsed;
         var component = (PhantomBrigade.Game.BatteryLastUsed)CreateComponent(index, typeof(PhantomBrigade.Game.BatteryLastUsed));
         component.timestamp = newTimestamp;
         ReplaceComponent(index, component);
     }
 
     public void RemoveBatteryLastUsed() {
-        RemoveComponent(18);
+        RemoveComponent(PersistentComponentsLookup.BatteryLastUsed);
     }
 
-    public PhantomBrigade.Game.CombatAdversaryLink combatAdversaryLink { get { return (PhantomBrigade.Game.CombatAdversaryLink)GetComponent(19); } }
-    public bool hasCombatAdversaryLink { get { return HasComponent(19); } }
+    public PhantomBrigade.Game.CombatAdversaryLink combatAdversaryLink { get { return (PhantomBrigade.Game.CombatAdversaryLink)GetComponent(PersistentComponentsLookup.CombatAdversaryLink); } }
+    public bool hasCombatAdversaryLink { get { return HasComponent(PersistentComponentsLookup.CombatAdversaryLink); } }
 
     public void AddCombatAdversaryLink(int newPersistentID) {
-        var index = 19;
+        var index = PersistentComponentsLookup.CombatAdversaryLink;
         var component = (PhantomBrigade.Game.CombatAdversaryLink)CreateComponent(index, typeof(PhantomBrigade.Game.CombatAdversaryLink));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatAdversaryLink(int newPersistentID) {
-        var index = 19;
+        var index = PersistentComponentsLookup.CombatAdversaryLink;
         var component = (PhantomBrigade.Game.CombatAdversaryLink)CreateComponent(index, typeof(PhantomBrigade.Game.CombatAdversaryLink));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatAdversaryLink() {
-        RemoveComponent(19);
+        RemoveComponent(PersistentComponentsLookup.CombatAdversaryLink);
     }
 
-    public PhantomBrigade.Game.CombatAreaKey combatAreaKey { get { return (PhantomBrigade.Game.CombatAreaKey)GetComponent(20); } }
-    public bool hasCombatAreaKey { get { return HasComponent(20); } }
+    public PhantomBrigade.Game.CombatAreaKey combatAreaKey { get { return (PhantomBrigade.Game.CombatAreaKey)GetComponent(PersistentComponentsLookup.CombatAreaKey); } }
+    public bool hasCombatAreaKey { get { return HasComponent(PersistentComponentsLookup.CombatAreaKey); } }
 
     public void AddCombatAreaKey(string newS) {
-        var index = 20;
+        var index = PersistentComponentsLookup.CombatAreaKey;
         var component = (PhantomBrigade.Game.CombatAreaKey)CreateComponent(index, typeof(PhantomBrigade.Game.CombatAreaKey));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatAreaKey(string newS) {
-        var index = 20;
+        var index = PersistentComponentsLookup.CombatAreaKey;
         var component = (PhantomBrigade.Game.CombatAreaKey)CreateComponent(index, typeof(PhantomBrigade.Game.CombatAreaKey));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatAreaKey() {
-        RemoveComponent(20);
+        RemoveComponent(PersistentComponentsLookup.CombatAreaKey);
     }
 
     /// <summary>
@@ -159,12 +159,12 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.CombatInProgress combatInProgressComponent = new PhantomBrigade.Game.CombatInProgress();
 
     public bool isCombatInProgress {
-        get { return HasComponent(22); }
+        get { return HasComponent(PersistentComponentsLookup.CombatInProgress); }
         set {
             // Skipping unchanged values matters in both directions. Adding a flag that is already
             // set would throw, and so would removing one that is already absent.
             if (value != isCombatInProgress) {
-                var index = 22;
+                var index = PersistentComponentsLookup.CombatInProgress;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     // The pool is tried first, and the shared static instance is used only when
@@ -182,10 +182,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.CombatIncoming combatIncomingComponent = new PhantomBrigade.Game.CombatIncoming();
 
     public bool isCombatIncoming {
-        get { return HasComponent(21); }
+        get { return HasComponent(PersistentComponentsLookup.CombatIncoming); }
         set {
             if (value != isCombatIncoming) {
-                var index = 21;
+                var index = PersistentComponentsLookup.CombatIncoming;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : combatIncomingComponent;
@@ -198,34 +198,34 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.CombatLevelLast combatLevelLast { get { return (PhantomBrigade.Game.CombatLevelLast)GetComponent(23); } }
-    public bool hasCombatLevelLast { get { return HasComponent(23); } }
+    public PhantomBrigade.Game.CombatLevelLast combatLevelLast { get { return (PhantomBrigade.Game.CombatLevelLast)GetComponent(PersistentComponentsLookup.CombatLevelLast); } }
+    public bool hasCombatLevelLast { get { return HasComponent(PersistentComponentsLookup.CombatLevelLast); } }
 
     public void AddCombatLevelLast(int newI) {
-        var index = 23;
+        var index = PersistentComponentsLookup.CombatLevelLast;
         var component = (PhantomBrigade.Game.CombatLevelLast)CreateComponent(index, typeof(PhantomBrigade.Game.CombatLevelLast));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatLevelLast(int newI) {
-        var index = 23;
+        var index = PersistentComponentsLookup.CombatLevelLast;
         var component = (PhantomBrigade.Game.CombatLevelLast)CreateComponent(index, typeof(PhantomBrigade.Game.CombatLevelLast));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatLevelLast() {
-        RemoveComponent(23);
+        RemoveComponent(PersistentComponentsLookup.CombatLevelLast);
     }
 
     static readonly PhantomBrigade.Game.CombatLoading combatLoadingComponent = new PhantomBrigade.Game.CombatLoading();
 
     public bool isCombatLoading {
-        get { return HasComponent(24); }
+        get { return HasComponent(PersistentComponentsLookup.CombatLoading); }
         set {
             if (value != isCombatLoading) {
-                var index = 24;
+                var index = PersistentComponentsLookup.CombatLoading;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : combatLoadingComponent;
@@ -238,11 +238,11 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.CombatOutcomeAINotification combatOutcomeAINotification { get { return (PhantomBrigade.Game.CombatOutcomeAINotification)GetComponent(25); } }
-    public bool hasCombatOutcomeAINotification { get { return HasComponent(25); } }
+    public PhantomBrigade.Game.CombatOutcomeAINotification combatOutcomeAINotification { get { return (PhantomBrigade.Game.CombatOutcomeAINotification)GetComponent(PersistentComponentsLookup.CombatOutcomeAINotification); } }
+    public bool hasCombatOutcomeAINotification { get { return HasComponent(PersistentComponentsLookup.CombatOutcomeAINotification); } }
 
     public void AddCombatOutcomeAINotification(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, int newSitePersistentID) {
-        var index = 25;
+        var index = PersistentComponentsLookup.CombatOutcomeAINotification;
         var component = (PhantomBrigade.Game.CombatOutcomeAINotification)CreateComponent(index, typeof(PhantomBrigade.Game.CombatOutcomeAINotification));
         component.playerOutcome = newPlayerOutcome;
         component.sitePersistentID = newSitePersistentID;
@@ -250,7 +250,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatOutcomeAINotification(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, int newSitePersistentID) {
-        var index = 25;
+        var index = PersistentComponentsLookup.CombatOutcomeAINotification;
         var component = (PhantomBrigade.Game.CombatOutcomeAINotification)CreateComponent(index, typeof(PhantomBrigade.Game.CombatOutcomeAINotification));
         component.playerOutcome = newPlayerOutcome;
         component.sitePersistentID = newSitePersistentID;
@@ -258,14 +258,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatOutcomeAINotification() {
-        RemoveComponent(25);
+        RemoveComponent(PersistentComponentsLookup.CombatOutcomeAINotification);
     }
 
-    public PhantomBrigade.Game.CombatOutcomeProcessing combatOutcomeProcessing { get { return (PhantomBrigade.Game.CombatOutcomeProcessing)GetComponent(26); } }
-    public bool hasCombatOutcomeProcessing { get { return HasComponent(26); } }
+    public PhantomBrigade.Game.CombatOutcomeProcessing combatOutcomeProcessing { get { return (PhantomBrigade.Game.CombatOutcomeProcessing)GetComponent(PersistentComponentsLookup.CombatOutcomeProcessing); } }
+    public bool hasCombatOutcomeProcessing { get { return HasComponent(PersistentComponentsLookup.CombatOutcomeProcessing); } }
 
     public void AddCombatOutcomeProcessing(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, bool newEarly) {
-        var index = 26;
+        var index = PersistentComponentsLookup.CombatOutcomeProcessing;
         var component = (PhantomBrigade.Game.CombatOutcomeProcessing)CreateComponent(index, typeof(PhantomBrigade.Game.CombatOutcomeProcessing));
         component.playerOutcome = newPlayerOutcome;
         component.early = newEarly;
@@ -273,7 +273,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatOutcomeProcessing(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, bool newEarly) {
-        var index = 26;
+        var index = PersistentComponentsLookup.CombatOutcomeProcessing;
         var component = (PhantomBrigade.Game.CombatOutcomeProcessing)CreateComponent(index, typeof(PhantomBrigade.Game.CombatOutcomeProcessing));
         component.playerOutcome = newPlayerOutcome;
         component.early = newEarly;
@@ -281,16 +281,16 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatOutcomeProcessing() {
-        RemoveComponent(26);
+        RemoveComponent(PersistentComponentsLookup.CombatOutcomeProcessing);
     }
 
     static readonly PhantomBrigade.Game.CombatParticipant combatParticipantComponent = new PhantomBrigade.Game.CombatParticipant();
 
     public bool isCombatParticipant {
-        get { return HasComponent(27); }
+        get { return HasComponent(PersistentComponentsLookup.CombatParticipant); }
         set {
             if (value != isCombatParticipant) {
-                var index = 27;
+                var index = PersistentComponentsLookup.CombatParticipant;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : combatParticipantComponent;
@@ -303,11 +303,11 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.CombatParticipantIndirect combatParticipantIndirect { get { return (PhantomBrigade.Game.CombatParticipantIndirect)GetComponent(28); } }
-    public bool hasCombatParticipantIndirect { get { return HasComponent(28); } }
+    public PhantomBrigade.Game.CombatParticipantIndirect combatParticipantIndirect { get { return (PhantomBrigade.Game.CombatParticipantIndirect)GetComponent(PersistentComponentsLookup.CombatParticipantIndirect); } }
+    public bool hasCombatParticipantIndirect { get { return HasComponent(PersistentComponentsLookup.CombatParticipantIndirect); } }
 
     public void AddCombatParticipantIndirect(string newScenarioStateKey, bool newActivated) {
-        var index = 28;
+        var index = PersistentComponentsLookup.CombatParticipantIndirect;
         var component = (PhantomBrigade.Game.CombatParticipantIndirect)CreateComponent(index, typeof(PhantomBrigade.Game.CombatParticipantIndirect));
         component.scenarioStateKey = newScenarioStateKey;
         component.activated = newActivated;
@@ -315,7 +315,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatParticipantIndirect(string newScenarioStateKey, bool newActivated) {
-        var index = 28;
+        var index = PersistentComponentsLookup.CombatParticipantIndirect;
         var component = (PhantomBrigade.Game.CombatParticipantIndirect)CreateComponent(index, typeof(PhantomBrigade.Game.CombatParticipantIndirect));
         component.scenarioStateKey = newScenarioStateKey;
         component.activated = newActivated;
@@ -323,18 +323,18 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatParticipantIndirect() {
-        RemoveComponent(28);
+        RemoveComponent(PersistentComponentsLookup.CombatParticipantIndirect);
     }
 
-    public PhantomBrigade.Game.CombatRequest combatRequest { get { return (PhantomBrigade.Game.CombatRequest)GetComponent(29); } }
-    public bool hasCombatRequest { get { return HasComponent(29); } }
+    public PhantomBrigade.Game.CombatRequest combatRequest { get { return (PhantomBrigade.Game.CombatRequest)GetComponent(PersistentComponentsLookup.CombatRequest); } }
+    public bool hasCombatRequest { get { return HasComponent(PersistentComponentsLookup.CombatRequest); } }
 
     /// <summary>
     /// modifiersActive keeps the caller's set by reference. Later edits to that set change the
     /// stored component without raising any replace event.
     /// </summary>
     public void AddCombatRequest(bool newCreateCombatSite, string newScenarioKey, int newScenarioSeed, string newAreaOverrideKey, int newHostPersistentID, HashSet<string> newModifiersActive, bool newOptional) {
-        var index = 29;
+        var index = PersistentComponentsLookup.CombatRequest;
         var component = (PhantomBrigade.Game.CombatRequest)CreateComponent(index, typeof(PhantomBrigade.Game.CombatRequest));
         component.createCombatSite = newCreateCombatSite;
         component.scenarioKey = newScenarioKey;
@@ -347,7 +347,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatRequest(bool newCreateCombatSite, string newScenarioKey, int newScenarioSeed, string newAreaOverrideKey, int newHostPersistentID, HashSet<string> newModifiersActive, bool newOptional) {
-        var index = 29;
+        var index = PersistentComponentsLookup.CombatRequest;
         var component = (PhantomBrigade.Game.CombatRequest)CreateComponent(index, typeof(PhantomBrigade.Game.CombatRequest));
         component.createCombatSite = newCreateCombatSite;
         component.scenarioKey = newScenarioKey;
@@ -360,14 +360,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatRequest() {
-        RemoveComponent(29);
+        RemoveComponent(PersistentComponentsLookup.CombatRequest);
     }
 
-    public PhantomBrigade.Game.CombatResolved combatResolved { get { return (PhantomBrigade.Game.CombatResolved)GetComponent(30); } }
-    public bool hasCombatResolved { get { return HasComponent(30); } }
+    public PhantomBrigade.Game.CombatResolved combatResolved { get { return (PhantomBrigade.Game.CombatResolved)GetComponent(PersistentComponentsLookup.CombatResolved); } }
+    public bool hasCombatResolved { get { return HasComponent(PersistentComponentsLookup.CombatResolved); } }
 
     public void AddCombatResolved(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, bool newEarly) {
-        var index = 30;
+        var index = PersistentComponentsLookup.CombatResolved;
         var component = (PhantomBrigade.Game.CombatResolved)CreateComponent(index, typeof(PhantomBrigade.Game.CombatResolved));
         component.playerOutcome = newPlayerOutcome;
         component.early = newEarly;
@@ -375,7 +375,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatResolved(PhantomBrigade.Game.CombatOutcome newPlayerOutcome, bool newEarly) {
-        var index = 30;
+        var index = PersistentComponentsLookup.CombatResolved;
         var component = (PhantomBrigade.Game.CombatResolved)CreateComponent(index, typeof(PhantomBrigade.Game.CombatResolved));
         component.playerOutcome = newPlayerOutcome;
         component.early = newEarly;
@@ -383,14 +383,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatResolved() {
-        RemoveComponent(30);
+        RemoveComponent(PersistentComponentsLookup.CombatResolved);
     }
 
-    public PhantomBrigade.Game.CombatScenarioKey combatScenarioKey { get { return (PhantomBrigade.Game.CombatScenarioKey)GetComponent(31); } }
-    public bool hasCombatScenarioKey { get { return HasComponent(31); } }
+    public PhantomBrigade.Game.CombatScenarioKey combatScenarioKey { get { return (PhantomBrigade.Game.CombatScenarioKey)GetComponent(PersistentComponentsLookup.CombatScenarioKey); } }
+    public bool hasCombatScenarioKey { get { return HasComponent(PersistentComponentsLookup.CombatScenarioKey); } }
 
     public void AddCombatScenarioKey(string newS, int newSeed) {
-        var index = 31;
+        var index = PersistentComponentsLookup.CombatScenarioKey;
         var component = (PhantomBrigade.Game.CombatScenarioKey)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioKey));
         component.s = newS;
         component.seed = newSeed;
@@ -398,7 +398,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatScenarioKey(string newS, int newSeed) {
-        var index = 31;
+        var index = PersistentComponentsLookup.CombatScenarioKey;
         var component = (PhantomBrigade.Game.CombatScenarioKey)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioKey));
         component.s = newS;
         component.seed = newSeed;
@@ -406,68 +406,68 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatScenarioKey() {
-        RemoveComponent(31);
+        RemoveComponent(PersistentComponentsLookup.CombatScenarioKey);
     }
 
-    public PhantomBrigade.Game.CombatScenarioStateCallsDelayed combatScenarioStateCallsDelayed { get { return (PhantomBrigade.Game.CombatScenarioStateCallsDelayed)GetComponent(32); } }
-    public bool hasCombatScenarioStateCallsDelayed { get { return HasComponent(32); } }
+    public PhantomBrigade.Game.CombatScenarioStateCallsDelayed combatScenarioStateCallsDelayed { get { return (PhantomBrigade.Game.CombatScenarioStateCallsDelayed)GetComponent(PersistentComponentsLookup.CombatScenarioStateCallsDelayed); } }
+    public bool hasCombatScenarioStateCallsDelayed { get { return HasComponent(PersistentComponentsLookup.CombatScenarioStateCallsDelayed); } }
 
     /// <summary>
     /// The list is stored by reference, not copied. Call Replace after editing its contents so that
     /// listeners see the change.
     /// </summary>
     public void AddCombatScenarioStateCallsDelayed(List<PhantomBrigade.Data.ScenarioStateCallDescription> newS) {
-        var index = 32;
+        var index = PersistentComponentsLookup.CombatScenarioStateCallsDelayed;
         var component = (PhantomBrigade.Game.CombatScenarioStateCallsDelayed)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioStateCallsDelayed));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatScenarioStateCallsDelayed(List<PhantomBrigade.Data.ScenarioStateCallDescription> newS) {
-        var index = 32;
+        var index = PersistentComponentsLookup.CombatScenarioStateCallsDelayed;
         var component = (PhantomBrigade.Game.CombatScenarioStateCallsDelayed)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioStateCallsDelayed));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatScenarioStateCallsDelayed() {
-        RemoveComponent(32);
+        RemoveComponent(PersistentComponentsLookup.CombatScenarioStateCallsDelayed);
     }
 
-    public PhantomBrigade.Game.CombatScenarioStateRewardsDelayed combatScenarioStateRewardsDelayed { get { return (PhantomBrigade.Game.CombatScenarioStateRewardsDelayed)GetComponent(33); } }
-    public bool hasCombatScenarioStateRewardsDelayed { get { return HasComponent(33); } }
+    public PhantomBrigade.Game.CombatScenarioStateRewardsDelayed combatScenarioStateRewardsDelayed { get { return (PhantomBrigade.Game.CombatScenarioStateRewardsDelayed)GetComponent(PersistentComponentsLookup.CombatScenarioStateRewardsDelayed); } }
+    public bool hasCombatScenarioStateRewardsDelayed { get { return HasComponent(PersistentComponentsLookup.CombatScenarioStateRewardsDelayed); } }
 
     /// <summary>
     /// The dictionary is stored by reference, just like the other collection-valued components on
     /// this entity.
     /// </summary>
     public void AddCombatScenarioStateRewardsDelayed(Dictionary<string, int> newS) {
-        var index = 33;
+        var index = PersistentComponentsLookup.CombatScenarioStateRewardsDelayed;
         var component = (PhantomBrigade.Game.CombatScenarioStateRewardsDelayed)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioStateRewardsDelayed));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatScenarioStateRewardsDelayed(Dictionary<string, int> newS) {
-        var index = 33;
+        var index = PersistentComponentsLookup.CombatScenarioStateRewardsDelayed;
         var component = (PhantomBrigade.Game.CombatScenarioStateRewardsDelayed)CreateComponent(index, typeof(PhantomBrigade.Game.CombatScenarioStateRewardsDelayed));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatScenarioStateRewardsDelayed() {
-        RemoveComponent(33);
+        RemoveComponent(PersistentComponentsLookup.CombatScenarioStateRewardsDelayed);
     }
 
-    public PhantomBrigade.Game.CombatSetupData combatSetupData { get { return (PhantomBrigade.Game.CombatSetupData)GetComponent(34); } }
-    public bool hasCombatSetupData { get { return HasComponent(34); } }
+    public PhantomBrigade.Game.CombatSetupData combatSetupData { get { return (PhantomBrigade.Game.CombatSetupData)GetComponent(PersistentComponentsLookup.CombatSetupData); } }
+    public bool hasCombatSetupData { get { return HasComponent(PersistentComponentsLookup.CombatSetupData); } }
 
     /// <summary>
     /// All three nested sorted dictionaries are stored by reference. Rebuild them, or call Replace
     /// after changing them, so that groups watching this component are notified.
     /// </summary>
     public void AddCombatSetupData(string newSpawnKeyPlayer, SortedDictionary<string, SortedDictionary<int, PhantomBrigade.Game.CombatSetupStepSlot>> newSpawnsAndGroupsPerStep, SortedDictionary<string, SortedDictionary<int, SortedDictionary<int, PhantomBrigade.Game.CombatSetupStepSlot>>> newSpawnsAndGroupsPerState, SortedDictionary<string, int> newSpawnPointsUsed, bool newOptional) {
-        var index = 34;
+        var index = PersistentComponentsLookup.CombatSetupData;
         var component = (PhantomBrigade.Game.CombatSetupData)CreateComponent(index, typeof(PhantomBrigade.Game.CombatSetupData));
         component.spawnKeyPlayer = newSpawnKeyPlayer;
         component.spawnsAndGroupsPerStep = newSpawnsAndGroupsPerStep;
@@ -478,7 +478,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceCombatSetupData(string newSpawnKeyPlayer, SortedDictionary<string, SortedDictionary<int, PhantomBrigade.Game.CombatSetupStepSlot>> newSpawnsAndGroupsPerStep, SortedDictionary<string, SortedDictionary<int, SortedDictionary<int, PhantomBrigade.Game.CombatSetupStepSlot>>> newSpawnsAndGroupsPerState, SortedDictionary<string, int> newSpawnPointsUsed, bool newOptional) {
-        var index = 34;
+        var index = PersistentComponentsLookup.CombatSetupData;
         var component = (PhantomBrigade.Game.CombatSetupData)CreateComponent(index, typeof(PhantomBrigade.Game.CombatSetupData));
         component.spawnKeyPlayer = newSpawnKeyPlayer;
         component.spawnsAndGroupsPerStep = newSpawnsAndGroupsPerStep;
@@ -489,91 +489,91 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveCombatSetupData() {
-        RemoveComponent(34);
+        RemoveComponent(PersistentComponentsLookup.CombatSetupData);
     }
 
-    public PhantomBrigade.Game.CombatSiteLink combatSiteLink { get { return (PhantomBrigade.Game.CombatSiteLink)GetComponent(35); } }
-    public bool hasCombatSiteLink { get { return HasComponent(35); } }
+    public PhantomBrigade.Game.CombatSiteLink combatSiteLink { get { return (PhantomBrigade.Game.CombatSiteLink)GetComponent(PersistentComponentsLookup.CombatSiteLink); } }
+    public bool hasCombatSiteLink { get { return HasComponent(PersistentComponentsLookup.CombatSiteLink); } }
 
     public void AddCombatSiteLink(int newPersistentID) {
-        var index = 35;
+        var index = PersistentComponentsLookup.CombatSiteLink;
         var component = (PhantomBrigade.Game.CombatSiteLink)CreateComponent(index, typeof(PhantomBrigade.Game.CombatSiteLink));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatSiteLink(int newPersistentID) {
-        var index = 35;
+        var index = PersistentComponentsLookup.CombatSiteLink;
         var component = (PhantomBrigade.Game.CombatSiteLink)CreateComponent(index, typeof(PhantomBrigade.Game.CombatSiteLink));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatSiteLink() {
-        RemoveComponent(35);
+        RemoveComponent(PersistentComponentsLookup.CombatSiteLink);
     }
 
-    public PhantomBrigade.Game.CombatStats combatStats { get { return (PhantomBrigade.Game.CombatStats)GetComponent(36); } }
-    public bool hasCombatStats { get { return HasComponent(36); } }
+    public PhantomBrigade.Game.CombatStats combatStats { get { return (PhantomBrigade.Game.CombatStats)GetComponent(PersistentComponentsLookup.CombatStats); } }
+    public bool hasCombatStats { get { return HasComponent(PersistentComponentsLookup.CombatStats); } }
 
     public void AddCombatStats(Dictionary<string, float> newStats) {
-        var index = 36;
+        var index = PersistentComponentsLookup.CombatStats;
         var component = (PhantomBrigade.Game.CombatStats)CreateComponent(index, typeof(PhantomBrigade.Game.CombatStats));
         component.stats = newStats;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatStats(Dictionary<string, float> newStats) {
-        var index = 36;
+        var index = PersistentComponentsLookup.CombatStats;
         var component = (PhantomBrigade.Game.CombatStats)CreateComponent(index, typeof(PhantomBrigade.Game.CombatStats));
         component.stats = newStats;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatStats() {
-        RemoveComponent(36);
+        RemoveComponent(PersistentComponentsLookup.CombatStats);
     }
 
-    public PhantomBrigade.Game.CombatStatsShared combatStatsShared { get { return (PhantomBrigade.Game.CombatStatsShared)GetComponent(37); } }
-    public bool hasCombatStatsShared { get { return HasComponent(37); } }
+    public PhantomBrigade.Game.CombatStatsShared combatStatsShared { get { return (PhantomBrigade.Game.CombatStatsShared)GetComponent(PersistentComponentsLookup.CombatStatsShared); } }
+    public bool hasCombatStatsShared { get { return HasComponent(PersistentComponentsLookup.CombatStatsShared); } }
 
     public void AddCombatStatsShared(Dictionary<string, float> newStats) {
-        var index = 37;
+        var index = PersistentComponentsLookup.CombatStatsShared;
         var component = (PhantomBrigade.Game.CombatStatsShared)CreateComponent(index, typeof(PhantomBrigade.Game.CombatStatsShared));
         component.stats = newStats;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatStatsShared(Dictionary<string, float> newStats) {
-        var index = 37;
+        var index = PersistentComponentsLookup.CombatStatsShared;
         var component = (PhantomBrigade.Game.CombatStatsShared)CreateComponent(index, typeof(PhantomBrigade.Game.CombatStatsShared));
         component.stats = newStats;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatStatsShared() {
-        RemoveComponent(37);
+        RemoveComponent(PersistentComponentsLookup.CombatStatsShared);
     }
 
-    public PhantomBrigade.Game.CombatUnitLevel combatUnitLevel { get { return (PhantomBrigade.Game.CombatUnitLevel)GetComponent(38); } }
-    public bool hasCombatUnitLevel { get { return HasComponent(38); } }
+    public PhantomBrigade.Game.CombatUnitLevel combatUnitLevel { get { return (PhantomBrigade.Game.CombatUnitLevel)GetComponent(PersistentComponentsLookup.CombatUnitLevel); } }
+    public bool hasCombatUnitLevel { get { return HasComponent(PersistentComponentsLookup.CombatUnitLevel); } }
 
     public void AddCombatUnitLevel(int newI) {
-        var index = 38;
+        var index = PersistentComponentsLookup.CombatUnitLevel;
         var component = (PhantomBrigade.Game.CombatUnitLevel)CreateComponent(index, typeof(PhantomBrigade.Game.CombatUnitLevel));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceCombatUnitLevel(int newI) {
-        var index = 38;
+        var index = PersistentComponentsLookup.CombatUnitLevel;
         var component = (PhantomBrigade.Game.CombatUnitLevel)CreateComponent(index, typeof(PhantomBrigade.Game.CombatUnitLevel));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCombatUnitLevel() {
-        RemoveComponent(38);
+        RemoveComponent(PersistentComponentsLookup.CombatUnitLevel);
     }
 
     static readonly PhantomBrigade.Game.CombatUnits combatUnitsComponent = new PhantomBrigade.Game.CombatUnits();
@@ -583,10 +583,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     /// toggled exactly like the "is" flags.
     /// </summary>
     public bool hasCombatUnits {
-        get { return HasComponent(39); }
+        get { return HasComponent(PersistentComponentsLookup.CombatUnits); }
         set {
             if (value != hasCombatUnits) {
-                var index = 39;
+                var index = PersistentComponentsLookup.CombatUnits;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : combatUnitsComponent;
@@ -599,244 +599,244 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Components.ContextLinkCombat contextLinkCombat { get { return (PhantomBrigade.Components.ContextLinkCombat)GetComponent(2); } }
-    public bool hasContextLinkCombat { get { return HasComponent(2); } }
+    public PhantomBrigade.Components.ContextLinkCombat contextLinkCombat { get { return (PhantomBrigade.Components.ContextLinkCombat)GetComponent(PersistentComponentsLookup.ContextLinkCombat); } }
+    public bool hasContextLinkCombat { get { return HasComponent(PersistentComponentsLookup.ContextLinkCombat); } }
 
     public void AddContextLinkCombat(int newId) {
-        var index = 2;
+        var index = PersistentComponentsLookup.ContextLinkCombat;
         var component = (PhantomBrigade.Components.ContextLinkCombat)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkCombat));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceContextLinkCombat(int newId) {
-        var index = 2;
+        var index = PersistentComponentsLookup.ContextLinkCombat;
         var component = (PhantomBrigade.Components.ContextLinkCombat)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkCombat));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveContextLinkCombat() {
-        RemoveComponent(2);
+        RemoveComponent(PersistentComponentsLookup.ContextLinkCombat);
     }
 
-    public PhantomBrigade.Components.ContextLinkOverworld contextLinkOverworld { get { return (PhantomBrigade.Components.ContextLinkOverworld)GetComponent(3); } }
-    public bool hasContextLinkOverworld { get { return HasComponent(3); } }
+    public PhantomBrigade.Components.ContextLinkOverworld contextLinkOverworld { get { return (PhantomBrigade.Components.ContextLinkOverworld)GetComponent(PersistentComponentsLookup.ContextLinkOverworld); } }
+    public bool hasContextLinkOverworld { get { return HasComponent(PersistentComponentsLookup.ContextLinkOverworld); } }
 
     public void AddContextLinkOverworld(int newId) {
-        var index = 3;
+        var index = PersistentComponentsLookup.ContextLinkOverworld;
         var component = (PhantomBrigade.Components.ContextLinkOverworld)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkOverworld));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceContextLinkOverworld(int newId) {
-        var index = 3;
+        var index = PersistentComponentsLookup.ContextLinkOverworld;
         var component = (PhantomBrigade.Components.ContextLinkOverworld)CreateComponent(index, typeof(PhantomBrigade.Components.ContextLinkOverworld));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveContextLinkOverworld() {
-        RemoveComponent(3);
+        RemoveComponent(PersistentComponentsLookup.ContextLinkOverworld);
     }
 
-    public PhantomBrigade.Game.CustomMemory customMemory { get { return (PhantomBrigade.Game.CustomMemory)GetComponent(40); } }
-    public bool hasCustomMemory { get { return HasComponent(40); } }
+    public PhantomBrigade.Game.CustomMemory customMemory { get { return (PhantomBrigade.Game.CustomMemory)GetComponent(PersistentComponentsLookup.CustomMemory); } }
+    public bool hasCustomMemory { get { return HasComponent(PersistentComponentsLookup.CustomMemory); } }
 
     public void AddCustomMemory(SortedDictionary<string, PhantomBrigade.Data.CustomMemoryValue> newS) {
-        var index = 40;
+        var index = PersistentComponentsLookup.CustomMemory;
         var component = (PhantomBrigade.Game.CustomMemory)CreateComponent(index, typeof(PhantomBrigade.Game.CustomMemory));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceCustomMemory(SortedDictionary<string, PhantomBrigade.Data.CustomMemoryValue> newS) {
-        var index = 40;
+        var index = PersistentComponentsLookup.CustomMemory;
         var component = (PhantomBrigade.Game.CustomMemory)CreateComponent(index, typeof(PhantomBrigade.Game.CustomMemory));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveCustomMemory() {
-        RemoveComponent(40);
+        RemoveComponent(PersistentComponentsLookup.CustomMemory);
     }
 
-    public PhantomBrigade.Data.DataKeyEquipmentLivery dataKeyEquipmentLivery { get { return (PhantomBrigade.Data.DataKeyEquipmentLivery)GetComponent(8); } }
-    public bool hasDataKeyEquipmentLivery { get { return HasComponent(8); } }
+    public PhantomBrigade.Data.DataKeyEquipmentLivery dataKeyEquipmentLivery { get { return (PhantomBrigade.Data.DataKeyEquipmentLivery)GetComponent(PersistentComponentsLookup.DataKeyEquipmentLivery); } }
+    public bool hasDataKeyEquipmentLivery { get { return HasComponent(PersistentComponentsLookup.DataKeyEquipmentLivery); } }
 
     public void AddDataKeyEquipmentLivery(string newS) {
-        var index = 8;
+        var index = PersistentComponentsLookup.DataKeyEquipmentLivery;
         var component = (PhantomBrigade.Data.DataKeyEquipmentLivery)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyEquipmentLivery));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyEquipmentLivery(string newS) {
-        var index = 8;
+        var index = PersistentComponentsLookup.DataKeyEquipmentLivery;
         var component = (PhantomBrigade.Data.DataKeyEquipmentLivery)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyEquipmentLivery));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyEquipmentLivery() {
-        RemoveComponent(8);
+        RemoveComponent(PersistentComponentsLookup.DataKeyEquipmentLivery);
     }
 
-    public PhantomBrigade.Data.DataKeySave dataKeySave { get { return (PhantomBrigade.Data.DataKeySave)GetComponent(9); } }
-    public bool hasDataKeySave { get { return HasComponent(9); } }
+    public PhantomBrigade.Data.DataKeySave dataKeySave { get { return (PhantomBrigade.Data.DataKeySave)GetComponent(PersistentComponentsLookup.DataKeySave); } }
+    public bool hasDataKeySave { get { return HasComponent(PersistentComponentsLookup.DataKeySave); } }
 
     public void AddDataKeySave(string newS) {
-        var index = 9;
+        var index = PersistentComponentsLookup.DataKeySave;
         var component = (PhantomBrigade.Data.DataKeySave)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeySave));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeySave(string newS) {
-        var index = 9;
+        var index = PersistentComponentsLookup.DataKeySave;
         var component = (PhantomBrigade.Data.DataKeySave)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeySave));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeySave() {
-        RemoveComponent(9);
+        RemoveComponent(PersistentComponentsLookup.DataKeySave);
     }
 
-    public PhantomBrigade.Data.DataKeyUnitBlueprint dataKeyUnitBlueprint { get { return (PhantomBrigade.Data.DataKeyUnitBlueprint)GetComponent(10); } }
-    public bool hasDataKeyUnitBlueprint { get { return HasComponent(10); } }
+    public PhantomBrigade.Data.DataKeyUnitBlueprint dataKeyUnitBlueprint { get { return (PhantomBrigade.Data.DataKeyUnitBlueprint)GetComponent(PersistentComponentsLookup.DataKeyUnitBlueprint); } }
+    public bool hasDataKeyUnitBlueprint { get { return HasComponent(PersistentComponentsLookup.DataKeyUnitBlueprint); } }
 
     public void AddDataKeyUnitBlueprint(string newS) {
-        var index = 10;
+        var index = PersistentComponentsLookup.DataKeyUnitBlueprint;
         var component = (PhantomBrigade.Data.DataKeyUnitBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitBlueprint));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyUnitBlueprint(string newS) {
-        var index = 10;
+        var index = PersistentComponentsLookup.DataKeyUnitBlueprint;
         var component = (PhantomBrigade.Data.DataKeyUnitBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitBlueprint));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyUnitBlueprint() {
-        RemoveComponent(10);
+        RemoveComponent(PersistentComponentsLookup.DataKeyUnitBlueprint);
     }
 
-    public PhantomBrigade.Data.DataKeyUnitClass dataKeyUnitClass { get { return (PhantomBrigade.Data.DataKeyUnitClass)GetComponent(11); } }
-    public bool hasDataKeyUnitClass { get { return HasComponent(11); } }
+    public PhantomBrigade.Data.DataKeyUnitClass dataKeyUnitClass { get { return (PhantomBrigade.Data.DataKeyUnitClass)GetComponent(PersistentComponentsLookup.DataKeyUnitClass); } }
+    public bool hasDataKeyUnitClass { get { return HasComponent(PersistentComponentsLookup.DataKeyUnitClass); } }
 
     public void AddDataKeyUnitClass(string newS) {
-        var index = 11;
+        var index = PersistentComponentsLookup.DataKeyUnitClass;
         var component = (PhantomBrigade.Data.DataKeyUnitClass)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitClass));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyUnitClass(string newS) {
-        var index = 11;
+        var index = PersistentComponentsLookup.DataKeyUnitClass;
         var component = (PhantomBrigade.Data.DataKeyUnitClass)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitClass));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyUnitClass() {
-        RemoveComponent(11);
+        RemoveComponent(PersistentComponentsLookup.DataKeyUnitClass);
     }
 
-    public PhantomBrigade.Data.DataKeyUnitGroup dataKeyUnitGroup { get { return (PhantomBrigade.Data.DataKeyUnitGroup)GetComponent(12); } }
-    public bool hasDataKeyUnitGroup { get { return HasComponent(12); } }
+    public PhantomBrigade.Data.DataKeyUnitGroup dataKeyUnitGroup { get { return (PhantomBrigade.Data.DataKeyUnitGroup)GetComponent(PersistentComponentsLookup.DataKeyUnitGroup); } }
+    public bool hasDataKeyUnitGroup { get { return HasComponent(PersistentComponentsLookup.DataKeyUnitGroup); } }
 
     public void AddDataKeyUnitGroup(string newS) {
-        var index = 12;
+        var index = PersistentComponentsLookup.DataKeyUnitGroup;
         var component = (PhantomBrigade.Data.DataKeyUnitGroup)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitGroup));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyUnitGroup(string newS) {
-        var index = 12;
+        var index = PersistentComponentsLookup.DataKeyUnitGroup;
         var component = (PhantomBrigade.Data.DataKeyUnitGroup)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitGroup));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyUnitGroup() {
-        RemoveComponent(12);
+        RemoveComponent(PersistentComponentsLookup.DataKeyUnitGroup);
     }
 
-    public PhantomBrigade.Data.DataKeyUnitPreset dataKeyUnitPreset { get { return (PhantomBrigade.Data.DataKeyUnitPreset)GetComponent(13); } }
-    public bool hasDataKeyUnitPreset { get { return HasComponent(13); } }
+    public PhantomBrigade.Data.DataKeyUnitPreset dataKeyUnitPreset { get { return (PhantomBrigade.Data.DataKeyUnitPreset)GetComponent(PersistentComponentsLookup.DataKeyUnitPreset); } }
+    public bool hasDataKeyUnitPreset { get { return HasComponent(PersistentComponentsLookup.DataKeyUnitPreset); } }
 
     public void AddDataKeyUnitPreset(string newS) {
-        var index = 13;
+        var index = PersistentComponentsLookup.DataKeyUnitPreset;
         var component = (PhantomBrigade.Data.DataKeyUnitPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitPreset));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceDataKeyUnitPreset(string newS) {
-        var index = 13;
+        var index = PersistentComponentsLookup.DataKeyUnitPreset;
         var component = (PhantomBrigade.Data.DataKeyUnitPreset)CreateComponent(index, typeof(PhantomBrigade.Data.DataKeyUnitPreset));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataKeyUnitPreset() {
-        RemoveComponent(13);
+        RemoveComponent(PersistentComponentsLookup.DataKeyUnitPreset);
     }
 
-    public PhantomBrigade.Data.DataLinkUnitBlueprint dataLinkUnitBlueprint { get { return (PhantomBrigade.Data.DataLinkUnitBlueprint)GetComponent(14); } }
-    public bool hasDataLinkUnitBlueprint { get { return HasComponent(14); } }
+    public PhantomBrigade.Data.DataLinkUnitBlueprint dataLinkUnitBlueprint { get { return (PhantomBrigade.Data.DataLinkUnitBlueprint)GetComponent(PersistentComponentsLookup.DataLinkUnitBlueprint); } }
+    public bool hasDataLinkUnitBlueprint { get { return HasComponent(PersistentComponentsLookup.DataLinkUnitBlueprint); } }
 
     public void AddDataLinkUnitBlueprint(PhantomBrigade.Data.DataContainerUnitBlueprint newData) {
-        var index = 14;
+        var index = PersistentComponentsLookup.DataLinkUnitBlueprint;
         var component = (PhantomBrigade.Data.DataLinkUnitBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkUnitBlueprint));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkUnitBlueprint(PhantomBrigade.Data.DataContainerUnitBlueprint newData) {
-        var index = 14;
+        var index = PersistentComponentsLookup.DataLinkUnitBlueprint;
         var component = (PhantomBrigade.Data.DataLinkUnitBlueprint)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkUnitBlueprint));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkUnitBlueprint() {
-        RemoveComponent(14);
+        RemoveComponent(PersistentComponentsLookup.DataLinkUnitBlueprint);
     }
 
-    public PhantomBrigade.Data.DataLinkUnitHitTable dataLinkUnitHitTable { get { return (PhantomBrigade.Data.DataLinkUnitHitTable)GetComponent(15); } }
-    public bool hasDataLinkUnitHitTable { get { return HasComponent(15); } }
+    public PhantomBrigade.Data.DataLinkUnitHitTable dataLinkUnitHitTable { get { return (PhantomBrigade.Data.DataLinkUnitHitTable)GetComponent(PersistentComponentsLookup.DataLinkUnitHitTable); } }
+    public bool hasDataLinkUnitHitTable { get { return HasComponent(PersistentComponentsLookup.DataLinkUnitHitTable); } }
 
     public void AddDataLinkUnitHitTable(PhantomBrigade.Data.DataContainerUnitHitTable newData) {
-        var index = 15;
+        var index = PersistentComponentsLookup.DataLinkUnitHitTable;
         var component = (PhantomBrigade.Data.DataLinkUnitHitTable)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkUnitHitTable));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplaceDataLinkUnitHitTable(PhantomBrigade.Data.DataContainerUnitHitTable newData) {
-        var index = 15;
+        var index = PersistentComponentsLookup.DataLinkUnitHitTable;
         var component = (PhantomBrigade.Data.DataLinkUnitHitTable)CreateComponent(index, typeof(PhantomBrigade.Data.DataLinkUnitHitTable));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemoveDataLinkUnitHitTable() {
-        RemoveComponent(15);
+        RemoveComponent(PersistentComponentsLookup.DataLinkUnitHitTable);
     }
 
     static readonly PhantomBrigade.Game.Deceased deceasedComponent = new PhantomBrigade.Game.Deceased();
 
     public bool isDeceased {
-        get { return HasComponent(41); }
+        get { return HasComponent(PersistentComponentsLookup.Deceased); }
         set {
             if (value != isDeceased) {
-                var index = 41;
+                var index = PersistentComponentsLookup.Deceased;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : deceasedComponent;
@@ -852,10 +852,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Components.DestroyedComponent destroyedComponent = new PhantomBrigade.Components.DestroyedComponent();
 
     public bool isDestroyed {
-        get { return HasComponent(4); }
+        get { return HasComponent(PersistentComponentsLookup.Destroyed); }
         set {
             if (value != isDestroyed) {
-                var index = 4;
+                var index = PersistentComponentsLookup.Destroyed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : destroyedComponent;
@@ -871,10 +871,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.DisposableOutsideCombat disposableOutsideCombatComponent = new PhantomBrigade.Game.DisposableOutsideCombat();
 
     public bool isDisposableOutsideCombat {
-        get { return HasComponent(42); }
+        get { return HasComponent(PersistentComponentsLookup.DisposableOutsideCombat); }
         set {
             if (value != isDisposableOutsideCombat) {
-                var index = 42;
+                var index = PersistentComponentsLookup.DisposableOutsideCombat;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : disposableOutsideCombatComponent;
@@ -890,10 +890,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.DisposableOutsideCutscene disposableOutsideCutsceneComponent = new PhantomBrigade.Game.DisposableOutsideCutscene();
 
     public bool isDisposableOutsideCutscene {
-        get { return HasComponent(43); }
+        get { return HasComponent(PersistentComponentsLookup.DisposableOutsideCutscene); }
         set {
             if (value != isDisposableOutsideCutscene) {
-                var index = 43;
+                var index = PersistentComponentsLookup.DisposableOutsideCutscene;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : disposableOutsideCutsceneComponent;
@@ -909,10 +909,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.Ejected ejectedComponent = new PhantomBrigade.Game.Ejected();
 
     public bool isEjected {
-        get { return HasComponent(44); }
+        get { return HasComponent(PersistentComponentsLookup.Ejected); }
         set {
             if (value != isEjected) {
-                var index = 44;
+                var index = PersistentComponentsLookup.Ejected;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : ejectedComponent;
@@ -925,76 +925,76 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.EntityLinkOverworldParent entityLinkOverworldParent { get { return (PhantomBrigade.Game.EntityLinkOverworldParent)GetComponent(45); } }
-    public bool hasEntityLinkOverworldParent { get { return HasComponent(45); } }
+    public PhantomBrigade.Game.EntityLinkOverworldParent entityLinkOverworldParent { get { return (PhantomBrigade.Game.EntityLinkOverworldParent)GetComponent(PersistentComponentsLookup.EntityLinkOverworldParent); } }
+    public bool hasEntityLinkOverworldParent { get { return HasComponent(PersistentComponentsLookup.EntityLinkOverworldParent); } }
 
     public void AddEntityLinkOverworldParent(int newOverworldID) {
-        var index = 45;
+        var index = PersistentComponentsLookup.EntityLinkOverworldParent;
         var component = (PhantomBrigade.Game.EntityLinkOverworldParent)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkOverworldParent));
         component.overworldID = newOverworldID;
         AddComponent(index, component);
     }
 
     public void ReplaceEntityLinkOverworldParent(int newOverworldID) {
-        var index = 45;
+        var index = PersistentComponentsLookup.EntityLinkOverworldParent;
         var component = (PhantomBrigade.Game.EntityLinkOverworldParent)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkOverworldParent));
         component.overworldID = newOverworldID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEntityLinkOverworldParent() {
-        RemoveComponent(45);
+        RemoveComponent(PersistentComponentsLookup.EntityLinkOverworldParent);
     }
 
-    public PhantomBrigade.Game.EntityLinkPersistentParent entityLinkPersistentParent { get { return (PhantomBrigade.Game.EntityLinkPersistentParent)GetComponent(46); } }
-    public bool hasEntityLinkPersistentParent { get { return HasComponent(46); } }
+    public PhantomBrigade.Game.EntityLinkPersistentParent entityLinkPersistentParent { get { return (PhantomBrigade.Game.EntityLinkPersistentParent)GetComponent(PersistentComponentsLookup.EntityLinkPersistentParent); } }
+    public bool hasEntityLinkPersistentParent { get { return HasComponent(PersistentComponentsLookup.EntityLinkPersistentParent); } }
 
     public void AddEntityLinkPersistentParent(int newPersistentID) {
-        var index = 46;
+        var index = PersistentComponentsLookup.EntityLinkPersistentParent;
         var component = (PhantomBrigade.Game.EntityLinkPersistentParent)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkPersistentParent));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplaceEntityLinkPersistentParent(int newPersistentID) {
-        var index = 46;
+        var index = PersistentComponentsLookup.EntityLinkPersistentParent;
         var component = (PhantomBrigade.Game.EntityLinkPersistentParent)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkPersistentParent));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEntityLinkPersistentParent() {
-        RemoveComponent(46);
+        RemoveComponent(PersistentComponentsLookup.EntityLinkPersistentParent);
     }
 
-    public PhantomBrigade.Game.EntityLinkPilot entityLinkPilot { get { return (PhantomBrigade.Game.EntityLinkPilot)GetComponent(47); } }
-    public bool hasEntityLinkPilot { get { return HasComponent(47); } }
+    public PhantomBrigade.Game.EntityLinkPilot entityLinkPilot { get { return (PhantomBrigade.Game.EntityLinkPilot)GetComponent(PersistentComponentsLookup.EntityLinkPilot); } }
+    public bool hasEntityLinkPilot { get { return HasComponent(PersistentComponentsLookup.EntityLinkPilot); } }
 
     public void AddEntityLinkPilot(int newPersistentID) {
-        var index = 47;
+        var index = PersistentComponentsLookup.EntityLinkPilot;
         var component = (PhantomBrigade.Game.EntityLinkPilot)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkPilot));
         component.persistentID = newPersistentID;
         AddComponent(index, component);
     }
 
     public void ReplaceEntityLinkPilot(int newPersistentID) {
-        var index = 47;
+        var index = PersistentComponentsLookup.EntityLinkPilot;
         var component = (PhantomBrigade.Game.EntityLinkPilot)CreateComponent(index, typeof(PhantomBrigade.Game.EntityLinkPilot));
         component.persistentID = newPersistentID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEntityLinkPilot() {
-        RemoveComponent(47);
+        RemoveComponent(PersistentComponentsLookup.EntityLinkPilot);
     }
 
     static readonly PhantomBrigade.Game.EquipmentInventory equipmentInventoryComponent = new PhantomBrigade.Game.EquipmentInventory();
 
     public bool isEquipmentInventory {
-        get { return HasComponent(48); }
+        get { return HasComponent(PersistentComponentsLookup.EquipmentInventory); }
         set {
             if (value != isEquipmentInventory) {
-                var index = 48;
+                var index = PersistentComponentsLookup.EquipmentInventory;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : equipmentInventoryComponent;
@@ -1007,76 +1007,76 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.EventMemory eventMemory { get { return (PhantomBrigade.Game.EventMemory)GetComponent(49); } }
-    public bool hasEventMemory { get { return HasComponent(49); } }
+    public PhantomBrigade.Game.EventMemory eventMemory { get { return (PhantomBrigade.Game.EventMemory)GetComponent(PersistentComponentsLookup.EventMemory); } }
+    public bool hasEventMemory { get { return HasComponent(PersistentComponentsLookup.EventMemory); } }
 
     public void AddEventMemory(SortedDictionary<string, float> newS) {
-        var index = 49;
+        var index = PersistentComponentsLookup.EventMemory;
         var component = (PhantomBrigade.Game.EventMemory)CreateComponent(index, typeof(PhantomBrigade.Game.EventMemory));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceEventMemory(SortedDictionary<string, float> newS) {
-        var index = 49;
+        var index = PersistentComponentsLookup.EventMemory;
         var component = (PhantomBrigade.Game.EventMemory)CreateComponent(index, typeof(PhantomBrigade.Game.EventMemory));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveEventMemory() {
-        RemoveComponent(49);
+        RemoveComponent(PersistentComponentsLookup.EventMemory);
     }
 
-    public PhantomBrigade.Game.Faction faction { get { return (PhantomBrigade.Game.Faction)GetComponent(50); } }
-    public bool hasFaction { get { return HasComponent(50); } }
+    public PhantomBrigade.Game.Faction faction { get { return (PhantomBrigade.Game.Faction)GetComponent(PersistentComponentsLookup.Faction); } }
+    public bool hasFaction { get { return HasComponent(PersistentComponentsLookup.Faction); } }
 
     public void AddFaction(string newS) {
-        var index = 50;
+        var index = PersistentComponentsLookup.Faction;
         var component = (PhantomBrigade.Game.Faction)CreateComponent(index, typeof(PhantomBrigade.Game.Faction));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceFaction(string newS) {
-        var index = 50;
+        var index = PersistentComponentsLookup.Faction;
         var component = (PhantomBrigade.Game.Faction)CreateComponent(index, typeof(PhantomBrigade.Game.Faction));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveFaction() {
-        RemoveComponent(50);
+        RemoveComponent(PersistentComponentsLookup.Faction);
     }
 
-    public PhantomBrigade.Game.FactionBranch factionBranch { get { return (PhantomBrigade.Game.FactionBranch)GetComponent(51); } }
-    public bool hasFactionBranch { get { return HasComponent(51); } }
+    public PhantomBrigade.Game.FactionBranch factionBranch { get { return (PhantomBrigade.Game.FactionBranch)GetComponent(PersistentComponentsLookup.FactionBranch); } }
+    public bool hasFactionBranch { get { return HasComponent(PersistentComponentsLookup.FactionBranch); } }
 
     public void AddFactionBranch(string newS) {
-        var index = 51;
+        var index = PersistentComponentsLookup.FactionBranch;
         var component = (PhantomBrigade.Game.FactionBranch)CreateComponent(index, typeof(PhantomBrigade.Game.FactionBranch));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceFactionBranch(string newS) {
-        var index = 51;
+        var index = PersistentComponentsLookup.FactionBranch;
         var component = (PhantomBrigade.Game.FactionBranch)CreateComponent(index, typeof(PhantomBrigade.Game.FactionBranch));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveFactionBranch() {
-        RemoveComponent(51);
+        RemoveComponent(PersistentComponentsLookup.FactionBranch);
     }
 
     static readonly PhantomBrigade.Game.FeatureFlagChange featureFlagChangeComponent = new PhantomBrigade.Game.FeatureFlagChange();
 
     public bool isFeatureFlagChange {
-        get { return HasComponent(52); }
+        get { return HasComponent(PersistentComponentsLookup.FeatureFlagChange); }
         set {
             if (value != isFeatureFlagChange) {
-                var index = 52;
+                var index = PersistentComponentsLookup.FeatureFlagChange;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : featureFlagChangeComponent;
@@ -1092,10 +1092,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.Functional functionalComponent = new PhantomBrigade.Game.Functional();
 
     public bool isFunctional {
-        get { return HasComponent(53); }
+        get { return HasComponent(PersistentComponentsLookup.Functional); }
         set {
             if (value != isFunctional) {
-                var index = 53;
+                var index = PersistentComponentsLookup.Functional;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : functionalComponent;
@@ -1111,10 +1111,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Components.HiddenComponent hiddenComponent = new PhantomBrigade.Components.HiddenComponent();
 
     public bool isHidden {
-        get { return HasComponent(5); }
+        get { return HasComponent(PersistentComponentsLookup.Hidden); }
         set {
             if (value != isHidden) {
-                var index = 5;
+                var index = PersistentComponentsLookup.Hidden;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : hiddenComponent;
@@ -1127,118 +1127,118 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.HopeOnDefeat hopeOnDefeat { get { return (PhantomBrigade.Game.HopeOnDefeat)GetComponent(54); } }
-    public bool hasHopeOnDefeat { get { return HasComponent(54); } }
+    public PhantomBrigade.Game.HopeOnDefeat hopeOnDefeat { get { return (PhantomBrigade.Game.HopeOnDefeat)GetComponent(PersistentComponentsLookup.HopeOnDefeat); } }
+    public bool hasHopeOnDefeat { get { return HasComponent(PersistentComponentsLookup.HopeOnDefeat); } }
 
     public void AddHopeOnDefeat(int newI) {
-        var index = 54;
+        var index = PersistentComponentsLookup.HopeOnDefeat;
         var component = (PhantomBrigade.Game.HopeOnDefeat)CreateComponent(index, typeof(PhantomBrigade.Game.HopeOnDefeat));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceHopeOnDefeat(int newI) {
-        var index = 54;
+        var index = PersistentComponentsLookup.HopeOnDefeat;
         var component = (PhantomBrigade.Game.HopeOnDefeat)CreateComponent(index, typeof(PhantomBrigade.Game.HopeOnDefeat));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveHopeOnDefeat() {
-        RemoveComponent(54);
+        RemoveComponent(PersistentComponentsLookup.HopeOnDefeat);
     }
 
-    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(6); } }
-    public bool hasId { get { return HasComponent(6); } }
+    public PhantomBrigade.Components.Id id { get { return (PhantomBrigade.Components.Id)GetComponent(PersistentComponentsLookup.Id); } }
+    public bool hasId { get { return HasComponent(PersistentComponentsLookup.Id); } }
 
     public void AddId(int newId) {
-        var index = 6;
+        var index = PersistentComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         AddComponent(index, component);
     }
 
     public void ReplaceId(int newId) {
-        var index = 6;
+        var index = PersistentComponentsLookup.Id;
         var component = (PhantomBrigade.Components.Id)CreateComponent(index, typeof(PhantomBrigade.Components.Id));
         component.id = newId;
         ReplaceComponent(index, component);
     }
 
     public void RemoveId() {
-        RemoveComponent(6);
+        RemoveComponent(PersistentComponentsLookup.Id);
     }
 
-    public PhantomBrigade.Game.InventoryLiveries inventoryLiveries { get { return (PhantomBrigade.Game.InventoryLiveries)GetComponent(55); } }
-    public bool hasInventoryLiveries { get { return HasComponent(55); } }
+    public PhantomBrigade.Game.InventoryLiveries inventoryLiveries { get { return (PhantomBrigade.Game.InventoryLiveries)GetComponent(PersistentComponentsLookup.InventoryLiveries); } }
+    public bool hasInventoryLiveries { get { return HasComponent(PersistentComponentsLookup.InventoryLiveries); } }
 
     public void AddInventoryLiveries(HashSet<string> newS) {
-        var index = 55;
+        var index = PersistentComponentsLookup.InventoryLiveries;
         var component = (PhantomBrigade.Game.InventoryLiveries)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryLiveries));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceInventoryLiveries(HashSet<string> newS) {
-        var index = 55;
+        var index = PersistentComponentsLookup.InventoryLiveries;
         var component = (PhantomBrigade.Game.InventoryLiveries)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryLiveries));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveInventoryLiveries() {
-        RemoveComponent(55);
+        RemoveComponent(PersistentComponentsLookup.InventoryLiveries);
     }
 
-    public PhantomBrigade.Game.InventoryResources inventoryResources { get { return (PhantomBrigade.Game.InventoryResources)GetComponent(56); } }
-    public bool hasInventoryResources { get { return HasComponent(56); } }
+    public PhantomBrigade.Game.InventoryResources inventoryResources { get { return (PhantomBrigade.Game.InventoryResources)GetComponent(PersistentComponentsLookup.InventoryResources); } }
+    public bool hasInventoryResources { get { return HasComponent(PersistentComponentsLookup.InventoryResources); } }
 
     public void AddInventoryResources(SortedDictionary<string, float> newS) {
-        var index = 56;
+        var index = PersistentComponentsLookup.InventoryResources;
         var component = (PhantomBrigade.Game.InventoryResources)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryResources));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceInventoryResources(SortedDictionary<string, float> newS) {
-        var index = 56;
+        var index = PersistentComponentsLookup.InventoryResources;
         var component = (PhantomBrigade.Game.InventoryResources)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryResources));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveInventoryResources() {
-        RemoveComponent(56);
+        RemoveComponent(PersistentComponentsLookup.InventoryResources);
     }
 
-    public PhantomBrigade.Game.InventoryWorkshopCharges inventoryWorkshopCharges { get { return (PhantomBrigade.Game.InventoryWorkshopCharges)GetComponent(57); } }
-    public bool hasInventoryWorkshopCharges { get { return HasComponent(57); } }
+    public PhantomBrigade.Game.InventoryWorkshopCharges inventoryWorkshopCharges { get { return (PhantomBrigade.Game.InventoryWorkshopCharges)GetComponent(PersistentComponentsLookup.InventoryWorkshopCharges); } }
+    public bool hasInventoryWorkshopCharges { get { return HasComponent(PersistentComponentsLookup.InventoryWorkshopCharges); } }
 
     public void AddInventoryWorkshopCharges(SortedDictionary<string, int> newS) {
-        var index = 57;
+        var index = PersistentComponentsLookup.InventoryWorkshopCharges;
         var component = (PhantomBrigade.Game.InventoryWorkshopCharges)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryWorkshopCharges));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceInventoryWorkshopCharges(SortedDictionary<string, int> newS) {
-        var index = 57;
+        var index = PersistentComponentsLookup.InventoryWorkshopCharges;
         var component = (PhantomBrigade.Game.InventoryWorkshopCharges)CreateComponent(index, typeof(PhantomBrigade.Game.InventoryWorkshopCharges));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveInventoryWorkshopCharges() {
-        RemoveComponent(57);
+        RemoveComponent(PersistentComponentsLookup.InventoryWorkshopCharges);
     }
 
     static readonly PhantomBrigade.Game.KnockedOut knockedOutComponent = new PhantomBrigade.Game.KnockedOut();
 
     public bool isKnockedOut {
-        get { return HasComponent(58); }
+        get { return HasComponent(PersistentComponentsLookup.KnockedOut); }
         set {
             if (value != isKnockedOut) {
-                var index = 58;
+                var index = PersistentComponentsLookup.KnockedOut;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : knockedOutComponent;
@@ -1251,55 +1251,55 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.MovementSpeedOverride movementSpeedOverride { get { return (PhantomBrigade.Game.MovementSpeedOverride)GetComponent(59); } }
-    public bool hasMovementSpeedOverride { get { return HasComponent(59); } }
+    public PhantomBrigade.Game.MovementSpeedOverride movementSpeedOverride { get { return (PhantomBrigade.Game.MovementSpeedOverride)GetComponent(PersistentComponentsLookup.MovementSpeedOverride); } }
+    public bool hasMovementSpeedOverride { get { return HasComponent(PersistentComponentsLookup.MovementSpeedOverride); } }
 
     public void AddMovementSpeedOverride(float newF) {
-        var index = 59;
+        var index = PersistentComponentsLookup.MovementSpeedOverride;
         var component = (PhantomBrigade.Game.MovementSpeedOverride)CreateComponent(index, typeof(PhantomBrigade.Game.MovementSpeedOverride));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceMovementSpeedOverride(float newF) {
-        var index = 59;
+        var index = PersistentComponentsLookup.MovementSpeedOverride;
         var component = (PhantomBrigade.Game.MovementSpeedOverride)CreateComponent(index, typeof(PhantomBrigade.Game.MovementSpeedOverride));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveMovementSpeedOverride() {
-        RemoveComponent(59);
+        RemoveComponent(PersistentComponentsLookup.MovementSpeedOverride);
     }
 
-    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(7); } }
-    public bool hasNameInternal { get { return HasComponent(7); } }
+    public PhantomBrigade.Components.NameInternal nameInternal { get { return (PhantomBrigade.Components.NameInternal)GetComponent(PersistentComponentsLookup.NameInternal); } }
+    public bool hasNameInternal { get { return HasComponent(PersistentComponentsLookup.NameInternal); } }
 
     public void AddNameInternal(string newS) {
-        var index = 7;
+        var index = PersistentComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceNameInternal(string newS) {
-        var index = 7;
+        var index = PersistentComponentsLookup.NameInternal;
         var component = (PhantomBrigade.Components.NameInternal)CreateComponent(index, typeof(PhantomBrigade.Components.NameInternal));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveNameInternal() {
-        RemoveComponent(7);
+        RemoveComponent(PersistentComponentsLookup.NameInternal);
     }
 
     static readonly PhantomBrigade.Game.OverworldTag overworldTagComponent = new PhantomBrigade.Game.OverworldTag();
 
     public bool isOverworldTag {
-        get { return HasComponent(60); }
+        get { return HasComponent(PersistentComponentsLookup.OverworldTag); }
         set {
             if (value != isOverworldTag) {
-                var index = 60;
+                var index = PersistentComponentsLookup.OverworldTag;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : overworldTagComponent;
@@ -1312,50 +1312,50 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.PartStateCache partStateCache { get { return (PhantomBrigade.Game.PartStateCache)GetComponent(61); } }
-    public bool hasPartStateCache { get { return HasComponent(61); } }
+    public PhantomBrigade.Game.PartStateCache partStateCache { get { return (PhantomBrigade.Game.PartStateCache)GetComponent(PersistentComponentsLookup.PartStateCache); } }
+    public bool hasPartStateCache { get { return HasComponent(PersistentComponentsLookup.PartStateCache); } }
 
     public void AddPartStateCache(Dictionary<string, float> newStatePerSocket) {
-        var index = 61;
+        var index = PersistentComponentsLookup.PartStateCache;
         var component = (PhantomBrigade.Game.PartStateCache)CreateComponent(index, typeof(PhantomBrigade.Game.PartStateCache));
         component.statePerSocket = newStatePerSocket;
         AddComponent(index, component);
     }
 
     public void ReplacePartStateCache(Dictionary<string, float> newStatePerSocket) {
-        var index = 61;
+        var index = PersistentComponentsLookup.PartStateCache;
         var component = (PhantomBrigade.Game.PartStateCache)CreateComponent(index, typeof(PhantomBrigade.Game.PartStateCache));
         component.statePerSocket = newStatePerSocket;
         ReplaceComponent(index, component);
     }
 
     public void RemovePartStateCache() {
-        RemoveComponent(61);
+        RemoveComponent(PersistentComponentsLookup.PartStateCache);
     }
 
-    public PersistentAnyAssetListenerComponent persistentAnyAssetListener { get { return (PersistentAnyAssetListenerComponent)GetComponent(0); } }
-    public bool hasPersistentAnyAssetListener { get { return HasComponent(0); } }
+    public PersistentAnyAssetListenerComponent persistentAnyAssetListener { get { return (PersistentAnyAssetListenerComponent)GetComponent(PersistentComponentsLookup.PersistentAnyAssetListener); } }
+    public bool hasPersistentAnyAssetListener { get { return HasComponent(PersistentComponentsLookup.PersistentAnyAssetListener); } }
 
     /// <summary>
     /// The listener list is stored as given. The single-listener overloads below mutate this same
     /// list.
     /// </summary>
     public void AddPersistentAnyAssetListener(List<IPersistentAnyAssetListener> newValue) {
-        var index = 0;
+        var index = PersistentComponentsLookup.PersistentAnyAssetListener;
         var component = (PersistentAnyAssetListenerComponent)CreateComponent(index, typeof(PersistentAnyAssetListenerComponent));
         component.value = newValue;
         AddComponent(index, component);
     }
 
     public void ReplacePersistentAnyAssetListener(List<IPersistentAnyAssetListener> newValue) {
-        var index = 0;
+        var index = PersistentComponentsLookup.PersistentAnyAssetListener;
         var component = (PersistentAnyAssetListenerComponent)CreateComponent(index, typeof(PersistentAnyAssetListenerComponent));
         component.value = newValue;
         ReplaceComponent(index, component);
     }
 
     public void RemovePersistentAnyAssetListener() {
-        RemoveComponent(0);
+        RemoveComponent(PersistentComponentsLookup.PersistentAnyAssetListener);
     }
 
     /// <summary>
@@ -1386,78 +1386,78 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.PilotAppearance pilotAppearance { get { return (PhantomBrigade.Game.PilotAppearance)GetComponent(62); } }
-    public bool hasPilotAppearance { get { return HasComponent(62); } }
+    public PhantomBrigade.Game.PilotAppearance pilotAppearance { get { return (PhantomBrigade.Game.PilotAppearance)GetComponent(PersistentComponentsLookup.PilotAppearance); } }
+    public bool hasPilotAppearance { get { return HasComponent(PersistentComponentsLookup.PilotAppearance); } }
 
     public void AddPilotAppearance(PhantomBrigade.Data.DataBlockPilotAppearance newData) {
-        var index = 62;
+        var index = PersistentComponentsLookup.PilotAppearance;
         var component = (PhantomBrigade.Game.PilotAppearance)CreateComponent(index, typeof(PhantomBrigade.Game.PilotAppearance));
         component.data = newData;
         AddComponent(index, component);
     }
 
     public void ReplacePilotAppearance(PhantomBrigade.Data.DataBlockPilotAppearance newData) {
-        var index = 62;
+        var index = PersistentComponentsLookup.PilotAppearance;
         var component = (PhantomBrigade.Game.PilotAppearance)CreateComponent(index, typeof(PhantomBrigade.Game.PilotAppearance));
         component.data = newData;
         ReplaceComponent(index, component);
     }
 
     public void RemovePilotAppearance() {
-        RemoveComponent(62);
+        RemoveComponent(PersistentComponentsLookup.PilotAppearance);
     }
 
-    public PhantomBrigade.Game.PilotAppearanceRender pilotAppearanceRender { get { return (PhantomBrigade.Game.PilotAppearanceRender)GetComponent(63); } }
-    public bool hasPilotAppearanceRender { get { return HasComponent(63); } }
+    public PhantomBrigade.Game.PilotAppearanceRender pilotAppearanceRender { get { return (PhantomBrigade.Game.PilotAppearanceRender)GetComponent(PersistentComponentsLookup.PilotAppearanceRender); } }
+    public bool hasPilotAppearanceRender { get { return HasComponent(PersistentComponentsLookup.PilotAppearanceRender); } }
 
     /// <summary>
     /// Only the texture reference is stored. Removing or replacing this component does not destroy
     /// the old texture.
     /// </summary>
     public void AddPilotAppearanceRender(UnityEngine.Texture2D newTex) {
-        var index = 63;
+        var index = PersistentComponentsLookup.PilotAppearanceRender;
         var component = (PhantomBrigade.Game.PilotAppearanceRender)CreateComponent(index, typeof(PhantomBrigade.Game.PilotAppearanceRender));
         component.tex = newTex;
         AddComponent(index, component);
     }
 
     public void ReplacePilotAppearanceRender(UnityEngine.Texture2D newTex) {
-        var index = 63;
+        var index = PersistentComponentsLookup.PilotAppearanceRender;
         var component = (PhantomBrigade.Game.PilotAppearanceRender)CreateComponent(index, typeof(PhantomBrigade.Game.PilotAppearanceRender));
         component.tex = newTex;
         ReplaceComponent(index, component);
     }
 
     public void RemovePilotAppearanceRender() {
-        RemoveComponent(63);
+        RemoveComponent(PersistentComponentsLookup.PilotAppearanceRender);
     }
 
-    public PhantomBrigade.Game.PilotBio pilotBio { get { return (PhantomBrigade.Game.PilotBio)GetComponent(64); } }
-    public bool hasPilotBio { get { return HasComponent(64); } }
+    public PhantomBrigade.Game.PilotBio pilotBio { get { return (PhantomBrigade.Game.PilotBio)GetComponent(PersistentComponentsLookup.PilotBio); } }
+    public bool hasPilotBio { get { return HasComponent(PersistentComponentsLookup.PilotBio); } }
 
     public void AddPilotBio(string newS) {
-        var index = 64;
+        var index = PersistentComponentsLookup.PilotBio;
         var component = (PhantomBrigade.Game.PilotBio)CreateComponent(index, typeof(PhantomBrigade.Game.PilotBio));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplacePilotBio(string newS) {
-        var index = 64;
+        var index = PersistentComponentsLookup.PilotBio;
         var component = (PhantomBrigade.Game.PilotBio)CreateComponent(index, typeof(PhantomBrigade.Game.PilotBio));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemovePilotBio() {
-        RemoveComponent(64);
+        RemoveComponent(PersistentComponentsLookup.PilotBio);
     }
 
-    public PhantomBrigade.Game.PilotConcussionInputs pilotConcussionInputs { get { return (PhantomBrigade.Game.PilotConcussionInputs)GetComponent(65); } }
-    public bool hasPilotConcussionInputs { get { return HasComponent(65); } }
+    public PhantomBrigade.Game.PilotConcussionInputs pilotConcussionInputs { get { return (PhantomBrigade.Game.PilotConcussionInputs)GetComponent(PersistentComponentsLookup.PilotConcussionInputs); } }
+    public bool hasPilotConcussionInputs { get { return HasComponent(PersistentComponentsLookup.PilotConcussionInputs); } }
 
     public void AddPilotConcussionInputs(float newHealthOrigin, float newConcussionThreshold) {
-        var index = 65;
+        var index = PersistentComponentsLookup.PilotConcussionInputs;
         var component = (PhantomBrigade.Game.PilotConcussionInputs)CreateComponent(index, typeof(PhantomBrigade.Game.PilotConcussionInputs));
         component.healthOrigin = newHealthOrigin;
         component.concussionThreshold = newConcussionThreshold;
@@ -1465,7 +1465,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePilotConcussionInputs(float newHealthOrigin, float newConcussionThreshold) {
-        var index = 65;
+        var index = PersistentComponentsLookup.PilotConcussionInputs;
         var component = (PhantomBrigade.Game.PilotConcussionInputs)CreateComponent(index, typeof(PhantomBrigade.Game.PilotConcussionInputs));
         component.healthOrigin = newHealthOrigin;
         component.concussionThreshold = newConcussionThreshold;
@@ -1473,35 +1473,35 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePilotConcussionInputs() {
-        RemoveComponent(65);
+        RemoveComponent(PersistentComponentsLookup.PilotConcussionInputs);
     }
 
-    public PhantomBrigade.Game.PilotHealth pilotHealth { get { return (PhantomBrigade.Game.PilotHealth)GetComponent(66); } }
-    public bool hasPilotHealth { get { return HasComponent(66); } }
+    public PhantomBrigade.Game.PilotHealth pilotHealth { get { return (PhantomBrigade.Game.PilotHealth)GetComponent(PersistentComponentsLookup.PilotHealth); } }
+    public bool hasPilotHealth { get { return HasComponent(PersistentComponentsLookup.PilotHealth); } }
 
     public void AddPilotHealth(float newF) {
-        var index = 66;
+        var index = PersistentComponentsLookup.PilotHealth;
         var component = (PhantomBrigade.Game.PilotHealth)CreateComponent(index, typeof(PhantomBrigade.Game.PilotHealth));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplacePilotHealth(float newF) {
-        var index = 66;
+        var index = PersistentComponentsLookup.PilotHealth;
         var component = (PhantomBrigade.Game.PilotHealth)CreateComponent(index, typeof(PhantomBrigade.Game.PilotHealth));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemovePilotHealth() {
-        RemoveComponent(66);
+        RemoveComponent(PersistentComponentsLookup.PilotHealth);
     }
 
-    public PhantomBrigade.Game.PilotIdentification pilotIdentification { get { return (PhantomBrigade.Game.PilotIdentification)GetComponent(67); } }
-    public bool hasPilotIdentification { get { return HasComponent(67); } }
+    public PhantomBrigade.Game.PilotIdentification pilotIdentification { get { return (PhantomBrigade.Game.PilotIdentification)GetComponent(PersistentComponentsLookup.PilotIdentification); } }
+    public bool hasPilotIdentification { get { return HasComponent(PersistentComponentsLookup.PilotIdentification); } }
 
     public void AddPilotIdentification(int newCallsignIndex, string newCallsignOverride, int newNameIndexPrimary, int newNameIndexSecondary, string newNameOverride) {
-        var index = 67;
+        var index = PersistentComponentsLookup.PilotIdentification;
         var component = (PhantomBrigade.Game.PilotIdentification)CreateComponent(index, typeof(PhantomBrigade.Game.PilotIdentification));
         component.callsignIndex = newCallsignIndex;
         component.callsignOverride = newCallsignOverride;
@@ -1512,7 +1512,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePilotIdentification(int newCallsignIndex, string newCallsignOverride, int newNameIndexPrimary, int newNameIndexSecondary, string newNameOverride) {
-        var index = 67;
+        var index = PersistentComponentsLookup.PilotIdentification;
         var component = (PhantomBrigade.Game.PilotIdentification)CreateComponent(index, typeof(PhantomBrigade.Game.PilotIdentification));
         component.callsignIndex = newCallsignIndex;
         component.callsignOverride = newCallsignOverride;
@@ -1523,14 +1523,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePilotIdentification() {
-        RemoveComponent(67);
+        RemoveComponent(PersistentComponentsLookup.PilotIdentification);
     }
 
-    public PhantomBrigade.Game.PilotIssues pilotIssues { get { return (PhantomBrigade.Game.PilotIssues)GetComponent(68); } }
-    public bool hasPilotIssues { get { return HasComponent(68); } }
+    public PhantomBrigade.Game.PilotIssues pilotIssues { get { return (PhantomBrigade.Game.PilotIssues)GetComponent(PersistentComponentsLookup.PilotIssues); } }
+    public bool hasPilotIssues { get { return HasComponent(PersistentComponentsLookup.PilotIssues); } }
 
     public void AddPilotIssues(int newSeverity, HashSet<string> newKeys) {
-        var index = 68;
+        var index = PersistentComponentsLookup.PilotIssues;
         var component = (PhantomBrigade.Game.PilotIssues)CreateComponent(index, typeof(PhantomBrigade.Game.PilotIssues));
         component.severity = newSeverity;
         component.keys = newKeys;
@@ -1538,7 +1538,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePilotIssues(int newSeverity, HashSet<string> newKeys) {
-        var index = 68;
+        var index = PersistentComponentsLookup.PilotIssues;
         var component = (PhantomBrigade.Game.PilotIssues)CreateComponent(index, typeof(PhantomBrigade.Game.PilotIssues));
         component.severity = newSeverity;
         component.keys = newKeys;
@@ -1546,14 +1546,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePilotIssues() {
-        RemoveComponent(68);
+        RemoveComponent(PersistentComponentsLookup.PilotIssues);
     }
 
-    public PhantomBrigade.Game.PilotOrigin pilotOrigin { get { return (PhantomBrigade.Game.PilotOrigin)GetComponent(69); } }
-    public bool hasPilotOrigin { get { return HasComponent(69); } }
+    public PhantomBrigade.Game.PilotOrigin pilotOrigin { get { return (PhantomBrigade.Game.PilotOrigin)GetComponent(PersistentComponentsLookup.PilotOrigin); } }
+    public bool hasPilotOrigin { get { return HasComponent(PersistentComponentsLookup.PilotOrigin); } }
 
     public void AddPilotOrigin(string newHomeSettlement, string newHomeProvince) {
-        var index = 69;
+        var index = PersistentComponentsLookup.PilotOrigin;
         var component = (PhantomBrigade.Game.PilotOrigin)CreateComponent(index, typeof(PhantomBrigade.Game.PilotOrigin));
         component.homeSettlement = newHomeSettlement;
         component.homeProvince = newHomeProvince;
@@ -1561,7 +1561,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePilotOrigin(string newHomeSettlement, string newHomeProvince) {
-        var index = 69;
+        var index = PersistentComponentsLookup.PilotOrigin;
         var component = (PhantomBrigade.Game.PilotOrigin)CreateComponent(index, typeof(PhantomBrigade.Game.PilotOrigin));
         component.homeSettlement = newHomeSettlement;
         component.homeProvince = newHomeProvince;
@@ -1569,35 +1569,35 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePilotOrigin() {
-        RemoveComponent(69);
+        RemoveComponent(PersistentComponentsLookup.PilotOrigin);
     }
 
-    public PhantomBrigade.Game.PilotPersonality pilotPersonality { get { return (PhantomBrigade.Game.PilotPersonality)GetComponent(70); } }
-    public bool hasPilotPersonality { get { return HasComponent(70); } }
+    public PhantomBrigade.Game.PilotPersonality pilotPersonality { get { return (PhantomBrigade.Game.PilotPersonality)GetComponent(PersistentComponentsLookup.PilotPersonality); } }
+    public bool hasPilotPersonality { get { return HasComponent(PersistentComponentsLookup.PilotPersonality); } }
 
     public void AddPilotPersonality(string newKey) {
-        var index = 70;
+        var index = PersistentComponentsLookup.PilotPersonality;
         var component = (PhantomBrigade.Game.PilotPersonality)CreateComponent(index, typeof(PhantomBrigade.Game.PilotPersonality));
         component.key = newKey;
         AddComponent(index, component);
     }
 
     public void ReplacePilotPersonality(string newKey) {
-        var index = 70;
+        var index = PersistentComponentsLookup.PilotPersonality;
         var component = (PhantomBrigade.Game.PilotPersonality)CreateComponent(index, typeof(PhantomBrigade.Game.PilotPersonality));
         component.key = newKey;
         ReplaceComponent(index, component);
     }
 
     public void RemovePilotPersonality() {
-        RemoveComponent(70);
+        RemoveComponent(PersistentComponentsLookup.PilotPersonality);
     }
 
-    public PhantomBrigade.Game.PilotStats pilotStats { get { return (PhantomBrigade.Game.PilotStats)GetComponent(71); } }
-    public bool hasPilotStats { get { return HasComponent(71); } }
+    public PhantomBrigade.Game.PilotStats pilotStats { get { return (PhantomBrigade.Game.PilotStats)GetComponent(PersistentComponentsLookup.PilotStats); } }
+    public bool hasPilotStats { get { return HasComponent(PersistentComponentsLookup.PilotStats); } }
 
     public void AddPilotStats(float newHealthLimit, float newConcussionOffset) {
-        var index = 71;
+        var index = PersistentComponentsLookup.PilotStats;
         var component = (PhantomBrigade.Game.PilotStats)CreateComponent(index, typeof(PhantomBrigade.Game.PilotStats));
         component.healthLimit = newHealthLimit;
         component.concussionOffset = newConcussionOffset;
@@ -1605,7 +1605,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePilotStats(float newHealthLimit, float newConcussionOffset) {
-        var index = 71;
+        var index = PersistentComponentsLookup.PilotStats;
         var component = (PhantomBrigade.Game.PilotStats)CreateComponent(index, typeof(PhantomBrigade.Game.PilotStats));
         component.healthLimit = newHealthLimit;
         component.concussionOffset = newConcussionOffset;
@@ -1613,16 +1613,16 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePilotStats() {
-        RemoveComponent(71);
+        RemoveComponent(PersistentComponentsLookup.PilotStats);
     }
 
     static readonly PhantomBrigade.Game.PilotTag pilotTagComponent = new PhantomBrigade.Game.PilotTag();
 
     public bool isPilotTag {
-        get { return HasComponent(72); }
+        get { return HasComponent(PersistentComponentsLookup.PilotTag); }
         set {
             if (value != isPilotTag) {
-                var index = 72;
+                var index = PersistentComponentsLookup.PilotTag;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : pilotTagComponent;
@@ -1638,10 +1638,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.PlayerBase playerBaseComponent = new PhantomBrigade.Game.PlayerBase();
 
     public bool isPlayerBase {
-        get { return HasComponent(73); }
+        get { return HasComponent(PersistentComponentsLookup.PlayerBase); }
         set {
             if (value != isPlayerBase) {
-                var index = 73;
+                var index = PersistentComponentsLookup.PlayerBase;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : playerBaseComponent;
@@ -1657,10 +1657,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.PlayerCombatReadinessChecked playerCombatReadinessCheckedComponent = new PhantomBrigade.Game.PlayerCombatReadinessChecked();
 
     public bool isPlayerCombatReadinessChecked {
-        get { return HasComponent(74); }
+        get { return HasComponent(PersistentComponentsLookup.PlayerCombatReadinessChecked); }
         set {
             if (value != isPlayerCombatReadinessChecked) {
-                var index = 74;
+                var index = PersistentComponentsLookup.PlayerCombatReadinessChecked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : playerCombatReadinessCheckedComponent;
@@ -1676,10 +1676,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.PlayerCombatReady playerCombatReadyComponent = new PhantomBrigade.Game.PlayerCombatReady();
 
     public bool isPlayerCombatReady {
-        get { return HasComponent(75); }
+        get { return HasComponent(PersistentComponentsLookup.PlayerCombatReady); }
         set {
             if (value != isPlayerCombatReady) {
-                var index = 75;
+                var index = PersistentComponentsLookup.PlayerCombatReady;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : playerCombatReadyComponent;
@@ -1692,11 +1692,11 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.PlayerCombatStats playerCombatStats { get { return (PhantomBrigade.Game.PlayerCombatStats)GetComponent(76); } }
-    public bool hasPlayerCombatStats { get { return HasComponent(76); } }
+    public PhantomBrigade.Game.PlayerCombatStats playerCombatStats { get { return (PhantomBrigade.Game.PlayerCombatStats)GetComponent(PersistentComponentsLookup.PlayerCombatStats); } }
+    public bool hasPlayerCombatStats { get { return HasComponent(PersistentComponentsLookup.PlayerCombatStats); } }
 
     public void AddPlayerCombatStats(float newUnitThreat, float newUnitTopLevel, int newUnitCountReady, int newPilotCountReady) {
-        var index = 76;
+        var index = PersistentComponentsLookup.PlayerCombatStats;
         var component = (PhantomBrigade.Game.PlayerCombatStats)CreateComponent(index, typeof(PhantomBrigade.Game.PlayerCombatStats));
         component.unitThreat = newUnitThreat;
         component.unitTopLevel = newUnitTopLevel;
@@ -1706,7 +1706,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplacePlayerCombatStats(float newUnitThreat, float newUnitTopLevel, int newUnitCountReady, int newPilotCountReady) {
-        var index = 76;
+        var index = PersistentComponentsLookup.PlayerCombatStats;
         var component = (PhantomBrigade.Game.PlayerCombatStats)CreateComponent(index, typeof(PhantomBrigade.Game.PlayerCombatStats));
         component.unitThreat = newUnitThreat;
         component.unitTopLevel = newUnitTopLevel;
@@ -1716,37 +1716,37 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemovePlayerCombatStats() {
-        RemoveComponent(76);
+        RemoveComponent(PersistentComponentsLookup.PlayerCombatStats);
     }
 
-    public PhantomBrigade.Game.ProvinceOfOrigin provinceOfOrigin { get { return (PhantomBrigade.Game.ProvinceOfOrigin)GetComponent(77); } }
-    public bool hasProvinceOfOrigin { get { return HasComponent(77); } }
+    public PhantomBrigade.Game.ProvinceOfOrigin provinceOfOrigin { get { return (PhantomBrigade.Game.ProvinceOfOrigin)GetComponent(PersistentComponentsLookup.ProvinceOfOrigin); } }
+    public bool hasProvinceOfOrigin { get { return HasComponent(PersistentComponentsLookup.ProvinceOfOrigin); } }
 
     public void AddProvinceOfOrigin(string newS) {
-        var index = 77;
+        var index = PersistentComponentsLookup.ProvinceOfOrigin;
         var component = (PhantomBrigade.Game.ProvinceOfOrigin)CreateComponent(index, typeof(PhantomBrigade.Game.ProvinceOfOrigin));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceProvinceOfOrigin(string newS) {
-        var index = 77;
+        var index = PersistentComponentsLookup.ProvinceOfOrigin;
         var component = (PhantomBrigade.Game.ProvinceOfOrigin)CreateComponent(index, typeof(PhantomBrigade.Game.ProvinceOfOrigin));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveProvinceOfOrigin() {
-        RemoveComponent(77);
+        RemoveComponent(PersistentComponentsLookup.ProvinceOfOrigin);
     }
 
     static readonly PhantomBrigade.Game.ProvinceTag provinceTagComponent = new PhantomBrigade.Game.ProvinceTag();
 
     public bool isProvinceTag {
-        get { return HasComponent(78); }
+        get { return HasComponent(PersistentComponentsLookup.ProvinceTag); }
         set {
             if (value != isProvinceTag) {
-                var index = 78;
+                var index = PersistentComponentsLookup.ProvinceTag;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : provinceTagComponent;
@@ -1759,32 +1759,32 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.Renown renown { get { return (PhantomBrigade.Game.Renown)GetComponent(79); } }
-    public bool hasRenown { get { return HasComponent(79); } }
+    public PhantomBrigade.Game.Renown renown { get { return (PhantomBrigade.Game.Renown)GetComponent(PersistentComponentsLookup.Renown); } }
+    public bool hasRenown { get { return HasComponent(PersistentComponentsLookup.Renown); } }
 
     public void AddRenown(int newI) {
-        var index = 79;
+        var index = PersistentComponentsLookup.Renown;
         var component = (PhantomBrigade.Game.Renown)CreateComponent(index, typeof(PhantomBrigade.Game.Renown));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceRenown(int newI) {
-        var index = 79;
+        var index = PersistentComponentsLookup.Renown;
         var component = (PhantomBrigade.Game.Renown)CreateComponent(index, typeof(PhantomBrigade.Game.Renown));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveRenown() {
-        RemoveComponent(79);
+        RemoveComponent(PersistentComponentsLookup.Renown);
     }
 
-    public PhantomBrigade.Game.RepairStatus repairStatus { get { return (PhantomBrigade.Game.RepairStatus)GetComponent(80); } }
-    public bool hasRepairStatus { get { return HasComponent(80); } }
+    public PhantomBrigade.Game.RepairStatus repairStatus { get { return (PhantomBrigade.Game.RepairStatus)GetComponent(PersistentComponentsLookup.RepairStatus); } }
+    public bool hasRepairStatus { get { return HasComponent(PersistentComponentsLookup.RepairStatus); } }
 
     public void AddRepairStatus(bool newPaused, float newEhpNormalized) {
-        var index = 80;
+        var index = PersistentComponentsLookup.RepairStatus;
         var component = (PhantomBrigade.Game.RepairStatus)CreateComponent(index, typeof(PhantomBrigade.Game.RepairStatus));
         component.paused = newPaused;
         component.ehpNormalized = newEhpNormalized;
@@ -1792,7 +1792,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceRepairStatus(bool newPaused, float newEhpNormalized) {
-        var index = 80;
+        var index = PersistentComponentsLookup.RepairStatus;
         var component = (PhantomBrigade.Game.RepairStatus)CreateComponent(index, typeof(PhantomBrigade.Game.RepairStatus));
         component.paused = newPaused;
         component.ehpNormalized = newEhpNormalized;
@@ -1800,16 +1800,16 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveRepairStatus() {
-        RemoveComponent(80);
+        RemoveComponent(PersistentComponentsLookup.RepairStatus);
     }
 
     static readonly PhantomBrigade.Game.SalvageUnitFrame salvageUnitFrameComponent = new PhantomBrigade.Game.SalvageUnitFrame();
 
     public bool isSalvageUnitFrame {
-        get { return HasComponent(81); }
+        get { return HasComponent(PersistentComponentsLookup.SalvageUnitFrame); }
         set {
             if (value != isSalvageUnitFrame) {
-                var index = 81;
+                var index = PersistentComponentsLookup.SalvageUnitFrame;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : salvageUnitFrameComponent;
@@ -1822,32 +1822,32 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.SquadComposition squadComposition { get { return (PhantomBrigade.Game.SquadComposition)GetComponent(82); } }
-    public bool hasSquadComposition { get { return HasComponent(82); } }
+    public PhantomBrigade.Game.SquadComposition squadComposition { get { return (PhantomBrigade.Game.SquadComposition)GetComponent(PersistentComponentsLookup.SquadComposition); } }
+    public bool hasSquadComposition { get { return HasComponent(PersistentComponentsLookup.SquadComposition); } }
 
     public void AddSquadComposition(List<PhantomBrigade.Game.SquadSlot> newSlots) {
-        var index = 82;
+        var index = PersistentComponentsLookup.SquadComposition;
         var component = (PhantomBrigade.Game.SquadComposition)CreateComponent(index, typeof(PhantomBrigade.Game.SquadComposition));
         component.slots = newSlots;
         AddComponent(index, component);
     }
 
     public void ReplaceSquadComposition(List<PhantomBrigade.Game.SquadSlot> newSlots) {
-        var index = 82;
+        var index = PersistentComponentsLookup.SquadComposition;
         var component = (PhantomBrigade.Game.SquadComposition)CreateComponent(index, typeof(PhantomBrigade.Game.SquadComposition));
         component.slots = newSlots;
         ReplaceComponent(index, component);
     }
 
     public void RemoveSquadComposition() {
-        RemoveComponent(82);
+        RemoveComponent(PersistentComponentsLookup.SquadComposition);
     }
 
-    public PhantomBrigade.Game.StatCacheUnit statCacheUnit { get { return (PhantomBrigade.Game.StatCacheUnit)GetComponent(83); } }
-    public bool hasStatCacheUnit { get { return HasComponent(83); } }
+    public PhantomBrigade.Game.StatCacheUnit statCacheUnit { get { return (PhantomBrigade.Game.StatCacheUnit)GetComponent(PersistentComponentsLookup.StatCacheUnit); } }
+    public bool hasStatCacheUnit { get { return HasComponent(PersistentComponentsLookup.StatCacheUnit); } }
 
     public void AddStatCacheUnit(Dictionary<string, float> newTotalsBaseline, Dictionary<string, float> newTotals) {
-        var index = 83;
+        var index = PersistentComponentsLookup.StatCacheUnit;
         var component = (PhantomBrigade.Game.StatCacheUnit)CreateComponent(index, typeof(PhantomBrigade.Game.StatCacheUnit));
         component.totalsBaseline = newTotalsBaseline;
         component.totals = newTotals;
@@ -1855,7 +1855,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceStatCacheUnit(Dictionary<string, float> newTotalsBaseline, Dictionary<string, float> newTotals) {
-        var index = 83;
+        var index = PersistentComponentsLookup.StatCacheUnit;
         var component = (PhantomBrigade.Game.StatCacheUnit)CreateComponent(index, typeof(PhantomBrigade.Game.StatCacheUnit));
         component.totalsBaseline = newTotalsBaseline;
         component.totals = newTotals;
@@ -1863,140 +1863,140 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveStatCacheUnit() {
-        RemoveComponent(83);
+        RemoveComponent(PersistentComponentsLookup.StatCacheUnit);
     }
 
-    public PhantomBrigade.Game.StatMultipliers statMultipliers { get { return (PhantomBrigade.Game.StatMultipliers)GetComponent(84); } }
-    public bool hasStatMultipliers { get { return HasComponent(84); } }
+    public PhantomBrigade.Game.StatMultipliers statMultipliers { get { return (PhantomBrigade.Game.StatMultipliers)GetComponent(PersistentComponentsLookup.StatMultipliers); } }
+    public bool hasStatMultipliers { get { return HasComponent(PersistentComponentsLookup.StatMultipliers); } }
 
     public void AddStatMultipliers(Dictionary<string, float> newMultipliers) {
-        var index = 84;
+        var index = PersistentComponentsLookup.StatMultipliers;
         var component = (PhantomBrigade.Game.StatMultipliers)CreateComponent(index, typeof(PhantomBrigade.Game.StatMultipliers));
         component.multipliers = newMultipliers;
         AddComponent(index, component);
     }
 
     public void ReplaceStatMultipliers(Dictionary<string, float> newMultipliers) {
-        var index = 84;
+        var index = PersistentComponentsLookup.StatMultipliers;
         var component = (PhantomBrigade.Game.StatMultipliers)CreateComponent(index, typeof(PhantomBrigade.Game.StatMultipliers));
         component.multipliers = newMultipliers;
         ReplaceComponent(index, component);
     }
 
     public void RemoveStatMultipliers() {
-        RemoveComponent(84);
+        RemoveComponent(PersistentComponentsLookup.StatMultipliers);
     }
 
-    public PhantomBrigade.Game.TagCache tagCache { get { return (PhantomBrigade.Game.TagCache)GetComponent(85); } }
-    public bool hasTagCache { get { return HasComponent(85); } }
+    public PhantomBrigade.Game.TagCache tagCache { get { return (PhantomBrigade.Game.TagCache)GetComponent(PersistentComponentsLookup.TagCache); } }
+    public bool hasTagCache { get { return HasComponent(PersistentComponentsLookup.TagCache); } }
 
     public void AddTagCache(HashSet<string> newTags) {
-        var index = 85;
+        var index = PersistentComponentsLookup.TagCache;
         var component = (PhantomBrigade.Game.TagCache)CreateComponent(index, typeof(PhantomBrigade.Game.TagCache));
         component.tags = newTags;
         AddComponent(index, component);
     }
 
     public void ReplaceTagCache(HashSet<string> newTags) {
-        var index = 85;
+        var index = PersistentComponentsLookup.TagCache;
         var component = (PhantomBrigade.Game.TagCache)CreateComponent(index, typeof(PhantomBrigade.Game.TagCache));
         component.tags = newTags;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTagCache() {
-        RemoveComponent(85);
+        RemoveComponent(PersistentComponentsLookup.TagCache);
     }
 
-    public PhantomBrigade.Game.ThreatRatingBase threatRatingBase { get { return (PhantomBrigade.Game.ThreatRatingBase)GetComponent(86); } }
-    public bool hasThreatRatingBase { get { return HasComponent(86); } }
+    public PhantomBrigade.Game.ThreatRatingBase threatRatingBase { get { return (PhantomBrigade.Game.ThreatRatingBase)GetComponent(PersistentComponentsLookup.ThreatRatingBase); } }
+    public bool hasThreatRatingBase { get { return HasComponent(PersistentComponentsLookup.ThreatRatingBase); } }
 
     /// <summary>
     /// The parameter is an int even though the field is named f, so fractional ratings cannot be
     /// passed here.
     /// </summary>
     public void AddThreatRatingBase(int newF) {
-        var index = 86;
+        var index = PersistentComponentsLookup.ThreatRatingBase;
         var component = (PhantomBrigade.Game.ThreatRatingBase)CreateComponent(index, typeof(PhantomBrigade.Game.ThreatRatingBase));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceThreatRatingBase(int newF) {
-        var index = 86;
+        var index = PersistentComponentsLookup.ThreatRatingBase;
         var component = (PhantomBrigade.Game.ThreatRatingBase)CreateComponent(index, typeof(PhantomBrigade.Game.ThreatRatingBase));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveThreatRatingBase() {
-        RemoveComponent(86);
+        RemoveComponent(PersistentComponentsLookup.ThreatRatingBase);
     }
 
-    public PhantomBrigade.Game.ThreatRatingEscalated threatRatingEscalated { get { return (PhantomBrigade.Game.ThreatRatingEscalated)GetComponent(87); } }
-    public bool hasThreatRatingEscalated { get { return HasComponent(87); } }
+    public PhantomBrigade.Game.ThreatRatingEscalated threatRatingEscalated { get { return (PhantomBrigade.Game.ThreatRatingEscalated)GetComponent(PersistentComponentsLookup.ThreatRatingEscalated); } }
+    public bool hasThreatRatingEscalated { get { return HasComponent(PersistentComponentsLookup.ThreatRatingEscalated); } }
 
     /// <summary>
     /// Like the base rating above, this takes an int value for the field f.
     /// </summary>
     public void AddThreatRatingEscalated(int newF) {
-        var index = 87;
+        var index = PersistentComponentsLookup.ThreatRatingEscalated;
         var component = (PhantomBrigade.Game.ThreatRatingEscalated)CreateComponent(index, typeof(PhantomBrigade.Game.ThreatRatingEscalated));
         component.f = newF;
         AddComponent(index, component);
     }
 
     public void ReplaceThreatRatingEscalated(int newF) {
-        var index = 87;
+        var index = PersistentComponentsLookup.ThreatRatingEscalated;
         var component = (PhantomBrigade.Game.ThreatRatingEscalated)CreateComponent(index, typeof(PhantomBrigade.Game.ThreatRatingEscalated));
         component.f = newF;
         ReplaceComponent(index, component);
     }
 
     public void RemoveThreatRatingEscalated() {
-        RemoveComponent(87);
+        RemoveComponent(PersistentComponentsLookup.ThreatRatingEscalated);
     }
 
-    public PhantomBrigade.Game.TimeStamps timeStamps { get { return (PhantomBrigade.Game.TimeStamps)GetComponent(88); } }
-    public bool hasTimeStamps { get { return HasComponent(88); } }
+    public PhantomBrigade.Game.TimeStamps timeStamps { get { return (PhantomBrigade.Game.TimeStamps)GetComponent(PersistentComponentsLookup.TimeStamps); } }
+    public bool hasTimeStamps { get { return HasComponent(PersistentComponentsLookup.TimeStamps); } }
 
     public void AddTimeStamps(Dictionary<string, PhantomBrigade.Game.TimeStamp> newS) {
-        var index = 88;
+        var index = PersistentComponentsLookup.TimeStamps;
         var component = (PhantomBrigade.Game.TimeStamps)CreateComponent(index, typeof(PhantomBrigade.Game.TimeStamps));
         component.s = newS;
         AddComponent(index, component);
     }
 
     public void ReplaceTimeStamps(Dictionary<string, PhantomBrigade.Game.TimeStamp> newS) {
-        var index = 88;
+        var index = PersistentComponentsLookup.TimeStamps;
         var component = (PhantomBrigade.Game.TimeStamps)CreateComponent(index, typeof(PhantomBrigade.Game.TimeStamps));
         component.s = newS;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTimeStamps() {
-        RemoveComponent(88);
+        RemoveComponent(PersistentComponentsLookup.TimeStamps);
     }
 
-    public PhantomBrigade.Game.TutorialsActivated tutorialsActivated { get { return (PhantomBrigade.Game.TutorialsActivated)GetComponent(89); } }
-    public bool hasTutorialsActivated { get { return HasComponent(89); } }
+    public PhantomBrigade.Game.TutorialsActivated tutorialsActivated { get { return (PhantomBrigade.Game.TutorialsActivated)GetComponent(PersistentComponentsLookup.TutorialsActivated); } }
+    public bool hasTutorialsActivated { get { return HasComponent(PersistentComponentsLookup.TutorialsActivated); } }
 
     public void AddTutorialsActivated(HashSet<string> newTypes) {
-        var index = 89;
+        var index = PersistentComponentsLookup.TutorialsActivated;
         var component = (PhantomBrigade.Game.TutorialsActivated)CreateComponent(index, typeof(PhantomBrigade.Game.TutorialsActivated));
         component.types = newTypes;
         AddComponent(index, component);
     }
 
     public void ReplaceTutorialsActivated(HashSet<string> newTypes) {
-        var index = 89;
+        var index = PersistentComponentsLookup.TutorialsActivated;
         var component = (PhantomBrigade.Game.TutorialsActivated)CreateComponent(index, typeof(PhantomBrigade.Game.TutorialsActivated));
         component.types = newTypes;
         ReplaceComponent(index, component);
     }
 
     public void RemoveTutorialsActivated() {
-        RemoveComponent(89);
+        RemoveComponent(PersistentComponentsLookup.TutorialsActivated);
     }
 
     static readonly PhantomBrigade.Game.TutorialsAllowed tutorialsAllowedComponent = new PhantomBrigade.Game.TutorialsAllowed();
@@ -2005,10 +2005,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     /// This flag is named "are" rather than "is", but it behaves like every other flag toggle.
     /// </summary>
     public bool areTutorialsAllowed {
-        get { return HasComponent(90); }
+        get { return HasComponent(PersistentComponentsLookup.TutorialsAllowed); }
         set {
             if (value != areTutorialsAllowed) {
-                var index = 90;
+                var index = PersistentComponentsLookup.TutorialsAllowed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : tutorialsAllowedComponent;
@@ -2021,11 +2021,11 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.UnitBarrierRepairCharges unitBarrierRepairCharges { get { return (PhantomBrigade.Game.UnitBarrierRepairCharges)GetComponent(91); } }
-    public bool hasUnitBarrierRepairCharges { get { return HasComponent(91); } }
+    public PhantomBrigade.Game.UnitBarrierRepairCharges unitBarrierRepairCharges { get { return (PhantomBrigade.Game.UnitBarrierRepairCharges)GetComponent(PersistentComponentsLookup.UnitBarrierRepairCharges); } }
+    public bool hasUnitBarrierRepairCharges { get { return HasComponent(PersistentComponentsLookup.UnitBarrierRepairCharges); } }
 
     public void AddUnitBarrierRepairCharges(float newAmount, float newMax, float newCostMultiplier) {
-        var index = 91;
+        var index = PersistentComponentsLookup.UnitBarrierRepairCharges;
         var component = (PhantomBrigade.Game.UnitBarrierRepairCharges)CreateComponent(index, typeof(PhantomBrigade.Game.UnitBarrierRepairCharges));
         component.amount = newAmount;
         component.max = newMax;
@@ -2034,7 +2034,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceUnitBarrierRepairCharges(float newAmount, float newMax, float newCostMultiplier) {
-        var index = 91;
+        var index = PersistentComponentsLookup.UnitBarrierRepairCharges;
         var component = (PhantomBrigade.Game.UnitBarrierRepairCharges)CreateComponent(index, typeof(PhantomBrigade.Game.UnitBarrierRepairCharges));
         component.amount = newAmount;
         component.max = newMax;
@@ -2043,16 +2043,16 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveUnitBarrierRepairCharges() {
-        RemoveComponent(91);
+        RemoveComponent(PersistentComponentsLookup.UnitBarrierRepairCharges);
     }
 
     static readonly PhantomBrigade.Game.UnitDeployed unitDeployedComponent = new PhantomBrigade.Game.UnitDeployed();
 
     public bool isUnitDeployed {
-        get { return HasComponent(92); }
+        get { return HasComponent(PersistentComponentsLookup.UnitDeployed); }
         set {
             if (value != isUnitDeployed) {
-                var index = 92;
+                var index = PersistentComponentsLookup.UnitDeployed;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : unitDeployedComponent;
@@ -2065,11 +2065,11 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.UnitDeploymentInfo unitDeploymentInfo { get { return (PhantomBrigade.Game.UnitDeploymentInfo)GetComponent(93); } }
-    public bool hasUnitDeploymentInfo { get { return HasComponent(93); } }
+    public PhantomBrigade.Game.UnitDeploymentInfo unitDeploymentInfo { get { return (PhantomBrigade.Game.UnitDeploymentInfo)GetComponent(PersistentComponentsLookup.UnitDeploymentInfo); } }
+    public bool hasUnitDeploymentInfo { get { return HasComponent(PersistentComponentsLookup.UnitDeploymentInfo); } }
 
     public void AddUnitDeploymentInfo(bool newIsPlayerControllable, bool newIsAIControllable, bool newIsVisible) {
-        var index = 93;
+        var index = PersistentComponentsLookup.UnitDeploymentInfo;
         var component = (PhantomBrigade.Game.UnitDeploymentInfo)CreateComponent(index, typeof(PhantomBrigade.Game.UnitDeploymentInfo));
         component.isPlayerControllable = newIsPlayerControllable;
         component.isAIControllable = newIsAIControllable;
@@ -2078,7 +2078,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceUnitDeploymentInfo(bool newIsPlayerControllable, bool newIsAIControllable, bool newIsVisible) {
-        var index = 93;
+        var index = PersistentComponentsLookup.UnitDeploymentInfo;
         var component = (PhantomBrigade.Game.UnitDeploymentInfo)CreateComponent(index, typeof(PhantomBrigade.Game.UnitDeploymentInfo));
         component.isPlayerControllable = newIsPlayerControllable;
         component.isAIControllable = newIsAIControllable;
@@ -2087,17 +2087,17 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveUnitDeploymentInfo() {
-        RemoveComponent(93);
+        RemoveComponent(PersistentComponentsLookup.UnitDeploymentInfo);
     }
 
-    public PhantomBrigade.Game.UnitDeploymentLocation unitDeploymentLocation { get { return (PhantomBrigade.Game.UnitDeploymentLocation)GetComponent(94); } }
-    public bool hasUnitDeploymentLocation { get { return HasComponent(94); } }
+    public PhantomBrigade.Game.UnitDeploymentLocation unitDeploymentLocation { get { return (PhantomBrigade.Game.UnitDeploymentLocation)GetComponent(PersistentComponentsLookup.UnitDeploymentLocation); } }
+    public bool hasUnitDeploymentLocation { get { return HasComponent(PersistentComponentsLookup.UnitDeploymentLocation); } }
 
     /// <summary>
     /// Vector3 is a struct, so the position and rotation values are copied into the component.
     /// </summary>
     public void AddUnitDeploymentLocation(UnityEngine.Vector3 newPosition, UnityEngine.Vector3 newRotation) {
-        var index = 94;
+        var index = PersistentComponentsLookup.UnitDeploymentLocation;
         var component = (PhantomBrigade.Game.UnitDeploymentLocation)CreateComponent(index, typeof(PhantomBrigade.Game.UnitDeploymentLocation));
         component.position = newPosition;
         component.rotation = newRotation;
@@ -2105,7 +2105,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceUnitDeploymentLocation(UnityEngine.Vector3 newPosition, UnityEngine.Vector3 newRotation) {
-        var index = 94;
+        var index = PersistentComponentsLookup.UnitDeploymentLocation;
         var component = (PhantomBrigade.Game.UnitDeploymentLocation)CreateComponent(index, typeof(PhantomBrigade.Game.UnitDeploymentLocation));
         component.position = newPosition;
         component.rotation = newRotation;
@@ -2113,14 +2113,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveUnitDeploymentLocation() {
-        RemoveComponent(94);
+        RemoveComponent(PersistentComponentsLookup.UnitDeploymentLocation);
     }
 
-    public PhantomBrigade.Game.UnitIdentification unitIdentification { get { return (PhantomBrigade.Game.UnitIdentification)GetComponent(95); } }
-    public bool hasUnitIdentification { get { return HasComponent(95); } }
+    public PhantomBrigade.Game.UnitIdentification unitIdentification { get { return (PhantomBrigade.Game.UnitIdentification)GetComponent(PersistentComponentsLookup.UnitIdentification); } }
+    public bool hasUnitIdentification { get { return HasComponent(PersistentComponentsLookup.UnitIdentification); } }
 
     public void AddUnitIdentification(int newNameSerial, int newNameIndex, string newNameOverride, string newRole) {
-        var index = 95;
+        var index = PersistentComponentsLookup.UnitIdentification;
         var component = (PhantomBrigade.Game.UnitIdentification)CreateComponent(index, typeof(PhantomBrigade.Game.UnitIdentification));
         component.nameSerial = newNameSerial;
         component.nameIndex = newNameIndex;
@@ -2130,7 +2130,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceUnitIdentification(int newNameSerial, int newNameIndex, string newNameOverride, string newRole) {
-        var index = 95;
+        var index = PersistentComponentsLookup.UnitIdentification;
         var component = (PhantomBrigade.Game.UnitIdentification)CreateComponent(index, typeof(PhantomBrigade.Game.UnitIdentification));
         component.nameSerial = newNameSerial;
         component.nameIndex = newNameIndex;
@@ -2140,14 +2140,14 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveUnitIdentification() {
-        RemoveComponent(95);
+        RemoveComponent(PersistentComponentsLookup.UnitIdentification);
     }
 
-    public PhantomBrigade.Game.UnitIssues unitIssues { get { return (PhantomBrigade.Game.UnitIssues)GetComponent(96); } }
-    public bool hasUnitIssues { get { return HasComponent(96); } }
+    public PhantomBrigade.Game.UnitIssues unitIssues { get { return (PhantomBrigade.Game.UnitIssues)GetComponent(PersistentComponentsLookup.UnitIssues); } }
+    public bool hasUnitIssues { get { return HasComponent(PersistentComponentsLookup.UnitIssues); } }
 
     public void AddUnitIssues(int newSeverity, HashSet<string> newKeys) {
-        var index = 96;
+        var index = PersistentComponentsLookup.UnitIssues;
         var component = (PhantomBrigade.Game.UnitIssues)CreateComponent(index, typeof(PhantomBrigade.Game.UnitIssues));
         component.severity = newSeverity;
         component.keys = newKeys;
@@ -2155,7 +2155,7 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void ReplaceUnitIssues(int newSeverity, HashSet<string> newKeys) {
-        var index = 96;
+        var index = PersistentComponentsLookup.UnitIssues;
         var component = (PhantomBrigade.Game.UnitIssues)CreateComponent(index, typeof(PhantomBrigade.Game.UnitIssues));
         component.severity = newSeverity;
         component.keys = newKeys;
@@ -2163,37 +2163,37 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     }
 
     public void RemoveUnitIssues() {
-        RemoveComponent(96);
+        RemoveComponent(PersistentComponentsLookup.UnitIssues);
     }
 
-    public PhantomBrigade.Game.UnitRepaired unitRepaired { get { return (PhantomBrigade.Game.UnitRepaired)GetComponent(97); } }
-    public bool hasUnitRepaired { get { return HasComponent(97); } }
+    public PhantomBrigade.Game.UnitRepaired unitRepaired { get { return (PhantomBrigade.Game.UnitRepaired)GetComponent(PersistentComponentsLookup.UnitRepaired); } }
+    public bool hasUnitRepaired { get { return HasComponent(PersistentComponentsLookup.UnitRepaired); } }
 
     public void AddUnitRepaired(int newActionID) {
-        var index = 97;
+        var index = PersistentComponentsLookup.UnitRepaired;
         var component = (PhantomBrigade.Game.UnitRepaired)CreateComponent(index, typeof(PhantomBrigade.Game.UnitRepaired));
         component.actionID = newActionID;
         AddComponent(index, component);
     }
 
     public void ReplaceUnitRepaired(int newActionID) {
-        var index = 97;
+        var index = PersistentComponentsLookup.UnitRepaired;
         var component = (PhantomBrigade.Game.UnitRepaired)CreateComponent(index, typeof(PhantomBrigade.Game.UnitRepaired));
         component.actionID = newActionID;
         ReplaceComponent(index, component);
     }
 
     public void RemoveUnitRepaired() {
-        RemoveComponent(97);
+        RemoveComponent(PersistentComponentsLookup.UnitRepaired);
     }
 
     static readonly PhantomBrigade.Game.UnitSalvageable unitSalvageableComponent = new PhantomBrigade.Game.UnitSalvageable();
 
     public bool isUnitSalvageable {
-        get { return HasComponent(98); }
+        get { return HasComponent(PersistentComponentsLookup.UnitSalvageable); }
         set {
             if (value != isUnitSalvageable) {
-                var index = 98;
+                var index = PersistentComponentsLookup.UnitSalvageable;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : unitSalvageableComponent;
@@ -2209,10 +2209,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.UnitSalvageExempted unitSalvageExemptedComponent = new PhantomBrigade.Game.UnitSalvageExempted();
 
     public bool isUnitSalvageExempted {
-        get { return HasComponent(99); }
+        get { return HasComponent(PersistentComponentsLookup.UnitSalvageExempted); }
         set {
             if (value != isUnitSalvageExempted) {
-                var index = 99;
+                var index = PersistentComponentsLookup.UnitSalvageExempted;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : unitSalvageExemptedComponent;
@@ -2228,10 +2228,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.UnitTag unitTagComponent = new PhantomBrigade.Game.UnitTag();
 
     public bool isUnitTag {
-        get { return HasComponent(100); }
+        get { return HasComponent(PersistentComponentsLookup.UnitTag); }
         set {
             if (value != isUnitTag) {
-                var index = 100;
+                var index = PersistentComponentsLookup.UnitTag;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : unitTagComponent;
@@ -2244,55 +2244,55 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.VirtualPilotGroup virtualPilotGroup { get { return (PhantomBrigade.Game.VirtualPilotGroup)GetComponent(101); } }
-    public bool hasVirtualPilotGroup { get { return HasComponent(101); } }
+    public PhantomBrigade.Game.VirtualPilotGroup virtualPilotGroup { get { return (PhantomBrigade.Game.VirtualPilotGroup)GetComponent(PersistentComponentsLookup.VirtualPilotGroup); } }
+    public bool hasVirtualPilotGroup { get { return HasComponent(PersistentComponentsLookup.VirtualPilotGroup); } }
 
     public void AddVirtualPilotGroup(List<PhantomBrigade.Data.DataBlockVirtualPilots> newDescriptions) {
-        var index = 101;
+        var index = PersistentComponentsLookup.VirtualPilotGroup;
         var component = (PhantomBrigade.Game.VirtualPilotGroup)CreateComponent(index, typeof(PhantomBrigade.Game.VirtualPilotGroup));
         component.descriptions = newDescriptions;
         AddComponent(index, component);
     }
 
     public void ReplaceVirtualPilotGroup(List<PhantomBrigade.Data.DataBlockVirtualPilots> newDescriptions) {
-        var index = 101;
+        var index = PersistentComponentsLookup.VirtualPilotGroup;
         var component = (PhantomBrigade.Game.VirtualPilotGroup)CreateComponent(index, typeof(PhantomBrigade.Game.VirtualPilotGroup));
         component.descriptions = newDescriptions;
         ReplaceComponent(index, component);
     }
 
     public void RemoveVirtualPilotGroup() {
-        RemoveComponent(101);
+        RemoveComponent(PersistentComponentsLookup.VirtualPilotGroup);
     }
 
-    public PhantomBrigade.Game.WorkshopLevel workshopLevel { get { return (PhantomBrigade.Game.WorkshopLevel)GetComponent(102); } }
-    public bool hasWorkshopLevel { get { return HasComponent(102); } }
+    public PhantomBrigade.Game.WorkshopLevel workshopLevel { get { return (PhantomBrigade.Game.WorkshopLevel)GetComponent(PersistentComponentsLookup.WorkshopLevel); } }
+    public bool hasWorkshopLevel { get { return HasComponent(PersistentComponentsLookup.WorkshopLevel); } }
 
     public void AddWorkshopLevel(int newLevel) {
-        var index = 102;
+        var index = PersistentComponentsLookup.WorkshopLevel;
         var component = (PhantomBrigade.Game.WorkshopLevel)CreateComponent(index, typeof(PhantomBrigade.Game.WorkshopLevel));
         component.level = newLevel;
         AddComponent(index, component);
     }
 
     public void ReplaceWorkshopLevel(int newLevel) {
-        var index = 102;
+        var index = PersistentComponentsLookup.WorkshopLevel;
         var component = (PhantomBrigade.Game.WorkshopLevel)CreateComponent(index, typeof(PhantomBrigade.Game.WorkshopLevel));
         component.level = newLevel;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWorkshopLevel() {
-        RemoveComponent(102);
+        RemoveComponent(PersistentComponentsLookup.WorkshopLevel);
     }
 
     static readonly PhantomBrigade.Game.WorldGenerated worldGeneratedComponent = new PhantomBrigade.Game.WorldGenerated();
 
     public bool isWorldGenerated {
-        get { return HasComponent(103); }
+        get { return HasComponent(PersistentComponentsLookup.WorldGenerated); }
         set {
             if (value != isWorldGenerated) {
-                var index = 103;
+                var index = PersistentComponentsLookup.WorldGenerated;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : worldGeneratedComponent;
@@ -2308,10 +2308,10 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
     static readonly PhantomBrigade.Game.WorldGenerationRequired worldGenerationRequiredComponent = new PhantomBrigade.Game.WorldGenerationRequired();
 
     public bool isWorldGenerationRequired {
-        get { return HasComponent(104); }
+        get { return HasComponent(PersistentComponentsLookup.WorldGenerationRequired); }
         set {
             if (value != isWorldGenerationRequired) {
-                var index = 104;
+                var index = PersistentComponentsLookup.WorldGenerationRequired;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : worldGenerationRequiredComponent;
@@ -2324,34 +2324,34 @@ public sealed class PersistentEntity : Entitas.Entity, IAssetEntity, IContextLin
         }
     }
 
-    public PhantomBrigade.Game.WorldGenerationSeed worldGenerationSeed { get { return (PhantomBrigade.Game.WorldGenerationSeed)GetComponent(105); } }
-    public bool hasWorldGenerationSeed { get { return HasComponent(105); } }
+    public PhantomBrigade.Game.WorldGenerationSeed worldGenerationSeed { get { return (PhantomBrigade.Game.WorldGenerationSeed)GetComponent(PersistentComponentsLookup.WorldGenerationSeed); } }
+    public bool hasWorldGenerationSeed { get { return HasComponent(PersistentComponentsLookup.WorldGenerationSeed); } }
 
     public void AddWorldGenerationSeed(int newI) {
-        var index = 105;
+        var index = PersistentComponentsLookup.WorldGenerationSeed;
         var component = (PhantomBrigade.Game.WorldGenerationSeed)CreateComponent(index, typeof(PhantomBrigade.Game.WorldGenerationSeed));
         component.i = newI;
         AddComponent(index, component);
     }
 
     public void ReplaceWorldGenerationSeed(int newI) {
-        var index = 105;
+        var index = PersistentComponentsLookup.WorldGenerationSeed;
         var component = (PhantomBrigade.Game.WorldGenerationSeed)CreateComponent(index, typeof(PhantomBrigade.Game.WorldGenerationSeed));
         component.i = newI;
         ReplaceComponent(index, component);
     }
 
     public void RemoveWorldGenerationSeed() {
-        RemoveComponent(105);
+        RemoveComponent(PersistentComponentsLookup.WorldGenerationSeed);
     }
 
     static readonly PhantomBrigade.Game.Wrecked wreckedComponent = new PhantomBrigade.Game.Wrecked();
 
     public bool isWrecked {
-        get { return HasComponent(106); }
+        get { return HasComponent(PersistentComponentsLookup.Wrecked); }
         set {
             if (value != isWrecked) {
-                var index = 106;
+                var index = PersistentComponentsLookup.Wrecked;
                 if (value) {
                     var componentPool = GetComponentPool(index);
                     var component = componentPool.Count > 0 ? componentPool.Pop() : wreckedComponent;
