@@ -22,8 +22,8 @@ public class localPositionConstraint : MonoBehaviour
 		{
 			// With amplifier -10 and range 10, a controller Z of 0.5 gives -5, and any Z of 1 or
 			// more is clamped to -10.
-			float num = Mathf.Clamp(controller.localPosition.z * amplifier, 0f - drivenRange, drivenRange);
-			Vector3 localPosition = new Vector3(driven.localPosition.x, driven.localPosition.y, num);
+			float drivenZ = Mathf.Clamp(controller.localPosition.z * amplifier, 0f - drivenRange, drivenRange);
+			Vector3 localPosition = new Vector3(driven.localPosition.x, driven.localPosition.y, drivenZ);
 			driven.localPosition = localPosition;
 		}
 	}
