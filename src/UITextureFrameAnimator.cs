@@ -31,10 +31,10 @@ public class UITextureFrameAnimator : MonoBehaviour
 		{
 			// Only the first row of x columns is used; the row comes from yOffset. E.g. x 4 at 10
 			// fps, time 1.25 s gives frame 12 % 4 = 0.
-			int num = (int)(time * (float)framesPerSecond) % x;
+			int frameIndex = (int)(time * (float)framesPerSecond) % x;
 			// Each frame covers 1/x of the width and 1/y of the height of the texture.
-			uiTexture.uvRect = new Rect(1f / (float)x * (float)num, yOffset, 1f / (float)x, 1f / (float)y);
-			debugFrameIndex = num;
+			uiTexture.uvRect = new Rect(1f / (float)x * (float)frameIndex, yOffset, 1f / (float)x, 1f / (float)y);
+			debugFrameIndex = frameIndex;
 			debugFrameIndexIntermediateA = time * (float)framesPerSecond;
 			debugFrameIndexIntermediateA = time * (float)framesPerSecond % (float)x;
 		}
