@@ -47,21 +47,21 @@ public class DynamicStateTransitionRunToSlide : StateMachineBehaviour
 	{
 		if (!UtilityMath.RoughlyEqual(braceLayerWeight, 1f))
 		{
-			bool @bool = animator.GetBool(debugStateMachineBehaviour);
+			bool isDebugLogging = animator.GetBool(debugStateMachineBehaviour);
 			condition = animator.GetFloat(conditionParam);
 			stateProgress = stateInfo.normalizedTime;
-			string text = animator.GetLayerName(layerIndex) + "." + stateName;
+			string statePath = animator.GetLayerName(layerIndex) + "." + stateName;
 			// If both comparison flags are off, the cross-fade never fires.
-			bool flag = isGreaterThan && condition > conditionValue;
-			bool flag2 = isLessThan && condition < conditionValue;
-			if ((flag || flag2) && stateProgress < latestTransition && initialTransition)
+			bool greaterThanMet = isGreaterThan && condition > conditionValue;
+			bool lessThanMet = isLessThan && condition < conditionValue;
+			if ((greaterThanMet || lessThanMet) && stateProgress < latestTransition && initialTransition)
 			{
 				initialTransition = false;
 				animator.CrossFade(stateName, transitionDuration, layerIndex, stateProgress);
 			}
-			if (@bool)
+			if (isDebugLogging)
 			{
-				Debug.Log($"\nstateEarlyExitTrigger: {text}: {stateProgress} is greatar than {stateProgress} transition offset");
+				Debug.Log($"\nstateEarlyExitTrigger: {statePath}: {stateProgress} is greatar than {stateProgress} transition offset");
 			}
 		}
 	}
