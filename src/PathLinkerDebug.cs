@@ -522,16 +522,16 @@ public class PathLinkerDebug : MonoBehaviour
                 timeTotalFromStart = distanceTotalFromStart / speed;
                 timeFromLinkChange = distanceFromLinkChange / speed;
                 
-                var obj = PrimitiveHelper.CreatePrimitive(PrimitiveType.Capsule, false);
-                obj.transform.parent = parentGameObject.transform;
-                obj.transform.position = pos;
+                var marker = PrimitiveHelper.CreatePrimitive(PrimitiveType.Capsule, false);
+                marker.transform.parent = parentGameObject.transform;
+                marker.transform.position = pos;
                 // directions must hold one entry per point, since it is read at every index.
-                obj.transform.rotation = Quaternion.LookRotation(path.directions[j]);
-                obj.transform.localScale = Vector3.one * 0.25f;
-                obj.name = j == 0
+                marker.transform.rotation = Quaternion.LookRotation(path.directions[j]);
+                marker.transform.localScale = Vector3.one * 0.25f;
+                marker.name = j == 0
                     ? $"Path/point: {i}/{j} | First point | Distance (total/in link/to prev. point): 0m | Time (total/in link/from prev. point): 0s"
                     : $"Path/point: {i}/{j} | Link (starting from {linkChangePoint}): {link} | Distance (total/in link/to prev. point): {distanceTotalFromStart}m / {distanceFromLinkChange}m / {distanceDelta}m | Time (total/in link/from prev. point): {timeTotalFromStart}s / {timeFromLinkChange}s / {timeDelta}s";
-                obj.GetComponent<MeshRenderer>().sharedMaterial = PrimitiveHelper.GetDefaultMaterial();
+                marker.GetComponent<MeshRenderer>().sharedMaterial = PrimitiveHelper.GetDefaultMaterial();
             }
         }
     }
