@@ -91,10 +91,10 @@ public class CombatReplayHelper : MonoBehaviour
 	public static bool IsReplayAllowed()
 	{
 		InputContext input = Contexts.sharedInstance.input;
-		bool flag = input.hasCombatUIMode && input.combatUIMode.e == CombatUIModes.Unit_Selection;
+		bool isUnitSelectionMode = input.hasCombatUIMode && input.combatUIMode.e == CombatUIModes.Unit_Selection;
 		DataContainerScenario currentScenario = ScenarioUtility.GetCurrentScenario();
-		bool flag2 = currentScenario != null && currentScenario.coreProc.replayUsed;
-		return activationAllowed && flag && flag2 && OverworldUtility.IsFeatureUnlocked("feature_combat_replay");
+		bool isReplayUsed = currentScenario != null && currentScenario.coreProc.replayUsed;
+		return activationAllowed && isUnitSelectionMode && isReplayUsed && OverworldUtility.IsFeatureUnlocked("feature_combat_replay");
 	}
 
 	public static bool IsReplayActive()
@@ -150,11 +150,11 @@ public class CombatReplayHelper : MonoBehaviour
 		indexesToRemove.Clear();
 		// The loop walks backwards so the collected indexes come out in descending order. RemoveAt
 		// with descending indexes never shifts an entry that is still waiting to be removed.
-		for (int num = assetsStandalone.Count - 1; num >= 0; num--)
+		for (int i = assetsStandalone.Count - 1; i >= 0; i--)
 		{
-			if (assetsStandalone[num].timeEnd < startTime)
+			if (assetsStandalone[i].timeEnd < startTime)
 			{
-				indexesToRemove.Add(num);
+				indexesToRemove.Add(i);
 			}
 		}
 		// Removal is a separate pass. For the dictionaries below, removing keys while enumerating
@@ -164,11 +164,11 @@ public class CombatReplayHelper : MonoBehaviour
 			assetsStandalone.RemoveAt(index);
 		}
 		indexesToRemove.Clear();
-		foreach (KeyValuePair<int, ReplayEntityAssetProjectile> item in assetsProjectiles)
+		foreach (KeyValuePair<int, ReplayEntityAssetProjectile> projectileEntry in assetsProjectiles)
 		{
-			if (item.Value.timeEnd < startTime)
+			if (projectileEntry.Value.timeEnd < startTime)
 			{
-				indexesToRemove.Add(item.Key);
+				indexesToRemove.Add(projectileEntry.Key);
 			}
 		}
 		foreach (int index in indexesToRemove)
@@ -176,11 +176,11 @@ public class CombatReplayHelper : MonoBehaviour
 			assetsProjectiles.Remove(index);
 		}
 		indexesToRemove.Clear();
-		foreach (KeyValuePair<int, ReplayEntityAssetBeam> item2 in assetsBeams)
+		foreach (KeyValuePair<int, ReplayEntityAssetBeam> beamEntry in assetsBeams)
 		{
-			if (item2.Value.timeEnd < startTime)
+			if (beamEntry.Value.timeEnd < startTime)
 			{
-				indexesToRemove.Add(item2.Key);
+				indexesToRemove.Add(beamEntry.Key);
 			}
 		}
 		foreach (int index in indexesToRemove)
@@ -263,47 +263,47 @@ public class CombatReplayHelper : MonoBehaviour
 			{
 				continue;
 			}
-			ReplayUnit value = unit.Value;
+			ReplayUnit replayUnit = unit.Value;
 			ReplayKeyframeUnitPose replayKeyframeUnitPose = new ReplayKeyframeUnitPose();
-			value.keyframesPoses.Add(replayKeyframeUnitPose);
+			replayUnit.keyframesPoses.Add(replayKeyframeUnitPose);
 			replayKeyframeUnitPose.time = simulationTime;
 			RecordUnitPose(combatEntity, replayKeyframeUnitPose);
 			ReplayKeyframeTransform replayKeyframeTransform = new ReplayKeyframeTransform();
-			value.keyframesTransform.Add(replayKeyframeTransform);
+			replayUnit.keyframesTransform.Add(replayKeyframeTransform);
 			replayKeyframeTransform.time = simulationTime;
 			replayKeyframeTransform.position = combatEntity.position.v;
 			replayKeyframeTransform.rotation = combatEntity.rotation.q;
 			// Advanced particle blocks are bound to their live holder and systems at this point.
 			// Systems with a missing or disabled renderer are dropped, so Presimulate and Simulate
 			// only drive visible systems.
-			foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in value.advParticleSystems)
+			foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in replayUnit.advParticleSystems)
 			{
 				int key = advParticleSystem.Key;
-				ReplayAdvancedParticleBlock value2 = advParticleSystem.Value;
+				ReplayAdvancedParticleBlock particleBlock = advParticleSystem.Value;
 				UnitVFXManager unitVFXManager = combatEntity.combatView.view.visualManager.GetVFXManager() as UnitVFXManager;
 				if (unitVFXManager != null)
 				{
 					unitVFXManager.GetHolderAndSystem(key, out var holder, out var system);
-					value2.holder = holder;
-					value2.systemRoot = system;
-					value2.systemEmissionModules.Clear();
-					value2.systemsFull.Clear();
-					value2.systemsFull.AddRange(system.GetComponentsInChildren<ParticleSystem>());
-					for (int num = value2.systemsFull.Count - 1; num >= 0; num--)
+					particleBlock.holder = holder;
+					particleBlock.systemRoot = system;
+					particleBlock.systemEmissionModules.Clear();
+					particleBlock.systemsFull.Clear();
+					particleBlock.systemsFull.AddRange(system.GetComponentsInChildren<ParticleSystem>());
+					for (int systemIndex = particleBlock.systemsFull.Count - 1; systemIndex >= 0; systemIndex--)
 					{
-						ParticleSystem particleSystem = value2.systemsFull[num];
-						ParticleSystemRenderer component = particleSystem.GetComponent<ParticleSystemRenderer>();
-						if (component == null || !component.enabled)
+						ParticleSystem particleSystem = particleBlock.systemsFull[systemIndex];
+						ParticleSystemRenderer particleRenderer = particleSystem.GetComponent<ParticleSystemRenderer>();
+						if (particleRenderer == null || !particleRenderer.enabled)
 						{
-							value2.systemsFull.RemoveAt(num);
+							particleBlock.systemsFull.RemoveAt(systemIndex);
 						}
 						else
 						{
-							value2.systemEmissionModules.Add(particleSystem.emission);
+							particleBlock.systemEmissionModules.Add(particleSystem.emission);
 						}
 					}
 				}
-				value2.Presimulate(simulationTime);
+				particleBlock.Presimulate(simulationTime);
 			}
 		}
 		// Projectiles still in flight get one more sample. skipTimeCheck bypasses the sampling
@@ -312,24 +312,24 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			OnProjectileTransform(projectile, skipTimeCheck: true);
 		}
-		float num2 = GetSimulationTime();
+		float timeNow = GetSimulationTime();
 		// A timeEnd of 0 or less means the projectile or beam never reported its end. Setting it
 		// to now + 1 keeps the track active through the whole playback window. Example: the turn
 		// ends at 25, so timeEnd becomes 26.
-		foreach (KeyValuePair<int, ReplayEntityAssetProjectile> item in assetsProjectiles)
+		foreach (KeyValuePair<int, ReplayEntityAssetProjectile> projectileEntry in assetsProjectiles)
 		{
-			ReplayEntityAssetProjectile value3 = item.Value;
-			if (value3.timeEnd <= 0f)
+			ReplayEntityAssetProjectile projectileTrack = projectileEntry.Value;
+			if (projectileTrack.timeEnd <= 0f)
 			{
-				value3.timeEnd = num2 + 1f;
+				projectileTrack.timeEnd = timeNow + 1f;
 			}
 		}
-		foreach (KeyValuePair<int, ReplayEntityAssetBeam> item2 in assetsBeams)
+		foreach (KeyValuePair<int, ReplayEntityAssetBeam> beamEntry in assetsBeams)
 		{
-			ReplayEntityAssetBeam value4 = item2.Value;
-			if (value4.timeEnd <= 0f)
+			ReplayEntityAssetBeam beamTrack = beamEntry.Value;
+			if (beamTrack.timeEnd <= 0f)
 			{
-				value4.timeEnd = num2 + 1f;
+				beamTrack.timeEnd = timeNow + 1f;
 			}
 		}
 		RecordLevelDamageSnapshots(level.snapshotsDamageEnd);
@@ -337,20 +337,20 @@ public class CombatReplayHelper : MonoBehaviour
 		level.modifiedSpotIndexes.Clear();
 		// Every damaged or revealed point affects the spots at its 8 surrounding corners. Those
 		// spot indexes are gathered, without duplicates, for the per-frame shader refresh.
-		foreach (int item3 in level.modifiedPointIndexes)
+		foreach (int pointIndex in level.modifiedPointIndexes)
 		{
-			AreaVolumePoint areaVolumePoint = areaManager.points[item3];
+			AreaVolumePoint areaVolumePoint = areaManager.points[pointIndex];
 			if (areaVolumePoint == null || areaVolumePoint.pointsWithSurroundingSpots == null)
 			{
 				continue;
 			}
 			for (int i = 0; i < 8; i++)
 			{
-				AreaVolumePoint areaVolumePoint2 = areaVolumePoint.pointsWithSurroundingSpots[i];
+				AreaVolumePoint spotPoint = areaVolumePoint.pointsWithSurroundingSpots[i];
 				// Spots with configuration byte.MaxValue are skipped, as are spots not present.
-				if (areaVolumePoint2 != null && areaVolumePoint2.spotPresent && areaVolumePoint2.spotConfigurationWithDamage != byte.MaxValue && !level.modifiedSpotIndexes.Contains(areaVolumePoint2.spotIndex))
+				if (spotPoint != null && spotPoint.spotPresent && spotPoint.spotConfigurationWithDamage != byte.MaxValue && !level.modifiedSpotIndexes.Contains(spotPoint.spotIndex))
 				{
-					level.modifiedSpotIndexes.Add(areaVolumePoint2.spotIndex);
+					level.modifiedSpotIndexes.Add(spotPoint.spotIndex);
 				}
 			}
 		}
@@ -360,19 +360,19 @@ public class CombatReplayHelper : MonoBehaviour
 		level.modifiedSpotIndexesList.AddRange(level.modifiedSpotIndexes);
 		foreach (ReplayEntitySimulatedStructure simulatedStructure in level.simulatedStructures)
 		{
-			foreach (int item4 in simulatedStructure.points)
+			foreach (int pointIndex in simulatedStructure.points)
 			{
-				AreaVolumePoint areaVolumePoint3 = areaManager.points[item4];
-				if (areaVolumePoint3 == null || areaVolumePoint3.pointsWithSurroundingSpots == null)
+				AreaVolumePoint structurePoint = areaManager.points[pointIndex];
+				if (structurePoint == null || structurePoint.pointsWithSurroundingSpots == null)
 				{
 					continue;
 				}
 				for (int j = 0; j < 8; j++)
 				{
-					AreaVolumePoint areaVolumePoint4 = areaVolumePoint3.pointsWithSurroundingSpots[j];
-					if (areaVolumePoint4 != null && areaVolumePoint4.spotPresent && areaVolumePoint4.spotConfigurationWithDamage != byte.MaxValue && !level.modifiedSpotIndexesList.Contains(areaVolumePoint4.spotIndex))
+					AreaVolumePoint spotPoint = structurePoint.pointsWithSurroundingSpots[j];
+					if (spotPoint != null && spotPoint.spotPresent && spotPoint.spotConfigurationWithDamage != byte.MaxValue && !level.modifiedSpotIndexesList.Contains(spotPoint.spotIndex))
 					{
-						level.modifiedSpotIndexesList.Add(areaVolumePoint4.spotIndex);
+						level.modifiedSpotIndexesList.Add(spotPoint.spotIndex);
 					}
 				}
 			}
@@ -621,101 +621,101 @@ public class CombatReplayHelper : MonoBehaviour
 				MechAnimationSystem.lateExecuteUnconditional = true;
 				MechAnimationSystem.animatorUpdateLate = false;
 			}
-			// `f` is the live simulation time. Assets whose track spans it keep playing from their
+			// `timeNow` is the live simulation time. Assets whose track spans it keep playing from their
 			// offset instead of being pooled.
-			float f = Contexts.sharedInstance.combat.simulationTime.f;
+			float timeNow = Contexts.sharedInstance.combat.simulationTime.f;
 			IDUtility.GetSelectedCombatEntityID();
 			PostprocessingHelper.OnPastIntensity(0f);
 			Contexts.sharedInstance.input.ReplaceCombatUIMode(CombatUIModes.Unit_Selection);
-			foreach (KeyValuePair<int, ReplayUnit> unit2 in units)
+			foreach (KeyValuePair<int, ReplayUnit> unit in units)
 			{
-				ReplayUnit value = unit2.Value;
-				if (value == null)
+				ReplayUnit replayUnit = unit.Value;
+				if (replayUnit == null)
 				{
 					continue;
 				}
-				CombatEntity combatEntity2 = IDUtility.GetCombatEntity(unit2.Key);
-				PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(combatEntity2);
-				if (combatEntity2 == null || combatEntity2.isDestroyed || linkedPersistentEntity == null || linkedPersistentEntity.isDestroyed)
+				CombatEntity combatEntity = IDUtility.GetCombatEntity(unit.Key);
+				PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(combatEntity);
+				if (combatEntity == null || combatEntity.isDestroyed || linkedPersistentEntity == null || linkedPersistentEntity.isDestroyed)
 				{
-					Debug.LogWarning($"Failed to restore unit ID {unit2.Key} after replay, entity doesn't exist");
+					Debug.LogWarning($"Failed to restore unit ID {unit.Key} after replay, entity doesn't exist");
 					continue;
 				}
 				// The last pose keyframe is the end-of-turn pose added by OnExecutionEnd. A unit
 				// without keyframes keeps whatever replay pose it had.
-				int count = value.keyframesPoses.Count;
-				ReplayKeyframeUnitPose replayKeyframeUnitPose = ((count > 0) ? value.keyframesPoses[count - 1] : null);
+				int count = replayUnit.keyframesPoses.Count;
+				ReplayKeyframeUnitPose replayKeyframeUnitPose = ((count > 0) ? replayUnit.keyframesPoses[count - 1] : null);
 				if (replayKeyframeUnitPose != null)
 				{
-					ApplyUnitPose(combatEntity2, replayKeyframeUnitPose);
+					ApplyUnitPose(combatEntity, replayKeyframeUnitPose);
 				}
 				else
 				{
-					Debug.LogWarning("Failed to restore pose for unit ID " + IDUtility.ToLog(combatEntity2) + " - no saved keyframe");
+					Debug.LogWarning("Failed to restore pose for unit ID " + IDUtility.ToLog(combatEntity) + " - no saved keyframe");
 				}
-				bool visible = !combatEntity2.isHidden;
-				CombatView combatView2 = (combatEntity2.hasCombatView ? combatEntity2.combatView.view : null);
-				if (combatView2 != null)
+				bool visible = !combatEntity.isHidden;
+				CombatView combatView = (combatEntity.hasCombatView ? combatEntity.combatView.view : null);
+				if (combatView != null)
 				{
-					Transform transform = combatView2.transform;
-					transform.position = combatEntity2.position.v;
-					transform.rotation = combatEntity2.rotation.q;
-					combatView2.OnVisibility(visible);
+					Transform transform = combatView.transform;
+					transform.position = combatEntity.position.v;
+					transform.rotation = combatEntity.rotation.q;
+					combatView.OnVisibility(visible);
 				}
-				ProjectedCombatView projectedCombatView2 = (combatEntity2.hasProjectionView ? combatEntity2.projectionView.view : null);
-				if (projectedCombatView2 != null)
+				ProjectedCombatView projectedCombatView = (combatEntity.hasProjectionView ? combatEntity.projectionView.view : null);
+				if (projectedCombatView != null)
 				{
-					projectedCombatView2.OnVisibility(visible);
+					projectedCombatView.OnVisibility(visible);
 				}
-				CombatPuppetView combatPuppetView2 = (combatEntity2.hasPuppetView ? combatEntity2.puppetView.view : null);
-				if (combatPuppetView2 != null)
+				CombatPuppetView combatPuppetView = (combatEntity.hasPuppetView ? combatEntity.puppetView.view : null);
+				if (combatPuppetView != null)
 				{
-					combatPuppetView2.OnVisibility(visible);
+					combatPuppetView.OnVisibility(visible);
 				}
-				if (combatEntity2.hasMechAnimationView && combatEntity2.mechAnimationView.view != null)
+				if (combatEntity.hasMechAnimationView && combatEntity.mechAnimationView.view != null)
 				{
-					CombatMechAnimationView view2 = combatEntity2.mechAnimationView.view;
-					view2.animator.enabled = !experimentalUpdate;
-					view2.puppet.gameObject.SetActive(value: true);
-					view2.ikFullBodyIK.gameObject.SetActive(value: true);
+					CombatMechAnimationView view = combatEntity.mechAnimationView.view;
+					view.animator.enabled = !experimentalUpdate;
+					view.puppet.gameObject.SetActive(value: true);
+					view.ikFullBodyIK.gameObject.SetActive(value: true);
 				}
-				else if (combatEntity2.hasTankAnimationView && combatEntity2.tankAnimationView.view != null)
+				else if (combatEntity.hasTankAnimationView && combatEntity.tankAnimationView.view != null)
 				{
-					combatEntity2.tankAnimationView.view.SetEffectsActive(set: true);
+					combatEntity.tankAnimationView.view.SetEffectsActive(set: true);
 				}
-				if (combatView2 != null)
+				if (combatView != null)
 				{
-					UnitVFXManagerBase vFXManager = combatView2.visualManager.GetVFXManager();
+					UnitVFXManagerBase vfxManager = combatView.visualManager.GetVFXManager();
 					// Wrecked units do not get their effects re-enabled. Overheat VFX is set to 1
 					// instantly, so the visual comes back without replaying its effects.
 					if (!linkedPersistentEntity.isWrecked)
 					{
-						vFXManager.SetEffectsActive(set: true);
-						if (combatEntity2.hasOverheating)
+						vfxManager.SetEffectsActive(set: true);
+						if (combatEntity.hasOverheating)
 						{
-							vFXManager.SetOverheatVFXAmount(1f, instant: true);
+							vfxManager.SetOverheatVFXAmount(1f, instant: true);
 						}
 					}
 				}
-				foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in value.advParticleSystems)
+				foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in replayUnit.advParticleSystems)
 				{
 					advParticleSystem.Value.OnExit();
 				}
-				CIHelperWorldMarkers.OnUnitChange(combatEntity2);
-				CIHelperOverlays.OnUnitPositionUpdate(combatEntity2.id.id, combatEntity2.position.v);
+				CIHelperWorldMarkers.OnUnitChange(combatEntity);
+				CIHelperOverlays.OnUnitPositionUpdate(combatEntity.id.id, combatEntity.position.v);
 			}
 			// Standalone assets that are still mid-life continue via PlayPastReplay(elapsed).
-			// Example: started at 23 with f = 25 gives an offset of 2.
-			foreach (ReplayEntityAssetStandalone item in assetsStandalone)
+			// Example: started at 23 with timeNow = 25 gives an offset of 2.
+			foreach (ReplayEntityAssetStandalone standaloneTrack in assetsStandalone)
 			{
-				if (item != null && item.IsAssetAssigned())
+				if (standaloneTrack != null && standaloneTrack.IsAssetAssigned())
 				{
-					AssetLinker asset = item.GetAsset();
-					item.UnlinkAsset(exclusive: false);
-					if (item.timeStart < f && item.timeEnd > f)
+					AssetLinker asset = standaloneTrack.GetAsset();
+					standaloneTrack.UnlinkAsset(exclusive: false);
+					if (standaloneTrack.timeStart < timeNow && standaloneTrack.timeEnd > timeNow)
 					{
-						float num = f - item.timeStart;
-						asset.PlayPastReplay(num);
+						float timePlayedIn = timeNow - standaloneTrack.timeStart;
+						asset.PlayPastReplay(timePlayedIn);
 					}
 					else
 					{
@@ -723,62 +723,62 @@ public class CombatReplayHelper : MonoBehaviour
 					}
 				}
 			}
-			foreach (KeyValuePair<int, ReplayEntityAssetProjectile> item2 in assetsProjectiles)
+			foreach (KeyValuePair<int, ReplayEntityAssetProjectile> projectileEntry in assetsProjectiles)
 			{
-				ReplayEntityAssetProjectile value2 = item2.Value;
-				if (value2 == null || !value2.IsAssetAssigned())
+				ReplayEntityAssetProjectile projectileTrack = projectileEntry.Value;
+				if (projectileTrack == null || !projectileTrack.IsAssetAssigned())
 				{
 					continue;
 				}
-				AssetLinker asset2 = value2.GetAsset();
-				value2.UnlinkAsset(exclusive: false);
-				// A projectile or beam still alive at f is re-attached to its entity without a new
+				AssetLinker asset = projectileTrack.GetAsset();
+				projectileTrack.UnlinkAsset(exclusive: false);
+				// A projectile or beam still alive at timeNow is re-attached to its entity without a new
 				// pool checkout. Its colours are restored because the replay instance may carry
 				// different ones.
-				if (value2.timeStart < f && value2.timeEnd > f)
+				if (projectileTrack.timeStart < timeNow && projectileTrack.timeEnd > timeNow)
 				{
-					CombatEntity combatEntity3 = IDUtility.GetCombatEntity(item2.Key);
-					if (combatEntity3 == null)
+					CombatEntity projectileEntity = IDUtility.GetCombatEntity(projectileEntry.Key);
+					if (projectileEntity == null)
 					{
-						asset2.ReturnToPool();
+						asset.ReturnToPool();
 						continue;
 					}
-					AssetPoolUtility.AttachInstanceWithoutCheckout(value2.assetKey, asset2, combatEntity3, play: false);
-					asset2.UpdateColors(value2.assetHueOffset, value2.assetColorOverride);
-					float timePlayedIn = f - value2.timeStart;
-					asset2.PlayPastReplay(timePlayedIn);
+					AssetPoolUtility.AttachInstanceWithoutCheckout(projectileTrack.assetKey, asset, projectileEntity, play: false);
+					asset.UpdateColors(projectileTrack.assetHueOffset, projectileTrack.assetColorOverride);
+					float timePlayedIn = timeNow - projectileTrack.timeStart;
+					asset.PlayPastReplay(timePlayedIn);
 				}
 				else
 				{
-					asset2.ReturnToPool();
+					asset.ReturnToPool();
 				}
 			}
-			foreach (KeyValuePair<int, ReplayEntityAssetBeam> item3 in assetsBeams)
+			foreach (KeyValuePair<int, ReplayEntityAssetBeam> beamEntry in assetsBeams)
 			{
-				ReplayEntityAssetBeam value3 = item3.Value;
-				if (value3 == null || !value3.IsAssetAssigned())
+				ReplayEntityAssetBeam beamTrack = beamEntry.Value;
+				if (beamTrack == null || !beamTrack.IsAssetAssigned())
 				{
 					continue;
 				}
-				AssetLinker asset3 = value3.GetAsset();
-				value3.UnlinkAsset(exclusive: false);
-				if (value3.timeStart < f && value3.timeEnd > f)
+				AssetLinker asset = beamTrack.GetAsset();
+				beamTrack.UnlinkAsset(exclusive: false);
+				if (beamTrack.timeStart < timeNow && beamTrack.timeEnd > timeNow)
 				{
-					CombatEntity combatEntity4 = IDUtility.GetCombatEntity(item3.Key);
-					if (combatEntity4 == null)
+					CombatEntity beamEntity = IDUtility.GetCombatEntity(beamEntry.Key);
+					if (beamEntity == null)
 					{
-						Debug.LogWarning($"Failed to re-attach visual asset to beam {item3.Key}: couldn't find an entity with this ID");
-						asset3.ReturnToPool();
+						Debug.LogWarning($"Failed to re-attach visual asset to beam {beamEntry.Key}: couldn't find an entity with this ID");
+						asset.ReturnToPool();
 						continue;
 					}
-					AssetPoolUtility.AttachInstanceWithoutCheckout(value3.assetKey, asset3, combatEntity4, play: false);
-					asset3.UpdateColors(value3.assetHueOffset, value3.assetColorOverride);
-					float timePlayedIn2 = f - value3.timeStart;
-					asset3.PlayPastReplay(timePlayedIn2);
+					AssetPoolUtility.AttachInstanceWithoutCheckout(beamTrack.assetKey, asset, beamEntity, play: false);
+					asset.UpdateColors(beamTrack.assetHueOffset, beamTrack.assetColorOverride);
+					float timePlayedIn = timeNow - beamTrack.timeStart;
+					asset.PlayPastReplay(timePlayedIn);
 				}
 				else
 				{
-					asset3.ReturnToPool();
+					asset.ReturnToPool();
 				}
 			}
 			// Terrain ends in the recorded end-of-turn state, and the shader is refreshed
@@ -805,51 +805,51 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			AudioUtility.CreateAudioSyncUpdate("replay_time", timeRequestedLocal);
 		}
-		float num = startTime + timeRequestedLocal;
+		float timeRequested = startTime + timeRequestedLocal;
 		// The past-effect intensity fades linearly: 1 at local 0 and 0 at local 5. Example: local
 		// 2 gives 0.6.
 		PostprocessingHelper.OnPastIntensity(1f - Mathf.Clamp01(timeRequestedLocal / 5f));
-		Shader.SetGlobalFloat(shaderID_TimeSimulation, num);
+		Shader.SetGlobalFloat(shaderID_TimeSimulation, timeRequested);
 		// The timeline widget works in simulation time offset by +5, the inverse of the
 		// localisation in SetPlaybackTimeFromUI.
-		CIViewCombatTimeline.ins.OnTimeChange(5f + num);
-		CombatStrikeHelper.ins.UpdateAnimations(num);
+		CIViewCombatTimeline.ins.OnTimeChange(5f + timeRequested);
+		CombatStrikeHelper.ins.UpdateAnimations(timeRequested);
 		if (assetsStandalone != null)
 		{
 			// The one scratch list is reused for each asset kind. Tracks outside their window
 			// return their instances first, so the active tracks can reuse them.
 			assetTracksActive.Clear();
-			foreach (ReplayEntityAssetStandalone item in assetsStandalone)
+			foreach (ReplayEntityAssetStandalone assetStandalone in assetsStandalone)
 			{
-				CheckAssetTrackActivation(item, assetTracksActive, num);
+				CheckAssetTrackActivation(assetStandalone, assetTracksActive, timeRequested);
 			}
-			ApplyTimeToActiveAssetTracks(assetTracksActive, num, blockAssetReuse);
+			ApplyTimeToActiveAssetTracks(assetTracksActive, timeRequested, blockAssetReuse);
 		}
 		if (assetsProjectiles != null)
 		{
 			assetTracksActive.Clear();
 			foreach (KeyValuePair<int, ReplayEntityAssetProjectile> assetsProjectile in assetsProjectiles)
 			{
-				CheckAssetTrackActivation(assetsProjectile.Value, assetTracksActive, num);
+				CheckAssetTrackActivation(assetsProjectile.Value, assetTracksActive, timeRequested);
 			}
-			ApplyTimeToActiveAssetTracks(assetTracksActive, num, blockAssetReuse);
+			ApplyTimeToActiveAssetTracks(assetTracksActive, timeRequested, blockAssetReuse);
 		}
 		if (assetsBeams != null)
 		{
 			assetTracksActive.Clear();
 			foreach (KeyValuePair<int, ReplayEntityAssetBeam> assetsBeam in assetsBeams)
 			{
-				CheckAssetTrackActivation(assetsBeam.Value, assetTracksActive, num);
+				CheckAssetTrackActivation(assetsBeam.Value, assetTracksActive, timeRequested);
 			}
-			ApplyTimeToActiveAssetTracks(assetTracksActive, num, blockAssetReuse);
+			ApplyTimeToActiveAssetTracks(assetTracksActive, timeRequested, blockAssetReuse);
 		}
 		if (units != null)
 		{
 			IDUtility.GetSelectedCombatEntityID();
 			foreach (KeyValuePair<int, ReplayUnit> unit in units)
 			{
-				ReplayUnit value = unit.Value;
-				if (value == null)
+				ReplayUnit replayUnit = unit.Value;
+				if (replayUnit == null)
 				{
 					continue;
 				}
@@ -871,31 +871,31 @@ public class CombatReplayHelper : MonoBehaviour
 				Transform transform = view.transform;
 				IUnitVisualManager visualManager = view.visualManager;
 				UnitLightManager lightManager = visualManager.GetLightManager();
-				int count = value.keyframesTransform.Count;
-				if (count >= 2)
+				int transformCount = replayUnit.keyframesTransform.Count;
+				if (transformCount >= 2)
 				{
 					// This is a linear scan for the first keyframe at or after the time, and it
 					// depends on keyframes being appended in time order. Zero-length segments are
 					// skipped so the division stays defined. If the time is past the last
 					// keyframe, nothing is applied and the previous transform stays.
-					for (int num2 = 1; num2 < count; num2++)
+					for (int i = 1; i < transformCount; i++)
 					{
-						ReplayKeyframeTransform replayKeyframeTransform = value.keyframesTransform[num2];
-						if (replayKeyframeTransform.time < num)
+						ReplayKeyframeTransform keyframeNext = replayUnit.keyframesTransform[i];
+						if (keyframeNext.time < timeRequested)
 						{
 							continue;
 						}
-						ReplayKeyframeTransform replayKeyframeTransform2 = value.keyframesTransform[num2 - 1];
-						float num3 = replayKeyframeTransform.time - replayKeyframeTransform2.time;
-						if (!(num3 <= 0f))
+						ReplayKeyframeTransform keyframePrevious = replayUnit.keyframesTransform[i - 1];
+						float duration = keyframeNext.time - keyframePrevious.time;
+						if (!(duration <= 0f))
 						{
-							float t = (num - replayKeyframeTransform2.time) / num3;
-							Vector3 vector = Vector3.Lerp(replayKeyframeTransform2.position, replayKeyframeTransform.position, t);
-							Quaternion rotation = Quaternion.Lerp(replayKeyframeTransform2.rotation, replayKeyframeTransform.rotation, t);
-							transform.position = vector;
+							float t = (timeRequested - keyframePrevious.time) / duration;
+							Vector3 position = Vector3.Lerp(keyframePrevious.position, keyframeNext.position, t);
+							Quaternion rotation = Quaternion.Lerp(keyframePrevious.rotation, keyframeNext.rotation, t);
+							transform.position = position;
 							transform.rotation = rotation;
 							CIHelperWorldMarkers.OnUnitChange(combatEntity);
-							CIHelperOverlays.OnUnitPositionUpdate(combatEntity.id.id, vector + combatEntity.GetCenterOffset());
+							CIHelperOverlays.OnUnitPositionUpdate(combatEntity.id.id, position + combatEntity.GetCenterOffset());
 							break;
 						}
 					}
@@ -904,18 +904,18 @@ public class CombatReplayHelper : MonoBehaviour
 				// hide event the unit is shown. Before a reveal event it is hidden. Otherwise the
 				// live isHidden flag applies.
 				bool visible = !combatEntity.isHidden;
-				if (value.keyframeHidden != null && value.keyframeHidden.time > num)
+				if (replayUnit.keyframeHidden != null && replayUnit.keyframeHidden.time > timeRequested)
 				{
 					visible = true;
 				}
-				else if (value.keyframeReveal != null && value.keyframeReveal.time > num)
+				else if (replayUnit.keyframeReveal != null && replayUnit.keyframeReveal.time > timeRequested)
 				{
 					visible = false;
 				}
 				// OnVisibility only runs when visibility changes, or when the apply is forced.
-				if (value.visibleLast != visible || !timeCheck)
+				if (replayUnit.visibleLast != visible || !timeCheck)
 				{
-					value.visibleLast = visible;
+					replayUnit.visibleLast = visible;
 					CombatView combatView = (combatEntity.hasCombatView ? combatEntity.combatView.view : null);
 					if (combatView != null)
 					{
@@ -924,103 +924,103 @@ public class CombatReplayHelper : MonoBehaviour
 				}
 				// Integrity is interpolated per socket between state keyframes. Unlike the
 				// transform loop, this one has no guard against equal keyframe times.
-				int count2 = value.keyframesStates.Count;
-				if (count2 >= 2)
+				int stateCount = replayUnit.keyframesStates.Count;
+				if (stateCount >= 2)
 				{
-					for (int num4 = 1; num4 < count2; num4++)
+					for (int i = 1; i < stateCount; i++)
 					{
-						ReplayKeyframeUnitState replayKeyframeUnitState = value.keyframesStates[num4];
-						if (replayKeyframeUnitState.time < num)
+						ReplayKeyframeUnitState keyframeNext = replayUnit.keyframesStates[i];
+						if (keyframeNext.time < timeRequested)
 						{
 							continue;
 						}
-						ReplayKeyframeUnitState replayKeyframeUnitState2 = value.keyframesStates[num4 - 1];
-						float num5 = replayKeyframeUnitState.time - replayKeyframeUnitState2.time;
-						float t2 = (num - replayKeyframeUnitState2.time) / num5;
-						float value2 = Mathf.Lerp(replayKeyframeUnitState2.partIntegrityCore, replayKeyframeUnitState.partIntegrityCore, t2);
-						float value3 = Mathf.Lerp(replayKeyframeUnitState2.partIntegritySecondary, replayKeyframeUnitState.partIntegritySecondary, t2);
-						float value4 = Mathf.Lerp(replayKeyframeUnitState2.partIntegrityLeftOptional, replayKeyframeUnitState.partIntegrityLeftOptional, t2);
-						float value5 = Mathf.Lerp(replayKeyframeUnitState2.partIntegrityRightOptional, replayKeyframeUnitState.partIntegrityRightOptional, t2);
-						float value6 = Mathf.Lerp(replayKeyframeUnitState2.partIntegrityLeftEquipment, replayKeyframeUnitState.partIntegrityLeftEquipment, t2);
-						float value7 = Mathf.Lerp(replayKeyframeUnitState2.partIntegrityRightEquipment, replayKeyframeUnitState.partIntegrityRightEquipment, t2);
-						view.visualManager.OnIntegrityChange("core", value2);
-						view.visualManager.OnIntegrityChange("secondary", value3);
-						view.visualManager.OnIntegrityChange("optional_left", value4);
-						view.visualManager.OnIntegrityChange("optional_right", value5);
-						view.visualManager.OnIntegrityChange("equipment_left", value6);
-						view.visualManager.OnIntegrityChange("equipment_right", value7);
+						ReplayKeyframeUnitState keyframePrevious = replayUnit.keyframesStates[i - 1];
+						float duration = keyframeNext.time - keyframePrevious.time;
+						float t = (timeRequested - keyframePrevious.time) / duration;
+						float integrityCore = Mathf.Lerp(keyframePrevious.partIntegrityCore, keyframeNext.partIntegrityCore, t);
+						float integritySecondary = Mathf.Lerp(keyframePrevious.partIntegritySecondary, keyframeNext.partIntegritySecondary, t);
+						float integrityLeftOptional = Mathf.Lerp(keyframePrevious.partIntegrityLeftOptional, keyframeNext.partIntegrityLeftOptional, t);
+						float integrityRightOptional = Mathf.Lerp(keyframePrevious.partIntegrityRightOptional, keyframeNext.partIntegrityRightOptional, t);
+						float integrityLeftEquipment = Mathf.Lerp(keyframePrevious.partIntegrityLeftEquipment, keyframeNext.partIntegrityLeftEquipment, t);
+						float integrityRightEquipment = Mathf.Lerp(keyframePrevious.partIntegrityRightEquipment, keyframeNext.partIntegrityRightEquipment, t);
+						view.visualManager.OnIntegrityChange("core", integrityCore);
+						view.visualManager.OnIntegrityChange("secondary", integritySecondary);
+						view.visualManager.OnIntegrityChange("optional_left", integrityLeftOptional);
+						view.visualManager.OnIntegrityChange("optional_right", integrityRightOptional);
+						view.visualManager.OnIntegrityChange("equipment_left", integrityLeftEquipment);
+						view.visualManager.OnIntegrityChange("equipment_right", integrityRightEquipment);
 						break;
 					}
 				}
-				int count3 = value.keyframesPoses.Count;
+				int poseCount = replayUnit.keyframesPoses.Count;
 				// Poses need more than 2 keyframes, not just the start and end ones, before bones
 				// are driven. Joint arrays are indexed by the current recorded bone list, so both
 				// lists must keep the same length and order as at record time.
-				if (count3 > 2)
+				if (poseCount > 2)
 				{
 					List<Transform> recordedBones = visualManager.GetRecordedBones();
-					int count4 = recordedBones.Count;
-					for (int num6 = 1; num6 < count3; num6++)
+					int boneCount = recordedBones.Count;
+					for (int i = 1; i < poseCount; i++)
 					{
-						ReplayKeyframeUnitPose replayKeyframeUnitPose = value.keyframesPoses[num6];
-						if (replayKeyframeUnitPose.time < num)
+						ReplayKeyframeUnitPose keyframeNext = replayUnit.keyframesPoses[i];
+						if (keyframeNext.time < timeRequested)
 						{
 							continue;
 						}
-						ReplayKeyframeUnitPose replayKeyframeUnitPose2 = value.keyframesPoses[num6 - 1];
-						float num7 = replayKeyframeUnitPose.time - replayKeyframeUnitPose2.time;
-						float t3 = (num - replayKeyframeUnitPose2.time) / num7;
-						ReplayKeyframeUnitJoint[] joints = replayKeyframeUnitPose2.joints;
-						ReplayKeyframeUnitJoint[] joints2 = replayKeyframeUnitPose.joints;
-						for (int num8 = 0; num8 < count4; num8++)
+						ReplayKeyframeUnitPose keyframePrevious = replayUnit.keyframesPoses[i - 1];
+						float duration = keyframeNext.time - keyframePrevious.time;
+						float t = (timeRequested - keyframePrevious.time) / duration;
+						ReplayKeyframeUnitJoint[] jointsPrevious = keyframePrevious.joints;
+						ReplayKeyframeUnitJoint[] jointsNext = keyframeNext.joints;
+						for (int boneIndex = 0; boneIndex < boneCount; boneIndex++)
 						{
-							Transform transform2 = recordedBones[num8];
-							ReplayKeyframeUnitJoint replayKeyframeUnitJoint = joints[num8];
-							ReplayKeyframeUnitJoint replayKeyframeUnitJoint2 = joints2[num8];
+							Transform bone = recordedBones[boneIndex];
+							ReplayKeyframeUnitJoint jointPrevious = jointsPrevious[boneIndex];
+							ReplayKeyframeUnitJoint jointNext = jointsNext[boneIndex];
 							Vector3 localPosition = Vector3.zero;
 							Quaternion localRotation = Quaternion.identity;
 							// Lerp and Slerp blend rotations. Any other mode snaps to the nearer
 							// keyframe, switching at t = 0.5.
 							if (poseAnimationMode == PoseAnimationMode.Lerp)
 							{
-								localPosition = Vector3.Lerp(replayKeyframeUnitJoint.position, replayKeyframeUnitJoint2.position, t3);
-								localRotation = Quaternion.Lerp(replayKeyframeUnitJoint.rotation, replayKeyframeUnitJoint2.rotation, t3);
+								localPosition = Vector3.Lerp(jointPrevious.position, jointNext.position, t);
+								localRotation = Quaternion.Lerp(jointPrevious.rotation, jointNext.rotation, t);
 							}
 							else if (poseAnimationMode == PoseAnimationMode.Slerp)
 							{
-								localPosition = Vector3.Lerp(replayKeyframeUnitJoint.position, replayKeyframeUnitJoint2.position, t3);
-								localRotation = Quaternion.Slerp(replayKeyframeUnitJoint.rotation, replayKeyframeUnitJoint2.rotation, t3);
+								localPosition = Vector3.Lerp(jointPrevious.position, jointNext.position, t);
+								localRotation = Quaternion.Slerp(jointPrevious.rotation, jointNext.rotation, t);
 							}
-							else if (t3 > 0.5f)
+							else if (t > 0.5f)
 							{
-								localPosition = replayKeyframeUnitJoint2.position;
-								localRotation = replayKeyframeUnitJoint2.rotation;
+								localPosition = jointNext.position;
+								localRotation = jointNext.rotation;
 							}
 							else
 							{
-								localPosition = replayKeyframeUnitJoint.position;
-								localRotation = replayKeyframeUnitJoint.rotation;
+								localPosition = jointPrevious.position;
+								localRotation = jointPrevious.rotation;
 							}
-							transform2.localPosition = localPosition;
-							transform2.localRotation = localRotation;
+							bone.localPosition = localPosition;
+							bone.localRotation = localRotation;
 							// This is a debug overlay for one joint. It draws the two keyframe
 							// positions and the forward directions, plus the blended result
 							// coloured from red to green by t.
-							if (poseJointDisplay && num8 == poseJointIndex)
+							if (poseJointDisplay && boneIndex == poseJointIndex)
 							{
-								Transform parent = transform2.parent;
-								Vector3 vector2 = parent.TransformPoint(replayKeyframeUnitJoint.position);
-								Vector3 vector3 = parent.TransformPoint(replayKeyframeUnitJoint2.position);
+								Transform parent = bone.parent;
+								Vector3 positionPrevious = parent.TransformPoint(jointPrevious.position);
+								Vector3 positionNext = parent.TransformPoint(jointNext.position);
 								Vector3 end = parent.TransformPoint(localPosition);
-								Vector3 vector4 = parent.TransformDirection(replayKeyframeUnitJoint.rotation * Vector3.forward);
-								Vector3 vector5 = parent.TransformDirection(replayKeyframeUnitJoint2.rotation * Vector3.forward);
-								Vector3 vector6 = parent.TransformDirection(localRotation * Vector3.forward);
+								Vector3 forwardPrevious = parent.TransformDirection(jointPrevious.rotation * Vector3.forward);
+								Vector3 forwardNext = parent.TransformDirection(jointNext.rotation * Vector3.forward);
+								Vector3 forward = parent.TransformDirection(localRotation * Vector3.forward);
 								if (poseJointDisplayDuration <= 0f)
 								{
-									Debug.DrawLine(vector2, vector3, Color.gray);
-									Debug.DrawLine(vector2, vector2 + vector4, Color.red);
-									Debug.DrawLine(vector3, vector3 + vector5, Color.green);
-									Debug.DrawLine(end, end + vector6, Color.Lerp(Color.red, Color.green, t3));
+									Debug.DrawLine(positionPrevious, positionNext, Color.gray);
+									Debug.DrawLine(positionPrevious, positionPrevious + forwardPrevious, Color.red);
+									Debug.DrawLine(positionNext, positionNext + forwardNext, Color.green);
+									Debug.DrawLine(end, end + forward, Color.Lerp(Color.red, Color.green, t));
 								}
 							}
 						}
@@ -1031,18 +1031,18 @@ public class CombatReplayHelper : MonoBehaviour
 						{
 							break;
 						}
-						CombatMechAnimationView view2 = combatEntity.mechAnimationView.view;
-						if (replayKeyframeUnitPose.syncLeftEquipment)
+						CombatMechAnimationView mechAnimationView = combatEntity.mechAnimationView.view;
+						if (keyframeNext.syncLeftEquipment)
 						{
-							view2.lWeaponTransform.position = view2.lWeaponJointPalmLocal.position;
-							view2.lWeaponTransform.rotation = view2.lWeaponJointPalmLocal.rotation;
+							mechAnimationView.lWeaponTransform.position = mechAnimationView.lWeaponJointPalmLocal.position;
+							mechAnimationView.lWeaponTransform.rotation = mechAnimationView.lWeaponJointPalmLocal.rotation;
 						}
-						if (!replayKeyframeUnitPose.syncRightEquipment)
+						if (!keyframeNext.syncRightEquipment)
 						{
 							break;
 						}
-						view2.rWeaponTransform.position = view2.rWeaponJointPalmLocal.position;
-						view2.rWeaponTransform.rotation = view2.rWeaponJointPalmLocal.rotation;
+						mechAnimationView.rWeaponTransform.position = mechAnimationView.rWeaponJointPalmLocal.position;
+						mechAnimationView.rWeaponTransform.rotation = mechAnimationView.rWeaponJointPalmLocal.rotation;
 						break;
 					}
 				}
@@ -1050,10 +1050,10 @@ public class CombatReplayHelper : MonoBehaviour
 				{
 					// Only the latest reaction at or before the time is re-pinged. The light
 					// manager then evaluates its fade from that time.
-					for (int num9 = value.keyframesLightsReactions.Count - 1; num9 >= 0; num9--)
+					for (int i = replayUnit.keyframesLightsReactions.Count - 1; i >= 0; i--)
 					{
-						ReplayKeyframe replayKeyframe = value.keyframesLightsReactions[num9];
-						if (replayKeyframe.time <= num)
+						ReplayKeyframe replayKeyframe = replayUnit.keyframesLightsReactions[i];
+						if (replayKeyframe.time <= timeRequested)
 						{
 							lightManager.OnReactionPing(replayKeyframe.time);
 							break;
@@ -1064,38 +1064,38 @@ public class CombatReplayHelper : MonoBehaviour
 					foreach (UnitVFXLight weaponLight in lightManager.weaponLights)
 					{
 						string socket = weaponLight.socket;
-						for (int num10 = value.keyframesLightsWeapons.Count - 1; num10 >= 0; num10--)
+						for (int i = replayUnit.keyframesLightsWeapons.Count - 1; i >= 0; i--)
 						{
-							ReplayKeyframeUnitLight replayKeyframeUnitLight = value.keyframesLightsWeapons[num10];
-							if (replayKeyframeUnitLight.time <= num && string.Equals(replayKeyframeUnitLight.socket, socket))
+							ReplayKeyframeUnitLight replayKeyframeUnitLight = replayUnit.keyframesLightsWeapons[i];
+							if (replayKeyframeUnitLight.time <= timeRequested && string.Equals(replayKeyframeUnitLight.socket, socket))
 							{
 								lightManager.OnWeaponLight(replayKeyframeUnitLight.time, replayKeyframeUnitLight.firingTransform, replayKeyframeUnitLight.socket, replayKeyframeUnitLight.color, replayKeyframeUnitLight.intensity, replayKeyframeUnitLight.durationBuildup, replayKeyframeUnitLight.durationStable, replayKeyframeUnitLight.durationFade, replayKeyframeUnitLight.positionOffset);
 								break;
 							}
 						}
 					}
-					lightManager.OnTimeChange(num);
+					lightManager.OnTimeChange(timeRequested);
 				}
-				if (value.advParticleSystems != null && value.advParticleSystems.Count > 0)
+				if (replayUnit.advParticleSystems != null && replayUnit.advParticleSystems.Count > 0)
 				{
-					foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in value.advParticleSystems)
+					foreach (KeyValuePair<int, ReplayAdvancedParticleBlock> advParticleSystem in replayUnit.advParticleSystems)
 					{
 						// Particle blocks are simulated in local time, not simulation time.
 						advParticleSystem.Value.Simulate(timeRequestedLocal);
 					}
 				}
-				if (value.keyFramePilotPod != null)
+				if (replayUnit.keyFramePilotPod != null)
 				{
 					// The pod counts as intact once its keyframe time is reached, and the visual
 					// only updates when that flag changes.
-					bool flag = value.keyFramePilotPod.time <= num;
-					if (value.podIntactLast != flag || !timeCheck)
+					bool podIntact = replayUnit.keyFramePilotPod.time <= timeRequested;
+					if (replayUnit.podIntactLast != podIntact || !timeCheck)
 					{
 						if (combatEntity.hasMechAnimationView)
 						{
-							CombatMechAnimationView view3 = combatEntity.mechAnimationView.view;
-							value.podIntactLast = flag;
-							view3.visual.PodReplay(flag);
+							CombatMechAnimationView mechAnimationView = combatEntity.mechAnimationView.view;
+							replayUnit.podIntactLast = podIntact;
+							mechAnimationView.visual.PodReplay(podIntact);
 						}
 					}
 				}
@@ -1103,52 +1103,52 @@ public class CombatReplayHelper : MonoBehaviour
 				// time, eased by EaseOutSine. Example: 0.25 s after destruction gives a raw value
 				// of 0.5 before easing. Before that time, or for intact parts, progress is 0. A
 				// missing component compares as −1, so the first pass always writes.
-				float num11 = 0.5f;
-				foreach (EquipmentEntity partsInUnit in EquipmentUtility.GetPartsInUnit(linkedPersistentEntity))
+				float progressDuration = 0.5f;
+				foreach (EquipmentEntity part in EquipmentUtility.GetPartsInUnit(linkedPersistentEntity))
 				{
-					float num12 = 0f;
-					if (partsInUnit.isWrecked)
+					float progress = 0f;
+					if (part.isWrecked)
 					{
-						float num13 = (partsInUnit.hasDestructionTime ? partsInUnit.destructionTime.f : 0f);
-						num12 = Mathf.Clamp01((num - num13) / num11);
-						num12 = UtilityMath.EaseOutSine(num12);
+						float destructionTime = (part.hasDestructionTime ? part.destructionTime.f : 0f);
+						progress = Mathf.Clamp01((timeRequested - destructionTime) / progressDuration);
+						progress = UtilityMath.EaseOutSine(progress);
 					}
-					if (!UtilityMath.RoughlyEqual(partsInUnit.hasDestructionProgress ? partsInUnit.destructionProgress.f : (-1f), num12, 0.001f))
+					if (!UtilityMath.RoughlyEqual(part.hasDestructionProgress ? part.destructionProgress.f : (-1f), progress, 0.001f))
 					{
-						partsInUnit.ReplaceDestructionProgress(num12);
-						string socket2 = partsInUnit.partParentUnit.socket;
-						combatEntity.combatView.view.visualManager.OnSocketDestructionChange(socket2, num12);
+						part.ReplaceDestructionProgress(progress);
+						string partSocket = part.partParentUnit.socket;
+						combatEntity.combatView.view.visualManager.OnSocketDestructionChange(partSocket, progress);
 					}
 				}
-				if (value.entitiesMelee == null)
+				if (replayUnit.entitiesMelee == null)
 				{
 					continue;
 				}
 				DataContainerSettingsAnimation anim = DataShortcuts.anim;
-				bool flag2 = false;
+				bool shockwaveActive = false;
 				// The shockwave check runs only for melee trajectories that cover the time. If
 				// none is active, the unit's shockwave VFX is cleared.
-				foreach (ReplayEntityMeleeTrajectory replayEntityMelee in value.entitiesMelee)
+				foreach (ReplayEntityMeleeTrajectory replayEntityMelee in replayUnit.entitiesMelee)
 				{
-					if (replayEntityMelee.timeStart <= num && replayEntityMelee.timeEnd >= num)
+					if (replayEntityMelee.timeStart <= timeRequested && replayEntityMelee.timeEnd >= timeRequested)
 					{
 						DataContainerEquipmentShockwave entry = DataMultiLinker<DataContainerEquipmentShockwave>.GetEntry(replayEntityMelee.shockwaveKey, false);
 						AnimationCurve timeRemap = (replayEntityMelee.partUsed ? anim.timeRemapMeleeStandard : anim.timeRemapMeleeFallback);
-						float t4 = (num - replayEntityMelee.timeStart) / (replayEntityMelee.timeEnd - replayEntityMelee.timeStart);
-						flag2 = true;
-						MeleeUtility.CheckOverlapsWithShockwave(combatEntity, replayEntityMelee.posStart, replayEntityMelee.posEnd, entry, timeRemap, t4);
+						float t = (timeRequested - replayEntityMelee.timeStart) / (replayEntityMelee.timeEnd - replayEntityMelee.timeStart);
+						shockwaveActive = true;
+						MeleeUtility.CheckOverlapsWithShockwave(combatEntity, replayEntityMelee.posStart, replayEntityMelee.posEnd, entry, timeRemap, t);
 					}
 				}
-				if (flag2)
+				if (shockwaveActive)
 				{
 					continue;
 				}
-				UnitVFXManagerBase vFXManager = combatEntity.combatView.view.visualManager.GetVFXManager();
-				if (!(vFXManager != null))
+				UnitVFXManagerBase vfxManager = combatEntity.combatView.view.visualManager.GetVFXManager();
+				if (!(vfxManager != null))
 				{
 					continue;
 				}
-				if (vFXManager is UnitVFXManager unitVFXManager)
+				if (vfxManager is UnitVFXManager unitVFXManager)
 				{
 					unitVFXManager.OnMeleeShockwaveClear();
 				}
@@ -1158,21 +1158,21 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			// The level is rebuilt from the start snapshot every apply. Damage keyframes up to the
 			// time are then replayed in order, which makes scrubbing backwards correct.
-			bool flag3 = levelDestructionDuration > 0f;
+			bool destructionAnimated = levelDestructionDuration > 0f;
 			ApplyLevelSimulatedSturcture();
 			ApplyLevelDamageSnapshots(level.snapshotsDamageStart, applyShaderProperties: false);
 			AreaManager areaManager = CombatSceneHelper.ins.areaManager;
 			List<AreaVolumePoint> points = areaManager.points;
 			Unity.Entities.EntityManager entityManager = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager;
-			bool flag4 = false;
-			Vector3 vector7 = Vector3.zero;
-			Quaternion rotation2 = Quaternion.identity;
-			for (int num14 = 0; num14 < level.keyframesDamage.Count; num14++)
+			bool keyframeFound = false;
+			Vector3 structurePosition = Vector3.zero;
+			Quaternion structureRotation = Quaternion.identity;
+			for (int i = 0; i < level.keyframesDamage.Count; i++)
 			{
-				ReplayKeyframeLevelDamage replayKeyframeLevelDamage = level.keyframesDamage[num14];
+				ReplayKeyframeLevelDamage replayKeyframeLevelDamage = level.keyframesDamage[i];
 				// Keyframes are appended in time order, so the first future keyframe ends the
 				// scan.
-				if (replayKeyframeLevelDamage.time > num)
+				if (replayKeyframeLevelDamage.time > timeRequested)
 				{
 					break;
 				}
@@ -1188,69 +1188,69 @@ public class CombatReplayHelper : MonoBehaviour
 				// Destroyed points fade their destruction animation over levelDestructionDuration.
 				// Example: with 0.5 s and 0.25 s elapsed, the value is 0.5. With a duration of 0
 				// or less they snap to 0.
-				if (flag3)
+				if (destructionAnimated)
 				{
-					float num15 = num - replayKeyframeLevelDamage.time;
-					integrityForDestructionAnimation = 1f - Mathf.Clamp01(num15 / levelDestructionDuration);
+					float elapsed = timeRequested - replayKeyframeLevelDamage.time;
+					integrityForDestructionAnimation = 1f - Mathf.Clamp01(elapsed / levelDestructionDuration);
 				}
 				areaVolumePoint.integrityForDestructionAnimation = integrityForDestructionAnimation;
 			}
-			foreach (KeyValuePair<int, ReplayKeyframeLevelInteriorReveal> item in level.keyframesInteriorReveal)
+			foreach (KeyValuePair<int, ReplayKeyframeLevelInteriorReveal> revealEntry in level.keyframesInteriorReveal)
 			{
-				ReplayKeyframeLevelInteriorReveal value2 = item.Value;
-				AreaVolumePoint areaVolumePoint2 = points[value2.index];
-				if (num > value2.time)
+				ReplayKeyframeLevelInteriorReveal reveal = revealEntry.Value;
+				AreaVolumePoint revealPoint = points[reveal.index];
+				if (timeRequested > reveal.time)
 				{
-					float num16 = num - value2.time;
+					float elapsed = timeRequested - reveal.time;
 					// Interior visibility ramps from 0 to 1 over 0.2 s after the reveal, and is 0
 					// before it.
-					areaVolumePoint2.instanceVisibilityInterior = Mathf.Clamp01(num16 * 5f);
+					revealPoint.instanceVisibilityInterior = Mathf.Clamp01(elapsed * 5f);
 				}
 				else
 				{
-					areaVolumePoint2.instanceVisibilityInterior = 0f;
+					revealPoint.instanceVisibilityInterior = 0f;
 				}
 			}
 			foreach (ReplayEntitySimulatedStructure simulatedStructure in level.simulatedStructures)
 			{
-				flag4 = false;
+				keyframeFound = false;
 				// The divisor is clamped to at least 0.01 so a duplicate keyframe time cannot
 				// divide by zero. Past the last keyframe, the last transform holds.
-				for (int num17 = 1; num17 < simulatedStructure.keyframesTransform.Count; num17++)
+				for (int i = 1; i < simulatedStructure.keyframesTransform.Count; i++)
 				{
-					ReplayKeyframeTransform replayKeyframeTransform = simulatedStructure.keyframesTransform[num17];
-					if (replayKeyframeTransform.time < num)
+					ReplayKeyframeTransform keyframeNext = simulatedStructure.keyframesTransform[i];
+					if (keyframeNext.time < timeRequested)
 					{
 						continue;
 					}
-					ReplayKeyframeTransform replayKeyframeTransform2 = simulatedStructure.keyframesTransform[num17 - 1];
-					float num18 = Mathf.Max(0.01f, replayKeyframeTransform.time - replayKeyframeTransform2.time);
-					float t5 = (num - replayKeyframeTransform2.time) / num18;
-					vector7 = Vector3.Lerp(replayKeyframeTransform2.position, replayKeyframeTransform.position, t5);
-					rotation2 = Quaternion.Lerp(replayKeyframeTransform2.rotation, replayKeyframeTransform.rotation, t5);
-					flag4 = true;
+					ReplayKeyframeTransform keyframePrevious = simulatedStructure.keyframesTransform[i - 1];
+					float duration = Mathf.Max(0.01f, keyframeNext.time - keyframePrevious.time);
+					float t = (timeRequested - keyframePrevious.time) / duration;
+					structurePosition = Vector3.Lerp(keyframePrevious.position, keyframeNext.position, t);
+					structureRotation = Quaternion.Lerp(keyframePrevious.rotation, keyframeNext.rotation, t);
+					keyframeFound = true;
 					break;
 				}
-				if (!flag4)
+				if (!keyframeFound)
 				{
-					ReplayKeyframeTransform replayKeyframeTransform3 = simulatedStructure.keyframesTransform[simulatedStructure.keyframesTransform.Count - 1];
-					vector7 = replayKeyframeTransform3.position;
-					rotation2 = replayKeyframeTransform3.rotation;
+					ReplayKeyframeTransform keyframeLast = simulatedStructure.keyframesTransform[simulatedStructure.keyframesTransform.Count - 1];
+					structurePosition = keyframeLast.position;
+					structureRotation = keyframeLast.rotation;
 				}
 				foreach (int point in simulatedStructure.points)
 				{
 					if (UtilityMath.IsValidIndex(point, areaManager.points))
 					{
-						AreaVolumePoint areaVolumePoint3 = areaManager.points[point];
-						if (!(areaVolumePoint3.simulatedHelper == null))
+						AreaVolumePoint structurePoint = areaManager.points[point];
+						if (!(structurePoint.simulatedHelper == null))
 						{
-							entityManager.SetComponentData(areaVolumePoint3.simulatedHelper.entityRoot, new Unity.Transforms.Translation
+							entityManager.SetComponentData(structurePoint.simulatedHelper.entityRoot, new Unity.Transforms.Translation
 							{
-								Value = vector7
+								Value = structurePosition
 							});
-							entityManager.SetComponentData(areaVolumePoint3.simulatedHelper.entityRoot, new Unity.Transforms.Rotation
+							entityManager.SetComponentData(structurePoint.simulatedHelper.entityRoot, new Unity.Transforms.Rotation
 							{
-								Value = rotation2
+								Value = structureRotation
 							});
 						}
 					}
@@ -1264,58 +1264,58 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			if (ui.keyframesPopupsText != null)
 			{
-				for (int num19 = 0; num19 < ui.keyframesPopupsText.Count; num19++)
+				for (int i = 0; i < ui.keyframesPopupsText.Count; i++)
 				{
-					ReplayKeyframePopupText replayKeyframePopupText = ui.keyframesPopupsText[num19];
+					ReplayKeyframePopupText replayKeyframePopupText = ui.keyframesPopupsText[i];
 					if (replayKeyframePopupText.activated)
 					{
 						// Rewinding before a popup's time re-arms it. Forward crossings only spawn
 						// the popup within 0.5 s of its time, so a long jump forward does not
 						// release a backlog. Sound is always off.
-						if (num < replayKeyframePopupText.time)
+						if (timeRequested < replayKeyframePopupText.time)
 						{
 							replayKeyframePopupText.activated = false;
 						}
 					}
 					else
 					{
-						if (!(num >= replayKeyframePopupText.time))
+						if (!(timeRequested >= replayKeyframePopupText.time))
 						{
 							continue;
 						}
 						replayKeyframePopupText.activated = true;
-						if (!(num - replayKeyframePopupText.time < 0.5f))
+						if (!(timeRequested - replayKeyframePopupText.time < 0.5f))
 						{
 							continue;
 						}
-						CombatEntity combatEntity2 = IDUtility.GetCombatEntity(replayKeyframePopupText.unitCombatID);
-						if (!(combatEntity2 == null) && combatEntity2.isUnitTag && !combatEntity2.isDestroyed && combatEntity2.hasPosition)
+						CombatEntity combatEntity = IDUtility.GetCombatEntity(replayKeyframePopupText.unitCombatID);
+						if (!(combatEntity == null) && combatEntity.isUnitTag && !combatEntity.isDestroyed && combatEntity.hasPosition)
 						{
-							CIViewCombatPopups.AddDamageText(combatEntity2, replayKeyframePopupText.animKey, replayKeyframePopupText.value, replayKeyframePopupText.format, false);
+							CIViewCombatPopups.AddDamageText(combatEntity, replayKeyframePopupText.animKey, replayKeyframePopupText.value, replayKeyframePopupText.format, false);
 						}
 					}
 				}
 			}
 			if (ui.keyframesPopups != null)
 			{
-				for (int num20 = 0; num20 < ui.keyframesPopups.Count; num20++)
+				for (int i = 0; i < ui.keyframesPopups.Count; i++)
 				{
-					ReplayKeyframePopup replayKeyframePopup = ui.keyframesPopups[num20];
+					ReplayKeyframePopup replayKeyframePopup = ui.keyframesPopups[i];
 					if (replayKeyframePopup.activated)
 					{
-						if (num < replayKeyframePopup.time)
+						if (timeRequested < replayKeyframePopup.time)
 						{
 							replayKeyframePopup.activated = false;
 						}
 					}
 					else
 					{
-						if (!(num >= replayKeyframePopup.time))
+						if (!(timeRequested >= replayKeyframePopup.time))
 						{
 							continue;
 						}
 						replayKeyframePopup.activated = true;
-						if (!(num - replayKeyframePopup.time < 0.5f))
+						if (!(timeRequested - replayKeyframePopup.time < 0.5f))
 						{
 							continue;
 						}
@@ -1326,7 +1326,7 @@ public class CombatReplayHelper : MonoBehaviour
 		}
 		// Prop animation is updated last, after terrain state is final, and timeAppliedLast
 		// records the time that was applied.
-		AreaAnimationSystem.UpdatePropAnimation(num, timeCheck);
+		AreaAnimationSystem.UpdatePropAnimation(timeRequested, timeCheck);
 		timeAppliedLast = timeRequestedLocal;
 	}
 
@@ -1364,43 +1364,43 @@ public class CombatReplayHelper : MonoBehaviour
 	/// </summary>
 	private static void ApplyTimeToActiveAssetTracks(List<ReplayEntityAsset> tracksActive, float timeRequested, bool blockAssetReuse)
 	{
-		for (int num = tracksActive.Count - 1; num >= 0; num--)
+		for (int trackIndex = tracksActive.Count - 1; trackIndex >= 0; trackIndex--)
 		{
-			ReplayEntityAsset replayEntityAsset = tracksActive[num];
-			if (!replayEntityAsset.IsAssetAssigned())
+			ReplayEntityAsset track = tracksActive[trackIndex];
+			if (!track.IsAssetAssigned())
 			{
-				if (AssetPoolUtility.IsInstanceAvailable(replayEntityAsset.assetKey, blockAssetReuse))
+				if (AssetPoolUtility.IsInstanceAvailable(track.assetKey, blockAssetReuse))
 				{
-					AssetLinker assetLinker = AssetPoolUtility.ActivateInstance(replayEntityAsset.assetKey, Vector3.zero, Vector3.forward, Vector3.one, null, play: false, clearPS: true, replay: true, blockReuse: blockAssetReuse, replayEntityAsset.assetHueOffset, replayEntityAsset.assetColorOverride);
-					replayEntityAsset.AssignAsset(assetLinker);
-					if (logAssets && (string.IsNullOrEmpty(logAssetsFilter) || replayEntityAsset.assetKey.Contains(logAssetsFilter)))
+					AssetLinker assetLinker = AssetPoolUtility.ActivateInstance(track.assetKey, Vector3.zero, Vector3.forward, Vector3.one, null, play: false, clearPS: true, replay: true, blockReuse: blockAssetReuse, track.assetHueOffset, track.assetColorOverride);
+					track.AssignAsset(assetLinker);
+					if (logAssets && (string.IsNullOrEmpty(logAssetsFilter) || track.assetKey.Contains(logAssetsFilter)))
 					{
-						Debug.Log($"► Standalone track at time {replayEntityAsset.timeStart:0.##} gets asset {replayEntityAsset.assetKey} from pool | Instance ID: {assetLinker.GetInstanceID()}");
+						Debug.Log($"► Standalone track at time {track.timeStart:0.##} gets asset {track.assetKey} from pool | Instance ID: {assetLinker.GetInstanceID()}");
 					}
 				}
-				else if (num > 0)
+				else if (trackIndex > 0)
 				{
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < trackIndex; i++)
 					{
-						ReplayEntityAsset replayEntityAsset2 = tracksActive[i];
-						if (!replayEntityAsset2.IsAssetAssigned() || replayEntityAsset2.assetKeyHash != replayEntityAsset.assetKeyHash)
+						ReplayEntityAsset trackEarlier = tracksActive[i];
+						if (!trackEarlier.IsAssetAssigned() || trackEarlier.assetKeyHash != track.assetKeyHash)
 						{
 							continue;
 						}
-						AssetLinker asset = replayEntityAsset2.GetAsset();
-						replayEntityAsset2.UnlinkAsset(exclusive: true);
-						replayEntityAsset.AssignAsset(asset);
-						if (logAssets && (string.IsNullOrEmpty(logAssetsFilter) || replayEntityAsset.assetKey.Contains(logAssetsFilter)))
+						AssetLinker asset = trackEarlier.GetAsset();
+						trackEarlier.UnlinkAsset(exclusive: true);
+						track.AssignAsset(asset);
+						if (logAssets && (string.IsNullOrEmpty(logAssetsFilter) || track.assetKey.Contains(logAssetsFilter)))
 						{
-							Debug.Log($"► Standalone track at time {replayEntityAsset.timeStart:0.##} gets asset {replayEntityAsset.assetKey} from another standalone track at time {replayEntityAsset2.timeStart:0.##} | Instance ID: {asset.GetInstanceID()}");
+							Debug.Log($"► Standalone track at time {track.timeStart:0.##} gets asset {track.assetKey} from another standalone track at time {trackEarlier.timeStart:0.##} | Instance ID: {asset.GetInstanceID()}");
 						}
 						break;
 					}
 				}
 			}
-			if (replayEntityAsset.IsAssetAssigned())
+			if (track.IsAssetAssigned())
 			{
-				replayEntityAsset.ApplyTime(timeRequested);
+				track.ApplyTime(timeRequested);
 			}
 		}
 	}
@@ -1475,11 +1475,11 @@ public class CombatReplayHelper : MonoBehaviour
 		}
 		ReplayEntityAssetProjectile replayEntityAssetProjectile = assetsProjectiles[id];
 		float simulationTime = GetSimulationTime();
-		float num = simulationTime - replayEntityAssetProjectile.timeRecordedLast;
+		float timeSinceRecorded = simulationTime - replayEntityAssetProjectile.timeRecordedLast;
 		if (!skipTimeCheck)
 		{
-			float num2 = (entity.SimpleMovement ? projectileSamplingIntervalSimple : projectileSamplingIntervalGuided);
-			if (num < num2)
+			float samplingInterval = (entity.SimpleMovement ? projectileSamplingIntervalSimple : projectileSamplingIntervalGuided);
+			if (timeSinceRecorded < samplingInterval)
 			{
 				return;
 			}
@@ -1508,9 +1508,9 @@ public class CombatReplayHelper : MonoBehaviour
 			return;
 		}
 		int id = entity.id.id;
-		if (assetsProjectiles.TryGetValue(id, out var value))
+		if (assetsProjectiles.TryGetValue(id, out var projectileTrack))
 		{
-			value.timeEnd = GetSimulationTime();
+			projectileTrack.timeEnd = GetSimulationTime();
 			OnProjectileTransform(entity, skipTimeCheck: true);
 		}
 	}
@@ -1531,7 +1531,7 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			replayEntityAssetProjectile.keyframesTrail = new List<ReplayKeyframeTrailPoint>(10);
 		}
-		ReplayKeyframeTrailPoint item = new ReplayKeyframeTrailPoint
+		ReplayKeyframeTrailPoint trailPoint = new ReplayKeyframeTrailPoint
 		{
 			timeStart = simulationTime,
 			timeEnd = simulationTime + point.life,
@@ -1544,7 +1544,7 @@ public class CombatReplayHelper : MonoBehaviour
 			thickness = point.thickness,
 			texcoord = point.texcoord
 		};
-		replayEntityAssetProjectile.keyframesTrail.Add(item);
+		replayEntityAssetProjectile.keyframesTrail.Add(trailPoint);
 	}
 
 	/// <summary>
@@ -1578,11 +1578,10 @@ public class CombatReplayHelper : MonoBehaviour
 		}
 		ReplayEntityAssetBeam replayEntityAssetBeam = assetsBeams[id];
 		float simulationTime = GetSimulationTime();
-		float num = simulationTime - replayEntityAssetBeam.timeRecordedLast;
+		float timeSinceRecorded = simulationTime - replayEntityAssetBeam.timeRecordedLast;
 		if (!skipTimeCheck)
 		{
-			float num2 = beamSamplingInterval;
-			if (num < num2)
+			if (timeSinceRecorded < beamSamplingInterval)
 			{
 				return;
 			}
@@ -1622,9 +1621,9 @@ public class CombatReplayHelper : MonoBehaviour
 			return;
 		}
 		int id = entity.id.id;
-		if (assetsBeams.TryGetValue(id, out var value))
+		if (assetsBeams.TryGetValue(id, out var beamTrack))
 		{
-			value.timeEnd = GetSimulationTime();
+			beamTrack.timeEnd = GetSimulationTime();
 			OnBeamTransform(entity, skipTimeCheck: true);
 		}
 	}
@@ -1718,11 +1717,10 @@ public class CombatReplayHelper : MonoBehaviour
 		}
 		ReplayUnit replayUnit = units[id];
 		float simulationTime = GetSimulationTime();
-		float num = simulationTime - replayUnit.timeRecordedLast;
+		float timeSinceRecorded = simulationTime - replayUnit.timeRecordedLast;
 		if (timeChecked)
 		{
-			float num2 = unitSamplingInterval;
-			if (num < num2)
+			if (timeSinceRecorded < unitSamplingInterval)
 			{
 				return;
 			}
@@ -1735,7 +1733,7 @@ public class CombatReplayHelper : MonoBehaviour
 			rotation = unitCombat.rotation.q
 		});
 		HashSet<EquipmentEntity> partsInUnit = EquipmentUtility.GetPartsInUnit(linkedPersistentEntity);
-		ReplayKeyframeUnitState item = new ReplayKeyframeUnitState
+		ReplayKeyframeUnitState stateKeyframe = new ReplayKeyframeUnitState
 		{
 			time = simulationTime,
 			heat = (unitCombat.hasHeat ? unitCombat.heat.f : 0f),
@@ -1746,7 +1744,7 @@ public class CombatReplayHelper : MonoBehaviour
 			partIntegrityLeftEquipment = GetPartIntegrity("equipment_left", linkedPersistentEntity, partsInUnit),
 			partIntegrityRightEquipment = GetPartIntegrity("equipment_right", linkedPersistentEntity, partsInUnit)
 		};
-		replayUnit.keyframesStates.Add(item);
+		replayUnit.keyframesStates.Add(stateKeyframe);
 		ReplayKeyframeUnitPose replayKeyframeUnitPose = new ReplayKeyframeUnitPose();
 		replayKeyframeUnitPose.time = simulationTime;
 		replayUnit.keyframesPoses.Add(replayKeyframeUnitPose);
@@ -1983,17 +1981,17 @@ public class CombatReplayHelper : MonoBehaviour
 			return;
 		}
 		float simulationTime = GetSimulationTime();
-		bool flag = false;
+		bool blockCreated = false;
 		if (!replayUnit.advParticleSystems.ContainsKey(index))
 		{
 			replayUnit.advParticleSystems.Add(index, new ReplayAdvancedParticleBlock
 			{
 				index = index
 			});
-			flag = true;
+			blockCreated = true;
 		}
 		ReplayAdvancedParticleBlock replayAdvancedParticleBlock = replayUnit.advParticleSystems[index];
-		if (flag || replayAdvancedParticleBlock.activeLast != active)
+		if (blockCreated || replayAdvancedParticleBlock.activeLast != active)
 		{
 			// Activation keyframes are added only on state change. Transform keyframes follow the
 			// block's own sample interval.
@@ -2004,7 +2002,7 @@ public class CombatReplayHelper : MonoBehaviour
 				active = active
 			});
 		}
-		if (flag || simulationTime - replayAdvancedParticleBlock.timeRecordedLast >= replayAdvancedParticleBlock.sampleInterval)
+		if (blockCreated || simulationTime - replayAdvancedParticleBlock.timeRecordedLast >= replayAdvancedParticleBlock.sampleInterval)
 		{
 			replayAdvancedParticleBlock.timeRecordedLast = simulationTime;
 			replayAdvancedParticleBlock.keyframesTransform.Add(new ReplayKeyframeTransform
@@ -2242,12 +2240,12 @@ public class CombatReplayHelper : MonoBehaviour
 						rotation = rot
 					}
 				};
-				HashSet<int> hashSet = new HashSet<int>();
+				HashSet<int> spotIndexes = new HashSet<int>();
 				foreach (AreaVolumePoint areaVolumePoint in areaVolumePoints)
 				{
-					if (!hashSet.Contains(areaVolumePoint.spotIndex))
+					if (!spotIndexes.Contains(areaVolumePoint.spotIndex))
 					{
-						hashSet.Add(areaVolumePoint.spotIndex);
+						spotIndexes.Add(areaVolumePoint.spotIndex);
 					}
 				}
 				level.simulatedStructures.Add(new ReplayEntitySimulatedStructure
@@ -2256,16 +2254,16 @@ public class CombatReplayHelper : MonoBehaviour
 					index = index,
 					timeRecordedLast = simulationTime,
 					initialPosition = initialPosition,
-					points = hashSet,
+					points = spotIndexes,
 					keyframesTransform = keyframes
 				});
 				return;
 			}
-			int index2 = level.simulatedStructures.FindIndex((ReplayEntitySimulatedStructure a) => a.index.Equals(index));
-			if (!(simulationTime - level.simulatedStructures[index2].timeRecordedLast < 0.1f))
+			int structureIndex = level.simulatedStructures.FindIndex((ReplayEntitySimulatedStructure structure) => structure.index.Equals(index));
+			if (!(simulationTime - level.simulatedStructures[structureIndex].timeRecordedLast < 0.1f))
 			{
-				level.simulatedStructures[index2].timeRecordedLast = simulationTime;
-				level.simulatedStructures[index2].keyframesTransform.Add(new ReplayKeyframeTransform
+				level.simulatedStructures[structureIndex].timeRecordedLast = simulationTime;
+				level.simulatedStructures[structureIndex].keyframesTransform.Add(new ReplayKeyframeTransform
 				{
 					time = simulationTime,
 					position = pos,
@@ -2281,7 +2279,7 @@ public class CombatReplayHelper : MonoBehaviour
 		{
 			return;
 		}
-		int index = level.simulatedStructures.FindIndex((ReplayEntitySimulatedStructure a) => a.index.Equals(id));
+		int index = level.simulatedStructures.FindIndex((ReplayEntitySimulatedStructure structure) => structure.index.Equals(id));
 		level.simulatedStructures[index].timeEnd = GetSimulationTime();
 	}
 
@@ -2338,11 +2336,11 @@ public class CombatReplayHelper : MonoBehaviour
 
 	private static void ReturnPooledVisuals()
 	{
-		int num = 0;
+		int returnedCount = 0;
 		foreach (CombatEntity projectile in GetProjectiles())
 		{
 			AssetPoolUtility.ReturnAttachedInstance(projectile);
-			num++;
+			returnedCount++;
 		}
 		AssetPoolUtility.ReturnAllInstances();
 	}
