@@ -2129,7 +2129,7 @@ public class CombatReplayHelper : MonoBehaviour
 		for (int i = 0; i < points.Count; i++)
 		{
 			AreaVolumePoint areaVolumePoint = points[i];
-			if (areaVolumePoint.pointState != 0)
+			if (areaVolumePoint.pointState != AreaVolumePointState.Empty)
 			{
 				float integrity = areaVolumePoint.integrity;
 				if (!(integrity >= 1f))
@@ -2153,7 +2153,7 @@ public class CombatReplayHelper : MonoBehaviour
 		for (int i = 0; i < points.Count; i++)
 		{
 			AreaVolumePoint areaVolumePoint = points[i];
-			if (areaVolumePoint.pointState != 0)
+			if (areaVolumePoint.pointState != AreaVolumePointState.Empty)
 			{
 				areaVolumePoint.pointState = AreaVolumePointState.Full;
 				areaVolumePoint.integrity = 1f;
