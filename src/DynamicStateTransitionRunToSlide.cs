@@ -27,7 +27,7 @@ public class DynamicStateTransitionRunToSlide : StateMachineBehaviour
 
 	private float braceLayerWeight;
 
-	private int braceLayerIndex = 5;
+	private int braceLayerIndex = PhantomBrigade.Combat.AnimLayerIndexes.Brace;
 
 	public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
