@@ -103,29 +103,29 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			holderNewGame.SetActive(value: true);
 			holderPause.SetActive(value: false);
 			spriteBackgroundNew.gameObject.SetActive(value: true);
-			float num = 0f;
+			float hue = 0f;
 			string text = "?";
 			// The hue tints the panel and all three new-game buttons alike; an unlisted mode keeps
 			// hue 0 and the "?" label.
 			switch (CIViewPauseNew.ins.startModeSelected)
 			{
 			case CIViewPauseNew.StartMode.FullCampaign:
-				num = 0.555f;
+				hue = 0.555f;
 				text = Txt.Get("ui_pause", "newgame_button_new_campaign");
 				break;
 			case CIViewPauseNew.StartMode.QuickStart:
-				num = 0.05f;
+				hue = 0.05f;
 				text = Txt.Get("ui_pause", "newgame_button_quick_start");
 				break;
 			case CIViewPauseNew.StartMode.SkipPrequel:
-				num = 0f;
+				hue = 0f;
 				text = "Skip Prequel";
 				break;
 			}
-			baseNewGame.OverrideHue(num);
-			buttonNewExit.OverrideHue(num);
-			buttonNewReset.OverrideHue(num);
-			buttonNewStart.OverrideHue(num);
+			baseNewGame.OverrideHue(hue);
+			buttonNewExit.OverrideHue(hue);
+			buttonNewReset.OverrideHue(hue);
+			buttonNewStart.OverrideHue(hue);
 			labelNewMode.text = text;
 		}
 		else
@@ -184,39 +184,39 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 		settingInstances.Clear();
 		// The row counter drives even/odd striping; it advances only on setting rows, so a header
 		// takes the colour of the row that follows it.
-		int num = 0;
+		int rowIndex = 0;
 		UIHelper.PrepareForPoolIteration(ref settingPool, out var elements, out var existingInScene, out var markInUse);
-		UIHelper.PrepareForPoolIteration(ref settingPoolHeaders, out var elements2, out var existingInScene2, out var markInUse2);
-		foreach (KeyValuePair<string, List<DataContainerDifficultySetting>> item in dataByGroup)
+		UIHelper.PrepareForPoolIteration(ref settingPoolHeaders, out var headerElements, out var headerExistingInScene, out var headerMarkInUse);
+		foreach (KeyValuePair<string, List<DataContainerDifficultySetting>> groupEntry in dataByGroup)
 		{
-			_ = item.Key;
-			_ = item.Value;
-			CIScrollViewElementSimple instanceFromPool = UIHelper.GetInstanceFromPool(settingPoolHeaders, settingPrefabHeader, panel, elements2, ref existingInScene2, ref markInUse2);
-			settingScrollView.entries.Add(instanceFromPool);
-			instanceFromPool.SetText(0, Txt.Get("ui_pause", "difficulty_group_" + item.Key));
-			instanceFromPool.SetBackgroundColor(0, (num % 2 == 0) ? colorElementEven : colorElementOdd);
-			foreach (DataContainerDifficultySetting value in item.Value)
+			_ = groupEntry.Key;
+			_ = groupEntry.Value;
+			CIScrollViewElementSimple header = UIHelper.GetInstanceFromPool(settingPoolHeaders, settingPrefabHeader, panel, headerElements, ref headerExistingInScene, ref headerMarkInUse);
+			settingScrollView.entries.Add(header);
+			header.SetText(0, Txt.Get("ui_pause", "difficulty_group_" + groupEntry.Key));
+			header.SetBackgroundColor(0, (rowIndex % 2 == 0) ? colorElementEven : colorElementOdd);
+			foreach (DataContainerDifficultySetting definition in groupEntry.Value)
 			{
-				CIHelperSetting instanceFromPool2 = UIHelper.GetInstanceFromPool(settingPool, settingPrefab, panel, elements, ref existingInScene, ref markInUse);
-				settingScrollView.entries.Add(instanceFromPool2.scrollElement);
+				CIHelperSetting row = UIHelper.GetInstanceFromPool(settingPool, settingPrefab, panel, elements, ref existingInScene, ref markInUse);
+				settingScrollView.entries.Add(row.scrollElement);
 				// Dictionary.Add throws on a duplicate key, so a setting key listed in two groups
 				// would abort the rebuild.
-				settingInstances.Add(value.key, instanceFromPool2);
-				instanceFromPool2.name = value.key;
-				bool tooltipUsed = !string.IsNullOrEmpty(value.textDesc);
-				instanceFromPool2.scrollElement.buttonBody.tooltipUsed = tooltipUsed;
-				instanceFromPool2.scrollElement.buttonBody.tooltipContent = value.textDesc;
-				instanceFromPool2.sharedSpriteBackground.color = ((num % 2 == 0) ? colorElementEven : colorElementOdd);
-				num++;
+				settingInstances.Add(definition.key, row);
+				row.name = definition.key;
+				bool tooltipUsed = !string.IsNullOrEmpty(definition.textDesc);
+				row.scrollElement.buttonBody.tooltipUsed = tooltipUsed;
+				row.scrollElement.buttonBody.tooltipContent = definition.textDesc;
+				row.sharedSpriteBackground.color = ((rowIndex % 2 == 0) ? colorElementEven : colorElementOdd);
+				rowIndex++;
 				// A setting missing from the selections is drawn with a null value; RedrawValue
 				// then warns and leaves the row unpainted.
-				string valueRaw = (difficultySelections.ContainsKey(value.key) ? difficultySelections[value.key] : null);
-				SetupHelper(value, instanceFromPool2, valueRaw);
+				string valueRaw = (difficultySelections.ContainsKey(definition.key) ? difficultySelections[definition.key] : null);
+				SetupHelper(definition, row, valueRaw);
 			}
 		}
 		// Pool cleanup runs after both loops so rows reused this pass stay visible.
 		UIHelper.HideUnusedPoolInstances(settingPool, markInUse);
-		UIHelper.HideUnusedPoolInstances(settingPoolHeaders, markInUse2);
+		UIHelper.HideUnusedPoolInstances(settingPoolHeaders, headerMarkInUse);
 		RefreshColliderList();
 		settingScrollView.OnEntryListChanged(false);
 	}
@@ -232,46 +232,46 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			return;
 		}
 		instance.sharedLabelName.text = definition.textName;
-		string text = definition.key;
-		bool flag = definition.mode == SettingMode.Bool;
-		bool flag2 = definition.mode == SettingMode.Slider;
+		string settingKey = definition.key;
+		bool isBool = definition.mode == SettingMode.Bool;
+		bool isSlider = definition.mode == SettingMode.Slider;
 		// String settings get a control only when they opt into level stepping for the UI.
-		bool flag3 = definition.mode == SettingMode.String && definition.levelsUsedForUI;
-		instance.toggleHolder.SetActive(flag);
-		instance.sliderHolder.SetActive(flag2);
-		instance.levelHolder.SetActive(flag3);
-		if (flag)
+		bool usesLevels = definition.mode == SettingMode.String && definition.levelsUsedForUI;
+		instance.toggleHolder.SetActive(isBool);
+		instance.sliderHolder.SetActive(isSlider);
+		instance.levelHolder.SetActive(usesLevels);
+		if (isBool)
 		{
-			instance.toggleButton.callbackOnClick = new UICallback(OnSettingToggle, text);
+			instance.toggleButton.callbackOnClick = new UICallback(OnSettingToggle, settingKey);
 		}
-		else if (flag2)
+		else if (isSlider)
 		{
-			CIBar cIBar = instance.sliderBar;
-			float result = 0f;
-			float result2 = 1f;
-			bool num = !string.IsNullOrEmpty(definition.valueMin) && SettingUtility.TryParseFloat(definition.valueMin, out result);
-			bool flag4 = !string.IsNullOrEmpty(definition.valueMax) && SettingUtility.TryParseFloat(definition.valueMax, out result2);
-			if (!num || !flag4)
+			CIBar bar = instance.sliderBar;
+			float limitMin = 0f;
+			float limitMax = 1f;
+			bool minParsed = !string.IsNullOrEmpty(definition.valueMin) && SettingUtility.TryParseFloat(definition.valueMin, out limitMin);
+			bool maxParsed = !string.IsNullOrEmpty(definition.valueMax) && SettingUtility.TryParseFloat(definition.valueMax, out limitMax);
+			if (!minParsed || !maxParsed)
 			{
 				instance.sharedLabelName.text += $"\n[ffaa99]No limits ({definition.mode}) / {valueRaw}[-]";
 			}
 			else
 			{
-				cIBar.labelFormat = definition.valueFormat;
-				cIBar.labelSuffix = definition.valueSuffix;
+				bar.labelFormat = definition.valueFormat;
+				bar.labelSuffix = definition.valueSuffix;
 				// The bar works in visual units: stored value times the multiplier, floored at
 				// 0.01 so a zero or negative multiplier cannot collapse the range. For example,
 				// limits 0..2 with multiplier 50 give a bar of 0..100.
-				cIBar.valueMin = result * Mathf.Max(0.01f, definition.valueVisualMultiplier);
-				cIBar.valueLimit = result2 * Mathf.Max(0.01f, definition.valueVisualMultiplier);
-				cIBar.callbackOnAdjustment = new UICallback(delegate(float value)
+				bar.valueMin = limitMin * Mathf.Max(0.01f, definition.valueVisualMultiplier);
+				bar.valueLimit = limitMax * Mathf.Max(0.01f, definition.valueVisualMultiplier);
+				bar.callbackOnAdjustment = new UICallback(delegate(float value)
 				{
-					OnSettingSlider(text, value);
+					OnSettingSlider(settingKey, value);
 				}, 0f);
-				cIBar.log = DataShortcuts.debug.debugOptions;
+				bar.log = DataShortcuts.debug.debugOptions;
 			}
 		}
-		else if (flag3)
+		else if (usesLevels)
 		{
 			if ((definition.levels == null) || (definition.levels.Count == 0))
 			{
@@ -280,8 +280,8 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			else
 			{
 				SortedDictionary<string, OptionLevelDifficulty> levels = definition.levels;
-				instance.levelButtonLeft.callbackOnClick = new UICallback(OnSettingShift, text, false);
-				instance.levelButtonRight.callbackOnClick = new UICallback(OnSettingShift, text, true);
+				instance.levelButtonLeft.callbackOnClick = new UICallback(OnSettingShift, settingKey, false);
+				instance.levelButtonRight.callbackOnClick = new UICallback(OnSettingShift, settingKey, true);
 				// The track is 8 px per level, capped at 21 levels, so 5 levels give 40 px and 30
 				// levels give 168 px.
 				instance.levelSpriteBackground.width = 8 * Mathf.Min(21, levels.Count);
@@ -291,7 +291,7 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 		{
 			instance.sharedLabelName.text += $"\n[ffaa99]No UI ({definition.mode}) / {valueRaw}[-]";
 		}
-		RedrawValue(text, instance);
+		RedrawValue(settingKey, instance);
 	}
 
 	/// <summary>
@@ -301,126 +301,125 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 	/// </summary>
 	public void OnSettingShift(object arg1, object arg2)
 	{
-		string text = arg1 as string;
+		string settingKey = arg1 as string;
 		bool forward = (bool)arg2;
-		string text2 = text;
-		if (text2 == null)
+		if (settingKey == null)
 		{
 			return;
 		}
 		SortedDictionary<string, string> difficultySelections = DifficultyUtility.GetDifficultySelections();
-		if (!difficultySelections.ContainsKey(text2))
+		if (!difficultySelections.ContainsKey(settingKey))
 		{
-			Debug.LogWarning("Failed to shift setting " + text2 + ", no such key registered in selections");
+			Debug.LogWarning("Failed to shift setting " + settingKey + ", no such key registered in selections");
 			return;
 		}
-		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(text2);
+		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(settingKey);
 		if (entry == null || entry.mode != SettingMode.String)
 		{
-			Debug.LogWarning("Failed to shift setting " + text2 + ", no such definition found (" + entry.ToStringNullCheck() + ") or its type isn't right");
+			Debug.LogWarning("Failed to shift setting " + settingKey + ", no such definition found (" + entry.ToStringNullCheck() + ") or its type isn't right");
 			return;
 		}
 		if (!entry.levelsUsedForUI)
 		{
-			Debug.LogWarning("Failed to shift setting " + text2 + ", it is not configured to use levels for UI");
+			Debug.LogWarning("Failed to shift setting " + settingKey + ", it is not configured to use levels for UI");
 			return;
 		}
 		SortedDictionary<string, OptionLevelDifficulty> levels = entry.levels;
 		if (levels == null || levels.Count == 0)
 		{
-			Debug.LogWarning("Failed to shift setting " + text2 + ", no levels found");
+			Debug.LogWarning("Failed to shift setting " + settingKey + ", no levels found");
 			return;
 		}
-		Debug.Log("OnSettingShift (" + text2 + ", " + (forward ? "forward" : "back") + ")");
+		Debug.Log("OnSettingShift (" + settingKey + ", " + (forward ? "forward" : "back") + ")");
 		AudioUtility.CreateAudioEvent("ui_title_option_toggle");
 		string keyFirst = levels.Keys.First();
-		string text3 = difficultySelections[text2];
+		string selection = difficultySelections[settingKey];
 		// An empty selection is not stepped; it is reset to the first level in the stored form and
 		// this click does nothing more.
-		if (string.IsNullOrEmpty(text3))
+		if (string.IsNullOrEmpty(selection))
 		{
 			if (entry.levelsUsedForInput)
 			{
-				Debug.LogWarning("Resetting invalid level key for setting " + text2 + ": " + text3 + " -> " + keyFirst);
-				difficultySelections[text2] = keyFirst;
+				Debug.LogWarning("Resetting invalid level key for setting " + settingKey + ": " + selection + " -> " + keyFirst);
+				difficultySelections[settingKey] = keyFirst;
 			}
 			else
 			{
-				string text4 = levels[keyFirst].valueRaw;
-				Debug.LogWarning("Resetting invalid value key for setting " + text2 + " using level " + keyFirst + ": " + text3 + " -> " + text4);
-				difficultySelections[text2] = text4;
+				string valueFirst = levels[keyFirst].valueRaw;
+				Debug.LogWarning("Resetting invalid value key for setting " + settingKey + " using level " + keyFirst + ": " + selection + " -> " + valueFirst);
+				difficultySelections[settingKey] = valueFirst;
 			}
 			OnValueChanged(entry);
 		}
-		else if (entry.levelsUsedForInput && !levels.ContainsKey(text3))
+		else if (entry.levelsUsedForInput && !levels.ContainsKey(selection))
 		{
-			Debug.LogWarning("Resetting invalid level key for setting " + text2 + ": " + text3 + " -> " + keyFirst);
-			difficultySelections[text2] = keyFirst;
+			Debug.LogWarning("Resetting invalid level key for setting " + settingKey + ": " + selection + " -> " + keyFirst);
+			difficultySelections[settingKey] = keyFirst;
 			OnValueChanged(entry);
 		}
 		else
 		{
 			// Position is counted in the sorted key order of the levels, matching the ElementAt
 			// lookup below.
-			int num = 0;
-			bool flag = false;
+			int index = 0;
+			bool found = false;
 			if (entry.levelsUsedForInput)
 			{
-				foreach (KeyValuePair<string, OptionLevelDifficulty> item in levels)
+				foreach (KeyValuePair<string, OptionLevelDifficulty> levelPair in levels)
 				{
-					if (item.Key == text3)
+					if (levelPair.Key == selection)
 					{
-						flag = true;
+						found = true;
 						break;
 					}
-					num++;
+					index++;
 				}
-				if (!flag)
+				if (!found)
 				{
-					difficultySelections[text2] = keyFirst;
-					Debug.LogWarning("Resetting unrecognized level key for setting " + text2 + ": " + text3 + " -> " + keyFirst);
+					difficultySelections[settingKey] = keyFirst;
+					Debug.LogWarning("Resetting unrecognized level key for setting " + settingKey + ": " + selection + " -> " + keyFirst);
 					OnValueChanged(entry);
 					return;
 				}
 			}
 			else
 			{
-				foreach (KeyValuePair<string, OptionLevelDifficulty> item2 in levels)
+				foreach (KeyValuePair<string, OptionLevelDifficulty> levelPair in levels)
 				{
-					if (item2.Value.valueRaw == text3)
+					if (levelPair.Value.valueRaw == selection)
 					{
-						flag = true;
+						found = true;
 						break;
 					}
-					num++;
+					index++;
 				}
-				if (!flag)
+				if (!found)
 				{
-					OptionLevelDifficulty optionLevelDifficulty = levels[keyFirst];
-					difficultySelections[text2] = optionLevelDifficulty.valueRaw;
-					Debug.LogWarning("Shifting setting " + text2 + " with value not matching any level to value from first level (" + keyFirst + "): " + text3 + " -> " + optionLevelDifficulty.valueRaw);
+					OptionLevelDifficulty levelFirst = levels[keyFirst];
+					difficultySelections[settingKey] = levelFirst.valueRaw;
+					Debug.LogWarning("Shifting setting " + settingKey + " with value not matching any level to value from first level (" + keyFirst + "): " + selection + " -> " + levelFirst.valueRaw);
 					OnValueChanged(entry);
 					return;
 				}
 			}
 			// OffsetAndWrap gives the neighbouring index; ElementAt then walks the sorted
 			// dictionary, so the cost grows linearly with level count.
-			int num2 = UtilityMath.OffsetAndWrap(num, forward, levels);
-			KeyValuePair<string, OptionLevelDifficulty> keyValuePair = levels.ElementAt(num2);
+			int indexNew = UtilityMath.OffsetAndWrap(index, forward, levels);
+			KeyValuePair<string, OptionLevelDifficulty> levelPairNew = levels.ElementAt(indexNew);
 			if (entry.levelsUsedForInput)
 			{
-				difficultySelections[text2] = keyValuePair.Key;
+				difficultySelections[settingKey] = levelPairNew.Key;
 				if (DataShortcuts.debug.debugOptions)
 				{
-					Debug.Log("Level change for setting " + text2 + " (" + (forward ? "forward" : "back") + ") | " + text3 + " -> " + difficultySelections[text2] + " | Levels are used for input, selection gets level key " + keyValuePair.Key);
+					Debug.Log("Level change for setting " + settingKey + " (" + (forward ? "forward" : "back") + ") | " + selection + " -> " + difficultySelections[settingKey] + " | Levels are used for input, selection gets level key " + levelPairNew.Key);
 				}
 			}
 			else
 			{
-				difficultySelections[text2] = keyValuePair.Value.valueRaw;
+				difficultySelections[settingKey] = levelPairNew.Value.valueRaw;
 				if (DataShortcuts.debug.debugOptions)
 				{
-					Debug.Log("Level change for setting " + text2 + " (" + (forward ? "forward" : "back") + ") | " + text3 + " -> " + difficultySelections[text2] + " | Levels are not for input, selection gets raw value from level " + keyValuePair.Key);
+					Debug.Log("Level change for setting " + settingKey + " (" + (forward ? "forward" : "back") + ") | " + selection + " -> " + difficultySelections[settingKey] + " | Levels are not for input, selection gets raw value from level " + levelPairNew.Key);
 				}
 			}
 			OnValueChanged(entry);
@@ -429,27 +428,26 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 
 	public void OnSettingToggle(object arg)
 	{
-		string text = arg as string;
-		string text2 = text;
-		if (text2 == null)
+		string settingKey = arg as string;
+		if (settingKey == null)
 		{
 			return;
 		}
 		SortedDictionary<string, string> difficultySelections = DifficultyUtility.GetDifficultySelections();
-		if (!difficultySelections.ContainsKey(text2))
+		if (!difficultySelections.ContainsKey(settingKey))
 		{
-			Debug.LogWarning("Failed to toggle setting " + text2 + ", no such key registered in selections");
+			Debug.LogWarning("Failed to toggle setting " + settingKey + ", no such key registered in selections");
 			return;
 		}
-		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(text2);
+		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(settingKey);
 		if (entry == null || entry.mode != SettingMode.Bool)
 		{
-			Debug.LogWarning("Failed to toggle setting " + text2 + ", no such definition found (" + entry.ToStringNullCheck() + ") or its type isn't right");
+			Debug.LogWarning("Failed to toggle setting " + settingKey + ", no such definition found (" + entry.ToStringNullCheck() + ") or its type isn't right");
 			return;
 		}
 		// Any value that does not parse as true, including empty, flips to "true".
-		bool flag = !SettingUtility.TryParseBool(difficultySelections[text2]);
-		difficultySelections[text2] = (flag ? "true" : "false");
+		bool isOn = !SettingUtility.TryParseBool(difficultySelections[settingKey]);
+		difficultySelections[settingKey] = (isOn ? "true" : "false");
 		OnValueChanged(entry);
 	}
 
@@ -475,24 +473,24 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			Debug.LogWarning("Failed to apply slider change for setting " + settingKey + ", no such definition found (" + entry.ToStringNullCheck() + ") or it's type isn't right");
 			return;
 		}
-		float result = 0f;
-		float result2 = 1f;
-		bool num = !string.IsNullOrEmpty(entry.valueMin) && SettingUtility.TryParseFloat(entry.valueMin, out result);
-		bool flag = !string.IsNullOrEmpty(entry.valueMax) && SettingUtility.TryParseFloat(entry.valueMax, out result2);
-		if (!num || !flag)
+		float limitMin = 0f;
+		float limitMax = 1f;
+		bool minParsed = !string.IsNullOrEmpty(entry.valueMin) && SettingUtility.TryParseFloat(entry.valueMin, out limitMin);
+		bool maxParsed = !string.IsNullOrEmpty(entry.valueMax) && SettingUtility.TryParseFloat(entry.valueMax, out limitMax);
+		if (!minParsed || !maxParsed)
 		{
 			Debug.LogWarning("Failed to apply slider change for setting " + settingKey + ", can't parse minimum " + entry.valueMin + " or maximum " + entry.valueMax);
 			return;
 		}
-		string text = difficultySelections[settingKey];
-		float num2 = Mathf.Clamp(valueFromBar / Mathf.Max(0.01f, entry.valueVisualMultiplier), result, result2);
+		string valueOld = difficultySelections[settingKey];
+		float valueNew = Mathf.Clamp(valueFromBar / Mathf.Max(0.01f, entry.valueVisualMultiplier), limitMin, limitMax);
 		if (DataShortcuts.debug.debugOptions)
 		{
-			Debug.Log($"Slider change for setting {settingKey} | Min: {result} | Max: {result2} | From bar: {valueFromBar} | Final value (old/new): {text} -> {num2}");
+			Debug.Log($"Slider change for setting {settingKey} | Min: {limitMin} | Max: {limitMax} | From bar: {valueFromBar} | Final value (old/new): {valueOld} -> {valueNew}");
 		}
 		// Stored with two decimals, so finer bar steps are rounded. For example, 0.456 is stored
 		// as "0.46".
-		difficultySelections[settingKey] = num2.ToString("F2");
+		difficultySelections[settingKey] = valueNew.ToString("F2");
 		OnValueChanged(entry);
 	}
 
@@ -502,65 +500,64 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 	/// </summary>
 	public void RedrawValue(string settingKey, CIHelperSetting instance = null)
 	{
-		string text = settingKey;
-		if (text == null)
+		if (settingKey == null)
 		{
 			return;
 		}
 		SortedDictionary<string, string> difficultySelections = DifficultyUtility.GetDifficultySelections();
-		if (!difficultySelections.ContainsKey(text))
+		if (!difficultySelections.ContainsKey(settingKey))
 		{
-			Debug.LogWarning("Failed to redraw setting " + text + ", no such key registered in selections");
+			Debug.LogWarning("Failed to redraw setting " + settingKey + ", no such key registered in selections");
 			return;
 		}
-		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(text);
+		DataContainerDifficultySetting entry = DataMultiLinker<DataContainerDifficultySetting>.GetEntry(settingKey);
 		if (entry == null)
 		{
-			Debug.LogWarning("Failed to redraw setting " + text + ", no such definition found");
+			Debug.LogWarning("Failed to redraw setting " + settingKey + ", no such definition found");
 			return;
 		}
 		if (instance == null)
 		{
-			instance = (settingInstances.ContainsKey(text) ? settingInstances[text] : null);
+			instance = (settingInstances.ContainsKey(settingKey) ? settingInstances[settingKey] : null);
 			if (instance == null)
 			{
-				Debug.LogWarning("Failed to redraw setting " + text + ", no instance found");
+				Debug.LogWarning("Failed to redraw setting " + settingKey + ", no instance found");
 				return;
 			}
 		}
-		string text2 = difficultySelections[text];
-		bool flag = entry.mode == SettingMode.Bool;
-		bool flag2 = entry.mode == SettingMode.Slider;
-		bool flag3 = entry.mode == SettingMode.String && entry.levelsUsedForUI;
-		if (flag)
+		string selection = difficultySelections[settingKey];
+		bool isBool = entry.mode == SettingMode.Bool;
+		bool isSlider = entry.mode == SettingMode.Slider;
+		bool usesLevels = entry.mode == SettingMode.String && entry.levelsUsedForUI;
+		if (isBool)
 		{
-			bool flag4 = SettingUtility.TryParseBool(text2);
-			instance.toggleButton.UpdateToggle(flag4);
-			instance.toggleHoverable.statusOverrideValue = flag4;
-			instance.toggleLabel.text = Txt.Get("ui_pause", flag4 ? "options_toggle_label_on" : "options_toggle_label_off");
+			bool isOn = SettingUtility.TryParseBool(selection);
+			instance.toggleButton.UpdateToggle(isOn);
+			instance.toggleHoverable.statusOverrideValue = isOn;
+			instance.toggleLabel.text = Txt.Get("ui_pause", isOn ? "options_toggle_label_on" : "options_toggle_label_off");
 		}
-		else if (flag2)
+		else if (isSlider)
 		{
-			CIBar cIBar = instance.sliderBar;
-			if (!SettingUtility.TryParseFloat(text2, out var result))
+			CIBar bar = instance.sliderBar;
+			if (!SettingUtility.TryParseFloat(selection, out var valueParsed))
 			{
 				// An unparseable slider value is drawn as 0.
-				result = 0f;
+				valueParsed = 0f;
 			}
-			float num = (cIBar.valueRaw = result * Mathf.Max(0.01f, entry.valueVisualMultiplier));
+			bar.valueRaw = valueParsed * Mathf.Max(0.01f, entry.valueVisualMultiplier);
 			if (DataShortcuts.debug.debugOptions)
 			{
-				Debug.Log($"Redrawing setting {text} (slider) | Raw value: {text2} | UI inputs (raw, normalized, min, max): {cIBar.valueRaw}, {cIBar.valueNormalized}, {cIBar.valueMin}, {cIBar.valueLimit}");
+				Debug.Log($"Redrawing setting {settingKey} (slider) | Raw value: {selection} | UI inputs (raw, normalized, min, max): {bar.valueRaw}, {bar.valueNormalized}, {bar.valueMin}, {bar.valueLimit}");
 			}
 		}
 		else
 		{
-			if (!flag3)
+			if (!usesLevels)
 			{
 				return;
 			}
-			int num2 = 0;
-			bool flag5 = false;
+			int index = 0;
+			bool found = false;
 			SortedDictionary<string, OptionLevelDifficulty> levels = entry.levels;
 			if (levels == null)
 			{
@@ -568,59 +565,59 @@ public class CIViewPauseDifficulty : CIView, IViewLocalized
 			}
 			if (entry.levelsUsedForInput)
 			{
-				foreach (KeyValuePair<string, OptionLevelDifficulty> item in levels)
+				foreach (KeyValuePair<string, OptionLevelDifficulty> levelPair in levels)
 				{
-					if (item.Key == text2)
+					if (levelPair.Key == selection)
 					{
-						flag5 = true;
+						found = true;
 						break;
 					}
-					num2++;
+					index++;
 				}
-				if (flag5)
+				if (found)
 				{
-					OptionLevelDifficulty optionLevelDifficulty = entry.levels[text2];
+					OptionLevelDifficulty level = entry.levels[selection];
 					// The marker position is capped at index 20, matching the 21-slot track width,
 					// so it sits at 8*index minus half the track from the track's centre.
-					int num3 = Mathf.Min(20, num2);
-					instance.levelLabel.text = (entry.levelsLocalized ? optionLevelDifficulty.textName : optionLevelDifficulty.textCustom);
+					int indexCapped = Mathf.Min(20, index);
+					instance.levelLabel.text = (entry.levelsLocalized ? level.textName : level.textCustom);
 					instance.levelSpriteIndex.enabled = true;
-					instance.levelSpriteIndex.transform.localPosition = instance.levelSpriteBackground.transform.localPosition + new Vector3(8 * num3 - instance.levelSpriteBackground.width * 0.5f, 0f);
+					instance.levelSpriteIndex.transform.localPosition = instance.levelSpriteBackground.transform.localPosition + new Vector3(8 * indexCapped - instance.levelSpriteBackground.width * 0.5f, 0f);
 				}
 				else
 				{
-					Debug.LogWarning("Encountered unrecognized level key at setting " + text + ", no key " + text2 + " was found among registered levels");
+					Debug.LogWarning("Encountered unrecognized level key at setting " + settingKey + ", no key " + selection + " was found among registered levels");
 					instance.levelSpriteIndex.enabled = false;
 					// An unmatched selection hides the marker and shows the raw stored string as
 					// the label.
-					instance.levelLabel.text = text2;
+					instance.levelLabel.text = selection;
 				}
 				return;
 			}
 			string key = null;
-			foreach (KeyValuePair<string, OptionLevelDifficulty> item2 in levels)
+			foreach (KeyValuePair<string, OptionLevelDifficulty> levelPair in levels)
 			{
-				if (item2.Value.valueRaw == text2)
+				if (levelPair.Value.valueRaw == selection)
 				{
-					flag5 = true;
-					key = item2.Key;
+					found = true;
+					key = levelPair.Key;
 					break;
 				}
-				num2++;
+				index++;
 			}
-			if (flag5)
+			if (found)
 			{
-				OptionLevelDifficulty optionLevelDifficulty2 = levels[key];
-				int num4 = Mathf.Min(20, num2);
-				instance.levelLabel.text = (entry.levelsLocalized ? optionLevelDifficulty2.textName : optionLevelDifficulty2.textCustom);
+				OptionLevelDifficulty level = levels[key];
+				int indexCapped = Mathf.Min(20, index);
+				instance.levelLabel.text = (entry.levelsLocalized ? level.textName : level.textCustom);
 				instance.levelSpriteIndex.enabled = true;
-				instance.levelSpriteIndex.transform.localPosition = instance.levelSpriteBackground.transform.localPosition + new Vector3(8 * num4 - instance.levelSpriteBackground.width * 0.5f, 0f);
+				instance.levelSpriteIndex.transform.localPosition = instance.levelSpriteBackground.transform.localPosition + new Vector3(8 * indexCapped - instance.levelSpriteBackground.width * 0.5f, 0f);
 			}
 			else
 			{
-				Debug.LogWarning("Encountered unrecognized value at setting " + text + ", no value " + text2 + " was found among registered levels");
+				Debug.LogWarning("Encountered unrecognized value at setting " + settingKey + ", no value " + selection + " was found among registered levels");
 				instance.levelSpriteIndex.enabled = false;
-				instance.levelLabel.text = text2;
+				instance.levelLabel.text = selection;
 			}
 		}
 	}
