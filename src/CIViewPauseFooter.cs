@@ -88,15 +88,15 @@ public class CIViewPauseFooter : CIView, IViewLocalized
 		// Release and debug builds show different holders, and the reporter button is tinted by
 		// build type.
 		bool isDebugBuild = Debug.isDebugBuild;
-		bool flag = !isDebugBuild;
-		buttonOpenReporter.OverrideHue(flag ? hueRelease : hueDebug);
-		foreach (GameObject item in holdersRelease)
+		bool isReleaseBuild = !isDebugBuild;
+		buttonOpenReporter.OverrideHue(isReleaseBuild ? hueRelease : hueDebug);
+		foreach (GameObject holder in holdersRelease)
 		{
-			item.SetActive(flag);
+			holder.SetActive(isReleaseBuild);
 		}
-		foreach (GameObject item2 in holdersDebug)
+		foreach (GameObject holder in holdersDebug)
 		{
-			item2.SetActive(isDebugBuild);
+			holder.SetActive(isDebugBuild);
 		}
 	}
 
@@ -107,20 +107,19 @@ public class CIViewPauseFooter : CIView, IViewLocalized
 			string buildInfo = BuildInfoHelper.GetBuildInfo();
 			// Fixed version numbers are shown unless dynamic announcement is enabled; then they
 			// are parsed from the build info string.
-			int value = 1;
-			int value2 = 3;
+			int versionMajor = 1;
+			int versionMinor = 3;
 			if (DataShortcuts.debug.enableVersionAnnouncementDynamic)
 			{
-				BuildInfoHelper.GetVersionNumbersFromString(buildInfo, out value, out value2, out var _);
+				BuildInfoHelper.GetVersionNumbersFromString(buildInfo, out versionMajor, out versionMinor, out var _);
 			}
-			string text = Txt.Get("ui_pause", "footer_button_update_prefix");
+			string prefix = Txt.Get("ui_pause", "footer_button_update_prefix");
 			// Falls back to the literal "Update" when the localized prefix is empty.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(prefix))
 			{
-				text = "Update";
+				prefix = "Update";
 			}
-			string text2 = $"{text} {value}.{value2}";
-			labelVersion.text = text2;
+			labelVersion.text = $"{prefix} {versionMajor}.{versionMinor}";
 		}
 	}
 
@@ -132,13 +131,13 @@ public class CIViewPauseFooter : CIView, IViewLocalized
 			bool demoMode = SettingUtility.demoMode;
 			buttonOpenWishlist.gameObject.SetActive(demoMode);
 			offsetHolder.localPosition = (Vector3)(demoMode ? offsetDemo : offsetFull);
-			foreach (GameObject item in elementsDemo)
+			foreach (GameObject element in elementsDemo)
 			{
-				item.SetActive(demoMode);
+				element.SetActive(demoMode);
 			}
-			foreach (GameObject item2 in elementsFull)
+			foreach (GameObject element in elementsFull)
 			{
-				item2.SetActive(!demoMode);
+				element.SetActive(!demoMode);
 			}
 		}
 	}
@@ -174,35 +173,35 @@ public class CIViewPauseFooter : CIView, IViewLocalized
 	/// </summary>
 	public void RefreshModDisplay()
 	{
-		int num = 0;
-		int num2 = 50;
+		int modsListed = 0;
+		int modsListedLimit = 50;
 		if (ModManager.AreModsActive(out var countLoaded) && countLoaded > 0)
 		{
 			holderMods.SetActive(value: true);
 			// The builder is static and shared, so it is cleared before each use.
 			sb.Clear();
 			List<ModLoadedData> loadedMods = ModManager.loadedMods;
-			bool flag = true;
-			foreach (ModLoadedData item in loadedMods)
+			bool isFirst = true;
+			foreach (ModLoadedData mod in loadedMods)
 			{
-				if (flag)
+				if (isFirst)
 				{
-					flag = false;
+					isFirst = false;
 				}
 				else
 				{
 					sb.Append("\n");
 				}
-				if (item == null || item.metadata == null)
+				if (mod == null || mod.metadata == null)
 				{
 					sb.Append("?");
 				}
 				else
 				{
-					sb.Append(item.metadata.name + " " + item.metadata.ver);
+					sb.Append(mod.metadata.name + " " + mod.metadata.ver);
 				}
-				num++;
-				if (num >= num2)
+				modsListed++;
+				if (modsListed >= modsListedLimit)
 				{
 					sb.Append("\n... +");
 					break;
