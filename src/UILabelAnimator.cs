@@ -111,7 +111,7 @@ public class UILabelAnimator : MonoBehaviour
 		// speed does not depend on frame rate.
 		while (currentOffset < fullText.Length && nextChar <= Time.unscaledTime)
 		{
-			int num = currentOffset;
+			int charIndex = currentOffset;
 			// Clamped to at least 1 so the per-character interval 1/charsPerSecond never divides
 			// by zero.
 			charsPerSecond = Mathf.Max(1, charsPerSecond);
@@ -128,42 +128,42 @@ public class UILabelAnimator : MonoBehaviour
 			{
 				break;
 			}
-			float num2 = 1f / (float)charsPerSecond;
-			char c = ((num < fullText.Length) ? fullText[num] : '\n');
+			float interval = 1f / (float)charsPerSecond;
+			char c = ((charIndex < fullText.Length) ? fullText[charIndex] : '\n');
 			if (c == '\n')
 			{
-				num2 += delayOnNewLine;
+				interval += delayOnNewLine;
 			}
-			else if (num + 1 == fullText.Length || fullText[num + 1] <= ' ')
+			else if (charIndex + 1 == fullText.Length || fullText[charIndex + 1] <= ' ')
 			{
 				if (c == '.')
 				{
 					// An ellipsis pauses three times as long once, e.g. delayOnPeriod 0.2 adds 0.6
 					// s on top of the normal interval.
-					if (num + 2 < fullText.Length && fullText[num + 1] == '.' && fullText[num + 2] == '.')
+					if (charIndex + 2 < fullText.Length && fullText[charIndex + 1] == '.' && fullText[charIndex + 2] == '.')
 					{
-						num2 += delayOnPeriod * 3f;
-						num += 2;
+						interval += delayOnPeriod * 3f;
+						charIndex += 2;
 					}
 					else
 					{
-						num2 += delayOnPeriod;
+						interval += delayOnPeriod;
 					}
 				}
 				else if (c == '!' || c == '?')
 				{
-					num2 += delayOnPeriod;
+					interval += delayOnPeriod;
 				}
 			}
 			// The first character is scheduled from the current time; later ones accumulate onto
 			// nextChar so rounding across frames does not drift.
 			if (nextChar == 0f)
 			{
-				nextChar = Time.unscaledTime + num2;
+				nextChar = Time.unscaledTime + interval;
 			}
 			else
 			{
-				nextChar += num2;
+				nextChar += interval;
 			}
 			// With keepFullDimensions the remaining text is still present after an NGUI alpha tag
 			// "[00]", so the label keeps its final size while unrevealed text stays invisible.
@@ -191,8 +191,7 @@ public class UILabelAnimator : MonoBehaviour
 				return;
 			}
 			completionTimerProgress += Time.unscaledDeltaTime;
-			float num3 = 1f - Mathf.Clamp01(completionTimerProgress / fadeoutDuration);
-			label.alpha = num3;
+			label.alpha = 1f - Mathf.Clamp01(completionTimerProgress / fadeoutDuration);
 		}
 		else if (!loop)
 		{
