@@ -93,25 +93,25 @@ public class UIPopupGroup : MonoBehaviour
 		{
 			LabelData labelData = new LabelData();
 			// The pool is created once; labels are reused in rotation and never destroyed.
-			UILabel uILabel = NGUITools.AddWidget<UILabel>(base.gameObject, int.MaxValue);
-			uILabel.name = $"LabelPooled{i}";
-			uILabel.text = string.Empty;
-			uILabel.overflowMethod = UILabel.Overflow.ResizeFreely;
-			uILabel.pivot = labelPrototype.pivot;
-			uILabel.width = labelPrototype.width;
-			uILabel.height = labelPrototype.height;
-			uILabel.fontStyle = labelPrototype.fontStyle;
-			uILabel.fontSize = labelPrototype.fontSize;
-			uILabel.trueTypeFont = labelPrototype.trueTypeFont;
-			uILabel.spacingX = labelPrototype.spacingX;
-			uILabel.spacingY = labelPrototype.spacingY;
-			uILabel.applyGradient = false;
-			uILabel.effectColor = labelPrototype.effectColor;
-			uILabel.effectStyle = labelPrototype.effectStyle;
-			uILabel.effectDistance = labelPrototype.effectDistance;
-			uILabel.AssumeNaturalSize();
-			uILabel.enabled = false;
-			labelData.label = uILabel;
+			UILabel label = NGUITools.AddWidget<UILabel>(base.gameObject, int.MaxValue);
+			label.name = $"LabelPooled{i}";
+			label.text = string.Empty;
+			label.overflowMethod = UILabel.Overflow.ResizeFreely;
+			label.pivot = labelPrototype.pivot;
+			label.width = labelPrototype.width;
+			label.height = labelPrototype.height;
+			label.fontStyle = labelPrototype.fontStyle;
+			label.fontSize = labelPrototype.fontSize;
+			label.trueTypeFont = labelPrototype.trueTypeFont;
+			label.spacingX = labelPrototype.spacingX;
+			label.spacingY = labelPrototype.spacingY;
+			label.applyGradient = false;
+			label.effectColor = labelPrototype.effectColor;
+			label.effectStyle = labelPrototype.effectStyle;
+			label.effectDistance = labelPrototype.effectDistance;
+			label.AssumeNaturalSize();
+			label.enabled = false;
+			labelData.label = label;
 			labelData.highPriority = false;
 			labels.Add(labelData);
 		}
@@ -133,7 +133,7 @@ public class UIPopupGroup : MonoBehaviour
 	{
 		if (Application.isPlaying && labels.Count != 0)
 		{
-			TextData item = new TextData
+			TextData textData = new TextData
 			{
 				text = text,
 				lifetime = 0f,
@@ -141,8 +141,8 @@ public class UIPopupGroup : MonoBehaviour
 				started = false,
 				highPriority = highPriority
 			};
-			db.Add(item);
-			lineDelayLast = item.delay;
+			db.Add(textData);
+			lineDelayLast = textData.delay;
 			linesAbsent = false;
 		}
 	}
@@ -244,41 +244,41 @@ public class UIPopupGroup : MonoBehaviour
 				// Picks the next pool label round-robin, skipping labels currently held by
 				// high-priority lines; if all are high priority, one is reused anyway after a full
 				// pass.
-				int num = labelUsedLast + 1;
-				if (num < 0 || num > labels.Count - 1)
+				int labelIndex = labelUsedLast + 1;
+				if (labelIndex < 0 || labelIndex > labels.Count - 1)
 				{
-					num = 0;
+					labelIndex = 0;
 				}
-				LabelData labelData = labels[num];
+				LabelData labelData = labels[labelIndex];
 				for (int j = 0; labelData.highPriority && j < labels.Count; j++)
 				{
-					num++;
-					if (num < 0 || num > labels.Count - 1)
+					labelIndex++;
+					if (labelIndex < 0 || labelIndex > labels.Count - 1)
 					{
-						num = 0;
+						labelIndex = 0;
 					}
-					labelData = labels[num];
+					labelData = labels[labelIndex];
 				}
-				labelUsedLast = num;
+				labelUsedLast = labelIndex;
 				textData.ld = labelData;
 				textData.ld.label.enabled = true;
-				int num2 = 0;
+				int depthMax = 0;
 				for (int k = 0; k < labels.Count; k++)
 				{
-					LabelData labelData2 = labels[k];
-					if (labelData2 != labelData && labelData2.highPriority == textData.highPriority)
+					LabelData labelDataOther = labels[k];
+					if (labelDataOther != labelData && labelDataOther.highPriority == textData.highPriority)
 					{
-						int depth = labelData2.label.depth;
-						if (num2 < depth)
+						int depth = labelDataOther.label.depth;
+						if (depthMax < depth)
 						{
-							num2 = depth;
+							depthMax = depth;
 						}
 					}
 				}
 				textData.ld.highPriority = textData.highPriority;
 				// Placed above the deepest other label so the newest line draws on top;
 				// high-priority lines get an offset of 50.
-				textData.ld.label.depth = (textData.highPriority ? 50 : 1) + num2;
+				textData.ld.label.depth = (textData.highPriority ? 50 : 1) + depthMax;
 				textData.ld.label.trueTypeFont = (textData.highPriority ? labelPrototypeHigh.trueTypeFont : labelPrototype.trueTypeFont);
 				textData.ld.label.color = (textData.highPriority ? labelPrototypeHigh.color : labelPrototype.color);
 				textData.ld.label.fontSize = (textData.highPriority ? labelPrototypeHigh.fontSize : labelPrototype.fontSize);
@@ -288,10 +288,10 @@ public class UIPopupGroup : MonoBehaviour
 				// stops rendering and will not disable the label on removal.
 				for (int l = 0; l < db.Count; l++)
 				{
-					TextData textData2 = db[l];
-					if (textData2 != textData && textData2.ld == labelData)
+					TextData textDataOther = db[l];
+					if (textDataOther != textData && textDataOther.ld == labelData)
 					{
-						textData2.ld = null;
+						textDataOther.ld = null;
 					}
 				}
 			}
