@@ -79,43 +79,43 @@ public class UITextListSimple : MonoBehaviour
 	{
 		// A line with a known id is updated in place instead of added, and does not push out the
 		// oldest line.
-		bool flag = !string.IsNullOrEmpty(id) && dbLookup.ContainsKey(id);
-		if (db.Count >= lineLimitCount && !flag)
+		bool isKnownId = !string.IsNullOrEmpty(id) && dbLookup.ContainsKey(id);
+		if (db.Count >= lineLimitCount && !isKnownId)
 		{
 			RemoveLine();
 		}
-		float num = lineDelayLast + lineAdditionDelay;
-		if (!flag)
+		float lineDelay = lineDelayLast + lineAdditionDelay;
+		if (!isKnownId)
 		{
-			LineData item = new LineData
+			LineData lineData = new LineData
 			{
 				text = text,
 				lifetime = 0f,
-				delay = num,
+				delay = lineDelay,
 				started = false,
 				id = id
 			};
-			db.Add(item);
+			db.Add(lineData);
 			if (!string.IsNullOrEmpty(id))
 			{
-				dbLookup.Add(id, item);
+				dbLookup.Add(id, lineData);
 			}
 		}
 		else
 		{
-			LineData lineData2 = dbLookup[id];
-			lineData2.text = text;
-			lineData2.lifetime = 0f;
-			lineData2.delay = num;
-			lineData2.started = false;
+			LineData lineData = dbLookup[id];
+			lineData.text = text;
+			lineData.lifetime = 0f;
+			lineData.delay = lineDelay;
+			lineData.started = false;
 			// Moves the reused line to the end so it displays as the newest.
-			if (db[db.Count - 1] != lineData2)
+			if (db[db.Count - 1] != lineData)
 			{
-				db.Remove(lineData2);
-				db.Add(lineData2);
+				db.Remove(lineData);
+				db.Add(lineData);
 			}
 		}
-		lineDelayLast = num;
+		lineDelayLast = lineDelay;
 		linesAbsent = false;
 		if (updateLabel)
 		{
@@ -183,11 +183,11 @@ public class UITextListSimple : MonoBehaviour
 		sb.Clear();
 		if (upsideDown)
 		{
-			for (int num = db.Count - 1; num >= 0; num--)
+			for (int i = db.Count - 1; i >= 0; i--)
 			{
 				// With upsideDown the newest line is written first; the newline goes before every
 				// entry except the first written.
-				AppendLine(sb, num, num != db.Count - 1);
+				AppendLine(sb, i, i != db.Count - 1);
 			}
 		}
 		else
@@ -210,16 +210,16 @@ public class UITextListSimple : MonoBehaviour
 		LineData lineData = db[i];
 		// Alpha follows 1-t², where t is the elapsed fraction of lifetime, so lines stay bright
 		// and fade fast near the end; e.g. halfway gives 0.75.
-		float value = Mathf.Clamp01(1f - lineData.lifetime / lineLimitLifetime);
-        value = 1f - value;
-        value = Mathf.Pow(value, 2f);
-        value = 1f - value;
-		string text = UtilityColor.ToHexTagA(value);
+		float alpha = Mathf.Clamp01(1f - lineData.lifetime / lineLimitLifetime);
+        alpha = 1f - alpha;
+        alpha = Mathf.Pow(alpha, 2f);
+        alpha = 1f - alpha;
+		string colorTag = UtilityColor.ToHexTagA(alpha);
 		if (newline)
 		{
 			sb.Append(segmentNewline);
 		}
-        sb.Append(text);
+        sb.Append(colorTag);
         sb.Append(lineData.text);
         // Closes the colour tag so each line's alpha applies only to that line.
         sb.Append(segmentTerminator);
