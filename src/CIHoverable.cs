@@ -103,17 +103,17 @@ public class CIHoverable : CIBase
             return UIHelper.IsPositionOverWidget(positionInUI, widget, cameraUI, out cornerBottomLeft, out cornerTopRight);
         }
 
-        bool flag = (UICamera.hoveredObject == gameObject);
-        if (flag)
+        bool isHovered = (UICamera.hoveredObject == gameObject);
+        if (isHovered)
         {
             positionInUI = UIHelper.GetMousePosition(root);
             float pixelSizeAdjustment = root.GetPixelSizeAdjustment(cameraUI.pixelHeight);
-            Vector3 vector = pixelSizeAdjustment * new Vector3(-cameraUI.pixelWidth / 2f, -cameraUI.pixelHeight / 2f, 0f);
-            cornerBottomLeft = pixelSizeAdjustment * cameraUI.WorldToScreenPoint(widget.worldCorners[0]) + vector;
-            cornerTopRight = pixelSizeAdjustment * cameraUI.WorldToScreenPoint(widget.worldCorners[2]) + vector;
+            Vector3 centreOffset = pixelSizeAdjustment * new Vector3(-cameraUI.pixelWidth / 2f, -cameraUI.pixelHeight / 2f, 0f);
+            cornerBottomLeft = pixelSizeAdjustment * cameraUI.WorldToScreenPoint(widget.worldCorners[0]) + centreOffset;
+            cornerTopRight = pixelSizeAdjustment * cameraUI.WorldToScreenPoint(widget.worldCorners[2]) + centreOffset;
         }
 
-        return flag;
+        return isHovered;
     }
 
     /// <summary>
@@ -154,6 +154,6 @@ public class CIHoverable : CIBase
     private static float EaseInOutSine(float start, float end, float val)
     {
         end -= start;
-        return -end / 2f * (Mathf.Cos(3.1415927f * val / 1f) - 1f) + start;
+        return -end / 2f * (Mathf.Cos(Mathf.PI * val / 1f) - 1f) + start;
     }
 }
