@@ -66,8 +66,8 @@ public class CIHolderAnimated
 		alphaCurrent = UtilityEasing.SmoothOverTime(alphaCurrent, alphaTarget, 0.1f, 0.01f);
 		// Position, rotation and alpha are applied only while alpha is above zero; at zero the
 		// object is deactivated instead.
-		bool flag = alphaCurrent > 0f;
-		if (flag)
+		bool visible = alphaCurrent > 0f;
+		if (visible)
 		{
 			transform.localPosition = positionCurrent;
 			transform.localRotation = Quaternion.Euler(0f, 0f, rotationCurrent);
@@ -82,9 +82,9 @@ public class CIHolderAnimated
 		}
 		// SetActive is called only when the state differs, avoiding redundant activation each
 		// frame.
-		if (flag != transform.gameObject.activeSelf)
+		if (visible != transform.gameObject.activeSelf)
 		{
-			transform.gameObject.SetActive(flag);
+			transform.gameObject.SetActive(visible);
 		}
 	}
 }
