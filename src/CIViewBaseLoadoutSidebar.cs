@@ -45,7 +45,7 @@ public class CIViewBaseLoadoutSidebar : CIView
 			var item = buttonsShots[i];
 			// Each shot button passes its own ShotInfo as an object, so the click resolves to the
 			// object overload.
-			item.button.callbackOnClick = new UICallback(new Action<object>(OnShotRequest), (object)item);
+			item.button.callbackOnClick = new UICallback(new Action<object>(OnShotRequest), item);
 		}
 		for (int i = 0; i < buttonsPoses.Count; i++)
 		{
@@ -58,7 +58,7 @@ public class CIViewBaseLoadoutSidebar : CIView
 		// Out-of-range indices are ignored and leave the selection unchanged.
 		if (UtilityMath.IsValidIndex(index, buttonsShots))
 		{
-			OnShotRequest((object)buttonsShots[index]);
+			OnShotRequest(buttonsShots[index]);
 		}
 	}
 
