@@ -41,7 +41,7 @@ public class UISlicedFilledSprite : UISprite
 
 		SlicedFill(verts, uvs, cols, vertRect, uvRect);
 
-		if ((object)onPostFill != null)
+		if (onPostFill != null)
 			onPostFill(this, startIndex, verts, uvs, cols);
 	}
 
