@@ -102,12 +102,12 @@ public class UISlicedFilledSprite : UISprite
 		    // Each edge can move only up to the opposite edge minus both borders. Example: width
 		    // 100 with borders 10 and 10, and drawRegion.x 0.5, gives left = lerp(0, 80, 0.5) =
 		    // 40.
-		    float lr = Mathf.Lerp(drawingLeft, drawingRight - calleft, mDrawRegion.x);
-		    float br = Mathf.Lerp(drawingBottom, drawingTop - calbot, mDrawRegion.y);
-		    float tr = Mathf.Lerp(drawingLeft + calleft, drawingRight, mDrawRegion.z);
-		    float rr = Mathf.Lerp(drawingBottom + calbot, drawingTop, mDrawRegion.w);
+		    float left = Mathf.Lerp(drawingLeft, drawingRight - calleft, mDrawRegion.x);
+		    float bottom = Mathf.Lerp(drawingBottom, drawingTop - calbot, mDrawRegion.y);
+		    float right = Mathf.Lerp(drawingLeft + calleft, drawingRight, mDrawRegion.z);
+		    float top = Mathf.Lerp(drawingBottom + calbot, drawingTop, mDrawRegion.w);
 		    
-		    return new Vector4(lr, br, tr, rr);
+		    return new Vector4(left, bottom, right, top);
 	    }
     }
     
