@@ -158,13 +158,13 @@ public class WeatherManager : MonoBehaviour
 		{
 			return;
 		}
-		cpuReadBuffer = new ComputeBuffer(2, Marshal.SizeOf(typeof(float4)), ComputeBufferType.Structured);
-		gpuWriteBuffer = new ComputeBuffer(2, Marshal.SizeOf(typeof(float2)), ComputeBufferType.Structured);
-		weatherCompute.SetBuffer(0, cpuReadID, cpuReadBuffer);
-		weatherCompute.SetBuffer(0, gpuWriteID, gpuWriteBuffer);
-		weatherCompute.SetTexture(0, weatherTextureID, weatherTexture);
-		weatherSamples = new Unity.Collections.NativeArray<float4>(2, Unity.Collections.Allocator.Temp, Unity.Collections.NativeArrayOptions.ClearMemory);
-		samplePositions = new Unity.Collections.NativeArray<float2>(2, Unity.Collections.Allocator.Persistent, Unity.Collections.NativeArrayOptions.ClearMemory);
+		cpuReadBuffer = new ComputeBuffer(sampleCount, Marshal.SizeOf(typeof(float4)), ComputeBufferType.Structured);
+		gpuWriteBuffer = new ComputeBuffer(sampleCount, Marshal.SizeOf(typeof(float2)), ComputeBufferType.Structured);
+		weatherCompute.SetBuffer(computeKernelID, cpuReadID, cpuReadBuffer);
+		weatherCompute.SetBuffer(computeKernelID, gpuWriteID, gpuWriteBuffer);
+		weatherCompute.SetTexture(computeKernelID, weatherTextureID, weatherTexture);
+		weatherSamples = new Unity.Collections.NativeArray<float4>(sampleCount, Unity.Collections.Allocator.Temp, Unity.Collections.NativeArrayOptions.ClearMemory);
+		samplePositions = new Unity.Collections.NativeArray<float2>(sampleCount, Unity.Collections.Allocator.Persistent, Unity.Collections.NativeArrayOptions.ClearMemory);
 		// Removing the handler before adding it stops a repeated init from subscribing TryReadback
 		// twice to the static event.
 		asyncGPUReadbackCallback -= TryReadback;
@@ -186,8 +186,8 @@ public class WeatherManager : MonoBehaviour
 	private void SyncPositions()
 	{
 		OverworldEntity playerBaseOverworld = PhantomBrigade.IDUtility.playerBaseOverworld;
-		Vector3 vector = ((playerBaseOverworld != null) ? playerBaseOverworld.position.v : Vector3.zero);
-		lastCrawlerPosition = new float2(vector.x, vector.z);
+		Vector3 crawlerPosition = ((playerBaseOverworld != null) ? playerBaseOverworld.position.v : Vector3.zero);
+		lastCrawlerPosition = new float2(crawlerPosition.x, crawlerPosition.z);
 		Vector3 position = mainCamera.transform.position;
 		lastCameraPosition = new float2(position.x, position.z);
 	}
@@ -210,7 +210,7 @@ public class WeatherManager : MonoBehaviour
 		SyncPositions();
 		GPUWrite();
 		// One thread group is enough because only two positions are sampled.
-		weatherCompute.Dispatch(0, 1, 1, 1);
+		weatherCompute.Dispatch(computeKernelID, 1, 1, 1);
 		if (reschedule)
 		{
 			ScheduleCallback();
@@ -238,10 +238,10 @@ public class WeatherManager : MonoBehaviour
 			// Slot 0 holds the crawler sample and slot 1 the camera sample, matching the order
 			// GPUWrite puts positions into samplePositions.
 			weatherSamples = request.GetData<float4>();
-			float4 val = weatherSamples[0];
-			float4 val2 = weatherSamples[1];
-			weatherAtCrawler = new Color(val.x, val.y, val.z, val.w);
-			weatherAtCamera = new Color(val2.x, val2.y, val2.z, val2.w);
+			float4 crawlerSample = weatherSamples[0];
+			float4 cameraSample = weatherSamples[1];
+			weatherAtCrawler = new Color(crawlerSample.x, crawlerSample.y, crawlerSample.z, crawlerSample.w);
+			weatherAtCamera = new Color(cameraSample.x, cameraSample.y, cameraSample.z, cameraSample.w);
 			if (debugCompute)
 			{
 				timingDelay = computeWatch.ElapsedMilliseconds;
@@ -256,14 +256,14 @@ public class WeatherManager : MonoBehaviour
 		// Adding two full texture widths keeps the sum non-negative for positions up to two widths
 		// left of centre, so the modulo lands in 0..res-1. Example with gridSize 50, res 512: x =
 		// -1000 gives -20 + 256 + 1024 = 1260, and 1260 % 512 = 236.
-		int num = (int)(position.x / (float)gridSize) + weatherTextureRes / 2 + weatherTextureRes * 2;
+		int column = (int)(position.x / (float)gridSize) + weatherTextureRes / 2 + weatherTextureRes * 2;
 		// World Z is negated so that north maps to a lower texture row. Example with gridSize 50,
 		// res 512: z = 1000 gives -20 + 256 + 1024 = 1260, then row 236. The int cast truncates
 		// toward zero, so -49 and 49 both fall in the centre cell.
-		int num2 = (int)(position.y / (float)gridSize) * -1 + weatherTextureRes / 2 + weatherTextureRes * 2;
-		int num3 = num % weatherTextureRes;
-		num2 %= weatherTextureRes;
-		return new float2((float)num3, (float)num2);
+		int row = (int)(position.y / (float)gridSize) * -1 + weatherTextureRes / 2 + weatherTextureRes * 2;
+		int wrappedColumn = column % weatherTextureRes;
+		row %= weatherTextureRes;
+		return new float2((float)wrappedColumn, (float)row);
 	}
 
 	private void GPUWrite()
@@ -372,8 +372,8 @@ public class WeatherManager : MonoBehaviour
 		if (initialized && PhantomBrigade.IDUtility.IsGameLoaded())
 		{
 			ComputeUpdate();
-			Transform transform = mainCamera.transform;
-			atmosphereCamera.transform.SetPositionAndRotation(transform.position, transform.rotation);
+			Transform cameraTransform = mainCamera.transform;
+			atmosphereCamera.transform.SetPositionAndRotation(cameraTransform.position, cameraTransform.rotation);
 			grabTextureUpdateRequired = false;
 			if (PhantomBrigade.IDUtility.IsGameState("overworld"))
 			{
@@ -412,8 +412,8 @@ public class WeatherManager : MonoBehaviour
 			return;
 		}
 		_ = overworld.simulationTime.f;
-		float value = overworld.simulationDeltaTime.f;
-		windChangeProgress += value;
+		float deltaTime = overworld.simulationDeltaTime.f;
+		windChangeProgress += deltaTime;
 		// A target below 0.01 counts as unset. This covers a zero value after a load and forces a
 		// fresh target with a floor of 0.01 so the division below stays finite.
 		if (windChangeProgress > windChangeTarget || windChangeTarget < 0.01f)
@@ -425,31 +425,31 @@ public class WeatherManager : MonoBehaviour
 		// The slerp starts from the current direction, not the original one, so the turn eases in.
 		// The fraction reaches 1 when progress hits the target.
 		windDirection = Quaternion.Slerp(windDirection, windDirectionTarget, windChangeProgress / windChangeTarget);
-		float value2 = windDirection.eulerAngles.y * ((float)Math.PI / 180f);
-		windDirectionXY = new Vector2(Mathf.Sin(value2), Mathf.Cos(value2));
+		float windAngle = windDirection.eulerAngles.y * ((float)Math.PI / 180f);
+		windDirectionXY = new Vector2(Mathf.Sin(windAngle), Mathf.Cos(windAngle));
 		windIntensity = UtilityMath.RemapToRange(Mathf.PerlinNoise(0f, windPerlin.y), 0f, 1f, windIntensityRemap.x, windIntensityRemap.y);
 		windZone.transform.localRotation = windDirection;
 		windZone.windMain = windIntensity;
 		// The drift step grows with wind speed, the data-driven change multiplier and sim delta.
 		// zw are scaled by cloudEvolutionSpeed so the second noise layer moves at a different
 		// rate.
-		float num = windIntensity * cloudSpeed * DataShortcuts.overworld.weatherChangeMultiplier * value;
-		float num2 = windDirectionXY.x * num;
-		float num3 = windDirectionXY.y * num;
-		Vector4 vector = new Vector4(num2, num3, num2 * cloudEvolutionSpeed, num3 * cloudEvolutionSpeed);
-		windOffset -= vector;
+		float driftStep = windIntensity * cloudSpeed * DataShortcuts.overworld.weatherChangeMultiplier * deltaTime;
+		float driftX = windDirectionXY.x * driftStep;
+		float driftY = windDirectionXY.y * driftStep;
+		Vector4 drift = new Vector4(driftX, driftY, driftX * cloudEvolutionSpeed, driftY * cloudEvolutionSpeed);
+		windOffset -= drift;
 		CloudShadowsRenderer.SetCloudOffset(new Vector2(windOffset.x, windOffset.y));
 		weatherTextureMatVirtual.SetVector(lightDirectionPropertyID, TOD_Sky.Instance.LightDirection);
 		weatherTextureMatVirtual.SetVector(noiseOffsetPropertyID, windOffset);
 		weatherCRT.Update();
-		TOD_Sky instance = TOD_Sky.Instance;
+		TOD_Sky sky = TOD_Sky.Instance;
 		// Maps the time of day between sunrise and sunset onto 0..1 and takes sin(t·π), which
 		// peaks at midday and is 0 outside daylight. The next line flattens this into a plateau
-		// and dims the peak: num4 = 1 gives (1-0)·(1-0.8) = 0.2.
-		float num4 = Mathf.Sin(Mathf.Clamp01((instance.Cycle.Hour - instance.SunriseTime) / (instance.SunsetTime - instance.SunriseTime)) * 3.14f);
-		num4 = (1f - Mathf.Pow(1f - num4, 10f)) * (1f - num4 * 0.8f);
-		overworldCloudsMPB.SetFloat(lightDirectionPropertyID, instance.Components.SunTransform.rotation.eulerAngles.y / 360f);
-		overworldCloudsMPB.SetFloat(lightIntensityPropertyID, num4);
+		// and dims the peak: lightIntensity = 1 gives (1-0)·(1-0.8) = 0.2.
+		float lightIntensity = Mathf.Sin(Mathf.Clamp01((sky.Cycle.Hour - sky.SunriseTime) / (sky.SunsetTime - sky.SunriseTime)) * 3.14f);
+		lightIntensity = (1f - Mathf.Pow(1f - lightIntensity, 10f)) * (1f - lightIntensity * 0.8f);
+		overworldCloudsMPB.SetFloat(lightDirectionPropertyID, sky.Components.SunTransform.rotation.eulerAngles.y / 360f);
+		overworldCloudsMPB.SetFloat(lightIntensityPropertyID, lightIntensity);
 		overworldCloudsMPB.SetColor(lightColorPropertyID, TOD_Sky.Instance.LightColor);
 		overworldCloudsMPB.SetVector(noiseOffsetPropertyID, windOffset);
 		overworldCloudsRenderer.SetPropertyBlock(overworldCloudsMPB);
@@ -457,20 +457,20 @@ public class WeatherManager : MonoBehaviour
 
 	private void OnUpdateOverworld()
 	{
-		Color weatherAtCamera = GetWeatherAtCamera(checkHeight: true);
-		float precipitationIntensity = GetPrecipitationIntensity(weatherAtCamera, scaled: true);
+		Color cameraWeather = GetWeatherAtCamera(checkHeight: true);
+		float precipitationIntensity = GetPrecipitationIntensity(cameraWeather, scaled: true);
 		Vector3 position = mainCamera.transform.position;
-		Vector3 result = position;
+		Vector3 groundPoint = position;
 		if (OverworldSceneHelper.IsActive() && Physics.Raycast(new Ray(position, Vector3.down), out var hitInfo, 2000f, PhantomBrigade.LayerMasks.environmentMask))
 		{
-			result = hitInfo.point;
+			groundPoint = hitInfo.point;
 		}
 		if (temperatureFromAltitude)
 		{
 			float snowAltitudeCamera = DataShortcuts.overworld.snowAltitudeCamera;
 			// Temperature is a binary switch, -1 for snow at or above the snow altitude, measured
 			// at the ground point under the camera, and +1 for rain below it.
-			temperature = ((result.y >= snowAltitudeCamera) ? (-1f) : 1f);
+			temperature = ((groundPoint.y >= snowAltitudeCamera) ? (-1f) : 1f);
 			OverworldEntity playerBaseOverworld = PhantomBrigade.IDUtility.playerBaseOverworld;
 			if (playerBaseOverworld != null)
 			{
@@ -490,28 +490,28 @@ public class WeatherManager : MonoBehaviour
 	private void UpdatePrecipitationManager(float intensity, float particleCountMultiplier)
 	{
 		intensity = Mathf.Clamp01(intensity);
-		float num = ((temperature > 0f) ? 1 : 0);
-		float num2 = ((temperature > 0f) ? 0 : 1);
-		float num3 = intensity * num;
-		float num4 = intensity * num2;
-		precRainIntensityMixed = num3;
-		precSnowIntensityMixed = num4;
-		bool flag = num3 > 0f;
-		bool flag2 = num4 > 0f;
-		bool flag3 = flag || flag2;
+		float rainShare = ((temperature > 0f) ? 1 : 0);
+		float snowShare = ((temperature > 0f) ? 0 : 1);
+		float rainIntensity = intensity * rainShare;
+		float snowIntensity = intensity * snowShare;
+		precRainIntensityMixed = rainIntensity;
+		precSnowIntensityMixed = snowIntensity;
+		bool hasRain = rainIntensity > 0f;
+		bool hasSnow = snowIntensity > 0f;
+		bool hasPrecipitation = hasRain || hasSnow;
 		// The grab texture is re-rendered once on the frame the manager turns off, so the last
 		// rain frame is not left in it.
-		if (precipitationManager.enabled != flag3)
+		if (precipitationManager.enabled != hasPrecipitation)
 		{
-			precipitationManager.enabled = flag3;
-			if (!flag3)
+			precipitationManager.enabled = hasPrecipitation;
+			if (!hasPrecipitation)
 			{
 				grabTextureUpdateRequired = true;
 			}
 		}
-		precipitationManager.rain.amount = num3 * particleCountMultiplier;
-		precipitationManager.snow.amount = num4 * particleCountMultiplier;
-		if (flag3)
+		precipitationManager.rain.amount = rainIntensity * particleCountMultiplier;
+		precipitationManager.snow.amount = snowIntensity * particleCountMultiplier;
+		if (hasPrecipitation)
 		{
 			precipitationManager.windYRotation = windZone.transform.localRotation.eulerAngles.y;
 			precipitationManager.windStrength = windZone.windMain;
@@ -521,8 +521,8 @@ public class WeatherManager : MonoBehaviour
 		CombatMaterialHelper combatMaterialHelper = CombatSceneHelper.ins.materialHelper;
 		if (combatMaterialHelper != null)
 		{
-			combatMaterialHelper.rainIntensity = num3;
-			combatMaterialHelper.snowFallIntensity = num4;
+			combatMaterialHelper.rainIntensity = rainIntensity;
+			combatMaterialHelper.snowFallIntensity = snowIntensity;
 			combatMaterialHelper.ApplyGlobals();
 		}
 	}
@@ -531,12 +531,12 @@ public class WeatherManager : MonoBehaviour
 	{
 		// Interior cameras and virtual environments fade precipitation out at a fixed rate of 3
 		// per second, faster than the configured speed.
-		float num = ((!HQHelperCameras.IsInteriorCamera()) ? precIntensityTarget : 0f);
+		float targetIntensity = ((!HQHelperCameras.IsInteriorCamera()) ? precIntensityTarget : 0f);
 		if (HQHelperRoot.ins.IsVirtualEnvironment())
 		{
-			num = 0f;
+			targetIntensity = 0f;
 		}
-		precIntensity = Mathf.MoveTowards(precIntensity, num, 3f * Time.unscaledDeltaTime);
+		precIntensity = Mathf.MoveTowards(precIntensity, targetIntensity, 3f * Time.unscaledDeltaTime);
 		PostprocessingHelper.SetRainTarget(precIntensity);
 		Shader.SetGlobalFloat(rainIntensityPropertyID, precIntensity * precDropCountMultCrawler);
 		UpdatePrecipitationManager(precIntensity, precDropCountMultCrawler);
@@ -568,18 +568,17 @@ public class WeatherManager : MonoBehaviour
 			if (Time.timeScale > 0f || !copiedLastStep)
 			{
 				referenceSystem.GetParticles(particleBuffer, particlesToAllocate);
-				ParticleSystem[] array = childSystems;
-				foreach (ParticleSystem obj in array)
+				foreach (ParticleSystem childSystem in childSystems)
 				{
-					obj.SetParticles(particleBuffer, particlesToAllocate);
+					childSystem.SetParticles(particleBuffer, particlesToAllocate);
 				}
 				copiedLastStep = true;
 			}
 			// Snaps the ember cell grid to the cellSize lattice nearest the camera. The half-cell
 			// offset rounds to the nearest cell instead of flooring.
-			Vector3 vector = mainCamera.transform.position + new Vector3(cellSize / 2f, cellSize / 2f, cellSize / 2f);
-			vector = new Vector3(Mathf.Floor(vector.x / cellSize), Mathf.Floor(vector.y / cellSize), Mathf.Floor(vector.z / cellSize)) * cellSize;
-			cellContainer.transform.position = vector;
+			Vector3 cellPosition = mainCamera.transform.position + new Vector3(cellSize / 2f, cellSize / 2f, cellSize / 2f);
+			cellPosition = new Vector3(Mathf.Floor(cellPosition.x / cellSize), Mathf.Floor(cellPosition.y / cellSize), Mathf.Floor(cellPosition.z / cellSize)) * cellSize;
+			cellContainer.transform.position = cellPosition;
 			grabTextureUpdateRequired = true;
 		}
 		else
@@ -596,24 +595,24 @@ public class WeatherManager : MonoBehaviour
 		{
 			return;
 		}
-		float value = skyShadowSoftnessMin;
-		float value2 = skyFogginessMin;
-		float value3 = skyCloudCoverageMin;
+		float shadowSoftness = skyShadowSoftnessMin;
+		float fogginess = skyFogginessMin;
+		float cloudCoverage = skyCloudCoverageMin;
 		if (PhantomBrigade.IDUtility.IsGameState("combat"))
 		{
 			// In combat the sky darkens with whichever is stronger, rain or destruction smoke.
 			float t = Mathf.Clamp01(Mathf.Max(precIntensity, combatIntensity));
-			value = Mathf.Lerp(skyShadowSoftnessMin, skyShadowSoftnessMax, t);
-			value2 = Mathf.Lerp(skyFogginessMin, skyFogginessMax, t);
-			value3 = Mathf.Lerp(skyCloudCoverageMin, skyCloudCoverageMax, t);
+			shadowSoftness = Mathf.Lerp(skyShadowSoftnessMin, skyShadowSoftnessMax, t);
+			fogginess = Mathf.Lerp(skyFogginessMin, skyFogginessMax, t);
+			cloudCoverage = Mathf.Lerp(skyCloudCoverageMin, skyCloudCoverageMax, t);
 		}
 		if (skyLightShadowComponent != null)
 		{
-			skyLightShadowComponent.NGSS_SHADOWS_SOFTNESS = value;
+			skyLightShadowComponent.NGSS_SHADOWS_SOFTNESS = shadowSoftness;
 		}
-		TOD_Sky instance = TOD_Sky.Instance;
-		instance.Atmosphere.Fogginess = value2;
-		instance.Clouds.Coverage = value3;
+		TOD_Sky sky = TOD_Sky.Instance;
+		sky.Atmosphere.Fogginess = fogginess;
+		sky.Clouds.Coverage = cloudCoverage;
 	}
 
 	private void SyncAudio(bool checkDifference = true)
@@ -627,11 +626,11 @@ public class WeatherManager : MonoBehaviour
 				audioAmbientRainOngoingLast = true;
 				PhantomBrigade.AudioUtility.CreateAudioEvent("ambience_rain");
 			}
-			float num = Mathf.Clamp01(precIntensity);
-			if (!checkDifference || !UtilityMath.RoughlyEqual(audioAmbientRainIntensityLast, num))
+			float rainIntensity = Mathf.Clamp01(precIntensity);
+			if (!checkDifference || !UtilityMath.RoughlyEqual(audioAmbientRainIntensityLast, rainIntensity))
 			{
-				audioAmbientRainIntensityLast = num;
-				PhantomBrigade.AudioUtility.CreateAudioSyncUpdate("rain_strength", num);
+				audioAmbientRainIntensityLast = rainIntensity;
+				PhantomBrigade.AudioUtility.CreateAudioSyncUpdate("rain_strength", rainIntensity);
 			}
 		}
 		else if (!checkDifference || audioAmbientRainOngoingLast)
@@ -644,7 +643,7 @@ public class WeatherManager : MonoBehaviour
 	private void OnDrawGizmosSelected()
 	{
 		Gizmos.color = new Color(0f, 0f, 1f, 0.5f);
-		Vector3 vector = new Vector3(cellSize, cellSize, cellSize);
+		Vector3 cubeSize = new Vector3(cellSize, cellSize, cellSize);
 		Vector3 position = cellContainer.transform.position;
 		for (int i = -1; i <= 1; i++)
 		{
@@ -652,7 +651,7 @@ public class WeatherManager : MonoBehaviour
 			{
 				for (int k = -1; k <= 1; k++)
 				{
-					Gizmos.DrawWireCube(new Vector3((float)i * cellSize, (float)j * cellSize, (float)k * cellSize) + position, vector);
+					Gizmos.DrawWireCube(new Vector3((float)i * cellSize, (float)j * cellSize, (float)k * cellSize) + position, cubeSize);
 				}
 			}
 		}
@@ -678,8 +677,8 @@ public class WeatherManager : MonoBehaviour
 		}
 		// Scales the seed down to a small float for the shader. For example, seed 2500000 becomes
 		// 2.5.
-		float value = (float)worldGenerationSeed / 1000000f;
-		instance.weatherTextureMatVirtual.SetFloat("_CampaignSeed", value);
+		float campaignSeed = (float)worldGenerationSeed / 1000000f;
+		instance.weatherTextureMatVirtual.SetFloat("_CampaignSeed", campaignSeed);
 	}
 
 	public void OnProvinceCurrentChange(bool warInProgress)
@@ -777,8 +776,8 @@ public class WeatherManager : MonoBehaviour
 		}
 		else if (PhantomBrigade.IDUtility.IsGameState("overworld"))
 		{
-			Color weatherAtCamera = GetWeatherAtCamera(checkHeight: true);
-			float precipitationIntensity = GetPrecipitationIntensity(weatherAtCamera);
+			Color cameraWeather = GetWeatherAtCamera(checkHeight: true);
+			float precipitationIntensity = GetPrecipitationIntensity(cameraWeather);
 			overworldClouds.SetActive(value: true);
 			overworldCloudsVisualization.SetActive(value: true);
 			referenceSystem.gameObject.SetActive(value: false);
@@ -912,10 +911,10 @@ public class WeatherManager : MonoBehaviour
 		DataContainerCombatArea entry = PhantomBrigade.Data.DataMultiLinker<DataContainerCombatArea>.GetEntry(persistent.hasCombatAreaKey ? persistent.combatAreaKey.s : null);
 		if (entry != null)
 		{
-			Vector4 vector = ((entry.atmosphereProc != null) ? entry.atmosphereProc.destructionMapping : new Vector4(0f, 2000f, 0f, 1f));
+			Vector4 destructionMapping = ((entry.atmosphereProc != null) ? entry.atmosphereProc.destructionMapping : new Vector4(0f, 2000f, 0f, 1f));
 			// Maps the destruction count linearly onto intensity and then clamps it. The default
 			// maps 0..2000 onto 0..1, so 500 gives 0.25.
-			combatIntensityTarget = UtilityMath.RemapToRange(newCount, vector.x, vector.y, vector.z, vector.w);
+			combatIntensityTarget = UtilityMath.RemapToRange(newCount, destructionMapping.x, destructionMapping.y, destructionMapping.z, destructionMapping.w);
 			combatIntensityTarget = Mathf.Clamp01(combatIntensityTarget);
 			if (instant)
 			{
@@ -933,23 +932,23 @@ public class WeatherManager : MonoBehaviour
 
 	public void UpdateWarState()
 	{
-		bool flag = PhantomBrigade.IDUtility.IsGameState("combat");
-		bool flag2 = PhantomBrigade.IDUtility.IsGameState("overworld");
-		bool flag3 = PhantomBrigade.IDUtility.IsGameState("basecrawler");
+		bool isCombat = PhantomBrigade.IDUtility.IsGameState("combat");
+		bool isOverworld = PhantomBrigade.IDUtility.IsGameState("overworld");
+		bool isBaseCrawler = PhantomBrigade.IDUtility.IsGameState("basecrawler");
 		// War intensity only reaches the sky and lights in combat or the base, and is 0 on the
 		// overworld.
-		float num = ((flag || flag3) ? warIntensity : 0f);
-		float value = (isWarActive ? 1 : 0);
+		float warEscalation = ((isCombat || isBaseCrawler) ? warIntensity : 0f);
+		float warTarget = (isWarActive ? 1 : 0);
 		if (crawlerVisuals == null)
 		{
 			crawlerVisuals = HQHelperRoot.ins.helperVehicleVisuals;
 		}
 		if (warVFXCombatHorizon != null)
 		{
-			warVFXCombatHorizon.SetActive(isWarActive && flag);
+			warVFXCombatHorizon.SetActive(isWarActive && isCombat);
 		}
-		crawlerVisuals.warVFXObjects.SetActive(isWarActive && flag3);
-		if (flag3)
+		crawlerVisuals.warVFXObjects.SetActive(isWarActive && isBaseCrawler);
+		if (isBaseCrawler)
 		{
 			if (isWarActive)
 			{
@@ -958,12 +957,12 @@ public class WeatherManager : MonoBehaviour
 				crawlerVisuals.warStateObjectsStationary.SetActive(!crawlerVisuals.movementUsedLast);
 				crawlerVisuals.warStateObjectsMoving.SetActive(crawlerVisuals.movementUsedLast);
 			}
-			crawlerVisuals.UpdateMechKeyLights(num);
+			crawlerVisuals.UpdateMechKeyLights(warEscalation);
 		}
-		PostprocessingHelper.SetWarTarget(value, instant: false);
+		PostprocessingHelper.SetWarTarget(warTarget, instant: false);
 		if (!(TOD_Sky.Instance == null))
 		{
-			TOD_Sky.Instance.warEscalation = num;
+			TOD_Sky.Instance.warEscalation = warEscalation;
 			TOD_Sky.Instance.UpdateShaderProperties();
 			TOD_Sky.Instance.Components.Clouds.SetActive(!isWarActive);
 			TOD_Sky.Instance.Components.Billboards.SetActive(!isWarActive);
