@@ -75,15 +75,15 @@ public class ProceduralAreaIsolines : MonoBehaviour
             Debug.LogWarning("Main bounds XYZ too small!");
             return;
         }
-        int num = mainBoundsX * mainBoundsZ * mainBoundsY;
+        int pointCount = mainBoundsX * mainBoundsZ * mainBoundsY;
         if (mainPoints == null)
         {
-            mainPoints = new bool[num];
+            mainPoints = new bool[pointCount];
         }
-        else if (mainPoints.Length != num)
+        else if (mainPoints.Length != pointCount)
         {
-            Debug.LogWarning($"Resizing main points array from {mainPoints.Length} to {num}");
-            mainPoints = new bool[num];
+            Debug.LogWarning($"Resizing main points array from {mainPoints.Length} to {pointCount}");
+            mainPoints = new bool[pointCount];
         }
         UpdateEditable();
     }
@@ -101,13 +101,13 @@ public class ProceduralAreaIsolines : MonoBehaviour
         }
         else
         {
-            int length = mainPointsEditor.GetLength(0);
-            int length2 = mainPointsEditor.GetLength(1);
-            bool flag = length == mainBoundsX;
-            bool flag2 = length2 == mainBoundsZ;
-            if (!flag || !flag2)
+            int lengthX = mainPointsEditor.GetLength(0);
+            int lengthZ = mainPointsEditor.GetLength(1);
+            bool matchesX = lengthX == mainBoundsX;
+            bool matchesZ = lengthZ == mainBoundsZ;
+            if (!matchesX || !matchesZ)
             {
-                Debug.LogWarning($"Editable array has incorrect size: ({length}, {length2}) -> ({mainBoundsX}, {mainBoundsZ})");
+                Debug.LogWarning($"Editable array has incorrect size: ({lengthX}, {lengthZ}) -> ({mainBoundsX}, {mainBoundsZ})");
                 mainPointsEditor = new bool[mainBoundsX, mainBoundsZ];
             }
         }
@@ -116,44 +116,44 @@ public class ProceduralAreaIsolines : MonoBehaviour
             Debug.LogWarning($"Depth has incorrect value {mainPointsEditorDepth}, not in range: (0, {mainBoundsY}), clamping");
             mainPointsEditorDepth = Mathf.Clamp(mainPointsEditorDepth, 0, mainBoundsY - 1);
         }
-        int num = mainBoundsX * mainBoundsZ;
+        int sliceSize = mainBoundsX * mainBoundsZ;
         // Start of the chosen Y slice in mainPoints. mainPoints must already hold X*Z*Y entries,
         // or this read goes out of range.
-        int num2 = num * mainPointsEditorDepth;
-        for (int i = 0; i < num; i++)
+        int sliceOffset = sliceSize * mainPointsEditorDepth;
+        for (int i = 0; i < sliceSize; i++)
         {
-            bool flag3 = mainPoints[i + num2];
+            bool pointValue = mainPoints[i + sliceOffset];
             // Coordinates for cell i inside one slice. With X=4, i=6 gives x=2, z=1.
             Get2DCoordFromIndex(i, mainBoundsX, mainBoundsZ, out var x, out var z);
-            mainPointsEditor[x, z] = flag3;
+            mainPointsEditor[x, z] = pointValue;
         }
     }
 
     private void ApplyEditable()
     {
-        int length = mainPointsEditor.GetLength(0);
-        int length2 = mainPointsEditor.GetLength(1);
-        if (length != mainBoundsX || length2 != mainBoundsZ)
+        int lengthX = mainPointsEditor.GetLength(0);
+        int lengthZ = mainPointsEditor.GetLength(1);
+        if (lengthX != mainBoundsX || lengthZ != mainBoundsZ)
         {
-            Debug.LogWarning($"Editable 2D array has incorrect size ({length}, {length2}), not ({mainBoundsX}, {mainBoundsZ}) can't be applied");
+            Debug.LogWarning($"Editable 2D array has incorrect size ({lengthX}, {lengthZ}), not ({mainBoundsX}, {mainBoundsZ}) can't be applied");
             return;
         }
-        int num = mainBoundsX * mainBoundsZ * mainBoundsY;
-        if (mainPoints.Length != num)
+        int pointCount = mainBoundsX * mainBoundsZ * mainBoundsY;
+        if (mainPoints.Length != pointCount)
         {
-            Debug.LogWarning($"Main points array has incorrect length ({mainPoints.Length} not {num}), editable array can't be applied");
+            Debug.LogWarning($"Main points array has incorrect length ({mainPoints.Length} not {pointCount}), editable array can't be applied");
             return;
         }
         // Writes only the slice at mainPointsEditorDepth back into mainPoints and leaves every
         // other slice untouched.
-        int num2 = mainBoundsX * mainBoundsZ * mainPointsEditorDepth;
+        int sliceOffset = mainBoundsX * mainBoundsZ * mainPointsEditorDepth;
         for (int i = 0; i < mainBoundsX; i++)
         {
             for (int j = 0; j < mainBoundsZ; j++)
             {
-                bool flag = mainPointsEditor[i, j];
+                bool pointValue = mainPointsEditor[i, j];
                 int indexFrom2DCoords = GetIndexFrom2DCoords(i, j, mainBoundsX);
-                mainPoints[indexFrom2DCoords + num2] = flag;
+                mainPoints[indexFrom2DCoords + sliceOffset] = pointValue;
             }
         }
     }
@@ -165,26 +165,26 @@ public class ProceduralAreaIsolines : MonoBehaviour
             lineBoundsX = mainBoundsX + 1;
             lineBoundsZ = mainBoundsZ + 1;
             Transform transform = base.transform;
-            int num1 = mainBoundsX * mainBoundsZ;
+            int sliceSize = mainBoundsX * mainBoundsZ;
             Vector3 cubeSize = Vector3.one * gizmoMainPointSize;
             if (gizmoMainPointsVisible)
             {
                 gizmoPointPositions.Clear();
-                for (int index1 = 0; index1 < mainBoundsY; ++index1)
+                for (int sliceIndex = 0; sliceIndex < mainBoundsY; ++sliceIndex)
                 {
-                    int num2 = num1 * index1;
-                    for (int index2 = 0; index2 < num1; ++index2)
+                    int sliceOffset = sliceSize * sliceIndex;
+                    for (int pointIndex = 0; pointIndex < sliceSize; ++pointIndex)
                     {
-                        if (mainPoints[index2 + num2])
+                        if (mainPoints[pointIndex + sliceOffset])
                         {
                             int x;
                             int z;
-                            Get2DCoordFromIndex(index2, mainBoundsX, mainBoundsZ, out x, out z);
+                            Get2DCoordFromIndex(pointIndex, mainBoundsX, mainBoundsZ, out x, out z);
                             // Y and Z are negated so that slices stack downward and rows run away
                             // from the camera. The spline points in GenerateSplines use the same
                             // signs.
-                            Vector3 v3 = new Vector3((float)x, (float)-index1, (float)-z) * (float)gizmoGridSize;
-                            gizmoPointPositions.Add(transform.TransformPoint(v3));
+                            Vector3 pointPosition = new Vector3((float)x, (float)-sliceIndex, (float)-z) * (float)gizmoGridSize;
+                            gizmoPointPositions.Add(transform.TransformPoint(pointPosition));
                         }
                     }
                 }
@@ -198,10 +198,10 @@ public class ProceduralAreaIsolines : MonoBehaviour
             Color color = Gizmos.color;
             int lineBoundsX = this.lineBoundsX;
             int lineBoundsZ = this.lineBoundsZ;
-            Vector3 vector3_1 = Vector3.one * gizmoLinePointSize;
+            Vector3 pointCubeSize = Vector3.one * gizmoLinePointSize;
             // Half-cell shift that puts corner points on the edges between cell cubes rather than
             // on their centres. The spline preview uses the same shift.
-            Vector3 vector3_2 = new Vector3(-0.5f, 0.0f, 0.5f) * (float)gizmoGridSize;
+            Vector3 halfCellShift = new Vector3(-0.5f, 0.0f, 0.5f) * (float)gizmoGridSize;
             // Two directions 150 degrees to either side of the travel direction. Together they
             // form an arrowhead that points back along the last segment.
             Quaternion rotation1 = Quaternion.AngleAxis(-150f, Vector3.up);
@@ -214,28 +214,28 @@ public class ProceduralAreaIsolines : MonoBehaviour
                     // The hue steps by 0.0423 for each line and wraps at 1, so neighbouring lines
                     // get distinct colours. Line 10 gets hue 0.423.
                     Gizmos.color = Color.HSVToRGB((float)index * 0.0423f % 1f, 0.75f, 1f);
-                    Vector3 vector3_3 = Vector3.zero;
+                    Vector3 previousPosition = Vector3.zero;
                     int count = line.points.Count;
-                    int index1 = 0;
-                    while (index1 < count)
+                    int pointIndex = 0;
+                    while (pointIndex < count)
                     {
-                        int point = line.points[index1];
+                        int point = line.points[pointIndex];
                         int x;
                         int y;
                         int z;
                         // Stored points can carry a slice offset, so they are decoded in 3D
                         // against the corner-grid size.
                         Get3DCoordFromIndex(point, lineBoundsX, lineBoundsZ, out x, out y, out z);
-                        Vector3 v3 = transform.TransformPoint(new Vector3((float)x, (float)-y, (float)-z) * (float)gizmoGridSize + vector3_2);
-                        if (index1 > 0)
+                        Vector3 pointPosition = transform.TransformPoint(new Vector3((float)x, (float)-y, (float)-z) * (float)gizmoGridSize + halfCellShift);
+                        if (pointIndex > 0)
                         {
-                            Gizmos.DrawLine(vector3_3, v3);
-                            if (index1 == count - 1)
+                            Gizmos.DrawLine(previousPosition, pointPosition);
+                            if (pointIndex == count - 1)
                             {
-                                Vector3 lhs = (v3 - vector3_3).normalized;
-                                Vector3 from = v3 - lhs * (gizmoLinePointSize * 0.5f);
-                                Vector3 to1 = rotation1 * lhs * gizmoLineArrowSize + from;
-                                Vector3 to2 = rotation2 * lhs * gizmoLineArrowSize + from;
+                                Vector3 direction = (pointPosition - previousPosition).normalized;
+                                Vector3 from = pointPosition - direction * (gizmoLinePointSize * 0.5f);
+                                Vector3 to1 = rotation1 * direction * gizmoLineArrowSize + from;
+                                Vector3 to2 = rotation2 * direction * gizmoLineArrowSize + from;
                                 Gizmos.DrawLine(from, to1);
                                 Gizmos.DrawLine(from, to2);
                                 // A loop does not repeat its first point (see CombineLines), so
@@ -243,21 +243,21 @@ public class ProceduralAreaIsolines : MonoBehaviour
                                 if (line.loop)
                                 {
                                     Color gizmosColorInitial = Gizmos.color;
-                                    int point1 = line.points[0];
+                                    int firstPoint = line.points[0];
                                     int x1;
                                     int y1;
                                     int z1;
-                                    Get3DCoordFromIndex(point1, lineBoundsX, lineBoundsZ, out x1, out y1, out z1);
-                                    Vector3 a = transform.TransformPoint(new Vector3((float)x1, (float)-y1, (float)-z1) * (float)gizmoGridSize + vector3_2);
+                                    Get3DCoordFromIndex(firstPoint, lineBoundsX, lineBoundsZ, out x1, out y1, out z1);
+                                    Vector3 firstPointPosition = transform.TransformPoint(new Vector3((float)x1, (float)-y1, (float)-z1) * (float)gizmoGridSize + halfCellShift);
                                     Gizmos.color = Color.Lerp(gizmosColorInitial, Color.white, 0.5f);
-                                    Gizmos.DrawLine(v3, a);
+                                    Gizmos.DrawLine(pointPosition, firstPointPosition);
                                     Gizmos.color = gizmosColorInitial;
                                 }
                             }
                         }
-                        Gizmos.DrawCube(v3, vector3_1);
-                        vector3_3 = v3;
-                        ++index1;
+                        Gizmos.DrawCube(pointPosition, pointCubeSize);
+                        previousPosition = pointPosition;
+                        ++pointIndex;
                     }
                 }
             }
@@ -266,37 +266,37 @@ public class ProceduralAreaIsolines : MonoBehaviour
         if (linesSpline == null || !gizmoLinesSplineVisible)
             return;
         Transform transform1 = base.transform;
-        Color color1 = Gizmos.color;
-        Vector3 vector3_6 = new Vector3(-0.5f, 0.0f, 0.5f) * (float)gizmoGridSize;
-        for (int index3 = 0; index3 < linesSpline.Count; ++index3)
+        Color colorInitial = Gizmos.color;
+        Vector3 splineShift = new Vector3(-0.5f, 0.0f, 0.5f) * (float)gizmoGridSize;
+        for (int splineIndex = 0; splineIndex < linesSpline.Count; ++splineIndex)
         {
-            LineSmooth lineSmooth = linesSpline[index3];
-            Gizmos.color = Color.HSVToRGB((float)index3 * 0.0423f % 1f, 0.75f, 1f);
-            Vector3 vector3_8 = Vector3.zero;
+            LineSmooth lineSmooth = linesSpline[splineIndex];
+            Gizmos.color = Color.HSVToRGB((float)splineIndex * 0.0423f % 1f, 0.75f, 1f);
+            Vector3 previousPosition = Vector3.zero;
             int count = lineSmooth.points.Count;
-            int index4 = 0;
-            while (index4 < count)
+            int pointIndex = 0;
+            while (pointIndex < count)
             {
-                Vector3 point = lineSmooth.points[index4];
-                Vector3 v2 = transform1.TransformPoint(point * (float)gizmoGridSize + vector3_6);
-                if (index4 > 0)
+                Vector3 point = lineSmooth.points[pointIndex];
+                Vector3 pointPosition = transform1.TransformPoint(point * (float)gizmoGridSize + splineShift);
+                if (pointIndex > 0)
                 {
-                    Gizmos.DrawLine(vector3_8, v2);
+                    Gizmos.DrawLine(previousPosition, pointPosition);
                 }
                 else if (lineSmooth.loop)
                 {
-                    Vector3 v3 = lineSmooth.points[count - 1];
-                    Vector3 from = transform1.TransformPoint(v3 * (float)gizmoGridSize + vector3_6);
-                    Color color2 = Gizmos.color;
+                    Vector3 lastPoint = lineSmooth.points[count - 1];
+                    Vector3 from = transform1.TransformPoint(lastPoint * (float)gizmoGridSize + splineShift);
+                    Color gizmosColorInitial = Gizmos.color;
                     Gizmos.color = Color.white;
-                    Gizmos.DrawLine(from, v2);
-                    Gizmos.color = color2;
+                    Gizmos.DrawLine(from, pointPosition);
+                    Gizmos.color = gizmosColorInitial;
                 }
-                vector3_8 = v2;
-                ++index4;
+                previousPosition = pointPosition;
+                ++pointIndex;
             }
         }
-        Gizmos.color = color1;
+        Gizmos.color = colorInitial;
     }
 
     private bool IsDirectionUnavailable(int i, int direction)
@@ -456,7 +456,7 @@ public class ProceduralAreaIsolines : MonoBehaviour
                 return;
             }
 
-            Get2DCoordFromIndex(neighborLineIndex, lineBoundsX, lineBoundsZ, out int originX, out int originZ);
+            Get2DCoordFromIndex(neighborLineIndex, lineBoundsX, lineBoundsZ, out int neighborX, out int neighborZ);
 
             linePointsOccupied.Add(lineIndexOrigin);
 
@@ -475,11 +475,11 @@ public class ProceduralAreaIsolines : MonoBehaviour
                 {
                     linePointsEnds.Add(neighborLineIndex, lineIndex);
 
-                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {originX},{originZ}) direction {direction} | Main point indexes: {a}, {b} | Continuing line {lineIndex} (length {line.points.Count})");
+                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {neighborX},{neighborZ}) direction {direction} | Main point indexes: {a}, {b} | Continuing line {lineIndex} (length {line.points.Count})");
                 }
                 else
                 {
-                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {originX},{originZ}) direction {direction} | Main point indexes: {a}, {b} | Ending line {lineIndex} (length {line.points.Count})");
+                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {neighborX},{neighborZ}) direction {direction} | Main point indexes: {a}, {b} | Ending line {lineIndex} (length {line.points.Count})");
                 }
             }
             else
@@ -498,11 +498,11 @@ public class ProceduralAreaIsolines : MonoBehaviour
                 {
                     linePointsEnds.Add(neighborLineIndex, lineIndex);
 
-                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {originX},{originZ}) direction {direction} | Main point indexes: {a}, {b} | New line {lineIndex} (length 2) that can be continued from {neighborLineIndex}");
+                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {neighborX},{neighborZ}) direction {direction} | Main point indexes: {a}, {b} | New line {lineIndex} (length 2) that can be continued from {neighborLineIndex}");
                 }
                 else
                 {
-                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {originX},{originZ}) direction {direction} | Main point indexes: {a}, {b} | New line {lineIndex} (length 2) that can't be continued due to existing line ending at {neighborLineIndex}");
+                    Debug.Log($"Edge around {lineIndexOrigin} → {neighborLineIndex} ({x},{z} → {neighborX},{neighborZ}) direction {direction} | Main point indexes: {a}, {b} | New line {lineIndex} (length 2) that can't be continued due to existing line ending at {neighborLineIndex}");
                 }
             }
         }
