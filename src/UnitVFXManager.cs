@@ -220,9 +220,9 @@ public class UnitVFXManager : UnitVFXManagerBase
 
         // Every venting transform feeds the same overheating list, alongside the distortion
         // system.
-        foreach (Transform item in m_OverheatTransformsVenting)
+        foreach (Transform ventingTransform in m_OverheatTransformsVenting)
         {
-            InstantiateVFXPrefab(m_OverheatingVentingPrefab, item, m_OverheatingSystems);
+            InstantiateVFXPrefab(m_OverheatingVentingPrefab, ventingTransform, m_OverheatingSystems);
         }
 
         m_Initialized = true;
@@ -244,57 +244,57 @@ public class UnitVFXManager : UnitVFXManagerBase
     {
         // Movement direction is flattened so the dust stays level. A zero or purely vertical
         // direction gives LookRotation a zero vector.
-        Quaternion quaternion = Quaternion.LookRotation(movementDirection.Flatten());
-        Transform transform = footSlideWideSystem.transform;
-        Transform transform2 = footSlideLeftSystem.transform;
-        Transform transform3 = footSlideRightSystem.transform;
-        Vector3 position = m_GroundVFXTransform.position;
-        Vector3 position2 = m_FootLeftVFXTransform.position;
-        Vector3 position3 = m_FootRightVFXTransform.position;
+        Quaternion rotation = Quaternion.LookRotation(movementDirection.Flatten());
+        Transform wideTransform = footSlideWideSystem.transform;
+        Transform leftTransform = footSlideLeftSystem.transform;
+        Transform rightTransform = footSlideRightSystem.transform;
+        Vector3 groundPosition = m_GroundVFXTransform.position;
+        Vector3 footLeftPosition = m_FootLeftVFXTransform.position;
+        Vector3 footRightPosition = m_FootRightVFXTransform.position;
 
-        transform.rotation = quaternion;
-        transform2.rotation = quaternion;
-        transform3.rotation = quaternion;
+        wideTransform.rotation = rotation;
+        leftTransform.rotation = rotation;
+        rightTransform.rotation = rotation;
 
         // Foot systems take their horizontal position from the foot and their height from the
         // ground transform. This keeps the dust on the ground while the foot bone lifts.
-        transform2.position = new Vector3(position2.x, position.y, position2.z);
-        transform3.position = new Vector3(position3.x, position.y, position3.z);
+        leftTransform.position = new Vector3(footLeftPosition.x, groundPosition.y, footLeftPosition.z);
+        rightTransform.position = new Vector3(footRightPosition.x, groundPosition.y, footRightPosition.z);
 
         // Sliding dust shows only when at least one foot is planted and the unit is not crashing.
         // A sliding unit in mid-air therefore spawns no ground dust.
-        bool flag = slidingInProgress && !unitCombat.isCrashing && (visualManagerMech.leftFootPlanted || visualManagerMech.rightFootPlanted);
+        bool slidingMain = slidingInProgress && !unitCombat.isCrashing && (visualManagerMech.leftFootPlanted || visualManagerMech.rightFootPlanted);
 
         // Play state is switched only on a change. Calling SetSystemPlaying every frame would
         // restart or stop emission each frame.
-        if (slidingMainLast != flag)
+        if (slidingMainLast != slidingMain)
         {
-            slidingMainLast = flag;
-            UtilityParticles.SetSystemPlaying(footSlideWideSystem, flag);
+            slidingMainLast = slidingMain;
+            UtilityParticles.SetSystemPlaying(footSlideWideSystem, slidingMain);
         }
 
-        bool flag2 = flag && visualManagerMech.leftFootPlanted;
+        bool slidingLeft = slidingMain && visualManagerMech.leftFootPlanted;
 
-        if (slidingLeftLast != flag2)
+        if (slidingLeftLast != slidingLeft)
         {
-            slidingLeftLast = flag2;
-            UtilityParticles.SetSystemPlaying(footSlideLeftSystem, flag2);
+            slidingLeftLast = slidingLeft;
+            UtilityParticles.SetSystemPlaying(footSlideLeftSystem, slidingLeft);
         }
 
-        bool flag3 = flag && visualManagerMech.rightFootPlanted;
+        bool slidingRight = slidingMain && visualManagerMech.rightFootPlanted;
 
-        if (slidingRightLast != flag3)
+        if (slidingRightLast != slidingRight)
         {
-            slidingRightLast = flag3;
-            UtilityParticles.SetSystemPlaying(footSlideRightSystem, flag3);
+            slidingRightLast = slidingRight;
+            UtilityParticles.SetSystemPlaying(footSlideRightSystem, slidingRight);
         }
 
         // The replay is updated every frame, even without a state change. Index 0 is the wide
         // system, 1 the left foot and 2 the right foot, matching GetSystemTransform and
         // GetHolderAndSystem.
-        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 0, flag, transform.position, transform.rotation);
-        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 1, flag2, transform2.position, transform2.rotation);
-        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 2, flag3, transform3.position, transform3.rotation);
+        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 0, slidingMain, wideTransform.position, wideTransform.rotation);
+        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 1, slidingLeft, leftTransform.position, leftTransform.rotation);
+        CombatReplayHelper.OnUnitAdvParticleUpdate(unitCombat, 2, slidingRight, rightTransform.position, rightTransform.rotation);
     }
 
     /// <summary>
@@ -308,21 +308,21 @@ public class UnitVFXManager : UnitVFXManagerBase
 
         if (index == 0)
         {
-            Transform transform = footSlideWideSystem.transform;
-            position = transform.localPosition;
-            rotation = transform.localRotation;
+            Transform wideTransform = footSlideWideSystem.transform;
+            position = wideTransform.localPosition;
+            rotation = wideTransform.localRotation;
         }
         else if (index == 1)
         {
-            Transform transform2 = footSlideLeftSystem.transform;
-            position = transform2.localPosition;
-            rotation = transform2.localRotation;
+            Transform leftTransform = footSlideLeftSystem.transform;
+            position = leftTransform.localPosition;
+            rotation = leftTransform.localRotation;
         }
         else if (index == 2)
         {
-            Transform transform3 = footSlideRightSystem.transform;
-            position = transform3.localPosition;
-            rotation = transform3.localRotation;
+            Transform rightTransform = footSlideRightSystem.transform;
+            position = rightTransform.localPosition;
+            rotation = rightTransform.localRotation;
         }
         else
         {
@@ -397,12 +397,12 @@ public class UnitVFXManager : UnitVFXManagerBase
         Vector3 forward = this.transform.forward;
         Vector3 position = this.transform.position;
         AssetPoolUtility.ActivateInstance(m_MovementStartAsset, position, forward);
-        Vector3 position2 = m_FootLeftVFXTransform.position;
-        Vector3 position3 = new Vector3(position2.x, position.y, position2.z);
-        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, position3, forward);
-        Vector3 position4 = m_FootRightVFXTransform.position;
-        Vector3 position5 = new Vector3(position4.x, position.y, position4.z);
-        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, position5, forward);
+        Vector3 footLeftPosition = m_FootLeftVFXTransform.position;
+        Vector3 stepLeftPosition = new Vector3(footLeftPosition.x, position.y, footLeftPosition.z);
+        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, stepLeftPosition, forward);
+        Vector3 footRightPosition = m_FootRightVFXTransform.position;
+        Vector3 stepRightPosition = new Vector3(footRightPosition.x, position.y, footRightPosition.z);
+        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, stepRightPosition, forward);
     }
 
     public void OnMovementStop()
@@ -439,18 +439,18 @@ public class UnitVFXManager : UnitVFXManagerBase
         // Power is clamped to 0..1 and is active only above the threshold. With the default of
         // 0.5, a power of 0.6 turns the thrusters on and 0.5 does not. The RoughlyEqual check also
         // keeps a zero threshold from counting near-zero power as active.
-        bool flag = !thrusterPower.RoughlyEqual(0f) && thrusterPower > m_ThrusterActivationThreshold;
+        bool thrusterActive = !thrusterPower.RoughlyEqual(0f) && thrusterPower > m_ThrusterActivationThreshold;
 
         // Only transitions go through. Repeated calls with the same state never spawn extra
         // shockwaves.
-        if (thrusterActiveLast == flag)
+        if (thrusterActiveLast == thrusterActive)
         {
             return;
         }
 
-        thrusterActiveLast = flag;
+        thrusterActiveLast = thrusterActive;
 
-        if (flag)
+        if (thrusterActive)
         {
             UtilityParticles.SetSystemsPlaying(m_DashThrusterHorizLeftSystems, true);
             UtilityParticles.SetSystemsPlaying(m_DashThrusterHorizRightSystems, true);
@@ -468,38 +468,38 @@ public class UnitVFXManager : UnitVFXManagerBase
 
     public void OnFootfall(bool rightFoot)
     {
-        Transform transform = (rightFoot ? m_FootRightVFXTransform : m_FootLeftVFXTransform);
-        Vector3 position = transform.position;
+        Transform footTransform = (rightFoot ? m_FootRightVFXTransform : m_FootLeftVFXTransform);
+        Vector3 footPosition = footTransform.position;
         // The footstep height is set to the unit root's height, not the ground transform's height.
-        Vector3 position2 = new Vector3(position.x, base.transform.position.y, position.z);
+        Vector3 stepPosition = new Vector3(footPosition.x, base.transform.position.y, footPosition.z);
 
-        Vector3 vector = (rightFoot ? footfallPosRightLast : footfallPosLeftLast) - position2;
+        Vector3 offsetFromLast = (rightFoot ? footfallPosRightLast : footfallPosLeftLast) - stepPosition;
         // A footstep is skipped when the foot lands within m_FootfallRejectionThreshold of the
         // last recorded position for that foot. Comparing squared lengths avoids a square root. A
         // 1.0 threshold rejects anything closer than 1 unit.
-        if (vector.sqrMagnitude < m_FootfallRejectionThreshold * m_FootfallRejectionThreshold)
+        if (offsetFromLast.sqrMagnitude < m_FootfallRejectionThreshold * m_FootfallRejectionThreshold)
         {
             return;
         }
 
         if (rightFoot)
         {
-            footfallPosRightLast = position2;
+            footfallPosRightLast = stepPosition;
         }
         else
         {
-            footfallPosLeftLast = position2;
+            footfallPosLeftLast = stepPosition;
         }
 
-        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, position2, transform.forward.Flatten().normalized, null, true, true);
+        AssetPoolUtility.ActivateInstance(m_MovementStepAsset, stepPosition, footTransform.forward.Flatten().normalized, null, true, true);
     }
 
     public void OnPilotEscape()
     {
         ClearEffects();
-        Transform transform = visualManagerMech.podBone.transform;
-        Vector3 position = transform.position;
-        Vector3 forward = transform.forward;
+        Transform podTransform = visualManagerMech.podBone.transform;
+        Vector3 position = podTransform.position;
+        Vector3 forward = podTransform.forward;
         AssetPoolUtility.ActivateInstance(m_MechEjectionShaftAsset, position, forward);
         // The ejection shockwave uses world forward, not the unit's facing.
         AssetPoolUtility.ActivateInstance(m_MechEjectionShockwaveAsset, base.transform.position, Vector3.forward);
@@ -533,21 +533,21 @@ public class UnitVFXManager : UnitVFXManagerBase
                 // The box collider defines the weapon. Half its height gives the trail length, and
                 // its centre gives the offset along the blade. For example, a size.y of 3 gives a
                 // length of 1.5.
-                BoxCollider component = m_MeleeWeaponPrimaryVFXTransform.GetComponent<BoxCollider>();
+                BoxCollider boxCollider = m_MeleeWeaponPrimaryVFXTransform.GetComponent<BoxCollider>();
 
                 // Without a collider, the transform stays assigned and no trail is built. Any
                 // later prep for this hand skips the setup.
-                if (component == null)
+                if (boxCollider == null)
                 {
                     Debug.LogWarning("Melee prefab VFX transform missing a box collider!");
                     return;
                 }
 
-                m_MeleeWeaponPrimaryLength = component.size.y * 0.5f;
+                m_MeleeWeaponPrimaryLength = boxCollider.size.y * 0.5f;
                 meleeWeaponPrimaryObject = InstantiateVFXPrefab(m_MeleeTrailPrefab, m_MeleeWeaponPrimaryVFXTransform, m_MeleeTrailSystems);
                 meleeWeaponPrimaryHelper = meleeWeaponPrimaryObject.GetComponent<MeleeVFXHelper>();
                 meleeWeaponPrimaryHelper.Deactivate();
-                meleeWeaponPrimaryObject.transform.localPosition = new Vector3(0.0f, component.center.y, 0.0f);
+                meleeWeaponPrimaryObject.transform.localPosition = new Vector3(0.0f, boxCollider.center.y, 0.0f);
                 // The trail object starts inactive and is switched on only by OnMeleeStart.
                 meleeWeaponPrimaryObject.SetActive(false);
             }
@@ -555,19 +555,19 @@ public class UnitVFXManager : UnitVFXManagerBase
         else if (m_MeleeWeaponSecondaryVFXTransform == null)
         {
             m_MeleeWeaponSecondaryVFXTransform = VFXTransform;
-            BoxCollider component2 = m_MeleeWeaponSecondaryVFXTransform.GetComponent<BoxCollider>();
+            BoxCollider boxCollider = m_MeleeWeaponSecondaryVFXTransform.GetComponent<BoxCollider>();
 
-            if (component2 == null)
+            if (boxCollider == null)
             {
                 Debug.LogWarning("Melee prefab VFX transform missing a box collider!");
                 return;
             }
 
-            m_MeleeWeaponSecondaryLength = component2.size.y * 0.5f;
+            m_MeleeWeaponSecondaryLength = boxCollider.size.y * 0.5f;
             meleeWeaponSecondaryObject = InstantiateVFXPrefab(m_MeleeTrailPrefab, m_MeleeWeaponSecondaryVFXTransform);
             meleeWeaponSecondaryHelper = meleeWeaponSecondaryObject.GetComponent<MeleeVFXHelper>();
             meleeWeaponSecondaryHelper.Deactivate();
-            meleeWeaponSecondaryObject.transform.localPosition = new Vector3(0.0f, component2.center.y, 0.0f);
+            meleeWeaponSecondaryObject.transform.localPosition = new Vector3(0.0f, boxCollider.center.y, 0.0f);
             meleeWeaponSecondaryObject.SetActive(false);
         }
 
@@ -678,11 +678,11 @@ public class UnitVFXManager : UnitVFXManagerBase
     {
         // A trail needs at least two points. With fewer, the shockwave object is hidden and its
         // trail is not updated.
-        bool flag = trail != null && trail.Count >= 2;
+        bool hasTrail = trail != null && trail.Count >= 2;
 
-        if (m_MeleeTrailShockwave.gameObject.activeSelf != flag)
+        if (m_MeleeTrailShockwave.gameObject.activeSelf != hasTrail)
         {
-            m_MeleeTrailShockwave.gameObject.SetActive(flag);
+            m_MeleeTrailShockwave.gameObject.SetActive(hasTrail);
         }
 
         if (shockwavePresetLast != presetKey)
@@ -695,7 +695,7 @@ public class UnitVFXManager : UnitVFXManagerBase
         Material material = (predictionMode ? m_MeleeTrailShockwaveMaterialPrediction : m_MeleeTrailShockwaveMaterialMain);
         m_MeleeTrailShockwave.materials[0] = material;
 
-        if (flag)
+        if (hasTrail)
         {
             AssetPoolUtility.UpdateTrailFromReplay(m_MeleeTrailShockwave, trail, duration, time);
         }
@@ -828,9 +828,9 @@ public class UnitVFXManager : UnitVFXManagerBase
 
         // The melee weapon's socket is found from which side the attacker uses. Losing that part
         // ends the melee and dash effects.
-        string text = (actionEntity.movementMeleeAttacker.isSocketRight ? "optional_right" : "optional_left");
+        string meleeSocket = (actionEntity.movementMeleeAttacker.isSocketRight ? "optional_right" : "optional_left");
 
-        if (text == socket)
+        if (meleeSocket == socket)
         {
             OnMeleeEnd();
             OnDashEnd();
