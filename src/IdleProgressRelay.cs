@@ -21,23 +21,23 @@ public class IdleProgressRelay : StateMachineBehaviour
 	{
 		// The mech idle runs on layer 16 and the pilot idle on layer 0. Any other layer is
 		// ignored.
-		bool flag = !isPilot && layerIndex == 16;
-		bool flag2 = isPilot && layerIndex == 0;
-		if ((flag || flag2) && isIdleState)
+		bool isMechIdleLayer = !isPilot && layerIndex == 16;
+		bool isPilotIdleLayer = isPilot && layerIndex == 0;
+		if ((isMechIdleLayer || isPilotIdleLayer) && isIdleState)
 		{
 			// On entry, the other rig's progress plus its offset becomes this rig's offset.
-			float @float = animator.GetFloat(isPilot ? AnimParamsHashed.mechIdleStateProgress : AnimParamsHashed.pilotIdleStateProgress);
-			float float2 = animator.GetFloat(isPilot ? AnimParamsHashed.idleStateTransOffsetM : AnimParamsHashed.idleStateTransOffsetP);
-			float value = @float + float2;
-			animator.SetFloat(isPilot ? idleStateTransOffsetP : idleStateTransOffsetM, value);
+			float otherProgress = animator.GetFloat(isPilot ? AnimParamsHashed.mechIdleStateProgress : AnimParamsHashed.pilotIdleStateProgress);
+			float otherOffset = animator.GetFloat(isPilot ? AnimParamsHashed.idleStateTransOffsetM : AnimParamsHashed.idleStateTransOffsetP);
+			float offset = otherProgress + otherOffset;
+			animator.SetFloat(isPilot ? idleStateTransOffsetP : idleStateTransOffsetM, offset);
 		}
 	}
 
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		bool flag = !isPilot && layerIndex == 16;
-		bool flag2 = isPilot && layerIndex == 0;
-		if ((flag || flag2) && isIdleState)
+		bool isMechIdleLayer = !isPilot && layerIndex == 16;
+		bool isPilotIdleLayer = isPilot && layerIndex == 0;
+		if ((isMechIdleLayer || isPilotIdleLayer) && isIdleState)
 		{
 			UpdateStateProgress(animator, stateInfo);
 		}
@@ -45,9 +45,9 @@ public class IdleProgressRelay : StateMachineBehaviour
 
 	public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		bool flag = !isPilot && layerIndex == 16;
-		bool flag2 = isPilot && layerIndex == 0;
-		if ((flag || flag2) && isIdleState)
+		bool isMechIdleLayer = !isPilot && layerIndex == 16;
+		bool isPilotIdleLayer = isPilot && layerIndex == 0;
+		if ((isMechIdleLayer || isPilotIdleLayer) && isIdleState)
 		{
 			animator.SetFloat(isPilot ? AnimParamsHashed.pilotIdleStateProgress : AnimParamsHashed.mechIdleStateProgress, 0f);
 		}
@@ -55,9 +55,9 @@ public class IdleProgressRelay : StateMachineBehaviour
 
 	private void UpdateStateProgress(Animator animator, AnimatorStateInfo stateInfo)
 	{
-		float num = stateInfo.normalizedTime;
+		float progress = stateInfo.normalizedTime;
 		// Keeps only the fraction, so 2.3 loops gives 0.3 and the progress stays in 0 to 1.
-		num -= Mathf.Floor(num);
-		animator.SetFloat(isPilot ? AnimParamsHashed.pilotIdleStateProgress : AnimParamsHashed.mechIdleStateProgress, num);
+		progress -= Mathf.Floor(progress);
+		animator.SetFloat(isPilot ? AnimParamsHashed.pilotIdleStateProgress : AnimParamsHashed.mechIdleStateProgress, progress);
 	}
 }
