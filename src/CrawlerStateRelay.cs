@@ -31,13 +31,12 @@ public class CrawlerStateRelay : MonoBehaviour
 	private void Initialize()
 	{
 		initialized = true;
-		Animator[] nPCAnimators = NPCAnimators;
-		foreach (Animator animator in nPCAnimators)
+		foreach (Animator animator in NPCAnimators)
 		{
-			CrawlerNPC.CrawlerNPCAnimationSystem component = animator.GetComponent<CrawlerNPC.CrawlerNPCAnimationSystem>();
-			if (component != null)
+			CrawlerNPC.CrawlerNPCAnimationSystem animationSystem = animator.GetComponent<CrawlerNPC.CrawlerNPCAnimationSystem>();
+			if (animationSystem != null)
 			{
-				NPCComponents.Add(component);
+				NPCComponents.Add(animationSystem);
 			}
 		}
 	}
@@ -65,56 +64,53 @@ public class CrawlerStateRelay : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool isStealth = false;
+		bool isEvasion = false;
 		// Unused movement, or a key other than "stealth" or "fast", clears both flags.
 		if (movementUsed)
 		{
 			if (movementModeLast == "stealth")
 			{
-				flag = true;
+				isStealth = true;
 			}
 			else if (movementModeLast == "fast")
 			{
-				flag2 = true;
+				isEvasion = true;
 			}
 		}
-		foreach (CrawlerNPC.CrawlerNPCAnimationSystem nPCComponent in NPCComponents)
+		foreach (CrawlerNPC.CrawlerNPCAnimationSystem npcComponent in NPCComponents)
 		{
 			// Clearing the flag first makes Initialize run again on every relay.
-			nPCComponent.initialized = false;
-			nPCComponent.Initialize();
+			npcComponent.initialized = false;
+			npcComponent.Initialize();
 		}
-		Animator[] nPCAnimators = NPCAnimators;
-		foreach (Animator animator in nPCAnimators)
+		foreach (Animator animator in NPCAnimators)
 		{
 			// Inactive or disabled Animators are skipped, so they never receive this mode change.
 			if (animator.gameObject.activeInHierarchy && animator.isActiveAndEnabled)
 			{
-				animator.SetBool(stateEvasionParam, flag2);
-				animator.SetBool(stateStealthParam, flag);
+				animator.SetBool(stateEvasionParam, isEvasion);
+				animator.SetBool(stateStealthParam, isStealth);
 				// changeState is set to true here and is never cleared by this class.
 				animator.SetBool(changeStateParam, value: true);
 			}
 		}
-		Animator[] propAnimators = PropAnimators;
-		foreach (Animator animator2 in propAnimators)
+		foreach (Animator propAnimator in PropAnimators)
 		{
-			if (animator2.gameObject.activeInHierarchy && animator2.isActiveAndEnabled)
+			if (propAnimator.gameObject.activeInHierarchy && propAnimator.isActiveAndEnabled)
 			{
-				animator2.SetBool(stateEvasionParam, flag2);
-				animator2.SetBool(stateStealthParam, flag);
-				animator2.SetBool(changeStateParam, value: true);
+				propAnimator.SetBool(stateEvasionParam, isEvasion);
+				propAnimator.SetBool(stateStealthParam, isStealth);
+				propAnimator.SetBool(changeStateParam, value: true);
 			}
 		}
-		Animator[] fabAnimators = FabAnimators;
-		foreach (Animator animator3 in fabAnimators)
+		foreach (Animator fabAnimator in FabAnimators)
 		{
-			if (animator3.gameObject.activeInHierarchy && animator3.isActiveAndEnabled)
+			if (fabAnimator.gameObject.activeInHierarchy && fabAnimator.isActiveAndEnabled)
 			{
-				animator3.SetBool(stateEvasionParam, flag2);
-				animator3.SetBool(stateStealthParam, flag);
-				animator3.SetBool(changeStateParam, value: true);
+				fabAnimator.SetBool(stateEvasionParam, isEvasion);
+				fabAnimator.SetBool(stateStealthParam, isStealth);
+				fabAnimator.SetBool(changeStateParam, value: true);
 			}
 		}
 	}
