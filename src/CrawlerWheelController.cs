@@ -83,35 +83,35 @@ public class CrawlerWheelController : MonoBehaviour
 	{
 		// Rear wheels flip both the swing and vertical signs so one slider value moves both wheel
 		// sets symmetrically.
-		float num = 1f;
-		float num2 = 1f;
+		float swingSign = 1f;
+		float verticalSign = 1f;
 		if (wheelSet == WheelSet.rear)
 		{
-			num2 = -1f;
-			num = -1f;
+			verticalSign = -1f;
+			swingSign = -1f;
 		}
 		// Mesh scale is the ratio of the current length to the default. With extension 1.75 on a
 		// default of 3.5, the scale is 1.5.
-		float num3 = (armExtension + defaultArmExtension) / defaultArmExtension;
-		telescopicArmMesh.localScale = new Vector3(num3, telescopicArmMesh.localScale.y, telescopicArmMesh.localScale.z);
+		float meshScale = (armExtension + defaultArmExtension) / defaultArmExtension;
+		telescopicArmMesh.localScale = new Vector3(meshScale, telescopicArmMesh.localScale.y, telescopicArmMesh.localScale.z);
 		// The arm end moves to the absolute length, 3.5 + extension, which keeps it at the tip of
 		// the scaled mesh.
 		Vector3 localPosition = new Vector3(defaultArmExtension + armExtension, telescopicArmEnd.localPosition.y, telescopicArmEnd.localPosition.z);
 		telescopicArmEnd.localPosition = localPosition;
 		Vector3 forwardVector = rotateArm.InverseTransformDirection(new Vector3(0f, 0f, 1f));
-		Vector3 rotOffset = new Vector3(rotateArmVertical * num2, 0f, 0f);
+		Vector3 rotOffset = new Vector3(rotateArmVertical * verticalSign, 0f, 0f);
 		// The swing is added to a 180 degree base around the root's own forward axis.
-		RotOffset(rootControl, new Vector3(0f, 0f, defaultRotationSwingArm + swingArm * num), rootControl.forward);
+		RotOffset(rootControl, new Vector3(0f, 0f, defaultRotationSwingArm + swingArm * swingSign), rootControl.forward);
 		RotLocalOffset(rotateArm, rotOffset, forwardVector, localArmVertRot);
 	}
 
 	private void RotOffset(Transform rotObject, Vector3 rotOffset, Vector3 forwardVector)
 	{
-		Quaternion lhs = Quaternion.LookRotation(forwardVector);
-		lhs *= Quaternion.Euler(rotOffset);
+		Quaternion targetRotation = Quaternion.LookRotation(forwardVector);
+		targetRotation *= Quaternion.Euler(rotOffset);
 		// A slerp factor of deltaTime×100 reaches 1 at 0.01s frames or longer, so it snaps at
 		// usual frame rates.
-		rotObject.rotation = Quaternion.Slerp(rotObject.rotation, lhs, Time.deltaTime * 100f);
+		rotObject.rotation = Quaternion.Slerp(rotObject.rotation, targetRotation, Time.deltaTime * 100f);
 	}
 
 	private void RotLocalOffset(Transform rotObject, Vector3 rotOffset, Vector3 forwardVector, Quaternion localArmRot)
