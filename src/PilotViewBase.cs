@@ -77,8 +77,7 @@ public class PilotViewBase : MonoBehaviour
 			instances = new Dictionary<string, PilotViewBase>();
 			// Passing true includes inactive objects, so views hidden at that moment are still
 			// registered.
-			PilotViewBase[] array = Object.FindObjectsOfType<PilotViewBase>(true);
-			foreach (PilotViewBase pilotViewBase in array)
+			foreach (PilotViewBase pilotViewBase in Object.FindObjectsOfType<PilotViewBase>(true))
 			{
 				if (!string.IsNullOrEmpty(pilotViewBase.selectionID))
 				{
@@ -134,43 +133,43 @@ public class PilotViewBase : MonoBehaviour
 		// Indexer lookup only, so an unknown model key throws here before any model is toggled.
 		_ = pilots.models[model];
 		PilotModel pilotModel = null;
-		bool flag = false;
-		foreach (PilotModel model2 in models)
+		bool modelFound = false;
+		foreach (PilotModel candidateModel in models)
 		{
-			bool num = model2.key == model;
+			bool isMatch = candidateModel.key == model;
 			// Every model but the matching one is deactivated; with no match all stay hidden and
 			// the method returns.
-			model2.gameObject.SetActive(num);
-			if (num)
+			candidateModel.gameObject.SetActive(isMatch);
+			if (isMatch)
 			{
-				pilotModel = model2;
-				flag = true;
+				pilotModel = candidateModel;
+				modelFound = true;
 			}
 		}
-		if (!flag)
+		if (!modelFound)
 		{
 			return;
 		}
-		DataContainerPilotPersonality entry;
+		DataContainerPilotPersonality personality;
 		DataContainerPilotPersonality pilotPersonality = DataMultiLinker<DataContainerPilotPersonality>.GetEntry((!string.IsNullOrEmpty(personalityOverride)) ? personalityOverride : (pilot.hasPilotPersonality ? pilot.pilotPersonality.key : "pilot_personality_default"), false);
 		// Falls back to the default personality when the chosen one has no controller for this
 		// model.
-		entry = ((pilotPersonality != null && pilotPersonality.overrideControllers.ContainsKey(pilotModel.key) && !(pilotPersonality.overrideControllers[pilotModel.key] == null)) ? pilotPersonality : DataMultiLinker<DataContainerPilotPersonality>.GetEntry("pilot_personality_default", false));
+		personality = ((pilotPersonality != null && pilotPersonality.overrideControllers.ContainsKey(pilotModel.key) && !(pilotPersonality.overrideControllers[pilotModel.key] == null)) ? pilotPersonality : DataMultiLinker<DataContainerPilotPersonality>.GetEntry("pilot_personality_default", false));
 		// Static portraits get speed 0; otherwise the speed depends on whether the game state is
 		// combat.
-		float num2 = (isStatic ? 0f : (IDUtility.IsGameState("combat") ? pilots.pilotAnimationSpeedCombat : pilots.pilotAnimationSpeedBase));
+		float animationSpeed = (isStatic ? 0f : (IDUtility.IsGameState("combat") ? pilots.pilotAnimationSpeedCombat : pilots.pilotAnimationSpeedBase));
 		// Any non-negative override replaces the computed speed, including 0.
 		if (animationSpeedOverride >= 0f)
 		{
-			num2 = animationSpeedOverride;
+			animationSpeed = animationSpeedOverride;
 		}
 		animComponentLast = pilotModel.animator;
-		animController = (controllerOverride ? entry.overrideControllers[pilotModel.key] : null);
-		animSpeed = num2;
+		animController = (controllerOverride ? personality.overrideControllers[pilotModel.key] : null);
+		animSpeed = animationSpeed;
 		animOverworld = !inMech;
 		animStationary = isStatic;
 		// Bracing mode sends -1 as personality instead of the personality's own index.
-		animPersonality = (personalityBasedBracing ? (-1f) : entry.basePersonalityIndex);
+		animPersonality = (personalityBasedBracing ? (-1f) : personality.basePersonalityIndex);
 		// Negative indices, including the default -1, become 0.
 		animIndex = Mathf.Max(0f, parameterIndex);
 		RefreshAnimator();
@@ -186,140 +185,140 @@ public class PilotViewBase : MonoBehaviour
 		if (!string.IsNullOrEmpty(appearanceData.skinMain))
 		{
 			string skinMain = appearanceData.skinMain;
-			if (!pilots.skinsMain.TryGetValue(skinMain, out var value))
+			if (!pilots.skinsMain.TryGetValue(skinMain, out var skinMainLink))
 			{
 				Debug.LogWarning("Failed to find pilot skin (main) " + skinMain + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value.asset == null)
+			else if (skinMainLink.asset == null)
 			{
 				Debug.LogWarning("Pilot skin (main) " + skinMain + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
 			else
 			{
-				view.CharacterSkinTextures = value.asset;
+				view.CharacterSkinTextures = skinMainLink.asset;
 			}
 		}
 		view.CharacterBaseClothingTextures = null;
 		if (!string.IsNullOrEmpty(appearanceData.skinOverlay))
 		{
 			string skinOverlay = appearanceData.skinOverlay;
-			if (!pilots.skinsOverlays.TryGetValue(skinOverlay, out var value2))
+			if (!pilots.skinsOverlays.TryGetValue(skinOverlay, out var skinOverlayLink))
 			{
 				Debug.LogWarning("Failed to find pilot skin (overlay) " + skinOverlay + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value2.asset == null)
+			else if (skinOverlayLink.asset == null)
 			{
 				Debug.LogWarning("Pilot skin (overlay) " + skinOverlay + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
 			else
 			{
-				view.CharacterBaseClothingTextures = value2.asset;
+				view.CharacterBaseClothingTextures = skinOverlayLink.asset;
 			}
 		}
 		// Kept in a local because a top accessory may replace the hair below.
-		string text = appearanceData.hairMain;
+		string hairMain = appearanceData.hairMain;
 		view.AccessoriesList.Clear();
 		if (!string.IsNullOrEmpty(appearanceData.accessoryHeadTop))
 		{
 			string accessoryHeadTop = appearanceData.accessoryHeadTop;
-			if (!pilots.accessoriesHeadTop.TryGetValue(accessoryHeadTop, out var value3))
+			if (!pilots.accessoriesHeadTop.TryGetValue(accessoryHeadTop, out var accessoryTopLink))
 			{
 				Debug.LogWarning("Failed to find pilot accessory (top) " + accessoryHeadTop + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value3.asset == null)
+			else if (accessoryTopLink.asset == null)
 			{
 				Debug.LogWarning("Pilot accessory (top) " + accessoryHeadTop + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
 			else
 			{
 				// Default HSV offsets and glass opacity when no variant matches.
-				Vector3 hSVOffsetsPrimary = new Vector3(0f, 0.5f, 0.5f);
-				Vector3 hSVOffsetsSecondary = new Vector3(0f, 0.5f, 0.5f);
+				Vector3 hsvOffsetsPrimary = new Vector3(0f, 0.5f, 0.5f);
+				Vector3 hsvOffsetsSecondary = new Vector3(0f, 0.5f, 0.5f);
 				float glassOpacityOverride = 0f;
-				if (value3.variants != null && !string.IsNullOrEmpty(appearanceData.accessoryHeadTopVariant) && value3.variants.TryGetValue(appearanceData.accessoryHeadTopVariant, out var value4) && value4 != null)
+				if (accessoryTopLink.variants != null && !string.IsNullOrEmpty(appearanceData.accessoryHeadTopVariant) && accessoryTopLink.variants.TryGetValue(appearanceData.accessoryHeadTopVariant, out var accessoryTopVariant) && accessoryTopVariant != null)
 				{
-					hSVOffsetsPrimary = value4.hsvPrimary;
-					hSVOffsetsSecondary = value4.hsvSecondary;
-					glassOpacityOverride = value4.glassOpacityOverride;
+					hsvOffsetsPrimary = accessoryTopVariant.hsvPrimary;
+					hsvOffsetsSecondary = accessoryTopVariant.hsvSecondary;
+					glassOpacityOverride = accessoryTopVariant.glassOpacityOverride;
 				}
 				view.AccessoriesList.Add(new CharacterVisualsData.CharacterAccessory
 				{
-					AccessoryMesh = value3.asset,
-					HSVOffsetsPrimary = hSVOffsetsPrimary,
-					HSVOffsetsSecondary = hSVOffsetsSecondary,
+					AccessoryMesh = accessoryTopLink.asset,
+					HSVOffsetsPrimary = hsvOffsetsPrimary,
+					HSVOffsetsSecondary = hsvOffsetsSecondary,
 					GlassOpacityOverride = glassOpacityOverride,
-					HolderKey = value3.holderOverride
+					HolderKey = accessoryTopLink.holderOverride
 				});
-				if (!string.IsNullOrEmpty(value3.hairOverride))
+				if (!string.IsNullOrEmpty(accessoryTopLink.hairOverride))
 				{
-					text = value3.hairOverride;
+					hairMain = accessoryTopLink.hairOverride;
 				}
 			}
 		}
 		if (!string.IsNullOrEmpty(appearanceData.accessoryHeadFront))
 		{
 			string accessoryHeadFront = appearanceData.accessoryHeadFront;
-			if (!pilots.accessoriesHeadFront.TryGetValue(accessoryHeadFront, out var value5))
+			if (!pilots.accessoriesHeadFront.TryGetValue(accessoryHeadFront, out var accessoryFrontLink))
 			{
 				Debug.LogWarning("Failed to find pilot accessory (front) " + accessoryHeadFront + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value5.asset == null)
+			else if (accessoryFrontLink.asset == null)
 			{
 				Debug.LogWarning("Pilot accessory (front) " + accessoryHeadFront + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
-			else if (!FrontAccessoryIsIncompatible(value5, appearanceData))
+			else if (!FrontAccessoryIsIncompatible(accessoryFrontLink, appearanceData))
 			{
-				Vector3 hSVOffsetsPrimary2 = new Vector3(0f, 0.5f, 0.5f);
-				Vector3 hSVOffsetsSecondary2 = new Vector3(0f, 0.5f, 0.5f);
-				float glassOpacityOverride2 = 0f;
-				if (value5.variants != null && !string.IsNullOrEmpty(appearanceData.accessoryHeadFrontVariant) && value5.variants.TryGetValue(appearanceData.accessoryHeadFrontVariant, out var value6) && value6 != null)
+				Vector3 hsvOffsetsPrimary = new Vector3(0f, 0.5f, 0.5f);
+				Vector3 hsvOffsetsSecondary = new Vector3(0f, 0.5f, 0.5f);
+				float glassOpacityOverride = 0f;
+				if (accessoryFrontLink.variants != null && !string.IsNullOrEmpty(appearanceData.accessoryHeadFrontVariant) && accessoryFrontLink.variants.TryGetValue(appearanceData.accessoryHeadFrontVariant, out var accessoryFrontVariant) && accessoryFrontVariant != null)
 				{
-					hSVOffsetsPrimary2 = value6.hsvPrimary;
-					hSVOffsetsSecondary2 = value6.hsvSecondary;
-					glassOpacityOverride2 = value6.glassOpacityOverride;
+					hsvOffsetsPrimary = accessoryFrontVariant.hsvPrimary;
+					hsvOffsetsSecondary = accessoryFrontVariant.hsvSecondary;
+					glassOpacityOverride = accessoryFrontVariant.glassOpacityOverride;
 				}
 				view.AccessoriesList.Add(new CharacterVisualsData.CharacterAccessory
 				{
-					AccessoryMesh = value5.asset,
-					HSVOffsetsPrimary = hSVOffsetsPrimary2,
-					HSVOffsetsSecondary = hSVOffsetsSecondary2,
-					GlassOpacityOverride = glassOpacityOverride2,
-					HolderKey = value5.holderOverride
+					AccessoryMesh = accessoryFrontLink.asset,
+					HSVOffsetsPrimary = hsvOffsetsPrimary,
+					HSVOffsetsSecondary = hsvOffsetsSecondary,
+					GlassOpacityOverride = glassOpacityOverride,
+					HolderKey = accessoryFrontLink.holderOverride
 				});
 			}
 		}
 		view.CharacterHairDataParameters = null;
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(hairMain))
 		{
-			string hair = text;
-			if (!pilots.hairMain.TryGetValue(hair, out var value7))
+			string hair = hairMain;
+			if (!pilots.hairMain.TryGetValue(hair, out var hairLink))
 			{
 				Debug.LogWarning("Failed to find pilot hair " + hair + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value7.asset == null)
+			else if (hairLink.asset == null)
 			{
 				Debug.LogWarning("Pilot hair " + hair + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
 			else
 			{
-				view.CharacterHairDataParameters = value7.asset;
+				view.CharacterHairDataParameters = hairLink.asset;
 			}
 		}
 		view.CharacterFacialHairDataParameters = null;
 		if (!string.IsNullOrEmpty(appearanceData.hairFacial))
 		{
 			string hairFacial = appearanceData.hairFacial;
-			if (!pilots.hairFacial.TryGetValue(hairFacial, out var value8))
+			if (!pilots.hairFacial.TryGetValue(hairFacial, out var hairFacialLink))
 			{
 				Debug.LogWarning("Failed to find pilot facial hair " + hairFacial + " for pilot " + IDUtility.ToLog(pilot));
 			}
-			else if (value8.asset == null)
+			else if (hairFacialLink.asset == null)
 			{
 				Debug.LogWarning("Pilot facial hair " + hairFacial + " for pilot " + IDUtility.ToLog(pilot) + " was found in DB but has no asset reference");
 			}
 			else
 			{
-				view.CharacterFacialHairDataParameters = value8.asset;
+				view.CharacterFacialHairDataParameters = hairFacialLink.asset;
 			}
 		}
 		float eyebrowsStyle = 0f;
@@ -328,10 +327,10 @@ public class PilotViewBase : MonoBehaviour
 		view.EyebrowsThickness = eyebrowsThickness;
 		if (!string.IsNullOrEmpty(appearanceData.hairEyebrows))
 		{
-			string key = appearanceData.hairEyebrows;
+			string hairEyebrows = appearanceData.hairEyebrows;
 			// Indexer lookup: an unknown eyebrow key throws rather than logging like the other
 			// slots.
-			DataContainerPilotEyebrows dataContainerPilotEyebrows = pilots.hairEyebrows[key];
+			DataContainerPilotEyebrows dataContainerPilotEyebrows = pilots.hairEyebrows[hairEyebrows];
 			view.EyebrowsStyle = dataContainerPilotEyebrows.eyebrowsStyle;
 			view.EyebrowsThickness = dataContainerPilotEyebrows.eyebrowsThickness;
 		}
@@ -339,82 +338,82 @@ public class PilotViewBase : MonoBehaviour
 		// Layers are merged in order archetype, build, nose, jaw, then per-pilot values; a later
 		// layer overwrites the same key.
 		blendshapes.Clear();
-		if (!string.IsNullOrEmpty(appearanceData.blendPresetArchetype) && pilots.blendPresetsArchetypes.TryGetValue(appearanceData.blendPresetArchetype, out var value9))
+		if (!string.IsNullOrEmpty(appearanceData.blendPresetArchetype) && pilots.blendPresetsArchetypes.TryGetValue(appearanceData.blendPresetArchetype, out var archetypePreset))
 		{
 			// Only this exact key reads the F archetype list; every other model uses the M list.
 			if (model == "model_f")
 			{
-				List<DataBlockPilotBlendShapeF> blendShapesF = value9.blendShapesF;
+				List<DataBlockPilotBlendShapeF> blendShapesF = archetypePreset.blendShapesF;
 				if (blendShapesF != null)
 				{
-					foreach (DataBlockPilotBlendShapeF item in blendShapesF)
+					foreach (DataBlockPilotBlendShapeF blendShape in blendShapesF)
 					{
-						if (!string.IsNullOrEmpty(item.key))
+						if (!string.IsNullOrEmpty(blendShape.key))
 						{
-							blendshapes[item.key] = item.value;
+							blendshapes[blendShape.key] = blendShape.value;
 						}
 					}
 				}
 			}
 			else
 			{
-				List<DataBlockPilotBlendShapeM> blendShapesM = value9.blendShapesM;
+				List<DataBlockPilotBlendShapeM> blendShapesM = archetypePreset.blendShapesM;
 				if (blendShapesM != null)
 				{
-					foreach (DataBlockPilotBlendShapeM item2 in blendShapesM)
+					foreach (DataBlockPilotBlendShapeM blendShape in blendShapesM)
 					{
-						if (!string.IsNullOrEmpty(item2.key))
+						if (!string.IsNullOrEmpty(blendShape.key))
 						{
-							blendshapes[item2.key] = item2.value;
+							blendshapes[blendShape.key] = blendShape.value;
 						}
 					}
 				}
 			}
 		}
-		if (!string.IsNullOrEmpty(appearanceData.blendPresetBuild) && pilots.blendPresetsBuilds.TryGetValue(appearanceData.blendPresetBuild, out var value10))
+		if (!string.IsNullOrEmpty(appearanceData.blendPresetBuild) && pilots.blendPresetsBuilds.TryGetValue(appearanceData.blendPresetBuild, out var buildPreset))
 		{
-			List<DataBlockPilotBlendShape> blendShapes = value10.blendShapes;
+			List<DataBlockPilotBlendShape> blendShapes = buildPreset.blendShapes;
 			if (blendShapes != null)
 			{
-				foreach (DataBlockPilotBlendShape item3 in blendShapes)
+				foreach (DataBlockPilotBlendShape blendShape in blendShapes)
 				{
-					if (!string.IsNullOrEmpty(item3.key))
+					if (!string.IsNullOrEmpty(blendShape.key))
 					{
-						blendshapes[item3.key] = item3.value;
+						blendshapes[blendShape.key] = blendShape.value;
 					}
 				}
 			}
 		}
-		if (!string.IsNullOrEmpty(appearanceData.blendPresetFaceVariationNose) && pilots.blendPresetsFaceVariationNose.TryGetValue(appearanceData.blendPresetFaceVariationNose, out var value11))
+		if (!string.IsNullOrEmpty(appearanceData.blendPresetFaceVariationNose) && pilots.blendPresetsFaceVariationNose.TryGetValue(appearanceData.blendPresetFaceVariationNose, out var nosePreset))
 		{
-			List<DataBlockPilotBlendShape> blendShapes2 = value11.blendShapes;
-			if (blendShapes2 != null)
+			List<DataBlockPilotBlendShape> blendShapes = nosePreset.blendShapes;
+			if (blendShapes != null)
 			{
 				// Clamped to 0..1, so variations can only shrink; e.g. multiplier 0.5 on value 70
 				// gives 35.
-				float num3 = Mathf.Clamp01(pilots.blendPresetMultiplierNose);
-				foreach (DataBlockPilotBlendShape item4 in blendShapes2)
+				float noseMultiplier = Mathf.Clamp01(pilots.blendPresetMultiplierNose);
+				foreach (DataBlockPilotBlendShape blendShape in blendShapes)
 				{
-					if (!string.IsNullOrEmpty(item4.key))
+					if (!string.IsNullOrEmpty(blendShape.key))
 					{
-						int num4 = Mathf.RoundToInt(num3 * item4.value);
-						blendshapes[item4.key] = num4;
+						int scaledValue = Mathf.RoundToInt(noseMultiplier * blendShape.value);
+						blendshapes[blendShape.key] = scaledValue;
 					}
 				}
 			}
 		}
-		if (!string.IsNullOrEmpty(appearanceData.blendPresetFaceVariationJaw) && pilots.blendPresetsFaceVariationJaw.TryGetValue(appearanceData.blendPresetFaceVariationJaw, out var value12))
+		if (!string.IsNullOrEmpty(appearanceData.blendPresetFaceVariationJaw) && pilots.blendPresetsFaceVariationJaw.TryGetValue(appearanceData.blendPresetFaceVariationJaw, out var jawPreset))
 		{
-			List<DataBlockPilotBlendShape> blendShapes3 = value12.blendShapes;
-			if (blendShapes3 != null)
+			List<DataBlockPilotBlendShape> blendShapes = jawPreset.blendShapes;
+			if (blendShapes != null)
 			{
-				float num6 = Mathf.Clamp01(pilots.blendPresetMultiplierJaw);
-				foreach (DataBlockPilotBlendShape item5 in blendShapes3)
+				float jawMultiplier = Mathf.Clamp01(pilots.blendPresetMultiplierJaw);
+				foreach (DataBlockPilotBlendShape blendShape in blendShapes)
 				{
-					if (!string.IsNullOrEmpty(item5.key))
+					if (!string.IsNullOrEmpty(blendShape.key))
 					{
-						int num7 = Mathf.RoundToInt(num6 * item5.value);
-						blendshapes[item5.key] = num7;
+						int scaledValue = Mathf.RoundToInt(jawMultiplier * blendShape.value);
+						blendshapes[blendShape.key] = scaledValue;
 					}
 				}
 			}
@@ -442,39 +441,38 @@ public class PilotViewBase : MonoBehaviour
 		// colour.
 		Color skinTint = new Color(0.7f, 0.65f, 0.6f);
 		view.SkinTint = skinTint;
-		if (!string.IsNullOrEmpty(appearanceData.skinTintPreset) && DataShortcuts.pilots.skinTints.TryGetValue(appearanceData.skinTintPreset, out var value13))
+		if (!string.IsNullOrEmpty(appearanceData.skinTintPreset) && DataShortcuts.pilots.skinTints.TryGetValue(appearanceData.skinTintPreset, out var skinTintPreset))
 		{
-			view.SkinTint = value13.color;
-			view.SkinRedness = UtilityColor.WithAlpha(view.SkinRedness, value13.alphaRd);
-			view.SkinDarkening = UtilityColor.WithAlpha(view.SkinDarkening, value13.alphaDk);
+			view.SkinTint = skinTintPreset.color;
+			view.SkinRedness = UtilityColor.WithAlpha(view.SkinRedness, skinTintPreset.alphaRd);
+			view.SkinDarkening = UtilityColor.WithAlpha(view.SkinDarkening, skinTintPreset.alphaDk);
 		}
 		Color hairColor = new Color(0.5f, 0.45f, 0.4f);
 		view.HairColor = hairColor;
 		view.FacialHairColor = hairColor;
 		view.EyebrowsColor = hairColor;
 		Color eyeIrisColor = new Color(0.4f, 0.3f, 0.26f);
-		float w = 0f;
 		// Iris alpha defaults to 0 when no eye preset applies.
-		eyeIrisColor.a = w;
+		eyeIrisColor.a = 0f;
 		view.EyeIrisColor = eyeIrisColor;
 		view.EyeIrisColorSecondary = eyeIrisColor;
-		if (!string.IsNullOrEmpty(appearanceData.hairMainTintPreset) && DataShortcuts.pilots.hairTints.TryGetValue(appearanceData.hairMainTintPreset, out var value14))
+		if (!string.IsNullOrEmpty(appearanceData.hairMainTintPreset) && DataShortcuts.pilots.hairTints.TryGetValue(appearanceData.hairMainTintPreset, out var hairTintPreset))
 		{
-			view.HairColor = value14.color;
-			view.FacialHairColor = value14.color;
-			view.EyebrowsColor = value14.color;
+			view.HairColor = hairTintPreset.color;
+			view.FacialHairColor = hairTintPreset.color;
+			view.EyebrowsColor = hairTintPreset.color;
 		}
 		// A facial preset equal to the main one is skipped since the main one already set these
 		// colours.
-		if (!string.IsNullOrEmpty(appearanceData.hairFacialTintPreset) && !string.Equals(appearanceData.hairFacialTintPreset, appearanceData.hairMainTintPreset) && DataShortcuts.pilots.hairTints.TryGetValue(appearanceData.hairFacialTintPreset, out var value15))
+		if (!string.IsNullOrEmpty(appearanceData.hairFacialTintPreset) && !string.Equals(appearanceData.hairFacialTintPreset, appearanceData.hairMainTintPreset) && DataShortcuts.pilots.hairTints.TryGetValue(appearanceData.hairFacialTintPreset, out var facialHairTintPreset))
 		{
-			view.FacialHairColor = value15.color;
-			view.EyebrowsColor = value15.color;
+			view.FacialHairColor = facialHairTintPreset.color;
+			view.EyebrowsColor = facialHairTintPreset.color;
 		}
-		if (!string.IsNullOrEmpty(appearanceData.eyesTintPreset) && DataShortcuts.pilots.eyeTints.TryGetValue(appearanceData.eyesTintPreset, out var value16))
+		if (!string.IsNullOrEmpty(appearanceData.eyesTintPreset) && DataShortcuts.pilots.eyeTints.TryGetValue(appearanceData.eyesTintPreset, out var eyeTintPreset))
 		{
-			view.EyeIrisColor = value16.colorMain;
-			view.EyeIrisColorSecondary = value16.colorSecondary;
+			view.EyeIrisColor = eyeTintPreset.colorMain;
+			view.EyeIrisColorSecondary = eyeTintPreset.colorSecondary;
 		}
 		view.UpdateVisuals();
 	}
