@@ -76,8 +76,7 @@ public class PilotView : PilotViewBase
 		if (instances == null)
 		{
 			instances = new Dictionary<string, PilotView>();
-			PilotView[] array = FindObjectsOfType<PilotView>(includeInactive: true);
-			foreach (PilotView pilotView in array)
+			foreach (PilotView pilotView in FindObjectsOfType<PilotView>(includeInactive: true))
 			{
 				if (!string.IsNullOrEmpty(pilotView.selectionID))
 				{
@@ -127,18 +126,18 @@ public class PilotView : PilotViewBase
 			SyncPosition(unitCombat);
 			if (unitCombat.hasMechAnimationView)
 			{
-				CombatMechAnimationView view = unitCombat.mechAnimationView.view;
-				if (view != null)
+				CombatMechAnimationView mechView = unitCombat.mechAnimationView.view;
+				if (mechView != null)
 				{
-					SyncPilotFeed(view);
+					SyncPilotFeed(mechView);
 				}
 			}
 			if (unitCombat.hasTankAnimationView)
 			{
-				CombatTankAnimationView view2 = unitCombat.tankAnimationView.view;
-				if (view2 != null)
+				CombatTankAnimationView tankView = unitCombat.tankAnimationView.view;
+				if (tankView != null)
 				{
-					SyncPilotFeed(view2);
+					SyncPilotFeed(tankView);
 				}
 			}
 		}
@@ -150,12 +149,12 @@ public class PilotView : PilotViewBase
 		interiorBase.SetActive(!inMech);
 		// A missing appearance, a deceased or knocked-out pilot, or no pilot at all shows only the
 		// lost markers and hides the model root.
-		bool flag = pilot == null || !pilot.hasPilotAppearance || pilot.isDeceased || pilot.isKnockedOut;
-		foreach (GameObject item in objectsLost)
+		bool isLost = pilot == null || !pilot.hasPilotAppearance || pilot.isDeceased || pilot.isKnockedOut;
+		foreach (GameObject lostObject in objectsLost)
 		{
-			item.SetActive(flag);
+			lostObject.SetActive(isLost);
 		}
-		if (flag)
+		if (isLost)
 		{
 			root.SetActive(value: false);
 			return;
@@ -164,77 +163,76 @@ public class PilotView : PilotViewBase
 		camera.transform.localPosition = cameraPositionStart;
 		camera.transform.localRotation = Quaternion.Euler(cameraRotationStart);
 		root.SetActive(value: true);
-		bool flag2 = CombatUIUtility.IsFactionFriendly(pilot.faction.s);
+		bool isFriendly = CombatUIUtility.IsFactionFriendly(pilot.faction.s);
 		// Hostile units get the target markers only when their tag is displayed. Otherwise they
 		// get the plain hostile markers, so exactly one marker group is active.
-		bool flag3 = !flag2 && ScenarioUtility.IsUnitTagDisplayed(unitCombat);
-		bool flag4 = !flag2 && !flag3;
-		bool enabled = flag3;
-		foreach (GameObject item2 in objectsFriendly)
+		bool showTarget = !isFriendly && ScenarioUtility.IsUnitTagDisplayed(unitCombat);
+		bool showHostile = !isFriendly && !showTarget;
+		foreach (GameObject friendlyObject in objectsFriendly)
 		{
-			item2.SetActive(flag2);
+			friendlyObject.SetActive(isFriendly);
 		}
-		foreach (GameObject item3 in objectsHostile)
+		foreach (GameObject hostileObject in objectsHostile)
 		{
-			item3.SetActive(flag4);
+			hostileObject.SetActive(showHostile);
 		}
-		foreach (GameObject item4 in objectsHostileTarget)
+		foreach (GameObject targetObject in objectsHostileTarget)
 		{
-			item4.SetActive(enabled);
+			targetObject.SetActive(showTarget);
 		}
-		DataBlockPilotAppearance dataBlockPilotAppearance = ((appearanceOverride != null) ? appearanceOverride : pilot.pilotAppearance.data);
-		ApplyPilotAppearance(pilot, dataBlockPilotAppearance, inMech, updateRender, personalityOverride, animationSpeedOverride);
-		reflectionHelper.pilotFriendly = flag2;
+		DataBlockPilotAppearance appearanceData = ((appearanceOverride != null) ? appearanceOverride : pilot.pilotAppearance.data);
+		ApplyPilotAppearance(pilot, appearanceData, inMech, updateRender, personalityOverride, animationSpeedOverride);
+		reflectionHelper.pilotFriendly = isFriendly;
 		reflectionHelper.RefreshForced();
 		if (DataShortcuts.pilots.overlaySupport)
 		{
-			string portrait = dataBlockPilotAppearance.portrait;
-			bool flag5 = !string.IsNullOrEmpty(portrait);
+			string portrait = appearanceData.portrait;
+			bool hasPortrait = !string.IsNullOrEmpty(portrait);
 			bool opaque = false;
 			// A portrait name that has no texture disables the overlay the same way an empty name
 			// does.
-			Texture2D texture2D = (flag5 ? TextureManager.GetTextureAndOpacity("pilotPortraits", portrait, out opaque) : null);
-			if (texture2D == null)
+			Texture2D portraitTexture = (hasPortrait ? TextureManager.GetTextureAndOpacity("pilotPortraits", portrait, out opaque) : null);
+			if (portraitTexture == null)
 			{
-				flag5 = false;
+				hasPortrait = false;
 			}
-			string portraitVariant = dataBlockPilotAppearance.portraitVariant;
-			DataBlockOverlayVariant value = null;
+			string portraitVariant = appearanceData.portraitVariant;
+			DataBlockOverlayVariant overlayVariant = null;
 			if (DataShortcuts.pilots.overlayVariants != null && !string.IsNullOrEmpty(portraitVariant) && DataShortcuts.pilots.overlayVariants.TryGetValue(portraitVariant, out var variant))
 			{
-				value = variant;
+				overlayVariant = variant;
 			}
-			portraitRenderer.gameObject.SetActive(flag5);
-			if (flag5)
+			portraitRenderer.gameObject.SetActive(hasPortrait);
+			if (hasPortrait)
 			{
 				if (overlayBlock == null)
 				{
 					overlayBlock = new MaterialPropertyBlock();
 				}
-				Color color = UtilityColor.WithAlpha(Color.white, 0f);
-				Vector4 vector = new Vector4(1f, 1f, 1f, 1f);
-				if (value != null)
+				Color filterColor = UtilityColor.WithAlpha(Color.white, 0f);
+				Vector4 filterInputs = new Vector4(1f, 1f, 1f, 1f);
+				if (overlayVariant != null)
 				{
-					color = value.filterColor;
-					vector = value.filterInputs;
+					filterColor = overlayVariant.filterColor;
+					filterInputs = overlayVariant.filterInputs;
 				}
 				// Opaque portraits zero the second and fourth filter inputs and clamp the third to
 				// the range 0 to 0.25. Transparent ones keep their inputs and force the fourth to
 				// 1.
 				if (opaque)
 				{
-					vector = new Vector4(vector.x, 0f, Mathf.Clamp(vector.z, 0f, 0.25f), 0f);
+					filterInputs = new Vector4(filterInputs.x, 0f, Mathf.Clamp(filterInputs.z, 0f, 0.25f), 0f);
 				}
 				else
 				{
-					vector = new Vector4(vector.x, vector.y, vector.z, 1f);
+					filterInputs = new Vector4(filterInputs.x, filterInputs.y, filterInputs.z, 1f);
 				}
 				// The property block is shared between calls, so it is cleared before being
 				// refilled.
 				overlayBlock.Clear();
-				overlayBlock.SetTexture("_MainTex", texture2D);
-				overlayBlock.SetColor("_FilterColor", color);
-				overlayBlock.SetVector("_FilterInputs", vector);
+				overlayBlock.SetTexture("_MainTex", portraitTexture);
+				overlayBlock.SetColor("_FilterColor", filterColor);
+				overlayBlock.SetVector("_FilterInputs", filterInputs);
 				portraitRenderer.SetPropertyBlock(overlayBlock);
 			}
 		}
@@ -248,7 +246,7 @@ public class PilotView : PilotViewBase
 			{
 				frameIndexAdded = Time.frameCount,
 				pilotPersistentID = pilot.id.id,
-				appearance = new DataBlockPilotAppearance(dataBlockPilotAppearance)
+				appearance = new DataBlockPilotAppearance(appearanceData)
 			};
 		}
 	}
@@ -277,12 +275,12 @@ public class PilotView : PilotViewBase
 			{
 				continue;
 			}
-			Animator animator = unitView.animator;
-			Animator animator2 = model.animator;
+			Animator unitAnimator = unitView.animator;
+			Animator pilotAnimator = model.animator;
 			// Only parameters present on both controllers are copied. The parameter sets are
 			// cached per animator in a static map.
-			HashSet<AnimatorControllerParameter> parameters = GetParameters(animator);
-			foreach (AnimatorControllerParameter parameter in GetParameters(animator2))
+			HashSet<AnimatorControllerParameter> parameters = GetParameters(unitAnimator);
+			foreach (AnimatorControllerParameter parameter in GetParameters(pilotAnimator))
 			{
 				if (!parameters.Contains(parameter))
 				{
@@ -291,15 +289,15 @@ public class PilotView : PilotViewBase
 				switch (parameter.type)
 				{
 				case AnimatorControllerParameterType.Float:
-					animator2.SetFloat(parameter.nameHash, animator.GetFloat(parameter.nameHash));
+					pilotAnimator.SetFloat(parameter.nameHash, unitAnimator.GetFloat(parameter.nameHash));
 					break;
 				case AnimatorControllerParameterType.Int:
-					animator2.SetInteger(parameter.nameHash, animator.GetInteger(parameter.nameHash));
+					pilotAnimator.SetInteger(parameter.nameHash, unitAnimator.GetInteger(parameter.nameHash));
 					break;
 				case AnimatorControllerParameterType.Bool:
 				// Triggers are mirrored as bools, reading the unit's current value.
 				case AnimatorControllerParameterType.Trigger:
-					animator2.SetBool(parameter.nameHash, animator.GetBool(parameter.nameHash));
+					pilotAnimator.SetBool(parameter.nameHash, unitAnimator.GetBool(parameter.nameHash));
 					break;
 				}
 			}
@@ -310,21 +308,21 @@ public class PilotView : PilotViewBase
 	{
 		if (!(renderTexture == null) && pilot != null && pilot.isPilotTag && pilot.hasPilotAppearance)
 		{
-			Texture2D texture2D = (pilot.hasPilotAppearanceRender ? pilot.pilotAppearanceRender.tex : null);
+			Texture2D portraitTexture = (pilot.hasPilotAppearanceRender ? pilot.pilotAppearanceRender.tex : null);
 			// The existing texture is reused only when its size matches the render texture.
 			// Otherwise a new RGB24 texture without mipmaps is made.
-			if (texture2D == null || texture2D.width != renderTexture.width || texture2D.height != renderTexture.height)
+			if (portraitTexture == null || portraitTexture.width != renderTexture.width || portraitTexture.height != renderTexture.height)
 			{
-				texture2D = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.RGB24, mipChain: false);
+				portraitTexture = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.RGB24, mipChain: false);
 			}
 			// The previously active render texture is restored after the read so other rendering
 			// is unaffected.
-			RenderTexture active = RenderTexture.active;
+			RenderTexture previousActive = RenderTexture.active;
 			RenderTexture.active = renderTexture;
-			texture2D.ReadPixels(new Rect(0f, 0f, renderTexture.width, renderTexture.height), 0, 0);
-			texture2D.Apply();
-			RenderTexture.active = active;
-			pilot.ReplacePilotAppearanceRender(texture2D);
+			portraitTexture.ReadPixels(new Rect(0f, 0f, renderTexture.width, renderTexture.height), 0, 0);
+			portraitTexture.Apply();
+			RenderTexture.active = previousActive;
+			pilot.ReplacePilotAppearanceRender(portraitTexture);
 		}
 	}
 
@@ -377,15 +375,15 @@ public class PilotView : PilotViewBase
 			{
 				return;
 			}
-			PersistentEntity persistentEntity = IDUtility.GetPersistentEntity(pilotRenderRequestActive.pilotPersistentID);
+			PersistentEntity pilot = IDUtility.GetPersistentEntity(pilotRenderRequestActive.pilotPersistentID);
 			// The active request is cleared before the entity check, so a pilot that no longer
 			// exists drops the request instead of blocking the queue.
 			pilotRenderRequestActive = null;
-			if (persistentEntity == null || !persistentEntity.isPilotTag)
+			if (pilot == null || !pilot.isPilotTag)
 			{
 				return;
 			}
-			RenderPortraitTexture(persistentEntity);
+			RenderPortraitTexture(pilot);
 			pilotRenderFrameIndexLast = frameCount;
 			// The view is hidden after a background capture unless the pilot info screen is
 			// showing it.
@@ -411,10 +409,10 @@ public class PilotView : PilotViewBase
 			PilotRenderRequest pilotRenderRequest = pilotRenderQueue[index];
 			pilotRenderQueue.RemoveAt(index);
 			pilotRenderRequestActive = pilotRenderRequest;
-			PersistentEntity persistentEntity2 = IDUtility.GetPersistentEntity(pilotRenderRequest.pilotPersistentID);
+			PersistentEntity pilot = IDUtility.GetPersistentEntity(pilotRenderRequest.pilotPersistentID);
 			// OnPilotChanged with updateRender set replaces the active request with one stamped at
 			// the current frame, which restarts the one-frame wait before capture.
-			OnPilotChanged(persistentEntity2, pilotRenderRequest.appearance, inMech: false, updateRender: true);
+			OnPilotChanged(pilot, pilotRenderRequest.appearance, inMech: false, updateRender: true);
 			SetActive(active: true);
 		}
 	}
@@ -439,25 +437,25 @@ public class PilotView : PilotViewBase
 			{
 				return;
 			}
-			CombatEntity combatEntity = IDUtility.GetCombatEntity(combat.unitSelected.id);
-			if (combatEntity != null)
+			CombatEntity unitCombat = IDUtility.GetCombatEntity(combat.unitSelected.id);
+			if (unitCombat != null)
 			{
-				if (combatEntity.hasMechAnimationView)
+				if (unitCombat.hasMechAnimationView)
 				{
-					CombatMechAnimationView view = combatEntity.mechAnimationView.view;
-					if (view != null)
+					CombatMechAnimationView mechView = unitCombat.mechAnimationView.view;
+					if (mechView != null)
 					{
-						view.pilotFeedWeight = 1f;
+						mechView.pilotFeedWeight = 1f;
 					}
 				}
-				if (!combatEntity.hasTankAnimationView)
+				if (!unitCombat.hasTankAnimationView)
 				{
 					return;
 				}
-				CombatTankAnimationView view2 = combatEntity.tankAnimationView.view;
-				if (view2 != null)
+				CombatTankAnimationView tankView = unitCombat.tankAnimationView.view;
+				if (tankView != null)
 				{
-					view2.pilotFeedWeight = 1f;
+					tankView.pilotFeedWeight = 1f;
 				}
 			}
 		}
@@ -467,30 +465,30 @@ public class PilotView : PilotViewBase
 			{
 				return;
 			}
-			CombatContext combat2 = Contexts.sharedInstance.combat;
-			if (!combat2.hasUnitTargeted)
+			CombatContext combat = Contexts.sharedInstance.combat;
+			if (!combat.hasUnitTargeted)
 			{
 				return;
 			}
-			CombatEntity combatEntity2 = IDUtility.GetCombatEntity(combat2.unitTargeted.id);
-			if (combatEntity2 != null)
+			CombatEntity unitCombat = IDUtility.GetCombatEntity(combat.unitTargeted.id);
+			if (unitCombat != null)
 			{
-				if (combatEntity2.hasMechAnimationView)
+				if (unitCombat.hasMechAnimationView)
 				{
-					CombatMechAnimationView view3 = combatEntity2.mechAnimationView.view;
-					if (view3 != null)
+					CombatMechAnimationView mechView = unitCombat.mechAnimationView.view;
+					if (mechView != null)
 					{
-						view3.pilotFeedWeight = 1f;
+						mechView.pilotFeedWeight = 1f;
 					}
 				}
-				if (!combatEntity2.hasTankAnimationView)
+				if (!unitCombat.hasTankAnimationView)
 				{
 					return;
 				}
-				CombatTankAnimationView view4 = combatEntity2.tankAnimationView.view;
-				if (view4 != null)
+				CombatTankAnimationView tankView = unitCombat.tankAnimationView.view;
+				if (tankView != null)
 				{
-					view4.pilotFeedWeight = 1f;
+					tankView.pilotFeedWeight = 1f;
 				}
 			}
 		}
