@@ -90,24 +90,24 @@ public class PilotVisualController : MonoBehaviour
 	{
 		// A visible slot shows exactly one of its two models, picked by the female flag. A hidden
 		// slot hides both.
-		bool flag = this.pilot01Vis && this.isPilot01Female;
-		bool flag2 = this.pilot02Vis && this.isPilot02Female;
-		bool flag3 = this.pilot03Vis && this.isPilot03Female;
-		bool flag4 = this.pilot04Vis && this.isPilot04Female;
-		bool flag5 = this.pilot01Vis && !this.isPilot01Female;
-		bool flag6 = this.pilot02Vis && !this.isPilot02Female;
-		bool flag7 = this.pilot03Vis && !this.isPilot03Female;
-		bool flag8 = this.pilot04Vis && !this.isPilot04Female;
+		bool femalePilot01Vis = this.pilot01Vis && this.isPilot01Female;
+		bool femalePilot02Vis = this.pilot02Vis && this.isPilot02Female;
+		bool femalePilot03Vis = this.pilot03Vis && this.isPilot03Female;
+		bool femalePilot04Vis = this.pilot04Vis && this.isPilot04Female;
+		bool malePilot01Vis = this.pilot01Vis && !this.isPilot01Female;
+		bool malePilot02Vis = this.pilot02Vis && !this.isPilot02Female;
+		bool malePilot03Vis = this.pilot03Vis && !this.isPilot03Female;
+		bool malePilot04Vis = this.pilot04Vis && !this.isPilot04Female;
 		// All eight roots and animation systems must be assigned, because UpdatePilot uses them
 		// without null checks.
-		PilotVisualController.UpdatePilot(flag, this.isPilot01Female, this.femalePilot01root, this.pilot01Personality, this.femalePilot01SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag2, this.isPilot02Female, this.femalePilot02root, this.pilot02Personality, this.femalePilot02SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag3, this.isPilot03Female, this.femalePilot03root, this.pilot03Personality, this.femalePilot03SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag4, this.isPilot04Female, this.femalePilot04root, this.pilot04Personality, this.femalePilot04SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag5, this.isPilot01Female, this.malePilot01root, this.pilot01Personality, this.malePilot01SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag6, this.isPilot02Female, this.malePilot02root, this.pilot02Personality, this.malePilot02SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag7, this.isPilot03Female, this.malePilot03root, this.pilot03Personality, this.malePilot03SelectAnimationSystem);
-		PilotVisualController.UpdatePilot(flag8, this.isPilot04Female, this.malePilot04root, this.pilot04Personality, this.malePilot04SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(femalePilot01Vis, this.isPilot01Female, this.femalePilot01root, this.pilot01Personality, this.femalePilot01SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(femalePilot02Vis, this.isPilot02Female, this.femalePilot02root, this.pilot02Personality, this.femalePilot02SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(femalePilot03Vis, this.isPilot03Female, this.femalePilot03root, this.pilot03Personality, this.femalePilot03SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(femalePilot04Vis, this.isPilot04Female, this.femalePilot04root, this.pilot04Personality, this.femalePilot04SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(malePilot01Vis, this.isPilot01Female, this.malePilot01root, this.pilot01Personality, this.malePilot01SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(malePilot02Vis, this.isPilot02Female, this.malePilot02root, this.pilot02Personality, this.malePilot02SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(malePilot03Vis, this.isPilot03Female, this.malePilot03root, this.pilot03Personality, this.malePilot03SelectAnimationSystem);
+		PilotVisualController.UpdatePilot(malePilot04Vis, this.isPilot04Female, this.malePilot04root, this.pilot04Personality, this.malePilot04SelectAnimationSystem);
 	}
 
 	private static void UpdatePilot(bool pilotVis, bool isFemale, GameObject pilotRoot, PilotVisualController.PilotPersonality pilotPersonality, PilotSelectAnimationSystem animSystem)
