@@ -79,21 +79,21 @@ public class HQHelperVehicleVisuals : MonoBehaviour
 			fadeTime += ((!fadingOut) ? Time.deltaTime : (0f - Time.deltaTime));
 			// For example, 0.3 s into a 0.6 s transition gives half the default intensity.
 			// lightTransitionTime must not be zero.
-			float num = fadeTime / lightTransitionTime;
-			if (num < 0f && fadingOut)
+			float fadeProgress = fadeTime / lightTransitionTime;
+			if (fadeProgress < 0f && fadingOut)
 			{
-				num = 0f;
+				fadeProgress = 0f;
 				root.SetActive(value: false);
 				updating = false;
 			}
-			if (num > 1f && !fadingOut)
+			if (fadeProgress > 1f && !fadingOut)
 			{
-				num = 1f;
+				fadeProgress = 1f;
 				updating = false;
 			}
 			for (int i = 0; i < lights.Count; i++)
 			{
-				lights[i].intensity = lightDefaultIntensities[i] * num;
+				lights[i].intensity = lightDefaultIntensities[i] * fadeProgress;
 			}
 		}
 	}
@@ -157,10 +157,10 @@ public class HQHelperVehicleVisuals : MonoBehaviour
 		}
 		// When the value is 1, the lights drop to mechKeyLightWarStateMultiplier times their base
 		// intensity; the default is 0.4.
-		float num = Mathf.Lerp(1f, mechKeyLightWarStateMultiplier, nearVisualIntensity);
+		float intensityMultiplier = Mathf.Lerp(1f, mechKeyLightWarStateMultiplier, nearVisualIntensity);
 		for (int j = 0; j < mechKeyLights.Length; j++)
 		{
-			mechKeyLights[j].intensity = mechKeyLightIntensities[j] * num;
+			mechKeyLights[j].intensity = mechKeyLightIntensities[j] * intensityMultiplier;
 		}
 	}
 
