@@ -39,26 +39,26 @@ namespace PhantomBrigade.Combat.Systems
 			float lastActionTime = ActionUtility.GetLastActionTime(selectedCombatEntity, true);
 			DataContainerAction entry = DataMultiLinker<DataContainerAction>.GetEntry(inputContext.selectedAction.lookupKey, true);
 			float paintedTimePlacementDuration = CombatUIUtility.GetPaintedTimePlacementDuration();
-			float f = combatContext.currentTurn.i;
-			float f2 = combatContext.turnLength.i;
+			float currentTurn = combatContext.currentTurn.i;
+			float turnLength = combatContext.turnLength.i;
 			// Start time of the current turn, e.g. turn 3 with length 5 gives 15.
-			float num = f2 * f;
-			int num2;
+			float turnStartTime = turnLength * currentTurn;
+			int firstOverlappingActionID;
 			// If the slot after the last action overlaps another action, up to four tries move the
 			// start to the end of the overlapping one.
-			if (CombatUIUtility.IsIntervalOverlapped(selectedCombatEntity.id.id, entry, lastActionTime + 0.001f, paintedTimePlacementDuration, out num2, -99, false))
+			if (CombatUIUtility.IsIntervalOverlapped(selectedCombatEntity.id.id, entry, lastActionTime + 0.001f, paintedTimePlacementDuration, out firstOverlappingActionID, IDUtility.invalidID, false))
 			{
 				for (int i = 0; i < 4; i++)
 				{
-					int num3;
-					if (CombatUIUtility.IsIntervalOverlapped(selectedCombatEntity.id.id, entry, lastActionTime + 0.001f, paintedTimePlacementDuration, out num3, -99, false))
+					int overlappingActionID;
+					if (CombatUIUtility.IsIntervalOverlapped(selectedCombatEntity.id.id, entry, lastActionTime + 0.001f, paintedTimePlacementDuration, out overlappingActionID, IDUtility.invalidID, false))
 					{
-						ActionEntity actionEntity = IDUtility.GetActionEntity(num3);
-						if (actionEntity != null)
+						ActionEntity overlappingAction = IDUtility.GetActionEntity(overlappingActionID);
+						if (overlappingAction != null)
 						{
-							float f3 = actionEntity.startTime.f;
-							float f4 = actionEntity.duration.f;
-							lastActionTime = f3 + f4;
+							float overlapStartTime = overlappingAction.startTime.f;
+							float overlapDuration = overlappingAction.duration.f;
+							lastActionTime = overlapStartTime + overlapDuration;
 							// On the fourth try the start falls back to the last action time
 							// queried with false.
 							if (i == 3)
@@ -76,7 +76,7 @@ namespace PhantomBrigade.Combat.Systems
 				}
 			}
 			// Rejects starts at or past the placement window, e.g. 15 + 4 rejects 19 and later.
-			if (lastActionTime >= num + DataShortcuts.sim.maxActionTimePlacement)
+			if (lastActionTime >= turnStartTime + DataShortcuts.sim.maxActionTimePlacement)
 			{
 				return;
 			}
@@ -86,22 +86,22 @@ namespace PhantomBrigade.Combat.Systems
 				Debug.LogWarning("Dash action has too few points or is null");
 				return;
 			}
-			bool flag;
-			ActionEntity actionEntity2 = DataHelperAction.InstantiateSelectedActionEntity(selectedCombatEntity, lastActionTime, out flag, true);
-			if (!flag)
+			bool isCreated;
+			ActionEntity dashAction = DataHelperAction.InstantiateSelectedActionEntity(selectedCombatEntity, lastActionTime, out isCreated, true);
+			if (!isCreated)
 			{
 				Debug.LogWarning("Failed to instantiate valid action");
 				return;
 			}
 			PaintedDataDash paintedDataDash = inputContext.paintedDataDash;
-			actionEntity2.ReplaceMovementDash(paintedDataDash.durationDashOut, paintedDataDash.durationDashAlign);
-			actionEntity2.isMovementPathChanged = true;
+			dashAction.ReplaceMovementDash(paintedDataDash.durationDashOut, paintedDataDash.durationDashAlign);
+			dashAction.isMovementPathChanged = true;
 			// Copies the painted lists so the action holds its own path.
-			actionEntity2.ReplaceMovementPath(new List<Vector3>(paintedPath.points),
+			dashAction.ReplaceMovementPath(new List<Vector3>(paintedPath.points),
                 new List<Area.AreaNavLink>(paintedPath.links));
 			AudioUtility.CreateAudioEvent("ui_target_switched");
 			WorldUICombat.OnPaintedDashEnd();
-			WorldUICombat.OnRangeEnd(-1, -99);
+			WorldUICombat.OnRangeEnd(-1, IDUtility.invalidID);
 			CIViewCombatTimeline.ins.OnPaintedActionRemoval();
 			CIViewCombatMarkerMelee.ins.OnEnd();
 			inputContext.ReplaceCombatUIMode(CombatUIModes.Unit_Selection);
@@ -115,7 +115,7 @@ namespace PhantomBrigade.Combat.Systems
 			Contexts.sharedInstance.input.ReplaceCombatUIMode(CombatUIModes.Unit_Selection);
 			AudioUtility.CreateAudioEvent("ui_unit_deselect");
 			WorldUICombat.OnPaintedDashEnd();
-			WorldUICombat.OnRangeEnd(-1, -99);
+			WorldUICombat.OnRangeEnd(-1, IDUtility.invalidID);
 			CIViewCombatTimeline.ins.OnPaintedActionRemoval();
 			CIViewCombatMarkerMelee.ins.OnEnd();
 		}
