@@ -46,8 +46,8 @@ namespace PhantomBrigade.Combat.Systems
 			CombatEntity linkedCombatEntity = PhysicsService.CheckScreenPointOverlap<ICombatEntityLink>(LayerMasks.unitSelectionMask, selectorSize, differentFaction)?.GetLinkedCombatEntity();
 			if (linkedCombatEntity != null)
 			{
-				bool flag = ScenarioUtility.IsUnitTagged(linkedCombatEntity, "flag_untargetable");
-				if (!flag)
+				bool isUntargetable = ScenarioUtility.IsUnitTagged(linkedCombatEntity, "flag_untargetable");
+				if (!isUntargetable)
 				{
 					unitTarget = linkedCombatEntity;
 				}
@@ -75,8 +75,8 @@ namespace PhantomBrigade.Combat.Systems
 
 					// The first in-range untargetable unit does not stop the loop; the search
 					// continues to the next projected unit.
-					bool flag = ScenarioUtility.IsUnitTagged(unit, "flag_untargetable");
-					if (!flag)
+					bool isUntargetable = ScenarioUtility.IsUnitTagged(unit, "flag_untargetable");
+					if (!isUntargetable)
 					{
 						projectionHit = true;
 						unitTarget = unit;
@@ -95,8 +95,8 @@ namespace PhantomBrigade.Combat.Systems
 					CombatEntity unitPathEnd = combat.GetEntityWithId(pathEnd.unitID);
 					if (unitPathEnd != null)
 					{
-						bool flag = ScenarioUtility.IsUnitTagged(unitPathEnd, "flag_untargetable");
-						if (!flag)
+						bool isUntargetable = ScenarioUtility.IsUnitTagged(unitPathEnd, "flag_untargetable");
+						if (!isUntargetable)
 						{
 							unitTarget = unitPathEnd;
 						}
@@ -106,7 +106,7 @@ namespace PhantomBrigade.Combat.Systems
 					int targetUnitActionID;
 					float t;
 					Vector3 targetPos;
-					if (CIHelperVectorLines.IsPathAvailableAtLocation(input.targetPaintPoint.v, 3f, -99, out targetUnitID, out targetUnitActionID, out t, out targetPos))
+					if (CIHelperVectorLines.IsPathAvailableAtLocation(input.targetPaintPoint.v, 3f, IDUtility.invalidID, out targetUnitID, out targetUnitActionID, out t, out targetPos))
 					{
 						ActionEntity actionEntity = Contexts.sharedInstance.action.GetEntityWithId(targetUnitActionID);
 						// Only movement actions with timing count, so hovering a non-movement path
@@ -116,8 +116,8 @@ namespace PhantomBrigade.Combat.Systems
 							CombatEntity unitPathEntity = combat.GetEntityWithId(targetUnitID);
 							if (unitPathEntity != null)
 							{
-								bool flag = ScenarioUtility.IsUnitTagged(unitPathEntity, "flag_untargetable");
-								if (!flag)
+								bool isUntargetable = ScenarioUtility.IsUnitTagged(unitPathEntity, "flag_untargetable");
+								if (!isUntargetable)
 								{
 									unitTarget = unitPathEntity;
 								}
