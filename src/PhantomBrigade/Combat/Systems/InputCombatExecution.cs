@@ -60,15 +60,15 @@ namespace PhantomBrigade.Combat.Systems
 		{
 			DataContainerSettingsSimulation sim = DataShortcuts.sim;
 			float timeScaleMain = sim.timeScaleMain;
-			float f = combat.simulationTargetTimeScale.f;
-			int num = ((sim.timeScaleSteps > 0) ? sim.timeScaleSteps : 1);
-			float num2 = 1f / (float)num;
+			float timeScaleCurrent = combat.simulationTargetTimeScale.f;
+			int steps = ((sim.timeScaleSteps > 0) ? sim.timeScaleSteps : 1);
+			float stepSize = 1f / (float)steps;
 			// Snaps the scale to the nearest step, moves tsOffset steps, and clamps to [0,
 			// timeScaleMain]; steps of 0 or less count as 1. E.g. main 1, 4 steps, 0.6 becomes
 			// 0.5, then 0.75 for +1.
-			float f2 = Mathf.Clamp01(Mathf.Round(f / timeScaleMain * (float)num) / (float)num + (float)tsOffset * num2) * timeScaleMain;
-			combat.ReplaceSimulationStandardTimeScale(f2);
-            combat.ReplaceSimulationTargetTimeScale(f2);
+			float timeScaleNew = Mathf.Clamp01(Mathf.Round(timeScaleCurrent / timeScaleMain * (float)steps) / (float)steps + (float)tsOffset * stepSize) * timeScaleMain;
+			combat.ReplaceSimulationStandardTimeScale(timeScaleNew);
+            combat.ReplaceSimulationTargetTimeScale(timeScaleNew);
         }
     }
 }
