@@ -20,14 +20,14 @@ namespace PhantomBrigade.Combat.Systems
 		/// </summary>
 		public void Initialize()
 		{
-			bool flag = GameCameraSystem.IsCreated();
-			if (!flag)
+			bool isCreated = GameCameraSystem.IsCreated();
+			if (!isCreated)
 			{
-				GameObject gameObject = Resources.Load<GameObject>("Content/Prefabs/_Camera_System");
-				bool flag2 = gameObject != null;
-				if (flag2)
+				GameObject cameraPrefab = Resources.Load<GameObject>("Content/Prefabs/_Camera_System");
+				bool isPrefabLoaded = cameraPrefab != null;
+				if (isPrefabLoaded)
 				{
-					UnityEngine.Object.Instantiate(gameObject);
+					UnityEngine.Object.Instantiate(cameraPrefab);
 				}
 			}
 		}
@@ -52,8 +52,8 @@ namespace PhantomBrigade.Combat.Systems
 				CombatEntity combatEntity = entities[i];
 				bounds = combatEntity.mapBounds.b;
 			}
-			bool flag = GameCameraSystem.IsCreated();
-			if (flag)
+			bool isCreated = GameCameraSystem.IsCreated();
+			if (isCreated)
 			{
 				GameCameraSystem.SetBounds(bounds);
 			}
