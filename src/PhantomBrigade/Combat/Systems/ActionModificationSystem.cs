@@ -41,18 +41,18 @@ namespace PhantomBrigade.Combat.Systems
 					PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(combatEntity);
 					// Actions whose owning unit, or that unit's persistent link, no longer exists
 					// are skipped rather than modified.
-					bool flag = combatEntity == null || linkedPersistentEntity == null;
-					if (flag)
+					bool isOwnerMissing = combatEntity == null || linkedPersistentEntity == null;
+					if (isOwnerMissing)
 					{
 						continue;
 					}
-					bool flag2 = data.dataCore.eventsOnModification != null;
-					if (flag2)
+					bool hasEventsOnModification = data.dataCore.eventsOnModification != null;
+					if (hasEventsOnModification)
 					{
 						DataHelperAction.InvokeEventsOnModification(combatEntity, actionEntity);
 					}
-					bool flag3 = data.dataCore.functionsOnModification != null;
-					if (flag3)
+					bool hasFunctionsOnModification = data.dataCore.functionsOnModification != null;
+					if (hasFunctionsOnModification)
 					{
 						foreach (ICombatActionExecutionFunction combatActionExecutionFunction in data.dataCore.functionsOnModification)
 						{
