@@ -36,12 +36,12 @@ namespace PhantomBrigade.Combat.Systems
 
         protected override void Execute(List<CombatEntity> entities)
         {
-            var array = concussedEntitiesGroup.GetEntities();
+            var concussedEntities = concussedEntitiesGroup.GetEntities();
             var deltaTime = _combat.simulationDeltaTime.f;
 
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < concussedEntities.Length; i++)
             {
-                var entity = array[i];
+                var entity = concussedEntities[i];
                 // Checked again because earlier iterations can change components on other entities
                 // in this tick.
                 if (entity.isConcussed && entity.hasAnimationTimer)
