@@ -122,71 +122,71 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
 
     public void RedrawUnit(PersistentEntity unit)
     {
-        bool flag = unit != null && unit.isUnitTag;
-        buttonUnitMissing.gameObject.SetActive(!flag);
-        buttonUnitPresent.gameObject.SetActive(flag);
+        bool isPresent = unit != null && unit.isUnitTag;
+        buttonUnitMissing.gameObject.SetActive(!isPresent);
+        buttonUnitPresent.gameObject.SetActive(isPresent);
         // Cached even when absent, so OnWarningFlash sees an empty unit side.
-        unitPresentLast = flag;
-        if (!flag)
+        unitPresentLast = isPresent;
+        if (!isPresent)
         {
             return;
         }
-        int num = Mathf.RoundToInt(DataHelperStats.GetAverageUnitLevel(unit));
-        string text = num.ToString();
-        labelUnitLevel.text = text;
-        string text2 = TextUtility.GetUnitIdentificationText(unit).ToUpperInvariant();
+        int unitLevel = Mathf.RoundToInt(DataHelperStats.GetAverageUnitLevel(unit));
+        string levelText = unitLevel.ToString();
+        labelUnitLevel.text = levelText;
+        string unitName = TextUtility.GetUnitIdentificationText(unit).ToUpperInvariant();
         // Compact layout shows a generic placeholder instead of the full unit name.
-        labelUnitName.text = (expandedLast ? text2 : Txt.Get("ui_base", "briefing_squad_unit"));
-        DataHelperStats.GetUnitEHP(unit, out float ehp, out float ehpLimit, out float num2, out int _);
+        labelUnitName.text = (expandedLast ? unitName : Txt.Get("ui_base", "briefing_squad_unit"));
+        DataHelperStats.GetUnitEHP(unit, out float ehp, out float ehpLimit, out float ehpNormalized, out int _);
         labelUnitEHP.text = Mathf.RoundToInt(ehp).ToString();
         DataHelperStats.GetEquipmentUIData(unit, out var isArmored, out var armorName, out var armorIcon, out var isWeaponry, out var weaponName, out var weaponIcon);
         // Accumulates weapon width minus armor width; e.g. weapon 40 and armor 24 gives 16, halved
         // and negated to -8.
-        int num3 = 0;
+        int iconOffset = 0;
         spriteEquipmentPrimary.enabled = isWeaponry;
         if (isWeaponry)
         {
             spriteEquipmentPrimary.spriteName = weaponIcon;
             spriteEquipmentPrimary.MakePixelPerfect();
-            num3 += spriteEquipmentPrimary.width;
+            iconOffset += spriteEquipmentPrimary.width;
         }
         spriteEquipmentSecondary.enabled = isArmored;
         if (isArmored)
         {
             spriteEquipmentSecondary.spriteName = armorIcon;
             spriteEquipmentSecondary.MakePixelPerfect();
-            num3 -= spriteEquipmentSecondary.width;
+            iconOffset -= spriteEquipmentSecondary.width;
         }
-        num3 = Mathf.RoundToInt((float)(-num3) * 0.5f);
-        Transform transform = spriteEquipmentPrimary.transform;
-        Transform transform2 = spriteEquipmentSecondary.transform;
+        iconOffset = Mathf.RoundToInt((float)(-iconOffset) * 0.5f);
+        Transform transformPrimary = spriteEquipmentPrimary.transform;
+        Transform transformSecondary = spriteEquipmentSecondary.transform;
         // Both icons receive the same position, so they overlap at one offset.
-        Vector3 vector = (transform2.localPosition = new Vector3(num3, 36f, 0f));
-        transform.localPosition = vector;
-        string value = null;
+        Vector3 iconPosition = (transformSecondary.localPosition = new Vector3(iconOffset, 36f, 0f));
+        transformPrimary.localPosition = iconPosition;
+        string equipmentText = null;
         if (isWeaponry)
         {
-            value = ((!isArmored) ? weaponName : (weaponName + " " + Txt.Get("ui_overworld", "roster_unit_tooltip6_join") + " " + armorName));
+            equipmentText = ((!isArmored) ? weaponName : (weaponName + " " + Txt.Get("ui_overworld", "roster_unit_tooltip6_join") + " " + armorName));
         }
         else
         {
-            value = (isArmored ? armorName : string.Empty);
+            equipmentText = (isArmored ? armorName : string.Empty);
         }
-        labelUnitEquipment.text = value;
-        float processedStat = DataHelperStats.GetCachedStatForUnit("mass", unit);
-        DataContainerUnitPerformanceClass weightClass = DataHelperStats.GetWeightClass(processedStat);
+        labelUnitEquipment.text = equipmentText;
+        float mass = DataHelperStats.GetCachedStatForUnit("mass", unit);
+        DataContainerUnitPerformanceClass weightClass = DataHelperStats.GetWeightClass(mass);
         // A null class clears the sprite rather than leaving a stale icon.
         spriteUnitWeight.spriteName = ((weightClass != null) ? weightClass.icon : null);
-        float processedStat2 = DataHelperStats.GetCachedStatForUnit("drv_speed", unit);
-        DataContainerUnitPerformanceClass speedClass = DataHelperStats.GetSpeedClass(processedStat2);
+        float speed = DataHelperStats.GetCachedStatForUnit("drv_speed", unit);
+        DataContainerUnitPerformanceClass speedClass = DataHelperStats.GetSpeedClass(speed);
         spriteUnitSpeed.spriteName = ((speedClass != null) ? speedClass.icon : null);
         UnitIssues unitIssues = unit.hasUnitIssues ? unit.unitIssues : null;
-        bool flag2 = unitIssues != null && unitIssues.keys != null && unitIssues.keys.Count > 0;
-        buttonUnitIssues.gameObject.SetActive(flag2);
+        bool hasIssues = unitIssues != null && unitIssues.keys != null && unitIssues.keys.Count > 0;
+        buttonUnitIssues.gameObject.SetActive(hasIssues);
         // Reset first so a unit that lost its issues no longer triggers the flash; the cached
         // colors are not reset and keep their previous values.
         unitSeverityLast = 0;
-        if (flag2)
+        if (hasIssues)
         {
             sb.Clear();
             EntityCheckSeverity severity = (EntityCheckSeverity)unitIssues.severity;
@@ -218,7 +218,7 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
                 buttonUnitIssues.tooltipHeader = Txt.Get("ui_base", "briefing_squad_issues_notes_header");
                 sb.Append(Txt.Get("ui_base", "briefing_squad_issues_notes_desc") + ":");
             }
-            int num4 = 0;
+            int issueCount = 0;
             foreach (string key in unitIssues.keys)
             {
                 DataContainerUnitCheck entry = DataMultiLinker<DataContainerUnitCheck>.GetEntry(key);
@@ -229,40 +229,40 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
                     sb.Append(" — [aa]");
                     sb.Append(entry.textDesc);
                     sb.Append("[ff]");
-                    num4++;
+                    issueCount++;
                 }
             }
             buttonUnitIssues.tooltipContent = sb.ToString();
         }
         // Always true, so the edit button is always available and the "can't edit" texts are never
         // used.
-        bool flag3 = true;
-        buttonUnitEdit.available = flag3;
-        buttonUnitEdit.tooltipHeader = (flag3 ? Txt.Get("ui_base", "briefing_squad_edit_header") : Txt.Get("ui_base", "briefing_squad_edit_cant_header"));
-        buttonUnitEdit.tooltipContent = (flag3 ? Txt.Get("ui_base", "briefing_squad_edit_desc") : Txt.Get("ui_base", "briefing_squad_edit_cant_desc"));
+        bool isEditable = true;
+        buttonUnitEdit.available = isEditable;
+        buttonUnitEdit.tooltipHeader = (isEditable ? Txt.Get("ui_base", "briefing_squad_edit_header") : Txt.Get("ui_base", "briefing_squad_edit_cant_header"));
+        buttonUnitEdit.tooltipContent = (isEditable ? Txt.Get("ui_base", "briefing_squad_edit_desc") : Txt.Get("ui_base", "briefing_squad_edit_cant_desc"));
     }
 
     public void RedrawPilot(PersistentEntity pilot)
     {
-        bool flag = pilot != null && pilot.isPilotTag;
-        buttonPilotMissing.gameObject.SetActive(!flag);
-        buttonPilotPresent.gameObject.SetActive(flag);
-        pilotPresentLast = flag;
-        if (!flag)
+        bool isPresent = pilot != null && pilot.isPilotTag;
+        buttonPilotMissing.gameObject.SetActive(!isPresent);
+        buttonPilotPresent.gameObject.SetActive(isPresent);
+        pilotPresentLast = isPresent;
+        if (!isPresent)
         {
             return;
         }
-        TextUtility.GetPilotIdentificationText(pilot, out string s, out string displayName);
-        labelPilotCallsign.text = (expandedLast ? displayName : Txt.Get("ui_base", "briefing_squad_pilot"));
-        labelPilotName.text = s;
+        TextUtility.GetPilotIdentificationText(pilot, out string pilotName, out string callsign);
+        labelPilotCallsign.text = (expandedLast ? callsign : Txt.Get("ui_base", "briefing_squad_pilot"));
+        labelPilotName.text = pilotName;
         // A pilot without a render clears the portrait instead of keeping the previous pilot's.
         Texture2D mainTexture = (!pilot.hasPilotAppearanceRender) ? null : pilot.pilotAppearanceRender.tex;
         texturePilotPortrait.mainTexture = ((mainTexture != null) ? mainTexture : null);
         PilotIssues pilotIssues = pilot.hasPilotIssues ? pilot.pilotIssues : null;
-        bool flag2 = pilotIssues != null && pilotIssues.keys != null && pilotIssues.keys.Count > 0;
-        buttonPilotIssues.gameObject.SetActive(flag2);
+        bool hasIssues = pilotIssues != null && pilotIssues.keys != null && pilotIssues.keys.Count > 0;
+        buttonPilotIssues.gameObject.SetActive(hasIssues);
         pilotSeverityLast = 0;
-        if (flag2)
+        if (hasIssues)
         {
             sb.Clear();
             EntityCheckSeverity severity = (EntityCheckSeverity)pilotIssues.severity;
@@ -294,7 +294,7 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
                 buttonPilotIssues.tooltipHeader = Txt.Get("ui_base", "briefing_squad_issues_notes_header");
                 sb.Append(Txt.Get("ui_base", "briefing_squad_issues_notes_desc_pilot") + ":");
             }
-            int num = 0;
+            int issueCount = 0;
             foreach (string key in pilotIssues.keys)
             {
                 DataContainerPilotCheck entry = DataMultiLinker<DataContainerPilotCheck>.GetEntry(key);
@@ -305,7 +305,7 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
                     sb.Append(" — [aa]");
                     sb.Append(entry.textDesc);
                     sb.Append("[ff]");
-                    num++;
+                    issueCount++;
                 }
             }
             buttonPilotIssues.tooltipContent = sb.ToString();
@@ -319,60 +319,60 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
     public void SetExpanded(bool expanded)
     {
         expandedLast = expanded;
-        int width = (expanded ? 200 : 96);
-        int width2 = (expanded ? 128 : 96);
-        int width3 = (expanded ? 188 : 80);
+        int slotWidth = (expanded ? 200 : 96);
+        int portraitSize = (expanded ? 128 : 96);
+        int labelWidth = (expanded ? 188 : 80);
         NGUIFont fontWithWeight = UIFontHelper.GetFontWithWeight(expanded ? FontWeight.Bold : FontWeight.Light);
-        buttonPilotMissing.widget.SetDimensions(width, 144);
-        buttonPilotPresent.widget.SetDimensions(width, 144);
+        buttonPilotMissing.widget.SetDimensions(slotWidth, 144);
+        buttonPilotPresent.widget.SetDimensions(slotWidth, 144);
         buttonPilotIssues.transform.localPosition = new Vector3(expanded ? (-100) : (-48), 112f, 0f);
         buttonPilotRemove.transform.localPosition = new Vector3(expanded ? 100 : 48, 112f, 0f);
-        texturePilotPortrait.SetDimensions(width2, width2);
+        texturePilotPortrait.SetDimensions(portraitSize, portraitSize);
         texturePilotPortrait.transform.localPosition = new Vector3(0f, expanded ? 72f : 48f, 0f);
         labelPilotMissing.gameObject.SetActive(expanded);
         labelPilotName.gameObject.SetActive(expanded);
-        labelPilotCallsign.width = width3;
+        labelPilotCallsign.width = labelWidth;
         labelPilotCallsign.fontSize = (expanded ? 16 : 12);
         labelPilotCallsign.spacingX = (expanded ? 2 : 0);
         labelPilotCallsign.font = fontWithWeight;
-        buttonUnitMissing.widget.SetDimensions(width, 144);
-        buttonUnitPresent.widget.SetDimensions(width, 144);
+        buttonUnitMissing.widget.SetDimensions(slotWidth, 144);
+        buttonUnitPresent.widget.SetDimensions(slotWidth, 144);
         buttonUnitIssues.transform.localPosition = new Vector3(expanded ? (-100) : (-48), 32f, 0f);
         buttonUnitRemove.transform.localPosition = new Vector3(expanded ? 100 : 48, 32f, 0f);
         buttonUnitEdit.transform.localPosition = new Vector3(expanded ? 100 : 48, 104f, 0f);
         labelUnitMissing.gameObject.SetActive(expanded);
-        labelUnitEHP.width = width3;
+        labelUnitEHP.width = labelWidth;
         labelUnitEHP.transform.localPosition = new Vector3(0f, expanded ? 112f : 100f, 0f);
         spriteUnitSpeed.gameObject.SetActive(expanded);
         spriteUnitWeight.gameObject.SetActive(expanded);
         labelUnitLevel.fontSize = (expanded ? 36 : 24);
         labelUnitLevel.spacingX = 0;
         labelUnitLevel.font = UIFontHelper.GetFontWithWeight(expanded ? FontWeight.Regular : FontWeight.Medium);
-        labelUnitName.width = width3;
+        labelUnitName.width = labelWidth;
         labelUnitName.fontSize = (expanded ? 16 : 12);
         labelUnitName.spacingX = (expanded ? 2 : 0);
         labelUnitName.font = fontWithWeight;
         spriteEquipmentPrimary.gameObject.SetActive(expanded);
         spriteEquipmentSecondary.gameObject.SetActive(expanded);
-        widgetBackgroundGeneral.width = width;
+        widgetBackgroundGeneral.width = slotWidth;
     }
 
     public void OnSelectionStatus(bool selected, bool pilotSection, bool unitSection)
     {
-        bool flag = selected && pilotSection;
-        buttonPilotMissing.available = (buttonPilotPresent.available = !flag);
+        bool pilotSelected = selected && pilotSection;
+        buttonPilotMissing.available = (buttonPilotPresent.available = !pilotSelected);
         buttonPilotRemove.gameObject.SetActive(selected && pilotSection);
-        bool flag2 = selected && unitSection;
-        buttonUnitMissing.available = (buttonUnitPresent.available = !flag2);
+        bool unitSelected = selected && unitSection;
+        buttonUnitMissing.available = (buttonUnitPresent.available = !unitSelected);
         buttonUnitRemove.gameObject.SetActive(selected && unitSection);
         buttonUnitEdit.gameObject.SetActive(selected && unitSection);
         // Uses colors cached by the last redraw; before any redraw with issues they are default
         // (transparent black).
-        spritePilotIssuesBackground.color = ((!flag) ? colorIssuePilotBackgroundLast : colorIssuePilotBackgroundSelectedLast);
+        spritePilotIssuesBackground.color = ((!pilotSelected) ? colorIssuePilotBackgroundLast : colorIssuePilotBackgroundSelectedLast);
         // The selected state draws the icon solid black over the selected background.
-        spritePilotIssuesIcon.color = ((!flag) ? colorIssuePilotIconLast : new Color(0f, 0f, 0f, 1f));
-        spriteUnitIssuesBackground.color = ((!flag2) ? colorIssueUnitBackgroundLast : colorIssueUnitBackgroundSelectedLast);
-        spriteUnitIssuesIcon.color = ((!flag2) ? colorIssueUnitIconLast : new Color(0f, 0f, 0f, 1f));
+        spritePilotIssuesIcon.color = ((!pilotSelected) ? colorIssuePilotIconLast : new Color(0f, 0f, 0f, 1f));
+        spriteUnitIssuesBackground.color = ((!unitSelected) ? colorIssueUnitBackgroundLast : colorIssueUnitBackgroundSelectedLast);
+        spriteUnitIssuesIcon.color = ((!unitSelected) ? colorIssueUnitIconLast : new Color(0f, 0f, 0f, 1f));
     }
 
     public void OnWarningFlash()
@@ -384,13 +384,13 @@ public class CIHelperSquadSlot_V2 : MonoBehaviour
             // or higher.
             if (pilotPresentLast != unitPresentLast || unitSeverityLast >= 2 || pilotSeverityLast >= 2)
             {
-                GameObject gameObject = widgetWarningFlash.gameObject;
+                GameObject flashObject = widgetWarningFlash.gameObject;
                 // Cancelling first restarts the flash instead of stacking tweens on the same
                 // object.
-                LeanTween.cancelIfTweening(gameObject);
+                LeanTween.cancelIfTweening(flashObject);
                 // Runs on unscaled time so it still plays while the game is paused; value goes 1
                 // to 0 over 0.5 s.
-                LeanTween.value(gameObject, 1f, 0f, 0.5f).setEase(LeanTweenType.easeInSine).setIgnoreTimeScale(true)
+                LeanTween.value(flashObject, 1f, 0f, 0.5f).setEase(LeanTweenType.easeInSine).setIgnoreTimeScale(true)
                     .setOnUpdate(AnimateWarningFlash);
             }
         }
