@@ -50,33 +50,33 @@ public class HQHelperUnitVisual : MonoBehaviour
 		foreach (KeyValuePair<string, DataContainerUnitBlueprint> datum in DataMultiLinker<DataContainerUnitBlueprint>.data)
 		{
 			string key = datum.Key;
-			DataContainerUnitBlueprint value = datum.Value;
-			if (value.classTag != UnitClassKeys.mech)
+			DataContainerUnitBlueprint blueprint = datum.Value;
+			if (blueprint.classTag != UnitClassKeys.mech)
 			{
-				if (string.IsNullOrEmpty(value.assetPreview))
+				if (string.IsNullOrEmpty(blueprint.assetPreview))
 				{
 					Debug.LogWarning("Blueprint " + key + " has no preview asset path");
 					continue;
 				}
-				GameObject gameObject = Resources.Load<GameObject>(value.assetPreview);
-				if (gameObject == null)
+				GameObject prefab = Resources.Load<GameObject>(blueprint.assetPreview);
+				if (prefab == null)
 				{
-					Debug.LogWarning("Unable to find preview asset at " + value.assetPreview + " for unit blueprint " + key);
+					Debug.LogWarning("Unable to find preview asset at " + blueprint.assetPreview + " for unit blueprint " + key);
 				}
-				else if (gameObject.GetComponentInChildren<UnitVisualManagerSimple>(includeInactive: true) == null)
+				else if (prefab.GetComponentInChildren<UnitVisualManagerSimple>(includeInactive: true) == null)
 				{
-					Debug.LogWarning("Preview asset at " + value.assetPreview + " has no visual manager component (unit blueprint " + key + ")");
+					Debug.LogWarning("Preview asset at " + blueprint.assetPreview + " has no visual manager component (unit blueprint " + key + ")");
 				}
 				else
 				{
-					GameObject obj = Object.Instantiate(gameObject, visualManagerHolder);
-					obj.transform.localPosition = Vector3.zero;
-					obj.transform.localRotation = Quaternion.identity;
-					UnitVisualManagerSimple componentInChildren = obj.GetComponentInChildren<UnitVisualManagerSimple>(includeInactive: true);
+					GameObject instance = Object.Instantiate(prefab, visualManagerHolder);
+					instance.transform.localPosition = Vector3.zero;
+					instance.transform.localRotation = Quaternion.identity;
+					UnitVisualManagerSimple previewManager = instance.GetComponentInChildren<UnitVisualManagerSimple>(includeInactive: true);
 					// The preview in the hangar should never be fully destroyed by the damage
 					// reveal.
-					componentInChildren.fullDestructionAllowed = false;
-					visualManagersSimple.Add(key, componentInChildren);
+					previewManager.fullDestructionAllowed = false;
+					visualManagersSimple.Add(key, previewManager);
 				}
 			}
 		}
@@ -163,17 +163,17 @@ public class HQHelperUnitVisual : MonoBehaviour
 			return;
 		}
 		UnitVisualManagerSimple unitVisualManagerSimple = null;
-		string s = unit.dataKeyUnitBlueprint.s;
+		string blueprintKey = unit.dataKeyUnitBlueprint.s;
 		// Exactly one simple manager stays active, the one keyed by this blueprint; if none match,
 		// every model is hidden and only a warning is logged.
 		visualManager.gameObject.SetActive(value: false);
-		foreach (KeyValuePair<string, UnitVisualManagerSimple> item2 in visualManagersSimple)
+		foreach (KeyValuePair<string, UnitVisualManagerSimple> pair in visualManagersSimple)
 		{
-			bool flag = item2.Key == s;
-			item2.Value.gameObject.SetActive(flag);
-			if (flag)
+			bool isMatch = pair.Key == blueprintKey;
+			pair.Value.gameObject.SetActive(isMatch);
+			if (isMatch)
 			{
-				unitVisualManagerSimple = item2.Value;
+				unitVisualManagerSimple = pair.Value;
 				visualManagerLast = unitVisualManagerSimple;
 				unitVisualManagerSimple.ApplyUnit(unit);
 				unitVisualManagerSimple.SetSelected(false);
@@ -181,7 +181,7 @@ public class HQHelperUnitVisual : MonoBehaviour
 		}
 		if (unitVisualManagerSimple == null)
 		{
-			Debug.LogWarning("Failed to find simple unit visual manager for non-mech blueprint " + s);
+			Debug.LogWarning("Failed to find simple unit visual manager for non-mech blueprint " + blueprintKey);
 		}
 	}
 
@@ -206,24 +206,24 @@ public class HQHelperUnitVisual : MonoBehaviour
 	/// </summary>
 	public void UpdateUnitPose(string socket, EquipmentEntity part, PersistentEntity unit)
 	{
-		EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unit, "equipment_right");
-		EquipmentEntity partInUnit2 = EquipmentUtility.GetPartInUnit(unit, "equipment_left");
+		EquipmentEntity partRight = EquipmentUtility.GetPartInUnit(unit, "equipment_right");
+		EquipmentEntity partLeft = EquipmentUtility.GetPartInUnit(unit, "equipment_left");
 		if (socket == "equipment_right")
 		{
-			partInUnit = part;
+			partRight = part;
 		}
 		else if (socket == "equipment_left")
 		{
-			partInUnit2 = part;
+			partLeft = part;
 		}
-		UpdateUnitPose(partInUnit2, partInUnit);
+		UpdateUnitPose(partLeft, partRight);
 	}
 
 	public void UpdateUnitPose(PersistentEntity unitPersistent)
 	{
 		EquipmentEntity leftPrimary = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_left");
-		EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_right");
-		UpdateUnitPose(leftPrimary, partInUnit);
+		EquipmentEntity rightPrimary = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_right");
+		UpdateUnitPose(leftPrimary, rightPrimary);
 	}
 
 	/// <summary>
@@ -234,17 +234,17 @@ public class HQHelperUnitVisual : MonoBehaviour
 	/// </summary>
 	private void UpdateUnitPose(EquipmentEntity partLeft, EquipmentEntity partRight)
 	{
-		bool flag = partLeft != null;
-		bool flag2 = partRight != null;
-		bool flag3 = flag && partLeft.IsPartTaggedAs("type_defensive");
+		bool hasLeft = partLeft != null;
+		bool hasRight = partRight != null;
+		bool isLeftDefensive = hasLeft && partLeft.IsPartTaggedAs("type_defensive");
 		// True when the right part carries none of the lightweight, heavyweight or melee tags.
-		bool flag4 = partRight != null && !partRight.IsPartTaggedAs("type_lightweight") && !partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
-		bool flag5 = partRight != null && partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
-		bool flag6 = flag && partLeft.IsPartTaggedAs("type_melee");
-		bool flag7 = partRight != null && partRight.IsPartTaggedAs("type_melee");
-		int num = 0;
-		num = (flag5 ? 14 : (flag ? (flag3 ? (flag2 ? (flag7 ? 9 : 6) : 5) : (flag6 ? (flag2 ? (flag4 ? 12 : (flag7 ? 13 : 11)) : 10) : (flag2 ? (flag4 ? 7 : (flag7 ? 8 : 2)) : 3))) : ((!flag2) ? 0 : (flag4 ? 7 : (flag7 ? 8 : 4)))));
-		SetWeaponLoadoutIndex(num);
+		bool isRightUntyped = partRight != null && !partRight.IsPartTaggedAs("type_lightweight") && !partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
+		bool isRightHeavy = partRight != null && partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
+		bool isLeftMelee = hasLeft && partLeft.IsPartTaggedAs("type_melee");
+		bool isRightMelee = partRight != null && partRight.IsPartTaggedAs("type_melee");
+		int loadoutIndex = 0;
+		loadoutIndex = (isRightHeavy ? 14 : (hasLeft ? (isLeftDefensive ? (hasRight ? (isRightMelee ? 9 : 6) : 5) : (isLeftMelee ? (hasRight ? (isRightUntyped ? 12 : (isRightMelee ? 13 : 11)) : 10) : (hasRight ? (isRightUntyped ? 7 : (isRightMelee ? 8 : 2)) : 3))) : ((!hasRight) ? 0 : (isRightUntyped ? 7 : (isRightMelee ? 8 : 4)))));
+		SetWeaponLoadoutIndex(loadoutIndex);
 		if (IsSafeToAnimate())
 		{
 			animator.SetBool(AnimParams.inStorageHash, value: false);
@@ -281,21 +281,21 @@ public class HQHelperUnitVisual : MonoBehaviour
 		LeanTween.cancelIfTweening(base.gameObject);
 		if (visualManagerLast != null)
 		{
-			PersistentEntity persistentEntity = IDUtility.GetPersistentEntity(unitPersistentIDLast);
-			if (persistentEntity != null)
+			PersistentEntity unit = IDUtility.GetPersistentEntity(unitPersistentIDLast);
+			if (unit != null)
 			{
-				HashSet<EquipmentEntity> partsInUnit = EquipmentUtility.GetPartsInUnit(persistentEntity);
-				foreach (EquipmentEntity item in partsInUnit)
+				HashSet<EquipmentEntity> partsInUnit = EquipmentUtility.GetPartsInUnit(unit);
+				foreach (EquipmentEntity part in partsInUnit)
 				{
-					if (item.hasDestructionProgress)
+					if (part.hasDestructionProgress)
 					{
-						item.RemoveDestructionProgress();
+						part.RemoveDestructionProgress();
 					}
-					if (item.hasDestructionTime)
+					if (part.hasDestructionTime)
 					{
-						item.RemoveDestructionTime();
+						part.RemoveDestructionTime();
 					}
-					string socket = item.partParentUnit.socket;
+					string socket = part.partParentUnit.socket;
 					// Shows full integrity and no destruction on every socket, which is the start
 					// state for the reveal.
 					visualManagerLast.OnIntegrityChange(socket, 1f);
@@ -311,24 +311,24 @@ public class HQHelperUnitVisual : MonoBehaviour
 		if (visualManagerLast != null && IDUtility.GetPersistentEntity(unitPersistentIDLast) != null)
 		{
 			// Uses unscaled time, so the one-second reveal still runs while the game is paused.
-			LTDescr lTDescr = LeanTween.value(base.gameObject, 0f, 1f, 1f);
-			lTDescr.setIgnoreTimeScale(true);
-			lTDescr.setEase(LeanTweenType.easeInSine);
-			lTDescr.setOnUpdate(AnimateDamageReveal);
+			LTDescr tween = LeanTween.value(base.gameObject, 0f, 1f, 1f);
+			tween.setIgnoreTimeScale(true);
+			tween.setEase(LeanTweenType.easeInSine);
+			tween.setOnUpdate(AnimateDamageReveal);
 		}
 	}
 
 	private void AnimateDamageReveal(float value)
 	{
-		PersistentEntity persistentEntity = IDUtility.GetPersistentEntity(unitPersistentIDLast);
-		if (persistentEntity == null)
+		PersistentEntity unit = IDUtility.GetPersistentEntity(unitPersistentIDLast);
+		if (unit == null)
 		{
 			return;
 		}
-		foreach (EquipmentEntity item in EquipmentUtility.GetPartsInUnit(persistentEntity))
+		foreach (EquipmentEntity part in EquipmentUtility.GetPartsInUnit(unit))
 		{
-			string socket = item.partParentUnit.socket;
-			if (item.isWrecked)
+			string socket = part.partParentUnit.socket;
+			if (part.isWrecked)
 			{
 				visualManagerLast.OnSocketDestructionChange(socket, value);
 			}
@@ -336,8 +336,8 @@ public class HQHelperUnitVisual : MonoBehaviour
 			{
 				// Fades integrity from intact (1) to the real value; at value 0.5 with integrity
 				// 0.2 this gives 0.6.
-				float value2 = Mathf.Lerp(1f, item.integrityNormalized.f, value);
-				visualManagerLast.OnIntegrityChange(socket, value2);
+				float integrity = Mathf.Lerp(1f, part.integrityNormalized.f, value);
+				visualManagerLast.OnIntegrityChange(socket, integrity);
 			}
 		}
 	}
