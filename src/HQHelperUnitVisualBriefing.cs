@@ -87,12 +87,12 @@ public class HQHelperUnitVisualBriefing : MonoBehaviour
 			return;
 		}
 		// Only a living unit entity is shown; anything else hides the slot and clears its visuals.
-		bool flag = unitPersistent != null && !unitPersistent.isDestroyed && unitPersistent.isUnitTag;
-		if (unitLink.holder.activeSelf != flag)
+		bool isShown = unitPersistent != null && !unitPersistent.isDestroyed && unitPersistent.isUnitTag;
+		if (unitLink.holder.activeSelf != isShown)
 		{
-			unitLink.holder.SetActive(flag);
+			unitLink.holder.SetActive(isShown);
 		}
-		if (flag)
+		if (isShown)
 		{
 			unitLink.nameInternal = unitPersistent.nameInternal.s;
 			if (!animationOnly)
@@ -120,26 +120,26 @@ public class HQHelperUnitVisualBriefing : MonoBehaviour
 
 	private void UpdateUnitAnimator(UnitLink link, PersistentEntity unitPersistent, PersistentEntity pilot)
 	{
-		EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_left");
-		EquipmentEntity partInUnit2 = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_right");
-		bool flag = partInUnit != null;
-		bool flag2 = partInUnit2 != null;
-		bool isDefensive = flag && partInUnit.IsPartTaggedAs("type_defensive");
-		bool isLoadingWeapon = partInUnit2 != null && !partInUnit2.IsPartTaggedAs("type_lightweight") && !partInUnit2.IsPartTaggedAs("type_heavyweight") && !partInUnit2.IsPartTaggedAs("type_melee");
-		bool isHeavyweightWeapon = partInUnit2 != null && partInUnit2.IsPartTaggedAs("type_heavyweight") && !partInUnit2.IsPartTaggedAs("type_melee");
-		bool is_melee_left = flag && partInUnit.IsPartTaggedAs("type_melee");
-		bool is_melee_right = partInUnit2 != null && partInUnit2.IsPartTaggedAs("type_melee");
-		int num = 0;
+		EquipmentEntity partLeft = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_left");
+		EquipmentEntity partRight = EquipmentUtility.GetPartInUnit(unitPersistent, "equipment_right");
+		bool hasLeft = partLeft != null;
+		bool hasRight = partRight != null;
+		bool isDefensive = hasLeft && partLeft.IsPartTaggedAs("type_defensive");
+		bool isLoadingWeapon = partRight != null && !partRight.IsPartTaggedAs("type_lightweight") && !partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
+		bool isHeavyweightWeapon = partRight != null && partRight.IsPartTaggedAs("type_heavyweight") && !partRight.IsPartTaggedAs("type_melee");
+		bool is_melee_left = hasLeft && partLeft.IsPartTaggedAs("type_melee");
+		bool is_melee_right = partRight != null && partRight.IsPartTaggedAs("type_melee");
+		int loadoutIndexRight = 0;
 		// Right hand: 0 empty, 3 heavyweight, 2 untagged, 4 melee, 1 other.
-		if (flag2)
+		if (hasRight)
 		{
-			num = (isHeavyweightWeapon ? 3 : (isLoadingWeapon ? 2 : (is_melee_right ? 4 : 1)));
+			loadoutIndexRight = (isHeavyweightWeapon ? 3 : (isLoadingWeapon ? 2 : (is_melee_right ? 4 : 1)));
 		}
-		int num2 = 0;
+		int loadoutIndexLeft = 0;
 		// Left hand: 0 empty, 4 melee, 5 defensive, 1 other. Melee is checked before defensive.
-		if (flag)
+		if (hasLeft)
 		{
-			num2 = (is_melee_left ? 4 : (isDefensive ? 5 : 1));
+			loadoutIndexLeft = (is_melee_left ? 4 : (isDefensive ? 5 : 1));
 		}
 		bool missing_part = false;
 		HashSet<EquipmentEntity> partsInUnit = EquipmentUtility.GetPartsInUnit(unitPersistent);
@@ -155,33 +155,33 @@ public class HQHelperUnitVisualBriefing : MonoBehaviour
 		}
 		// -1 means no personality, either because there is no pilot or the personality entry was
 		// not found.
-		int num3 = -1;
+		int personalityIndex = -1;
 		if (pilot != null && pilot.hasPilotPersonality)
 		{
 			DataContainerPilotPersonality entry = DataMultiLinker<DataContainerPilotPersonality>.GetEntry(pilot.pilotPersonality.key);
 			if (entry != null)
 			{
-				num3 = entry.idlePersonalityIndex;
+				personalityIndex = entry.idlePersonalityIndex;
 			}
 		}
 		// An inactive animator can't take parameters, so the values are kept and applied later.
 		if (link.animator.gameObject.activeInHierarchy && link.animator.isActiveAndEnabled)
 		{
 			link.animatorUpdateNeeded = false;
-			link.animator.SetInteger(AnimParams.lEquipmentType, num2);
-			link.animator.SetInteger(AnimParams.rEquipmentType, num);
+			link.animator.SetInteger(AnimParams.lEquipmentType, loadoutIndexLeft);
+			link.animator.SetInteger(AnimParams.rEquipmentType, loadoutIndexRight);
 			link.animator.SetBool(AnimParams.equipmentChange, value: true);
 			link.animator.SetBool(AnimParams.missingPart, missing_part);
 			link.animator.SetFloat(AnimParams.cycleOffset, idleCycleOffset[link.mIndex]);
-			link.animator.SetFloat(AnimParams.idlePersonalityIndex, num3);
+			link.animator.SetFloat(AnimParams.idlePersonalityIndex, personalityIndex);
 		}
 		else
 		{
 			link.animatorUpdateNeeded = true;
-			link.animatorLoadoutIndexLeft = num2;
-			link.animatorLoadoutIndexRight = num;
+			link.animatorLoadoutIndexLeft = loadoutIndexLeft;
+			link.animatorLoadoutIndexRight = loadoutIndexRight;
 			link.animatorMissingPart = missing_part;
-			link.idlePersonalityIndex = num3;
+			link.idlePersonalityIndex = personalityIndex;
 		}
 	}
 
