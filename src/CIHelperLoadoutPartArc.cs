@@ -50,38 +50,38 @@ public class CIHelperLoadoutPartArc : MonoBehaviour
 		angleWide = Mathf.Clamp(angleWide, angleMain, 120f);
 		angleOffsetMain = Mathf.Max(0f, angleOffsetMain);
 		angleOffsetWide = Mathf.Max(0f, angleOffsetWide);
-		float num = angleMain + angleOffsetMain;
-		float num2 = num * 0.5f;
+		float angleMainTotal = angleMain + angleOffsetMain;
+		float halfAngleMain = angleMainTotal * 0.5f;
 		// A fill of 1 means 180 degrees. For example, a main angle of 30 plus an offset of 5 gives
 		// 35/180, about 0.19, rotated by -17.5 so the arc is centred.
-		float fillAmount = Mathf.Clamp01(num / 180f);
-		spriteArcMain.fillAmount = fillAmount;
-		spriteArcMain.transform.localRotation = Quaternion.Euler(0f, 0f, 0f - num2);
-		spriteLineMainTop.transform.localRotation = Quaternion.Euler(0f, 0f, -90f + num2);
-		spriteLineMainBottom.transform.localRotation = Quaternion.Euler(0f, 0f, -90f - num2);
-		bool flag = !UtilityMath.RoughlyEqual(angleWide, angleMain);
-		holderWide.SetActive(flag);
-		if (flag)
+		float fillMain = Mathf.Clamp01(angleMainTotal / 180f);
+		spriteArcMain.fillAmount = fillMain;
+		spriteArcMain.transform.localRotation = Quaternion.Euler(0f, 0f, 0f - halfAngleMain);
+		spriteLineMainTop.transform.localRotation = Quaternion.Euler(0f, 0f, -90f + halfAngleMain);
+		spriteLineMainBottom.transform.localRotation = Quaternion.Euler(0f, 0f, -90f - halfAngleMain);
+		bool isWideShown = !UtilityMath.RoughlyEqual(angleWide, angleMain);
+		holderWide.SetActive(isWideShown);
+		if (isWideShown)
 		{
 			// The wide arc includes both offsets so it always sits outside the main arc.
-			float num3 = angleWide + angleOffsetMain + angleOffsetWide;
-			float num4 = num3 * 0.5f;
-			float fillAmount2 = Mathf.Clamp01(num3 / 180f);
-			spriteArcWide.fillAmount = fillAmount2;
-			spriteArcWide.transform.localRotation = Quaternion.Euler(0f, 0f, 0f - num4);
-			spriteLineWideTop.transform.localRotation = Quaternion.Euler(0f, 0f, -90f + num4);
-			spriteLineWideBottom.transform.localRotation = Quaternion.Euler(0f, 0f, -90f - num4);
+			float angleWideTotal = angleWide + angleOffsetMain + angleOffsetWide;
+			float halfAngleWide = angleWideTotal * 0.5f;
+			float fillWide = Mathf.Clamp01(angleWideTotal / 180f);
+			spriteArcWide.fillAmount = fillWide;
+			spriteArcWide.transform.localRotation = Quaternion.Euler(0f, 0f, 0f - halfAngleWide);
+			spriteLineWideTop.transform.localRotation = Quaternion.Euler(0f, 0f, -90f + halfAngleWide);
+			spriteLineWideBottom.transform.localRotation = Quaternion.Euler(0f, 0f, -90f - halfAngleWide);
 		}
 		// When a wide arc is shown, the main widgets use colorMain; otherwise they use colorWide.
-		Color color = (flag ? colorMain : colorWide);
-		foreach (UIWidget item in widgetsColoredMain)
+		Color color = (isWideShown ? colorMain : colorWide);
+		foreach (UIWidget widget in widgetsColoredMain)
 		{
-			item.color = color;
+			widget.color = color;
 		}
 		// The main angle is remapped from the x..y range to the z..w range and then clamped to
 		// 0..1, so the offset widget moves at most one unit from -36.
-		float value = UtilityMath.RemapToRange(angleMain, offsetInputOutput.x, offsetInputOutput.y, offsetInputOutput.z, offsetInputOutput.w);
-		float num5 = Mathf.Clamp01(value);
-		widgetOffset.transform.localPosition = new Vector3(-36f + num5, 0f, 0f);
+		float offsetRemapped = UtilityMath.RemapToRange(angleMain, offsetInputOutput.x, offsetInputOutput.y, offsetInputOutput.z, offsetInputOutput.w);
+		float offset = Mathf.Clamp01(offsetRemapped);
+		widgetOffset.transform.localPosition = new Vector3(-36f + offset, 0f, 0f);
 	}
 }

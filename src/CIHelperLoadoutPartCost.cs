@@ -21,18 +21,18 @@ public class CIHelperLoadoutPartCost : MonoBehaviour
 
 	public void RedrawForPart(EquipmentEntity part)
 	{
-		float cachedStatForPart = DataHelperStats.GetCachedStatForPart("scrap_value", part);
-		float cachedStatForPart2 = DataHelperStats.GetCachedStatForPart("comp2_value", part);
-		float cachedStatForPart3 = DataHelperStats.GetCachedStatForPart("comp3_value", part);
-		Redraw(cachedStatForPart, cachedStatForPart2, cachedStatForPart3);
+		float scrapValueSupplies = DataHelperStats.GetCachedStatForPart("scrap_value", part);
+		float scrapValueUncommon = DataHelperStats.GetCachedStatForPart("comp2_value", part);
+		float scrapValueRare = DataHelperStats.GetCachedStatForPart("comp3_value", part);
+		Redraw(scrapValueSupplies, scrapValueUncommon, scrapValueRare);
 	}
 
 	public void RedrawForSubsystem(EquipmentEntity subsystem)
 	{
-		float valueStat = DataHelperStats.GetFinalStatForSubsystem("scrap_value", subsystem, out var _);
-		float valueStat2 = DataHelperStats.GetFinalStatForSubsystem("comp2_value", subsystem, out var _);
-		float valueStat3 = DataHelperStats.GetFinalStatForSubsystem("comp3_value", subsystem, out var _);
-		Redraw(valueStat, valueStat2, valueStat3);
+		float scrapValueSupplies = DataHelperStats.GetFinalStatForSubsystem("scrap_value", subsystem, out var _);
+		float scrapValueUncommon = DataHelperStats.GetFinalStatForSubsystem("comp2_value", subsystem, out var _);
+		float scrapValueRare = DataHelperStats.GetFinalStatForSubsystem("comp3_value", subsystem, out var _);
+		Redraw(scrapValueSupplies, scrapValueUncommon, scrapValueRare);
 	}
 
 	/// <summary>
@@ -56,11 +56,11 @@ public class CIHelperLoadoutPartCost : MonoBehaviour
 		}
 		// Hides every counter past the last one used, so counters from a previous redraw do not
 		// linger.
-		for (int num = helpers.Count - 1; num >= blockIndex; num--)
+		for (int i = helpers.Count - 1; i >= blockIndex; i--)
 		{
-			if (UtilityMath.IsValidIndex(num, helpers))
+			if (UtilityMath.IsValidIndex(i, helpers))
 			{
-				helpers[num].gameObject.SetActive(value: false);
+				helpers[i].gameObject.SetActive(value: false);
 			}
 		}
 	}
@@ -75,24 +75,24 @@ public class CIHelperLoadoutPartCost : MonoBehaviour
 		if (entry != null)
 		{
 			Color uiColor = entry.uiColor;
-			CIHelperResourceCounter cIHelperResourceCounter = helpers[blockIndex];
-			cIHelperResourceCounter.gameObject.SetActive(value: true);
-			cIHelperResourceCounter.gameObject.name = entry.key;
+			CIHelperResourceCounter counter = helpers[blockIndex];
+			counter.gameObject.SetActive(value: true);
+			counter.gameObject.name = entry.key;
 			// Each counter is moved left by the total width of the earlier ones.
-			cIHelperResourceCounter.transform.localPosition = new Vector3(-blockOffset, 0f, 0f);
-			cIHelperResourceCounter.button.tooltipHeader = entry.textName;
-			cIHelperResourceCounter.button.tooltipContent = entry.textDesc;
-			cIHelperResourceCounter.spriteIcon.spriteName = entry.uiIcon;
-			cIHelperResourceCounter.spriteIcon.color = UtilityColor.WithAlpha(uiColor, cIHelperResourceCounter.spriteIcon.alpha);
-			cIHelperResourceCounter.label.text = amount.ToString();
-			cIHelperResourceCounter.label.color = UtilityColor.WithAlpha(uiColor);
-			cIHelperResourceCounter.button.tooltipColorCustom = true;
-			cIHelperResourceCounter.button.tooltipColor = UtilityColor.WithAlpha(uiColor, 0.3f);
+			counter.transform.localPosition = new Vector3(-blockOffset, 0f, 0f);
+			counter.button.tooltipHeader = entry.textName;
+			counter.button.tooltipContent = entry.textDesc;
+			counter.spriteIcon.spriteName = entry.uiIcon;
+			counter.spriteIcon.color = UtilityColor.WithAlpha(uiColor, counter.spriteIcon.alpha);
+			counter.label.text = amount.ToString();
+			counter.label.color = UtilityColor.WithAlpha(uiColor);
+			counter.button.tooltipColorCustom = true;
+			counter.button.tooltipColor = UtilityColor.WithAlpha(uiColor, 0.3f);
 			// The width is the label text width plus offsetBase. For example, a 30 px label with
 			// the default 54 gives 84.
-			int width = cIHelperResourceCounter.label.width + offsetBase;
-			cIHelperResourceCounter.spriteBackground.width = width;
-			cIHelperResourceCounter.widget.width = width;
+			int width = counter.label.width + offsetBase;
+			counter.spriteBackground.width = width;
+			counter.widget.width = width;
 			blockOffset += width;
 			blockIndex++;
 		}

@@ -27,24 +27,24 @@ public class CIHelperLoadoutPartGuided : MonoBehaviour
 	{
 		// Peak is mapped into 0..1 between peakMin and peakMax. For example, with 5 sprites and a
 		// peak of 16 out of 60, 0.27 × 4 rounds to index 1.
-		float f = Mathf.Clamp01(UtilityMath.RemapTo01(peak, peakMin, peakMax));
+		float peakNormalized = Mathf.Clamp01(UtilityMath.RemapTo01(peak, peakMin, peakMax));
 		int count = spriteNamesTrajectories.Count;
-		int num = count - 1;
-		int num2 = Mathf.RoundToInt(f * (float)(count - 1));
-		spriteTrajectoryMain.spriteName = spriteNamesTrajectories[num2];
+		int lastIndex = count - 1;
+		int index = Mathf.RoundToInt(peakNormalized * (float)(count - 1));
+		spriteTrajectoryMain.spriteName = spriteNamesTrajectories[index];
 		// The higher and lower neighbours are hidden at either end of the list, which keeps the
 		// indexes inside the list.
-		bool num3 = num2 < num;
-		spriteTrajectorySupportHigher.gameObject.SetActive(num3);
-		if (num3)
+		bool hasHigher = index < lastIndex;
+		spriteTrajectorySupportHigher.gameObject.SetActive(hasHigher);
+		if (hasHigher)
 		{
-			spriteTrajectorySupportHigher.spriteName = spriteNamesTrajectories[num2 + 1];
+			spriteTrajectorySupportHigher.spriteName = spriteNamesTrajectories[index + 1];
 		}
-		bool flag = num2 > 0;
-		spriteTrajectorySupportLower.gameObject.SetActive(flag);
-		if (flag)
+		bool hasLower = index > 0;
+		spriteTrajectorySupportLower.gameObject.SetActive(hasLower);
+		if (hasLower)
 		{
-			spriteTrajectorySupportLower.spriteName = spriteNamesTrajectories[num2 - 1];
+			spriteTrajectorySupportLower.spriteName = spriteNamesTrajectories[index - 1];
 		}
 	}
 }

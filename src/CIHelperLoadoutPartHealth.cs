@@ -42,10 +42,10 @@ public class CIHelperLoadoutPartHealth : MonoBehaviour
 		labelLeftValue.text = integrity.ToString();
 		labelRightValue.text = barrier.ToString();
 		// Barrier share of the total. For example, 300 integrity and 100 barrier gives 0.25.
-		float num = Mathf.Clamp01((float)barrier / (float)(integrity + barrier));
-		barIntegrity.valueNormalized = 1f - num;
-		barBarrier.valueNormalized = num;
-		UpdateButtonHints(num);
+		float barrierProportion = Mathf.Clamp01((float)barrier / (float)(integrity + barrier));
+		barIntegrity.valueNormalized = 1f - barrierProportion;
+		barBarrier.valueNormalized = barrierProportion;
+		UpdateButtonHints(barrierProportion);
 	}
 
 	public void RedrawWithComparison(int integrity, int integrityCompared, int barrier, int barrierCompared)
@@ -54,10 +54,10 @@ public class CIHelperLoadoutPartHealth : MonoBehaviour
 		labelRightValue.text = DataHelperStats.GetComparedValueText(barrier, barrierCompared, 0f, colorTagUsed: true, colorInverted: false);
 		// Integrity plus barrier of zero gives a NaN share here, because the barrier guard above
 		// is not repeated.
-		float num = Mathf.Clamp01((float)barrier / (float)(integrity + barrier));
-		barIntegrity.valueNormalized = 1f - num;
-		barBarrier.valueNormalized = num;
-		UpdateButtonHints(num);
+		float barrierProportion = Mathf.Clamp01((float)barrier / (float)(integrity + barrier));
+		barIntegrity.valueNormalized = 1f - barrierProportion;
+		barBarrier.valueNormalized = barrierProportion;
+		UpdateButtonHints(barrierProportion);
 	}
 
 	private void UpdateButtonHints(float barrierProportion)
@@ -70,9 +70,9 @@ public class CIHelperLoadoutPartHealth : MonoBehaviour
 			element.widget.width = hintButtonIntegrity.widget.width + 8;
 		}
 		hintButtonBarrier.widget.width = Mathf.RoundToInt((float)barIntegrity.widget.width * barrierProportion);
-		foreach (CIElement element2 in hintButtonBarrier.elements)
+		foreach (CIElement element in hintButtonBarrier.elements)
 		{
-			element2.widget.width = hintButtonBarrier.widget.width + 8;
+			element.widget.width = hintButtonBarrier.widget.width + 8;
 		}
 		hintButtonBarrier.gameObject.SetActive(barrierProportion > 0f);
 	}
@@ -82,9 +82,9 @@ public class CIHelperLoadoutPartHealth : MonoBehaviour
 	/// </summary>
 	public void RefreshHintText()
 	{
-		DataContainerUnitStat entry = DataMultiLinker<DataContainerUnitStat>.GetEntry("hp");
-		hintButtonIntegrity.tooltipContent = entry.textDesc;
-		DataContainerUnitStat entry2 = DataMultiLinker<DataContainerUnitStat>.GetEntry("barrier");
-		hintButtonBarrier.tooltipContent = entry2.textDesc;
+		DataContainerUnitStat entryIntegrity = DataMultiLinker<DataContainerUnitStat>.GetEntry("hp");
+		hintButtonIntegrity.tooltipContent = entryIntegrity.textDesc;
+		DataContainerUnitStat entryBarrier = DataMultiLinker<DataContainerUnitStat>.GetEntry("barrier");
+		hintButtonBarrier.tooltipContent = entryBarrier.textDesc;
 	}
 }
