@@ -42,23 +42,23 @@ public class CIHelperLoadoutEntry : MonoBehaviour
 		_ = part.id.id;
 		string partModelName = PhantomBrigade.Data.DataHelperEquipment.GetPartModelName(part);
 		string equipmentGroupName = PhantomBrigade.Data.DataHelperEquipment.GetEquipmentGroupName(part);
-		int num = Mathf.RoundToInt(PhantomBrigade.Data.DataHelperStats.GetAveragePartLevel(part));
+		int partLevel = Mathf.RoundToInt(PhantomBrigade.Data.DataHelperStats.GetAveragePartLevel(part));
 		// Entries without a rating count as rating 1, so they get the lowest tint and frame.
-		int num2 = (part.hasRating ? part.rating.i : 1);
+		int rating = (part.hasRating ? part.rating.i : 1);
 		labelLevel.gameObject.SetActive(value: true);
-		labelLevel.text = num.ToString();
+		labelLevel.text = partLevel.ToString();
 		labelPrimary.text = partModelName;
 		labelSecondary.text = equipmentGroupName;
 		// Parts show a level label on the left, so their text starts further right (48) than
 		// subsystem text (16).
 		labelPrimary.leftAnchor.absolute = 48;
 		labelSecondary.leftAnchor.absolute = 48;
-		Color loadoutColor = PhantomBrigade.Data.DataHelperStats.GetLoadoutColor(num2);
+		Color loadoutColor = PhantomBrigade.Data.DataHelperStats.GetLoadoutColor(rating);
 		scrollElement.buttonBody.OverrideHueSaturation(loadoutColor);
 		scrollElement.buttonBody.available = true;
 		// Ratings of 3 and above share the top frame; anything below 2, including 0 or negative
 		// values, gets the first frame.
-		string spriteName = ((num2 >= 3) ? "s_background_button3_st" : ((num2 == 2) ? "s_background_button2_st" : "s_background_button1_st"));
+		string spriteName = ((rating >= 3) ? "s_background_button3_st" : ((rating == 2) ? "s_background_button2_st" : "s_background_button1_st"));
 		spriteFrame.spriteName = spriteName;
 		spriteToggle.gameObject.SetActive(selectorVisible);
 		spriteNew.gameObject.SetActive(part.isInventoryAddition);
@@ -82,20 +82,20 @@ public class CIHelperLoadoutEntry : MonoBehaviour
 			hardpointInfo = EquipmentUtility.GetHardpointInfoForSubsystem(subsystem);
 		}
 		PhantomBrigade.Data.DataContainerSubsystem data = subsystem.dataLinkSubsystem.data;
-		string s = subsystem.dataKeySubsystem.s;
+		string subsystemKey = subsystem.dataKeySubsystem.s;
 		// Falls back to the raw data key when the subsystem has no processed display name.
-		string s2 = ((data.textNameProcessed != null) ? data.textNameProcessed.s : s);
-		int num = (subsystem.hasRating ? subsystem.rating.i : 1);
+		string subsystemName = ((data.textNameProcessed != null) ? data.textNameProcessed.s : subsystemKey);
+		int rating = (subsystem.hasRating ? subsystem.rating.i : 1);
 		labelLevel.gameObject.SetActive(value: false);
-		labelPrimary.text = s2;
+		labelPrimary.text = subsystemName;
 		labelSecondary.text = hardpointInfo.textName;
-		int num2 = 16;
-		labelPrimary.leftAnchor.absolute = num2;
-		labelSecondary.leftAnchor.absolute = num2;
-		Color loadoutColor = PhantomBrigade.Data.DataHelperStats.GetLoadoutColor(num);
+		int labelOffset = 16;
+		labelPrimary.leftAnchor.absolute = labelOffset;
+		labelSecondary.leftAnchor.absolute = labelOffset;
+		Color loadoutColor = PhantomBrigade.Data.DataHelperStats.GetLoadoutColor(rating);
 		scrollElement.buttonBody.OverrideHueSaturation(loadoutColor);
 		scrollElement.buttonBody.available = true;
-		string spriteName = ((num >= 3) ? "s_background_button3_st" : ((num == 2) ? "s_background_button2_st" : "s_background_button1_st"));
+		string spriteName = ((rating >= 3) ? "s_background_button3_st" : ((rating == 2) ? "s_background_button2_st" : "s_background_button1_st"));
 		spriteFrame.spriteName = spriteName;
 		spriteToggle.gameObject.SetActive(selectorVisible);
 		spriteNew.gameObject.SetActive(subsystem.isInventoryAddition);

@@ -49,48 +49,48 @@ public class CIHelperSquadPilot : MonoBehaviour
         {
             return;
         }
-        TextUtility.GetPilotIdentificationText(pilot, out string s, out string displayName);
-        labelPrimary.text = displayName;
-        labelSecondary.text = s;
-        string text = (!pilot.hasPilotBio || string.IsNullOrWhiteSpace(pilot.pilotBio.s)) ? Txt.Get("ui_base", "pilot_no_bio") : pilot.pilotBio.s;
+        TextUtility.GetPilotIdentificationText(pilot, out string pilotName, out string callsign);
+        labelPrimary.text = callsign;
+        labelSecondary.text = pilotName;
+        string bioText = (!pilot.hasPilotBio || string.IsNullOrWhiteSpace(pilot.pilotBio.s)) ? Txt.Get("ui_base", "pilot_no_bio") : pilot.pilotBio.s;
         // This bio and memory text is built but never assigned to a label; the second Clear below
         // discards it.
         sb.Clear();
-        sb.Append(text);
+        sb.Append(bioText);
         sb.Append("\n");
         // Each memory line is appended only when its rounded count is positive, so a pilot with no
         // encounters gets just the bio.
-        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_encounters", out int num);
-        if (num > 0)
+        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_encounters", out int encounterCount);
+        if (encounterCount > 0)
         {
             sb.Append("\n— ");
             sb.Append(OverworldUtility.TryGetMemoryTextCombined(pilot, "pilot_auto_combat_encounters"));
         }
-        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_victory", out int num2);
-        if (num2 > 0)
+        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_victory", out int victoryCount);
+        if (victoryCount > 0)
         {
             sb.Append("\n— ");
             sb.Append(OverworldUtility.TryGetMemoryTextCombined(pilot, "pilot_auto_combat_victory"));
         }
-        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_takedowns", out int num3);
-        if (num3 > 0)
+        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_takedowns", out int takedownCount);
+        if (takedownCount > 0)
         {
             sb.Append("\n— ");
             sb.Append(OverworldUtility.TryGetMemoryTextCombined(pilot, "pilot_auto_combat_takedowns"));
         }
-        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_kills", out int num4);
-        if (num4 > 0)
+        OverworldUtility.TryGetMemoryRounded(pilot, "pilot_auto_combat_kills", out int killCount);
+        if (killCount > 0)
         {
             sb.Append("\n— ");
             sb.Append(OverworldUtility.TryGetMemoryTextCombined(pilot, "pilot_auto_combat_kills"));
         }
         float healthLimit = pilot.pilotStats.healthLimit;
         float concussionThreshold = pilot.pilotConcussionInputs.concussionThreshold;
-        float f = pilot.pilotHealth.f;
+        float health = pilot.pilotHealth.f;
         // Both bars share the health limit as their scale, so the threshold marker lines up with
         // the health fill.
         helperHealth.barPrimary.valueLimit = healthLimit;
-        helperHealth.barPrimary.valueRaw = f;
+        helperHealth.barPrimary.valueRaw = health;
         helperHealth.barThreshold.valueLimit = healthLimit;
         helperHealth.barThreshold.valueRaw = concussionThreshold;
         helperHealth.barPrimary.tooltipHeader = Txt.Get("ui_base", "pilot_tooltip_health_header");
@@ -98,9 +98,9 @@ public class CIHelperSquadPilot : MonoBehaviour
         PilotIssues pilotIssues = pilot.hasPilotIssues ? pilot.pilotIssues : null;
         // A null key list and an empty one are treated alike: no issues, button hidden, tooltip
         // left unchanged.
-        bool flag = pilotIssues != null && pilotIssues.keys != null && pilotIssues.keys.Count > 0;
-        buttonWarning.gameObject.SetActive(flag);
-        if (!flag)
+        bool hasIssues = pilotIssues != null && pilotIssues.keys != null && pilotIssues.keys.Count > 0;
+        buttonWarning.gameObject.SetActive(hasIssues);
+        if (!hasIssues)
         {
             return;
         }
@@ -129,7 +129,7 @@ public class CIHelperSquadPilot : MonoBehaviour
             buttonWarning.tooltipHeader = Txt.Get("ui_base", "pilot_tooltip_issue_note_header");
             sb.Append(Txt.Get("ui_base", "pilot_tooltip_issue_note_desc"));
         }
-        int num5 = 0;
+        int issueCount = 0;
         // Keys whose check entry is missing or whose severity differs from the overall severity
         // are skipped, so the count can be lower than keys.Count, even zero.
         foreach (string key in pilotIssues.keys)
@@ -142,12 +142,12 @@ public class CIHelperSquadPilot : MonoBehaviour
                 sb.Append(" — [aa]");
                 sb.Append(entry.textDesc);
                 sb.Append("[ff]");
-                num5++;
+                issueCount++;
             }
         }
         buttonWarning.tooltipContent = sb.ToString();
         buttonWarning.tooltipUsed = true;
         // Shows the filtered count, not the total number of issue keys.
-        labelWarningCount.text = num5.ToString();
+        labelWarningCount.text = issueCount.ToString();
     }
 }

@@ -47,53 +47,53 @@ public class CIHelperSquadUnit : MonoBehaviour
         {
             return;
         }
-        int num = Mathf.RoundToInt(DataHelperStats.GetAverageUnitLevel(unit));
-        string levelText = num.ToString();
+        int unitLevel = Mathf.RoundToInt(DataHelperStats.GetAverageUnitLevel(unit));
+        string levelText = unitLevel.ToString();
         string unitIdentificationText = TextUtility.GetUnitIdentificationText(unit);
         string primaryText = levelText + " [aa]|[ff] " + unitIdentificationText;
-        DataHelperStats.GetUnitEHP(unit, out float _, out float ehpLimit, out float ehp2, out int _);
+        DataHelperStats.GetUnitEHP(unit, out float _, out float ehpLimit, out float ehpNormalized, out int _);
         if (unit.hasRepairStatus)
         {
             // Repair status, when present, overrides the computed normalized EHP.
-            ehp2 = unit.repairStatus.ehpNormalized;
+            ehpNormalized = unit.repairStatus.ehpNormalized;
         }
-        EquipmentEntity partInUnit = EquipmentUtility.GetPartInUnit(unit, "equipment_left");
-        EquipmentEntity partInUnit2 = EquipmentUtility.GetPartInUnit(unit, "equipment_right");
-        bool flag = partInUnit != null;
+        EquipmentEntity partLeft = EquipmentUtility.GetPartInUnit(unit, "equipment_left");
+        EquipmentEntity partRight = EquipmentUtility.GetPartInUnit(unit, "equipment_right");
+        bool hasLeft = partLeft != null;
         // Wrecked parts count as absent, so their names and icons are not shown.
-        bool flag2 = partInUnit2 != null && !partInUnit2.isWrecked;
-        string value = string.Empty;
+        bool hasRightIntact = partRight != null && !partRight.isWrecked;
+        string armorName = string.Empty;
         string armorIcon = string.Empty;
-        if (flag2)
+        if (hasRightIntact)
         {
-            value = DataHelperEquipment.GetEquipmentGroupName(partInUnit2);
-            armorIcon = DataHelperEquipment.GetEquipmentGroupIcon(partInUnit2);
+            armorName = DataHelperEquipment.GetEquipmentGroupName(partRight);
+            armorIcon = DataHelperEquipment.GetEquipmentGroupIcon(partRight);
         }
-        bool flag3 = flag && !partInUnit.isWrecked;
-        string value2 = string.Empty;
+        bool hasLeftIntact = hasLeft && !partLeft.isWrecked;
+        string weaponName = string.Empty;
         string weaponIcon = string.Empty;
-        if (flag3)
+        if (hasLeftIntact)
         {
-            value2 = DataHelperEquipment.GetEquipmentGroupName(partInUnit);
-            weaponIcon = DataHelperEquipment.GetEquipmentGroupIcon(partInUnit);
+            weaponName = DataHelperEquipment.GetEquipmentGroupName(partLeft);
+            weaponIcon = DataHelperEquipment.GetEquipmentGroupIcon(partLeft);
         }
-        string value3 = string.Empty;
-        if (flag3 || flag2)
+        string equipmentText = string.Empty;
+        if (hasLeftIntact || hasRightIntact)
         {
             // Both present gives "armor join weapon" with the right-hand part first; otherwise
             // whichever one exists.
-            value3 = (flag2 ? (flag3 ? (value + " " + Txt.Get("ui_overworld", "roster_unit_tooltip6_join") + " " + value2) : value) : value2);
+            equipmentText = (hasRightIntact ? (hasLeftIntact ? (armorName + " " + Txt.Get("ui_overworld", "roster_unit_tooltip6_join") + " " + weaponName) : armorName) : weaponName);
         }
         barIntegrity.valueLimit = ehpLimit;
-        // ehp2 is normalized 0..1; e.g. limit 800 at 0.75 fills 600 and the label reads 75%.
-        barIntegrity.valueRaw = ehpLimit * ehp2;
-        labelIntegrity.text = $"{Mathf.RoundToInt(ehp2 * 100f)}%";
+        // ehpNormalized is 0..1; e.g. limit 800 at 0.75 fills 600 and the label reads 75%.
+        barIntegrity.valueRaw = ehpLimit * ehpNormalized;
+        labelIntegrity.text = $"{Mathf.RoundToInt(ehpNormalized * 100f)}%";
         labelLeftPrimary.text = primaryText;
-        labelLeftSecondary.text = value3;
+        labelLeftSecondary.text = equipmentText;
         UnitIssues unitIssues = unit.hasUnitIssues ? unit.unitIssues : null;
-        bool flag4 = unitIssues != null && unitIssues.keys != null && unitIssues.keys.Count > 0;
-        buttonWarning.gameObject.SetActive(flag4);
-        if (!flag4)
+        bool hasIssues = unitIssues != null && unitIssues.keys != null && unitIssues.keys.Count > 0;
+        buttonWarning.gameObject.SetActive(hasIssues);
+        if (!hasIssues)
         {
             spriteFrame.gradientTop = colorFrameNormal;
             return;
@@ -123,7 +123,7 @@ public class CIHelperSquadUnit : MonoBehaviour
             buttonWarning.tooltipHeader = Txt.Get("ui_base", "briefing_squad_issues_notes_header");
             sb.Append(Txt.Get("ui_base", "briefing_squad_issues_notes_desc") + ":");
         }
-        int num2 = 0;
+        int issueCount = 0;
         foreach (string key in unitIssues.keys)
         {
             DataContainerUnitCheck entry = DataMultiLinker<DataContainerUnitCheck>.GetEntry(key);
@@ -134,23 +134,23 @@ public class CIHelperSquadUnit : MonoBehaviour
                 sb.Append(" — [aa]");
                 sb.Append(entry.textDesc);
                 sb.Append("[ff]");
-                num2++;
+                issueCount++;
             }
         }
         buttonWarning.tooltipContent = sb.ToString();
         buttonWarning.tooltipUsed = true;
-        labelWarningCount.text = num2.ToString();
+        labelWarningCount.text = issueCount.ToString();
         // No matching entries or a hidden background leave the frame untinted.
-        if (num2 == 0 || spriteWarningBackground.alpha <= 0f)
+        if (issueCount == 0 || spriteWarningBackground.alpha <= 0f)
         {
             spriteFrame.gradientTop = colorFrameNormal;
             return;
         }
         // Only the hue is taken from the severity background; saturation and brightness stay those
         // of colorFrameTinted.
-        float h = new HSBColor(spriteWarningBackground.color).h;
-        HSBColor col = new HSBColor(colorFrameTinted);
-        col.h = h;
-        spriteFrame.gradientTop = col.ToColor();
+        float hue = new HSBColor(spriteWarningBackground.color).h;
+        HSBColor colorTinted = new HSBColor(colorFrameTinted);
+        colorTinted.h = hue;
+        spriteFrame.gradientTop = colorTinted.ToColor();
     }
 }
