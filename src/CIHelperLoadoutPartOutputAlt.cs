@@ -70,8 +70,8 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		for (int i = 0; i < labels.Count; i++)
 		{
 			// Only the first columnsActive columns, counted from the right, are shown.
-			bool flag = i < columnsActive;
-			labels[i].gameObject.SetActive(flag);
+			bool isActive = i < columnsActive;
+			labels[i].gameObject.SetActive(isActive);
 		}
 		labelColumnHint.text = columnHint;
 		foreach (StringBuilder builder in builders)
@@ -90,19 +90,19 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 
 	public void AddBlock(DataContainerUnitStat statData)
 	{
-		CIHelperLoadoutPartStatOutput instanceFromPool = UIHelper.GetInstanceFromPool(blockPool, blockPrefab, blockHolder, poolSizeLast, ref poolInstanceIndex, ref poolInstancesUsed);
-		instanceFromPool.transform.localPosition = new Vector3(0f, -statOffset, 0f);
+		CIHelperLoadoutPartStatOutput block = UIHelper.GetInstanceFromPool(blockPool, blockPrefab, blockHolder, poolSizeLast, ref poolInstanceIndex, ref poolInstancesUsed);
+		block.transform.localPosition = new Vector3(0f, -statOffset, 0f);
 		// Each row is 24 px tall. The height of the background depends on this step.
 		statOffset += 24;
 		statIndex++;
-		instanceFromPool.button.tooltipContent = statData.textDesc;
-		instanceFromPool.button.tooltipColorCustom = true;
-		instanceFromPool.button.tooltipColor = UtilityColor.WithAlpha(statData.uiColorOutput, 0.3f);
-		instanceFromPool.labelName.text = statData.textName;
-		instanceFromPool.labelName.color = UtilityColor.WithAlpha(statData.uiColorOutput, instanceFromPool.labelName.alpha);
-		instanceFromPool.spriteIcon.spriteName = statData.uiIconOutput;
-		instanceFromPool.spriteIcon.MakePixelPerfect();
-		instanceFromPool.spriteIcon.color = UtilityColor.WithAlpha(statData.uiColorOutput, instanceFromPool.spriteIcon.alpha);
+		block.button.tooltipContent = statData.textDesc;
+		block.button.tooltipColorCustom = true;
+		block.button.tooltipColor = UtilityColor.WithAlpha(statData.uiColorOutput, 0.3f);
+		block.labelName.text = statData.textName;
+		block.labelName.color = UtilityColor.WithAlpha(statData.uiColorOutput, block.labelName.alpha);
+		block.spriteIcon.spriteName = statData.uiIconOutput;
+		block.spriteIcon.MakePixelPerfect();
+		block.spriteIcon.color = UtilityColor.WithAlpha(statData.uiColorOutput, block.spriteIcon.alpha);
 	}
 
 	public void AddBlockStatusBuildup(DataContainerUnitStatus status)
@@ -111,8 +111,8 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		{
 			return;
 		}
-		CIHelperLoadoutPartStatOutput instanceFromPool = UIHelper.GetInstanceFromPool(blockPool, blockPrefab, blockHolder, poolSizeLast, ref poolInstanceIndex, ref poolInstancesUsed);
-		instanceFromPool.transform.localPosition = new Vector3(0f, -statOffset, 0f);
+		CIHelperLoadoutPartStatOutput block = UIHelper.GetInstanceFromPool(blockPool, blockPrefab, blockHolder, poolSizeLast, ref poolInstanceIndex, ref poolInstancesUsed);
+		block.transform.localPosition = new Vector3(0f, -statOffset, 0f);
 		statOffset += 24;
 		statIndex++;
 		// The header text is fetched but not used; only the description text goes into the
@@ -120,14 +120,14 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		Txt.Get("ui_base", "inventory_info_status_buildup_header");
 		string text = Txt.Get("ui_base", "inventory_info_status_buildup_desc");
 		string statusDescriptionEmbedded = UnitStatusUtility.GetStatusDescriptionEmbedded(status, true, true);
-		instanceFromPool.button.tooltipContent = text + "\n\n" + statusDescriptionEmbedded;
-		instanceFromPool.button.tooltipColorCustom = true;
-		instanceFromPool.button.tooltipColor = UtilityColor.WithAlpha(status.colorHighlight, 0.3f);
-		instanceFromPool.labelName.text = status.textName;
-		instanceFromPool.labelName.color = UtilityColor.WithAlpha(status.colorHighlight, instanceFromPool.labelName.alpha);
-		instanceFromPool.spriteIcon.spriteName = "s_text_24_insert_circ";
-		instanceFromPool.spriteIcon.MakePixelPerfect();
-		instanceFromPool.spriteIcon.color = UtilityColor.WithAlpha(status.colorHighlight, instanceFromPool.spriteIcon.alpha);
+		block.button.tooltipContent = text + "\n\n" + statusDescriptionEmbedded;
+		block.button.tooltipColorCustom = true;
+		block.button.tooltipColor = UtilityColor.WithAlpha(status.colorHighlight, 0.3f);
+		block.labelName.text = status.textName;
+		block.labelName.color = UtilityColor.WithAlpha(status.colorHighlight, block.labelName.alpha);
+		block.spriteIcon.spriteName = "s_text_24_insert_circ";
+		block.spriteIcon.MakePixelPerfect();
+		block.spriteIcon.color = UtilityColor.WithAlpha(status.colorHighlight, block.spriteIcon.alpha);
 	}
 
 	public void AddToColumn(int index, DataContainerUnitStat statData, float value, float delta)
@@ -141,42 +141,42 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		{
 			return;
 		}
-		StringBuilder stringBuilder = builders[index];
+		StringBuilder builder = builders[index];
 		if (percentMode)
 		{
 			// Percent mode turns a fraction into whole percent. For example, 0.125 gives 13.
 			value = Mathf.RoundToInt(value * 100f);
 		}
-		string text = null;
+		string colorTag = null;
 		string valueText = DataHelperStats.GetValueText(value);
 		// A near-zero delta keeps the stat's own colour with no symbol; a gain is blue and a loss
 		// is red.
-		bool num = UtilityMath.RoughlyEqual(delta, 0f);
-		bool flag = !num && delta > 0f;
+		bool isUnchanged = UtilityMath.RoughlyEqual(delta, 0f);
+		bool isGain = !isUnchanged && delta > 0f;
 		// Lines are separated with newlines so each column line lines up with its row.
-		if (stringBuilder.Length > 0)
+		if (builder.Length > 0)
 		{
-			stringBuilder.Append("\n");
+			builder.Append("\n");
 		}
-		if (num)
+		if (isUnchanged)
 		{
-			text = UtilityColor.ToHexTagRGB(color);
+			colorTag = UtilityColor.ToHexTagRGB(color);
 		}
-		else if (flag)
+		else if (isGain)
 		{
-			text = "[81d3ff]";
+			colorTag = "[81d3ff]";
 		}
 		else
 		{
-			text = "[ff8181]";
+			colorTag = "[ff8181]";
 		}
-		stringBuilder.Append(text);
-		stringBuilder.Append(valueText);
-		if (!num)
+		builder.Append(colorTag);
+		builder.Append(valueText);
+		if (!isUnchanged)
 		{
-			stringBuilder.Append(DataHelperStats.GetComparedSymbol(flag));
+			builder.Append(DataHelperStats.GetComparedSymbol(isGain));
 		}
-		stringBuilder.Append(colorTagEnd);
+		builder.Append(colorTagEnd);
 	}
 
 	public void FinishRedraw()
@@ -185,12 +185,11 @@ public class CIHelperLoadoutPartOutputAlt : MonoBehaviour
 		UIHelper.HideUnusedPoolInstances(blockPool, poolInstancesUsed);
 		for (int i = 0; i < labels.Count; i++)
 		{
-			UILabel uILabel = labels[i];
+			UILabel label = labels[i];
 			// Inactive columns keep their old text.
-			if (uILabel.gameObject.activeSelf)
+			if (label.gameObject.activeSelf)
 			{
-				string text = builders[i].ToString();
-				uILabel.text = text;
+				label.text = builders[i].ToString();
 			}
 		}
 		// Height is the rows plus 56 px of padding and header.
