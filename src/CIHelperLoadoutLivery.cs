@@ -45,7 +45,7 @@ public class CIHelperLoadoutLivery : MonoBehaviour
 		spriteColorTertiary.spriteName = GetSpriteNameForSmoothness(liveryData.materialTertiary.y);
 		button.tooltipUsed = false;
 		// This assumes the button has at least one element.
-		CIElement cIElement = button.elements[0];
+		CIElement element = button.elements[0];
 		// Frame priority: favourite over locked over rating, so a favourite locked livery still
 		// shows the favourite frame.
 		if (favorite)
@@ -59,11 +59,11 @@ public class CIHelperLoadoutLivery : MonoBehaviour
 		else
 		{
 			// Ratings below 1 are raised to 1, so for example a rating of 0 gets the first frame.
-			int num = Mathf.Max(1, liveryData.rating);
-			spriteFrame.spriteName = ((num >= 3) ? "s_background_button3_st" : ((num == 2) ? "s_background_button2_st" : "s_background_button1_st"));
+			int rating = Mathf.Max(1, liveryData.rating);
+			spriteFrame.spriteName = ((rating >= 3) ? "s_background_button3_st" : ((rating == 2) ? "s_background_button2_st" : "s_background_button1_st"));
 		}
 		spriteSelected.gameObject.SetActive(selected);
-		cIElement.colorMain = (selected ? colorWhite : colorGray);
+		element.colorMain = (selected ? colorWhite : colorGray);
 	}
 
 	/// <summary>

@@ -35,13 +35,13 @@ public class CIHelperLoadoutLiverySlot : MonoBehaviour
 	{
 		// A null or empty key skips the lookup and shows the empty state, and so does a key with
 		// no entry.
-		DataContainerEquipmentLivery dataContainerEquipmentLivery = (string.IsNullOrEmpty(liveryKey) ? null : DataMultiLinker<DataContainerEquipmentLivery>.GetEntry(liveryKey));
-		bool flag = dataContainerEquipmentLivery != null;
-		holderFull.SetActive(flag);
-		holderEmpty.SetActive(!flag);
-		if (flag)
+		DataContainerEquipmentLivery liveryData = (string.IsNullOrEmpty(liveryKey) ? null : DataMultiLinker<DataContainerEquipmentLivery>.GetEntry(liveryKey));
+		bool hasLivery = liveryData != null;
+		holderFull.SetActive(hasLivery);
+		holderEmpty.SetActive(!hasLivery);
+		if (hasLivery)
 		{
-			helper.Redraw(dataContainerEquipmentLivery, unlocked: true, selected: false, favorite: false);
+			helper.Redraw(liveryData, unlocked: true, selected: false, favorite: false);
 		}
 	}
 
