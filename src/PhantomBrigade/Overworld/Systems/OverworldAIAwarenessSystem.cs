@@ -56,23 +56,23 @@ namespace PhantomBrigade.Overworld.Systems
 			if (!(deltaTime <= 0f))
 			{
 				OverworldEntity playerBaseOverworld = IDUtility.playerBaseOverworld;
-				if ((object)playerBaseOverworld == null)
+				if (playerBaseOverworld == null)
 				{
 					return;
 				}
-				PersistentEntity persistentEntity = null;
+				PersistentEntity province = null;
 				// Uses the base's recorded province first and falls back to a lookup by its
 				// position.
 				OverworldEntity playerBaseCurrent = IDUtility.playerBaseOverworld;
 				if (playerBaseCurrent.hasProvinceCurrent)
 				{
-					persistentEntity = IDUtility.GetPersistentEntity(playerBaseCurrent.provinceCurrent.persistentID);
+					province = IDUtility.GetPersistentEntity(playerBaseCurrent.provinceCurrent.persistentID);
 				}
-				if (persistentEntity == null)
+				if (province == null)
 				{
-					persistentEntity = IDUtility.GetPersistentEntity(DataHelperProvince.GetProvinceKeyAtEntity(playerBaseOverworld));
+					province = IDUtility.GetPersistentEntity(DataHelperProvince.GetProvinceKeyAtEntity(playerBaseOverworld));
 				}
-				bool playerInFriendlyProvince = persistentEntity != null && persistentEntity.hasFaction && persistentEntity.faction.s == "Phantoms";
+				bool playerInFriendlyProvince = province != null && province.hasFaction && province.faction.s == "Phantoms";
 				float scanTime = BasePartUtility.GetBaseStat("sensor_scan_time_enemy");
 				// scanTime is floored at 0.1, which caps the multiplier at 10. A scan time of 2
 				// gives 0.5, halving every increment.
@@ -89,7 +89,7 @@ namespace PhantomBrigade.Overworld.Systems
 					PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(entity);
 					// Agents without a linked persistent entity, or owned by the Phantoms, never
 					// detect anything and are forced back to NotDetected.
-					if ((object)linkedPersistentEntity == null || (linkedPersistentEntity.hasFaction && linkedPersistentEntity.faction.s == "Phantoms"))
+					if (linkedPersistentEntity == null || (linkedPersistentEntity.hasFaction && linkedPersistentEntity.faction.s == "Phantoms"))
 					{
 						if (entity.hasPlayerDetectionStatus && entity.playerDetectionStatus.state != PlayerDetectionStatus.DetectionState.NotDetected)
 						{
@@ -209,12 +209,12 @@ namespace PhantomBrigade.Overworld.Systems
 					}
 					else
 					{
-						Dictionary<string, int> entityData2 = entity.agentEntityBlackboard.entityData;
+						Dictionary<string, int> entityData = entity.agentEntityBlackboard.entityData;
 						// The "player_lost" report fires once, on the tick the blackboard entry is
 						// removed.
-						if (entityData2.ContainsKey("player"))
+						if (entityData.ContainsKey("player"))
 						{
-							entityData2.Remove("player");
+							entityData.Remove("player");
 							Vector3 lastKnownPosition = entity.position.v;
 							if (overworld.hasLastKnownPlayerLocation)
 							{
