@@ -161,7 +161,7 @@ namespace PhantomBrigade.Overworld.Systems
 					continue;
 				}
 				PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(province);
-				if ((object)linkedPersistentEntity == null || !linkedPersistentEntity.hasFaction || !string.Equals(linkedPersistentEntity.faction.s, "Invaders"))
+				if (linkedPersistentEntity == null || !linkedPersistentEntity.hasFaction || !string.Equals(linkedPersistentEntity.faction.s, "Invaders"))
 				{
 					continue;
 				}
@@ -200,11 +200,11 @@ namespace PhantomBrigade.Overworld.Systems
 						// must be held by the Invaders.
 						if (!neighbourKey.Equals(DataShortcuts.overworld.startingProvinceName) && neighbourDatum.Value.allowConvoys)
 						{
-							OverworldEntity overworldEntity = IDUtility.GetOverworldEntity(neighbourKey);
-							PersistentEntity linkedPersistentEntity2 = IDUtility.GetLinkedPersistentEntity(overworldEntity);
-							if ((object)linkedPersistentEntity2 != null && linkedPersistentEntity2.hasFaction && string.Equals(linkedPersistentEntity2.faction.s, "Invaders"))
+							OverworldEntity neighbourProvince = IDUtility.GetOverworldEntity(neighbourKey);
+							PersistentEntity neighbourPersistentEntity = IDUtility.GetLinkedPersistentEntity(neighbourProvince);
+							if (neighbourPersistentEntity != null && neighbourPersistentEntity.hasFaction && string.Equals(neighbourPersistentEntity.faction.s, "Invaders"))
 							{
-								provinceCandidateList.Add(overworldEntity);
+								provinceCandidateList.Add(neighbourProvince);
 							}
 						}
 					}
@@ -267,7 +267,7 @@ namespace PhantomBrigade.Overworld.Systems
 				if (!site.isDestroyed && site.hasPosition)
 				{
 					PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(site);
-					if ((object)linkedPersistentEntity != null && !linkedPersistentEntity.isDestroyed && linkedPersistentEntity.hasFaction && string.Equals(linkedPersistentEntity.faction.s, "Invaders") && !(Vector3.SqrMagnitude(site.position.v - playerPosition) < spawnDistanceMinSqr))
+					if (linkedPersistentEntity != null && !linkedPersistentEntity.isDestroyed && linkedPersistentEntity.hasFaction && string.Equals(linkedPersistentEntity.faction.s, "Invaders") && !(Vector3.SqrMagnitude(site.position.v - playerPosition) < spawnDistanceMinSqr))
 					{
 						convoyOriginIDs.Add(site.id.id);
 					}
@@ -289,8 +289,8 @@ namespace PhantomBrigade.Overworld.Systems
 				{
 					continue;
 				}
-				PersistentEntity linkedPersistentEntity2 = IDUtility.GetLinkedPersistentEntity(destinationSite);
-				if ((object)linkedPersistentEntity2 != null && !linkedPersistentEntity2.isDestroyed && linkedPersistentEntity2.hasFaction && string.Equals(linkedPersistentEntity2.faction.s, "Invaders"))
+				PersistentEntity destinationPersistentEntity = IDUtility.GetLinkedPersistentEntity(destinationSite);
+				if (destinationPersistentEntity != null && !destinationPersistentEntity.isDestroyed && destinationPersistentEntity.hasFaction && string.Equals(destinationPersistentEntity.faction.s, "Invaders"))
 				{
 					int id = destinationSite.id.id;
 					// The chosen origin is excluded, so a province with a single valid site yields
@@ -364,7 +364,7 @@ namespace PhantomBrigade.Overworld.Systems
 			foreach (OverworldEntity site in originSites)
 			{
 				PersistentEntity linkedPersistentEntity = IDUtility.GetLinkedPersistentEntity(site);
-				if ((object)linkedPersistentEntity == null || linkedPersistentEntity.isDestroyed || !linkedPersistentEntity.hasFaction || !string.Equals(linkedPersistentEntity.faction.s, "Invaders") || Vector3.SqrMagnitude(site.position.v - playerPosition) < spawnDistanceMinSqr)
+				if (linkedPersistentEntity == null || linkedPersistentEntity.isDestroyed || !linkedPersistentEntity.hasFaction || !string.Equals(linkedPersistentEntity.faction.s, "Invaders") || Vector3.SqrMagnitude(site.position.v - playerPosition) < spawnDistanceMinSqr)
 				{
 					continue;
 				}
@@ -378,8 +378,8 @@ namespace PhantomBrigade.Overworld.Systems
 					}
 					foreach (OverworldEntity destinationSite in destinationSites)
 					{
-						PersistentEntity linkedPersistentEntity2 = IDUtility.GetLinkedPersistentEntity(destinationSite);
-						if ((object)linkedPersistentEntity2 != null && linkedPersistentEntity2.hasFaction && string.Equals(linkedPersistentEntity2.faction.s, "Invaders") && destinationSite != site && (convoyType.destinationLocationTags == null || OverworldSpawningUtility.VerifyTags(convoyType.destinationLocationTags, destinationSite.dataLinkOverworldEntityBlueprint.data.tagsProcessed)))
+						PersistentEntity destinationPersistentEntity = IDUtility.GetLinkedPersistentEntity(destinationSite);
+						if (destinationPersistentEntity != null && destinationPersistentEntity.hasFaction && string.Equals(destinationPersistentEntity.faction.s, "Invaders") && destinationSite != site && (convoyType.destinationLocationTags == null || OverworldSpawningUtility.VerifyTags(convoyType.destinationLocationTags, destinationSite.dataLinkOverworldEntityBlueprint.data.tagsProcessed)))
 						{
 							// Every origin, convoy type and destination combination becomes a
 							// separate request with weight 1, so all are equally likely. Requests
