@@ -1277,32 +1277,32 @@ namespace PhantomBrigade
                 var workshopDl = basePersistent != null && basePersistent.hasInventoryWorkshopCharges ? basePersistent.inventoryWorkshopCharges.s : null;
                 bool uniqueProjectsOnly = true;
 
-                foreach (var block2 in block.projects)
+                foreach (var projectBlock in block.projects)
                 {
-                    int amountProjects = block2.countRandom ? UnityEngine.Random.Range(block2.countMin, block2.countMax) : block2.countMin;
+                    int amountProjects = projectBlock.countRandom ? UnityEngine.Random.Range(projectBlock.countMin, projectBlock.countMax) : projectBlock.countMin;
 
-                    if (block2.tagsUsed)
+                    if (projectBlock.tagsUsed)
                     {
-                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerWorkshopProject.data, block2.tags, true, false, true, 0);
+                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerWorkshopProject.data, projectBlock.tags, true, false, true, 0);
                         projectsFiltered.Clear();
-                        foreach (var keySubsystemUpgrade in keysWithTags)
+                        foreach (var keyProject in keysWithTags)
                         {
-                            var dataSubsystmUpgrade = DataMultiLinkerWorkshopProject.GetEntry(keySubsystemUpgrade);
-                            if (dataSubsystmUpgrade == null || dataSubsystmUpgrade.hidden)
+                            var dataProject = DataMultiLinkerWorkshopProject.GetEntry(keyProject);
+                            if (dataProject == null || dataProject.hidden)
                                 continue;
 
                             // Projects the base already has charges for are left out, so tag-based
                             // rewards favour new projects.
-                            if (uniqueProjectsOnly && workshopDl != null && workshopDl.ContainsKey(keySubsystemUpgrade))
+                            if (uniqueProjectsOnly && workshopDl != null && workshopDl.ContainsKey(keyProject))
                                 continue;
 
-                            if (dataSubsystmUpgrade.rewarded)
-                                projectsFiltered.Add(keySubsystemUpgrade);
+                            if (dataProject.rewarded)
+                                projectsFiltered.Add(keyProject);
                         }
 
                         if (projectsFiltered.Count == 0)
                         {
-                            Debug.LogWarning("Failed to resolve virtual subsystem group with tags " + block2.tags.ToStringFormattedKeyValuePairs());
+                            Debug.LogWarning("Failed to resolve virtual subsystem group with tags " + projectBlock.tags.ToStringFormattedKeyValuePairs());
                             continue;
                         }
                         else
@@ -1310,8 +1310,8 @@ namespace PhantomBrigade
                             for (int i = 0; i < amountProjects; i++)
                             {
                                 string keyRandom = projectsFiltered.GetRandomEntry();
-                                var dataSubsystmUpgrade = DataMultiLinkerWorkshopProject.GetEntry(keyRandom);
-                                if (dataSubsystmUpgrade == null)
+                                var dataProject = DataMultiLinkerWorkshopProject.GetEntry(keyRandom);
+                                if (dataProject == null)
                                     continue;
 
                                 ModifyChargesInInventory(source, keyRandom, 1);
@@ -1320,12 +1320,12 @@ namespace PhantomBrigade
                     }
                     else
                     {
-                        string keyRes = block2.key;
-                        var dataSubsystmUpgrade = DataMultiLinkerWorkshopProject.GetEntry(keyRes);
-                        if (dataSubsystmUpgrade == null)
+                        string keyProject = projectBlock.key;
+                        var dataProject = DataMultiLinkerWorkshopProject.GetEntry(keyProject);
+                        if (dataProject == null)
                             continue;
 
-                        ModifyChargesInInventory(source, keyRes, amountProjects);
+                        ModifyChargesInInventory(source, keyProject, amountProjects);
                     }
                 }
             }
@@ -1351,16 +1351,16 @@ namespace PhantomBrigade
             bool training = factionBranch?.training ?? false;
             if (block.parts != null)
             {
-                foreach (var block2 in block.parts)
+                foreach (var partBlock in block.parts)
                 {
                     DataContainerQualityTable qualityTable = null;
-                    if (!string.IsNullOrEmpty(block2.qualityTableKey))
-                        DataMultiLinker<DataContainerQualityTable>.data.TryGetValue(block2.qualityTableKey, out qualityTable);
+                    if (!string.IsNullOrEmpty(partBlock.qualityTableKey))
+                        DataMultiLinker<DataContainerQualityTable>.data.TryGetValue(partBlock.qualityTableKey, out qualityTable);
 
-                    int amountParts = block2.countRandom ? UnityEngine.Random.Range(block2.countMin, block2.countMax + 1) : block2.countMin;
-                    if (block2.tagsUsed)
+                    int amountParts = partBlock.countRandom ? UnityEngine.Random.Range(partBlock.countMin, partBlock.countMax + 1) : partBlock.countMin;
+                    if (partBlock.tagsUsed)
                     {
-                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerEquipment.data, block2.tags, true, true, true, 0);
+                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerEquipment.data, partBlock.tags, true, true, true, 0);
                         partPresetsFiltered.Clear();
                         foreach (var keyPartPreset in keysWithTags)
                         {
@@ -1389,7 +1389,7 @@ namespace PhantomBrigade
                                 }
 
                                 string key = partPresetsFiltered.GetRandomEntry();
-                                int level = block2.levelRandom ? UnityEngine.Random.Range(block2.levelMin, block2.levelMax + 1) : block2.levelMin;
+                                int level = partBlock.levelRandom ? UnityEngine.Random.Range(partBlock.levelMin, partBlock.levelMax + 1) : partBlock.levelMin;
                                 level += provinceLevelRefund;
                                 var eq = UnitUtilities.CreatePartEntityFromPreset(key, 1f, 1f, level, rating);
                                 if (eq != null)
@@ -1402,13 +1402,13 @@ namespace PhantomBrigade
                         }
                         else
                         {
-                            Debug.LogWarning("Failed to resolve virtual part group with tags " + block2.tags.ToStringFormattedKeyValuePairs());
+                            Debug.LogWarning("Failed to resolve virtual part group with tags " + partBlock.tags.ToStringFormattedKeyValuePairs());
                             continue;
                         }
                     }
                     else
                     {
-                        var dataPartPreset = DataMultiLinkerEquipment.GetEntry(block2.preset);
+                        var dataPartPreset = DataMultiLinkerEquipment.GetEntry(partBlock.preset);
                         if (dataPartPreset == null)
                             continue;
 
@@ -1420,8 +1420,8 @@ namespace PhantomBrigade
                                 rating = qualityTable.RollRandomQuality();
                             }
 
-                            string key = block2.preset;
-                            int level = block2.levelRandom ? UnityEngine.Random.Range(block2.levelMin, block2.levelMax + 1) : block2.levelMin;
+                            string key = partBlock.preset;
+                            int level = partBlock.levelRandom ? UnityEngine.Random.Range(partBlock.levelMin, partBlock.levelMax + 1) : partBlock.levelMin;
                             level += provinceLevelRefund;
                             var eq = UnitUtilities.CreatePartEntityFromPreset(key, 1f, 1f, level, rating);
                             if (eq != null)
@@ -1439,12 +1439,12 @@ namespace PhantomBrigade
 
             if (block.subsystems != null)
             {
-                foreach (var block2 in block.subsystems)
+                foreach (var subsystemBlock in block.subsystems)
                 {
-                    int amountSubsystems = block2.countRandom ? UnityEngine.Random.Range(block2.countMin, block2.countMax + 1) : block2.countMin;
-                    if (block2.tagsUsed)
+                    int amountSubsystems = subsystemBlock.countRandom ? UnityEngine.Random.Range(subsystemBlock.countMin, subsystemBlock.countMax + 1) : subsystemBlock.countMin;
+                    if (subsystemBlock.tagsUsed)
                     {
-                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerSubsystem.data, block2.tags, true, true, true, 0);
+                        var keysWithTags = DataTagUtility.GetKeysWithTags(DataMultiLinkerSubsystem.data, subsystemBlock.tags, true, true, true, 0);
                         subsystemsFiltered.Clear();
                         foreach (var keySubsystem in keysWithTags)
                         {
@@ -1453,7 +1453,7 @@ namespace PhantomBrigade
                             // Blocked by hidden flag or outside of allowed rating range
                             if (dataSubsystem == null || dataSubsystem.hidden)
                                 continue;
-                            if (block2.ratingRange != null && (dataSubsystem.rating < block2.ratingRange.min || (dataSubsystem.rating > block2.ratingRange.max)))
+                            if (subsystemBlock.ratingRange != null && (dataSubsystem.rating < subsystemBlock.ratingRange.min || (dataSubsystem.rating > subsystemBlock.ratingRange.max)))
                                 continue;
 
                             // Only target subsystems that are usable
@@ -1488,7 +1488,7 @@ namespace PhantomBrigade
 
                         if (subsystemsFiltered.Count == 0)
                         {
-                            Debug.LogWarning("Failed to resolve virtual subsystem group with tags " + block2.tags.ToStringFormattedKeyValuePairs());
+                            Debug.LogWarning("Failed to resolve virtual subsystem group with tags " + subsystemBlock.tags.ToStringFormattedKeyValuePairs());
                             continue;
                         }
                         else
@@ -1507,7 +1507,7 @@ namespace PhantomBrigade
                     }
                     else
                     {
-                        var dataSubsystem = DataMultiLinkerSubsystem.GetEntry(block2.blueprint);
+                        var dataSubsystem = DataMultiLinkerSubsystem.GetEntry(subsystemBlock.blueprint);
                         if (dataSubsystem == null)
                             continue;
 
@@ -1537,7 +1537,7 @@ namespace PhantomBrigade
 
                             for (int i = 0; i < amountSubsystems; i++)
                             {
-                                var eq = UnitUtilities.CreateSubsystemEntity(block2.blueprint, null);
+                                var eq = UnitUtilities.CreateSubsystemEntity(subsystemBlock.blueprint, null);
 
                                 if (eq != null)
                                 {
@@ -1749,13 +1749,13 @@ namespace PhantomBrigade
 
                 if (hostUnderControl || unitFriendly)
                 {
-                    bool unitTransfer2 = true;
+                    bool unitTransfer = true;
                     if (unitFriendly)
                     {
                         if (hostUnderControl)
                         {
                             // If the entity whose inventory we're processing is still running the show, then presence or transfer is the only factor
-                            unitTransfer2 = !unitPresent;
+                            unitTransfer = !unitPresent;
                         }
                         else
                         {
@@ -1764,7 +1764,7 @@ namespace PhantomBrigade
                             // A friendly unit's equipment is moved to inventory when the unit is
                             // wrecked, or when it has no pilot or the pilot is deceased, knocked
                             // out or ejected.
-                            unitTransfer2 = !unitPresent || (pilotPersistent == null || pilotPersistent.isDeceased || pilotPersistent.isKnockedOut || pilotPersistent.isEjected);
+                            unitTransfer = !unitPresent || (pilotPersistent == null || pilotPersistent.isDeceased || pilotPersistent.isKnockedOut || pilotPersistent.isEjected);
                         }
                     }
 
@@ -1780,8 +1780,8 @@ namespace PhantomBrigade
                         if (part.isSalvageable)
                         {
                             // Equipment on units is charged at the full multiplier. Transfer
-                            // depends on unitTransfer2, and unselected items are not destroyed.
-                            ProcessSalvageOfEntity(part, ref costTotal, resourcesAdded, 1f, unitTransfer2, false);
+                            // depends on unitTransfer, and unselected items are not destroyed.
+                            ProcessSalvageOfEntity(part, ref costTotal, resourcesAdded, 1f, unitTransfer, false);
                         }
                         else
                         {
@@ -1792,7 +1792,7 @@ namespace PhantomBrigade
                             foreach (var subsystem in subsInPart)
                             {
                                 if (subsystem.isSalvageable)
-                                    ProcessSalvageOfEntity(subsystem, ref costTotal, resourcesAdded, 1f, unitTransfer2, false);
+                                    ProcessSalvageOfEntity(subsystem, ref costTotal, resourcesAdded, 1f, unitTransfer, false);
                             }
                         }
                     }
@@ -1943,11 +1943,11 @@ namespace PhantomBrigade
                 return 0f;
             }
 
-            var dataArray = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
-            if (dataArray == null || !dataArray.ContainsKey(key))
+            var resources = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
+            if (resources == null || !resources.ContainsKey(key))
                 return 0f;
 
-            return dataArray[key];
+            return resources[key];
         }
 
         public static int GetResourceInInventoryRounded(PersistentEntity inventory, string key)
@@ -1958,11 +1958,11 @@ namespace PhantomBrigade
                 return 0;
             }
 
-            var dataArray = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
-            if (dataArray == null || !dataArray.ContainsKey(key))
+            var resources = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
+            if (resources == null || !resources.ContainsKey(key))
                 return 0;
 
-            return Mathf.RoundToInt(dataArray[key]);
+            return Mathf.RoundToInt(resources[key]);
         }
 
         /// <summary>
@@ -1974,12 +1974,12 @@ namespace PhantomBrigade
             if (inventory == null)
                 return;
 
-            var dataArray = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
-            if (dataArray == null || dataArray.Count == 0)
+            var resources = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
+            if (resources == null || resources.Count == 0)
                 return;
 
             resourcesModified.Clear();
-            foreach (var kvp in dataArray)
+            foreach (var kvp in resources)
             {
                 string key = kvp.Key;
                 float count = kvp.Value;
@@ -1999,11 +1999,11 @@ namespace PhantomBrigade
             {
                 string key = kvp.Key;
                 float count = kvp.Value;
-                dataArray[key] = count;
+                resources[key] = count;
                 Debug.LogWarning("Clamped resource " + key + " to limit: " + count.ToString("0.##"));
             }
 
-            inventory.ReplaceInventoryResources(dataArray);
+            inventory.ReplaceInventoryResources(resources);
         }
 
         /// <summary>
@@ -2070,31 +2070,31 @@ namespace PhantomBrigade
 
             float limit = GetResourceLimit(dataResource);
 
-            var dataArray = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
-            float countBefore = dataArray != null && dataArray.ContainsKey(key) ? dataArray[key] : 0f;
+            var resources = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
+            float countBefore = resources != null && resources.ContainsKey(key) ? resources[key] : 0f;
             var countAfter = Mathf.Max(0f, countBefore + delta);
             countAfter = Mathf.Clamp(countAfter, 0f, limit);
             if (countAfter > 0f)
             {
-                if (dataArray == null)
-                    dataArray = new SortedDictionary<string, float>();
+                if (resources == null)
+                    resources = new SortedDictionary<string, float>();
 
-                if (dataArray.ContainsKey(key))
-                    dataArray[key] = countAfter;
+                if (resources.ContainsKey(key))
+                    resources[key] = countAfter;
                 else
-                    dataArray.Add(key, countAfter);
+                    resources.Add(key, countAfter);
             }
             else
             {
-                if (dataArray != null)
+                if (resources != null)
                 {
-                    if (dataArray.ContainsKey(key))
-                        dataArray.Remove(key);
+                    if (resources.ContainsKey(key))
+                        resources.Remove(key);
                 }
             }
             
-            if (dataArray != null && dataArray.Count > 0)
-                inventory.ReplaceInventoryResources(dataArray);
+            if (resources != null && resources.Count > 0)
+                inventory.ReplaceInventoryResources(resources);
             else if (inventory.hasInventoryResources)
                 inventory.RemoveInventoryResources();
 
@@ -2106,15 +2106,15 @@ namespace PhantomBrigade
                 bool isPositive = delta > 0f;
 
                 string stringKey = isPositive ? "log_inventory_resource_received" : "log_inventory_resource_spent";
-                string text1 = Txt.Get("ui_overworld", stringKey);
-                string text2;
+                string messageBase = Txt.Get("ui_overworld", stringKey);
+                string message;
                 if (inventory == IDUtility.playerBasePersistent)
-                    text2 = $"{text1}\n{resName}: {(isPositive?"+":"-")}{deltaLog}";
+                    message = $"{messageBase}\n{resName}: {(isPositive?"+":"-")}{deltaLog}";
                 else
-                    text2 = $"{inventory.ToLog()} | {text1}\n{resName}: {(isPositive ? "+" : "-")}{deltaLog}";
+                    message = $"{inventory.ToLog()} | {messageBase}\n{resName}: {(isPositive ? "+" : "-")}{deltaLog}";
 
-                CIViewOverworldLog.AddMessage(text2);
-                Debug.Log(text2);
+                CIViewOverworldLog.AddMessage(message);
+                Debug.Log(message);
             }
         }
 
@@ -2168,8 +2168,8 @@ namespace PhantomBrigade
 
             float limit = GetResourceLimit(dataResource);
 
-            var dataArray = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
-            float countBefore = dataArray != null && dataArray.ContainsKey(key) ? dataArray[key] : 0f;
+            var resources = inventory.hasInventoryResources ? inventory.inventoryResources.s : null;
+            float countBefore = resources != null && resources.ContainsKey(key) ? resources[key] : 0f;
             var countAfter = Mathf.Clamp(amountModified, 0f, limit);
 
             bool locked = resourcesLocked.Contains(key);
@@ -2182,25 +2182,25 @@ namespace PhantomBrigade
 
             if (countAfter > 0f)
             {
-                if (dataArray == null)
-                    dataArray = new SortedDictionary<string, float>();
+                if (resources == null)
+                    resources = new SortedDictionary<string, float>();
 
-                if (dataArray.ContainsKey(key))
-                    dataArray[key] = countAfter;
+                if (resources.ContainsKey(key))
+                    resources[key] = countAfter;
                 else
-                    dataArray.Add(key, countAfter);
+                    resources.Add(key, countAfter);
             }
             else
             {
-                if (dataArray != null)
+                if (resources != null)
                 {
-                    if (dataArray.ContainsKey(key))
-                        dataArray.Remove(key);
+                    if (resources.ContainsKey(key))
+                        resources.Remove(key);
                 }
             }
             
-            if (dataArray != null && dataArray.Count > 0)
-                inventory.ReplaceInventoryResources(dataArray);
+            if (resources != null && resources.Count > 0)
+                inventory.ReplaceInventoryResources(resources);
             else if (inventory.hasInventoryResources)
                 inventory.RemoveInventoryResources();
 
@@ -2209,15 +2209,15 @@ namespace PhantomBrigade
             {
                 string resName = dataResource.textName;
                 string stringKey = "log_inventory_resource_changed";
-                string text1 = Txt.Get("ui_overworld", stringKey);
-                string text2;
+                string messageBase = Txt.Get("ui_overworld", stringKey);
+                string message;
                 if (inventory != IDUtility.playerBasePersistent)
-                    text2 = $"{inventory.ToLog()} | {text1}\n{resName}: {countBefore} → {countAfter}";
+                    message = $"{inventory.ToLog()} | {messageBase}\n{resName}: {countBefore} → {countAfter}";
                 else
-                    text2 = $"{text1}\n{resName}: {countBefore} → {countAfter}";
+                    message = $"{messageBase}\n{resName}: {countBefore} → {countAfter}";
 
-                CIViewOverworldLog.AddMessage(text2);
-                Debug.Log(text2);
+                CIViewOverworldLog.AddMessage(message);
+                Debug.Log(message);
             }
         }
 
@@ -2472,31 +2472,31 @@ namespace PhantomBrigade
                 return;
             }
 
-            var dataArray = inventory.hasInventoryWorkshopCharges ? inventory.inventoryWorkshopCharges.s : null;
-            int countBefore = dataArray != null && dataArray.ContainsKey(key) ? dataArray[key] : 0;
+            var charges = inventory.hasInventoryWorkshopCharges ? inventory.inventoryWorkshopCharges.s : null;
+            int countBefore = charges != null && charges.ContainsKey(key) ? charges[key] : 0;
             var countAfter = Mathf.Max(0, countBefore + delta);
             
             if (countAfter >= 0)
             {
-                if (dataArray == null)
-                    dataArray = new SortedDictionary<string, int>();
+                if (charges == null)
+                    charges = new SortedDictionary<string, int>();
 
-                if (dataArray.ContainsKey(key))
-                    dataArray[key] = countAfter;
+                if (charges.ContainsKey(key))
+                    charges[key] = countAfter;
                 else
-                    dataArray.Add(key, countAfter);
+                    charges.Add(key, countAfter);
             }
             else
             {
-                if (dataArray != null)
+                if (charges != null)
                 {
-                    if (dataArray.ContainsKey(key))
-                        dataArray.Remove(key);
+                    if (charges.ContainsKey(key))
+                        charges.Remove(key);
                 }
             }
             
-            if (dataArray != null && dataArray.Count > 0)
-                inventory.ReplaceInventoryWorkshopCharges(dataArray);
+            if (charges != null && charges.Count > 0)
+                inventory.ReplaceInventoryWorkshopCharges(charges);
             else if (inventory.hasInventoryWorkshopCharges)
                 inventory.RemoveInventoryWorkshopCharges();
 
@@ -2814,13 +2814,13 @@ namespace PhantomBrigade
             
             if (checkFeature)
             {
-                bool pass2 = IDUtility.IsGameState("basecrawler") && !CIViewBaseLoadout.ins.IsEntered();
-                if (pass2)
+                bool featureAvailable = IDUtility.IsGameState("basecrawler") && !CIViewBaseLoadout.ins.IsEntered();
+                if (featureAvailable)
                 {
                     if (!OverworldUtility.IsFeatureUnlocked("feature_base_workshop"))
-                        pass2 = false;
+                        featureAvailable = false;
                 }
-                pass = pass2;
+                pass = featureAvailable;
             }
             
             // Check against workshop level if the current customization target preserves it (base only)
@@ -3621,13 +3621,13 @@ namespace PhantomBrigade
         {
             if (function == null)
                 return "null";
-            var function2 = function as Functions.SubsystemFunctionModifyOwner;
-            if (function2 != null)
+            var functionModifyOwner = function as Functions.SubsystemFunctionModifyOwner;
+            if (functionModifyOwner != null)
             {
                 sb.Clear();
-                sb.Append(function2.GetType().Name);
-                if (function2.functions != null)
-                    foreach (var subfunction in function2.functions)
+                sb.Append(functionModifyOwner.GetType().Name);
+                if (functionModifyOwner.functions != null)
+                    foreach (var subfunction in functionModifyOwner.functions)
                     {
                         if (subfunction == null)
                             continue;
@@ -3645,13 +3645,13 @@ namespace PhantomBrigade
         {
             if (function == null)
                 return "null";
-            var function2 = function as Functions.SubsystemFunctionModifyOwner;
-            if (function2 != null)
+            var functionModifyOwner = function as Functions.SubsystemFunctionModifyOwner;
+            if (functionModifyOwner != null)
             {
                 sb.Clear();
-                sb.Append(function2.GetType().Name);
-                if (function2.functions != null)
-                    foreach (var subfunction in function2.functions)
+                sb.Append(functionModifyOwner.GetType().Name);
+                if (functionModifyOwner.functions != null)
+                    foreach (var subfunction in functionModifyOwner.functions)
                     {
                         if (subfunction == null)
                             continue;
@@ -3666,13 +3666,13 @@ namespace PhantomBrigade
         {
             if (function == null)
                 return "null";
-            var function2 = function as Functions.SubsystemFunctionModifyOwner;
-            if (function2 != null)
+            var functionModifyOwner = function as Functions.SubsystemFunctionModifyOwner;
+            if (functionModifyOwner != null)
             {
                 sb.Clear();
-                sb.Append(function2.GetType().Name);
-                if (function2.functions != null)
-                    foreach (var subfunction in function2.functions)
+                sb.Append(functionModifyOwner.GetType().Name);
+                if (functionModifyOwner.functions != null)
+                    foreach (var subfunction in functionModifyOwner.functions)
                     {
                         if (subfunction == null)
                             continue;
@@ -3689,9 +3689,9 @@ namespace PhantomBrigade
                 return;
 
             var partsInUnit = EquipmentUtility.GetPartsInUnit(unitPersistent);
-            foreach (var partsInUnitEntry2 in partsInUnit)
+            foreach (var part in partsInUnit)
             {
-                partsInUnitEntry2.OnPartEventGeneral(context);
+                part.OnPartEventGeneral(context);
             }
         }
 
