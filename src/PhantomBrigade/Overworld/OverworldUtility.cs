@@ -1507,16 +1507,16 @@ namespace PhantomBrigade.Overworld
 			
 			// Iterate through points that make up the province border and check if the direction is roughly towards this point
 			// If direction is mostly towards a point on the border, that point becomes a candidate for maximum offset measurement
-			foreach (var p in provinceData.border)
+			foreach (var point in provinceData.border)
 			{
-				Vector3 dirPosToPoint = Utilities.GetDirection(position, p);
+				Vector3 dirPosToPoint = Utilities.GetDirection(position, point);
 				float dot = Vector3.Dot(direction, dirPosToPoint);
 
 				// Skip point if the direction isn't roughly pointing at it (cos(angle) = 0.75, or approximately 41.4 degrees)
 				if (dot < 0.75f)
 					continue;
 
-				float distanceToPoint = Vector3.Distance(p, position);
+				float distanceToPoint = Vector3.Distance(point, position);
 
 				// If this distance is larger than the minimum value found so far, skip point
 				// The minimum becomes the safe distance since we want to avoid nearby points, not the ones that are farther out
@@ -1724,16 +1724,16 @@ namespace PhantomBrigade.Overworld
 
             int hiddenSkipped = 0;
 			var entitiesValid = new List<DataContainerOverworldEntityBlueprint>();
-			foreach (var entity in entities)
+			foreach (var container in entities)
 			{
-				var entity2 = entity as DataContainerOverworldEntityBlueprint;
-				if (entity2 == null)
+				var blueprint = container as DataContainerOverworldEntityBlueprint;
+				if (blueprint == null)
 					continue;
 
-				if (entity2.hidden)
+				if (blueprint.hidden)
 					hiddenSkipped += 1;
 				else
-					entitiesValid.Add(entity2);
+					entitiesValid.Add(blueprint);
             }
 
             if (entitiesValid.Count >= 2 && !string.IsNullOrEmpty(blueprintKeyLast))
