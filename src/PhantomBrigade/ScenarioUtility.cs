@@ -1606,29 +1606,29 @@ namespace PhantomBrigade
         public static void FreeOrDestroyCombatParticipants(bool victory)
         {
             var participants = Contexts.sharedInstance.persistent.GetGroup(PersistentMatcher.CombatParticipant).GetEntities();
-            foreach (var p in participants)
+            foreach (var participant in participants)
             {
-                p.isCombatParticipant = false;
+                participant.isCombatParticipant = false;
 
-                if (p.isOverworldTag)
+                if (participant.isOverworldTag)
                 {
-                    SettleOverworldParticipant(p, victory);
+                    SettleOverworldParticipant(participant, victory);
                     continue;
                 }
 
-                if (!p.isDisposableOutsideCombat || p.isDestroyed)
+                if (!participant.isDisposableOutsideCombat || participant.isDestroyed)
                     continue;
 
-                Debug.Log($"Destroying combat-only participant {IDUtility.ToLog(p)}");
-                if (p.isUnitTag)
+                Debug.Log($"Destroying combat-only participant {IDUtility.ToLog(participant)}");
+                if (participant.isUnitTag)
                 {
-                    var pilot = IDUtility.GetLinkedPilot(p);
+                    var pilot = IDUtility.GetLinkedPilot(participant);
                     if (pilot != null && pilot.isDisposableOutsideCombat)
                         pilot.isDestroyed = true;
-                    EquipmentUtility.DestroySubsystems(new List<EquipmentEntity>(EquipmentUtility.GetSubsystemsInUnit(p)));
-                    EquipmentUtility.DestroyParts(new List<EquipmentEntity>(EquipmentUtility.GetPartsInUnit(p)));
+                    EquipmentUtility.DestroySubsystems(new List<EquipmentEntity>(EquipmentUtility.GetSubsystemsInUnit(participant)));
+                    EquipmentUtility.DestroyParts(new List<EquipmentEntity>(EquipmentUtility.GetPartsInUnit(participant)));
                 }
-                p.isDestroyed = true;
+                participant.isDestroyed = true;
             }
         }
 
@@ -1638,12 +1638,12 @@ namespace PhantomBrigade
         /// </summary>
         public static void CheckIndirectParticipantActivation(bool victory)
         {
-            foreach (var p in GetIndirectParticipants())
+            foreach (var participant in GetIndirectParticipants())
             {
-                bool activated = p.combatParticipantIndirect.activated;
-                p.RemoveCombatParticipantIndirect();
+                bool activated = participant.combatParticipantIndirect.activated;
+                participant.RemoveCombatParticipantIndirect();
                 if (activated)
-                    SettleOverworldParticipant(p, victory);
+                    SettleOverworldParticipant(participant, victory);
             }
         }
 
@@ -1651,22 +1651,22 @@ namespace PhantomBrigade
         /// A losing participant loses its combat units and is destroyed when its blueprint says so
         /// (never the player's side); after a defeat, hostile participants go into recovery.
         /// </summary>
-        static void SettleOverworldParticipant(PersistentEntity p, bool victory)
+        static void SettleOverworldParticipant(PersistentEntity participant, bool victory)
         {
-            var o = IDUtility.GetLinkedOverworldEntity(p);
-            bool player = p.hasFaction && p.faction.s == "Phantoms";
-            if (o != null && !victory && !player)
-                o.ForceRecovery();
+            var participantOverworld = IDUtility.GetLinkedOverworldEntity(participant);
+            bool player = participant.hasFaction && participant.faction.s == "Phantoms";
+            if (participantOverworld != null && !victory && !player)
+                participantOverworld.ForceRecovery();
 
             if (player == victory)
                 return;
 
-            p.hasCombatUnits = false;
-            var core = o != null && o.hasDataLinkOverworldEntityBlueprint ? o.dataLinkOverworldEntityBlueprint.data?.coreProcessed : null;
+            participant.hasCombatUnits = false;
+            var core = participantOverworld != null && participantOverworld.hasDataLinkOverworldEntityBlueprint ? participantOverworld.dataLinkOverworldEntityBlueprint.data?.coreProcessed : null;
             if (!player && core != null && core.destroyOnDefeat)
             {
-                Debug.Log($"Destroying defeated participant {IDUtility.ToLog(p)}: its blueprint removes it on defeat");
-                OverworldUtility.TryDestroySite(o);
+                Debug.Log($"Destroying defeated participant {IDUtility.ToLog(participant)}: its blueprint removes it on defeat");
+                OverworldUtility.TryDestroySite(participantOverworld);
             }
         }
 
