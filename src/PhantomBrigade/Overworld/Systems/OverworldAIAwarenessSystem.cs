@@ -101,7 +101,7 @@ namespace PhantomBrigade.Overworld.Systems
 					Vector3 agentPosition = UtilityVector3.Flatten(entity.position.v);
 					bool targetFound = false;
 					OverworldEntity target = null;
-					int targetID = -99;
+					int targetID = IDUtility.invalidID;
 					Vector3 targetPosition = default(Vector3);
 					int targetPriority = -1;
 					float targetVisibilityMultiplier = 1f;
