@@ -57,18 +57,18 @@ public class HQHelperVehicleScenes : MonoBehaviour
 	{
 		movementModeLast = modeKey;
 		movementUsedLast = used;
-		Color value = emissiveColorNormal;
-		float value2 = (float)(emissiveFromAlbedoNormal ? 1 : 0);
+		Color emissionColor = emissiveColorNormal;
+		float emissionFromAlbedo = (float)(emissiveFromAlbedoNormal ? 1 : 0);
 		// Any key other than stealth or fast falls back to the normal colour.
 		if (modeKey == "stealth")
 		{
-			value = emissiveColorStealth;
-			value2 = (float)(emissiveFromAlbedoStealth ? 1 : 0);
+			emissionColor = emissiveColorStealth;
+			emissionFromAlbedo = (float)(emissiveFromAlbedoStealth ? 1 : 0);
 		}
 		else if (modeKey == "fast")
 		{
-			value = emissiveColorFast;
-			value2 = (float)(emissiveFromAlbedoFast ? 1 : 0);
+			emissionColor = emissiveColorFast;
+			emissionFromAlbedo = (float)(emissiveFromAlbedoFast ? 1 : 0);
 		}
 		foreach (RendererPropertyHelper propertyHelper in propertyHelpersEmissive)
 		{
@@ -79,8 +79,8 @@ public class HQHelperVehicleScenes : MonoBehaviour
 				break;
 			}
 			propertyHelper.useRootContainer = true;
-			propertyHelper.root.SetColor("_EmissionColor", value);
-			propertyHelper.root.SetFloat("_EmissionColorFromAlbedo", value2);
+			propertyHelper.root.SetColor("_EmissionColor", emissionColor);
+			propertyHelper.root.SetFloat("_EmissionColorFromAlbedo", emissionFromAlbedo);
 			propertyHelper.Apply();
 		}
 	}

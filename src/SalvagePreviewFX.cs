@@ -86,41 +86,40 @@ public class SalvagePreviewFX : MonoBehaviour
 		{
 			currentRatingColor = R2RatingColor;
 		}
-		Renderer[] array = partVisualsHolder.GetComponentsInChildren<Renderer>();
+		Renderer[] renderers = partVisualsHolder.GetComponentsInChildren<Renderer>();
 		// With no renderers there is nothing to measure, so the billboards stay hidden after the
 		// clear.
-		if (array.Length == 0)
+		if (renderers.Length == 0)
 		{
 			return;
 		}
 		// The bounds start from the first renderer so that Encapsulate grows them from a real box
 		// and not from the origin.
-		Bounds bounds = array[0].bounds;
-		Renderer[] array2 = array;
-		foreach (Renderer meshRenderer in array2)
+		Bounds bounds = renderers[0].bounds;
+		foreach (Renderer meshRenderer in renderers)
 		{
 			// Renderers named "decals" get no hologram and do not count toward the glow size.
 			if (!(meshRenderer.gameObject.name == "decals"))
 			{
 				string name = meshRenderer.transform.parent.name + "/" + meshRenderer.name + "_hologram";
 				hologramObjectHolder = new GameObject(name);
-				Transform transform = meshRenderer.transform;
-				Transform transform2 = hologramObjectHolder.transform;
+				Transform rendererTransform = meshRenderer.transform;
+				Transform hologramTransform = hologramObjectHolder.transform;
 				// Lossy scale is copied because the copy gets a different parent and has to match
 				// the world size.
-				transform2.localScale = transform.lossyScale;
-				transform2.position = transform.position;
-				transform2.rotation = transform.rotation;
+				hologramTransform.localScale = rendererTransform.lossyScale;
+				hologramTransform.position = rendererTransform.position;
+				hologramTransform.rotation = rendererTransform.rotation;
 				hologramObjectHolder.transform.parent = HologramOutlineVisualsHolder;
 				// Each renderer also needs a MeshFilter on the same object, because the copy takes
 				// its sharedMesh from it.
 				hologramObjectHolder.AddComponent<MeshFilter>().mesh = meshRenderer.gameObject.GetComponent<MeshFilter>().sharedMesh;
-				MeshRenderer meshRenderer2 = hologramObjectHolder.AddComponent<MeshRenderer>();
-				meshRenderer2.material = HologramMaterial;
+				MeshRenderer hologramRenderer = hologramObjectHolder.AddComponent<MeshRenderer>();
+				hologramRenderer.material = HologramMaterial;
 				// The colors go onto the shared material, so every hologram using HologramMaterial
 				// gets the last color set.
-				meshRenderer2.sharedMaterial.SetColor(ID_ScanColorMin, currentRatingColor);
-				meshRenderer2.sharedMaterial.SetColor(ID_ScanColorMax, currentRatingColor);
+				hologramRenderer.sharedMaterial.SetColor(ID_ScanColorMin, currentRatingColor);
+				hologramRenderer.sharedMaterial.SetColor(ID_ScanColorMax, currentRatingColor);
 				bounds.Encapsulate(meshRenderer.bounds);
 				// The copies are not saved with the scene, so the preview never becomes part of
 				// the saved scene.

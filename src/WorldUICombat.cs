@@ -725,22 +725,22 @@ public class WorldUICombat : MonoBehaviour
 				transformConeDefensiveParent.rotation = transformConeParent.rotation;
 			}
 
-			Transform transform1 = decalIn.transform;
-			Transform transform2 = decalMid.transform;
-			Transform transform3 = decalOut.transform;
-			Transform transform4 = decalFalloff.transform;
+			Transform decalInTransform = decalIn.transform;
+			Transform decalMidTransform = decalMid.transform;
+			Transform decalOutTransform = decalOut.transform;
+			Transform decalFalloffTransform = decalFalloff.transform;
 
 			// Arc decals sit at a fixed local corner offset inside the unit-scaled parent. The
 			// parent scale of r3 then sizes them in the world.
 			Vector3 localPosition = new Vector3(-0.5f, link.decalHeight * 0.5f, 0.5f);
-			transform3.localPosition = transform4.localPosition = localPosition;
-			transform2.localPosition = localPosition;
-			transform1.localPosition = localPosition;
+			decalOutTransform.localPosition = decalFalloffTransform.localPosition = localPosition;
+			decalMidTransform.localPosition = localPosition;
+			decalInTransform.localPosition = localPosition;
 
 			Vector3 localScale = new Vector3(1f, link.decalHeight, 1f);
-			transform3.localScale = transform4.localScale = localScale;
-			transform2.localScale = localScale;
-			transform1.localScale = localScale;
+			decalOutTransform.localScale = decalFalloffTransform.localScale = localScale;
+			decalMidTransform.localScale = localScale;
+			decalInTransform.localScale = localScale;
 
 			Color colorIn = mode == 0 ? link.colorArcNeutral : (mode == 1 ? link.colorArcEnemy : link.colorArcFriendly);
 			Color colorMid = colorIn;
