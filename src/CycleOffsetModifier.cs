@@ -18,13 +18,13 @@ public class CycleOffsetModifier : StateMachineBehaviour
 	{
 		// The previous state's flag is read before it is replaced, so the offset depends on the
 		// state that was left.
-		bool @bool = animator.GetBool(updateCycleOffsetParam);
+		bool wasTransitionAnim = animator.GetBool(updateCycleOffsetParam);
 		animator.SetBool(updateCycleOffsetParam, transitionAnim);
-		if (@bool)
+		if (wasTransitionAnim)
 		{
-			float @float = animator.GetFloat(transLengthParam);
-			float float2 = animator.GetFloat(sourceAnimDurationParam);
-			float cycleStateOffset = GetCycleStateOffset(stateInfo, @float, float2);
+			float sourceTransLength = animator.GetFloat(transLengthParam);
+			float sourceAnimDuration = animator.GetFloat(sourceAnimDurationParam);
+			float cycleStateOffset = GetCycleStateOffset(stateInfo, sourceTransLength, sourceAnimDuration);
 			animator.SetFloat(cycleOffsetParam, cycleStateOffset);
 		}
 		// This state's values are stored after the offset is computed, so the next state sees them

@@ -24,7 +24,7 @@ public class DynamicStateTransition : StateMachineBehaviour
 
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		bool @bool = animator.GetBool(debugStateMachineBehaviour);
+		bool isDebugLogging = animator.GetBool(debugStateMachineBehaviour);
 		stoppingDurationIndex = animator.GetInteger(stoppingDurationIndexParam);
 		transitionOffset = stateInfo.normalizedTime;
 		string arg = animator.GetLayerName(layerIndex) + "." + stateName;
@@ -33,7 +33,7 @@ public class DynamicStateTransition : StateMachineBehaviour
 			initialTransition = false;
 			// The offset is the raw normalizedTime, which goes past 1 after the state loops.
 			animator.CrossFade(stateName, transitionDuration, layerIndex, transitionOffset);
-			if (@bool)
+			if (isDebugLogging)
 			{
 				Debug.Log($"\nstateEarlyExitTrigger: {arg}: {transitionOffset} is greatar than {transitionOffset} transition offset");
 			}

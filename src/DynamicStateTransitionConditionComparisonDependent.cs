@@ -25,7 +25,7 @@ public class DynamicStateTransitionConditionComparisonDependent : StateMachineBe
 
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		bool @bool = animator.GetBool(debugStateMachineBehaviour);
+		bool isDebugLogging = animator.GetBool(debugStateMachineBehaviour);
 		condition = animator.GetBool(conditionParam);
 		transitionOffset = stateInfo.normalizedTime;
 		string arg = animator.GetLayerName(layerIndex) + "." + stateName;
@@ -34,7 +34,7 @@ public class DynamicStateTransitionConditionComparisonDependent : StateMachineBe
 		{
 			initialTransition = false;
 			animator.CrossFade(stateName, transitionDuration, layerIndex, transitionOffset);
-			if (@bool)
+			if (isDebugLogging)
 			{
 				Debug.Log($"\nstateEarlyExitTrigger: {arg}: {transitionOffset} is greatar than {transitionOffset} transition offset");
 			}

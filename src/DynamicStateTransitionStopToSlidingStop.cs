@@ -33,7 +33,7 @@ public class DynamicStateTransitionStopToSlidingStop : StateMachineBehaviour
 
 	public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		bool @bool = animator.GetBool(debugStateMachineBehaviour);
+		bool isDebugLogging = animator.GetBool(debugStateMachineBehaviour);
 		isAiming = animator.GetBool(isAimingAnimParam);
 		slidingLateral = animator.GetFloat(slidingLateralAnimParam);
 		transitionOffset = stateInfo.normalizedTime;
@@ -46,7 +46,7 @@ public class DynamicStateTransitionStopToSlidingStop : StateMachineBehaviour
 		{
 			initialTransition = false;
 			animator.CrossFade(stateName, transitionDuration, layerIndex, transitionOffset);
-			if (@bool)
+			if (isDebugLogging)
 			{
 				Debug.Log($"\nDynamicStateTransitionStopToSlidingStop: {arg}: {transitionOffset} is greatar than {transitionOffset} transition offset");
 			}

@@ -21,23 +21,23 @@ public class FabArmsController : MonoBehaviour
 	private void Update()
 	{
 		// All four Animators must be assigned, or Update throws every frame.
-		bool @bool = fabAnimator01.GetBool(inStorageAnimParam);
-		bool bool2 = fabAnimator02.GetBool(inStorageAnimParam);
-		bool bool3 = fabAnimator03.GetBool(inStorageAnimParam);
-		bool bool4 = fabAnimator04.GetBool(inStorageAnimParam);
-		if (@bool != inStorage)
+		bool inStorage01 = fabAnimator01.GetBool(inStorageAnimParam);
+		bool inStorage02 = fabAnimator02.GetBool(inStorageAnimParam);
+		bool inStorage03 = fabAnimator03.GetBool(inStorageAnimParam);
+		bool inStorage04 = fabAnimator04.GetBool(inStorageAnimParam);
+		if (inStorage01 != inStorage)
 		{
 			fabAnimator01.SetBool(inStorageAnimParam, inStorage);
 		}
-		if (bool2 != inStorage)
+		if (inStorage02 != inStorage)
 		{
 			fabAnimator02.SetBool(inStorageAnimParam, inStorage);
 		}
-		if (bool3 != inStorage)
+		if (inStorage03 != inStorage)
 		{
 			fabAnimator03.SetBool(inStorageAnimParam, inStorage);
 		}
-		if (bool4 != inStorage)
+		if (inStorage04 != inStorage)
 		{
 			fabAnimator04.SetBool(inStorageAnimParam, inStorage);
 		}

@@ -41,13 +41,13 @@ public class HQHelperVehicleScenes : MonoBehaviour
 
 	public void SetEnvironmentMode(bool environmentIsVirtual)
 	{
-		foreach (GameObject item in environmentReal)
+		foreach (GameObject environmentObject in environmentReal)
 		{
-			item.SetActive(!environmentIsVirtual);
+			environmentObject.SetActive(!environmentIsVirtual);
 		}
-		foreach (GameObject item2 in environmentVirtual)
+		foreach (GameObject environmentObject in environmentVirtual)
 		{
-			item2.SetActive(environmentIsVirtual);
+			environmentObject.SetActive(environmentIsVirtual);
 		}
 		// Plays the background sound for whichever way the environment switched.
 		AudioUtility.CreateAudioEvent(environmentIsVirtual ? "ui_crawler_change_background_in" : "ui_crawler_change_background_out");
