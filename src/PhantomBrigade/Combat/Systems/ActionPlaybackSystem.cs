@@ -809,7 +809,7 @@ namespace PhantomBrigade.Combat.Systems
                                 }
                             }
 
-                            float angularSpeed = 57.2957801818848f * rotationSpeed;
+                            float angularSpeed = Mathf.Rad2Deg * rotationSpeed;
                             var rotationCurrent = unitCombat.rotation.q;
                             var rotationTargetTrue = Quaternion.LookRotation(UtilityVector3.FlattenAndNormalize(targetDirectionNormalized));
                             float delta = Contexts.sharedInstance.combat.simulationDeltaTime.f;
