@@ -27,8 +27,8 @@ public class CIControllerCombat : MonoBehaviour
     /// -99 marks "no unit"; every handler compares incoming IDs against these two fields, so the
     /// sentinel must never equal a real persistent ID.
     /// </summary>
-    public int unitPersistentIDSelectedLast = -99;
-    public int unitPersistentIDTargetLast = -99;
+    public int unitPersistentIDSelectedLast = IDUtility.invalidID;
+    public int unitPersistentIDTargetLast = IDUtility.invalidID;
 
     /// <summary>
     /// Popup keys fired on a unit when it becomes the target and when it stops being the target;
@@ -90,8 +90,8 @@ public class CIControllerCombat : MonoBehaviour
         if (!Application.isPlaying || ins == null)
             return;
         
-        ins.unitPersistentIDSelectedLast = -99;
-        ins.unitPersistentIDTargetLast = -99;
+        ins.unitPersistentIDSelectedLast = IDUtility.invalidID;
+        ins.unitPersistentIDTargetLast = IDUtility.invalidID;
         
         if (CIViewCombatUnitData.instanceSelection != null)
             CIViewCombatUnitData.instanceSelection.OnExitRequest();
@@ -111,7 +111,7 @@ public class CIControllerCombat : MonoBehaviour
             return;
             
         // A null unit clears the selection to -99 instead of throwing.
-        int id = unitPersistent != null ? unitPersistent.id.id : -99;
+        int id = unitPersistent != null ? unitPersistent.id.id : IDUtility.invalidID;
         ins.unitPersistentIDSelectedLast = id;
             
         if (CIViewCombatUnitData.instanceSelection != null)
@@ -121,7 +121,7 @@ public class CIControllerCombat : MonoBehaviour
         // target is cleared and its panel closed.
         if (ins.unitPersistentIDTargetLast == id)
         {
-            ins.unitPersistentIDTargetLast = -99;
+            ins.unitPersistentIDTargetLast = IDUtility.invalidID;
             if (CIViewCombatUnitData.instanceTarget != null)
                 CIViewCombatUnitData.instanceTarget.OnExitRequest();
         }
@@ -277,7 +277,7 @@ public class CIControllerCombat : MonoBehaviour
             }
         }
         
-        int id = unitPersistent != null ? unitPersistent.id.id : -99;
+        int id = unitPersistent != null ? unitPersistent.id.id : IDUtility.invalidID;
         ins.unitPersistentIDTargetLast = id;
         
         if (CIViewCombatUnitData.instanceTarget != null)

@@ -123,16 +123,16 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
     private bool locationPermitsRandomSubsystems = true;
 
     [ReadOnly, ShowInInspector]
-    private int partIDPinned = -99;
+    private int partIDPinned = IDUtility.invalidID;
 
     [ReadOnly, ShowInInspector]
-    private int partIDDisplayedLast = -99;
+    private int partIDDisplayedLast = IDUtility.invalidID;
 
     [ReadOnly, ShowInInspector]
-    private int subsystemIDPinned = -99;
+    private int subsystemIDPinned = IDUtility.invalidID;
 
     [ReadOnly, ShowInInspector]
-    private int subsystemIDDisplayedLast = -99;
+    private int subsystemIDDisplayedLast = IDUtility.invalidID;
 
     private bool offsetActive = false;
     private bool facingRightLast = false;
@@ -187,8 +187,8 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         base.TryExit(callbackOnComplete);
 
         // Forget what was drawn so the next entry redraws fully, even for the same IDs.
-        partIDDisplayedLast = -99;
-        subsystemIDDisplayedLast = -99;
+        partIDDisplayedLast = IDUtility.invalidID;
+        subsystemIDDisplayedLast = IDUtility.invalidID;
     }
 
     public override void TryEntry()
@@ -258,7 +258,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
 
         // Subsystems take priority over parts: when both are pinned, only the subsystem is
         // toggled.
-        if (subsystemIDPinned != -99)
+        if (subsystemIDPinned != IDUtility.invalidID)
         {
             var subsystem = IDUtility.GetEquipmentEntity(subsystemIDPinned);
             if (subsystem != null)
@@ -274,14 +274,14 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
 
                 // Reset both values to -99 so the pin guard and the displayed-last check don't
                 // skip the redraw; the header must show the new favourite star.
-                subsystemIDDisplayedLast = subsystemIDPinned = -99;
+                subsystemIDDisplayedLast = subsystemIDPinned = IDUtility.invalidID;
                 OnSubsystemPinned(subsystemIDToRedraw, true);
 
                 if (subsystem.isFavorite)
                     favoriteSuccess = true;
             }
         }
-        else if (partIDPinned != -99)
+        else if (partIDPinned != IDUtility.invalidID)
         {
             var part = IDUtility.GetEquipmentEntity(partIDPinned);
             if (part != null)
@@ -293,7 +293,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
                 if (CIViewBaseCustomizationSelector.ins.IsEntered())
                     CIViewBaseCustomizationSelector.ins.RedrawAnyEquipmentList();
 
-                partIDDisplayedLast = partIDPinned = -99;
+                partIDDisplayedLast = partIDPinned = IDUtility.invalidID;
                 // forceHover is false and allowEntry is true, so the panel reopens if it was
                 // closed.
                 OnPartPinned(partIDToRedraw, false, true);
@@ -476,8 +476,8 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
     {
         // Only the pins are cleared. The displayed part stays on screen until a hover ends or the
         // panel exits.
-        partIDPinned = -99;
-        subsystemIDPinned = -99;
+        partIDPinned = IDUtility.invalidID;
+        subsystemIDPinned = IDUtility.invalidID;
     }
 
     // PARTS
@@ -509,14 +509,14 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
 
     public void OnPartUnpinned(int partIDUnpinned)
     {
-        partIDPinned = -99;
+        partIDPinned = IDUtility.invalidID;
 
         // The panel closes only when the unpinned part is the one on screen. Unpinning a part that
         // is only being compared leaves the display as it is.
         if (partIDDisplayedLast == partIDUnpinned)
         {
             TryExit();
-            partIDDisplayedLast = -99;
+            partIDDisplayedLast = IDUtility.invalidID;
         }
     }
 
@@ -553,10 +553,10 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         if (partIDDisplayedLast != partIDHovered)
             return;
 
-        if (partIDPinned == -99)
+        if (partIDPinned == IDUtility.invalidID)
         {
             TryExit();
-            partIDDisplayedLast = -99;
+            partIDDisplayedLast = IDUtility.invalidID;
 
             // Hiding all lists and then showing the default one once no equipment is hovered is one approach - but may be jarring if the exit animation hasn't finished playing
             if (primary && CIViewBaseLoadoutUnit.ins.IsEntered())
@@ -579,9 +579,9 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
     {
         // Only redraw when this exact part is on screen. Comparison is turned off (-99) and the
         // redraw is forced so that changed data is re-read.
-        if (partIDDisplayedLast != -99 && partIDDisplayedLast == partIDDisplayed)
+        if (partIDDisplayedLast != IDUtility.invalidID && partIDDisplayedLast == partIDDisplayed)
         {
-            OnPartRefreshWithComparison(partIDDisplayed, -99, null, false, true, false, true);
+            OnPartRefreshWithComparison(partIDDisplayed, IDUtility.invalidID, null, false, true, false, true);
         }
     }
 
@@ -630,7 +630,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
             // A pinned part that is missing, not a part, or destroyed is unpinned so later
             // hover-ends don't keep trying to draw it.
             if (partIDDisplayed == partIDPinned)
-                partIDPinned = -99;
+                partIDPinned = IDUtility.invalidID;
 
             TryExit();
 
@@ -641,11 +641,11 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         }
 
         // Mark subsystem display as stale, since the part layout takes over the panel.
-        subsystemIDDisplayedLast = -99;
+        subsystemIDDisplayedLast = IDUtility.invalidID;
 
         EquipmentEntity comparedPart = null;
 
-        if (partIDCompared != -99 && partIDCompared != partIDDisplayed)
+        if (partIDCompared != IDUtility.invalidID && partIDCompared != partIDDisplayed)
             comparedPart = IDUtility.GetEquipmentEntity(partIDCompared);
 
         // Drop the comparison if the compared part cannot be socketed in the same place as the displayed one
@@ -1850,8 +1850,8 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         }
 
         // Reset both IDs so the preview part always redraws, even if its ID repeats.
-        partIDDisplayedLast = -99;
-        partIDPinned = -99;
+        partIDDisplayedLast = IDUtility.invalidID;
+        partIDPinned = IDUtility.invalidID;
 
         OnPartPinned(dummyPart.id.id);
     }
@@ -1871,8 +1871,8 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
             return;
         }
 
-        subsystemIDPinned = -99;
-        subsystemIDDisplayedLast = -99;
+        subsystemIDPinned = IDUtility.invalidID;
+        subsystemIDDisplayedLast = IDUtility.invalidID;
 
         OnSubsystemPinned(dummySystem.id.id);
     }
@@ -1904,12 +1904,12 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
 
     public void OnSubsystemUnpinned(int subsystemIDUnpinned)
     {
-        subsystemIDPinned = -99;
+        subsystemIDPinned = IDUtility.invalidID;
 
         if (subsystemIDDisplayedLast == subsystemIDUnpinned)
         {
             TryExit();
-            subsystemIDDisplayedLast = -99;
+            subsystemIDDisplayedLast = IDUtility.invalidID;
         }
     }
 
@@ -1923,10 +1923,10 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         if (subsystemIDDisplayedLast != subsystemIDHovered)
             return;
 
-        if (subsystemIDPinned == -99)
+        if (subsystemIDPinned == IDUtility.invalidID)
         {
             TryExit();
-            subsystemIDDisplayedLast = -99;
+            subsystemIDDisplayedLast = IDUtility.invalidID;
         }
         else
         {
@@ -1963,7 +1963,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
             Debug.LogWarning("Ignoring call to display subsystem due to host inventory being closed");
 
             if (subsystemIDDisplayed == subsystemIDPinned)
-                subsystemIDPinned = -99;
+                subsystemIDPinned = IDUtility.invalidID;
 
             TryExit();
             return;
@@ -1975,7 +1975,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         if (displayedSubsystem == null || !displayedSubsystem.isSubsystem || displayedSubsystem.isDestroyed || !displayedSubsystem.hasDataLinkSubsystem)
         {
             if (subsystemIDDisplayed == subsystemIDPinned)
-                subsystemIDPinned = -99;
+                subsystemIDPinned = IDUtility.invalidID;
 
             TryExit();
 
@@ -1990,7 +1990,7 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
             Debug.LogWarning($"Failed to find blueprint or hardpoint info for subsystem {subsystemIDDisplayed}");
 
             if (subsystemIDDisplayed == subsystemIDPinned)
-                subsystemIDPinned = -99;
+                subsystemIDPinned = IDUtility.invalidID;
 
             TryExit();
 
@@ -2006,14 +2006,14 @@ public class CIViewBaseCustomizationInfo : CIView, IViewLocalized
         subsystemIDDisplayedLast = subsystemIDDisplayed;
 
         // Unset this display because subsystem info window shows over that space and may be placed on top of part info one (also this one calls it when destroyed away etc.)
-        partIDDisplayedLast = -99;
+        partIDDisplayedLast = IDUtility.invalidID;
 
         // Compared subsystem
         EquipmentEntity subsystemCompared = null;
         DataContainerSubsystem dcsCompared = null;
         DataContainerSubsystemHardpoint dchCompared = null;
 
-        if (subsystemIDPinned != -99 && subsystemIDPinned != subsystemIDDisplayed)
+        if (subsystemIDPinned != IDUtility.invalidID && subsystemIDPinned != subsystemIDDisplayed)
         {
             var subsystemComparedTemp = IDUtility.GetEquipmentEntity(subsystemIDPinned);
             subsystemCompared = subsystemComparedTemp;

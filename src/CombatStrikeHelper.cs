@@ -112,7 +112,7 @@ public class CombatStrikeHelper : MonoBehaviour
                 jobs.RemoveAt(i);
     
                 // -99 marks a job not tied to an action, so it has no map entry to remove.
-                if (job.actionID != -99)
+                if (job.actionID != IDUtility.invalidID)
                 {
                     if (jobsByActionID.ContainsKey(job.actionID))
                     {
@@ -143,7 +143,7 @@ public class CombatStrikeHelper : MonoBehaviour
 
             jobs.RemoveAt(i);
 
-            if (job.actionID != -99)
+            if (job.actionID != IDUtility.invalidID)
             {
                 if (jobsByActionID.ContainsKey(job.actionID))
                 {
@@ -331,7 +331,7 @@ public class CombatStrikeHelper : MonoBehaviour
     {
         if (ins == null)
             return;
-        if (actionID == -99)
+        if (actionID == IDUtility.invalidID)
             return;
         if (!ins.jobsByActionID.ContainsKey(actionID))
         {
@@ -356,7 +356,7 @@ public class CombatStrikeHelper : MonoBehaviour
     {
         if (ins == null)
             return;
-        if (actionID == -99)
+        if (actionID == IDUtility.invalidID)
             return;
         if (!ins.jobsByActionID.ContainsKey(actionID))
         {
@@ -374,7 +374,7 @@ public class CombatStrikeHelper : MonoBehaviour
         if (ins == null)
             return;
 
-        if (actionID == -99)
+        if (actionID == IDUtility.invalidID)
             return;
 
         if (!ins.jobsByActionID.ContainsKey(actionID))
@@ -424,7 +424,7 @@ public class CombatStrikeHelper : MonoBehaviour
         if (ins == null)
             return;
 
-        if (actionID == -99)
+        if (actionID == IDUtility.invalidID)
             return;
 
         if (ins.jobsByActionID.ContainsKey(actionID))
@@ -467,7 +467,7 @@ public class CombatStrikeHelper : MonoBehaviour
         AddStrike(blueprint, position, direction, simulationTime);
     }
 
-    public static void AddStrike(DataContainerCombatStrike blueprint, Vector3 startPosition, Vector3 startDirection, float startTime, int actionID = -99, int targetUnitCombatID = -99)
+    public static void AddStrike(DataContainerCombatStrike blueprint, Vector3 startPosition, Vector3 startDirection, float startTime, int actionID = IDUtility.invalidID, int targetUnitCombatID = IDUtility.invalidID)
     {
         if (ins == null)
             return;
@@ -514,7 +514,7 @@ public class CombatStrikeHelper : MonoBehaviour
 
         // This check comes after a pooled visual has already been requested, so a refusal here
         // leaves that instance recorded as in use.
-        if (actionID != -99 && ins.jobsByActionID.ContainsKey(actionID))
+        if (actionID != IDUtility.invalidID && ins.jobsByActionID.ContainsKey(actionID))
         {
             Debug.LogWarning($"Combat strike blueprint {blueprint.key} can't be scheduled, there is an existing job for action ID {actionID}");
             return;
@@ -849,10 +849,10 @@ public class CombatStrikeHelper : MonoBehaviour
 
         ins.jobs.Add(job);
 
-        if (actionID != -99)
+        if (actionID != IDUtility.invalidID)
             ins.jobsByActionID.Add(actionID, job);
 
-        if (targetUnitCombatID != -99)
+        if (targetUnitCombatID != IDUtility.invalidID)
             job.unitCombatIDTarget = targetUnitCombatID;
     }
 
@@ -1000,7 +1000,7 @@ public class CombatStrikeHelper : MonoBehaviour
 
         if (usePenetration)
         {
-            entity.AddProjectilePenetrationInfo(penetrationCharges, penetrationCost, penetrationGeomCost, penetrationDamageK, 0, 0f, 0f, -99);
+            entity.AddProjectilePenetrationInfo(penetrationCharges, penetrationCost, penetrationGeomCost, penetrationDamageK, 0, 0f, 0f, IDUtility.invalidID);
         }
 
         if (useFriendlyProjectile)
@@ -1179,8 +1179,8 @@ public class CombatStrikeHelper : MonoBehaviour
         public float firingStartTime;
         public float firingEndTime;
 
-        public int actionID = -99;
-        public int unitCombatIDTarget = -99;
+        public int actionID = IDUtility.invalidID;
+        public int unitCombatIDTarget = IDUtility.invalidID;
 
         public bool visualUsed;
         public AnimationClip visualClip;
