@@ -994,8 +994,8 @@ public class UnitVisualManagerSimple : MonoBehaviour, IUnitVisualManager
         }
     }
 
-    int unitPersistentID = -99;
-    int unitCombatID = -99;
+    int unitPersistentID = IDUtility.invalidID;
+    int unitCombatID = IDUtility.invalidID;
 
     List<UnityEngine.Renderer> projectionRenderers = new List<UnityEngine.Renderer>();
     Dictionary<string, EquipmentEntity> partsToApplyPerSocket = new Dictionary<string, EquipmentEntity>();
@@ -1012,7 +1012,7 @@ public class UnitVisualManagerSimple : MonoBehaviour, IUnitVisualManager
         CombatEntity unitCombat = IDUtility.GetLinkedCombatEntity(unitPersistent);
 
         unitPersistentID = unitPersistent.id.id;
-        unitCombatID = unitCombat != null ? unitCombat.id.id : -99;
+        unitCombatID = unitCombat != null ? unitCombat.id.id : IDUtility.invalidID;
 
         bool isComposite = unitCombat != null && unitCombat.hasUnitCompositeLink;
         bool isCompositeRoot = isComposite && (unitCombat.hasUnitCompositeRoot || ScenarioUtility.IsUnitTagged(unitCombat, "flag_untargetable") || (unitPersistent.hasUnitIdentification && unitPersistent.unitIdentification.role == "comp_shield"));
@@ -1081,7 +1081,7 @@ public class UnitVisualManagerSimple : MonoBehaviour, IUnitVisualManager
         HashSet<EquipmentEntity> subsystems = EquipmentUtility.GetSubsystemsInPart(part);
         // A null part is stored as -99, so OnIntegrityChange finds no entity and skips the
         // material pass.
-        int partID = part != null ? part.id.id : -99;
+        int partID = part != null ? part.id.id : IDUtility.invalidID;
 
         if (!partIDs.ContainsKey(socket))
         {
@@ -1555,7 +1555,7 @@ public class UnitVisualManagerSimple : MonoBehaviour, IUnitVisualManager
                 foreach (ItemVisualLeg visualLeg in legGroup.legs)
                 {
                     visualLeg.unitCombatID = unitCombatID;
-                    visualLeg.partID = part != null ? part.id.id : -99;
+                    visualLeg.partID = part != null ? part.id.id : IDUtility.invalidID;
                     visualLeg.ResetToRest();
                 }
             }

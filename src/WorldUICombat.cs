@@ -1064,7 +1064,7 @@ public class WorldUICombat : MonoBehaviour
 	/// Hides every range overlay except those whose ids are in the set or equal `idException`.
 	/// Instances are hidden, not destroyed, and are reused by id.
 	/// </summary>
-	public static void OnRangeEnd(HashSet<int> idExceptions, int idException = -99)
+	public static void OnRangeEnd(HashSet<int> idExceptions, int idException = IDUtility.invalidID)
 	{
 		var link = ins.rangeLink;
 		if (link == null || link.holder == null || idExceptions == null)
@@ -1093,7 +1093,7 @@ public class WorldUICombat : MonoBehaviour
 	/// The value -99 means no id. Without a target id, every overlay except the exception is
 	/// hidden; otherwise only the targeted one is hidden.
 	/// </summary>
-	public static void OnRangeEnd(int idTargeted = -99, int idException = -99)
+	public static void OnRangeEnd(int idTargeted = IDUtility.invalidID, int idException = IDUtility.invalidID)
 	{
 		var link = ins.rangeLink;
 		if (link == null || link.holder == null)
@@ -1101,7 +1101,7 @@ public class WorldUICombat : MonoBehaviour
 			return;
 		}
 
-		if (idTargeted == -99)
+		if (idTargeted == IDUtility.invalidID)
 		{
 			foreach (var pair in link.instances)
 			{

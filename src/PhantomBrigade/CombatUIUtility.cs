@@ -612,9 +612,9 @@ namespace PhantomBrigade
         /// sentinels mean "no action found" for the out value and "no exception" for
         /// actionIDExcepted. Only the first overlapping action is reported.
         /// </summary>
-        public static bool IsIntervalOverlapped(int ownerID, DataContainerAction actionData, float startTime, float duration, out int actionIDIntersected, int actionIDExcepted = -99, bool skipSecondaryTrack = true) 
+        public static bool IsIntervalOverlapped(int ownerID, DataContainerAction actionData, float startTime, float duration, out int actionIDIntersected, int actionIDExcepted = IDUtility.invalidID, bool skipSecondaryTrack = true) 
         {
-            actionIDIntersected = -99;
+            actionIDIntersected = IDUtility.invalidID;
 
             // With skipSecondaryTrack set, only secondary-track actions are compared. Any other
             // track type reports no overlap without scanning.
@@ -624,7 +624,7 @@ namespace PhantomBrigade
             }
 
             bool intersectAction = false;
-            bool intersectCheckInput = actionIDExcepted != -99;
+            bool intersectCheckInput = actionIDExcepted != IDUtility.invalidID;
 
             var sourceEntity = IDUtility.GetCombatEntity(ownerID);
             if (sourceEntity != null)

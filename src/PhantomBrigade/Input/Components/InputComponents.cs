@@ -19,15 +19,15 @@ namespace PhantomBrigade.Input.Components
     /// <summary>
     /// Ids here default to -99 until an id is assigned.
     /// </summary>
-    [Input, Unique] public sealed class TargetPart : IComponent { public int id = -99; }
-    [Input, Unique] public sealed class EquipmentSelection : IComponent { public int id = -99; }
+    [Input, Unique] public sealed class TargetPart : IComponent { public int id = IDUtility.invalidID; }
+    [Input, Unique] public sealed class EquipmentSelection : IComponent { public int id = IDUtility.invalidID; }
     /// <summary>
     /// Components marked Cleanup(RemoveEntity) last a single frame. The generated cleanup system
     /// destroys the entity that carries them.
     /// </summary>
-    [Input, Unique, Cleanup(CleanupMode.RemoveEntity)] public sealed class UnitToSensorProximity : IComponent { public int id = -99; public Vector3 v = Vector3.zero; }
+    [Input, Unique, Cleanup(CleanupMode.RemoveEntity)] public sealed class UnitToSensorProximity : IComponent { public int id = IDUtility.invalidID; public Vector3 v = Vector3.zero; }
     [Input, Unique] public sealed class TimelineFocused : IComponent { }
-    [Input, Unique] public sealed class UnitToFollow : IComponent { public int id = -99; }
+    [Input, Unique] public sealed class UnitToFollow : IComponent { public int id = IDUtility.invalidID; }
     [Input, Unique, Cleanup(CleanupMode.RemoveEntity)] public sealed class ActionSelect : IComponent { }
     [Input, Unique, Cleanup(CleanupMode.RemoveEntity)] public sealed class ActionCancel : IComponent { }
     [Input, Unique, Cleanup(CleanupMode.RemoveEntity)] public sealed class ActionCameraMove : IComponent { }

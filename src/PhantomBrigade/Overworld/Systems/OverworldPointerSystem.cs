@@ -58,9 +58,9 @@ namespace PhantomBrigade.Overworld.Systems
             int hitCount = Physics.RaycastNonAlloc(ray, hits);
 
             // -99 marks that no entity was found in that category.
-            int idEntityService = -99;
-            int idPlayerControlled = -99;
-            int idInteractable = -99;
+            int idEntityService = IDUtility.invalidID;
+            int idPlayerControlled = IDUtility.invalidID;
+            int idInteractable = IDUtility.invalidID;
             float distServicePrimary = float.MaxValue;
             float distServiceSecondary = float.MaxValue;
 
@@ -112,12 +112,12 @@ namespace PhantomBrigade.Overworld.Systems
                 }
             }
 
-            if (idPlayerControlled != -99)
+            if (idPlayerControlled != IDUtility.invalidID)
             {
                 idEntityService = idPlayerControlled;
                 timeout = 0;
             }
-            else if (idInteractable != -99)
+            else if (idInteractable != IDUtility.invalidID)
             {
                 idEntityService = idInteractable;
                 timeout = 0;
@@ -125,7 +125,7 @@ namespace PhantomBrigade.Overworld.Systems
 
             // Clicking empty space clears the selection, and leaving an entity plays the hover-off
             // sound once.
-            if (idEntityService == -99 || hitCount == 0)
+            if (idEntityService == IDUtility.invalidID || hitCount == 0)
             {
                 if (overworld.hasHoveredEntity)
                 {
