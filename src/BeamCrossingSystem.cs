@@ -98,7 +98,7 @@ public class BeamCrossingSystem : ReactiveSystem<CombatEntity>
             var beamInfoH = new BeamInfoHeader
             {
                 entityId = entity.id.id,
-                childId = entity.hasBeamChild ? entity.beamChild.entId : -99,
+                childId = entity.hasBeamChild ? entity.beamChild.entId : IDUtility.invalidID,
                 aabb = MakeAABB( beamInfo.from,  beamInfo.to,  minDistance / 2)
             };
             beamInfoBuffer.Add(beamInfo);
@@ -161,7 +161,7 @@ public class BeamCrossingSystem : ReactiveSystem<CombatEntity>
     void ProcessBeamEnergySphere(CombatEntity beamEnt1, CombatEntity beamEnt2, float dt, Vector3 pos, float radius)
     {
         // Only the first beam's owner is credited, or -99 when it has none.
-        int ownerId = beamEnt1.hasOwnerEntity ? beamEnt1.ownerEntity.ownerId : -99;
+        int ownerId = beamEnt1.hasOwnerEntity ? beamEnt1.ownerEntity.ownerId : IDUtility.invalidID;
 
         //level
         int level = 0;

@@ -90,7 +90,7 @@ public class CIViewBaseScenarioInfo : CIView
         var area = DataMultiLinker<DataContainerCombatArea>.GetEntry(persistent.hasCombatAreaKey ? persistent.combatAreaKey.s : null);
         // Without a combat site link, -99 is looked up, and the detailed overload then warns and
         // returns early.
-        var target = IDUtility.GetLinkedOverworldEntity(IDUtility.GetPersistentEntity(persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : -99));
+        var target = IDUtility.GetLinkedOverworldEntity(IDUtility.GetPersistentEntity(persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : IDUtility.invalidID));
         OnInfoUpdate(scenario, area, target);
         CIViewOverworldRoot.ins.OnBriefingSiteUpdate(target);
     }
@@ -916,7 +916,7 @@ public class CIViewBaseScenarioInfo : CIView
         var persistent = Contexts.sharedInstance.persistent;
         // -99 stands in as the ID when no combat site link exists, so the lookup finds nothing and
         // the warning below fires.
-        int persistentID = persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : -99;
+        int persistentID = persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : IDUtility.invalidID;
         var target = IDUtility.GetPersistentEntity(persistentID);
         var targetOverworld = IDUtility.GetLinkedOverworldEntity(target);
 

@@ -220,7 +220,7 @@ namespace PhantomBrigade.Combat.Systems
                     var source = unitCombat.directionTargetSource;
 
                     // -99 marks a source that uses a fixed position instead of a unit.
-                    if (source.targetEntityCombatID != -99)
+                    if (source.targetEntityCombatID != IDUtility.invalidID)
                     {
                         var targetedUnit = IDUtility.GetCombatEntity(source.targetEntityCombatID);
                         if (targetedUnit != null && targetedUnit.hasPosition)
@@ -783,7 +783,7 @@ namespace PhantomBrigade.Combat.Systems
                         {
                             var targetPosition = unitCombat.directionTargetSource.targetPosition;
 
-                            if (unitCombat.directionTargetSource.targetEntityCombatID != -99)
+                            if (unitCombat.directionTargetSource.targetEntityCombatID != IDUtility.invalidID)
                             {
                                 CombatEntity targetedUnit = IDUtility.GetCombatEntity(unitCombat.directionTargetSource.targetEntityCombatID);
                                 if (targetedUnit != null && !targetedUnit.hasDirectionTargetSource)

@@ -58,8 +58,8 @@ namespace PhantomBrigade.Combat.Systems
 
             // -99 never matches a real ID, so no unit is treated as logged when nothing is
             // selected or targeted.
-            int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : -99;
-            int targetedUnitID = combat.hasUnitTargeted ? combat.unitTargeted.id : -99;
+            int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
+            int targetedUnitID = combat.hasUnitTargeted ? combat.unitTargeted.id : IDUtility.invalidID;
 
             bool logAllStatuses = DataShortcuts.sim.logCombatUnitStatus;
             

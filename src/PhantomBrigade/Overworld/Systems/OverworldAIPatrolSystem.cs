@@ -260,14 +260,14 @@ namespace PhantomBrigade.Overworld.Systems
             }
 
             // -99 marks that no origin was chosen.
-            int patrolOriginID = -99;
+            int patrolOriginID = IDUtility.invalidID;
 
             if (patrolOriginIDsTagged.Count > 0)
                 patrolOriginID = patrolOriginIDsTagged.GetRandomEntry();
             else if (patrolOriginIDsFallback.Count > 0)
                 patrolOriginID = patrolOriginIDsFallback.GetRandomEntry();
 
-            if (patrolOriginID == -99)
+            if (patrolOriginID == IDUtility.invalidID)
                 return false;
 
             // Fetch the blueprint key of the patrol to spawn
