@@ -179,7 +179,7 @@ namespace PhantomBrigade.AI
         public static void GatherTargets(string enemyFaction, List<TargetInfo> targetList)
         {
             foreach (var targetInfo in targetList)
-                targetInfo.combatId = -99;
+                targetInfo.combatId = IDUtility.invalidID;
 
             var targetPool = Contexts.sharedInstance.persistent.GetEntitiesWithFaction(enemyFaction);
             if (targetPool == null || targetPool.Count == 0)

@@ -13,7 +13,7 @@ namespace PhantomBrigade.Overworld
         /// <summary>
         /// Stays -99 when no linked entity is found in Start, and the events then carry that ID.
         /// </summary>
-        public int linkedParentEntityID = -99;
+        public int linkedParentEntityID = IDUtility.invalidID;
         
         public bool onTriggerEnter = false;
         public bool onTriggerExit = false;

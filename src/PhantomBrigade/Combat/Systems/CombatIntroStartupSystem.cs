@@ -226,7 +226,7 @@ namespace PhantomBrigade.Combat.Systems
             string combatAreaKey = persistent.hasCombatAreaKey ? persistent.combatAreaKey.s : null;
             // -99 is passed when there is no site link, and the null check below then returns
             // without showing a title.
-            PersistentEntity siteEntity = IDUtility.GetPersistentEntity(persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : -99);
+            PersistentEntity siteEntity = IDUtility.GetPersistentEntity(persistent.hasCombatSiteLink ? persistent.combatSiteLink.persistentID : IDUtility.invalidID);
             OverworldEntity siteEntityLinked = IDUtility.GetLinkedOverworldEntity(siteEntity);
             if (siteEntityLinked == null || siteEntity == null)
                 return;

@@ -14,7 +14,7 @@ namespace PhantomBrigade.Combat.View
         /// <summary>
         /// -99 marks the view as not linked yet; lookups with it are expected to find no entity.
         /// </summary>
-        int linkedCombatID = -99;
+        int linkedCombatID = IDUtility.invalidID;
         
         Rigidbody[] puppetBodies;
 

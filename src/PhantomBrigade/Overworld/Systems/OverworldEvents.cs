@@ -260,7 +260,7 @@ namespace PhantomBrigade.Overworld.Systems
                 // -99 stands for "nothing selected", so any target ID that differs from it gets
                 // selected. Replacing only on a difference avoids a selection change for an entity
                 // that is already selected.
-                var overworldEntityID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : -99;
+                var overworldEntityID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : IDUtility.invalidID;
 
                 if (overworldEntityID != targetOverworldEntityID)
                     overworld.ReplaceSelectedEntity(targetOverworldEntityID);
