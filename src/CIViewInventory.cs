@@ -15,7 +15,7 @@ public class CIViewInventory : CIView
     /// <summary>
     /// Default of -99 marks no owner; the owner lookups receive it unchanged.
     /// </summary>
-    public int persistentIDOwner = -99;
+    public int persistentIDOwner = IDUtility.invalidID;
 
     // Persistent customization 'memory'
     public CIViewBaseCustomizationInfo.IntelLevel intelLevel;

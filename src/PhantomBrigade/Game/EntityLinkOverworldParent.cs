@@ -10,6 +10,6 @@ namespace PhantomBrigade.Game
         /// Indexed by overworldID, so children of one overworld entity can be gathered.
         /// </summary>
         [EntityIndex]
-        public int overworldID = -99;
+        public int overworldID = IDUtility.invalidID;
     }
 }

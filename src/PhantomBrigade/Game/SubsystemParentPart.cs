@@ -11,6 +11,6 @@ namespace PhantomBrigade.Game
         /// Indexed by equipmentID rather than persistentID, unlike the other parent links.
         /// </summary>
         [EntityIndex]
-        public int equipmentID = -99;     // Eq ID of the part
+        public int equipmentID = IDUtility.invalidID;     // Eq ID of the part
     }
 }

@@ -193,7 +193,7 @@ namespace PhantomBrigade.Combat.Systems
 							// Each environment hit resets the penetrable budget and clears the
 							// last unit id, so the next unit can be hit again.
 							penInfo.insideDistance = 5.1000004f;
-							penInfo.lastUnitHitId = -99;
+							penInfo.lastUnitHitId = IDUtility.invalidID;
 						}
 					}
 

@@ -8,7 +8,7 @@ namespace PhantomBrigade.Overworld.Systems
         /// Holds the ID of the last patrol logged. Only back-to-back repeats are suppressed, so the
         /// sequence A, B, A logs three messages.
         /// </summary>
-        private static int summonedPatrolIDLast = -99;
+        private static int summonedPatrolIDLast = IDUtility.invalidID;
 
         public static void OnPatrolSummon(OverworldEntity entity)
         {
