@@ -21,8 +21,8 @@ namespace PhantomBrigade.Combat
             public Color colorLast;
             public float visibilityLast;
 
-            public int unitID = -99;
-            public int actionID = -99;
+            public int unitID = IDUtility.invalidID;
+            public int actionID = IDUtility.invalidID;
         }
 
         [Serializable]
@@ -233,13 +233,13 @@ namespace PhantomBrigade.Combat
         /// -99 means the ID is unset. Instances are parented to the holder so that the global show
         /// and hide can toggle them all at once.
         /// </summary>
-        void CreateMarker(ref List<MarkerInfo> markers, MarkerSettings settings, Vector3 position, Quaternion rotation, Vector3 scale, Color color, int unitID = -99, int actionID = -99, bool visible = true)
+        void CreateMarker(ref List<MarkerInfo> markers, MarkerSettings settings, Vector3 position, Quaternion rotation, Vector3 scale, Color color, int unitID = IDUtility.invalidID, int actionID = IDUtility.invalidID, bool visible = true)
         {
             if (!Application.isPlaying || settings == null || settings.prefab == null) return;
             if (markers == null) markers = new List<MarkerInfo>();
 
             var instance = Instantiate(settings.prefab.gameObject);
-            instance.name = actionID != -99 ? string.Format("{0}_U({1}_A({2})", settings.name, unitID, actionID) : string.Format("{0}_U({1}", settings.name, unitID);
+            instance.name = actionID != IDUtility.invalidID ? string.Format("{0}_U({1}_A({2})", settings.name, unitID, actionID) : string.Format("{0}_U({1}", settings.name, unitID);
             instance.transform.parent = holder;
             instance.transform.position = position + Vector3.up * settings.verticalOffset;
             instance.transform.rotation = rotation;
@@ -340,7 +340,7 @@ namespace PhantomBrigade.Combat
         /// Matches are collected first and removed afterwards, so the source list is not changed
         /// while it is being iterated. -99 works as a wildcard for either ID.
         /// </summary>
-        void ClearMarkersMatchingFilter(List<MarkerInfo> markers, int unitID = -99, int actionID = -99)
+        void ClearMarkersMatchingFilter(List<MarkerInfo> markers, int unitID = IDUtility.invalidID, int actionID = IDUtility.invalidID)
         {
             if (!Application.isPlaying || markers == null || markers.Count == 0)
                 return;
@@ -359,8 +359,8 @@ namespace PhantomBrigade.Combat
                 var m = markers[i];
                 if (m == null) continue;
 
-                bool mark1 = unitID == -99 || unitID == m.unitID;
-                bool mark2 = actionID == -99 || actionID == m.actionID;
+                bool mark1 = unitID == IDUtility.invalidID || unitID == m.unitID;
+                bool mark2 = actionID == IDUtility.invalidID || actionID == m.actionID;
                 if (mark1 && mark2)
                 {
                     markersFromLastRemoval.Add(m);
@@ -391,7 +391,7 @@ namespace PhantomBrigade.Combat
         /// Returns one shared list that is reused by the next call. Callers must finish with the
         /// result before filtering again and must not keep it.
         /// </summary>
-        List<MarkerInfo> FilterMarkers(List<MarkerInfo> markers, int unitID = -99, int actionID = -99)
+        List<MarkerInfo> FilterMarkers(List<MarkerInfo> markers, int unitID = IDUtility.invalidID, int actionID = IDUtility.invalidID)
         {
             if (markersFromLastSearch == null)
             {
@@ -409,8 +409,8 @@ namespace PhantomBrigade.Combat
                     var m = markers[i];
                     if (m == null) continue;
 
-                    bool mark1 = unitID == -99 || unitID == m.unitID;
-                    bool mark2 = actionID == -99 || actionID == m.actionID;
+                    bool mark1 = unitID == IDUtility.invalidID || unitID == m.unitID;
+                    bool mark2 = actionID == IDUtility.invalidID || actionID == m.actionID;
                     if (mark1 && mark2)
                     {
                         markersFromLastSearch.Add(m);
@@ -616,7 +616,7 @@ namespace PhantomBrigade.Combat
             ins.ClearMarkersMatchingFilter(ins.markersUnits, unitID);
         }
 
-        static int targetUnitIDLast = -99;
+        static int targetUnitIDLast = IDUtility.invalidID;
         public static void OnPlannedPathChange(int unitID, int actionID, string faction, Vector3 destination)
         {
             if (!Application.isPlaying || ins == null) return;
@@ -817,7 +817,7 @@ namespace PhantomBrigade.Combat
             // frame. Changing the target unpaints the previous one first.
             if (!Application.isPlaying || ins == null || targetUnitIDLast == targetUnitID) return;
 
-            if (targetUnitIDLast != -99)
+            if (targetUnitIDLast != IDUtility.invalidID)
             {
                 OnUnitTargetPainting(targetUnitIDLast, false);
             }
@@ -859,27 +859,27 @@ namespace PhantomBrigade.Combat
         {
             if (!Application.isPlaying || ins == null) return;
 
-            if (targetUnitIDLast != -99)
+            if (targetUnitIDLast != IDUtility.invalidID)
             {
                 OnUnitTargetPainting(targetUnitIDLast, false);
-                targetUnitIDLast = -99;
+                targetUnitIDLast = IDUtility.invalidID;
             }
 
-            if (sourceUnitIDLast != -99)
+            if (sourceUnitIDLast != IDUtility.invalidID)
             {
                 OnUnitRangeDisabled(sourceUnitIDLast, true, true);
-                sourceUnitIDLast = -99;
+                sourceUnitIDLast = IDUtility.invalidID;
             }
         }
 
-        static int sourceUnitIDLast = -99;
+        static int sourceUnitIDLast = IDUtility.invalidID;
         /// <summary>
         /// Only one unit shows painted ranges at a time; switching source unit hides the previous
         /// unit's cone and ring.
         /// </summary>
         public static void OnUnitRangeChangePainted(int sourceUnitID, string actionLookupKey, Vector3 origin, Vector3 target, bool showCone, bool showRing)
         {
-            if (sourceUnitIDLast != -99 && sourceUnitIDLast != sourceUnitID)
+            if (sourceUnitIDLast != IDUtility.invalidID && sourceUnitIDLast != sourceUnitID)
             {
                 OnUnitRangeDisabled(sourceUnitIDLast, true, true);
             }
@@ -1141,7 +1141,7 @@ namespace PhantomBrigade.Combat
             }
         }
 
-        public static void OnUnitTargetLock(int sourceUnitID, int sourceActionID, string sourceFaction, Vector3 sourcePosition, Vector3 targetPosition, int targetUnitID = -99)
+        public static void OnUnitTargetLock(int sourceUnitID, int sourceActionID, string sourceFaction, Vector3 sourcePosition, Vector3 targetPosition, int targetUnitID = IDUtility.invalidID)
         {
             var color = CombatUIUtility.IsFactionFriendly(sourceFaction) ? ins.colorFriendly : ins.colorEnemy;
 
@@ -1152,7 +1152,7 @@ namespace PhantomBrigade.Combat
             var sourcePosFlat = sourcePosition + forwardFlat * 2f;
 
             var target = ins.FilterMarkers(ins.markersUnits, targetUnitID);
-            if (targetUnitID != -99 && target.Count > 0)
+            if (targetUnitID != IDUtility.invalidID && target.Count > 0)
             {
                 for (int i = 0; i < target.Count; i++)
                 {
@@ -1166,7 +1166,7 @@ namespace PhantomBrigade.Combat
                     {
                         for (int j = 0; j < tm.helperUnit.targetLockSources.Count; j++)
                         {
-                            if (tm.helperUnit.targetLockSources[j] == -99)
+                            if (tm.helperUnit.targetLockSources[j] == IDUtility.invalidID)
                             {
                                 index = j;
                                 break;
@@ -1244,7 +1244,7 @@ namespace PhantomBrigade.Combat
                     marker.helperUnit.targetLockSources = new List<int>(marker.helperUnit.targetLockRenderers.Count);
                     foreach (var mr in marker.helperUnit.targetLockRenderers)
                     {
-                        marker.helperUnit.targetLockSources.Add(-99);
+                        marker.helperUnit.targetLockSources.Add(IDUtility.invalidID);
                     }
                 }
             }
@@ -1267,7 +1267,7 @@ namespace PhantomBrigade.Combat
                 {
                     var id = marker.helperUnit.targetLockSources[j];
                     var mr = marker.helperUnit.targetLockRenderers[j];
-                    if (id == -99 && mr.gameObject.activeSelf)
+                    if (id == IDUtility.invalidID && mr.gameObject.activeSelf)
                     {
                         mr.gameObject.SetActive(false);
                     }

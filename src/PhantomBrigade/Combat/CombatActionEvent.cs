@@ -389,7 +389,7 @@ namespace PhantomBrigade.Combat
         public static void OnBeamReflectStart(CombatEntity unitCombat, ActionEntity action)
         {
             // -99 marks the absence of a targeted entity.
-            var targetedEntity = action.hasTargetedEntity ? action.targetedEntity.combatID : -99;
+            var targetedEntity = action.hasTargetedEntity ? action.targetedEntity.combatID : IDUtility.invalidID;
             var targetedPoint = action.hasTargetedPoint ? action.targetedPoint.v : Vector3.zero;
             var arc = DataShortcuts.sim.shieldBeamReflectionArc;
             // The arc is stored as the cosine of its half angle so a direction can be tested with

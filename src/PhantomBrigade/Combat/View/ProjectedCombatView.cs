@@ -10,7 +10,7 @@ namespace PhantomBrigade.Combat.View
     /// </summary>
     public class ProjectedCombatView : MonoBehaviour, PhantomBrigade.Linking.IOnDestroyLink, PhantomBrigade.Linking.IProjectedPositionLink, PhantomBrigade.Linking.IProjectedRotationLink, PhantomBrigade.Linking.IVisibilityLink, PhantomBrigade.Linking.ICombatEntityLink
     {
-        public int unitCombatID = -99;
+        public int unitCombatID = IDUtility.invalidID;
         public IUnitVisualManager visualManager;
         public List<Collider> colliders;
         public Animator animator;
