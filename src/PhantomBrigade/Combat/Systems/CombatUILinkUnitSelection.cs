@@ -42,7 +42,7 @@ namespace PhantomBrigade.Combat.Systems
             // -99 stands for no selection and is passed on to the timeline and execution views.
             CombatEntity combatSelectedUnit = combat.hasUnitSelected ? combat.GetEntityWithId(combat.unitSelected.id) : null;
             PersistentEntity persistentSelectedUnit = IDUtility.GetLinkedPersistentEntity(combatSelectedUnit);
-            int selectedUnitPersistentID = -99;
+            int selectedUnitPersistentID = IDUtility.invalidID;
             if (persistentSelectedUnit != null)
             {
                 selectedUnitPersistentID = persistentSelectedUnit.id.id;
@@ -73,7 +73,7 @@ namespace PhantomBrigade.Combat.Systems
             CIViewBaseCustomizationInfo.ins.TryExit();
 
             CombatEntity[] units = unitsGroup.GetEntities();
-            int selectedID = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+            int selectedID = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
 
             // Painted flags are cleared once, before any unit is visited.
             CombatUIUtility.UnsetPaintedFlags();

@@ -71,7 +71,7 @@ namespace PhantomBrigade.Combat.Systems
             float duration = CombatUIUtility.GetPaintedTimePlacementDuration();
 
             // update action time target to a free spot before drawing the path
-            if (CombatUIUtility.IsIntervalOverlapped(entityCombat.id.id, dataAction, startTimePrevious + 0.001f, duration, out int entityID, -99, false))
+            if (CombatUIUtility.IsIntervalOverlapped(entityCombat.id.id, dataAction, startTimePrevious + 0.001f, duration, out int entityID, IDUtility.invalidID, false))
             {
                 // At most four nudges. Each one moves the start to the end of the overlapping
                 // action, e.g. an overlap at 2.0 lasting 1.5 moves the start to 3.5. On the fourth
@@ -79,7 +79,7 @@ namespace PhantomBrigade.Combat.Systems
                 for (int i = 0; i < 4; i++)
                 {
                     // check for overlaps and do a simple nudge to start time if the area is overlapped
-                    if (CombatUIUtility.IsIntervalOverlapped(entityCombat.id.id, dataAction, startTimePrevious + 0.001f, duration, out int entityIDOverlapped, -99, false))
+                    if (CombatUIUtility.IsIntervalOverlapped(entityCombat.id.id, dataAction, startTimePrevious + 0.001f, duration, out int entityIDOverlapped, IDUtility.invalidID, false))
                     {
                         // find the overlapping action
                         ActionEntity entityAction = IDUtility.GetActionEntity(entityIDOverlapped);
@@ -216,7 +216,7 @@ namespace PhantomBrigade.Combat.Systems
             // cleanup paint markers
             WorldUICombat.OnPaintedMeleeEnd();
             WorldUICombat.OnPaintedDashEnd();
-            WorldUICombat.OnRangeEnd(-1, -99);
+            WorldUICombat.OnRangeEnd(-1, IDUtility.invalidID);
             CIViewCombatTimeline.ins.OnPaintedActionRemoval();
             CIViewCombatMarkerMelee.ins.OnEnd();
             CIHelperWorldMarkers.OnUnitTargetPaintingEnd();
@@ -250,7 +250,7 @@ namespace PhantomBrigade.Combat.Systems
             AudioUtility.CreateAudioEvent("ui_unit_deselect");
             WorldUICombat.OnPaintedMeleeEnd();
             WorldUICombat.OnPaintedDashEnd();
-            WorldUICombat.OnRangeEnd(-1, -99);
+            WorldUICombat.OnRangeEnd(-1, IDUtility.invalidID);
             CIViewCombatTimeline.ins.OnPaintedActionRemoval();
             CIViewCombatMarkerMelee.ins.OnEnd();
             CIHelperWorldMarkers.OnUnitTargetPaintingEnd();

@@ -106,7 +106,7 @@ namespace PhantomBrigade.Combat.Systems
             combat.ReplacePredictionTime(combat.predictionTime.f);
 
             ActionProjectionSystem.ForceNextUpdate();
-            WorldUICombat.OnRangeEnd(-99, -99);
+            WorldUICombat.OnRangeEnd(IDUtility.invalidID, IDUtility.invalidID);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace PhantomBrigade.Combat.Systems
 		public static CombatEntity AttemptSelectionByPath(Vector3 selectorPosition, ref Vector3 position)
 		{
 			CombatContext combat = Contexts.sharedInstance.combat;
-			bool targetPathAvailable = CIHelperVectorLines.IsPathAvailableAtLocation(selectorPosition, 3f, -99, out int targetUnitID, out int targetUnitActionID, out float t, out Vector3 targetPos);
+			bool targetPathAvailable = CIHelperVectorLines.IsPathAvailableAtLocation(selectorPosition, 3f, IDUtility.invalidID, out int targetUnitID, out int targetUnitActionID, out float t, out Vector3 targetPos);
 			if (targetPathAvailable) {
 				ActionEntity actionEntity = Contexts.sharedInstance.action.GetEntityWithId(targetUnitActionID);
 				if (actionEntity != null && actionEntity.hasStartTime && actionEntity.hasDuration && actionEntity.hasMovementPath) {
@@ -101,7 +101,7 @@ namespace PhantomBrigade.Combat.Systems
 		{
 			if (combatEntities != null && combatEntities.Length > 0) {
 				float minDist = float.MaxValue;
-				int selectedUnit = -99;
+				int selectedUnit = IDUtility.invalidID;
 				for (int i = 0; i < combatEntities.Length; i++) {
 					CombatEntity unit = combatEntities[i];
 					if (!IsSelectable(unit)) {

@@ -16,8 +16,8 @@ namespace PhantomBrigade.Combat.Systems
 
         List<ActionEntity> actionBuffer = new List<ActionEntity>();
 
-        int savedOwnerID = -99;
-        int savedPartID = -99;
+        int savedOwnerID = IDUtility.invalidID;
+        int savedPartID = IDUtility.invalidID;
 
         enum DisposeRequest
         {
@@ -813,7 +813,7 @@ namespace PhantomBrigade.Combat.Systems
                 {
                     // -99 is used as a missing ID, so point-targeted shots report a null target
                     // unit.
-                    var targetUnit = IDUtility.GetCombatEntity(projectile.hasProjectileTargetEntity ? projectile.projectileTargetEntity.combatID : -99);
+                    var targetUnit = IDUtility.GetCombatEntity(projectile.hasProjectileTargetEntity ? projectile.projectileTargetEntity.combatID : IDUtility.invalidID);
                     EquipmentUtility.OnPartEventTargeted(part, "on_wpn_fired", firingPointPosition, firingPointForward, targetPosition, targetUnit, projectile);
                 }
             }
@@ -1073,7 +1073,7 @@ namespace PhantomBrigade.Combat.Systems
             projectile.AddProjectilePenetrationInfo(
                 penetrationCharges, 
                 penetrationUnitCost, penetrationGeomCost, penetrationDamageScaling,
-                0, 0f, 0f, -99);
+                0, 0f, 0f, IDUtility.invalidID);
         }
 
         public static void AttachProjectileBodyAsset(CombatEntity projectile, 
