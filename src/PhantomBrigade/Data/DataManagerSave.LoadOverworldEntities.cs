@@ -869,7 +869,7 @@ namespace PhantomBrigade.Data
                                     var target = IDUtility.GetOverworldEntity(kvp.Value);
                                     // Blackboard targets that no longer exist are stored as -99
                                     // rather than dropped, so the key stays present.
-                                    blackboardIDS.Add(kvp.Key, target != null ? target.id.id : -99);
+                                    blackboardIDS.Add(kvp.Key, target != null ? target.id.id : IDUtility.invalidID);
                                 }
                             }
 
@@ -881,7 +881,7 @@ namespace PhantomBrigade.Data
                             var detectionData = entityStored.detectionData;
 
                             var playerEntity = IDUtility.GetOverworldEntity(detectionData.targetNameInternal);
-                            var playerEntityID = playerEntity != null ? playerEntity.id.id : -99;
+                            var playerEntityID = playerEntity != null ? playerEntity.id.id : IDUtility.invalidID;
                             entity.ReplacePlayerDetectionMeter(playerEntityID, detectionData.detectionAmount, detectionData.tickTimer);
                             entity.ReplacePlayerDetectionStatus(detectionData.state);
                         }
@@ -1432,7 +1432,7 @@ namespace PhantomBrigade.Data
             if (!applyImmediateResourcesOnly && world.eventInProgress != null)
             {
                 OverworldEntity entityTarget = IDUtility.GetOverworldEntity(world.eventInProgress.targetNameInternal);
-                var targetEntityID = entityTarget != null ? entityTarget.id.id : -99;
+                var targetEntityID = entityTarget != null ? entityTarget.id.id : IDUtility.invalidID;
                 o.ReplaceEventInProgress(world.eventInProgress.key, world.eventInProgress.step, targetEntityID);
                 // Static actor maps are cleared before filling so ids from a previous load do not
                 // remain.
@@ -1582,7 +1582,7 @@ namespace PhantomBrigade.Data
                     Debug.LogWarning("Relocating player base due to world generation changes and sending a noticiation event");
                     baseOverworld.isPositionUnchecked = true;
                     baseOverworld.ReplacePosition(baseProvinceDataLink.position);
-                    o.ReplaceEventInProgress(eventDataLink.key, eventDataLink.stepOnStart, -99);
+                    o.ReplaceEventInProgress(eventDataLink.key, eventDataLink.stepOnStart, IDUtility.invalidID);
                 }
                 else
                 {

@@ -215,7 +215,7 @@ namespace PhantomBrigade.Data
             // -99 is a sentinel meaning no composite root was loaded. Only the last unit carrying
             // composite root data is kept, so with several roots only the last one is finalized
             // after the loop.
-            int compositeRootIdentificationIndex = -99;
+            int compositeRootIdentificationIndex = IDUtility.invalidID;
             foreach (KeyValuePair<string, DataContainerSavedUnit> kvp in data.units)
             {
                 string persistentName = kvp.Key;
@@ -701,7 +701,7 @@ namespace PhantomBrigade.Data
             }
 
             // Finalize setup of the last loaded composite root unit
-            if (compositeRootIdentificationIndex != -99)
+            if (compositeRootIdentificationIndex != IDUtility.invalidID)
             {
                 // Finalizing needs both the root and the link components. A root without a link is
                 // left as it is.
