@@ -536,7 +536,7 @@ public class WorldUIOverworld : MonoBehaviour
 
                 var contextOverworld = Contexts.sharedInstance.overworld;
                 // -99 is the "no selection" id, which never matches a real entity.
-                var idSelected = contextOverworld.hasSelectedEntity ? contextOverworld.selectedEntity.id : -99;
+                var idSelected = contextOverworld.hasSelectedEntity ? contextOverworld.selectedEntity.id : IDUtility.invalidID;
 
                 bool visible =
                     (
@@ -613,7 +613,7 @@ public class WorldUIOverworld : MonoBehaviour
 
             int id = entityOverworld.id.id;
             var contextOverworld = Contexts.sharedInstance.overworld;
-            var idSelected = contextOverworld.hasSelectedEntity ? contextOverworld.selectedEntity.id : -99;
+            var idSelected = contextOverworld.hasSelectedEntity ? contextOverworld.selectedEntity.id : IDUtility.invalidID;
             bool visible = 
                 (
                     idSelected == id && entityOverworld.isInPlayerVisionRange && entityOverworld.isPlayerRecognized
@@ -722,7 +722,7 @@ public class WorldUIOverworld : MonoBehaviour
     public static void OnPathRemoved(int overworldID, bool permanently = false)
 	{
 		// -99 is the "no entity" id and is ignored.
-		if (!IsSafe() || ins.pathLink == null || overworldID == -99)
+		if (!IsSafe() || ins.pathLink == null || overworldID == IDUtility.invalidID)
 			return;
 
 		var prefabLink = ins.pathLink;
@@ -762,7 +762,7 @@ public class WorldUIOverworld : MonoBehaviour
 
         int idPlayer = IDUtility.playerBaseOverworld.id.id;
         // A missing detection meter maps to -99, which never matches the player id.
-        bool reinforcesPlayer = (entity.hasPlayerDetectionMeter ? entity.playerDetectionMeter.idOverworld : -99) == idPlayer;
+        bool reinforcesPlayer = (entity.hasPlayerDetectionMeter ? entity.playerDetectionMeter.idOverworld : IDUtility.invalidID) == idPlayer;
         bool inVisionRange = entity.isInPlayerVisionRange;
         // Detection state 1 counts as at risk and 2 as complete; either one makes the arrow
         // visible.
@@ -848,7 +848,7 @@ public class WorldUIOverworld : MonoBehaviour
 
     public static void OnReinforcementRemoved(int overworldID, bool permanently = false)
     {
-        if (!IsSafe() || ins.reinforcementLink == null || overworldID == -99)
+        if (!IsSafe() || ins.reinforcementLink == null || overworldID == IDUtility.invalidID)
             return;
 
         var prefabLink = ins.reinforcementLink;

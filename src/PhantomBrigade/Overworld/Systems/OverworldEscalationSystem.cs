@@ -39,7 +39,7 @@ namespace PhantomBrigade.Overworld.Systems
             OverworldEntity playerBase = IDUtility.playerBaseOverworld;
             OverworldContext overworld = Contexts.sharedInstance.overworld;
             // -99 stands for no current province, so no province matches isInConflict.
-            int provinceIDCurrent = playerBase.hasProvinceCurrent ? playerBase.provinceCurrent.persistentID : -99;
+            int provinceIDCurrent = playerBase.hasProvinceCurrent ? playerBase.provinceCurrent.persistentID : IDUtility.invalidID;
 
             var settings = DataLinker<DataContainerSettingsEscalation>.data;
             bool reescalateOnTime = settings.escalationLevelsOverTime;

@@ -34,7 +34,7 @@ namespace PhantomBrigade.Overworld.Systems
         protected override void Execute(List<OverworldEntity> entities)
         {
             // -99 when nothing is selected, so every view receives OnSelection(false).
-            var selectionID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : -99;
+            var selectionID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : IDUtility.invalidID;
             var selectableEntities = selectableGroup.GetEntities();
             foreach (var se in selectableEntities)
             {

@@ -26,7 +26,7 @@ namespace PhantomBrigade.Overworld.View
         public OverworldViewHelperCommon helper;
         public OverworldViewHelperGround grounder;
 
-        private int linkedOverworldID = -99;
+        private int linkedOverworldID = IDUtility.invalidID;
 
         // Holder for vision range light
         public GameObject visionRangeHolder;
@@ -220,8 +220,8 @@ namespace PhantomBrigade.Overworld.View
             OverworldContext ow = Contexts.sharedInstance.overworld;
             // -99 matches the unlinked default of linkedOverworldID, so an empty selection or
             // hover never matches a linked view.
-            int selectedEntityID = ow.hasSelectedEntity ? ow.selectedEntity.id : -99;
-            int hoveredEntityID = ow.hasHoveredEntity ? ow.hoveredEntity.id : -99;
+            int selectedEntityID = ow.hasSelectedEntity ? ow.selectedEntity.id : IDUtility.invalidID;
+            int hoveredEntityID = ow.hasHoveredEntity ? ow.hoveredEntity.id : IDUtility.invalidID;
             DataContainerOverworldEntityBlueprint overworldBlueprint = entity.dataLinkOverworldEntityBlueprint.data;
 
             visionRangeLast = 0f;
