@@ -17,7 +17,7 @@ public class CIViewBaseLoadout : CIView, IViewScaled, IViewLocalized
     /// <summary>
     /// -99 marks that no unit has been selected yet.
     /// </summary>
-    public static int selectedUnitID = -99;
+    public static int selectedUnitID = IDUtility.invalidID;
     public static string selectedUnitName = null;
     public static string selectedUnitSocket = null;
     public static string selectedUnitHardpoint = null;

@@ -39,7 +39,7 @@ public class CIViewOverworldSelectionInfo : CIView
 		base.TryExit(callbackOnComplete);
 		// The -99 sentinel matches no persistent ID. After exit, a late hover-end or a "refresh if
 		// current" call for the last entity is therefore ignored.
-		entityPersistentIDDisplayedLast = -99;
+		entityPersistentIDDisplayedLast = IDUtility.invalidID;
 	}
 
 	public void OnEntitySelected(int entityPersistentIDSelected)
@@ -1300,7 +1300,7 @@ public class CIViewOverworldSelectionInfo : CIView
 	public int topOffsetBase = -32;
 	private bool targetCombatCapableLast;
 	private bool offsetActive = false;
-	private int entityPersistentIDDisplayedLast = -99;
+	private int entityPersistentIDDisplayedLast = IDUtility.invalidID;
 	private StringBuilder sb = new StringBuilder();
 
 	private const string textLocationPrefix = "[-] ";

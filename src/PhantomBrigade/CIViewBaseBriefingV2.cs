@@ -48,8 +48,8 @@ namespace PhantomBrigade
         /// -99 marks that nothing is displayed; DisplayUnit, DisplayPilot and the Hide methods
         /// write it when the entity is null or hidden.
         /// </summary>
-        private int unitDisplayedLast = -99;
-        private int pilotDisplayedLast = -99;
+        private int unitDisplayedLast = IDUtility.invalidID;
+        private int pilotDisplayedLast = IDUtility.invalidID;
 
 	    // Static reference so that other logic can access the view with much lower friction, typically to request that it's entered
 	    public static CIViewBaseBriefingV2 ins;
@@ -640,7 +640,7 @@ namespace PhantomBrigade
         {
             // Takes the id of the given unit, which may be a list entry and not the unit in the
             // selected slot.
-            unitDisplayedLast = unit != null ? unit.id.id : -99;
+            unitDisplayedLast = unit != null ? unit.id.id : IDUtility.invalidID;
 
             PersistentEntity selectedUnit = GetUnitInCurrentSlot();
             // The header text is computed but not passed on, while DisplayPilot does pass its
@@ -652,13 +652,13 @@ namespace PhantomBrigade
 
         public void HideUnit()
         {
-            unitDisplayedLast = -99;
+            unitDisplayedLast = IDUtility.invalidID;
             CIViewBaseLoadoutUnit.ins.TryExit();
         }
 
         public void DisplayPilot(PersistentEntity pilot)
         {
-            pilotDisplayedLast = pilot != null ? pilot.id.id : -99;
+            pilotDisplayedLast = pilot != null ? pilot.id.id : IDUtility.invalidID;
 
             PersistentEntity selectedUnit = GetPilotInCurrentSlot();
             string pilotHeader = Data.Txt.Get("ui_base", selectedUnit != null && selectedUnit == pilot ? "pilot_info_header_squad" : "pilot_info_header_selected");
@@ -668,7 +668,7 @@ namespace PhantomBrigade
 
         public void HidePilot()
         {
-            pilotDisplayedLast = -99;
+            pilotDisplayedLast = IDUtility.invalidID;
             CIViewBasePilotInfo.ins.TryExit();
         }
 

@@ -1739,13 +1739,13 @@ namespace PhantomBrigade.DebugConsole
         #region Debug memory and associated cooldowns
         
         [Command("ow.mem-list")]
-        public static void MemoryList(int idPersistent = -99)
+        public static void MemoryList(int idPersistent = IDUtility.invalidID)
         {
             if (!GameCheck()) return;
 
             // The value -99 means that the player base is used. Any other negative value falls
             // back to the selected entity, then to the province under the cursor.
-            if (idPersistent == -99)
+            if (idPersistent == IDUtility.invalidID)
                 idPersistent = IDUtility.playerBasePersistent.id.id;
 
             if (TryFindPersistentEntity(idPersistent, out var entity))
@@ -1768,11 +1768,11 @@ namespace PhantomBrigade.DebugConsole
         }
 
         [Command("ow.mem-get")]
-        public static void MemoryGet([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, int idPersistent = -99)
+        public static void MemoryGet([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, int idPersistent = IDUtility.invalidID)
         {
             if (!GameCheck()) return;
 
-            if (idPersistent == -99)
+            if (idPersistent == IDUtility.invalidID)
                 idPersistent = IDUtility.playerBasePersistent.id.id;
             
             if (TryFindPersistentEntity(idPersistent, out var entity))
@@ -1796,11 +1796,11 @@ namespace PhantomBrigade.DebugConsole
         }
         
         [Command("ow.mem-set")]
-        public static void MemorySet([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, float value, int idPersistent = -99)
+        public static void MemorySet([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, float value, int idPersistent = IDUtility.invalidID)
         {
             if (!GameCheck()) return;
             
-            if (idPersistent == -99)
+            if (idPersistent == IDUtility.invalidID)
                 idPersistent = IDUtility.playerBasePersistent.id.id;
             
             if (TryFindPersistentEntity(idPersistent, out var entity))
@@ -1815,11 +1815,11 @@ namespace PhantomBrigade.DebugConsole
         }
         
         [Command("ow.mem-offset")]
-        public static void MemoryOffset([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, float offset, int idPersistent = -99)
+        public static void MemoryOffset([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, float offset, int idPersistent = IDUtility.invalidID)
         {
             if (!GameCheck()) return;
             
-            if (idPersistent == -99)
+            if (idPersistent == IDUtility.invalidID)
                 idPersistent = IDUtility.playerBasePersistent.id.id;
             
             if (TryFindPersistentEntity(idPersistent, out var entity))
@@ -1835,11 +1835,11 @@ namespace PhantomBrigade.DebugConsole
         }
         
         [Command("ow.mem-remove")]
-        public static void MemoryRemove([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, int idPersistent = -99)
+        public static void MemoryRemove([DataLinkerAutocomplete(typeof(DataContainerOverworldMemory))] string key, int idPersistent = IDUtility.invalidID)
         {
             if (!GameCheck()) return;
             
-            if (idPersistent == -99)
+            if (idPersistent == IDUtility.invalidID)
                 idPersistent = IDUtility.playerBasePersistent.id.id;
             
             if (TryFindPersistentEntity(idPersistent, out var entity))
