@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Vectrosity;
 using UnityEngine;
+using PhantomBrigade;
 
 [Serializable]
 public class VectorLineSettings
@@ -109,8 +110,8 @@ public class VectorLineInfo
     /// <summary>
     /// -99 marks a line not yet bound to a unit or action.
     /// </summary>
-    public int unitID = -99;
-    public int actionID = -99;
+    public int unitID = IDUtility.invalidID;
+    public int actionID = IDUtility.invalidID;
 
     public VectorLine line;
     public List<Vector3> localPoints;

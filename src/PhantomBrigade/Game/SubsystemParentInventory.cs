@@ -10,6 +10,6 @@ namespace PhantomBrigade.Game
         /// Indexed like PartParentInventory, with the same -99 initializer.
         /// </summary>
         [EntityIndex]
-        public int persistentID = -99;
+        public int persistentID = IDUtility.invalidID;
     }
 }

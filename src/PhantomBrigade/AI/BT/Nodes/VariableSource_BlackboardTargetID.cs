@@ -12,7 +12,7 @@ namespace PhantomBrigade.AI.BT.Nodes
         public int GetValue(AIEntity p_entity)
         {
             if (p_entity == null || !p_entity.hasAgentBehaviorBlackboard)
-                return -99;
+                return IDUtility.invalidID;
 
             return p_entity.agentBehaviorBlackboard.targetId;
         }
