@@ -123,8 +123,8 @@ public class CIHelperVectorLines : MonoBehaviour
         List<Vector3> points,
         bool friendly,
         bool selected,
-        int unitID = -99, 
-        int actionID = -99,
+        int unitID = IDUtility.invalidID, 
+        int actionID = IDUtility.invalidID,
         float fillXFrom = 0f, 
         float fillXTo = 1f, 
         float fillYFrom = 0f, 
@@ -325,7 +325,7 @@ public class CIHelperVectorLines : MonoBehaviour
 
         // Caches the action's start and duration on the line for later future-turn checks. The
         // default -99 skips the lookup entirely.
-        if (actionID != -99)
+        if (actionID != IDUtility.invalidID)
         {
             ActionEntity action = IDUtility.GetActionEntity(actionID);
             if (action != null && action.hasStartTime && action.hasDuration)
@@ -351,8 +351,8 @@ public class CIHelperVectorLines : MonoBehaviour
         int segments,
         bool friendly,
         bool selected,
-        int unitID = -99, 
-        int actionID = -99,
+        int unitID = IDUtility.invalidID, 
+        int actionID = IDUtility.invalidID,
         float fillXFrom = 0f, 
         float fillXTo = 1f, 
         float fillYFrom = 0f, 
@@ -391,8 +391,8 @@ public class CIHelperVectorLines : MonoBehaviour
         float angle = 45f,
         float minDistance = 0f,
         float maxDistance = 30f,
-        int unitID = -99, 
-        int actionID = -99,
+        int unitID = IDUtility.invalidID, 
+        int actionID = IDUtility.invalidID,
         bool reuseOneLine = false
     )
     {
@@ -722,7 +722,7 @@ public class CIHelperVectorLines : MonoBehaviour
     /// Matches are gathered first and removed afterwards, so the list is never modified while it is
     /// being iterated.
     /// </summary>
-    void ClearLinesMatchingFilter(List<VectorLineInfo> lines, int unitID = -99, int actionID = -99)
+    void ClearLinesMatchingFilter(List<VectorLineInfo> lines, int unitID = IDUtility.invalidID, int actionID = IDUtility.invalidID)
     {
         if (!Application.isPlaying || lines == null || lines.Count == 0)
         {
@@ -747,8 +747,8 @@ public class CIHelperVectorLines : MonoBehaviour
                 continue;
             }
 
-            bool filterPassed1 = unitID == -99 || unitID == li.unitID;
-            bool filterPassed2 = actionID == -99 || actionID == li.actionID;
+            bool filterPassed1 = unitID == IDUtility.invalidID || unitID == li.unitID;
+            bool filterPassed2 = actionID == IDUtility.invalidID || actionID == li.actionID;
 
             if (filterPassed1 && filterPassed2)
             {
@@ -773,7 +773,7 @@ public class CIHelperVectorLines : MonoBehaviour
     /// Returns the lines matching the IDs in one shared, reused list. The result is overwritten by
     /// the next call, so callers must use it immediately and must never pass it to ClearLines.
     /// </summary>
-    List<VectorLineInfo> FilterLines(List<VectorLineInfo> lines, int unitID = -99, int actionID = -99)
+    List<VectorLineInfo> FilterLines(List<VectorLineInfo> lines, int unitID = IDUtility.invalidID, int actionID = IDUtility.invalidID)
     {
         if (linesFromLastSearch == null)
         {
@@ -795,8 +795,8 @@ public class CIHelperVectorLines : MonoBehaviour
                     continue;
                 }
 
-                bool filterPassed1 = unitID == -99 || unitID == li.unitID;
-                bool filterPassed2 = actionID == -99 || actionID == li.actionID;
+                bool filterPassed1 = unitID == IDUtility.invalidID || unitID == li.unitID;
+                bool filterPassed2 = actionID == IDUtility.invalidID || actionID == li.actionID;
 
                 if (filterPassed1 && filterPassed2)
                 {
@@ -1244,7 +1244,7 @@ public class CIHelperVectorLines : MonoBehaviour
         List<Vector3> pointsProcessed = ins.ProcessPathIntoPoints(points, links, ins.pathSubdivision);
         // The painted path reuses a single line, with the horizontal fill faded over its first and
         // last 10%.
-        ins.CreateLine(ref ins.linesPathPainted, ins.settingsPathPainted, pointsProcessed, friendly, true, -99, -99, 0.1f, 0.9f, 0.0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, true);
+        ins.CreateLine(ref ins.linesPathPainted, ins.settingsPathPainted, pointsProcessed, friendly, true, IDUtility.invalidID, IDUtility.invalidID, 0.1f, 0.9f, 0.0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, true);
     }
 
     public static void OnPaintedPathEnd()
@@ -1324,7 +1324,7 @@ public class CIHelperVectorLines : MonoBehaviour
 
         if (createLines)
         {
-            ins.CreateLine(ref lines, settings, circlePoints, false, false, -99, -99, 0f, 1f, 0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, false);
+            ins.CreateLine(ref lines, settings, circlePoints, false, false, IDUtility.invalidID, IDUtility.invalidID, 0f, 1f, 0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, false);
         }
         else
         {
@@ -1357,7 +1357,7 @@ public class CIHelperVectorLines : MonoBehaviour
         ins.reusedPointsWait[0] = origin;
         ins.reusedPointsWait[1] = target;
 
-        ins.CreateLine(ref ins.linesWaitPainted, ins.settingsWaitPainted, ins.reusedPointsWait, friendly, true, -99, -99, 0f, 1f, 0.0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, true);
+        ins.CreateLine(ref ins.linesWaitPainted, ins.settingsWaitPainted, ins.reusedPointsWait, friendly, true, IDUtility.invalidID, IDUtility.invalidID, 0f, 1f, 0.0f, 1f, 0.1f, 0.1f, 0.1f, 0.1f, true);
     }
 
     public static void OnPaintedWaitEnd()
@@ -1810,8 +1810,8 @@ public class CIHelperVectorLines : MonoBehaviour
     /// </summary>
     public static bool IsPathAvailableAtLocation(Vector3 location, float lineSelectionDistance, int unitIDRequired, out int unitID, out int actionID, out float timeInAction, out Vector3 positionInAction)
     {
-        unitID = -99;
-        actionID = -99;
+        unitID = IDUtility.invalidID;
+        actionID = IDUtility.invalidID;
         timeInAction = 0f;
         positionInAction = Vector3.zero;
 
@@ -1833,7 +1833,7 @@ public class CIHelperVectorLines : MonoBehaviour
         int lineSegmentClosest = 0;
         VectorLineInfo lineClosest = null;
 
-        bool unitFilter = unitIDRequired != -99;
+        bool unitFilter = unitIDRequired != IDUtility.invalidID;
 
         for (int i = 0, iLimit = ins.linesPathsPlanned.Count; i < iLimit; i++)
         {

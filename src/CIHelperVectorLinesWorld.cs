@@ -1,3 +1,4 @@
+using PhantomBrigade;
 using PhantomBrigade.Data.UI;
 using System;
 using System.Collections.Generic;
@@ -23,7 +24,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
         /// -99 means no id; the filters treat it as "match any id", so a line stored with -99 is
         /// only found by a search that also ignores the id.
         /// </summary>
-        public int id = -99;
+        public int id = IDUtility.invalidID;
 
         public VectorLineSettings settingsLast;
         public MeshRenderer renderer;
@@ -107,7 +108,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
     /// Lines need at least two points and play mode. When reuseOneLine is set, the first entry of
     /// the list is rebuilt in place instead of a new line being appended.
     /// </summary>
-    void CreateLine(ref List<VectorLineInfo> lines, VectorLineSettings settings, List<Vector3> points, bool selected, int id = -99, string key = null, float fillXFrom = 0f, float fillXTo = 1f, float fillYFrom = 0f, float fillYTo = 1f, float transitionXFrom = 0.1f, float transitionXTo = 0.1f, float transitionYFrom = 0.1f, float transitionYTo = 0.1f, bool reuseOneLine = false)
+    void CreateLine(ref List<VectorLineInfo> lines, VectorLineSettings settings, List<Vector3> points, bool selected, int id = IDUtility.invalidID, string key = null, float fillXFrom = 0f, float fillXTo = 1f, float fillYFrom = 0f, float fillYTo = 1f, float transitionXFrom = 0.1f, float transitionXTo = 0.1f, float transitionYFrom = 0.1f, float transitionYTo = 0.1f, bool reuseOneLine = false)
     {
         if (points == null || settings == null) return;
         if (!Application.isPlaying) return;
@@ -303,7 +304,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
     /// Matches are collected first and removed in a second pass, so the list being walked is never
     /// changed during iteration.
     /// </summary>
-    void ClearLinesMatchingFilter(List<VectorLineInfo> lines, int id = -99, string key = null)
+    void ClearLinesMatchingFilter(List<VectorLineInfo> lines, int id = IDUtility.invalidID, string key = null)
     {
         if (!Application.isPlaying) return;          
         if (lines == null) return;
@@ -318,7 +319,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
             linesFromLastRemoval.Clear();
         }
 
-        bool ignoreID = (id == -99);
+        bool ignoreID = (id == IDUtility.invalidID);
         bool ignoreKey = (key == null);
 
         for (int i = 0, iCount = lines.Count; i < iCount; i++)
@@ -350,7 +351,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
     /// Returns the shared scratch list. Callers must use the result before the next FilterLines
     /// call and must not keep it.
     /// </summary>
-    List<VectorLineInfo> FilterLines(List<VectorLineInfo> lines, int id = -99, string key = null)
+    List<VectorLineInfo> FilterLines(List<VectorLineInfo> lines, int id = IDUtility.invalidID, string key = null)
     {
         if (linesFromLastSearch == null)
         {
@@ -361,7 +362,7 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
             linesFromLastSearch.Clear();
         }
 
-        bool ignoreID = (id == -99);
+        bool ignoreID = (id == IDUtility.invalidID);
         bool ignoreKey = (key == null);
 
         if (lines != null)
@@ -561,13 +562,13 @@ public class CIHelperVectorLinesWorld : MonoBehaviour
         }
 
         Color color = DataHelperUI.GetFactionColor("ProvinceBorder", faction, selected);
-        List<VectorLineInfo> filteredLines = ins.FilterLines(ins.linesBorders, -99, key);
+        List<VectorLineInfo> filteredLines = ins.FilterLines(ins.linesBorders, IDUtility.invalidID, key);
 
         if (filteredLines == null || filteredLines.Count == 0)
         {
-            ins.CreateLine(ref ins.linesBorders, ins.settingsBorderContour1, border, false, -99, key);
-            ins.CreateLine(ref ins.linesBorders, ins.settingsBorderContour2, border, false, -99, key);
-            filteredLines = ins.FilterLines(ins.linesBorders, -99, key);
+            ins.CreateLine(ref ins.linesBorders, ins.settingsBorderContour1, border, false, IDUtility.invalidID, key);
+            ins.CreateLine(ref ins.linesBorders, ins.settingsBorderContour2, border, false, IDUtility.invalidID, key);
+            filteredLines = ins.FilterLines(ins.linesBorders, IDUtility.invalidID, key);
         }
 
         foreach (VectorLineInfo li in filteredLines)

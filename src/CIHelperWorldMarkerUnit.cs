@@ -2,6 +2,7 @@ using Shapes;
 using System.Collections.Generic;
 using UnityEngine;
 using Knife.DeferredDecals;
+using PhantomBrigade;
 
 /// <summary>
 /// Marker visuals placed around a single unit.
@@ -22,7 +23,7 @@ public class CIHelperWorldMarkerUnit : MonoBehaviour
     /// <summary>
     /// Three lock slots, with -99 marking a free slot.
     /// </summary>
-    public List<int> targetLockSources = new List<int> { -99, -99, -99 };
+    public List<int> targetLockSources = new List<int> { IDUtility.invalidID, IDUtility.invalidID, IDUtility.invalidID };
     public List<MeshRenderer> targetLockRenderers;
 
     public bool friendly;
