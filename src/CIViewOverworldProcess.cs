@@ -51,7 +51,7 @@ public class CIViewOverworldProcess : CIView
 	/// -99 means nothing is selected. OnDetailsClosed resets to it, so it should stay outside the
 	/// range of real action IDs.
 	/// </summary>
-	int overworldActionIDSelected = -99;
+	int overworldActionIDSelected = IDUtility.invalidID;
 	StringBuilder sbDesc = new StringBuilder();
 	StringBuilder sbDev = new StringBuilder();
 
@@ -597,7 +597,7 @@ public class CIViewOverworldProcess : CIView
 
 		detailHideable.SetVisible(false);
 		// Hides every selector sprite, so no entry appears selected once the details are closed.
-		overworldActionIDSelected = -99;
+		overworldActionIDSelected = IDUtility.invalidID;
 
 		if (IDUtility.IsGameState("overworld"))
 		{

@@ -848,7 +848,7 @@ namespace PhantomBrigade
         public static void OnUnitEligibilityChange (PersistentEntity unitPersistent) {
 
             CombatEntity unitCombat = unitPersistent.GetLinkedCombatEntity();
-            int combatID = unitCombat?.id.id ?? -99;
+            int combatID = unitCombat?.id.id ?? IDUtility.invalidID;
 
             bool usable = IsUnitUsableForOverlay(unitPersistent, unitCombat);
             if (!usable) {
@@ -1195,7 +1195,7 @@ namespace PhantomBrigade
             CombatEntity unitCombat = unitPersistent.GetLinkedCombatEntity();
             // Falls back to a lookup by socket when no part is given. Both bars share the scale
             // integrity + barrier max, so the barrier bar stacks on top of integrity.
-            int combatID = unitCombat?.id.id ?? -99;
+            int combatID = unitCombat?.id.id ?? IDUtility.invalidID;
             if (!ins.overlays.ContainsKey(combatID)) { return; }
 
             CIHelperOverlayUnit overlay = ins.overlays[combatID];
@@ -1241,7 +1241,7 @@ namespace PhantomBrigade
         public static void OnUnitPilotUpdate (PersistentEntity unitPersistent) {
 
             CombatEntity unitCombat = unitPersistent.GetLinkedCombatEntity();
-            int combatID = unitCombat?.id.id ?? -99;
+            int combatID = unitCombat?.id.id ?? IDUtility.invalidID;
             if (!ins.overlays.ContainsKey(combatID)) { return; }
 
             if (unitCombat == null || unitCombat.hasUnitCompositeLink) { return; }
@@ -1287,7 +1287,7 @@ namespace PhantomBrigade
             if (ins.modifierLast) { return; }
 
             var combatContext = Contexts.sharedInstance.combat;
-            int unitSelectedCombatID = combatContext.hasUnitSelected ? combatContext.unitSelected.id : -99;
+            int unitSelectedCombatID = combatContext.hasUnitSelected ? combatContext.unitSelected.id : IDUtility.invalidID;
 
             CombatEntity unitCombat = combatID.GetCombatEntity();
             PersistentEntity unitPersistent = unitCombat.GetLinkedPersistentEntity();
@@ -1300,7 +1300,7 @@ namespace PhantomBrigade
             // Hovering the selected unit or an inactive one clears the targeting hover, using -99
             // as none.
             if (unitSelectedCombatID == combatID || !unitActive) {
-                CombatUITargeting.OnWorldUI(-99);
+                CombatUITargeting.OnWorldUI(IDUtility.invalidID);
             } else {
                 CombatUITargeting.OnWorldUI(combatID);
             }
@@ -1311,7 +1311,7 @@ namespace PhantomBrigade
         private static void OnUnitHoverEnd (int combatID) {
             if (ins.modifierLast) { return; }
             AudioUtility.CreateAudioEvent("ui_unit_hover_off");
-            CombatUITargeting.OnWorldUI(-99);
+            CombatUITargeting.OnWorldUI(IDUtility.invalidID);
         }
 
         public static void OnOffscreenHintRequest (List<string> persistentNamesInternal) {

@@ -444,7 +444,7 @@ namespace PhantomBrigade
         public void OnSelectedUnitChange(int unitPersistentID)
         {
             // -99 means no unit is selected; the panel enters on any other ID and exits on -99.
-            bool entryMode = unitPersistentID != -99;
+            bool entryMode = unitPersistentID != IDUtility.invalidID;
 
             if (entryMode != entered)
             {

@@ -526,8 +526,8 @@ namespace PhantomBrigade
             // -99 marks "no target". An ID of -99 for a missing actor slot likewise yields a null
             // entity and the placeholder display.
             PersistentEntity basePersistent = IDUtility.playerBasePersistent;
-            int targetID = overworld.hasEventInProgress ? overworld.eventInProgress.targetOverworldID : -99;
-            OverworldEntity targetOverworld = targetID != -99 ? IDUtility.GetOverworldEntity(targetID) : null;
+            int targetID = overworld.hasEventInProgress ? overworld.eventInProgress.targetOverworldID : IDUtility.invalidID;
+            OverworldEntity targetOverworld = targetID != IDUtility.invalidID ? IDUtility.GetOverworldEntity(targetID) : null;
             PersistentEntity targetPersistent = IDUtility.GetLinkedPersistentEntity(targetOverworld);
             
             Debug.Log("Entering event " + eventData.key + " step " + stepKey + " | Self: " + IDUtility.ToLog(baseOverworld) + " | Target: " + IDUtility.ToLog(targetOverworld));
@@ -575,7 +575,7 @@ namespace PhantomBrigade
                     if (actorEntry == null || actorEntry.hidden) continue;
                     // An actor key missing from the lookup is still drawn, with dashes and gray,
                     // so the slot stays visible.
-                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : -99;
+                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : IDUtility.invalidID;
                             
                     // Only 4 actor buttons exist. Slots beyond them are logged and not shown.
                     if (!UtilityMath.IsValidIndex(actorInstanceID, actorInstances))
@@ -607,7 +607,7 @@ namespace PhantomBrigade
                     string actorKey = kvp.Key;
                     DataBlockOverworldEventActorUnit actorEntry = kvp.Value;
                     if (actorEntry == null || actorEntry.hidden) continue;
-                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : -99;
+                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : IDUtility.invalidID;
                             
                     if (!UtilityMath.IsValidIndex(actorInstanceID, actorInstances))
                     {
@@ -637,7 +637,7 @@ namespace PhantomBrigade
                     string actorKey = kvp.Key;
                     DataBlockOverworldEventActorPilot actorEntry = kvp.Value;
                     if (actorEntry == null || actorEntry.hidden) continue;
-                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : -99;
+                    int actorPersistentID = worldActorPersistentIDs.ContainsKey(actorKey) ? worldActorPersistentIDs[actorKey] : IDUtility.invalidID;
                             
                     if (!UtilityMath.IsValidIndex(actorInstanceID, actorInstances))
                     {
@@ -1736,8 +1736,8 @@ namespace PhantomBrigade
             
             OverworldEntity baseOverworld = IDUtility.playerBaseOverworld;
             PersistentEntity basePersistent = IDUtility.playerBasePersistent;
-            int targetID = overworld.hasEventInProgress ? overworld.eventInProgress.targetOverworldID : -99;
-            OverworldEntity targetOverworld = targetID != -99 ? IDUtility.GetOverworldEntity(targetID) : null;
+            int targetID = overworld.hasEventInProgress ? overworld.eventInProgress.targetOverworldID : IDUtility.invalidID;
+            OverworldEntity targetOverworld = targetID != IDUtility.invalidID ? IDUtility.GetOverworldEntity(targetID) : null;
             PersistentEntity targetPersistent = IDUtility.GetLinkedPersistentEntity(targetOverworld);
             
             // Apply music update
