@@ -625,7 +625,7 @@ namespace PhantomBrigade.Combat.Systems
 
             // -99 means no id is skipped. With scanOnlySelection on, the selected unit's id is
             // passed as idToSkip.
-            int idToSkip = -99;
+            int idToSkip = IDUtility.invalidID;
             if (scanOnlySelection)
             {
                 var entityCombatSelected = IDUtility.GetSelectedCombatEntity();
@@ -714,7 +714,7 @@ namespace PhantomBrigade.Combat.Systems
         {
             bool simulating = combat.Simulating;
             // -99 stands for no selection, so no unit id matches it.
-            int idSelected = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+            int idSelected = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
             
             float timePrediction = combat.predictionTime.f;
 
@@ -808,7 +808,7 @@ namespace PhantomBrigade.Combat.Systems
             
             DataHelperLoading.OnCombatExecutionEnd();
             
-            WorldUICombat.OnRangeEnd(-99, -99);
+            WorldUICombat.OnRangeEnd(IDUtility.invalidID, IDUtility.invalidID);
             
             CIControllerCombat.OnAnyUnitSimulationChange(false);
             

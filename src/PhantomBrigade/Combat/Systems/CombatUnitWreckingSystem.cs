@@ -41,7 +41,7 @@ namespace PhantomBrigade.Combat.Systems
         {
             // -99 stands for "no selection" so the id comparison below can never match when
             // nothing is selected.
-            int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+            int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
 
             for (int i = 0; i < entities.Count; i++)
             {

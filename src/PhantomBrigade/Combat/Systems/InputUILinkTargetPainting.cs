@@ -99,7 +99,7 @@ namespace PhantomBrigade.Combat.Systems
                 var heavyRayCheck = DataShortcuts.sim.targetSelectionFromPaths;
                 var collider = InputCombatTargetingUtility.GetCombatEntityAtPointer(out var isMine, true, heavyRayCheck, true);
                 // -99 is the "no unit under cursor" value passed to OnWorldCollision.
-                var unitID = collider?.id.id ?? -99;
+                var unitID = collider?.id.id ?? IDUtility.invalidID;
 
                 if (collider != null)
                 {
@@ -110,7 +110,7 @@ namespace PhantomBrigade.Combat.Systems
                     // prediction is not reported as a collision.
                     if (vectorUnitToPointer.sqrMagnitude < 32f)
                     {
-                        unitID = -99;
+                        unitID = IDUtility.invalidID;
                     }
                     else if (collider.hasUnitCompositeChild)
                     {
@@ -123,7 +123,7 @@ namespace PhantomBrigade.Combat.Systems
                             Vector3 vectorUnitToPointerSecondary = combatEntityLinked.projectedPosition.v - pointUnitSecondary;
                             if (vectorUnitToPointerSecondary.sqrMagnitude < 32f)
                             {
-                                unitID = -99;
+                                unitID = IDUtility.invalidID;
                             }
                         }
                     }
@@ -158,7 +158,7 @@ namespace PhantomBrigade.Combat.Systems
             else
             {
                 // Location targeting never highlights a unit under the cursor.
-                CombatUITargeting.OnWorldCollision(-99);
+                CombatUITargeting.OnWorldCollision(IDUtility.invalidID);
             }
 
             if (action.dataCore.secondaryDirection)

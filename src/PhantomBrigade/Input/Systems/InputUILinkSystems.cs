@@ -96,7 +96,7 @@ namespace PhantomBrigade.Input.Systems
             WorldUICombat.RefreshStateVisibility();
             WorldUICombat.OnRangeEnd(-1);
             
-            CombatUITargeting.OnWorldCollision(-99);
+            CombatUITargeting.OnWorldCollision(IDUtility.invalidID);
 
             if (!planningActive)
                 WorldUICombat.OnRangeEnd();
