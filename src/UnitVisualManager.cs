@@ -129,7 +129,7 @@ public class UnitVisualManager : MonoBehaviour, IUnitVisualManager
     private string unitFaction = string.Empty;
     private float socketDestructionLength = 1f;
 
-    private int unitPersistentID = -99;
+    private int unitPersistentID = IDUtility.invalidID;
     private Dictionary<string, int> partIDs = new Dictionary<string, int>();
     private Dictionary<string, EquipmentEntity> partsToApplyPerSocket = new Dictionary<string, EquipmentEntity>();
     
@@ -657,7 +657,7 @@ public class UnitVisualManager : MonoBehaviour, IUnitVisualManager
 
         // Record the slot state
 
-        int idPart = part != null ? part.id.id : -99;
+        int idPart = part != null ? part.id.id : IDUtility.invalidID;
         if (!partIDs.ContainsKey(socket))
         {
             partIDs.Add(socket, idPart);
@@ -2135,7 +2135,7 @@ public class UnitVisualManager : MonoBehaviour, IUnitVisualManager
         // view is only assigned in Update while visible. If escape comes before then, this
         // dereference fails.
         var snapshot = view.GetLinkedCombatEntity();
-        int idSourcePersistent = snapshot != null ? snapshot.id.id : -99;
+        int idSourcePersistent = snapshot != null ? snapshot.id.id : IDUtility.invalidID;
 
         CombatEntity projectile = Contexts.sharedInstance.combat.CreateEntity();
         projectile.AddBoxCollision(colliderSize, normal);

@@ -1237,7 +1237,7 @@ namespace PhantomBrigade.Data
 				var subsystemModifierTarget = EquipmentUtility.GetSubsystemInPart(part, generalStatData.targetHardpoint);
 				// -99 serves only as a placeholder ID that no output is expected to use. The null
 				// check on the next line is what actually guards the lookup.
-				int subsystemModifierTargetID = subsystemModifierTarget != null ? subsystemModifierTarget.id.id : -99;
+				int subsystemModifierTargetID = subsystemModifierTarget != null ? subsystemModifierTarget.id.id : IDUtility.invalidID;
 
 				if (subsystemModifierTarget != null && statOutputs.ContainsKey(subsystemModifierTargetID))
 				{
@@ -1273,7 +1273,7 @@ namespace PhantomBrigade.Data
 				// Modifier applies to the self-targeted stat of the subsystem in the target hardpoint
 
 				var subsystemModifierTarget = EquipmentUtility.GetSubsystemInPart(part, generalStatData.targetHardpoint);
-				int subsystemModifierTargetID = subsystemModifierTarget != null ? subsystemModifierTarget.id.id : -99;
+				int subsystemModifierTargetID = subsystemModifierTarget != null ? subsystemModifierTarget.id.id : IDUtility.invalidID;
 
 				if (subsystemModifierTarget != null && statOutputs.ContainsKey(subsystemModifierTargetID))
 				{

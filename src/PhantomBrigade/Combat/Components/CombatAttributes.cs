@@ -8,8 +8,8 @@ namespace PhantomBrigade.Combat.Components
     /// no unit.
     /// </summary>
     [Combat, Unique] public sealed class CombatFinishRequest : IComponent { }
-    [Combat, Unique] public sealed class UnitSelected : IComponent { public int id = -99; }
-    [Combat, Unique] public sealed class UnitTargeted : IComponent { public int id = -99; }
+    [Combat, Unique] public sealed class UnitSelected : IComponent { public int id = IDUtility.invalidID; }
+    [Combat, Unique] public sealed class UnitTargeted : IComponent { public int id = IDUtility.invalidID; }
 
     [Combat] public sealed class OwnerAllied : IComponent { }
     [Combat] public sealed class UnitTargetCandidate : IComponent { }

@@ -135,7 +135,7 @@ namespace PhantomBrigade.Combat.Systems
 
                 var beamEmission = beamEnt.energyBeamEmission;
                 // -99 stands for no owner, so it matches no entity id in the self-hit check.
-                int ownerEntId = beamEnt.hasOwnerEntity ? beamEnt.ownerEntity.ownerId : -99;
+                int ownerEntId = beamEnt.hasOwnerEntity ? beamEnt.ownerEntity.ownerId : IDUtility.invalidID;
 
                 var beamStats = beamEnt.hasBeamStats ? beamEnt.beamStats : beamStatsDefault;
 
@@ -282,7 +282,7 @@ namespace PhantomBrigade.Combat.Systems
                             bool isCollidedEntityFriendly = CombatUIUtility.IsUnitFriendly(IDUtility.GetLinkedPersistentEntity(hitEnt));
                             // The faction of the first unit hit is recorded once per beam and
                             // later read by the achievement check.
-                            beamEnt.AddUnitHit(ownerPersistentEnt != null ? ownerPersistentEnt.id.id : -99, isCollidedEntityFriendly);
+                            beamEnt.AddUnitHit(ownerPersistentEnt != null ? ownerPersistentEnt.id.id : IDUtility.invalidID, isCollidedEntityFriendly);
                         }
 
                         // Process deflection and reflection for this hit event

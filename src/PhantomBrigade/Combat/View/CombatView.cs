@@ -13,7 +13,7 @@ namespace PhantomBrigade.Combat.View
     [SelectionBase]
     public class CombatView : MonoBehaviour, PhantomBrigade.Linking.IScaleLink, PhantomBrigade.Linking.IPositionLink, PhantomBrigade.Linking.IRotationLink, PhantomBrigade.Linking.IVisibilityLink, PhantomBrigade.Linking.IPaintingLink, PhantomBrigade.Linking.IOnDestroyLink, PhantomBrigade.Linking.ICombatEntityLink
     {
-        public int unitCombatID = -99;
+        public int unitCombatID = IDUtility.invalidID;
 
         public IUnitVisualManager visualManager;
         public BoxCollider colliderImpact;
