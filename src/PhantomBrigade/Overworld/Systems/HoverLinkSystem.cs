@@ -34,7 +34,7 @@ namespace PhantomBrigade.Overworld.Systems
         protected override void Execute(List<OverworldEntity> entities)
         {
             // -99 when nothing is hovered, so every view receives OnHover(false).
-            var hoverID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : -99;
+            var hoverID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : IDUtility.invalidID;
             // The whole group is walked because the previously hovered entity is not tracked.
             var hoverableEntities = hoverableGroup.GetEntities();
             foreach (var se in hoverableEntities)

@@ -181,8 +181,8 @@ namespace PhantomBrigade.Overworld.Systems
                 if (!eObserver.isInPlayerVisionRange) eObserver.isInPlayerVisionRange = true;
 
                 // IDs of currently selected & hovered overworld entities
-                var selectionID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : -99;
-                var hoverID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : -99;
+                var selectionID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : IDUtility.invalidID;
+                var hoverID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : IDUtility.invalidID;
 
                 UpdateObservations(eObserver, positionObserver, observableEntities, simulationTime, recognitionDelay, viewRange, isLoadingInProgress, hoverID, selectionID);
                 // Observers past the shader limit still detect things but draw no vision bounds.
@@ -439,7 +439,7 @@ namespace PhantomBrigade.Overworld.Systems
                                         if (selectionID == eObservable.id.id)
                                         {
                                             // Remove from selection if it was selected
-                                            selectionID = -99;
+                                            selectionID = IDUtility.invalidID;
 
                                             if (overworld.hasSelectedEntity)
                                                 overworld.RemoveSelectedEntity();
@@ -448,7 +448,7 @@ namespace PhantomBrigade.Overworld.Systems
                                         if (hoverID == eObservable.id.id)
                                         {
                                             // Remove from hovering if it was hovered
-                                            hoverID = -99;
+                                            hoverID = IDUtility.invalidID;
 
                                             if (overworld.hasHoveredEntity)
                                                 overworld.RemoveHoveredEntity();

@@ -60,7 +60,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                             // -99 is used when there is no current province, so the first lookup
                             // always writes one.
-                            var provinceCurrentPersistentID = entity.hasProvinceCurrent ? entity.provinceCurrent.persistentID : -99;
+                            var provinceCurrentPersistentID = entity.hasProvinceCurrent ? entity.provinceCurrent.persistentID : IDUtility.invalidID;
 
                             // Replaces only when the province changes, so the component does not
                             // retrigger every time the entity moves.
