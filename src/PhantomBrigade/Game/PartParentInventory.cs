@@ -10,6 +10,6 @@ namespace PhantomBrigade.Game
         /// EntityIndex lets parts be looked up by inventory persistentID; the initializer is -99.
         /// </summary>
         [EntityIndex]
-        public int persistentID = -99;
+        public int persistentID = IDUtility.invalidID;
     }
 }

@@ -88,7 +88,7 @@ namespace PhantomBrigade.AI.BT.Nodes
             else
             {
                 // When there is no target source, -99 is passed as the target id.
-                m_currentState.m_equipmentUseRefUID = AIUtility.AddSuggestedEquipmentUse(p_myEntity, m_actionType, -99);
+                m_currentState.m_equipmentUseRefUID = AIUtility.AddSuggestedEquipmentUse(p_myEntity, m_actionType, IDUtility.invalidID);
             }
 
             // A new use is suggested on every update until the created flag becomes true, and each

@@ -14,7 +14,7 @@ namespace PhantomBrigade.AIOverworld.BT.Nodes
         /// <summary>
         /// Sentinel meaning no id was recorded at initialization, so any present id counts as new.
         /// </summary>
-        private int oldValue = -99;
+        private int oldValue = IDUtility.invalidID;
 
         public BTAction_WaitForNewTarget()
         {
