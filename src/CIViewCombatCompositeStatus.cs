@@ -369,7 +369,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
 
         var contextCombat = Contexts.sharedInstance.combat;
         // -99 stands for "no selection", because no combat ID is expected to equal it.
-        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : -99;
+        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : IDUtility.invalidID;
         var unitCombatSelected = unitSelectedID == unitCombat.id.id;
         // Selected tabs are made unavailable, which keeps them from being clicked again. When a
         // tab already matches the state, unavailable ones are set to true and then back to false,
@@ -574,7 +574,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
         unitTabHolder.transform.localPosition = new Vector3(offsetAccumulated, 0f, 0f);
 
         var contextCombat = Contexts.sharedInstance.combat;
-        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : -99;
+        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : IDUtility.invalidID;
 
         int unitsDisplayedLast = 0;
         foreach (PersistentEntity unitPersistent in list)
@@ -628,7 +628,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
     public void RedrawUnitSelection()
     {
         var contextCombat = Contexts.sharedInstance.combat;
-        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : -99;
+        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : IDUtility.invalidID;
 
         foreach (var kvp in unitTabInstances)
         {
@@ -640,7 +640,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
                 instance.coreButton.available = !selected;
         }
 
-        bool unitSelectorVisible = unitSelectedID != -99 && unitTabInstances.ContainsKey(unitSelectedID);
+        bool unitSelectorVisible = unitSelectedID != IDUtility.invalidID && unitTabInstances.ContainsKey(unitSelectedID);
         unitSelectorWidget.gameObject.SetActive(unitSelectorVisible);
         if (unitSelectorVisible)
         {
@@ -740,12 +740,12 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
             return;
 
         var contextCombat = Contexts.sharedInstance.combat;
-        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : -99;
+        var unitSelectedID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : IDUtility.invalidID;
         
         // Hovering over the tab that is already selected clears the world highlight instead of
         // highlighting that unit again.
         if (unitSelectedID == combatID)
-            CombatUITargeting.OnWorldUI(-99);
+            CombatUITargeting.OnWorldUI(IDUtility.invalidID);
         else
             CombatUITargeting.OnWorldUI(combatID);
 
@@ -759,7 +759,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
             return;
 
         AudioUtility.CreateAudioEvent("ui_unit_hover_off");
-        CombatUITargeting.OnWorldUI(-99);
+        CombatUITargeting.OnWorldUI(IDUtility.invalidID);
     }
     
     // Log

@@ -120,19 +120,19 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
     private bool heatWarningAudioStarted = false;
     const float c_heatThresholdWarningBuffer = 5f;
     private bool actionHovered = false;
-    private int unitPersistentIDSelectedLast = -99;
-    private int idOfActionToRemoveLast = -99;
+    private int unitPersistentIDSelectedLast = IDUtility.invalidID;
+    private int idOfActionToRemoveLast = IDUtility.invalidID;
     private float timeTarget = 0f;
     private float timeVelocity = 0f;
     private Dictionary<int, CIHelperTimelineAction> helpersActionsPlanned = new Dictionary<int, CIHelperTimelineAction>();
-    private int actionHoveredID = -99;
+    private int actionHoveredID = IDUtility.invalidID;
     public static bool modifierActiveLast = false;
 
     private float heatLast = 0f;
     private float heatExecutionLastTime = 0f;
     private float[] heatDeltaHistory = new float[5];
     private int heatDeltaHistoryIndex = 0;
-    private int actionIDQueuedForceUpdate = -99;
+    private int actionIDQueuedForceUpdate = IDUtility.invalidID;
 
     private bool timelineRegionLogging = false;
     private bool timelineRegionDragged = false;
@@ -291,8 +291,8 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
 
     public void Reset()
     {
-        unitPersistentIDSelectedLast = -99;
-        idOfActionToRemoveLast = -99;
+        unitPersistentIDSelectedLast = IDUtility.invalidID;
+        idOfActionToRemoveLast = IDUtility.invalidID;
 
         if (ins.helpersActionsPlanned != null)
         {
@@ -1059,9 +1059,9 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         // plus 4 px. The limit is at least 1, so the division is safe.
         UtilityTransform.SetPositionLocalY(spriteHeatThreshold.transform, 4f + (spriteHeatFill.height * barThreshold) / barValueLimit);
 
-        if (idOfActionToRemoveLast != -99)
+        if (idOfActionToRemoveLast != IDUtility.invalidID)
         {
-            idOfActionToRemoveLast = -99;
+            idOfActionToRemoveLast = IDUtility.invalidID;
         }
 
         RedrawHeat();
@@ -1269,7 +1269,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         if (CombatReplayHelper.IsReplayActive())
             return;
 
-        if (!actionHovered || actionHoveredID == -99)
+        if (!actionHovered || actionHoveredID == IDUtility.invalidID)
             return;
 
         ActionEntity action = IDUtility.GetActionEntity(actionHoveredID);
@@ -1364,7 +1364,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
     public void OnActionIntersectEnd()
     {
         actionHovered = false;
-        actionHoveredID = -99;
+        actionHoveredID = IDUtility.invalidID;
     }
 
     public void OnActionHoverStart(int actionID)
@@ -1376,7 +1376,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         if (action == null || !action.hasDataLinkAction)
             return;
 
-        int selectedUnitID = (Contexts.sharedInstance.combat.hasUnitSelected ? Contexts.sharedInstance.combat.unitSelected.id : -99);
+        int selectedUnitID = (Contexts.sharedInstance.combat.hasUnitSelected ? Contexts.sharedInstance.combat.unitSelected.id : IDUtility.invalidID);
         CombatEntity unit = IDUtility.GetCombatEntity(selectedUnitID);
         var persistentEntity = IDUtility.GetLinkedPersistentEntity(unit);
 
@@ -1431,7 +1431,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         baseDisplay.UnpinEverything();
         baseDisplay.TryExit(null);
 
-        CombatUITargeting.OnTimelineUI(-99);
+        CombatUITargeting.OnTimelineUI(IDUtility.invalidID);
     }
 
     private void OnActionDragPainted()
@@ -1536,7 +1536,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
 
         // The queue is cleared only on success. If the action vanished, the stale ID stays but is
         // harmless because it is looked up again.
-        actionIDQueuedForceUpdate = -99;
+        actionIDQueuedForceUpdate = IDUtility.invalidID;
         RefreshTimelineRegions(actionID);
         ForceUpdateTimelineRegions(actionID, action.startTime.f);
     }
@@ -2024,7 +2024,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
 
     private void OnActionRemoveCancel()
     {
-        idOfActionToRemoveLast = -99;
+        idOfActionToRemoveLast = IDUtility.invalidID;
         foreach (var kvp in helpersActionsPlanned)
         {
             if (kvp.Value != null)
@@ -2109,7 +2109,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         if (idOfActionToRemoveLast == actionIDRemoved)
         {
             action.isDisposed = true;
-            idOfActionToRemoveLast = -99;
+            idOfActionToRemoveLast = IDUtility.invalidID;
         }
         else
         {
@@ -2184,7 +2184,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
 
         float timeCurrent = Contexts.sharedInstance.combat.simulationTime.f;
 
-        if (unitPersistentIDSelectedLast == -99)
+        if (unitPersistentIDSelectedLast == IDUtility.invalidID)
             return;
 
         var persistent = IDUtility.GetPersistentEntity(unitPersistentIDSelectedLast);
@@ -2200,7 +2200,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         // which this method clears.
         foreach (CombatStrikeHelper.StrikeJob strike in strikesPlanned)
         {
-            if (strike.unitCombatIDTarget != -99 && strike.unitCombatIDTarget == unitID)
+            if (strike.unitCombatIDTarget != IDUtility.invalidID && strike.unitCombatIDTarget == unitID)
             {
                 float startTime = strike.startTime - timeCurrent;
                 float width = strike.duration * (float)timelineSecondSize;
@@ -2231,7 +2231,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
         spriteCollectionHeat.Clear();
         heatData.Clear();
 
-        if (unitPersistentIDSelectedLast == -99)
+        if (unitPersistentIDSelectedLast == IDUtility.invalidID)
             return;
 
         var persistent = IDUtility.GetPersistentEntity(unitPersistentIDSelectedLast);
@@ -2353,7 +2353,7 @@ public class CIViewCombatTimeline : CIView, IViewLocalized
             var actionDataSelected = DataMultiLinker<DataContainerAction>.GetEntry(Contexts.sharedInstance.input.selectedAction.lookupKey);
             if (actionDataSelected.dataEquipment != null && actionDataSelected.dataEquipment.partUsed)
             {
-                var equipment = EquipmentUtility.GetPartInUnit(IDUtility.GetLinkedPersistentEntity(IDUtility.GetCombatEntity(Contexts.sharedInstance.combat.hasUnitSelected ? Contexts.sharedInstance.combat.unitSelected.id : -99)), actionDataSelected.dataEquipment.partSocket);
+                var equipment = EquipmentUtility.GetPartInUnit(IDUtility.GetLinkedPersistentEntity(IDUtility.GetCombatEntity(Contexts.sharedInstance.combat.hasUnitSelected ? Contexts.sharedInstance.combat.unitSelected.id : IDUtility.invalidID)), actionDataSelected.dataEquipment.partSocket);
                 if (equipment != null)
                 {
                     heatVariation = DataHelperStats.GetCachedStatForPart("act_heat", equipment);

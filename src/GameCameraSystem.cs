@@ -69,8 +69,8 @@ public class GameCameraSystem : MonoBehaviour
     public static bool overworldLayersShowBase;
 
     // Entity IDs to follow, negative means targeting disabled
-    private int combatUnitToFollow = -99;
-    private int overworldUnitToFollow = -99;
+    private int combatUnitToFollow = IDUtility.invalidID;
+    private int overworldUnitToFollow = IDUtility.invalidID;
 
     // Height sensing
     [Header("Camera HeightSensing")]
@@ -941,7 +941,7 @@ public class GameCameraSystem : MonoBehaviour
     {
         if (instance == null) { return; }
 
-        if (combatID == -99)
+        if (combatID == IDUtility.invalidID)
         {
             return;
         }
@@ -954,7 +954,7 @@ public class GameCameraSystem : MonoBehaviour
 
     public static int GetTargetCombatEntity()
     {
-        if (instance == null) { return -99; }
+        if (instance == null) { return IDUtility.invalidID; }
         return instance.combatUnitToFollow;
     }
 
@@ -962,7 +962,7 @@ public class GameCameraSystem : MonoBehaviour
     {
         if (instance == null) { return; }
 
-        if (overworldID == -99)
+        if (overworldID == IDUtility.invalidID)
         {
             return;
         }
@@ -980,7 +980,7 @@ public class GameCameraSystem : MonoBehaviour
 
     public static int GetTargetOverworldEntity()
     {
-        if (instance == null) { return -99; }
+        if (instance == null) { return IDUtility.invalidID; }
         return instance.overworldUnitToFollow;
     }
 
@@ -1315,8 +1315,8 @@ public class GameCameraSystem : MonoBehaviour
             instance.actionCamera.enabled = false;
             instance.actionCamera.m_LookAt = null;
             instance.actionCamera.m_Follow = null;
-            instance.combatUnitToFollow = -99;
-            instance.overworldUnitToFollow = -99;
+            instance.combatUnitToFollow = IDUtility.invalidID;
+            instance.overworldUnitToFollow = IDUtility.invalidID;
         }
     }
 
