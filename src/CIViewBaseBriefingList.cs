@@ -27,7 +27,7 @@ public class CIViewBaseBriefingList : CIView
     /// -99 means nothing picked yet; Redraw with resetSelection restores it so no entry shows the
     /// selected highlight.
     /// </summary>
-    protected int idSelectedLast = -99;
+    protected int idSelectedLast = IDUtility.invalidID;
 
     [Space(6f)]
     private bool rightLast;
@@ -115,7 +115,7 @@ public class CIViewBaseBriefingList : CIView
         missingHolder.SetActive(!any);
         if (resetSelection)
         {
-            idSelectedLast = -99;
+            idSelectedLast = IDUtility.invalidID;
         }
         if (any)
         {

@@ -387,7 +387,7 @@ public class CIViewCombatMode : CIView
 
         var combat = Contexts.sharedInstance.combat;
         // -99 stands for no selection and never equals a combat ID.
-        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
 
         int parsedCount = 0;
         foreach (var unitPersistent in list)
@@ -672,7 +672,7 @@ public class CIViewCombatMode : CIView
         CIViewCombatCompositeStatus.ins.RedrawUnitSelection();
 
         var combat = Contexts.sharedInstance.combat;
-        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
 
         foreach (var kvp in unitTabInstances)
         {
@@ -687,7 +687,7 @@ public class CIViewCombatMode : CIView
 
         // New circular selector
 
-        bool selectorActive = combatIDSelected != -99 && unitTabInstances.ContainsKey(combatIDSelected);
+        bool selectorActive = combatIDSelected != IDUtility.invalidID && unitTabInstances.ContainsKey(combatIDSelected);
         unitSelectorHolder.gameObject.SetActive(selectorActive);
         if (selectorActive)
         {
@@ -720,11 +720,11 @@ public class CIViewCombatMode : CIView
             return;
 
         var combat = Contexts.sharedInstance.combat;
-        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+        int combatIDSelected = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
 
         // With no selection or a selected unit without a tab, selection starts at the first tab.
         int indexOfUnitToSelect = 0;
-        if (combatIDSelected != -99)
+        if (combatIDSelected != IDUtility.invalidID)
         {
             for (int i = 0; i < unitCombatIDsDisplayed.Count; i++)
             {

@@ -145,7 +145,7 @@ public class CIViewCombatUnitData : CIView
 
     public string targetWarningPopup = "vision_entry";
 
-    private int unitPersistentID = -99;
+    private int unitPersistentID = IDUtility.invalidID;
     private string unitBlueprintLast = string.Empty;
     private string unitSocketLast = string.Empty;
     private Dictionary<string, LinkForSocket> linksPerSocket = new Dictionary<string, LinkForSocket>();
@@ -355,7 +355,7 @@ public class CIViewCombatUnitData : CIView
         {
             // -99 is the "nothing displayed" marker. The refresh entry points check it and return
             // early while it is set.
-            unitPersistentID = -99;
+            unitPersistentID = IDUtility.invalidID;
             OnExitRequest();
             return;
         }
@@ -953,7 +953,7 @@ public class CIViewCombatUnitData : CIView
 
     public void RefreshTargetWarning()
     {
-        if (!entered || unitPersistentID == -99)
+        if (!entered || unitPersistentID == IDUtility.invalidID)
             return;
 
         var persistentEntity = IDUtility.GetPersistentEntity(unitPersistentID);
@@ -1155,7 +1155,7 @@ public class CIViewCombatUnitData : CIView
 
     public void OnAnyPilotStateRedraw()
     {
-        if (!entered || unitPersistentID == -99)
+        if (!entered || unitPersistentID == IDUtility.invalidID)
             return;
 
         var unitPersistent = IDUtility.GetPersistentEntity(unitPersistentID);

@@ -492,7 +492,7 @@ public class CIViewPopups : CIView
                             // The entity ID -99 means no entity to follow, so an anchored text
                             // uses the stored world position from its last hit and does not follow
                             // a unit.
-                            SubmitTextAnimation(anim, text, -99, position, offset, offsetOverTime, 0f, true);
+                            SubmitTextAnimation(anim, text, IDUtility.invalidID, position, offset, offsetOverTime, 0f, true);
                         }
                     }
                 }
@@ -572,7 +572,7 @@ public class CIViewPopups : CIView
                 {
                     // -99 is the no-entity marker. Anchored popups without an entity keep the
                     // world position they were created with.
-                    if (process.entityID != -99)
+                    if (process.entityID != IDUtility.invalidID)
                     {
                         var overworldEntity = IDUtility.GetOverworldEntity(process.entityID);
                         if (overworldEntity != null && overworldEntity.hasPositionDetectedLast)
@@ -661,7 +661,7 @@ public class CIViewPopups : CIView
 
                 if (process.anchored)
                 {
-                    if (process.entityID != -99)
+                    if (process.entityID != IDUtility.invalidID)
                     {
                         var overworldEntity = IDUtility.GetOverworldEntity(process.entityID);
                         if (overworldEntity != null && overworldEntity.hasPositionDetectedLast)
@@ -913,7 +913,7 @@ public class CIViewPopups : CIView
         }
         #endregion
 
-        int entityID = -99;
+        int entityID = IDUtility.invalidID;
         int spriteIDBase = spriteIDNext;
         int segmentCount = definition.segments.Count;
         // The block of IDs is reserved for all segments even if some sprites are missing in the
@@ -1003,7 +1003,7 @@ public class CIViewPopups : CIView
         var definition = textAnimationsLookup[animationKey];
         if (definition.timeTotal <= 0f) return;
 
-        int entityID = -99;
+        int entityID = IDUtility.invalidID;
         if (entityOverworld_valid)
         {
             entityID = entityOverworld.id.id;
