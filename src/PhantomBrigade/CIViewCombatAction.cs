@@ -219,7 +219,7 @@ namespace PhantomBrigade
             CombatContext contextCombat = Contexts.sharedInstance.combat;
             // When no unit is selected, -99 is used as an ID that finds no entity, so the code
             // takes the exit path below.
-            int unitID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : -99;
+            int unitID = contextCombat.hasUnitSelected ? contextCombat.unitSelected.id : IDUtility.invalidID;
             CombatEntity unitCombat = IDUtility.GetCombatEntity(unitID);
             PersistentEntity unit = unitCombat.GetLinkedPersistentEntity();
             if (unitCombat == null || unit == null || scenarioData == null || stepData == null)

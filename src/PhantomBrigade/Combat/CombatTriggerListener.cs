@@ -7,7 +7,7 @@ namespace PhantomBrigade.Combat
 {
     public class CombatTriggerListener : MonoBehaviour
     {
-        private const int defaultID = -99;
+        private const int defaultID = IDUtility.invalidID;
         
         public bool linkToParent = true;
         [HideInInspector] private int linkedParentEntityID = defaultID;

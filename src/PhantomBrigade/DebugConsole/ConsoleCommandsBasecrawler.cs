@@ -390,7 +390,7 @@ namespace PhantomBrigade.DebugConsole
         /// <summary>
         /// -99 marks "no subsystem selected"; EditExit and EditSubsystem both reset to it.
         /// </summary>
-        public static int editSystemID = -99;
+        public static int editSystemID = IDUtility.invalidID;
         public static string editAttachmentKeyLast = null;
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace PhantomBrigade.DebugConsole
         [Command]
         public static void EditSubsystem([DataLinkerAutocomplete(typeof(DataContainerSubsystemHardpoint))] string hardpointOverride = null)
         {
-            editSystemID = -99;
+            editSystemID = IDUtility.invalidID;
             editAttachmentKeyLast = null;
             if (!IsInUnitEditing())
             {
@@ -967,7 +967,7 @@ namespace PhantomBrigade.DebugConsole
 
         private static void EditExit()
         {
-            editSystemID = -99;
+            editSystemID = IDUtility.invalidID;
             editAttachmentKeyLast = null;
         }
 

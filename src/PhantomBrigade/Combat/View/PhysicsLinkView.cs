@@ -8,7 +8,7 @@ namespace PhantomBrigade.Combat.View
     /// </summary>
     public class PhysicsLinkView : MonoBehaviour, PhantomBrigade.Linking.IOnDestroyLink, PhantomBrigade.Linking.ICombatEntityLink
     {
-        private int linkedCombatEntityID = -99;
+        private int linkedCombatEntityID = IDUtility.invalidID;
 
         public void LinkBoxCollision(Vector3 center, Vector3 halfSize, CombatEntity entity)
         {
@@ -123,7 +123,7 @@ namespace PhantomBrigade.Combat.View
         public void OnLink(CombatEntity unitCombat)
         {
             // A null entity resets the link to the -99 unlinked value.
-            linkedCombatEntityID = unitCombat != null ? unitCombat.id.id : -99;
+            linkedCombatEntityID = unitCombat != null ? unitCombat.id.id : IDUtility.invalidID;
         }
     }
 }
