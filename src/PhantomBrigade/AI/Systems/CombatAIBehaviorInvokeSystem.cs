@@ -833,7 +833,7 @@ namespace PhantomBrigade.AI.Systems
             {
                 m_useRefUID = 0,
                 m_actionType = AIActionType.Dash,
-                m_targetID = -99,
+                m_targetID = IDUtility.invalidID,
                 m_startTime = p_startTime,
                 m_duration = durationTotal,
                 m_heatDelta = ActionUtility.GetHeatChange(keyAction, false, persistEntity),

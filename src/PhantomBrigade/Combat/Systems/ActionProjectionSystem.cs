@@ -275,7 +275,7 @@ namespace PhantomBrigade.Combat.Systems {
                 }
 
                 // -99 never matches a unit ID, so no unit counts as selected.
-                int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : -99;
+                int selectedUnitID = combat.hasUnitSelected ? combat.unitSelected.id : IDUtility.invalidID;
                 bool simulate = input.hasSelectedAction && input.hasPaintedPath && input.paintedPath.points != null && input.isActionValidated;
 
                 for (int i = 0; i < entitiesUnit.Count; i++)
@@ -383,7 +383,7 @@ namespace PhantomBrigade.Combat.Systems {
                 }
                 
                 CIHelperWorldMarkers.OnUnitTargetLockPreUpdate();
-                WorldUICombat.OnRangeEnd(-99);
+                WorldUICombat.OnRangeEnd(IDUtility.invalidID);
                 
                 // Reaction actions draw their trigger range and, when triggered, a lock line to
                 // the unit that set them off.

@@ -507,7 +507,7 @@ namespace PhantomBrigade.Combat.Systems
                         Debug.Log($"Unit {unitPersistentSelf.ToLog()} |  T{turn}, {time:F0}S | New facing target position/unit: {targetPoint} / {targetUnit.ToLog()}");
 
                     // -99 marks a point-only target with no unit.
-                    unitCombatSelf.ReplaceDirectionTargetSource(targetPoint, targetUnit != null ? targetUnit.id.id : -99);
+                    unitCombatSelf.ReplaceDirectionTargetSource(targetPoint, targetUnit != null ? targetUnit.id.id : IDUtility.invalidID);
                 }
             }
             else

@@ -106,7 +106,7 @@ namespace PhantomBrigade.Combat.Systems
             
             // Falls back to any planned path within 3 units of the selector; on a miss the earlier
             // proximity value is left in place.
-            if (!CIHelperVectorLines.IsPathAvailableAtLocation(input.selectorLocation.v, 3f, -99, out unitHoveredID, out actionHoveredID, out actionHoveredTime, out hoveredPosition))
+            if (!CIHelperVectorLines.IsPathAvailableAtLocation(input.selectorLocation.v, 3f, IDUtility.invalidID, out unitHoveredID, out actionHoveredID, out actionHoveredTime, out hoveredPosition))
                 return;
 
             ActionEntity actionEntity = actionContext.GetEntityWithId(actionHoveredID);
