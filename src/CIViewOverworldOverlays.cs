@@ -520,7 +520,7 @@ public class CIViewOverworldOverlays : CIView
             }
 
             // -99 stands in when no province is at war, so the comparison is false.
-            bool isProvinceAtWar = ((Contexts.sharedInstance.overworld.hasProvinceAtWar ? Contexts.sharedInstance.overworld.provinceAtWar.persistentID : -99) == provincePersistent.id.id);
+            bool isProvinceAtWar = ((Contexts.sharedInstance.overworld.hasProvinceAtWar ? Contexts.sharedInstance.overworld.provinceAtWar.persistentID : IDUtility.invalidID) == provincePersistent.id.id);
             p.spriteWar.gameObject.SetActive(isProvinceAtWar);
 
             bool isFactionFriendly = CombatUIUtility.IsFactionFriendly(provincePersistent.faction.s);

@@ -30,7 +30,7 @@ namespace PhantomBrigade.Overworld.Systems
             var overworld = Contexts.sharedInstance.overworld;
 
             // -99 marks that no resupply site is active.
-            var selectedEntityID = overworld.hasResupplySiteActive ? overworld.resupplySiteActive.overworldID : -99;
+            var selectedEntityID = overworld.hasResupplySiteActive ? overworld.resupplySiteActive.overworldID : IDUtility.invalidID;
             
             for (var i = 0; i < entities.Count; i++)
             {

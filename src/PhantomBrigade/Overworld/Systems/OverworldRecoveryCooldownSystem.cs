@@ -85,7 +85,7 @@ namespace PhantomBrigade.Overworld.Systems
                         {
                             float tickTimer = entity.playerDetectionMeter.tickTimer;
                             // The detection meter is pushed to -99 while its tick timer is kept.
-                            entity.ReplacePlayerDetectionMeter(-99, 0f, tickTimer);
+                            entity.ReplacePlayerDetectionMeter(IDUtility.invalidID, 0f, tickTimer);
                         }
                     }
                 }

@@ -30,7 +30,7 @@ namespace PhantomBrigade.Overworld.Systems
             var gameLoaded = IDUtility.IsGameLoaded();
             var playerBaseOverworld = IDUtility.playerBaseOverworld;
             bool hasPlayerBase = playerBaseOverworld != null;
-            int playerBaseIDOverworld = hasPlayerBase ? playerBaseOverworld.id.id : -99;
+            int playerBaseIDOverworld = hasPlayerBase ? playerBaseOverworld.id.id : IDUtility.invalidID;
             var playerBasePosition = hasPlayerBase ? playerBaseOverworld.position.v : default;
 
             for (var i = 0; i < entities.Count; i++)

@@ -24,8 +24,8 @@ namespace PhantomBrigade.Overworld.Systems
             var gameLoaded = IDUtility.IsGameLoaded();
             var overworld = Contexts.sharedInstance.overworld;
             // -99 marks that there is no selection or hover.
-            var selectedEntityID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : -99;
-            var hoveredEntityID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : -99;
+            var selectedEntityID = overworld.hasSelectedEntity ? overworld.selectedEntity.id : IDUtility.invalidID;
+            var hoveredEntityID = overworld.hasHoveredEntity ? overworld.hoveredEntity.id : IDUtility.invalidID;
 
             for (var i = 0; i < entities.Count; i++)
             {
