@@ -10,6 +10,6 @@ namespace PhantomBrigade.Game
 	    /// Indexed, so every entity pointing at one persistent parent can be fetched.
 	    /// </summary>
 	    [EntityIndex]
-		public int persistentID = -99;
+		public int persistentID = IDUtility.invalidID;
 	}
 }

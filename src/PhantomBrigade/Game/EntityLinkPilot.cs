@@ -8,6 +8,6 @@ namespace PhantomBrigade.Game
         /// <summary>
         /// Not indexed, unlike the other persistent-ID links; the initializer is -99.
         /// </summary>
-        public int persistentID = -99;
+        public int persistentID = IDUtility.invalidID;
     }
 }

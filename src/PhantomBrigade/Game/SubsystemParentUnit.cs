@@ -11,6 +11,6 @@ namespace PhantomBrigade.Game
         /// </summary>
         public string socket;
         [EntityIndex]
-        public int persistentID = -99;
+        public int persistentID = IDUtility.invalidID;
     }
 }
