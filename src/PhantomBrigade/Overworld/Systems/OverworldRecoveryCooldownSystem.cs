@@ -84,7 +84,7 @@ namespace PhantomBrigade.Overworld.Systems
                         if (entity.hasPlayerDetectionMeter)
                         {
                             float tickTimer = entity.playerDetectionMeter.tickTimer;
-                            // The detection meter is pushed to -99 while its tick timer is kept.
+                            // The detection meter loses its target and drops to zero while its tick timer is kept.
                             entity.ReplacePlayerDetectionMeter(IDUtility.invalidID, 0f, tickTimer);
                         }
                     }
