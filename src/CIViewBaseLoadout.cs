@@ -1590,11 +1590,11 @@ public class CIViewBaseLoadout : CIView, IViewScaled, IViewLocalized
                 // An axis is active only when exactly one of its two keys is held, so pressing
                 // both or neither does nothing. The second key of each pair gives the positive
                 // direction.
-                bool inputPositionY = !(Input.GetKey(KeyCode.O) == pressU);
+                bool inputPositionY = Input.GetKey(KeyCode.O) != pressU;
                 bool pressI = Input.GetKey(KeyCode.I);
-                bool inputPositionZ = !(Input.GetKey(KeyCode.K) == pressI);
+                bool inputPositionZ = Input.GetKey(KeyCode.K) != pressI;
                 bool pressL = Input.GetKey(KeyCode.L);
-                bool inputPositionX = !(Input.GetKey(KeyCode.J) == pressL);
+                bool inputPositionX = Input.GetKey(KeyCode.J) != pressL;
                 bool inputA = inputPositionY | inputPositionZ | inputPositionX;
 
                 if (inputA)
@@ -1659,11 +1659,11 @@ public class CIViewBaseLoadout : CIView, IViewScaled, IViewLocalized
                 }
 
                 bool pressD = Input.GetKey(KeyCode.D);
-                bool inputRotationY = !(Input.GetKey(KeyCode.A) == pressD);
+                bool inputRotationY = Input.GetKey(KeyCode.A) != pressD;
                 bool pressE = Input.GetKey(KeyCode.E);
-                bool inputRotationZ = !(Input.GetKey(KeyCode.Q) == pressE);
+                bool inputRotationZ = Input.GetKey(KeyCode.Q) != pressE;
                 bool pressW = Input.GetKey(KeyCode.W);
-                bool inputRotationX = !(Input.GetKey(KeyCode.S) == pressW);
+                bool inputRotationX = Input.GetKey(KeyCode.S) != pressW;
                 bool inputR = inputRotationY | inputRotationZ | inputRotationX;
 
                 if (inputR)

@@ -40,7 +40,7 @@ public class CIHolderAnimated
 			return;
 		}
 		setupComplete = true;
-		if (!(transform == null))
+		if (transform != null)
 		{
 			panel = transform.GetComponent<UIPanel>();
 			panelFound = panel != null;

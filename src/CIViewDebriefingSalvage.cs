@@ -1867,7 +1867,7 @@ public class CIViewDebriefingSalvage : CIView, IViewScaled
 	{
 		// Cancels any earlier tween so pings do not stack. The ping uses unscaled time because the
 		// simulation time scale is 0 while this view is open.
-		if (!(widget == null))
+		if (widget != null)
 		{
 			GameObject widgetObject = widget.gameObject;
 			LeanTween.cancelIfTweening(widgetObject);

@@ -217,7 +217,7 @@ public class CombatReplayHelper : MonoBehaviour
 				continue;
 			}
 			UnitVisualManager unitVisualManager = combatEntity.combatView.view.visualManager as UnitVisualManager;
-			if (!(unitVisualManager == null))
+			if (unitVisualManager != null)
 			{
 				unitVisualManager.vfx.OnMeleeShockwaveClear();
 			}
@@ -1242,7 +1242,7 @@ public class CombatReplayHelper : MonoBehaviour
 					if (UtilityMath.IsValidIndex(point, areaManager.points))
 					{
 						AreaVolumePoint structurePoint = areaManager.points[point];
-						if (!(structurePoint.simulatedHelper == null))
+						if (structurePoint.simulatedHelper != null)
 						{
 							entityManager.SetComponentData(structurePoint.simulatedHelper.entityRoot, new Unity.Transforms.Translation
 							{
@@ -1289,7 +1289,7 @@ public class CombatReplayHelper : MonoBehaviour
 							continue;
 						}
 						CombatEntity combatEntity = IDUtility.GetCombatEntity(replayKeyframePopupText.unitCombatID);
-						if (!(combatEntity == null) && combatEntity.isUnitTag && !combatEntity.isDestroyed && combatEntity.hasPosition)
+						if (combatEntity != null && combatEntity.isUnitTag && !combatEntity.isDestroyed && combatEntity.hasPosition)
 						{
 							CIViewCombatPopups.AddDamageText(combatEntity, replayKeyframePopupText.animKey, replayKeyframePopupText.value, replayKeyframePopupText.format, false);
 						}
@@ -2305,7 +2305,7 @@ public class CombatReplayHelper : MonoBehaviour
 					continue;
 				}
 				AreaVolumePoint areaVolumePoint = areaManager.points[point];
-				if (!(areaVolumePoint.simulatedHelper == null))
+				if (areaVolumePoint.simulatedHelper != null)
 				{
 					entityManager.SetComponentData(areaVolumePoint.simulatedHelper.entityRoot, new Unity.Transforms.Translation
 					{

@@ -93,7 +93,7 @@ public class PilotView : PilotViewBase
 
 	public void SetCameraEnabled(bool enabled)
 	{
-		if (!(camera == null))
+		if (camera != null)
 		{
 			camera.enabled = enabled;
 		}
@@ -101,7 +101,7 @@ public class PilotView : PilotViewBase
 
 	public void OutputToRenderTexture()
 	{
-		if (!(camera == null))
+		if (camera != null)
 		{
 			camera.rect = new Rect(0f, 0f, 1f, 1f);
 			camera.depth = 0f;
@@ -111,7 +111,7 @@ public class PilotView : PilotViewBase
 
 	public void OutputDirectly(Rect output, int depth)
 	{
-		if (!(camera == null))
+		if (camera != null)
 		{
 			camera.rect = output;
 			camera.depth = depth;
@@ -306,7 +306,7 @@ public class PilotView : PilotViewBase
 
 	public void RenderPortraitTexture(PersistentEntity pilot)
 	{
-		if (!(renderTexture == null) && pilot != null && pilot.isPilotTag && pilot.hasPilotAppearance)
+		if (renderTexture != null && pilot != null && pilot.isPilotTag && pilot.hasPilotAppearance)
 		{
 			Texture2D portraitTexture = (pilot.hasPilotAppearanceRender ? pilot.pilotAppearanceRender.tex : null);
 			// The existing texture is reused only when its size matches the render texture.
@@ -461,7 +461,7 @@ public class PilotView : PilotViewBase
 		}
 		else
 		{
-			if (!(selectionID == "combatTarget"))
+			if (selectionID != "combatTarget")
 			{
 				return;
 			}

@@ -154,7 +154,7 @@ public class PilotViewBase : MonoBehaviour
 		DataContainerPilotPersonality pilotPersonality = DataMultiLinker<DataContainerPilotPersonality>.GetEntry((!string.IsNullOrEmpty(personalityOverride)) ? personalityOverride : (pilot.hasPilotPersonality ? pilot.pilotPersonality.key : "pilot_personality_default"), false);
 		// Falls back to the default personality when the chosen one has no controller for this
 		// model.
-		personality = ((pilotPersonality != null && pilotPersonality.overrideControllers.ContainsKey(pilotModel.key) && !(pilotPersonality.overrideControllers[pilotModel.key] == null)) ? pilotPersonality : DataMultiLinker<DataContainerPilotPersonality>.GetEntry("pilot_personality_default", false));
+		personality = ((pilotPersonality != null && pilotPersonality.overrideControllers.ContainsKey(pilotModel.key) && pilotPersonality.overrideControllers[pilotModel.key] != null) ? pilotPersonality : DataMultiLinker<DataContainerPilotPersonality>.GetEntry("pilot_personality_default", false));
 		// Static portraits get speed 0; otherwise the speed depends on whether the game state is
 		// combat.
 		float animationSpeed = (isStatic ? 0f : (IDUtility.IsGameState("combat") ? pilots.pilotAnimationSpeedCombat : pilots.pilotAnimationSpeedBase));

@@ -99,7 +99,7 @@ public class SalvagePreviewFX : MonoBehaviour
 		foreach (Renderer meshRenderer in renderers)
 		{
 			// Renderers named "decals" get no hologram and do not count toward the glow size.
-			if (!(meshRenderer.gameObject.name == "decals"))
+			if (meshRenderer.gameObject.name != "decals")
 			{
 				string name = meshRenderer.transform.parent.name + "/" + meshRenderer.name + "_hologram";
 				hologramObjectHolder = new GameObject(name);

@@ -252,7 +252,7 @@ public class UILabelAnimator : MonoBehaviour
 		{
 			label = base.gameObject.GetComponent<UILabel>();
 		}
-		if (!(label == null))
+		if (label != null)
 		{
 			if (!base.gameObject.activeSelf)
 			{

@@ -27,7 +27,7 @@ public class UITextureFrameAnimator : MonoBehaviour
 
 	private void UpdateForTime(float time)
 	{
-		if (!(uiTexture == null) && x > 0 && y > 0 && framesPerSecond > 0)
+		if (uiTexture != null && x > 0 && y > 0 && framesPerSecond > 0)
 		{
 			// Only the first row of x columns is used; the row comes from yOffset. E.g. x 4 at 10
 			// fps, time 1.25 s gives frame 12 % 4 = 0.

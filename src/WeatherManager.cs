@@ -871,7 +871,7 @@ public class WeatherManager : MonoBehaviour
 		IGroup<CombatEntity> group = Contexts.sharedInstance.combat.GetGroup(CombatMatcher.AllOf(CombatMatcher.UnitTag));
 		foreach (CombatEntity item in group.GetEntities())
 		{
-			if (!item.isHidden && item.hasCombatView && !(item.combatView.view == null))
+			if (!item.isHidden && item.hasCombatView && item.combatView.view != null)
 			{
 				item.combatView.view.RefreshRainAudio();
 			}
@@ -960,7 +960,7 @@ public class WeatherManager : MonoBehaviour
 			crawlerVisuals.UpdateMechKeyLights(warEscalation);
 		}
 		PostprocessingHelper.SetWarTarget(warTarget, instant: false);
-		if (!(TOD_Sky.Instance == null))
+		if (TOD_Sky.Instance != null)
 		{
 			TOD_Sky.Instance.warEscalation = warEscalation;
 			TOD_Sky.Instance.UpdateShaderProperties();

@@ -147,7 +147,7 @@ namespace PhantomBrigade.Overworld.Systems
 
                 PersistentEntity provinceLinked = province.GetLinkedPersistentEntity();
 
-                if (provinceLinked == null || !provinceLinked.hasFaction || !(provinceLinked.faction.s == "Invaders"))
+                if (provinceLinked == null || !provinceLinked.hasFaction || provinceLinked.faction.s != "Invaders")
                     continue;
 
                 if (province.dataLinkOverworldProvince.data.escalationDisabled)
@@ -236,7 +236,7 @@ namespace PhantomBrigade.Overworld.Systems
                     continue;
 
                 var residentPersistent = resident.GetLinkedPersistentEntity();
-                if (!residentPersistent.hasFaction || !(residentPersistent.faction.s == "Invaders"))
+                if (!residentPersistent.hasFaction || residentPersistent.faction.s != "Invaders")
                     continue;
 
                 // Sites within aiSpawnDistanceMin of the player base are skipped so patrols do not
@@ -362,7 +362,7 @@ namespace PhantomBrigade.Overworld.Systems
             foreach (OverworldEntity resident in residents)
             {
                 PersistentEntity residentPersistent = resident.GetLinkedPersistentEntity();
-                if (!residentPersistent.hasFaction || !(residentPersistent.faction.s == "Invaders"))
+                if (!residentPersistent.hasFaction || residentPersistent.faction.s != "Invaders")
                     continue;
 
                 float distSqr = Vector3.SqrMagnitude(resident.position.v - playerPos);
