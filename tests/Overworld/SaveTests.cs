@@ -42,6 +42,30 @@ namespace Tests.Overworld
         }
 
         [Fact]
+        public void ASaveThatCannotBePackedKeepsItsFilesAndLoads()
+        {
+            var playerBase = Campaign.Start();
+            UnitUtilities.CreatePilotEntity(false, "Phantoms", "pilot_kept").ReplaceEntityLinkPersistentParent(playerBase.id.id);
+            // A file where the packing folder goes makes the packing fail with an IO error.
+            string blocker = DataManagerSave.GetSaveFolderPath(DataManagerSave.SaveLocation.Temporary) + "unpacked_test";
+            Directory.CreateDirectory(Path.GetDirectoryName(blocker));
+            File.WriteAllText(blocker, "");
+            try
+            {
+                DataManagerSave.DoSave("unpacked_test");
+            }
+            finally
+            {
+                File.Delete(blocker);
+            }
+
+            DataManagerSave.data = null;
+            Assert.True(DataManagerSave.LoadData(DataManagerSave.SaveLocation.Normal));
+            Assert.Equal("base", DataManagerSave.data.pilots["pilot_kept"].parentEntityName);
+            DataManagerSave.DeleteSaveData("unpacked_test", DataManagerSave.SaveLocation.Normal);
+        }
+
+        [Fact]
         public void ResavingReplacesTheSlotWhichIsListedUntilDeleted()
         {
             var playerBase = Campaign.Start();

@@ -537,9 +537,10 @@ namespace PhantomBrigade.Data
 			}
 			catch (Exception e)
 			{
-                // Exceptions are logged and not rethrown, and the deletion below runs whether or
-                // not packing succeeded.
+                // Exceptions are logged and not rethrown; the live save files are kept, since no
+                // archive holds them.
                 Debug.LogException(e);
+                return;
 			}
 
             //Delete all files in the live save directory
