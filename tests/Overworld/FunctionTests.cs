@@ -104,6 +104,18 @@ namespace Tests.Overworld
         }
 
         [Fact]
+        public void RetreatPassesOverAResupplySiteInAProvinceThatIsNotKnown()
+        {
+            Campaign.Start();
+            var depot = Campaign.Site("depot", "Phantoms").GetLinkedOverworldEntity();
+            depot.isResupplySite = true;
+            depot.ReplaceProvinceResidentStatic("province_unknown");
+
+            OverworldIndirectFunctions.StartRetreat();
+            Assert.False(Contexts.sharedInstance.overworld.hasSimulationLockCountdown);
+        }
+
+        [Fact]
         public void EventStepWithAUnitActorMovesThePilotsOfItsTargetToTheBase()
         {
             Campaign.Config("overworld_event", "ow_prison_break", "stepOnStart: start\nactorsUnits:\n  lead: {source: Self, pick: First}\n" +

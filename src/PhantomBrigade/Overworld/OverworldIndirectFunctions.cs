@@ -82,12 +82,10 @@ namespace PhantomBrigade.Overworld
                 var focus = point.position.v;
                 var provinceKey = DataHelperProvince.GetProvinceKeyAtEntity(point);
                 var provincePersistent = IDUtility.GetPersistentEntity(provinceKey);
-                // This line reads the province's overworld link before the null check below, so
-                // the persistent-null case is not covered by that later check.
-                var provinceData = IDUtility.GetLinkedOverworldEntity(provincePersistent).dataLinkOverworldProvince.data;
-
                 if (provincePersistent == null)
                     continue;
+
+                var provinceData = IDUtility.GetLinkedOverworldEntity(provincePersistent).dataLinkOverworldProvince.data;
 
                 // A site in a province held by another faction still qualifies when that province
                 // has escalation disabled.
