@@ -457,14 +457,13 @@ namespace PhantomBrigade
             var time = Contexts.sharedInstance.combat.predictionTimeTarget.f;
             var timeDuration = GetPaintedTimePlacementDuration();
 
-            // The overlap check runs on the unclamped time, before the clamp below. A cursor past
-            // the allowed window is tested at its raw position.
-            bool intersect = IsIntervalOverlapped(combatID, dataAction, time, timeDuration, out int actionIDIntersected);
             bool shifted = false;
             // Placement is limited to the turn start plus maxActionTimePlacement. Example: turn 3
             // with length 5 gives a window of 15 to 15 + maxActionTimePlacement.
             time = Mathf.Clamp(time, turnStartTime, turnStartTime + DataShortcuts.sim.maxActionTimePlacement);
             combatContext.ReplacePredictionTimeTarget(time);
+            // The overlap check runs on the clamped time, where the action would be placed.
+            bool intersect = IsIntervalOverlapped(combatID, dataAction, time, timeDuration, out int actionIDIntersected);
 
             if (intersect)
             {

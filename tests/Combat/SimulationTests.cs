@@ -482,5 +482,26 @@ namespace Tests.Combat
             Assert.Equal(5f, times.Last(), 3);
             systems.DeactivateReactiveSystems();
         }
+
+        [Fact]
+        public void ATimedActionConfirmedPastThePlacementWindowIsNotPutOnTheActionAlreadyAtTheWindowsEnd()
+        {
+            unit.Simulation("timeScaleMain: 1\nturnLength: 5\nmaxActionTimePlacement: 4\n");
+            EquipmentData.Write("action", "sim_shield", "dataUI: {}\ndataCore: {trackType: Secondary, paintingType: Timing, duration: 1}\n");
+            DataMultiLinker<DataContainerAction>.LoadData();
+            Plan("sim_shield", 3.5f, 1f);
+            contexts.combat.ReplaceUnitSelected(unit.combat.id.id);
+            contexts.input.ReplaceSelectedAction("sim_shield");
+            contexts.input.ReplaceCombatUIMode(PhantomBrigade.Input.Components.CombatUIModes.Time_Placement);
+            contexts.combat.ReplacePredictionTimeTarget(4.8f); // the cursor near the turn's end
+
+            // Clamped to 4, it would run 4 to 5 over the one planned at 3.5 to 4.5; moved past
+            // that, it would start beyond the window, so it is not placed.
+            Assert.False(CombatUIUtility.AttemptToFinishTimePlacement());
+            Assert.Single(contexts.action.GetEntitiesWithActionOwner(unit.combat.id.id));
+            Assert.Equal(4f, contexts.combat.predictionTimeTarget.f);
+            contexts.combat.RemoveUnitSelected();
+            contexts.input.RemoveSelectedAction();
+        }
     }
 }
