@@ -79,7 +79,7 @@ namespace PhantomBrigade.AIOverworld.BT.Nodes {
 
                 // Rotation is applied to the flee direction, then offset from the unit's position.
                 resultDirection = selfPosition + Quaternion.Euler(0, directionModifier, 0) * (-initialDirection * 20);
-                var provinceKeyAtNewEntity = DataHelperProvince.GetProvinceKeyAtEntity(self);
+                var provinceKeyAtNewEntity = DataHelperProvince.GetProvinceKeyAtPositionExpensive(resultDirection);
                 isAbleToMove = !string.Equals(provinceKeyAtNewEntity, "empty");
 
                 if (!isAbleToMove) {
