@@ -153,5 +153,25 @@ namespace Tests.Combat
             UnityEngine.Object.DestroyImmediate(strikes.gameObject);
             CombatStrikeHelper.ins = null;
         }
+
+        [Fact]
+        public void RemovingATriggerListenerEndsItsTriggerEntityButKeepsTheObjectItSitsOn()
+        {
+            var combat = CombatUnit.Contexts.combat;
+            var part = new GameObject("fn_part");
+            part.AddComponent<BoxCollider>();
+            var listener = part.AddComponent<PhantomBrigade.Combat.CombatTriggerListener>();
+            listener.linkToParent = false;
+            PlayerLoopRunner.Step(0f);
+            var trigger = Assert.Single(combat.GetEntities(),
+                e => e.hasTrackedTransform && e.trackedTransform.t == part.transform);
+
+            UnityEngine.Object.Destroy(listener);
+            PlayerLoopRunner.Step(0f);
+            PlayerLoopRunner.Step(0f);
+            Assert.True(trigger.isDestroyed);
+            Assert.True(part != null && part.GetComponent<BoxCollider>() != null);
+            UnityEngine.Object.DestroyImmediate(part);
+        }
     }
 }

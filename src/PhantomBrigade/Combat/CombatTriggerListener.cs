@@ -194,9 +194,6 @@ namespace PhantomBrigade.Combat
             var e = Contexts.sharedInstance.combat.GetEntityWithId(linkedDataEntityID);
             if (e != null)
                 e.isDestroyed = true;
-
-            // Removing the component also destroys its whole GameObject.
-            Destroy(gameObject);
         }
     }
 }
