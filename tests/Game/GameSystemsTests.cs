@@ -105,6 +105,25 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AudioEventsBeyondTheLimitOfAFrameAreHandledInTheNextFrames()
+        {
+            var system = new AudioEventSystem(contexts);
+            var events = new List<GameEntity>();
+            for (int i = 0; i < 60; i++)
+            {
+                var e = contexts.game.CreateEntity();
+                e.AddAudioStateEvent("gs_group", "gs_state_" + i);
+                events.Add(e);
+            }
+
+            system.Execute();
+            Assert.Equal(50, events.FindAll(e => e.isDestroyed).Count);
+            system.Execute();
+            Assert.True(events.TrueForAll(e => e.isDestroyed));
+            system.Deactivate();
+        }
+
+        [Fact]
         public void ALinkedTransformTurnsAboutItsOwnAxisToFollowItsReferenceUntilOneIsGone()
         {
             var reference = new GameObject("gs_reference").transform;

@@ -29,9 +29,10 @@ namespace PhantomBrigade.Game.Systems
 
         /// <summary>
         /// Only the first 50 collected entities are handled per execution. Entities beyond that
-        /// limit are not marked destroyed in this pass.
+        /// limit are collected again and handled in the next passes.
         /// </summary>
         private int perFrameLimiter = 50;
+        private ICollector<GameEntity> collector;
 
         public AudioEventSystem(Contexts contexts) : base(contexts.game)
         {
@@ -44,7 +45,7 @@ namespace PhantomBrigade.Game.Systems
 
         protected override ICollector<GameEntity> GetTrigger(IContext<GameEntity> context)
         {
-            return context.CreateCollector(
+            return collector = context.CreateCollector(
                 GameMatcher.AnyOf(
                     GameMatcher.AudioEvent,
                     GameMatcher.AudioStateEvent,
@@ -218,6 +219,12 @@ namespace PhantomBrigade.Game.Systems
                     }
                 }
                 #endregion
+            }
+
+            for (int i = countraw; i < entities.Count; i++)
+            {
+                if (collector.collectedEntities.Add(entities[i]))
+                    entities[i].Retain(collector);
             }
         }
 
