@@ -229,7 +229,7 @@ public class UIHideable : MonoBehaviour
 
     /// <summary>
     /// Does nothing but run the callback when the state already matches, even if a tween is still
-    /// running toward that same state.
+    /// running or waiting for its delay toward that same state.
     /// </summary>
     public void SetVisible(bool state = true, bool instant = false, float delayBeforeAnimation = 0f, float delayBeforeCallback = 0f, Action callback = null, bool invertPositionHidden = false, bool skipActivation = false)
     {
@@ -258,9 +258,9 @@ public class UIHideable : MonoBehaviour
             return;
         }
 
-        // A delayed animation that is still waiting is dropped, so only the newest request decides
-        // the final animation.
-        if (coroutineDelayedAnimation != null)
+        // A delayed animation that is still waiting is dropped when the state changes, so only the
+        // newest request decides the final animation; one toward the same state is kept.
+        if (coroutineDelayedAnimation != null && this.visible != state)
             Co.StopAndClear(ref coroutineDelayedAnimation);
 
         if (this.visible == state)
@@ -500,7 +500,7 @@ public class UIHideableElement
             if (animatePosition)
                 transform.localPosition = Vector3.Lerp(invertPositionHidden ? -positionHidden : positionHidden, positionVisible, value);
             if (animateRotation)
-                transform.localRotation = Quaternion.Euler(Vector3.Lerp(rotationVisible, rotationHidden, value));
+                transform.localRotation = Quaternion.Euler(Vector3.Lerp(rotationHidden, rotationVisible, value));
         }
 
         if (panel != null && animateAlpha)

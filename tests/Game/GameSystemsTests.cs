@@ -124,6 +124,40 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AHideableTurnsItsElementsToTheVisibleRotationWhenShownAndBackWhenHidden()
+        {
+            var hideable = new GameObject("gs_hideable").AddComponent<UIHideable>();
+            var element = new UIHideableElement { transform = new GameObject("gs_element").transform, animateRotation = true, rotationVisible = new Vector3(0f, 0f, 90f) };
+            hideable.elements.Add(element);
+
+            hideable.SetVisible(true, instant: true);
+            Assert.Equal(90f, element.transform.localEulerAngles.z, 3);
+            hideable.SetVisible(false, instant: true);
+            Assert.Equal(0f, element.transform.localEulerAngles.z, 3);
+            Object.DestroyImmediate(element.transform.gameObject);
+            Object.DestroyImmediate(hideable.gameObject);
+        }
+
+        [Fact]
+        public void AHideableShownAgainWhileItsDelayedShowWaitsStillShowsOnceTheDelayPasses()
+        {
+            var hideable = new GameObject("gs_hideable").AddComponent<UIHideable>();
+            var panel = new GameObject("gs_panel").AddComponent<UIPanel>();
+            hideable.elements.Add(new UIHideableElement { panel = panel });
+
+            hideable.SetVisible(true, delayBeforeAnimation: 0.05f);
+            hideable.SetVisible(true);
+            // The delay is waited on the real clock.
+            System.Threading.Thread.Sleep(100);
+            for (int i = 0; i < 10; i++)
+                PlayerLoopRunner.Step(0.05f);
+            Assert.False(hideable.IsAnimating());
+            Assert.Equal(1f, panel.alpha);
+            Object.DestroyImmediate(panel.gameObject);
+            Object.DestroyImmediate(hideable.gameObject);
+        }
+
+        [Fact]
         public void ALinkedTransformTurnsAboutItsOwnAxisToFollowItsReferenceUntilOneIsGone()
         {
             var reference = new GameObject("gs_reference").transform;
