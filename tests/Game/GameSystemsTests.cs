@@ -105,6 +105,59 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void AudioEventsBeyondTheLimitOfAFrameAreHandledInTheNextFrames()
+        {
+            var system = new AudioEventSystem(contexts);
+            var events = new List<GameEntity>();
+            for (int i = 0; i < 60; i++)
+            {
+                var e = contexts.game.CreateEntity();
+                e.AddAudioStateEvent("gs_group", "gs_state_" + i);
+                events.Add(e);
+            }
+
+            system.Execute();
+            Assert.Equal(50, events.FindAll(e => e.isDestroyed).Count);
+            system.Execute();
+            Assert.True(events.TrueForAll(e => e.isDestroyed));
+            system.Deactivate();
+        }
+
+        [Fact]
+        public void AHideableTurnsItsElementsToTheVisibleRotationWhenShownAndBackWhenHidden()
+        {
+            var hideable = new GameObject("gs_hideable").AddComponent<UIHideable>();
+            var element = new UIHideableElement { transform = new GameObject("gs_element").transform, animateRotation = true, rotationVisible = new Vector3(0f, 0f, 90f) };
+            hideable.elements.Add(element);
+
+            hideable.SetVisible(true, instant: true);
+            Assert.Equal(90f, element.transform.localEulerAngles.z, 3);
+            hideable.SetVisible(false, instant: true);
+            Assert.Equal(0f, element.transform.localEulerAngles.z, 3);
+            Object.DestroyImmediate(element.transform.gameObject);
+            Object.DestroyImmediate(hideable.gameObject);
+        }
+
+        [Fact]
+        public void AHideableShownAgainWhileItsDelayedShowWaitsStillShowsOnceTheDelayPasses()
+        {
+            var hideable = new GameObject("gs_hideable").AddComponent<UIHideable>();
+            var panel = new GameObject("gs_panel").AddComponent<UIPanel>();
+            hideable.elements.Add(new UIHideableElement { panel = panel });
+
+            hideable.SetVisible(true, delayBeforeAnimation: 0.05f);
+            hideable.SetVisible(true);
+            // The delay is waited on the real clock.
+            System.Threading.Thread.Sleep(100);
+            for (int i = 0; i < 10; i++)
+                PlayerLoopRunner.Step(0.05f);
+            Assert.False(hideable.IsAnimating());
+            Assert.Equal(1f, panel.alpha);
+            Object.DestroyImmediate(panel.gameObject);
+            Object.DestroyImmediate(hideable.gameObject);
+        }
+
+        [Fact]
         public void ALinkedTransformTurnsAboutItsOwnAxisToFollowItsReferenceUntilOneIsGone()
         {
             var reference = new GameObject("gs_reference").transform;
