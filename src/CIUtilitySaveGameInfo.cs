@@ -56,7 +56,7 @@ public static class CIUtilitySaveGameInfo
 
         string stateLocation = stateText + " / " + location;
         
-        bool experimental = BuildInfoHelper.IsBuildExperimental();
+        bool experimental = metadata.StatExists("lastExperimentalBuild");
         
         SetupScrollEntry(element, filename, stateLocation, timeInfo, experimental);
     }

@@ -1,10 +1,13 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using PhantomBrigade.Data;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Game
 {
-    // The first-run screen's pages and the pause menu, through the start (tests/Game/HostRun.cs).
+    // The first-run screen's pages and the pause menu, through the start (tests/Game/HostRun.cs); a save list row, filled directly.
     public class MenusTests
     {
         private static HostRun.Result RunIn(string root, params string[] lines)
@@ -61,6 +64,23 @@ namespace Tests.Game
             using var zip = ZipFile.OpenRead(Path.Combine(run.persistent, "Saves", "paused", "data.zip"));
             using var reader = new StreamReader(zip.GetEntry("difficulty.yaml").Open());
             Assert.Contains("combat_damage_incoming: 0.00", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void ASaveListRowIsMarkedExperimentalByTheSavesOwnMetadata()
+        {
+            var element = new GameObject("row").AddComponent<CIScrollViewElementSimple>();
+            element.sections = new List<CIScrollViewElementSection>();
+            for (int i = 0; i < 3; i++)
+                element.sections.Add(new CIScrollViewElementSection { label = new GameObject("label").AddComponent<UILabel>() });
+
+            var metadata = new DataContainerSavedMetadata();
+            CIUtilitySaveGameInfo.SetupScrollEntry(element, "plain", metadata);
+            Assert.DoesNotContain("///", element.sections[1].label.text);
+
+            metadata.AddStat("lastExperimentalBuild", "2023-05-14-1630-1.3.2-b812_exp-abc");
+            CIUtilitySaveGameInfo.SetupScrollEntry(element, "experimental", metadata);
+            Assert.StartsWith("[b]///[/b] ", element.sections[1].label.text);
         }
     }
 }
