@@ -406,6 +406,12 @@ public class CIViewBaseUnits : CIViewBasePage, IViewDeveloperMode
         if (unit.hasEntityLinkPilot)
             unit.RemoveEntityLinkPilot();
 
+        // Its equipment is destroyed with it, or else goes back to the base's inventory.
+        if (destroyEquipment)
+            EquipmentUtility.DestroyParts(EquipmentUtility.GetPartsInUnit(unit));
+        else
+            EquipmentUtility.AttachPartsToInventory(EquipmentUtility.GetPartsInUnit(unit), IDUtility.playerBasePersistent);
+
         // The unit is only flagged as destroyed, not removed; the list filters exclude it from
         // then on.
         unit.isDestroyed = true;

@@ -74,5 +74,30 @@ namespace Tests.Base
             Assert.Contains("parentEntityName: squad_mobilebase", Saved("Pilots/pilot.yaml"));
             Assert.Contains("- unitNameInternal: unit_00\n  pilotNameInternal: pilot\n", Saved("core.yaml"));
         }
+
+        [Fact]
+        public void AUnitDestroyedWithoutItsEquipmentLeavesItsPartsInTheBaseInventory()
+        {
+            string root = HostRun.NewFolder();
+            Directory.CreateDirectory(Path.Combine(root, "Persistent"));
+            File.WriteAllText(Path.Combine(root, "Persistent", "PlayerPrefs.json"), "{\"first_time_boot_complete\":1}");
+
+            var run = HostRun.RunIn(root,
+                "wait 3", "click CIViewSplashScreen.buttonContinue", "wait 3",
+                "click CIViewPauseRoot.buttonNewGame", "wait 1", "click CIViewPauseNew.buttonStartQuick", "wait 1",
+                "click CIViewPauseNew.buttonContextStart", "wait 8",
+                "click CIViewOverworldNav.buttonBaseRoot", "wait 3",
+                "click CIViewBaseUnits.buttonDestroyUnitWithoutEquipment", "wait 1",
+                "QuickSave", "wait 1");
+
+            Assert.Equal(0, run.exitCode);
+            Assert.DoesNotContain("[Exception]", run.output);
+            Assert.DoesNotContain("[Error]", run.output);
+            using var zip = ZipFile.OpenRead(Path.Combine(run.persistent, "Saves", "autosave_quicksave", "data.zip"));
+            Assert.Null(zip.GetEntry("Units/unit_00.yaml"));
+            using var reader = new StreamReader(zip.GetEntry("OverworldEntities/squad_mobilebase.yaml").Open());
+            // The unit's body with its gun joins the spare body the base already holds.
+            Assert.Equal(2, Regex.Matches(reader.ReadToEnd(), "preset: body_basic").Count);
+        }
     }
 }
