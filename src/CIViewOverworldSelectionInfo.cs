@@ -274,15 +274,14 @@ public class CIViewOverworldSelectionInfo : CIView
 		// Alt garrison info
 
 		bool showAltGarrison = !showGarrison && !resupplyAvailable && !entityPersistent.isPlayerBase && entityOverworld.isPlayerRecognized;
-		holderTopGarrisonSecondary.gameObject.SetActive(showAltGarrison);
 
-		// The holder is activated before the hidden tag is checked. For "garrison_hidden" sites
-		// the holder stays active and keeps its previous icon and texts, but its height is not
-		// added to the layout.
+		// For "garrison_hidden" sites the holder is hidden and its height is not added to the
+		// layout.
 		if (showAltGarrison && blueprint.tagsProcessed.Contains("garrison_hidden"))
 		{
 			showAltGarrison = false;
 		}
+		holderTopGarrisonSecondary.gameObject.SetActive(showAltGarrison);
 
 		if (showAltGarrison)
 		{
