@@ -528,11 +528,11 @@ public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
 
             entry.scrollElement.buttonBody.callbackOnClick = new UICallback(OnProjectSelected, projectKey);
 
-            // Fully buildable means stats equals statsMax; any statsMax above zero counts as
+            // Fully buildable means stats equals statsMax; any stats above zero counts as
             // partially buildable, which drives both the overlay colour and the check or cross
             // icon.
             bool buildableFully = stats == statsMax;
-            bool buildablePartially = statsMax > 0;
+            bool buildablePartially = stats > 0;
 
             Color colorNew = buildableFully ? colorBuildableFully : (buildablePartially ? colorBuildablePartially : colorNonBuildable);
             string projectName = WorkshopUtility.GetProjectName(workshopProjectData);
@@ -1196,9 +1196,9 @@ public class CIViewBaseWorkshopV2 : CIViewBasePage, IViewScaled, IViewLocalized
                             break;
                     }
                     sbDesc.Append(" ");
-                    // The line shows the base's current stat value in the stat's format, after the
+                    // The line shows the required stat value in the stat's format, after the
                     // comparison word.
-                    sbDesc.Append(baseStat.ToString(baseStatData.valueFormat));
+                    sbDesc.Append(baseStatRequirement.value.ToString(baseStatData.valueFormat));
                     if (!baseStatPassed)
                     {
                         sbDesc.Append("[-]");
