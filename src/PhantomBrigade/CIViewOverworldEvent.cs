@@ -652,7 +652,7 @@ namespace PhantomBrigade
                 }
             }
 
-            if (actorInstanceID < actorInstances.Count - 1)
+            if (actorInstanceID < actorInstances.Count)
             {
                 for (int i = actorInstanceID; i < actorInstances.Count; i++)
                 {

@@ -167,6 +167,29 @@ namespace Tests.CampaignStart
         }
 
         [Fact]
+        public void AnEventWithThreeUnitActorsAfterOneWithFourHidesTheFourthActor()
+        {
+            // A player with a mod adding two events, one with four unit actor slots and one with three.
+            string root = Player();
+            string events = Path.Combine(root, "Persistent", "Mods", "actors", "ConfigOverrides", "overworld_event");
+            Directory.CreateDirectory(events);
+            File.WriteAllText(Path.Combine(root, "Persistent", "Mods", "actors", "metadata.yaml"), "id: actors\nver: 1.0\nincludesConfigOverrides: true\n");
+            const string steps = "options:\n  done: {completing: true}\nsteps:\n  start: {options: [{key: done}]}\n";
+            File.WriteAllText(Path.Combine(events, "four.yaml"), "hidden: true\nstepOnStart: start\nactorsUnits: {a: {}, b: {}, c: {}, d: {}}\n" + steps);
+            File.WriteAllText(Path.Combine(events, "three.yaml"), "hidden: true\nstepOnStart: start\nactorsUnits: {a: {}, b: {}, c: {}}\n" + steps);
+
+            var run = Run(root,
+                "click CIViewPauseRoot.buttonNewGame", "wait 1", "click CIViewPauseNew.buttonStartQuick", "wait 1", "click CIViewPauseNew.buttonContextStart", "wait 8",
+                "ow.ow.e-force four", "wait 1", "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
+                "ow.ow.e-force three", "wait 1",
+                "point CIViewOverworldEvent.actorInstances[2].button", "point CIViewOverworldEvent.actorInstances[3].button");
+
+            Assert.Contains("Entering event three at step start", run.output);
+            Assert.DoesNotContain("point CIViewOverworldEvent.actorInstances[2].button: the button is not shown", run.output);
+            Assert.Contains("point CIViewOverworldEvent.actorInstances[3].button: the button is not shown", run.output);
+        }
+
+        [Fact]
         public void APatrolFromTheEnemyDepotRoamsThenDetectsAndChasesTheBase()
         {
             var run = Run(Player(), UnderWay.Concat(new[] { "wait 12", "QuickSave", "wait 1" }).ToArray());
