@@ -65,10 +65,10 @@ public class CIWorldArrow : MonoBehaviour
         xRemainder = screenWidth - alphaBuffer;
         // Alpha ramps from 0 to 1 across the last alphaBuffer units before each edge. With a
         // half-width of 400, a buffer of 100 and x=350, the factor is (350-300)/100 = 0.5. A zero
-        // buffer divides by zero here.
-        xFactor = Mathf.Clamp01((Mathf.Max(0, Mathf.Abs(tempV3.x) - xRemainder)) / alphaBuffer);
+        // buffer gives full alpha at the edge only.
+        xFactor = alphaBuffer > 0f ? Mathf.Clamp01((Mathf.Max(0, Mathf.Abs(tempV3.x) - xRemainder)) / alphaBuffer) : (Mathf.Abs(tempV3.x) >= xRemainder ? 1f : 0f);
         yRemainder = screenHeight - alphaBuffer;
-        yFactor = Mathf.Clamp01((Mathf.Max(0, Mathf.Abs(tempV3.y) - yRemainder)) / alphaBuffer);
+        yFactor = alphaBuffer > 0f ? Mathf.Clamp01((Mathf.Max(0, Mathf.Abs(tempV3.y) - yRemainder)) / alphaBuffer) : (Mathf.Abs(tempV3.y) >= yRemainder ? 1f : 0f);
         // Both axes add together, so near a corner the arrow reaches full alpha sooner.
         targetAlpha = Mathf.Clamp01(xFactor + yFactor);
         if (rotator.alpha != targetAlpha) { rotator.alpha = targetAlpha; }
