@@ -474,7 +474,7 @@ public class CIViewCombatCompositeStatus : CIView, IViewLocalized
 
         var unitIsActive = ScenarioUtility.IsUnitActive(unitPersistent, unitCombat);
         var unitIsInvulnerable = ScenarioUtility.IsUnitTagged(unitCombat, "flag_no_damage_in");
-        var unitIsPoweredDown = ScenarioUtility.IsUnitTagged(unitCombat, "flag_no_damage_in");
+        var unitIsPoweredDown = ScenarioUtility.IsUnitTagged(unitCombat, "flag_no_power");
 
         // A tab is locked when the part is inactive or can't take damage. The inactive overlay
         // shows only for the inactive case, and the lock status icon only when the part is active
