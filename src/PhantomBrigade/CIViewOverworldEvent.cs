@@ -1447,7 +1447,7 @@ namespace PhantomBrigade
 
             // Hide unused instances
 
-            if (labelCount < optionInstances.Count - 1)
+            if (labelCount < optionInstances.Count)
             {
                 for (int i = labelCount; i < optionInstances.Count; i++)
                 {

@@ -167,26 +167,31 @@ namespace Tests.CampaignStart
         }
 
         [Fact]
-        public void AnEventWithThreeUnitActorsAfterOneWithFourHidesTheFourthActor()
+        public void AnEventWithFewerActorsAndOptionsThanTheLastHidesTheButtonsItLeavesUnused()
         {
-            // A player with a mod adding two events, one with four unit actor slots and one with three.
+            // A player with a mod adding two events: four unit actor slots and ten options, then three and nine.
             string root = Player();
-            string events = Path.Combine(root, "Persistent", "Mods", "actors", "ConfigOverrides", "overworld_event");
+            string mod = Path.Combine(root, "Persistent", "Mods", "actors"), events = Path.Combine(mod, "ConfigOverrides", "overworld_event");
             Directory.CreateDirectory(events);
-            File.WriteAllText(Path.Combine(root, "Persistent", "Mods", "actors", "metadata.yaml"), "id: actors\nver: 1.0\nincludesConfigOverrides: true\n");
-            const string steps = "options:\n  done: {completing: true}\nsteps:\n  start: {options: [{key: done}]}\n";
-            File.WriteAllText(Path.Combine(events, "four.yaml"), "hidden: true\nstepOnStart: start\nactorsUnits: {a: {}, b: {}, c: {}, d: {}}\n" + steps);
-            File.WriteAllText(Path.Combine(events, "three.yaml"), "hidden: true\nstepOnStart: start\nactorsUnits: {a: {}, b: {}, c: {}}\n" + steps);
+            File.WriteAllText(Path.Combine(mod, "metadata.yaml"), "id: actors\nver: 1.0\nincludesConfigOverrides: true\n");
+            string Event(string actors, int options) => "hidden: true\nstepOnStart: start\nactorsUnits: {" + actors + "}\noptions: {"
+                + string.Join(", ", Enumerable.Range(0, options).Select(i => $"o{i}: {{completing: true}}")) + "}\nsteps:\n  start: {options: ["
+                + string.Join(", ", Enumerable.Range(0, options).Select(i => $"{{key: o{i}}}")) + "]}\n";
+            File.WriteAllText(Path.Combine(events, "four.yaml"), Event("a: {}, b: {}, c: {}, d: {}", 10));
+            File.WriteAllText(Path.Combine(events, "three.yaml"), Event("a: {}, b: {}, c: {}", 9));
 
             var run = Run(root,
                 "click CIViewPauseRoot.buttonNewGame", "wait 1", "click CIViewPauseNew.buttonStartQuick", "wait 1", "click CIViewPauseNew.buttonContextStart", "wait 8",
                 "ow.ow.e-force four", "wait 1", "click CIViewOverworldEvent.optionInstances[0].button", "wait 1",
                 "ow.ow.e-force three", "wait 1",
-                "point CIViewOverworldEvent.actorInstances[2].button", "point CIViewOverworldEvent.actorInstances[3].button");
+                "point CIViewOverworldEvent.actorInstances[2].button", "point CIViewOverworldEvent.actorInstances[3].button",
+                "point CIViewOverworldEvent.optionInstances[8].button", "point CIViewOverworldEvent.optionInstances[9].button");
 
             Assert.Contains("Entering event three at step start", run.output);
-            Assert.DoesNotContain("point CIViewOverworldEvent.actorInstances[2].button: the button is not shown", run.output);
-            Assert.Contains("point CIViewOverworldEvent.actorInstances[3].button: the button is not shown", run.output);
+            Assert.DoesNotContain("actorInstances[2].button: the button is not shown", run.output);
+            Assert.Contains("actorInstances[3].button: the button is not shown", run.output);
+            Assert.DoesNotContain("optionInstances[8].button: the button is not shown", run.output);
+            Assert.Contains("optionInstances[9].button: the button is not shown", run.output);
         }
 
         [Fact]
