@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using Area;
+using PhantomBrigade;
 using PhantomBrigade.Combat.Systems;
+using PhantomBrigade.Data;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.Combat
@@ -186,6 +190,45 @@ namespace Tests.Combat
             }
             UnityEngine.Object.DestroyImmediate(ui);
             CIViewCombatMode.ins = null;
+        }
+
+        [Fact]
+        public void AShotIntoTheGroundEndsThereUnlessItsHitResponseKeepsItThroughEnvironmentHits()
+        {
+            var contexts = CombatUnit.Contexts;
+            var database = AreaTilesetHelper.database;
+            AreaTilesetHelper.database = new AreaTilesetDatabase { tilesetTerrain = new AreaTileset() };
+            var scene = new GameObject("cd_scene").AddComponent<CombatSceneHelper>();
+            scene.terrain = new GameObject("cd_terrain").AddComponent<CombatSceneTerrain>();
+            scene.terrain.meshCollider = scene.terrain.gameObject.AddComponent<MeshCollider>();
+            scene.terrain.gameObject.layer = LayerMasks.environmentLayerID;
+            var system = new CombatCollisionSystem(contexts);
+            CombatEntity Shot(bool envHitDestruction)
+            {
+                var projectile = contexts.combat.CreateEntity();
+                projectile.AddDataLinkSubsystemProjectile(new DataBlockSubsystemProjectile_V2 { hitResponse = new DataBlockProjectileHitResponse { envHitDestruction = envHitDestruction } });
+                projectile.AddFacing(Vector3.down);
+                projectile.AddPosition(Vector3.up);
+                var hit = contexts.combat.CreateEntity();
+                hit.CollisionEnter = true;
+                hit.AddCollisionSource(projectile.id.id);
+                hit.AddCollisionOther(scene.terrain.transform);
+                hit.AddCollisionRelativeVelocity(Vector3.down);
+                hit.AddCollisionContactPoint(Vector3.zero, Vector3.up);
+                return projectile;
+            }
+            var ended = Shot(true);
+            var kept = Shot(false);
+
+            system.Execute();
+            Assert.True(ended.hasProjectileDestructionPosition);
+            Assert.False(kept.hasProjectileDestructionPosition || kept.isDestroyed);
+            system.Deactivate();
+            ended.Destroy();
+            kept.Destroy();
+            Object.DestroyImmediate(scene.gameObject);
+            Object.DestroyImmediate(scene.terrain.gameObject);
+            AreaTilesetHelper.database = database;
         }
     }
 }

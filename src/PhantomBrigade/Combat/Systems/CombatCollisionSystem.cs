@@ -327,14 +327,14 @@ namespace PhantomBrigade.Combat.Systems {
         
         /// <summary>
         /// Returns true when the projectile ends its flight. A hit response with the env-hit
-        /// destruction flag set keeps it alive, which inverts the meaning of the flag name.
+        /// destruction flag cleared keeps it alive.
         /// </summary>
         bool OnEnvironmentHit(CombatEntity collisionEvent, CombatEntity projectile) {
             bool friendlyFire = IsFriendlyFire(projectile);
 
             var destroySource = true;
             var projectileData = projectile.hasDataLinkSubsystemProjectile ? projectile.dataLinkSubsystemProjectile.data : null;
-            if (projectileData?.hitResponse != null && projectileData.hitResponse.envHitDestruction) {
+            if (projectileData?.hitResponse != null && !projectileData.hitResponse.envHitDestruction) {
                 destroySource = false;
             }
 
